@@ -1,0 +1,216 @@
+using System.Collections.Generic;
+using COM.Interfaces;
+using EvdeNo.Common.FromBase;
+using EvdeNo.MotionControl;
+using EvdeNo.MotionControl.Enums;
+
+namespace COM
+{
+   /// <summary>
+   /// Drive parameters for one motor, built from an id, the XML parameter store and a section name.
+   /// It adds the serial command characters and the drive settings.
+   /// </summary>
+   public class MotorParameterNanoTec : MotorParameter, IMotorParameterNanoTec
+    {
+        private readonly string _section;
+        private readonly PridanexXmlParameter _xml;
+        private string _name = "default";
+
+        public MotorParameterNanoTec(int id,PridanexXmlParameter xml,string section):base(id,xml,section)
+        {
+        }
+
+        /// <summary>
+        /// Builds a new dictionary on every get. Callers can change their copy without affecting
+        /// anyone else, but each lookup costs a fresh allocation.
+        /// </summary>
+        public static Dictionary<EnMotorCommand, string> MotorCommandChar 
+        {
+            get
+             {
+                 return new Dictionary<EnMotorCommand, string>()
+                    {
+                        {EnMotorCommand.Accelerate,"A"},
+                        {EnMotorCommand.Positioning,"p"},
+                        {EnMotorCommand.RightSensor,"i"},
+                        {EnMotorCommand.LeftSensor,"r"},
+                        {EnMotorCommand.Move,"a"},
+                        {EnMotorCommand.Stop,"e"},
+                        {EnMotorCommand.Halt,"h"},
+                        {EnMotorCommand.EnUpdatePosition,"h"},
+                        {EnMotorCommand.LeftSensorReferencing,"u"},
+                        {EnMotorCommand.Set,"o"},
+                        {EnMotorCommand.Sequence,"d"},
+                        {EnMotorCommand.Delay,"l"},
+                        {EnMotorCommand.SetOut,"g"},
+                        {EnMotorCommand.Kill,"b"},
+                        {EnMotorCommand.BootLoader,"B"},
+                        {EnMotorCommand.EnCheckState,"s"},
+                        {EnMotorCommand.GetFirmwareVersion,"C"},
+                        {EnMotorCommand.Reset,"j"},
+                        {EnMotorCommand.CommitParameters,"S"},
+                        {EnMotorCommand.Report,"J"},
+                        {EnMotorCommand.RightSensorReferencing,">"},
+                        {EnMotorCommand.EndSwitchProperty,"|"},
+                        {EnMotorCommand.SingleStep,"y"},
+                        {EnMotorCommand.StepsRepetition,"z"},
+                        {EnMotorCommand.WriteToLCD,"W"},
+                        {EnMotorCommand.WriteMotorParameters,"P"},
+                        {EnMotorCommand.UpLoadMotorParameters,"N"},
+                        {EnMotorCommand.RevRef,"(JA"},
+                        {EnMotorCommand.InitBoard,"Y"},
+                        {EnMotorCommand.Toggle,"D"},
+                        {EnMotorCommand.Run,"v"},
+                        {EnMotorCommand.Poll,"$"},
+                        {EnMotorCommand.InitLimits,"(J"},
+                        {EnMotorCommand.OnlyOwnPosMeasuringSystem,"M"},
+                        {EnMotorCommand.NoOwnPosMeasuringSystem,":mt"},
+                        {EnMotorCommand.SetControllerLoopMotorP, ":CL_motor_pp"},
+                        {EnMotorCommand.PortInB,":port_in_b"},
+                    };
+            }
+        }
+
+        public string Name 
+        {
+            get { return _name; }
+            set { _name = value; }
+        }
+
+        public int Current
+        {
+            get;set;
+        }
+
+        public int Holdupcurrent
+        {
+            get;set;
+        }
+
+        public int TypeLimitSwitch
+        {
+            get;set;
+        }
+
+        public int InversPolarity
+        {
+            get;set;
+        }
+
+        public int InitBoard
+        {
+            get;set;
+        }
+
+        public int PolePairs
+        {
+            get;set;
+        }
+
+        public int InputB
+        {
+            get;set;
+        }
+
+        public int DirectionToLimitSwitch
+        {
+            get;set;
+        }
+
+        public int DefaultMinFrequency
+        {
+            get;set;
+        }
+
+        public int DefaultMaxFrequency
+        {
+            get;set;
+        }
+
+        public int ReducedMaxFrequency
+        {
+            get; set;
+        }
+
+        public int DefaultAccelerateRamp
+        {
+            get;set;
+        }
+
+        public int DefaultBreakRamp
+        {
+            get;set;
+        }
+
+        public int FrequencyToLimitSwitch
+        {
+            get;set;
+        }
+
+        public int EndSwitchProperty
+        {
+            get;set;
+        }
+
+        public int SingleStep
+        {
+            get;set;
+        }
+
+        public int ReversalOffset
+        {
+            get;set;
+        }
+
+        public int Repetition
+        {
+            get;set;
+        }
+
+        public int Interrupt
+        {
+            get;set;
+        }
+
+        public int StepsOverrun
+        {
+            get;set;
+        }
+
+        /// <summary>
+        /// Reverse lookup from protocol text to command. Matching is exact and case-sensitive, so
+        /// "A" gives Accelerate and "a" gives Move. Text with no match gives NoMotorCommand. c must
+        /// not be null, or reading its length throws.
+        /// </summary>
+        public static EnMotorCommand GetMotorCommandFromChar(string c)
+        {
+            var d = MotorCommandChar;
+            foreach (var e in d)
+            {
+                if (CharArrayEquals(e.Value, c))
+                {
+                    return e.Key;
+                }
+            }
+            return EnMotorCommand.NoMotorCommand;
+        }
+
+        /// <summary>
+        /// Ordinal, character-by-character comparison. Strings of different length never match, so
+        /// "(J" does not equal "(JA".
+        /// </summary>
+        private static bool CharArrayEquals(string c1, string c2)
+        {
+            if (c1.Length != c2.Length)
+                return false;
+
+            for (var i =0;i<c1.Length;i++)
+            {
+                if (c1[i] != c2[i])
+                    return false;
+            }
+
+            return true;
+        }
+    }
+}

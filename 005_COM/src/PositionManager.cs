@@ -1,0 +1,127 @@
+using COM.Interfaces;
+using EvdeNo.Common.FromBase;
+using EvdeNo.MotionControl.Enums;
+using PRIDANEX.Profile;
+using DorviTro.Core.Diagnostics;
+using System.Collections.Generic;
+
+namespace COM
+{
+   /// <summary>
+   /// Holds one position object per enumeration value, all loaded from the same parameter storage.
+   /// </summary>
+   public class PositionManager
+   {
+      public Dictionary<EnPositions, IPositionHR600> positions;
+      PridanexXmlParameter xml;
+
+      public PositionManager(PridanexXmlParameter xml)
+      {
+         try
+         {           
+            this.xml = xml;
+            positions = new Dictionary<EnPositions, IPositionHR600>();
+            foreach (var item in PositionEnumeration2String())
+            {
+               // Each position reads its values from storage under its parameter name. Add throws
+               // on a duplicate key, so each enumeration value may appear only once in the map.
+               positions.Add(item.Key, new PositionHR600(xml, item.Value));
+            }     
+         }
+         catch (System.IO.FileLoadException)
+         {
+            Trace.Write(TraceTypes.Error, string.Format("Reading position failed"));
+            ExceptionHandling.OnCallError(10009, 1, true);
+         }
+      }
+
+      /// <summary>
+      /// The Dictonary that maps the positions to their parameter names
+      /// </summary>
+      static Dictionary<EnPositions, string> PositionEnumeration2String()
+      {
+         // A new map is built on every call. The strings are the parameter names in storage, so
+         // renaming one stops the stored value from being found.
+         return new Dictionary<EnPositions, string>()
+         {
+            {EnPositions.Device, "Device position"},
+            {EnPositions.TestPosition, "TestPosition"},
+   
+            {EnPositions.PickerDevice, "PickerDevicePosition"},
+            {EnPositions.CalibX_Start, "CalibrationStartPositionX"},	// only for Calibration
+            {EnPositions.CalibX_Stop, "CalibrationStopPositionX"},	// only for Calibration
+            {EnPositions.CalibY_Start, "CalibrationStartPositionY"},	// only for Calibration
+            {EnPositions.CalibY_Stop, "CalibrationStopPositionY"},	// only for Calibration
+            {EnPositions.Reference, "ReferencePosition"},
+            {EnPositions.Target, "TargetPosition"},
+
+            //Driver Limits
+            {EnPositions.XLimitLeft, "LimitXLeft"},
+            {EnPositions.XLimitRight, "LimitXRight"},
+            {EnPositions.YLimitLeft, "LimitYLeft"},
+            {EnPositions.YLimitRight, "LimitYRight"},
+            {EnPositions.ZLimitLeft, "LimitZLeft"},
+            {EnPositions.ZLimitRight, "LimitZRight"},
+
+            {EnPositions.ImageToMotorCalStart, "ImageToMotorCalibrationStart"},
+            {EnPositions.ImageToMotorCalEnd, "ImageToMotorCalibrationEnd"},
+
+            {EnPositions.PickerTransportPieceZ, "PickerTransportPieceZ"},
+            {EnPositions.LaserPosition, "LaserPosition"},
+            {EnPositions.HeatingPosition, "HeatingPosition"},
+            {EnPositions.CameraPosition, "CameraPosition"},
+            {EnPositions.ClipboardPosition, "ClipboardPosition"},
+            {EnPositions.ParkingPosition, "ParkingPosition"},
+            {EnPositions.DippAndPrintPosition, "DippAndPrintPosition"},
+            {EnPositions.PickerPosition, "PickerPosition"},
+            {EnPositions.SwitchOffPosition, "SwitchOffPosition"},
+            {EnPositions.SlowerZSpeed, "SlowerZSpeed"},
+            {EnPositions.ChangePlacementNozzle, "ChangePlacementNozzle"},
+            {EnPositions.InitHeatingHead, "InitHeatingHead"}
+         };
+      }
+
+      /// <summary>
+      /// Gets a IPosition element out of a Dictonary and returns its
+      /// </summary>
+      /// <param name="pos">The position to get</param>
+      /// <returns>the IPosition</returns>
+      public IPositionHR600 GetPosition(EnPositions pos)
+      {
+         // Throws KeyNotFoundException for an enumeration value that has no entry in the
+         // parameter-name map.
+         return positions[pos];
+      }
+
+      /// <summary>
+      /// Checks if the position already reached
+      /// </summary>
+      /// <param name="enPos">which position</param>
+      /// <param name="x">the X to compaire</param>
+      /// <param name="y">the Y to compaire</param>
+      /// <param name="z">the Z to compaire</param>
+      /// <param name="phi">the Phi to compaire</param>
+      /// <returns>true if matching else false</returns>
+      public bool IsPositionReached(EnPositions enPos, int x, int y, int z, int phi)
+      {
+         IPositionHR600 pos = GetPosition(enPos);
+
+         // All four axes go into one check; the position counts as reached only when that check
+         // passes.
+         if (pos.IsValidAndCompareAll(x, y, z, phi))
+         {
+            return true;
+         }
+         return false;
+      }
+
+      public void WritePosition(EnPositions pos)
+      {
+          // Save comes before refresh, so the refresh reads back the value just written under the
+          // same parameter name.
+          positions[pos].SavePosition(xml, PositionEnumeration2String()[pos]);
+          positions[pos].RefreshPosition(xml, PositionEnumeration2String()[pos]);
+          Trace.Write(TraceTypes.Info, string.Format("WritePosition: [{0}]", PositionEnumeration2String()[pos].ToString()));
+      }
+   }
+}

@@ -1,0 +1,15 @@
+using System.Linq;
+using System.Windows;
+
+namespace Pridanex.HRSoft.Framework.Common.Utils.Extensions
+{
+    public static class WindowExtension
+    {
+        public static bool IsShown(this Window win)
+        {
+            // Windows match by Name, not by reference. Application.Current must be set, or this
+            // throws.
+            return Application.Current.Windows.OfType<Window>().Any(x => x.Name == win.Name);
+        }
+    }
+}

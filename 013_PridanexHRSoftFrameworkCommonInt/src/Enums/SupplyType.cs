@@ -1,0 +1,14 @@
+using System;
+
+namespace Pridanex.HRSoft.Framework.Common.Interfaces.Enums
+{
+    /// <summary>
+    /// FromTray is 0, so an unset supply field reads as FromTray.
+    /// </summary>
+    [Serializable]
+    public enum SupplyType : byte
+    {
+        FromTray = 0,
+        FromBoard = 0x01,
+    }
+}

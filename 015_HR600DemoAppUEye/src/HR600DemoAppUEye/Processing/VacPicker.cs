@@ -1,0 +1,65 @@
+using System;
+
+namespace HR600DemoAppUEye.Processing
+{
+    /// <summary>
+    /// Picker vacuum on/off state. VacPickerChanged is raised only for a change that did not come
+    /// from the firmware.
+    /// </summary>
+    public class VacPicker
+    {
+        private bool value = false;
+
+        private bool updateFromFW;
+        private bool handshake;
+        private int timeout;
+
+        public event EventHandler VacPickerChanged;
+
+        public bool Value
+        {
+            get { return value; }
+            set
+            {
+                // Firmware updates are stored below without raising the event.
+                if (this.value != value && updateFromFW == false)
+                {
+                    this.value = value;
+                    OnVacPickerChanged();
+                }
+
+                // The firmware flag applies to this one assignment and is then cleared.
+                updateFromFW = false;
+                this.value = value;
+            }
+        }
+
+        public bool UpdateFromFW
+        {
+            get { return updateFromFW; }
+            set { updateFromFW = value; }
+        }
+
+        public bool Handshake
+        {
+            get { return handshake; }
+            // A new handshake restarts the timeout count at 0.
+            set { handshake = value; timeout = 0; }
+        }
+
+        public int Timeout
+        {
+            get { return timeout; }
+            set { timeout = value; }
+        }
+
+        private void OnVacPickerChanged()
+        {
+            if (VacPickerChanged != null)
+            {
+                // Handlers run asynchronously on a thread-pool thread.
+                VacPickerChanged.BeginInvoke(this, null, null, null);
+            }
+        }
+    }
+}

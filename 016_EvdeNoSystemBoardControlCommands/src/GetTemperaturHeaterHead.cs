@@ -1,0 +1,29 @@
+using EvdeNo.Common.Commands;
+using EvdeNo.Common.Events;
+using EvdeNo.Common.Interfaces;
+
+namespace EvdeNo.SystemBoardControl.Commands
+{
+    public class GetTemperaturHeaterHead : PridanexCommand
+    {
+        #region Public Members
+
+        public int Value { get; internal set; }
+
+        public float Temperature { get; internal set; }
+
+        #endregion
+
+        #region Public Methods
+
+        public override IPridanexCommand Clone()
+        {
+            // Clone copies both the raw Value and the Temperature; outside this assembly both can
+            // only be read.
+            var cmd = new GetTemperaturHeaterHead { Value = Value, Temperature = Temperature };
+            return cmd;
+        }
+
+        #endregion
+    }
+}

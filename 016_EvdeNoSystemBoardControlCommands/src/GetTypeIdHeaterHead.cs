@@ -1,0 +1,26 @@
+using EvdeNo.Common.Commands;
+using EvdeNo.Common.Events;
+using EvdeNo.Common.Interfaces;
+
+namespace EvdeNo.SystemBoardControl.Commands
+{
+    public class GetTypeIdHeaterHead : PridanexCommand
+    {
+        #region Public Members
+
+        public byte TypeId { get; internal set; }       
+
+        #endregion
+
+        #region Public Methods
+
+        public override IPridanexCommand Clone()
+        {
+            // Clone copies the TypeId byte, which can only be set from within this assembly.
+            var cmd = new GetTypeIdHeaterHead {TypeId = TypeId};
+            return cmd;
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,41 @@
+#region Using Directives
+
+
+using EvdeNo.Common;
+using EvdeNo.Common.Enums;
+using EvdeNo.Common.Commands;
+using EvdeNo.Common.Interfaces;
+using EvdeNo.SystemBoardControl.Enums;
+
+#endregion Using Directives
+
+namespace EvdeNo.SystemBoardControl.Commands {
+    /// <summary>
+    /// Switches the pump on or off. The single parameter is the on/off flag.
+    /// </summary>
+    public class SetPumpPower : PridanexCommand {
+        public SetPumpPower() {
+            this.Parameters.Add(this.PowerOn);
+        }
+
+        #region Properties
+
+        public bool PowerOn { get; set; }
+
+        #endregion Properties
+
+        #region Methods
+
+        /// <summary>
+        /// Returns a new command that carries only the same PowerOn setting.
+        /// </summary>
+        public override IPridanexCommand Clone() {
+            SetPumpPower clone = new SetPumpPower {
+                PowerOn = this.PowerOn
+            };
+            return clone;
+        }
+
+        #endregion Methods
+    }
+}

@@ -1,0 +1,70 @@
+using System;
+using System.Timers;
+using Pridanex.HRSoft.Framework.Device.DeviceControl.Message;
+
+namespace Pridanex.HRSoft.Framework.Device.DeviceControl.Protocol
+{
+    public abstract class BaseWaitForMessage
+    {
+        private readonly object _syncRoot = new object();
+
+        public EventHandler TimeoutExpiredEvent;
+
+        private bool _alreadyStopped;
+
+        protected BaseWaitForMessage(IMessage message)
+        {
+            Message = message;
+            // AutoReset keeps the timer firing every interval until it is stopped.
+            Timer = new Timer {AutoReset = true};
+
+            // Exceptions from the handler are stored in Exception instead of escaping on the timer
+            // thread.
+            Timer.Elapsed += (sender, args) =>
+            {
+                try
+                {
+                    _alreadyStopped = false;
+                    TimeoutExpiredEvent?.Invoke(this, EventArgs.Empty);
+                }
+                catch (Exception ex)
+                {
+                    Exception = ex;
+                }
+            };
+        }
+
+        protected Timer Timer { get; }
+
+        public Exception Exception { get; set; }
+
+        public IMessage Message { get; }
+
+        public virtual int Timeout { get; protected set; }
+
+        /// <summary>
+        /// Starts the timeout timer unless it has already been stopped
+        /// </summary>
+        public virtual void StartTimer()
+        {
+            // Shares the lock with StopTimer, so a start that comes after StopTimer is ignored.
+            lock (_syncRoot)
+            {
+                if (_alreadyStopped)
+                {
+                    return;
+                }
+                Timer.Start();
+            }
+        }
+
+        public void StopTimer()
+        {
+            lock (_syncRoot)
+            {
+                _alreadyStopped = true;
+                Timer.Stop();
+            }
+        }
+    }
+}

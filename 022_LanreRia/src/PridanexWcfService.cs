@@ -1,0 +1,5 @@
+using System.ServiceModel;
+
+namespace LanreRia
+{
+}

@@ -1,0 +1,10 @@
+using System.Data;
+
+namespace EvdeNo.SelreVan.Interfaces
+{
+    interface IDataManagerFactory
+    {
+        IDbConnection GetNewConnection(string connectionString);
+        IDbCommand GetNewCommand(string sqlString, IDbConnection connection);
+    }
+}

@@ -1,0 +1,549 @@
+using System;
+using System.Diagnostics;
+using System.Drawing;
+using DorviTro.Core.Diagnostics;
+
+namespace DorviTro.Devices.Cameras
+{
+    internal partial class UEyeWrapper
+    {
+        /// <summary>
+        /// handle na event pri ziskani nového frame
+        /// </summary>
+        public unsafe void* eventHandleNewFrame;
+
+        /// <summary>
+        /// identifikačné číslo kamery
+        /// </summary>
+        private uint camera;
+
+        /// <summary>
+        /// posledná správa
+        /// </summary>
+        private int lastMessage;
+
+        /// <summary>
+        /// určuje či sa kamera používa v live móde
+        /// </summary>
+        private bool liveStarted;
+
+        /// <summary>
+        /// Konštruktor triedy uEyeWrapper.cs
+        /// Inicializuje parametre pre naše potreby
+        /// </summary>
+        public unsafe UEyeWrapper()
+        {
+            // A camera value of 0 means no open camera, and IsInitialized and ExitCamera rely on
+            // that.
+            lastMessage = 0;
+            camera = 0;
+            liveStarted = false;
+            eventHandleNewFrame = null;
+        }
+
+        /// <summary>
+        /// vracia poslednú správu
+        /// </summary>
+        public int LastMessage
+        {
+            // Holds the return code of the latest command or setter. Property getters and
+            // ResetCaptureStatus leave it unchanged.
+            get { return lastMessage; }
+        }
+
+        /// <summary>
+        /// identifikačné číslo kamery
+        /// </summary>
+        public uint Camera
+        {
+            get { return this.camera; }
+        }
+
+        /// <summary>
+        /// výber pripojeného uEye device
+        /// </summary>
+        /// <param name="deviceId">device id</param>
+        public void InitCamera(int deviceId)
+        {
+            InitCamera(deviceId, true);
+        }
+
+        /// <summary>
+        /// inicializácia prvej dostupnej kamery
+        /// </summary>
+        public void InitCamera()
+        {
+            InitCamera(0, false);
+        }
+
+        /// <summary>
+        /// určuje, či je kamera inicializovaná
+        /// </summary>
+        public bool IsInitialized
+        {
+            get { return (camera != 0); }
+        }
+
+        /// <summary>
+        /// uvoľnenie zdrojov používaných pri snímaní
+        /// </summary>
+        public void ExitCamera()
+        {
+            try
+            {
+                // An exception here is swallowed. lastMessage then keeps its earlier value, and
+                // that value decides below whether the handle is cleared.
+                lastMessage = uEyeWrapper.is_ExitCamera(camera);
+            }
+            catch (Exception) { }
+            if (lastMessage == 0)
+            {
+                // The handle is kept when exit returns non-zero, so IsInitialized stays true.
+                camera = 0;
+            }
+        }
+
+        /// <summary>
+        /// inicializácia eventu pre nový frame
+        /// </summary>
+        public void InitEventNewFrame()
+        {
+            this.InitEventNewFrame(false);
+        }
+
+        /// <summary>
+        /// Čakanie na nový frame
+        /// </summary>
+        /// <param name="timeout"></param>
+        /// <returns></returns>
+        public unsafe bool WaitForNewFrame(int timeout)
+        {
+            // Returns false without waiting when no new-frame event handle has been set.
+            if (this.eventHandleNewFrame == null) return false;
+            Stopwatch sw = Stopwatch.StartNew();
+            // WaitForSingleObject returns 0 only when the event is signalled, so a timeout or a
+            // failure both yield false. A timeout of -1 casts to 0xFFFFFFFF, the Win32 infinite
+            // wait.
+            bool result = (0 == (uEyeWrapper.WaitForSingleObject(this.eventHandleNewFrame, (uint)timeout)));
+            sw.Stop();
+            return result;
+        }
+
+        /// <summary>
+        /// Zamkne pamäť obrazovej sekvencie
+        /// </summary>
+        /// <param name="nNum">ID snímku, ktorý má byt zamknutý.</param>
+        /// <param name="pcMem">Adresa pamäti, kde sú dáta uložené.</param>
+        /// <returns></returns>
+        public unsafe bool LockSeqBuf(int nNum, sbyte* pcMem)
+        {
+            int result = uEyeWrapper.is_LockSeqBuf(camera, nNum, pcMem);
+            lastMessage = result;
+            return result == 0;
+        }
+
+        /// <summary>
+        /// Odomkne pamäť obrazovej sekvencie
+        /// </summary>
+        /// <param name="nNum">ID snímku, ktorý má byt odomknutý.</param>
+        /// <param name="pcMem">Adresa pamäti, kde sú dáta uložené.</param>
+        /// <returns></returns>
+        public unsafe bool UnlockSeqBuf(int nNum, sbyte* pcMem)
+        {
+            int result = uEyeWrapper.is_UnlockSeqBuf(camera, nNum, pcMem);
+            lastMessage = result;
+            return result == 0;
+        }
+
+        /// <summary>
+        /// alokácia pamäte pre dáta obrazu
+        /// </summary>
+        /// <param name="imageSize">veľkosť obrazu</param>
+        /// <param name="color">výber farby</param>
+        /// <returns></returns>
+        public UEyeImageData AllocateImageMemory(Size imageSize, UEyeColor color)
+        {
+            UEyeImageData memory = new UEyeImageData(imageSize, color);
+            memory.AllocateMemory(camera);
+            int result = 0;
+            // The image data is returned even on failure. lastMessage becomes 0 on success and ~0
+            // = -1 on failure, so callers must check IsAllocated.
+            if (!memory.IsAllocated)
+            {
+                result = ~result;
+            }
+            lastMessage = result;
+            return memory;
+        }
+
+        /// <summary>
+        /// pridanie imageData do obrazovej sekvencie
+        /// </summary>
+        /// <param name="imageData">aktuálne dáta</param>
+        public unsafe void AddToSequence(UEyeImageData imageData)
+        {
+            lastMessage = (int)uEyeWrapper.is_AddToSequence(camera, imageData.Data, imageData.MemoryId);
+        }
+
+        /// <summary>
+        /// uvoľnenie pamäte ImageData
+        /// </summary>
+        /// <param name="imageData">aktuálne dáta</param>
+        public void FreeImageMemory(UEyeImageData imageData)
+        {
+            lastMessage = 0;
+            // If nothing is allocated, lastMessage stays 0.
+            if (imageData.IsAllocated)
+            {
+                imageData.FreeMemory(camera);
+                int result = -1;
+                if (!imageData.IsAllocated)
+                {
+                    // ~(-1) = 0, so lastMessage is 0 once the memory is freed and -1 if it is
+                    // still marked allocated.
+                    result = ~result;
+                }
+                lastMessage = result;
+            }
+        }
+
+        /// <summary>
+        /// vymazanie obrazovej sekvencie
+        /// </summary>
+        public void ClearSequence()
+        {
+            lastMessage = uEyeWrapper.is_ClearSequence(camera);
+        }
+
+        /// <summary>
+        /// prepnutie do live režimu
+        /// </summary>
+        /// <param name="async">asynchroný živý obraz, defalut sa používa asynchroný</param>
+        public void LiveStart(bool async)
+        {
+            // Repeated starts are ignored while live. The flag is set only when the camera returns
+            // 0, so a failed start can be retried. Async passes 0, otherwise 1.
+            if (!liveStarted)
+            {
+                if (async)
+                {
+                    lastMessage = uEyeWrapper.is_CaptureVideo(camera, 0);
+                }
+                else
+                {
+                    lastMessage = uEyeWrapper.is_CaptureVideo(camera, 1);
+                }
+                if (lastMessage == 0)
+                {
+                    liveStarted = true;
+                }
+            }
+        }
+
+        /// <summary>
+        /// startovanie live 
+        /// True = asynchroný
+        /// </summary>
+        public void LiveStart()
+        {
+            LiveStart(true);
+        }
+
+        /// <summary>
+        /// zastaví živý obraz
+        /// </summary>
+        public void LiveStop()
+        {
+            if (liveStarted)
+            {
+                // If stopping returns non-zero, liveStarted stays true and IsLive still reports
+                // live.
+                lastMessage = uEyeWrapper.is_StopLiveVideo(camera, 1);
+                if (lastMessage == 0)
+                {
+                    liveStarted = false;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Snímanie obrazu
+        /// </summary>
+        public void Snap()
+        {
+            // A single capture leaves liveStarted unchanged.
+            lastMessage = uEyeWrapper.is_FreezeVideo(camera, 1);
+        }
+
+        /// <summary>
+        /// určuje či je kamera v live móde
+        /// </summary>
+        public bool IsLive
+        {
+            get { return liveStarted; }
+        }
+
+        /// <summary>
+        /// vynulovanie stavu zachytávania
+        /// </summary>
+        public int ResetCaptureStatus()
+        {
+            // The code is returned directly instead of being stored in lastMessage.
+            return uEyeWrapper.is_CaptureStatus(camera, uEyeWrapper.IS_CAPTURE_STATUS_RESET, IntPtr.Zero, 0);
+        }
+
+        /// <summary>
+        /// vrátenie stavu triggera kamery
+        /// </summary>
+        public UEyeTriggerMode TriggerMode
+        {
+            get
+            {
+                int result = uEyeWrapper.is_SetExternalTrigger(camera, uEyeWrapper.IS_GET_EXTERNALTRIGGER);
+                if (result != uEyeWrapper.IS_SET_TRIGGER_OFF)
+                {
+                    // Any non-off result other than 4104 becomes the value -1.
+                    return (UEyeTriggerMode)((result == 4104) ? 
+                        4104 : -1);
+                }
+                return UEyeTriggerMode.Off;
+            }
+            set
+            {
+                // Unknown is never sent to the camera, because it is replaced by Off first.
+                if (value == UEyeTriggerMode.Unknown) value = UEyeTriggerMode.Off;
+                this.lastMessage = uEyeWrapper.is_SetExternalTrigger(this.camera, (int)value);
+            }
+        }
+
+        /// <summary>
+        /// frekvencia pixelových hodín
+        /// </summary>
+        public int PixelClock
+        {
+            get
+            {
+                return uEyeWrapper.is_SetPixelClock(camera, uEyeWrapper.IS_GET_PIXEL_CLOCK);
+            }
+            set
+            {
+                lastMessage = uEyeWrapper.is_SetPixelClock(camera, value);
+            }
+        }
+
+        /// <summary>
+        /// nastavenie hardvérovej gamy
+        /// </summary>
+        public bool HardwareGamma
+        {
+            get
+            {
+                return (uEyeWrapper.is_SetHardwareGamma(camera, uEyeWrapper.IS_GET_HW_GAMMA) == uEyeWrapper.IS_SET_HW_GAMMA_ON);
+            }
+            set
+            {
+               lastMessage = value == true ?
+                       uEyeWrapper.is_SetHardwareGamma(camera, uEyeWrapper.IS_SET_HW_GAMMA_ON) :
+                       uEyeWrapper.is_SetHardwareGamma(camera, uEyeWrapper.IS_SET_HW_GAMMA_OFF);
+            }
+        }
+
+        /// <summary>
+        /// Master zosilnenie farby
+        /// </summary>
+        public int GainMaster
+        {
+            get
+            {
+                return uEyeWrapper.is_SetHardwareGain(camera, uEyeWrapper.IS_GET_MASTER_GAIN, uEyeWrapper.IS_IGNORE_PARAMETER, uEyeWrapper.IS_IGNORE_PARAMETER, uEyeWrapper.IS_IGNORE_PARAMETER);
+            }
+            set
+            {
+                // Each gain setter puts its value in its own argument position and
+                // IS_IGNORE_PARAMETER in the other three, so only that channel's argument carries
+                // a value.
+                lastMessage = uEyeWrapper.is_SetHardwareGain(camera, value, uEyeWrapper.IS_IGNORE_PARAMETER, uEyeWrapper.IS_IGNORE_PARAMETER, uEyeWrapper.IS_IGNORE_PARAMETER);
+            }
+        }
+
+        /// <summary>
+        /// Červené zosilnenie farby
+        /// </summary>
+        public int GainRed
+        {
+            get
+            {
+                return uEyeWrapper.is_SetHardwareGain(camera, uEyeWrapper.IS_GET_RED_GAIN, uEyeWrapper.IS_IGNORE_PARAMETER, uEyeWrapper.IS_IGNORE_PARAMETER, uEyeWrapper.IS_IGNORE_PARAMETER);
+            }
+            set
+            {
+                lastMessage = uEyeWrapper.is_SetHardwareGain(camera, uEyeWrapper.IS_IGNORE_PARAMETER, value, uEyeWrapper.IS_IGNORE_PARAMETER, uEyeWrapper.IS_IGNORE_PARAMETER);
+            }
+        }
+
+        /// <summary>
+        /// zelené zosilnenie farby
+        /// </summary>
+        public int GainGreen
+        {
+            get
+            {
+                return uEyeWrapper.is_SetHardwareGain(camera, uEyeWrapper.IS_GET_GREEN_GAIN, uEyeWrapper.IS_IGNORE_PARAMETER, uEyeWrapper.IS_IGNORE_PARAMETER, uEyeWrapper.IS_IGNORE_PARAMETER);
+            }
+            set
+            {
+                lastMessage = uEyeWrapper.is_SetHardwareGain(camera, uEyeWrapper.IS_IGNORE_PARAMETER, uEyeWrapper.IS_IGNORE_PARAMETER, value, uEyeWrapper.IS_IGNORE_PARAMETER);
+            }
+        }
+
+        /// <summary>
+        /// vráti zisk modrej
+        /// </summary>
+        public int GainBlue
+        {
+            get
+            {
+                return uEyeWrapper.is_SetHardwareGain(camera, uEyeWrapper.IS_GET_BLUE_GAIN, uEyeWrapper.IS_IGNORE_PARAMETER, uEyeWrapper.IS_IGNORE_PARAMETER, uEyeWrapper.IS_IGNORE_PARAMETER);
+            }
+            set
+            {
+                lastMessage = uEyeWrapper.is_SetHardwareGain(camera, uEyeWrapper.IS_IGNORE_PARAMETER, uEyeWrapper.IS_IGNORE_PARAMETER, uEyeWrapper.IS_IGNORE_PARAMETER, value);
+            }
+        }
+
+        /// <summary>
+        /// nastavenie korekcie hot pixelov
+        /// </summary>
+        public bool HotpixelCorrection
+        {
+            set
+            {
+                // This property is write-only. false passes mode 0 and true passes mode 2.
+                int mode = (!value) ? 0 : 2;
+                lastMessage = uEyeWrapper.is_HotPixel(camera, mode, IntPtr.Zero, 0);
+            }
+        }
+
+        /// <summary>
+        /// vráti formát zobrazenia
+        /// </summary>
+        public Size ImageSize
+        {
+            get
+            {
+                // Width and height come from two separate queries.
+                int widthImage = uEyeWrapper.is_SetImageSize(camera, uEyeWrapper.IS_GET_IMAGE_SIZE_X, 1);
+                int heightImage = uEyeWrapper.is_SetImageSize(camera, uEyeWrapper.IS_GET_IMAGE_SIZE_Y, 1);
+                return new Size(widthImage, heightImage);
+            }
+            set
+            {
+                lastMessage = uEyeWrapper.is_SetImageSize(camera, value.Width, value.Height);
+            }
+        }
+
+        /// <summary>
+        /// Binning - spriemerovanie pixelov
+        /// </summary>
+        public UEyeBinningSettings Binning
+        {
+            get
+            {
+                // The raw camera value is decoded through the struct's bit tables, and an
+                // unmatched value reads as 1 × 1.
+                int binning = uEyeWrapper.is_SetBinning(camera, uEyeWrapper.IS_GET_BINNING);
+                return new UEyeBinningSettings(binning);
+            }
+            set
+            { 
+                // Sends value.UEye, so a factor outside the supported set goes out as 0 for that
+                // axis.
+                lastMessage = uEyeWrapper.is_SetBinning(camera, value.UEye);
+            }
+        }
+
+        /// <summary>
+        /// Subsampling - vynechávanie pixelov
+        /// </summary>
+        public UEyeSubsamplingSettings Subsampling
+        {
+            get
+            {
+                int binning = uEyeWrapper.is_SetSubSampling(camera, uEyeWrapper.IS_GET_SUBSAMPLING);
+                return new UEyeSubsamplingSettings(binning);
+            }
+            set
+            {
+                // Sends value.UEye, so a factor outside the supported set goes out as 0 for that
+                // axis.
+                lastMessage = uEyeWrapper.is_SetSubSampling(camera, value.UEye);
+            }
+        }
+
+        /// <summary>
+        /// zmena farebného módu
+        /// </summary>
+        public UEyeColorMode ColorMode
+        {
+            get
+            {
+                // The raw result is cast without checks. A value other than Rgb32, Rgb24 or
+                // Monochrom makes new UEyeColor throw if it is passed on.
+                return (UEyeColorMode)(uEyeWrapper.is_SetColorMode(camera, uEyeWrapper.IS_GET_COLOR_MODE));
+            }
+            set
+            {
+                lastMessage = uEyeWrapper.is_SetColorMode(camera, (int)value);
+            }
+        }
+
+        /// <summary>
+        /// jas obrazu
+        /// </summary>
+        public int Brightness
+        {
+            get
+            {
+                return uEyeWrapper.is_SetBrightness(camera, uEyeWrapper.IS_GET_BRIGHTNESS);
+            }
+            set
+            {
+                lastMessage = uEyeWrapper.is_SetBrightness(camera, value);
+            }
+        }
+
+        /// <summary>
+        /// zrkadlenie hore-dole
+        /// </summary>
+        public bool MirrorUpDown
+        {
+            get
+            {
+                // Compared by equality, not by a bit test, so this is true only when the query
+                // returns exactly this flag.
+                return (uEyeWrapper.is_SetRopEffect(camera, uEyeWrapper.IS_GET_ROP_EFFECT, 0, 0) == uEyeWrapper.IS_SET_ROP_MIRROR_UPDOWN);
+            }
+            set
+            {
+                int allow = (!value) ? 0 : 1;
+                // true passes 1 and false passes 0 as the enable argument for this flag.
+                lastMessage = uEyeWrapper.is_SetRopEffect(camera, uEyeWrapper.IS_SET_ROP_MIRROR_UPDOWN, allow, 0);
+            }
+        }
+
+        public bool MirrorLeftRight
+        {
+            get
+            {
+                // Compared by equality, not by a bit test, so this is true only when the query
+                // returns exactly this flag.
+                return (uEyeWrapper.is_SetRopEffect(camera, uEyeWrapper.IS_GET_ROP_EFFECT, 0, 0) == uEyeWrapper.IS_SET_ROP_MIRROR_LEFTRIGHT);
+            }
+            set
+            {
+                int allow = (!value) ? 0 : 1;
+                lastMessage = uEyeWrapper.is_SetRopEffect(camera, uEyeWrapper.IS_SET_ROP_MIRROR_LEFTRIGHT, allow, 0);
+            }
+        }
+    }
+}

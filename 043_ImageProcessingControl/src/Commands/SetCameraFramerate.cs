@@ -1,0 +1,96 @@
+using System;
+using System.Collections.Generic;
+using EvdeNo.Common.Enums;
+using EvdeNo.Common.ErrorDefinitions;
+using EvdeNo.Common.Events;
+using EvdeNo.Common.Interfaces;
+
+namespace ImageProcessingControl.Commands
+{
+    /// <summary>
+    /// Framerate der Kamera wird gesetzt. Kamera wird neu starten
+    /// </summary>
+    public class SetCameraFramerate : IPridanexCommand
+    {
+        private double _cameraFramerate;
+
+        #region IPridanexCommand Members
+
+        public SetCameraFramerate()
+        {
+            IsRunning = false;
+            Name = GetType().ToString();
+            WaitForDone = true;
+            // Parameters always holds exactly one element, which the CameraFramerate setter
+            // overwrites. Until then it holds a boxed 0.0.
+            var nextParameters = new List<object> { _cameraFramerate };
+            Parameters = nextParameters;
+        }
+
+        public double CameraFramerate
+        {
+            get { return _cameraFramerate; }
+            set
+            {
+                _cameraFramerate = value;
+                // The element is a boxed double, so readers must unbox it as double. Unboxing it
+                // directly as int throws InvalidCastException.
+                Parameters[0] = _cameraFramerate;
+                Result = _cameraFramerate;
+            }
+        }
+
+        public event EventHandler<PridanexErrorEventArgs> ErrorOccurred;
+        public string Name { get; private set; }
+        // Keine der Eigenschaften Connection, Protocol und den 2 Methoden geht an die Ereignismeldung, sondern an den Controller
+        [Obsolete("Diese Funktion sollte nicht verwendet werden!")]
+        public IPridanexComponentConnection Connection { get; set; }
+
+        [Obsolete("Diese Funktion sollte nicht verwendet werden!")]
+        public IProtocol Protocol { get; set; }
+
+        public List<object> Parameters { get; private set; }
+
+        public bool IsRunning { get; set; }
+        public bool WasSuccesful { get; set; }
+        public int TimeOutSeconds { get; set; }
+        public bool WaitForDone { get; set; }
+        public object Result { get; private set; }
+
+        [Obsolete("Diese Funktion sollte nicht verwendet werden!")]
+        public bool SendCommand()
+        {
+            // This command only carries data, so sending it here just raises
+            // FunctionNotImplementedYet and returns false.
+            OnErrorOccurred(CommandErrorType.FunctionNotImplementedYet);
+            return false;
+        }
+
+        [Obsolete("Diese Funktion sollte nicht verwendet werden!")]
+        public bool SendCommandAndWaitForResult()
+        {
+            OnErrorOccurred(CommandErrorType.FunctionNotImplementedYet);
+            return false;
+        }
+
+        /// <summary>
+        /// Klont die Instanz, diese Methode sollte nicht unterstuetzt werden.
+        /// Bitte verwenden Sie zum klonen die Instance Eigenschaft.
+        /// </summary>
+        public IPridanexCommand Clone()
+        {
+            // Always throws, so generic code that clones commands cannot be used with this type.
+            throw new NotSupportedException("For this command it's not allowed to clone! Please use the Instance property instead.");
+        }
+
+        public virtual void OnErrorOccurred(CommandErrorType errorType)
+        {
+            // With no subscriber the error is dropped, and the false return value is the only
+            // signal left.
+            if (ErrorOccurred != null)
+                ErrorOccurred(this, new PridanexErrorEventArgs(new CommandErrorDefinition(errorType)));
+        }
+
+        #endregion
+    }
+}

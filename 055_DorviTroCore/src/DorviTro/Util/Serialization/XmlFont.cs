@@ -1,0 +1,24 @@
+using System.Drawing;
+using System.ComponentModel;
+
+namespace DorviTro.Util.Serialization
+{
+    public class XmlFont
+    {
+        public static string Serialize(Font value)
+        {
+            TypeConverter fc = TypeDescriptor.GetConverter(typeof(Font));
+            // Invariant culture keeps the text independent of the machine's number format, e.g. a
+            // size of 8.25.
+            string v = fc.ConvertToInvariantString(value);
+            return v;
+        }
+
+        public static Font Deserialize(string value)
+        {
+            TypeConverter fc = TypeDescriptor.GetConverter(typeof(Font));
+            Font v = (Font)fc.ConvertFromInvariantString(value);
+            return v;
+        }
+    }
+}

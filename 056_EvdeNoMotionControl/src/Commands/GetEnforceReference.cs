@@ -1,0 +1,81 @@
+using System;
+using System.Linq;
+using EvdeNo.Common.Enums;
+using EvdeNo.MotionControl.Enums;
+using EvdeNo.MotionControl.Factories;
+using EvdeNo.MotionControl.Protocols;
+using log4net;
+using System.Reflection;
+
+namespace EvdeNo.MotionControl.Commands
+{
+    /// <summary>
+    /// Reads whether referencing is enforced for one motor. The reply must be a bool.
+    /// </summary>
+    public class GetEnforceReference : MotionControlCommand
+    {
+        private byte _motorNumber = 0;
+
+        #region ctor
+        public GetEnforceReference()
+        {
+            // Parameters[0] is the motor number, and the MotorNumber setter relies on this slot
+            // existing.
+            Parameters.Add(_motorNumber);
+        }
+        #endregion
+
+        #region properties
+        public byte MotorNumber
+        {
+            get { return _motorNumber; }
+            set
+            {
+                _motorNumber = value;
+                Parameters[0] = _motorNumber;
+            }
+        }
+
+        /// <summary>
+        /// On keeps false when no valid reply arrives, so false alone does not show the setting is
+        /// off.
+        /// </summary>
+        public Boolean On { get; internal set; }
+        #endregion
+
+        #region overrides
+
+        protected override void SetResultValues()
+        {
+            _logger.Debug("Try to set proeries from protocol.");
+
+            object result = Protocol.GetResult(this);
+
+            // A null reply or one of another type logs its type and raises a protocol error.
+            if (result is bool)
+            {
+                On = (bool)result;
+                Result = On;
+            }
+            else
+            {
+                _logger.Error("Wrong result type: " + (result != null ? result.GetType().ToString() : "<null>"));
+                OnErrorOccurred(CommandErrorType.ProtocolError);
+            }
+        }
+        #endregion
+
+        public override Common.Interfaces.IPridanexCommand Clone()
+        {
+            // The clone carries the motor number only, not On.
+            GetEnforceReference clone = new GetEnforceReference();
+            clone.MotorNumber = this.MotorNumber;
+
+            SetBaseProperiesForThatClone(clone);
+
+            return clone;
+        }
+
+        private static readonly ILog _logger = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
+    }
+}
