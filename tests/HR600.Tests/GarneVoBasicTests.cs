@@ -1,0 +1,53 @@
+using System;
+using System.IO;
+using System.Security.Cryptography;
+using GarneVo.Basic;
+using Xunit;
+
+namespace HR600.Tests
+{
+    public class GarneVoBasicTests
+    {
+        [Fact]
+        public void EncryptedTextComesBackOnlyWithItsPassword()
+        {
+            var cipher = Encryption.EncryptString("sa;secret", "key");
+            Assert.NotEqual("sa;secret", cipher);
+            Assert.Equal("sa;secret", Encryption.DecryptString(cipher, "key"));
+            Assert.ThrowsAny<CryptographicException>(() => Encryption.DecryptString(cipher, "other"));
+        }
+
+        [Fact]
+        public void CsvWriterWritesEveryTenthLineAndFlushesTheRest()
+        {
+            var file = Path.GetTempFileName();
+            File.Delete(file);
+            var writer = new CsvWriter(file);
+            for (var i = 0; i < 12; i++)
+            {
+                writer.WriteLine(i, "x", 1.5);
+            }
+            Assert.Equal(10, File.ReadAllLines(file).Length);
+            writer.Flush();
+            var rows = writer.ParseCsv(file);
+            Assert.Equal(12, rows.Count);
+            Assert.Equal(new[] { "11", "x", "1.5" }, rows[11]);
+            Assert.Null(writer.ParseCsv(file + ".missing"));
+        }
+
+        [Fact]
+        public void MutexQueueKeepsOrderAndRefusesWhenFull()
+        {
+            var queue = new MutexQueue(2);
+            Assert.True(queue.Append(new MutexQueue.ThreadElement { Action = 1 }, 100));
+            Assert.True(queue.Append(new MutexQueue.ThreadElement { Action = 2 }, 100));
+            Assert.False(queue.Append(new MutexQueue.ThreadElement { Action = 3 }, 50));
+            var element = new MutexQueue.ThreadElement();
+            Assert.True(queue.Remove(ref element, 100));
+            Assert.Equal(1, element.Action);
+            Assert.True(queue.Reset(100));
+            Assert.False(queue.HasValues());
+            Assert.False(queue.Remove(ref element, 100));
+        }
+    }
+}
