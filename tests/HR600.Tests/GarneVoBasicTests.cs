@@ -49,5 +49,14 @@ namespace HR600.Tests
             Assert.False(queue.HasValues());
             Assert.False(queue.Remove(ref element, 100));
         }
+
+        [Fact]
+        public void ServiceThatIsNotThereIsNotRunningAndCannotBeControlled()
+        {
+            var service = new ServiceBase();
+            Assert.False(service.IsServiceRunning("NoSuchService4711"));
+            Assert.ThrowsAny<Exception>(() => service.StartService("NoSuchService4711", null, TimeSpan.FromSeconds(1)));
+            Assert.ThrowsAny<Exception>(() => service.StopService("NoSuchService4711", TimeSpan.FromSeconds(1)));
+        }
     }
 }
