@@ -16,7 +16,7 @@ namespace Pridanex.HRSoft.Framework.Common.Utils
         private static readonly ILog Logger =
          LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
 
-        public static System.Drawing.Bitmap BitmapFromSource(BitmapSource bitmapsource)
+        public static System.Drawing.Bitmap BitmapFromSource(this BitmapSource bitmapsource)
         {
             if (Logger.IsDebugEnabled)
             {
@@ -44,7 +44,7 @@ namespace Pridanex.HRSoft.Framework.Common.Utils
             return bitmap.Clone(new System.Drawing.Rectangle(0, 0, bitmap.Width, bitmap.Height), bitmap.PixelFormat);
         }
 
-        public static BitmapSource CreateBitmapSourceFromBitmap(System.Drawing.Bitmap bitmap)
+        public static BitmapSource CreateBitmapSourceFromBitmap(this System.Drawing.Bitmap bitmap)
         {
             if (Logger.IsDebugEnabled)
             {
