@@ -1,5 +1,6 @@
 namespace LanreRia.DataObjects
 {
+    using System;
     using System.Runtime.Serialization;
     using LanreRia;
 
@@ -8,6 +9,7 @@ namespace LanreRia.DataObjects
     /// constructors, so deserialization does not need one.
     /// </summary>
     [DataContract]
+    [Serializable]
     public class TreeNode
     {
         #region Properties

@@ -3,7 +3,7 @@
 using GarneVo.Basic;
 using LanreRia;
 using LanreRia.DataObjects;
-using PridanexWCFContracts;
+using Pridanex.WCF.Lib.Interfaces;
 using log4net;
 using System;
 using System.Collections.Generic;

@@ -5,7 +5,7 @@ using System.Data;
 using GarneVo.Basic;
 using Pridanex.Database.Client.ComInterface;
 using LanreRia.DataObjects;
-using PridanexWCFContracts;
+using Pridanex.WCF.Lib.Interfaces;
 
 namespace Pridanex.Database.Client.Base
 {

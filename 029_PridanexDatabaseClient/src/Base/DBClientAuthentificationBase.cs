@@ -1,7 +1,7 @@
 using System.IO;
 using Pridanex.Database.Client.ComInterface;
 using LanreRia.DataObjects;
-using PridanexWCFContracts;
+using Pridanex.WCF.Lib.Interfaces;
 
 namespace Pridanex.Database.Client.Base
 {

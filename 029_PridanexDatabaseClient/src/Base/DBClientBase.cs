@@ -2,13 +2,14 @@ namespace Pridanex.Database.Client.Base
 {
     using Pridanex.Database.Client.ComInterface;
     using GarneVo.Basic;
-    using PridanexWCFContracts;
+    using Pridanex.WCF.Lib.Interfaces;
     using System;
     using System.Net.Security;
     using System.ServiceModel;
     using System.ServiceModel.Channels;
     using System.ServiceProcess;
     using System.Windows.Forms;
+    using ServiceBase = GarneVo.Basic.ServiceBase;
 
     /// <summary>
     /// Basisklasse des Datenbank-Client

@@ -3,7 +3,7 @@
 namespace Pridanex.Database.Client.Base
 {
     using Pridanex.Database.Client.ComInterface;
-    using PridanexWCFContracts;
+    using Pridanex.WCF.Lib.Interfaces;
     using System.IO;
 
     /// <summary>

@@ -1,7 +1,7 @@
 namespace Pridanex.Database.Client.Base
 {
     using Pridanex.Database.Client.ComInterface;
-    using PridanexWCFContracts;
+    using Pridanex.WCF.Lib.Interfaces;
 
     /// <summary>
     /// Basisklasse des Datenbank-Transaktionsmanager

@@ -37,5 +37,14 @@ namespace Pridanex.WCF.Lib.Interfaces
 
         [OperationContract]
         bool DoPlausibilityChecks();
+
+        [OperationContract]
+        bool DefinePasswordLogin();
+
+        [OperationContract]
+        bool ChangeToPasswordLogin();
+
+        [OperationContract]
+        bool DbAuthorization();
     }
 }

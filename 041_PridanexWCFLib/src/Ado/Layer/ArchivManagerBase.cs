@@ -3,8 +3,7 @@ using System.IO;
 using Pridanex.WCF.Lib.Ado.Tabels;
 using Pridanex.WCF.Lib.Services;
 using LanreRia.DataObjects;
-using LanreRia.Global;
-using PridanexWCFContracts;
+using Pridanex.WCF.Lib.Interfaces;
 using System.Data;
 
 namespace Pridanex.WCF.Lib.Ado.Layer

@@ -10,7 +10,7 @@ namespace Pridanex.WCF.Lib.Ado.Layer
     using Pridanex.WCF.Lib.Ado.Tabels;
     using Pridanex.WCF.Lib.Constants;
     using Pridanex.WCF.Lib.Services;
-    using PridanexWCFContracts;
+    using Pridanex.WCF.Lib.Interfaces;
 
     /// <summary>
     /// Creates the schema, raises it one version per transaction and imports profile scripts. Each

@@ -5,7 +5,7 @@ using System.IO;
 
 using Pridanex.WCF.Lib.Ado.Tabels;
 using Pridanex.WCF.Lib.Services;
-using PridanexWCFContracts;
+using Pridanex.WCF.Lib.Interfaces;
 using GarneVo.Basic;
 
 namespace Pridanex.WCF.Lib.Ado.Layer

@@ -6,7 +6,7 @@ using System.Text;
 
 using Pridanex.WCF.Lib.Ado.Tabels;
 using Pridanex.WCF.Lib.Services;
-using PridanexWCFContracts;
+using Pridanex.WCF.Lib.Interfaces;
 using GarneVo.Basic;
 using LanreRia.DataObjects;
 
@@ -21,6 +21,7 @@ namespace Pridanex.WCF.Lib.Ado.Layer
         private SolderProfilTemplateTable _templateTableProfil;
         private HeaterConfigTemplateTable _templateTableHeaterConfig;
         private PlacerPositionTemplateTable _templateTablePlacerPosition;
+        private Impl.Table.IRSensorTable _tableSensor;
         #endregion
 
         #region initialize
@@ -32,6 +33,7 @@ namespace Pridanex.WCF.Lib.Ado.Layer
             _templateTableProfil = new SolderProfilTemplateTable();
             _templateTableHeaterConfig = new HeaterConfigTemplateTable();
             _templateTablePlacerPosition = new PlacerPositionTemplateTable();
+            _tableSensor = new Impl.Table.IRSensorTable();
 
             base.Initialize(sConnectionString);
         }
@@ -159,6 +161,32 @@ namespace Pridanex.WCF.Lib.Ado.Layer
 
         #region ProfilAccess
         #region IProfilManagerInterface members
+
+        [Obsolete]
+        public DataTable GetAvailableIrsParameter(int nTransActionId, uint nDeviceTyp)
+        {
+            bool bCreateOwnTransAction = false;
+            if (nTransActionId == 0)
+            {
+                nTransActionId = GetNewTransactionId();
+                bCreateOwnTransAction = true;
+            }
+
+            DataTable queryDataTable = null;
+
+            System.Data.SqlClient.SqlTransaction sqlTrans = GetTransactionFromDictionary(nTransActionId);
+            if (sqlTrans != null)
+            {
+                queryDataTable = _tableSensor.GetAvailableIRSParameter(sqlTrans, nDeviceTyp);
+            }
+
+            if (bCreateOwnTransAction)
+            {
+                CommitAndCloseTransactionId(nTransActionId);
+            }
+
+            return queryDataTable;
+        }
 
         /// <summary>
         /// Insert a new profil to database.This is used when you open a new connection to the service. 

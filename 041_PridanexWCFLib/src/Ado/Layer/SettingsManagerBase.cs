@@ -1,8 +1,5 @@
 using System.Data.SqlClient;
-using Pridanex.WCF.Lib.Ado.Db;
 using Pridanex.WCF.Lib.Ado.Tabels;
-using LanreRia.Helper;
-using Creator;
 using LanreRia;
 using LanreRia.DataObjects;
 
@@ -10,7 +7,7 @@ using LanreRia.DataObjects;
 
 namespace Pridanex.WCF.Lib.Ado.Layer
 {
-    public class SettingsManagerBase : DatabaseMangerBase,PridanexWCFContracts.ISettingsManagerBase
+    public class SettingsManagerBase : DatabaseMangerBase,Pridanex.WCF.Lib.Interfaces.ISettingsManagerBase
     {
         // *** TABLE *** //
         private SettingsTable _tablesettings = null;

@@ -8,7 +8,7 @@ using GarneVo.Basic;
 using Pridanex.WCF.Lib.Ado.Tabels;
 using Pridanex.WCF.Lib.Services;
 using LanreRia.DataObjects;
-using PridanexWCFContracts;
+using Pridanex.WCF.Lib.Interfaces;
 
 namespace Pridanex.WCF.Lib.Ado.Layer
 {

@@ -1,5 +1,5 @@
 using System.Data.SqlClient;
-using PridanexWCFContracts;
+using Pridanex.WCF.Lib.Interfaces;
 using Pridanex.WCF.Lib.Services;
 
 

@@ -2,7 +2,6 @@ using System;
 using System.Data.SqlClient;
 using System.Reflection;
 using LanreRia.DataObjects;
-using LanreRia.Interfaces;
 using Pridanex.WCF.Lib.Services;
 
 

@@ -5,7 +5,6 @@ using System.Data.SqlClient;
 using System.Linq;
 using System.Reflection;
 using LanreRia.DataObjects;
-using LanreRia.Interfaces;
 using Pridanex.WCF.Lib.Services;
 
 namespace Pridanex.WCF.Lib.Ado.Tabels

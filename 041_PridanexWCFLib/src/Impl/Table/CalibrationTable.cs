@@ -3,7 +3,6 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Reflection;
 using GarneVo.Basic;
-using GarneVo.Basic.Interfaces;
 using Pridanex.WCF.Lib.Impl.Table.TableBase;
 using Pridanex.WCF.Lib.Services;
 using LanreRia.DataObjects;

@@ -2,9 +2,7 @@ using System;
 using System.Data;
 using System.Data.SqlClient;
 using System.Reflection;
-using Pridanex.Platform.Common;
 using GarneVo.Basic;
-using Pridanex.WCF.Lib.Common;
 using Pridanex.WCF.Lib.Impl.Table.TableBase;
 using Pridanex.WCF.Lib.Services;
 using LanreRia.DataObjects;
@@ -467,7 +465,7 @@ namespace Pridanex.WCF.Lib.Impl.Table
 
                     if (profileType == 0)
                     {
-                        dataRow["C029"] = (uint)AutomationId.SOLDER_WITH_OFFLINE;
+                        dataRow["C029"] = ProfilDataObj.SolderAutomationSolder;
                     }
                     else
                     {

@@ -3,7 +3,6 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Reflection;
 using GarneVo.Basic;
-using Pridanex.WCF.Lib.Common;
 using Pridanex.WCF.Lib.Services;
 
 namespace Pridanex.WCF.Lib.Impl.Table

@@ -1,11 +1,11 @@
 using System;
+using System.Configuration;
 using System.Reflection;
 using System.ServiceModel;
 using System.Data.SqlClient;
-using LanreRia.Interfaces;
 using Pridanex.WCF.Lib.Ado.Layer;
 using Pridanex.WCF.Lib.Ado.Tabels;
-using PridanexWCFContracts;
+using Pridanex.WCF.Lib.Interfaces;
 using Pridanex.WCF.Lib.Services;
 using LanreRia.DataObjects;
 
@@ -32,9 +32,12 @@ namespace Pridanex.Service.WCFLib
 
         public PridanexWCFLib()
         {
-            _server = DefaultServer;
+            // server and login from the AppSettings of the host; without them the local instance with Windows login
+            _server = ConfigurationManager.AppSettings["sql_server"] ?? DefaultServer;
             _dbname = PridanexDbName;
-            _trusted = true;
+            _user = ConfigurationManager.AppSettings["sql_user"];
+            _password = ConfigurationManager.AppSettings["sql_password"];
+            _trusted = string.IsNullOrEmpty(_user);
         }
         public void Initialize(string sSqlConnection)
         {
