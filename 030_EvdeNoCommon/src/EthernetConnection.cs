@@ -500,10 +500,6 @@ namespace EvdeNo.Common
                         // client is served at a time.
                         while ((i = listenerData.Stream.Read(buffer, 0, buffer.Length)) != 0)
                         {
-                            OnDataReceived(buffer);
-                            if (_logger.IsInfoEnabled)
-                                _logger.Info("DATA-INPUT <-- " + Helper.GetByteArrayToString(buffer));
-
                             _logger.Debug("count=" + i);
 
                             // Copies only the i bytes of this read; beyond index i the buffer
@@ -513,6 +509,10 @@ namespace EvdeNo.Common
                             {
                                 msg[j] = buffer[j];
                             }
+
+                            OnDataReceived(msg);
+                            if (_logger.IsInfoEnabled)
+                                _logger.Info("DATA-INPUT <-- " + Helper.GetByteArrayToString(msg));
 
                             if (_logger.IsDebugEnabled) _logger.Debug("msg=" + Helper.GetByteArrayToString(msg));
 

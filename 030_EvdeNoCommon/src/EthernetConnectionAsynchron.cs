@@ -453,7 +453,7 @@ namespace EvdeNo.Common
             {
                 _clientSocketConnectedToListener.Close();
             }
-            if (_serverSocket != null && _serverSocket.Connected)
+            if (_serverSocket != null)
             {
                 _serverSocket.Close();
             }

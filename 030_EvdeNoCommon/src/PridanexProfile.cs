@@ -29,8 +29,8 @@ namespace EvdeNo.Common
             set
             {
                 // The raw value is stored first. If it names no PridanexAdapterType member, Adapter
-                // becomes Unknown, and that setter then rewrites this field to (int)Unknown. So
-                // setting an ID with no matching member reads back as (int)Unknown, not as the ID
+                // becomes Undefined, and that setter then rewrites this field to (int)Undefined. So
+                // setting an ID with no matching member reads back as (int)Undefined, not as the ID
                 // that was set.
                 this._adapterResId = value;
                 // Skipped when Adapter already has this value, so no round trip through the
@@ -39,7 +39,7 @@ namespace EvdeNo.Common
                 {
                     this.Adapter = Enum.IsDefined(typeof(PridanexAdapterType), this._adapterResId)
                                        ? (PridanexAdapterType)this._adapterResId
-                                       : PridanexAdapterType.Unknown;
+                                       : PridanexAdapterType.Undefined;
                 }
             }
         }
@@ -211,13 +211,13 @@ namespace EvdeNo.Common
             set
             {
                 // Same raw/enum pairing as AdapterResID. A position with no enum member becomes
-                // Unknown, and the field is then rewritten to (int)Unknown.
+                // Undefined, and the field is then rewritten to (int)Undefined.
                 this._headPos = value;
                 if ((int)this.HeaterHeadPosition != value)
                 {
                     this.HeaterHeadPosition = Enum.IsDefined(typeof(PridanexHeaterHeadPositionType), this._headPos)
                                                   ? (PridanexHeaterHeadPositionType)this._headPos
-                                                  : PridanexHeaterHeadPositionType.Unknown;
+                                                  : PridanexHeaterHeadPositionType.Undefined;
                 }
             }
         }
@@ -403,13 +403,13 @@ namespace EvdeNo.Common
             set
             {
                 // Same raw/enum pairing as AdapterResID. A sensor value with no enum member
-                // becomes Unknown, and the field is then rewritten to (int)Unknown.
+                // becomes Undefined, and the field is then rewritten to (int)Undefined.
                 this._sensor = value;
                 if ((int)this.TemperatureSensor != value)
                 {
                     this.TemperatureSensor = Enum.IsDefined(typeof(PridanexTemperatureSensorType), this._sensor)
                                                  ? (PridanexTemperatureSensorType)this._sensor
-                                                 : PridanexTemperatureSensorType.Unknown;
+                                                 : PridanexTemperatureSensorType.Undefined;
                 }
             }
         }

@@ -288,7 +288,7 @@ namespace EvdeNo.Common
 			IDataPackage result;
 			int headerLength = 0;
 
-			if (this.Version != PridanexProtocolVersionType.Undifined)
+			if (this.Version != PridanexProtocolVersionType.BasicVersion)
 			{
 				headerLength = 9;
 				if (byteStream == null || byteStream.Length < headerLength)
@@ -437,11 +437,11 @@ namespace EvdeNo.Common
 
 			if (command is GetFirmwareVersion)
 			{
-				// A reply other than ConfirmValue first yields a raw dump. At least 4 data bytes
+				// A reply other than ReadRegister first yields a raw dump. At least 4 data bytes
 				// replace it with the decoded version. Example: data 01 00 2A 01 gives ApiType 1
-				// and ApiVersion 298, shown as "2.98". A ConfirmValue reply with fewer than 4
+				// and ApiVersion 298, shown as "2.98". A ReadRegister reply with fewer than 4
 				// bytes returns null.
-				if (this.FunctionCode != (byte)PridanexProtocolFunctionCodeType.ConfirmValue)
+				if (this.FunctionCode != (byte)PridanexProtocolFunctionCodeType.ReadRegister)
 				{
 					result = "FUNCTIONCODE=" + this.FunctionCode + ", DATA=" + Helper.GetByteArrayToString(Data);
 				}
@@ -496,7 +496,7 @@ namespace EvdeNo.Common
 				sb.Append("<PridanexProtocol");
 				// Header attributes are written only for a defined version, and ticketNumber only
 				// when UseTicketNumber is set. Every value is a number or an enum name.
-				if (this.Version != PridanexProtocolVersionType.Undifined)
+				if (this.Version != PridanexProtocolVersionType.BasicVersion)
 				{
 					sb.Append(" version='" + this.Version + "'");
 					if (this.UseTicketNumber)
@@ -546,7 +546,7 @@ namespace EvdeNo.Common
 							this.Version = (PridanexProtocolVersionType)Enum.Parse(typeof(PridanexProtocolVersionType), versionString);
 						}
 
-						if (this.Version != PridanexProtocolVersionType.Undifined)
+						if (this.Version != PridanexProtocolVersionType.BasicVersion)
 						{
 							// The ticket is read only while UseTicketNumber is already on. A
 							// missing or negative ticket switches it off, so later loads into the
@@ -630,10 +630,10 @@ namespace EvdeNo.Common
 			get
 			{
 				byte[] headerInfo = new byte[] { };
-				if (this.Version != PridanexProtocolVersionType.Undifined)
+				if (this.Version != PridanexProtocolVersionType.BasicVersion)
 				{
 					// Header layout: [0] source, [1] destination, [2] total frame length, [3..6]
-					// ticket, [7..8] CRC over bytes 0..6. An Undifined version sends no header at
+					// ticket, [7..8] CRC over bytes 0..6. A BasicVersion protocol sends no header at
 					// all.
 					headerInfo = new byte[9];
 					headerInfo[0] = this.SourceAddress;
@@ -660,7 +660,7 @@ namespace EvdeNo.Common
 				// Byte 2 can only be filled now, because the total length depends on the telegram
 				// and its CRC. It must be written before the header CRC, which covers byte 2. The
 				// cast keeps only the low byte.
-				if (this.Version != PridanexProtocolVersionType.Undifined && headerInfo.Length >= 9)
+				if (this.Version != PridanexProtocolVersionType.BasicVersion && headerInfo.Length >= 9)
 				{
 					// completeLength
 					headerInfo[2] = (byte)commandbytesLength;
@@ -695,7 +695,7 @@ namespace EvdeNo.Common
 			{
 				// Confirm frames are header-only, so without a defined version there is nothing to
 				// send.
-				if (this.Version == PridanexProtocolVersionType.Undifined)
+				if (this.Version == PridanexProtocolVersionType.BasicVersion)
 				{
 					return new byte[] { };
 				}
@@ -762,9 +762,9 @@ namespace EvdeNo.Common
 			// field holds the error code that is looked up in _errorCodes.
 			switch (functionCode)
 			{
-				case (byte)PridanexProtocolFunctionCodeType.NegativeAnswerSettingDefaultIdFailed:
-				case (byte)PridanexProtocolFunctionCodeType.NegativeAnswerWriteRegister:
-				case (byte)PridanexProtocolFunctionCodeType.NegativeAnswerReadRegister:
+				case (byte)PridanexProtocolFunctionCodeType.ErrorSetOption:
+				case (byte)PridanexProtocolFunctionCodeType.ErrorWriteRegister:
+				case (byte)PridanexProtocolFunctionCodeType.ErrorReadRegister:
 					register = this.PridanexRegisterAddress;
 					break;
 			}
@@ -944,7 +944,7 @@ namespace EvdeNo.Common
 			// bytes: 10 versioned, 7 unversioned, for 10 telegram bytes either way.
 			protocolByteArray[1] = this.FunctionCode;
 			// data + dataLength + lowbyte + highbyte + (version ? headerlength : 0)
-			protocolByteArray[2] = (byte)(3 + (this.Data != null ? this.Data.Length : 0) + 2 + (this.Version != PridanexProtocolVersionType.Undifined ? 3 : 0));
+			protocolByteArray[2] = (byte)(3 + (this.Data != null ? this.Data.Length : 0) + 2 + (this.Version != PridanexProtocolVersionType.BasicVersion ? 3 : 0));
 			// Only the two low bytes of the int are sent, so addresses above 65535 lose their
 			// upper bits.
 			byte[] pridanexRegisterAddressBytes = BitConverter.GetBytes(this.PridanexRegisterAddress);
@@ -981,7 +981,7 @@ namespace EvdeNo.Common
 
 			byte length;
 			byte headerLength = 0;
-			if (this.Version != PridanexProtocolVersionType.Undifined)
+			if (this.Version != PridanexProtocolVersionType.BasicVersion)
 			{
 				// Telegram has header info
 				headerLength = 9;
@@ -1060,7 +1060,7 @@ namespace EvdeNo.Common
 				byte telegramLength = byteStream[headerLength + 2];
 				// Adds back the three bytes the unversioned length byte leaves out: 7 becomes 10.
 				// The byte addition wraps above 255.
-				if (this.Version == PridanexProtocolVersionType.Undifined)
+				if (this.Version == PridanexProtocolVersionType.BasicVersion)
 				{
 					_logger.Debug("Add 3 bytes count to telegramLength.");
 					telegramLength += 3;

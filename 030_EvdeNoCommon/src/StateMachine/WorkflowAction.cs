@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
+using System.Xml;
 using EvdeNo.Common.Interfaces;
 using log4net;
 
@@ -80,6 +81,10 @@ namespace EvdeNo.Common.StateMachine
             _conditions.AddRange(conditions);
             return this;
         }
+        /// <summary>
+        /// Reads name, next state and conditions from the XML definition of the action
+        /// </summary>
+        public abstract bool LoadFromXmlDefinition(XmlNode xmlDefinition);
         #endregion
 
         #region Interface IWorkflowAction

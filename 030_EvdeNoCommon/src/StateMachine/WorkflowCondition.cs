@@ -1,4 +1,5 @@
 using System;
+using System.Xml;
 using EvdeNo.Common.Enums;
 using EvdeNo.Common.Events;
 using EvdeNo.Common.Interfaces;
@@ -99,6 +100,10 @@ namespace EvdeNo.Common.StateMachine
                 }
             }
         }
+        /// <summary>
+        /// Reads the condition from its XML definition
+        /// </summary>
+        public abstract bool LoadFromXmlDefinition(XmlNode xmlDefinition);
         #endregion
 
         #region data pattern implementation

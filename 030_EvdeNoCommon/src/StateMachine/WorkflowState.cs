@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
+using System.Xml;
 using EvdeNo.Common.Interfaces;
 using log4net;
 
@@ -64,6 +65,10 @@ namespace EvdeNo.Common.StateMachine
         {
             get { return _actions; }
         }
+        /// <summary>
+        /// Reads the state and its actions from the XML definition
+        /// </summary>
+        public abstract bool LoadFromXmlDefinition(XmlNode xmlDefinition);
         #endregion
 
         /// <summary>

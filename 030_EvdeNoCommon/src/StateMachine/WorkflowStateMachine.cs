@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Xml;
-using EvdeNo.Common.PridanexUtilities;
 using EvdeNo.Common.Events;
 using EvdeNo.Common.Enums;
 using log4net;
