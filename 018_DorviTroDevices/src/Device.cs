@@ -11,7 +11,8 @@ namespace DorviTro.Devices
         Initialization,
         Idle,
         Busy,
-        Error
+        Error,
+        Live
     }
     /// <summary>
     /// Base for all devices. Tracks a DeviceState and the last error message, and closes the device

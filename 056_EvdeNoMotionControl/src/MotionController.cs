@@ -32,12 +32,12 @@ namespace EvdeNo.MotionControl {
             }
             set {
                 var setControlModeMessage = new SetControlMode { ControlMode = value };
-                // On failure the previous mode is kept and an Invalid command error is raised
+                // On failure the previous mode is kept and a CouldNotExecuteCommand error is raised
                 // instead.
                 if (this.Execute(setControlModeMessage)) {
                     _controlMode = value;
                 } else {
-                    OnErrorOccurred(this, new PridanexErrorEventArgs(new CommandErrorDefinition(CommandErrorType.Invalid)));
+                    OnErrorOccurred(this, new PridanexErrorEventArgs(new CommandErrorDefinition(CommandErrorType.CouldNotExecuteCommand)));
                 }
             }
         }

@@ -1,9 +1,7 @@
 using System;
 using System.Reflection;
-using EvdeNo.Common.Classes;
 using EvdeNo.Common.FromBase;
 using EvdeNo.MotionControl.Enums;
-using EvdeNo.MotionControl.Exceptions;
 using EvdeNo.MotionControl.Interfaces;
 using log4net;
 using DataReceived = EvdeNo.MotionControl.Interfaces.DataReceived;
@@ -15,7 +13,7 @@ namespace EvdeNo.MotionControl
     /// BeginInvoke, so their handlers run on a thread-pool thread and the caller does not wait. All
     /// other events run synchronously on the calling thread.
     /// </summary>
-    public class MotorConnection : IMotorConnection
+    public class MotorConnection
     {
         private static readonly ILog _logger = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
         private EnGoToPosition _gotoPositioningResults;

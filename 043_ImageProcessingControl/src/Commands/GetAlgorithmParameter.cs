@@ -102,20 +102,20 @@ namespace ImageProcessingControl.Commands
         #region Execution
 
         /// <summary>
-        /// Sends nothing. It raises UnregisteredCommand to ErrorOccurred subscribers and returns
+        /// Sends nothing. It raises CommandIsNotMemberOfAllCommands to ErrorOccurred subscribers and returns
         /// false.
         /// </summary>
         [Obsolete("Diese Funktion sollte nicht verwendet werden!")]
         public bool SendCommand()
         {
-            OnErrorOccurred(CommandErrorType.UnregisteredCommand);
+            OnErrorOccurred(CommandErrorType.CommandIsNotMemberOfAllCommands);
             return false;
         }
 
         [Obsolete("Diese Funktion sollte nicht verwendet werden!")]
         public bool SendCommandAndWaitForResult()
         {
-            OnErrorOccurred(CommandErrorType.UnregisteredCommand);
+            OnErrorOccurred(CommandErrorType.CommandIsNotMemberOfAllCommands);
             return false;
         }
 

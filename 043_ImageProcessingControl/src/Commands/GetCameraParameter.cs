@@ -101,19 +101,19 @@ namespace ImageProcessingControl.Commands
         #region Execution
 
         /// <summary>
-        /// Always fails. It reports UnregisteredCommand and returns false.
+        /// Always fails. It reports CommandIsNotMemberOfAllCommands and returns false.
         /// </summary>
         [Obsolete("Diese Funktion sollte nicht verwendet werden!")]
         public bool SendCommand()
         {
-            OnErrorOccurred(CommandErrorType.UnregisteredCommand);
+            OnErrorOccurred(CommandErrorType.CommandIsNotMemberOfAllCommands);
             return false;
         }
 
         [Obsolete("Diese Funktion sollte nicht verwendet werden!")]
         public bool SendCommandAndWaitForResult()
         {
-            OnErrorOccurred(CommandErrorType.UnregisteredCommand);
+            OnErrorOccurred(CommandErrorType.CommandIsNotMemberOfAllCommands);
             return false;
         }
 

@@ -251,9 +251,9 @@ namespace ImageProcessingControl.Commands
         [Obsolete("Diese Funktion sollte nicht verwendet werden!")]
         public bool SendCommand()
         {
-            // Always reports CommandNotSupported and returns false; nothing is sent and Result is
+            // Always reports MethodeNotSupportedForThisCommand and returns false; nothing is sent and Result is
             // left as it was.
-            OnErrorOccurred(CommandErrorType.CommandNotSupported);
+            OnErrorOccurred(CommandErrorType.MethodeNotSupportedForThisCommand);
             return false;
         }
 
@@ -268,7 +268,7 @@ namespace ImageProcessingControl.Commands
         [Obsolete("Diese Funktion sollte nicht verwendet werden!")]
         public bool SendCommandAndWaitForResult()
         {
-            OnErrorOccurred(CommandErrorType.CommandNotSupported);
+            OnErrorOccurred(CommandErrorType.MethodeNotSupportedForThisCommand);
             return false;
         }
 

@@ -92,15 +92,15 @@ namespace ImageProcessingControl.Commands
         [Obsolete("Diese Funktion sollte nicht verwendet werden!")]
         public bool SendCommand()
         {
-            // Always raises UnregisteredCommand and returns false.
-            OnErrorOccurred(CommandErrorType.UnregisteredCommand);
+            // Always raises CommandIsNotMemberOfAllCommands and returns false.
+            OnErrorOccurred(CommandErrorType.CommandIsNotMemberOfAllCommands);
             return false;
         }
 
         [Obsolete("Diese Funktion sollte nicht verwendet werden!")]
         public bool SendCommandAndWaitForResult()
         {
-            OnErrorOccurred(CommandErrorType.UnregisteredCommand);
+            OnErrorOccurred(CommandErrorType.CommandIsNotMemberOfAllCommands);
             return false;
         }
 

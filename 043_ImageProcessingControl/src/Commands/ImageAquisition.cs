@@ -105,15 +105,15 @@ namespace ImageProcessingControl.Commands
         [Obsolete("Diese Funktion sollte nicht verwendet werden!")]
         public bool SendCommand()
         {
-            // Never sends. It reports UnregisteredCommand and returns false.
-            OnErrorOccurred(CommandErrorType.UnregisteredCommand);
+            // Never sends. It reports CommandIsNotMemberOfAllCommands and returns false.
+            OnErrorOccurred(CommandErrorType.CommandIsNotMemberOfAllCommands);
             return false;
         }
 
         [Obsolete("Diese Funktion sollte nicht verwendet werden!")]
         public bool SendCommandAndWaitForResult()
         {
-            OnErrorOccurred(CommandErrorType.UnregisteredCommand);
+            OnErrorOccurred(CommandErrorType.CommandIsNotMemberOfAllCommands);
             return false;
         }
 

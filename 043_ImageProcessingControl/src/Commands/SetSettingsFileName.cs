@@ -60,15 +60,15 @@ namespace ImageProcessingControl.Commands
         public bool SendCommand()
         {
             // This command only carries data, so sending it here just raises
-            // FunctionNotImplementedYet and returns false.
-            OnErrorOccurred(CommandErrorType.FunctionNotImplementedYet);
+            // MethodeNotSupportedForThisCommand and returns false.
+            OnErrorOccurred(CommandErrorType.MethodeNotSupportedForThisCommand);
             return false;
         }
 
         [Obsolete("Diese Funktion sollte nicht verwendet werden!")]
         public bool SendCommandAndWaitForResult()
         {
-            OnErrorOccurred(CommandErrorType.FunctionNotImplementedYet);
+            OnErrorOccurred(CommandErrorType.MethodeNotSupportedForThisCommand);
             return false;
         }
 

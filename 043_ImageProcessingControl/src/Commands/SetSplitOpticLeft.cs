@@ -112,7 +112,7 @@ namespace ImageProcessingControl.Commands
         public bool SendCommand()
         {
             // Connection and Protocol are never read. IsRunning and WasSuccesful stay unchanged.
-            OnErrorOccurred(CommandErrorType.SendCommand);
+            OnErrorOccurred(CommandErrorType.CouldNotExecuteCommand);
             return false;
         }
 
@@ -123,7 +123,7 @@ namespace ImageProcessingControl.Commands
         public bool SendCommandAndWaitForResult()
         {
             // This returns at once, and nothing is waited for even though WaitForDone is true.
-            OnErrorOccurred(CommandErrorType.SendCommand);
+            OnErrorOccurred(CommandErrorType.CouldNotExecuteCommand);
             return false;
         }
 

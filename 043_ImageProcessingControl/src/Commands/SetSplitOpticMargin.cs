@@ -67,16 +67,16 @@ public class SetSplitOpticMargin : IPridanexCommand
     [Obsolete("Diese Funktion sollte nicht verwendet werden!")]
     public bool SendCommand()
     {
-        // Nothing is sent. ErrorOccurred is raised with IncorrectParameter and false is returned,
+        // Nothing is sent. ErrorOccurred is raised with CouldNotSetParameterToProtocol and false is returned,
         // and nothing at all happens if no handler is attached.
-        OnErrorOccurred(CommandErrorType.IncorrectParameter);
+        OnErrorOccurred(CommandErrorType.CouldNotSetParameterToProtocol);
         return false;
     }
 
     [Obsolete("Diese Funktion sollte nicht verwendet werden!")]
     public bool SendCommandAndWaitForResult()
     {
-        OnErrorOccurred(CommandErrorType.IncorrectParameter);
+        OnErrorOccurred(CommandErrorType.CouldNotSetParameterToProtocol);
         return false;
     }
 

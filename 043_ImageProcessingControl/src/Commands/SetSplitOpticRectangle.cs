@@ -67,14 +67,14 @@ public class SetSplitOpticRectangle : IPridanexCommand
     [Obsolete("Diese Funktion sollte nicht verwendet werden!")]
     public bool SendCommand()
     {
-        OnErrorOccurred(CommandErrorType.IncorrectParameter);
+        OnErrorOccurred(CommandErrorType.CouldNotSetParameterToProtocol);
         return false;
     }
 
     [Obsolete("Diese Funktion sollte nicht verwendet werden!")]
     public bool SendCommandAndWaitForResult()
     {
-        OnErrorOccurred(CommandErrorType.IncorrectParameter);
+        OnErrorOccurred(CommandErrorType.CouldNotSetParameterToProtocol);
         return false;
     }
 

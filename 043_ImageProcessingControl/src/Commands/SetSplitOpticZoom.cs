@@ -113,9 +113,9 @@ public class SetSplitOpticZoom : IPridanexCommand
     [Obsolete("Diese Funktion sollte nicht verwendet werden!")]
     public bool SendCommand()
     {
-        // Nothing is sent: the error event fires with IncorrectParameter and false is returned,
+        // Nothing is sent: the error event fires with CouldNotSetParameterToProtocol and false is returned,
         // without an exception.
-        OnErrorOccurred(CommandErrorType.IncorrectParameter);
+        OnErrorOccurred(CommandErrorType.CouldNotSetParameterToProtocol);
         return false;
     }
 
@@ -128,7 +128,7 @@ public class SetSplitOpticZoom : IPridanexCommand
     [Obsolete("Diese Funktion sollte nicht verwendet werden!")]
     public bool SendCommandAndWaitForResult()
     {
-        OnErrorOccurred(CommandErrorType.IncorrectParameter);
+        OnErrorOccurred(CommandErrorType.CouldNotSetParameterToProtocol);
         return false;
     }
 

@@ -93,15 +93,15 @@ namespace ImageProcessingControl.Commands
         [Obsolete("Diese Funktion sollte nicht verwendet werden!")]
         public bool SendCommand()
         {
-            // Always reports UnregisteredCommand and returns false.
-            OnErrorOccurred(CommandErrorType.UnregisteredCommand);
+            // Always reports CommandIsNotMemberOfAllCommands and returns false.
+            OnErrorOccurred(CommandErrorType.CommandIsNotMemberOfAllCommands);
             return false;
         }
 
         [Obsolete("Diese Funktion sollte nicht verwendet werden!")]
         public bool SendCommandAndWaitForResult()
         {
-            OnErrorOccurred(CommandErrorType.UnregisteredCommand);
+            OnErrorOccurred(CommandErrorType.CommandIsNotMemberOfAllCommands);
             return false;
         }
 

@@ -62,7 +62,7 @@ namespace DorviTro.Core.Processing
 
 		public ProcessingNotifyTaskList(int numberThreads, bool useFirstCpu)
 		{
-			if (numberThreads < 0)
+			if (numberThreads < 1)
 				throw new System.ArgumentOutOfRangeException("numberThreads", string.Format("Number of threads was set to {0}, but it cannot be smaller than 1", numberThreads));
 
 			HasStarted = false;

@@ -2,8 +2,6 @@ using System;
 using System.Linq;
 using EvdeNo.Common.Enums;
 using EvdeNo.MotionControl.Enums;
-using EvdeNo.MotionControl.Factories;
-using EvdeNo.MotionControl.Protocols;
 using log4net;
 using System.Reflection;
 
@@ -55,7 +53,7 @@ namespace EvdeNo.MotionControl.Commands
                 Result = Referenced;
             }
             else
-                OnErrorOccurred(CommandErrorType.ProtocolError);
+                OnErrorOccurred(CommandErrorType.CouldNotGetRightResultFromProtocol);
         }
 
         #endregion

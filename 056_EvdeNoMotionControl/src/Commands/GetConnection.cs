@@ -1,7 +1,5 @@
 using System.Linq;
 using EvdeNo.Common.Enums;
-using EvdeNo.MotionControl.Factories;
-using EvdeNo.MotionControl.Protocols;
 using log4net;
 using System.Reflection;
 
@@ -14,12 +12,12 @@ namespace EvdeNo.MotionControl.Commands
     {
         #region ctor
         /// <summary>
-        /// ConnectionType stays None until a reply of that enum type arrives.
+        /// ConnectionType stays Undefined until a reply of that enum type arrives.
         /// </summary>
         public GetConnection()
         {
             //Default Values
-            ConnectionType = PridanexConnectionType.None;
+            ConnectionType = PridanexConnectionType.Undefined;
         }
         #endregion
 
@@ -45,7 +43,7 @@ namespace EvdeNo.MotionControl.Commands
             else
             {
                 _logger.Error("Wrong result type: " + (result != null ? result.GetType().ToString() : "<null>"));
-                OnErrorOccurred(CommandErrorType.ProtocolError);
+                OnErrorOccurred(CommandErrorType.CouldNotGetRightResultFromProtocol);
             }
         }
 

@@ -3,8 +3,6 @@ using System.Linq;
 using log4net;
 using System.Reflection;
 using EvdeNo.Common.Enums;
-using EvdeNo.MotionControl.Protocols;
-using EvdeNo.MotionControl.Factories;
 
 namespace EvdeNo.MotionControl.Commands
 {
@@ -59,7 +57,7 @@ namespace EvdeNo.MotionControl.Commands
             else
             {
                 _logger.Error("Wrong result type: " + (result != null ? result.GetType().ToString() : "<null>"));
-                OnErrorOccurred(CommandErrorType.ProtocolError);
+                OnErrorOccurred(CommandErrorType.CouldNotGetRightResultFromProtocol);
             }
         }
         #endregion

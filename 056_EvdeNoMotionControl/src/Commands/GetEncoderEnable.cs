@@ -2,8 +2,6 @@ using System;
 using System.Linq;
 using EvdeNo.Common.Enums;
 using EvdeNo.MotionControl.Enums;
-using EvdeNo.MotionControl.Factories;
-using EvdeNo.MotionControl.Protocols;
 using log4net;
 using System.Reflection;
 
@@ -59,7 +57,7 @@ namespace EvdeNo.MotionControl.Commands
             else
             {
                 _logger.Error("Wrong result type: " + (result != null ? result.GetType().ToString() : "<null>"));
-                OnErrorOccurred(CommandErrorType.ProtocolError);
+                OnErrorOccurred(CommandErrorType.CouldNotGetRightResultFromProtocol);
             }
         }
         #endregion

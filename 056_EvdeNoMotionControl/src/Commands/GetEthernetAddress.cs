@@ -41,7 +41,7 @@ namespace EvdeNo.MotionControl.Commands
             this.Address = this.Protocol.GetResult(this) as string;
             if (this.Address == null)
             {
-                this.OnErrorOccurred(CommandErrorType.WrongResponseTypeFromProtocol);
+                this.OnErrorOccurred(CommandErrorType.CouldNotGetRightResultFromProtocol);
             }
 
             // This runs on both paths, so Result is null after a wrong reply.

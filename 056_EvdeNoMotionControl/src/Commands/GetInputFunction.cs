@@ -1,8 +1,6 @@
 using System.Linq;
 using EvdeNo.Common.Enums;
 using EvdeNo.MotionControl.Enums;
-using EvdeNo.MotionControl.Factories;
-using EvdeNo.MotionControl.Protocols;
 using log4net;
 using System.Reflection;
 
@@ -71,7 +69,7 @@ namespace EvdeNo.MotionControl.Commands
             else
             {
                 _logger.Error("Wrong result type: " + (result != null ? result.GetType().ToString() : "<null>"));
-                OnErrorOccurred(CommandErrorType.ProtocolError);
+                OnErrorOccurred(CommandErrorType.CouldNotGetRightResultFromProtocol);
             }
         }
         #endregion

@@ -3,8 +3,6 @@ using System.Linq;
 using System.Reflection;
 using log4net;
 using EvdeNo.Common.Enums;
-using EvdeNo.MotionControl.Factories;
-using EvdeNo.MotionControl.Protocols;
 
 namespace EvdeNo.MotionControl.Commands
 {
@@ -59,7 +57,7 @@ namespace EvdeNo.MotionControl.Commands
             else
             {
                 _logger.Error("Wrong result type: " + (result != null ? result.GetType().ToString() : "<null>"));
-                OnErrorOccurred(CommandErrorType.ProtocolError);
+                OnErrorOccurred(CommandErrorType.CouldNotGetRightResultFromProtocol);
             }
         }
 

@@ -2,8 +2,6 @@ using System;
 using System.Linq;
 using System.Reflection;
 using EvdeNo.Common.Enums;
-using EvdeNo.MotionControl.Factories;
-using EvdeNo.MotionControl.Protocols;
 using log4net;
 
 namespace EvdeNo.MotionControl.Commands
@@ -60,7 +58,7 @@ namespace EvdeNo.MotionControl.Commands
             else
             {
                 _logger.Error("Wrong result type: " + (result != null ? result.GetType().ToString() : "<null>"));
-                OnErrorOccurred(CommandErrorType.ProtocolError);
+                OnErrorOccurred(CommandErrorType.CouldNotGetRightResultFromProtocol);
             }
         }
 

@@ -86,7 +86,7 @@ namespace EvdeNo.MotionControl.Commands
             {
                 // The reply is not applied here, so Value and Result keep their earlier contents.
                 _logger.Error("Wrong result type: " + (result != null ? result.GetType().ToString() : "<null>"));
-                this.OnErrorOccurred(CommandErrorType.WrongResponseTypeFromProtocol);
+                this.OnErrorOccurred(CommandErrorType.CouldNotGetRightResultFromProtocol);
             }
         }
 

@@ -102,7 +102,7 @@ namespace EvdeNo.MotionControl.Commands
             else
             {
                 // Error keeps its previous value, which is null on a fresh instance.
-                this.OnErrorOccurred(CommandErrorType.WrongResponseTypeFromProtocol);
+                this.OnErrorOccurred(CommandErrorType.CouldNotGetRightResultFromProtocol);
             }
         }
 

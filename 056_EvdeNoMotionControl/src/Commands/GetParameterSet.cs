@@ -101,7 +101,7 @@ namespace EvdeNo.MotionControl.Commands
             {
                 _logger.Error("Wrong result type: " + (result != null ? result.GetType().ToString() : "<null>"));
                 // ParameterSet and Result keep their previous values on this path.
-                this.OnErrorOccurred(CommandErrorType.WrongResponseTypeFromProtocol);
+                this.OnErrorOccurred(CommandErrorType.CouldNotGetRightResultFromProtocol);
             }
         }
 

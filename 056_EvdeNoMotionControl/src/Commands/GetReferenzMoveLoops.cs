@@ -86,7 +86,7 @@ namespace EvdeNo.MotionControl.Commands
             {
                 _logger.Error("Wrong result type: " + (result != null ? result.GetType().ToString() : "<null>"));
                 // Value and Result are left as they were.
-                this.OnErrorOccurred(CommandErrorType.WrongResponseTypeFromProtocol);
+                this.OnErrorOccurred(CommandErrorType.CouldNotGetRightResultFromProtocol);
             }
         }
 

@@ -85,7 +85,7 @@ namespace EvdeNo.MotionControl.Commands
             {
                 _logger.Error("Wrong result type: " + (result != null ? result.GetType().ToString() : "<null>"));
                 // Value and Result are left unchanged.
-                this.OnErrorOccurred(CommandErrorType.WrongResponseTypeFromProtocol);
+                this.OnErrorOccurred(CommandErrorType.CouldNotGetRightResultFromProtocol);
             }
         }
 

@@ -30,7 +30,10 @@ namespace EvdeNo.MotionControl.Enums
         EnPositioningError = 9,
         EnPosInProgress = 10,
         EnJavaError = 11,
-        EnPlacerNozzleHangs = 12
+        EnPlacerNozzleHangs = 12,
+        EnLimitStop = 13,
+        EnNotAllCommandsParseable = 14,
+        EnBoardTooSmall = 15
     }
 
     public enum EnManualDriveState

@@ -1,6 +1,5 @@
 using DorviTro.Core.Parameters;
 using DorviTro.Core.Utils;
-using DorviTro.EventsQuestionsTasks;
 using System.Xml;
 
 namespace DorviTro.Core.Windows.Forms

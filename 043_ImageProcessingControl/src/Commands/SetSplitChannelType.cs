@@ -1,0 +1,79 @@
+using System;
+using System.Collections.Generic;
+using EvdeNo.Common.Enums;
+using EvdeNo.Common.ErrorDefinitions;
+using EvdeNo.Common.Events;
+using EvdeNo.Common.Interfaces;
+using ImageProcessingControl.Enums;
+
+namespace ImageProcessingControl.Commands
+{
+    /// <summary>
+    /// Art der Kanaltrennung wird gesetzt.
+    /// </summary>
+    public class SetSplitChannelType : IPridanexCommand
+    {
+        private SplitChannelTypes _splitChannelType;
+
+        public SetSplitChannelType()
+        {
+            IsRunning = false;
+            Name = GetType().ToString();
+            WaitForDone = true;
+            Parameters = new List<object> { _splitChannelType };
+        }
+
+        public SplitChannelTypes SplitChannelType
+        {
+            get { return _splitChannelType; }
+            set
+            {
+                _splitChannelType = value;
+                Parameters[0] = _splitChannelType;
+                Result = _splitChannelType;
+            }
+        }
+
+        public event EventHandler<PridanexErrorEventArgs> ErrorOccurred;
+        public string Name { get; private set; }
+
+        [Obsolete("Diese Funktion sollte nicht verwendet werden!")]
+        public IPridanexComponentConnection Connection { get; set; }
+
+        [Obsolete("Diese Funktion sollte nicht verwendet werden!")]
+        public IProtocol Protocol { get; set; }
+
+        public List<object> Parameters { get; private set; }
+
+        public bool IsRunning { get; set; }
+        public bool WasSuccesful { get; set; }
+        public int TimeOutSeconds { get; set; }
+        public bool WaitForDone { get; set; }
+        public object Result { get; private set; }
+
+        [Obsolete("Diese Funktion sollte nicht verwendet werden!")]
+        public bool SendCommand()
+        {
+            OnErrorOccurred(CommandErrorType.MethodeNotSupportedForThisCommand);
+            return false;
+        }
+
+        [Obsolete("Diese Funktion sollte nicht verwendet werden!")]
+        public bool SendCommandAndWaitForResult()
+        {
+            OnErrorOccurred(CommandErrorType.MethodeNotSupportedForThisCommand);
+            return false;
+        }
+
+        public IPridanexCommand Clone()
+        {
+            return new SetSplitChannelType { SplitChannelType = SplitChannelType };
+        }
+
+        public virtual void OnErrorOccurred(CommandErrorType errorType)
+        {
+            if (ErrorOccurred != null)
+                ErrorOccurred(this, new PridanexErrorEventArgs(new CommandErrorDefinition(errorType)));
+        }
+    }
+}

@@ -1,0 +1,78 @@
+using System;
+using System.Collections.Generic;
+using EvdeNo.Common.Enums;
+using EvdeNo.Common.ErrorDefinitions;
+using EvdeNo.Common.Events;
+using EvdeNo.Common.Interfaces;
+
+namespace ImageProcessingControl.Commands
+{
+    /// <summary>
+    /// Schaltet den Debugmodus der Bildverarbeitung ein oder aus.
+    /// </summary>
+    public class UseDebugMode : IPridanexCommand
+    {
+        private bool _debugMode;
+
+        public UseDebugMode()
+        {
+            IsRunning = false;
+            Name = GetType().ToString();
+            WaitForDone = true;
+            Parameters = new List<object> { _debugMode };
+        }
+
+        public bool DebugMode
+        {
+            get { return _debugMode; }
+            set
+            {
+                _debugMode = value;
+                Parameters[0] = _debugMode;
+                Result = _debugMode;
+            }
+        }
+
+        public event EventHandler<PridanexErrorEventArgs> ErrorOccurred;
+        public string Name { get; private set; }
+
+        [Obsolete("Diese Funktion sollte nicht verwendet werden!")]
+        public IPridanexComponentConnection Connection { get; set; }
+
+        [Obsolete("Diese Funktion sollte nicht verwendet werden!")]
+        public IProtocol Protocol { get; set; }
+
+        public List<object> Parameters { get; private set; }
+
+        public bool IsRunning { get; set; }
+        public bool WasSuccesful { get; set; }
+        public int TimeOutSeconds { get; set; }
+        public bool WaitForDone { get; set; }
+        public object Result { get; private set; }
+
+        [Obsolete("Diese Funktion sollte nicht verwendet werden!")]
+        public bool SendCommand()
+        {
+            OnErrorOccurred(CommandErrorType.MethodeNotSupportedForThisCommand);
+            return false;
+        }
+
+        [Obsolete("Diese Funktion sollte nicht verwendet werden!")]
+        public bool SendCommandAndWaitForResult()
+        {
+            OnErrorOccurred(CommandErrorType.MethodeNotSupportedForThisCommand);
+            return false;
+        }
+
+        public IPridanexCommand Clone()
+        {
+            return new UseDebugMode { DebugMode = DebugMode };
+        }
+
+        public virtual void OnErrorOccurred(CommandErrorType errorType)
+        {
+            if (ErrorOccurred != null)
+                ErrorOccurred(this, new PridanexErrorEventArgs(new CommandErrorDefinition(errorType)));
+        }
+    }
+}
