@@ -128,15 +128,15 @@ namespace IxdeTor.Services
     }
 
     /// <summary>
-    /// Cameras.Bv matches none of the branches, so selecting it sends no request.
+    /// Cameras.BvModul matches none of the branches, so selecting it sends no request.
     /// </summary>
     public void ActivateCamByIndex(AppConstants.Cameras cam)
     {
-      if (cam == AppConstants.Cameras.Top)
+      if (cam == AppConstants.Cameras.TopCam)
         SendTopCamRequest();
-      if (cam == AppConstants.Cameras.Bot)
+      if (cam == AppConstants.Cameras.BotCam)
         SendBotCamRequest();
-      if (cam == AppConstants.Cameras.Rpc)
+      if (cam == AppConstants.Cameras.RpcCam)
         SendRpcCamRequest();
     }
 

@@ -49,10 +49,10 @@ namespace IxdeTor.ViewModels.MainWindow
     {
       _camSelectList = new ObservableCollection<DictionaryEntry>
                        {
-                        new DictionaryEntry(StringResolverService.Instance.GetString("IDD_CAMERA_TOP"), AppConstants.Cameras.Top),
-                        new DictionaryEntry(StringResolverService.Instance.GetString("IDD_CAMERA_BOT"), AppConstants.Cameras.Bot),
-                        new DictionaryEntry(StringResolverService.Instance.GetString("IDD_CAMERA_RPC"), AppConstants.Cameras.Rpc),
-                        new DictionaryEntry(StringResolverService.Instance.GetString("IDD_CAMERA_BV"), AppConstants.Cameras.Bv)
+                        new DictionaryEntry(StringResolverService.Instance.GetString("IDD_CAMERA_TOP"), AppConstants.Cameras.TopCam),
+                        new DictionaryEntry(StringResolverService.Instance.GetString("IDD_CAMERA_BOT"), AppConstants.Cameras.BotCam),
+                        new DictionaryEntry(StringResolverService.Instance.GetString("IDD_CAMERA_RPC"), AppConstants.Cameras.RpcCam),
+                        new DictionaryEntry(StringResolverService.Instance.GetString("IDD_CAMERA_BV"), AppConstants.Cameras.BvModul)
                        };
     }
 
@@ -123,7 +123,7 @@ namespace IxdeTor.ViewModels.MainWindow
 
         try
         {
-          if ((AppConstants.Cameras)_selectedCam.Value == AppConstants.Cameras.Rpc)
+          if ((AppConstants.Cameras)_selectedCam.Value == AppConstants.Cameras.RpcCam)
             return true;
         }
         catch (Exception err)
