@@ -739,14 +739,14 @@ namespace Pridanex.Modbus.Devices
 
         public bool WriteCalibrationBuffer(float[] fValues)
         {
-            // Steps by two over CalAdressNumber (8) values. Even indexes go to the offset register
-            // and odd ones to the gain register, each at the same index as in fValues. Example:
-            // fValues[2] lands in CalOffsetRegister[2] and fValues[3] in CalGainRegister[3]; the
-            // other slots keep their values. fValues needs at least 8 entries.
+            // Steps by two over CalAdressNumber (8) values. Each pair is one channel: the even
+            // index goes to the offset register and the odd one to the gain register, both at the
+            // channel index. Example: fValues[2] and fValues[3] land in CalOffsetRegister[1] and
+            // CalGainRegister[1]. fValues needs at least 8 entries.
             for (int i = 0; i < Hr600Constants.CalAdressNumber; i += 2)
             {
-                CalOffsetRegister[i] = fValues[i];
-                CalGainRegister[i + 1] = fValues[i + 1];
+                CalOffsetRegister[i / 2] = fValues[i];
+                CalGainRegister[i / 2] = fValues[i + 1];
             }
             return true;
         }

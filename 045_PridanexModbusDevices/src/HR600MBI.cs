@@ -5,6 +5,7 @@ using System.Linq;
 
 using Pridanex.Usb.Protocol.Modbus;
 using Pridanex.Modbus.Devices.ComInterface;
+using Pridanex.Modbus.Devices.Constants;
 
 using RentaNex;
 
@@ -861,7 +862,7 @@ namespace Pridanex.Modbus.Devices
         /// <returns></returns>
         public bool BeepBuzzer()
         {
-            return WriteDirect(1.0f, (byte)Direkt.CODE_BUZZER);
+            return WriteDirect(1.0f, (byte)Hr600Constants.WriteBuzzerRegister);
         }
 
         /// <summary>
@@ -970,7 +971,7 @@ namespace Pridanex.Modbus.Devices
             bool bResult = false;
 
             // set data to readable
-            bResult = WriteDirect(0, (byte)Direkt.CALIBRATION_TRANSFER_BUFFER_READ);
+            bResult = WriteDirect(0, (byte)Hr600Constants.WriteBufferCodeRegister);
 
             if (bResult == false) return bResult;
 
@@ -999,7 +1000,7 @@ namespace Pridanex.Modbus.Devices
             bool bResult = false;
 
             // set data to readable
-            bResult = WriteDirect(0, (byte)Direkt.CALIBRATION_TRANSFER_BUFFER_READ);
+            bResult = WriteDirect(0, (byte)Hr600Constants.WriteBufferCodeRegister);
 
             if (bResult == false) return bResult;
 
@@ -1037,7 +1038,7 @@ namespace Pridanex.Modbus.Devices
             bool bResult = false;
 
             // set data to readable
-            bResult = WriteDirect(0x02, (byte)Direkt.CALIBRATION_TRANSFER_BUFFER_READ);
+            bResult = WriteDirect(0x02, (byte)Hr600Constants.WriteBufferCodeRegister);
 
             if (bResult == false) return bResult;
 
@@ -1066,7 +1067,7 @@ namespace Pridanex.Modbus.Devices
             bool bResult = false;
 
             // set data to readable
-            bResult = WriteDirect(0x02, (byte)Direkt.CALIBRATION_TRANSFER_BUFFER_READ);
+            bResult = WriteDirect(0x02, (byte)Hr600Constants.WriteBufferCodeRegister);
 
             if (bResult == false) return bResult;
 
@@ -1088,7 +1089,7 @@ namespace Pridanex.Modbus.Devices
             bool bResult = false;
 
             // set data to readable
-            bResult = WriteDirect(0x01, (byte)Direkt.CALIBRATION_TRANSFER_BUFFER_READ);
+            bResult = WriteDirect(0x01, (byte)Hr600Constants.WriteBufferCodeRegister);
 
             if (bResult == false) return bResult;
 
@@ -1329,11 +1330,11 @@ namespace Pridanex.Modbus.Devices
         #region Äquivalenten der Hilfsmethoden der DLL
         private bool UploadBuffer(uint uiStartAddress, byte cDataLength)
         {
-            // The length is capped at AddressSpace.BUFFERSIZE. Callers still copy their full count
+            // The length is capped at Hr600Constants.BufferLengthNum. Callers still copy their full count
             // out of BufferUpload, which has 80 entries.
-            if (cDataLength > (byte)AddressSpace.BUFFERSIZE)
+            if (cDataLength > (byte)Hr600Constants.BufferLengthNum)
             {
-                cDataLength = (byte)AddressSpace.BUFFERSIZE;
+                cDataLength = (byte)Hr600Constants.BufferLengthNum;
             }
 
             bool bResult = base.ReadBuffer(BufferUpload, _cReceiver, uiStartAddress, cDataLength);
@@ -1346,9 +1347,9 @@ namespace Pridanex.Modbus.Devices
         private bool DownloadBuffer(float[] fValues, uint uiStartAddress, byte cDataLength)
         {
             // Same cap for writes: entries of fValues past the capped length are not sent.
-            if (cDataLength > (byte)AddressSpace.BUFFERSIZE)
+            if (cDataLength > (byte)Hr600Constants.BufferLengthNum)
             {
-                cDataLength = (byte)AddressSpace.BUFFERSIZE;
+                cDataLength = (byte)Hr600Constants.BufferLengthNum;
             }
 
             bool bResult = base.WriteBuffer(fValues, _cReceiver, uiStartAddress, cDataLength);
@@ -1369,35 +1370,35 @@ namespace Pridanex.Modbus.Devices
             // Event flags arrive as float bits, like the status word. The read result is not
             // checked before decoding; if fEvents is left untouched, the value is 0 and no event
             // fires.
-            bResult = ReadDirect(fEvents, (byte)Direkt.GET_EVENT_REGISTER);
+            bResult = ReadDirect(fEvents, (byte)Hr600Constants.ReadEventRegister);
 
             byte[] bytes = BitConverter.GetBytes(fEvents[0]);
             uint value = BitConverter.ToUInt32(bytes, 0);
 
             // Several flags can be set in one read, and each raises its own event. The order is
             // fixed: head, pipette, soldering vacuum, placer vacuum.
-            if ((value & (uint)EventRegister.CALLBACK_HEAD_UP) > 0)
+            if ((value & (uint)BitCoded.HeadUpEvent) > 0)
                 RaiseHeadPositionTopEvent();
 
-            if ((value & (uint)EventRegister.CALLBACK_HEAD_DOWN) > 0)
+            if ((value & (uint)BitCoded.HeadDownEvent) > 0)
                 RaiseHeadPositionBottomEvent();
 
-            if ((value & (uint)EventRegister.CALLBACK_PIPETTE_UP) > 0)
+            if ((value & (uint)BitCoded.PipUpEvent) > 0)
                 RaisePipettePositionTopEvent();
 
-            if ((value & (uint)EventRegister.CALLBACK_PIPETTE_DOWN) > 0)
+            if ((value & (uint)BitCoded.PipDownEvent) > 0)
                 RaisePipettePositionBottomEvent();
 
-            if ((value & (uint)EventRegister.CALLBACK_FESTSAUGER_ON) > 0)
+            if ((value & (uint)BitCoded.VacSlonEvent) > 0)
                 RaiseSolderVacOnEvent();
 
-            if ((value & (uint)EventRegister.CALLBACK_FESTSAUGER_OFF) > 0)
+            if ((value & (uint)BitCoded.VacSloffEvent) > 0)
                 RaiseSolderVacOffEvent();
             
-            if ((value & (uint)EventRegister.CALLBACK_PIPETTE_ON) > 0)
+            if ((value & (uint)BitCoded.VacPlonEvent) > 0)
                 RaisePlacerVacOnEvent();
 
-            if ((value & (uint)EventRegister.CALLBACK_PIPETTE_OFF) > 0)
+            if ((value & (uint)BitCoded.VacPloffEvent) > 0)
                 RaisePlacerVacOffEvent();
 
             return bResult;
@@ -1408,7 +1409,7 @@ namespace Pridanex.Modbus.Devices
             if (VacuumChangedEvent != null)
             {
                 // Handlers run synchronously on the thread that called ReadEvents.
-                var e = new VavuumChangeEventArgs((byte)HR600MBIVaccum.SOLDERINGVACCUM, true);
+                var e = new VavuumChangeEventArgs((byte)VavuumChangeEventArgs.VacNr.Solder, true);
                 VacuumChangedEvent(this, e);
             }
         }
@@ -1417,7 +1418,7 @@ namespace Pridanex.Modbus.Devices
         {
             if (VacuumChangedEvent != null)
             {
-                var e = new VavuumChangeEventArgs((byte)HR600MBIVaccum.SOLDERINGVACCUM, false);
+                var e = new VavuumChangeEventArgs((byte)VavuumChangeEventArgs.VacNr.Solder, false);
                 VacuumChangedEvent(this, e);
             }
         
@@ -1427,7 +1428,7 @@ namespace Pridanex.Modbus.Devices
         {
             if (VacuumChangedEvent != null)
             {
-                var e = new VavuumChangeEventArgs((byte)HR600MBIVaccum.PLACERVACCUM, true);
+                var e = new VavuumChangeEventArgs((byte)VavuumChangeEventArgs.VacNr.Placer, true);
                 VacuumChangedEvent(this, e);
             }
         }
@@ -1436,7 +1437,7 @@ namespace Pridanex.Modbus.Devices
         {
             if (VacuumChangedEvent != null)
             {
-                var e = new VavuumChangeEventArgs((byte)HR600MBIVaccum.PLACERVACCUM, false);
+                var e = new VavuumChangeEventArgs((byte)VavuumChangeEventArgs.VacNr.Placer, false);
                 VacuumChangedEvent(this, e);
             }
         
@@ -1445,7 +1446,7 @@ namespace Pridanex.Modbus.Devices
         {
             if (HeadStateEvent != null)
             {
-                var e = new HeadChangeEventArgs((byte)HeadPosition.TOP);
+                var e = new HeadChangeEventArgs((byte)HeadChangeEventArgs.HeadState.Top);
                 HeadStateEvent(this, e);
             }
         }
@@ -1453,7 +1454,7 @@ namespace Pridanex.Modbus.Devices
         {
             if (HeadStateEvent != null)
             {
-                var e = new HeadChangeEventArgs((byte)HeadPosition.BOTTOM);
+                var e = new HeadChangeEventArgs((byte)HeadChangeEventArgs.HeadState.Bot);
                 HeadStateEvent(this, e);
             }
         }
@@ -1462,7 +1463,7 @@ namespace Pridanex.Modbus.Devices
             if (PipetteStateEvent != null)
             {
                 // Pipette events reuse HeadChangeEventArgs with HeadPosition values.
-                var e = new HeadChangeEventArgs((byte)HeadPosition.TOP);
+                var e = new HeadChangeEventArgs((byte)HeadChangeEventArgs.HeadState.Top);
                 PipetteStateEvent(this, e);
             }
         }
@@ -1470,7 +1471,7 @@ namespace Pridanex.Modbus.Devices
         {
             if (PipetteStateEvent != null)
             {
-                var e = new HeadChangeEventArgs((byte)HeadPosition.BOTTOM);
+                var e = new HeadChangeEventArgs((byte)HeadChangeEventArgs.HeadState.Bot);
                 PipetteStateEvent(this, e);
             }
         }

@@ -350,9 +350,9 @@ namespace Pridanex.Modbus.Devices.Simulation
             get { return _deviceMode; }
             set
             {
-                if (value == (int) DevMode.Heating ||
-                    value == (int) DevMode.HeatingDesolder ||
-                    value == (int) DevMode.Solder)
+                if (_deviceMode == (int) DevMode.Heating ||
+                    _deviceMode == (int) DevMode.HeatingDesolder ||
+                    _deviceMode == (int) DevMode.Solder)
                 {
                     // deviceMode go  to reset
                     if (value == (int)DevMode.MessureTipTemp || value == (int)DevMode.Standby)
