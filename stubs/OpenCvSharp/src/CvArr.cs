@@ -210,8 +210,12 @@ namespace OpenCvSharp
         /// <summary>Puts the single-channel sources into the channels of this array; a null source leaves its channel out.</summary>
         public void Merge(CvArr src0, CvArr src1, CvArr src2, CvArr src3)
         {
-            Cv4.Mat[] planes = new[] { src0, src1, src2, src3 }.Where(p => p != null).Select(p => p.Arr).ToArray();
-            Cv4.Cv2.Merge(planes, Arr);
+            CvArr[] srcs = { src0, src1, src2, src3 };
+            Cv4.Mat[] planes = srcs.Where(p => p != null).Select(p => p.Arr).ToArray();
+            if (planes.Length == Arr.Channels()) { Cv4.Cv2.Merge(planes, Arr); return; }
+            var pairs = new System.Collections.Generic.List<int>();
+            for (int i = 0, j = 0; i < 4; i++) if (srcs[i] != null) { pairs.Add(j++); pairs.Add(i); }
+            Cv4.Cv2.MixChannels(planes, new[] { Arr }, pairs.ToArray());
         }
 
         /// <summary>Copies the channels of this array into the single-channel destinations; a null destination skips its channel.</summary>

@@ -1,4 +1,4 @@
-namespace Pridanex.GarbeVia.Framework.Device.CalnoMex.Adapter
+namespace Pridanex.HRSoft.Framework.Device.CalnoMex.Adapter
 {
 	using Algorithms;
 	using Interfaces;

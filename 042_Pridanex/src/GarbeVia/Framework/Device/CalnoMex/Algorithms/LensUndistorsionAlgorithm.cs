@@ -1,11 +1,11 @@
-using Pridanex.GarbeVia.Framework.Device.CalnoMex.Enums;
-using Pridanex.GarbeVia.Framework.Device.CalnoMex.Interfaces;
+using Pridanex.HRSoft.Framework.Device.CalnoMex.Enums;
+using Pridanex.HRSoft.Framework.Device.CalnoMex.Interfaces;
 using OpenCvSharp;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
 
-namespace Pridanex.GarbeVia.Framework.Device.CalnoMex.Algorithms
+namespace Pridanex.HRSoft.Framework.Device.CalnoMex.Algorithms
 {
     public class LensUndistorsionAlgorithm : ILensUndistorsionAlgorithm
     {

@@ -1,9 +1,9 @@
 using OpenCvSharp;
 
-using Pridanex.GarbeVia.Framework.Device.CalnoMex.Enums;
-using Pridanex.GarbeVia.Framework.Device.CalnoMex.Interfaces;
+using Pridanex.HRSoft.Framework.Device.CalnoMex.Enums;
+using Pridanex.HRSoft.Framework.Device.CalnoMex.Interfaces;
 
-namespace Pridanex.GarbeVia.Framework.Device.CalnoMex.Algorithms
+namespace Pridanex.HRSoft.Framework.Device.CalnoMex.Algorithms
 {
     /// <summary>
     /// Class for pin detection

@@ -4,12 +4,12 @@ using System.Drawing;
 
 using OpenCvSharp;
 
-using Pridanex.GarbeVia.Framework.Device.CalnoMex.Enums;
-using Pridanex.GarbeVia.Framework.Device.CalnoMex.Interfaces;
+using Pridanex.HRSoft.Framework.Device.CalnoMex.Enums;
+using Pridanex.HRSoft.Framework.Device.CalnoMex.Interfaces;
 
 using log4net;
 
-namespace Pridanex.GarbeVia.Framework.Device.CalnoMex.Algorithms
+namespace Pridanex.HRSoft.Framework.Device.CalnoMex.Algorithms
 {
     /// <summary>
     /// Class for pixel Shift calculation between images of two components

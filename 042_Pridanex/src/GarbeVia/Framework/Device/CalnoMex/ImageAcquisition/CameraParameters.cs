@@ -1,6 +1,6 @@
-namespace Pridanex.GarbeVia.Framework.Device.CalnoMex.ImageAcquisition
+namespace Pridanex.HRSoft.Framework.Device.CalnoMex.ImageAcquisition
 {
-    using Pridanex.GarbeVia.Framework.Device.CalnoMex.Interfaces;
+    using Pridanex.HRSoft.Framework.Device.CalnoMex.Interfaces;
     using TIS.Imaging;
 
     /// <summary>

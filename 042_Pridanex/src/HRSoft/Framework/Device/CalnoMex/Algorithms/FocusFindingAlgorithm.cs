@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Pridanex.HRSoft.Framework.Device.CalnoMex.Interfaces;
 using Pridanex.HRSoft.Framework.Device.CalnoMex.Enums;
 using Pridanex.HRSoft.Framework.Device.CalnoMex.Events;
-using Pridanex.HRSoft.Framework.Device.CalnoMex.Exceptions;
 using Pridanex.HRSoft.Framework.Device.CalnoMex;
 using log4net;
 using System.Drawing;

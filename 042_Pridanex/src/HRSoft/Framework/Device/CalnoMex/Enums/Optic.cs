@@ -6,6 +6,7 @@ namespace Pridanex.HRSoft.Framework.Device.CalnoMex.Enums
     public enum Optic
     {
         TeleOptic = 1,
-        WideAngleOptic = 2
+        WideAngleOptic = 2,
+        Blue = 3
     }
 }

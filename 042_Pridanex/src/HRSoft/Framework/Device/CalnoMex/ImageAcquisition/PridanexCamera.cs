@@ -1,4 +1,5 @@
 using CalnoMex.Annotations;
+using JetBrains.Annotations;
 
 namespace Pridanex.HRSoft.Framework.Device.CalnoMex.ImageAcquisition
 {
