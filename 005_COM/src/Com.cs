@@ -8,7 +8,7 @@ using System.Threading.Tasks;
 using COM.Interfaces;
 using GarneVo.Basic;
 using PRIDANEX.Profile;
-using PRIDANEX.Profile.Types;
+using static PRIDANEX.Profile.Types;
 using EvdeNo.Common.FromBase;
 using EvdeNo.MotionControl;
 using EvdeNo.MotionControl.Enums;
@@ -16,7 +16,6 @@ using EvdeNo.MotionControl.Interfaces;
 using log4net;
 using IMotorConnection = EvdeNo.MotionControl.Interfaces.IMotorConnection;
 using DorviTro.Core.Diagnostics;
-using DorviTro.Core.Serialization;
 
 
 namespace COM
@@ -251,29 +250,29 @@ namespace COM
                     // The result is taken from the InProgress flag after the wait. An unknown
                     // address returns the default status.
                     status = MotorX.MotorProperties.MotorState.InProgress
-                        ? EnStatus.EnNotRunning
-                        : EnStatus.EnRunning;
+                        ? EnStatus.EnStatusFault
+                        : EnStatus.EnStatusOk;
                     break;
                 case 2:
                     MotorY.InitControlUnit();
                     do { } while (((byte)MotorY.MotorProperties.MotorState.State & 0x01) == 0 && Timeout(Waitfornextsearch));
                     status = MotorY.MotorProperties.MotorState.InProgress
-                        ? EnStatus.EnNotRunning
-                        : EnStatus.EnRunning;
+                        ? EnStatus.EnStatusFault
+                        : EnStatus.EnStatusOk;
                     break;
                 case 3:
                     MotorZ.InitControlUnit();
                     do { } while (((byte)MotorZ.MotorProperties.MotorState.State & 0x01) == 0 && Timeout(Waitfornextsearch));
                     status = MotorZ.MotorProperties.MotorState.InProgress
-                        ? EnStatus.EnNotRunning
-                        : EnStatus.EnRunning;
+                        ? EnStatus.EnStatusFault
+                        : EnStatus.EnStatusOk;
                     break;
                 case 4:
                     MotorPhi.InitControlUnit();
                     do { } while (((byte)MotorPhi.MotorProperties.MotorState.State & 0x01) == 0 && Timeout(Waitfornextsearch));
                     status = MotorPhi.MotorProperties.MotorState.InProgress
-                        ? EnStatus.EnNotRunning
-                        : EnStatus.EnRunning;
+                        ? EnStatus.EnStatusFault
+                        : EnStatus.EnStatusOk;
                     break;
 
             }
@@ -293,12 +292,12 @@ namespace COM
                         {
                             // Mode 0 keeps the new transport height at least as high as the base
                             // transport position, and stores it when raised.
-                            if (PositionManager.positions[EnPositions.NewPosSubstrateTransport].Z <
-                                PositionManager.positions[EnPositions.PositionSubstrateTransport].Z)
+                            if (PositionManager.positions[EnPositions.PickerTransportPieceZ].Z <
+                                PositionManager.positions[EnPositions.ParkingPosition].Z)
                             {
-                                PositionManager.positions[EnPositions.NewPosSubstrateTransport].Z =
-                                    PositionManager.positions[EnPositions.PositionSubstrateTransport].Z;
-                                PositionManager.WritePosition(EnPositions.NewPosSubstrateTransport);
+                                PositionManager.positions[EnPositions.PickerTransportPieceZ].Z =
+                                    PositionManager.positions[EnPositions.ParkingPosition].Z;
+                                PositionManager.WritePosition(EnPositions.PickerTransportPieceZ);
                                 returnValue = 3;
                             }
                             else
@@ -309,15 +308,15 @@ namespace COM
                         }
                     case 1:
                         {
-                            if (PositionManager.positions[EnPositions.NewPosSubstrateTransport].Z >=
-                                PositionManager.positions[EnPositions.PositionSubstrateTransport].Z)
+                            if (PositionManager.positions[EnPositions.PickerTransportPieceZ].Z >=
+                                PositionManager.positions[EnPositions.ParkingPosition].Z)
                             {
                                 // Mode 1 places the transport height 1000 below the waste tray Z.
                                 // For example, a tray Z of 9000 gives 8000.
-                                PositionManager.positions[EnPositions.NewPosSubstrateTransport].Z =
-                                    PositionManager.positions[EnPositions.PositionWasteTray].Z -
+                                PositionManager.positions[EnPositions.PickerTransportPieceZ].Z =
+                                    PositionManager.positions[EnPositions.SwitchOffPosition].Z -
                                     1000;
-                                PositionManager.WritePosition(EnPositions.NewPosSubstrateTransport);
+                                PositionManager.WritePosition(EnPositions.PickerTransportPieceZ);
                                 returnValue = 2;
                             }
                             else
@@ -338,17 +337,17 @@ namespace COM
 
         public EnManualDriveState ManualDriveRight(int motoraddress)
         {
-            var returnValue = (EnManualDriveState)Status.EnError;
+            var returnValue = (EnManualDriveState)EnCallResults.EnError;
 
             if (SystemBlocked)
             {
                 // When system is locked then manual driving is not allowed
-                returnValue = EnManualDriveState.Unknown;
+                returnValue = EnManualDriveState.EnSystemBlocked;
                 return returnValue;
             }
 
 
-            State = EnState.ManualDriving;
+            State = EnState.EnDriveManual;
             switch (motoraddress)
             {
                 case 1:
@@ -358,8 +357,7 @@ namespace COM
                         returnValue = CheckManualDrivingIsSave();
                         switch (returnValue)
                         {
-                            case EnManualDriveState.NotSave:
-                            case EnManualDriveState.MovingXYAxisProhibited:
+                            case EnManualDriveState.EnXYDrivingDisabledBySoftSafetyMode:
                                 {
                                     return returnValue;
                                 }
@@ -377,8 +375,7 @@ namespace COM
                         returnValue = CheckManualDrivingIsSave();
                         switch (returnValue)
                         {
-                            case EnManualDriveState.NotSave:
-                            case EnManualDriveState.MovingXYAxisProhibited:
+                            case EnManualDriveState.EnXYDrivingDisabledBySoftSafetyMode:
                                 {
                                     return returnValue;
                                 }
@@ -410,17 +407,17 @@ namespace COM
         }
         public EnManualDriveState ManualDriveLeft(int motoraddress)
         {
-            var returnValue = (EnManualDriveState)Status.EnError;
+            var returnValue = (EnManualDriveState)EnCallResults.EnError;
 
             if (SystemBlocked)
             {
                 // When system is locked then manual driving is not allowed
-                returnValue = EnManualDriveState.Unknown;
+                returnValue = EnManualDriveState.EnSystemBlocked;
                 return returnValue;
             }
 
 
-            State = EnState.ManualDriving;
+            State = EnState.EnDriveManual;
             switch (motoraddress)
             {
                 case 1:
@@ -429,8 +426,7 @@ namespace COM
                         returnValue = CheckManualDrivingIsSave();
                         switch (returnValue)
                         {
-                            case EnManualDriveState.NotSave:
-                            case EnManualDriveState.MovingXYAxisProhibited:
+                            case EnManualDriveState.EnXYDrivingDisabledBySoftSafetyMode:
                                 {
                                     return returnValue;
                                 }
@@ -446,8 +442,7 @@ namespace COM
                         returnValue = CheckManualDrivingIsSave();
                         switch (returnValue)
                         {
-                            case EnManualDriveState.NotSave:
-                            case EnManualDriveState.MovingXYAxisProhibited:
+                            case EnManualDriveState.EnXYDrivingDisabledBySoftSafetyMode:
                                 {
                                     return returnValue;
                                 }
@@ -479,7 +474,7 @@ namespace COM
             // stop is returned.
             if (!SystemBlocked)
             {
-                State = EnState.ManualDriving;
+                State = EnState.EnDriveManual;
                 switch (motoraddress)
                 {
                     case 1:
@@ -510,7 +505,7 @@ namespace COM
 
         public void MotorStop()
         {
-            State = EnState.ManualDriving;
+            State = EnState.EnDriveManual;
             // Stopping all four axes also lifts the positioning block.
             MotorX.MotorStop(false);
             MotorY.MotorStop(false);
@@ -531,12 +526,12 @@ namespace COM
                 {
                     if (string.Compare(MotorXUserProgramVersion, "50", StringComparison.Ordinal) != 0)
                     {
-                        ExceptionHandling.OnCallError((int)ErrorCode.IncompJavaPrgFound, 1, true);
+                        ExceptionHandling.OnCallError((int)ControlError.WrongJavaVersion, 1, true);
                     }
                 }
                 else if (string.Compare(MotorXUserProgramVersion, "14", StringComparison.Ordinal) != 0)
                 {
-                    ExceptionHandling.OnCallError((int)ErrorCode.IncompJavaPrgFound, 1, true);
+                    ExceptionHandling.OnCallError((int)ControlError.WrongJavaVersion, 1, true);
                 }
             }
             // The version is reported with a "1." prefix, so 14 becomes "1.14".
@@ -552,12 +547,12 @@ namespace COM
                 {
                     if (string.Compare(MotorYUserProgramVersion, "50", StringComparison.Ordinal) != 0)
                     {
-                        ExceptionHandling.OnCallError((int)ErrorCode.IncompJavaPrgFound, 1, true);
+                        ExceptionHandling.OnCallError((int)ControlError.WrongJavaVersion, 1, true);
                     }
                 }
                 else if (string.Compare(MotorYUserProgramVersion, "14", StringComparison.Ordinal) != 0)
                 {
-                    ExceptionHandling.OnCallError((int)ErrorCode.IncompJavaPrgFound, 1, true);
+                    ExceptionHandling.OnCallError((int)ControlError.WrongJavaVersion, 1, true);
                 }
             }
             return "1." + MotorYUserProgramVersion;
@@ -572,12 +567,12 @@ namespace COM
                 {
                     if (string.Compare(MotorZUserProgramVersion, "50", StringComparison.Ordinal) != 0)
                     {
-                        ExceptionHandling.OnCallError((int)ErrorCode.IncompJavaPrgFound, 1, true);
+                        ExceptionHandling.OnCallError((int)ControlError.WrongJavaVersion, 1, true);
                     }
                 }
                 else if (string.Compare(MotorZUserProgramVersion, "16", StringComparison.Ordinal) != 0)
                 {
-                    ExceptionHandling.OnCallError((int)ErrorCode.IncompJavaPrgFound, 1, true);
+                    ExceptionHandling.OnCallError((int)ControlError.WrongJavaVersion, 1, true);
                 }
             }
             return "1." + MotorZUserProgramVersion;
@@ -596,43 +591,43 @@ namespace COM
                     return MotorPhi;
                 default:
                     // An unknown id raises the error and returns null.
-                    ExceptionHandling.OnCallError((int)ErrorCode.MotorGetNotFound, 1, true);
+                    ExceptionHandling.OnCallError((int)ControlError.MotorDoesNotExist, 1, true);
                     return null;
             }
         }
 
         public double MoveRelative(int motoradress, int value)
         {
-            State = EnState.IdleWithLimitSwitchesApproached;
+            State = EnState.EnDriveRelative;
             // The driving time of a relative move is computed here, but no watchdog is started.
-            CalculatedDrivingTime = CalculateDrivingTime(0, EnCalcMode.EnInitNumWrittenCyclesZero, motoradress);
+            CalculatedDrivingTime = CalculateDrivingTime(0, EnCalcMode.EnSetToValue, motoradress);
 
             if (motoradress == 1)
             {
                 CalculatedDrivingTime = CalculateDrivingTime(MotorX.MoveRelative(value),
-                     EnCalcMode.EnCalculateMotorDrivingTime, motoradress);
+                     EnCalcMode.EnAddTime, motoradress);
             }
             if (motoradress == 2)
             {
                 CalculatedDrivingTime = CalculateDrivingTime(MotorY.MoveRelative(value),
-                     EnCalcMode.EnCalculateMotorDrivingTime, motoradress);
+                     EnCalcMode.EnAddTime, motoradress);
             }
             if (motoradress == 3)
             {
                 CalculatedDrivingTime = CalculateDrivingTime(MotorZ.MoveRelative(value),
-                     EnCalcMode.EnCalculateMotorDrivingTime, motoradress);
+                     EnCalcMode.EnAddTime, motoradress);
             }
             if (motoradress == 4)
             {
                 CalculatedDrivingTime = CalculateDrivingTime(MotorPhi.MoveRelative(value),
-                     EnCalcMode.EnCalculateMotorDrivingTime, motoradress);
+                     EnCalcMode.EnAddTime, motoradress);
             }
-            return CalculateDrivingTime(0, EnCalcMode.EnWriteNumberOfWrittenCycles, motoradress);
+            return CalculateDrivingTime(0, EnCalcMode.EnStartTimeOut, motoradress);
         }
 
         public void SequenceSet(int motoradress, string direction)
         {
-            State = EnState.IdleWithLimitSwitchesApproached;
+            State = EnState.EnDriveRelative;
             if (motoradress == 1)
             {
                 MotorX.Sequence(direction);
@@ -653,11 +648,11 @@ namespace COM
 
         public EnGoToPosition OnGoToPosition(EnPositions pos, int mode, int timeout)
         {
-            _gotoPositioningResults = (EnGoToPosition)Status.EnError;
+            _gotoPositioningResults = (EnGoToPosition)EnCallResults.EnError;
 
             if (SystemBlocked)
             {
-                _gotoPositioningResults = EnGoToPosition.PositioningBlocked;
+                _gotoPositioningResults = EnGoToPosition.EnSystemBlocked;
             }
             else
             {
@@ -665,14 +660,14 @@ namespace COM
                 // Error.
                 if (OnGotoFixPosition == null)
                 {
-                    _gotoPositioningResults = EnGoToPosition.Error;
+                    _gotoPositioningResults = EnGoToPosition.EnDelegateIsNull;
                 }
                 else
                 {
                     // GoToFixPosition runs asynchronously, and this call returns
                     // PositioningStarted without waiting for the result.
                     OnGotoFixPosition.BeginInvoke(pos, mode, timeout, null, null);
-                    _gotoPositioningResults = EnGoToPosition.PositioningStarted;
+                    _gotoPositioningResults = EnGoToPosition.EnDelegateOk;
                 }
             }
             return _gotoPositioningResults;
@@ -682,11 +677,11 @@ namespace COM
         {
             SystemBlocked = true;
 
-            _gotoPositioningResults = (EnGoToPosition)Status.EnError;
+            _gotoPositioningResults = (EnGoToPosition)EnCallResults.EnError;
 
-            State = EnState.MovingPickerToWorkspace;
+            State = EnState.EnDriveAbsolut;
 
-            ExceptionHandling.OnCallError((int)ErrorCode.MotorInitErrorCounter, (int)ErrorHandling.Errorlevel.Ok, false);
+            ExceptionHandling.OnCallError((int)ProcessingError.ResetError, (int)ErrorState.ErrorQuitt, false);
 
             // The Z direction chosen below sets the order of the partial moves. Z is never moved
             // in the same step as X/Y unless the last full move does it.
@@ -731,7 +726,7 @@ namespace COM
                             {
                                 // The target also moves X or Y, so Z goes alone (mask 4 = Z only)
                                 // to the transport height before X/Y travel.
-                                correctedPos = new Position(ActualPosition.X, ActualPosition.Y, PositionManager.GetPosition(EnPositions.NewPosSubstrateTransport).Z, ActualPosition.Phi, 4);
+                                correctedPos = new Position(ActualPosition.X, ActualPosition.Y, PositionManager.GetPosition(EnPositions.PickerTransportPieceZ).Z, ActualPosition.Phi, 4);
 
                                 _gotoPositioningResults = GoToPosition(correctedPos, 0, timeout);
                                 if (!ErrorHandling.Positioning(_gotoPositioningResults))
@@ -778,7 +773,7 @@ namespace COM
                             // Stop case: Z alone goes to the transport height first. X, Y and Phi
                             // are 0 here but excluded by mask 4.
                             var fullPos = new Position(0, 0,
-                                PositionManager.GetPosition(EnPositions.NewPosSubstrateTransport).Z, 0,
+                                PositionManager.GetPosition(EnPositions.PickerTransportPieceZ).Z, 0,
                                 4);
                             _gotoPositioningResults = GoToPosition(fullPos, 0, timeout);
                             // Z-AchseWirdallein gefahren
@@ -787,7 +782,7 @@ namespace COM
                                 // X/Y then travel at transport height before the last move sets Z
                                 // and Phi.
                                 var correctedPos = new Position(posActualCorrectedSoll.X, posActualCorrectedSoll.Y,
-                                    PositionManager.GetPosition(EnPositions.NewPosSubstrateTransport).Z,
+                                    PositionManager.GetPosition(EnPositions.PickerTransportPieceZ).Z,
                                     ActualPosition.Phi,
                                     posActualCorrectedSoll.ValidDirections);
 
@@ -838,10 +833,10 @@ namespace COM
         {
             SystemBlocked = true;
 
-            _gotoPositioningResults = (EnGoToPosition)Status.EnError;                   
+            _gotoPositioningResults = (EnGoToPosition)EnCallResults.EnError;                   
 
-            State = EnState.MovingPickerToWorkspace;            
-            ExceptionHandling.OnCallError((int)ErrorCode.MotorInitErrorCounter, (int)ErrorHandling.Errorlevel.Ok, false);
+            State = EnState.EnDriveAbsolut;            
+            ExceptionHandling.OnCallError((int)ProcessingError.ResetError, (int)ErrorState.ErrorQuitt, false);
             
             // The slow-Z segment runs with speed 0 and positioning mode on MotorZ. Speed 1 and
             // idle mode are restored after it, whether or not the segment succeeded.
@@ -942,11 +937,11 @@ namespace COM
         {
             try
             {
-                _gotoPositioningResults = EnGoToPosition.CheckingPosition;
-                State = EnState.MovingPickerToWorkspace;
+                _gotoPositioningResults = EnGoToPosition.EnPosInProgress;
+                State = EnState.EnDriveAbsolut;
 
 
-                CalculatedDrivingTime = CalculateDrivingTime(0, EnCalcMode.EnInitNumWrittenCyclesZero, 0);
+                CalculatedDrivingTime = CalculateDrivingTime(0, EnCalcMode.EnSetToValue, 0);
 
                 if (pos.IsValidPositionAll(_posXLeft, _posXRight, _posYLeft, _posYRight, _posZLeft, _posZRight))
                 {
@@ -963,12 +958,12 @@ namespace COM
                         // SafetyInterval.
                         _offsetX = ActualPosition.X - pos.X;
                         if ((_offsetX > 0) &&
-                            (mode == (int)EnGoToPositionMode.EnPositioningAreaCorrected))
+                            (mode == (int)EnPositionMode.EnCorrectionDrive))
                         {
                             // X is shifted by adding the interval, while Y, Z and Phi subtract it.
                             // For example, actual X 5000, target 3000 and interval 200 give an
                             // intermediate X of 3200.
-                            _correctPos.X = pos.X + MotorX.Parameter.GetValue(EnMotorParameter.SafetyInterval);
+                            _correctPos.X = pos.X + MotorX.Parameter.GetValue(EnMotorParameter.StepsOverrun);
                         }
                         else
                         {
@@ -979,9 +974,9 @@ namespace COM
                     if ((pos.ValidDirections & 0x02) == 0x02)
                     {
                         _offsetY = ActualPosition.Y - pos.Y;
-                        if ((_offsetY > 0) && (mode == (int)EnGoToPositionMode.EnPositioningAreaCorrected))
+                        if ((_offsetY > 0) && (mode == (int)EnPositionMode.EnCorrectionDrive))
                         {
-                            _correctPos.Y = pos.Y - MotorY.Parameter.GetValue(EnMotorParameter.SafetyInterval);
+                            _correctPos.Y = pos.Y - MotorY.Parameter.GetValue(EnMotorParameter.StepsOverrun);
                         }
                         else
                         {
@@ -992,9 +987,9 @@ namespace COM
                     if ((pos.ValidDirections & 0x04) == 0x04)
                     {
                         _offsetZ = ActualPosition.Z - pos.Z;
-                        if ((_offsetZ > 0) && (mode == (int)EnGoToPositionMode.EnPositioningAreaCorrected))
+                        if ((_offsetZ > 0) && (mode == (int)EnPositionMode.EnCorrectionDrive))
                         {
-                            _correctPos.Z = pos.Z - MotorZ.Parameter.GetValue(EnMotorParameter.SafetyInterval);
+                            _correctPos.Z = pos.Z - MotorZ.Parameter.GetValue(EnMotorParameter.StepsOverrun);
                         }
                         else
                         {
@@ -1005,9 +1000,9 @@ namespace COM
                     if ((pos.ValidDirections & 0x08) == 0x08)
                     {
                         _offsetPhi = ActualPosition.Phi - pos.Phi;
-                        if ((_offsetPhi > 0) && (mode == (int)EnGoToPositionMode.EnPositioningAreaCorrected))
+                        if ((_offsetPhi > 0) && (mode == (int)EnPositionMode.EnCorrectionDrive))
                         {
-                            _correctPos.Phi = pos.Phi - MotorPhi.Parameter.GetValue(EnMotorParameter.SafetyInterval);
+                            _correctPos.Phi = pos.Phi - MotorPhi.Parameter.GetValue(EnMotorParameter.StepsOverrun);
                         }
                         else
                         {
@@ -1028,15 +1023,15 @@ namespace COM
                             // drive.
                             if (!pickerSwitchOff)
                             {
-                                State = EnState.MovingPickerToWorkspace;
+                                State = EnState.EnDriveAbsolut;
                                 CalculatedDrivingTime =
                                     CalculateDrivingTime(MotorX.MoveAbsolute(NextPosition.X),
-                                        EnCalcMode.EnCalculateMotorDrivingTime, MotorX.Parameter.Address);
-                                Trace.Write(TraceTypes.DebugTraces, string.Format("Drive motor X"));
+                                        EnCalcMode.EnAddTime, MotorX.Parameter.Address);
+                                Trace.Write(TraceTypes.Debug, string.Format("Drive motor X"));
                             }
                             else
                             {
-                                return EnGoToPosition.PositioningNotAllowed;
+                                return EnGoToPosition.EnNotValidPosition;
                             }
                         }
 
@@ -1044,32 +1039,32 @@ namespace COM
                         {
                             if (!pickerSwitchOff)
                             {
-                                State = EnState.MovingPickerToWorkspace;
+                                State = EnState.EnDriveAbsolut;
                                 CalculatedDrivingTime =
                                     CalculateDrivingTime(MotorY.MoveAbsolute(NextPosition.Y),
-                                        EnCalcMode.EnCalculateMotorDrivingTime, MotorY.Parameter.Address);
-                                Trace.Write(TraceTypes.DebugTraces, string.Format("Drive motor Y"));
+                                        EnCalcMode.EnAddTime, MotorY.Parameter.Address);
+                                Trace.Write(TraceTypes.Debug, string.Format("Drive motor Y"));
                             }
                             else
                             {
-                                return EnGoToPosition.PositioningNotAllowed;
+                                return EnGoToPosition.EnNotValidPosition;
                             }
                         }
 
                         if (NextPosition.IsZValid() && (NextPosition.Z != ActualPosition.Z))
                         {
-                            State = EnState.MovingPickerToWorkspace;
+                            State = EnState.EnDriveAbsolut;
                             CalculatedDrivingTime = CalculateDrivingTime(MotorZ.MoveAbsolute(NextPosition.Z),
-                                EnCalcMode.EnCalculateMotorDrivingTime, MotorZ.Parameter.Address);
-                            Trace.Write(TraceTypes.DebugTraces, string.Format("Drive motor Z"));
+                                EnCalcMode.EnAddTime, MotorZ.Parameter.Address);
+                            Trace.Write(TraceTypes.Debug, string.Format("Drive motor Z"));
                         }
 
                         if (NextPosition.IsPhiValid() && (NextPosition.Phi != ActualPosition.Phi))
                         {
-                           State = EnState.MovingPickerToWorkspace;
+                           State = EnState.EnDriveAbsolut;
                             CalculatedDrivingTime = CalculateDrivingTime(MotorPhi.MoveAbsolute(NextPosition.Phi),
-                                EnCalcMode.EnCalculateMotorDrivingTime, MotorPhi.Parameter.Address);
-                            Trace.Write(TraceTypes.DebugTraces, string.Format("Drive motor Phi"));
+                                EnCalcMode.EnAddTime, MotorPhi.Parameter.Address);
+                            Trace.Write(TraceTypes.Debug, string.Format("Drive motor Phi"));
                         }
 
                         StartCalculateDrivingTime();
@@ -1085,14 +1080,14 @@ namespace COM
                         {
                             if (!pickerSwitchOff)
                             {
-                                State = EnState.ApproachSendSafetyPositionXY;
+                                State = EnState.EnCorrectionMode;
                                 CalculatedDrivingTime =
                                     CalculateDrivingTime(MotorX.MoveAbsolute(NextPosition.X),
-                                        EnCalcMode.EnCalculateMotorDrivingTime, MotorX.Parameter.Address);
+                                        EnCalcMode.EnAddTime, MotorX.Parameter.Address);
                             }
                             else
                             {
-                                return EnGoToPosition.PositioningNotAllowed;
+                                return EnGoToPosition.EnNotValidPosition;
                             }
                         }
 
@@ -1100,31 +1095,31 @@ namespace COM
                         {
                             if (!pickerSwitchOff)
                             {
-                                State = EnState.ApproachSendSafetyPositionXY;
+                                State = EnState.EnCorrectionMode;
                                 CalculatedDrivingTime =
                                     CalculateDrivingTime(MotorY.MoveAbsolute(NextPosition.Y),
-                                        EnCalcMode.EnCalculateMotorDrivingTime, MotorY.Parameter.Address);
+                                        EnCalcMode.EnAddTime, MotorY.Parameter.Address);
                             }
                             else
                             {
-                                return EnGoToPosition.PositioningNotAllowed;
+                                return EnGoToPosition.EnNotValidPosition;
                             }
                         }
 
                         if (NextPosition.IsZValid() && (NextPosition.Z != ActualPosition.Z))
                         {
-                            State = EnState.ApproachSendSafetyPositionXY;
+                            State = EnState.EnCorrectionMode;
                             CalculatedDrivingTime =
                                 CalculateDrivingTime(MotorZ.MoveAbsolute(NextPosition.Z),
-                                    EnCalcMode.EnCalculateMotorDrivingTime, MotorZ.Parameter.Address);
+                                    EnCalcMode.EnAddTime, MotorZ.Parameter.Address);
                         }
 
                         if (NextPosition.IsPhiValid() && (NextPosition.Phi != ActualPosition.Phi))
                         {
-                            State = EnState.ApproachSendSafetyPositionXY;
+                            State = EnState.EnCorrectionMode;
                             CalculatedDrivingTime =
                                 CalculateDrivingTime(MotorPhi.MoveAbsolute(NextPosition.Phi),
-                                    EnCalcMode.EnCalculateMotorDrivingTime, MotorPhi.Parameter.Address);
+                                    EnCalcMode.EnAddTime, MotorPhi.Parameter.Address);
                         }
 
                         StartCalculateDrivingTime();
@@ -1136,23 +1131,23 @@ namespace COM
                     if (NoPositionChanges(NextPosition, ActualPosition))
                     {
                         NoChangesRequired(pos);
-                        if ((_gotoPositioningResults == EnGoToPosition.CheckingPosition) ||
-                            ((int) _gotoPositioningResults == (int) Status.EnError))
+                        if ((_gotoPositioningResults == EnGoToPosition.EnPosInProgress) ||
+                            ((int) _gotoPositioningResults == (int) EnCallResults.EnError))
                         {
-                            _gotoPositioningResults = EnGoToPosition.PositioningNotRequired;
+                            _gotoPositioningResults = EnGoToPosition.EnNoPosChangesRequired;
                         }
                     }
                 }
                 else
                 {
-                    _gotoPositioningResults = EnGoToPosition.IncorrectPosition;
+                    _gotoPositioningResults = EnGoToPosition.EnNotValidPosition;
                 }
             }
             
             catch (Exception ex)
             {
                 // Any failure is only traced, and the last stored result is returned.
-                Trace.Write(TraceTypes.ClientTraces, string.Format("Goto position failed: " + ex));
+                Trace.Write(TraceTypes.Info, string.Format("Goto position failed: " + ex));
                 
             }
             return _gotoPositioningResults;
@@ -1204,18 +1199,18 @@ namespace COM
                 // The dispatch threads start only after all handlers and motors are set up.
                 SerialPortToUSB.StartDispatchThreads();
                 // The reference limits are read before any positioning uses them to check targets.
-                _posXLeft = PositionManager.GetPosition(EnPositions.ReferencePosXLHS);
-                _posXRight = PositionManager.GetPosition(EnPositions.ReferencePosXRHS);
-                _posYLeft = PositionManager.GetPosition(EnPositions.ReferencePosYLHS);
-                _posYRight = PositionManager.GetPosition(EnPositions.ReferencePosYRHS);
-                _posZLeft = PositionManager.GetPosition(EnPositions.ReferencePosZLHS);
-                _posZRight = PositionManager.GetPosition(EnPositions.ReferencePosZRHS);
+                _posXLeft = PositionManager.GetPosition(EnPositions.LimitXLeft);
+                _posXRight = PositionManager.GetPosition(EnPositions.LimitXRight);
+                _posYLeft = PositionManager.GetPosition(EnPositions.LimitYLeft);
+                _posYRight = PositionManager.GetPosition(EnPositions.LimitYRight);
+                _posZLeft = PositionManager.GetPosition(EnPositions.LimitZLeft);
+                _posZRight = PositionManager.GetPosition(EnPositions.LimitZRight);
             }
             catch (Exception ex)
             {
                 // Any failure during init is reported as a position read failure at level Stop.
-                Trace.Write(TraceTypes.ClientTraces, string.Format("Reading position failed: " + ex));
-                ExceptionHandling.OnCallError((int)ErrorCode.ReadingPositionsFailed, (int)ErrorHandling.Errorlevel.Stop,
+                Trace.Write(TraceTypes.Info, string.Format("Reading position failed: " + ex));
+                ExceptionHandling.OnCallError((int)ControlError.ReadingPositionFailed, (int)ErrorState.Error,
                     true);
             }
         }
@@ -1272,10 +1267,10 @@ namespace COM
             }
             // Shifts the current X/Y by the offset between the two stations. For example, heating
             // X 10000 and laser X 8000 move X by +2000 from where it is.
-            var xDistance = PositionManager.GetPosition(EnPositions.PositionHeatingStation).X -
-                            PositionManager.GetPosition(EnPositions.LaserCenterHS).X;
-            var yDistance = PositionManager.GetPosition(EnPositions.PositionHeatingStation).Y -
-                            PositionManager.GetPosition(EnPositions.LaserCenterHS).Y;
+            var xDistance = PositionManager.GetPosition(EnPositions.HeatingPosition).X -
+                            PositionManager.GetPosition(EnPositions.LaserPosition).X;
+            var yDistance = PositionManager.GetPosition(EnPositions.HeatingPosition).Y -
+                            PositionManager.GetPosition(EnPositions.LaserPosition).Y;
             var xNewPosition = xDistance + ActualPosition.X;
             var yNewPosition = yDistance + ActualPosition.Y;
 
@@ -1289,10 +1284,10 @@ namespace COM
             {
                 return;
             }
-            var xDistance = PositionManager.GetPosition(EnPositions.PositionCameraCenter).X -
-                            PositionManager.GetPosition(EnPositions.LaserCenterHS).X;
-            var yDistance = PositionManager.GetPosition(EnPositions.PositionCameraCenter).Y -
-                            PositionManager.GetPosition(EnPositions.LaserCenterHS).Y;
+            var xDistance = PositionManager.GetPosition(EnPositions.CameraPosition).X -
+                            PositionManager.GetPosition(EnPositions.LaserPosition).X;
+            var yDistance = PositionManager.GetPosition(EnPositions.CameraPosition).Y -
+                            PositionManager.GetPosition(EnPositions.LaserPosition).Y;
             var xNewPosition = xDistance + ActualPosition.X;
             var yNewPosition = yDistance + ActualPosition.Y;
 
@@ -1305,10 +1300,10 @@ namespace COM
             {
                 return;
             }
-            var xDistance = PositionManager.GetPosition(EnPositions.PositionHeatingStation).X -
-                            PositionManager.GetPosition(EnPositions.PickerCenterHS).X;
-            var yDistance = PositionManager.GetPosition(EnPositions.PositionHeatingStation).Y -
-                            PositionManager.GetPosition(EnPositions.PickerCenterHS).Y;
+            var xDistance = PositionManager.GetPosition(EnPositions.HeatingPosition).X -
+                            PositionManager.GetPosition(EnPositions.PickerPosition).X;
+            var yDistance = PositionManager.GetPosition(EnPositions.HeatingPosition).Y -
+                            PositionManager.GetPosition(EnPositions.PickerPosition).Y;
             var xNewPosition = xDistance + ActualPosition.X;
             var yNewPosition = yDistance + ActualPosition.Y;
 
@@ -1321,10 +1316,10 @@ namespace COM
             {
                 return;
             }
-            var xDistance = PositionManager.GetPosition(EnPositions.PositionHeatingStation).X -
-                            PositionManager.GetPosition(EnPositions.PositionCameraCenter).X;
-            var yDistance = PositionManager.GetPosition(EnPositions.PositionHeatingStation).Y -
-                            PositionManager.GetPosition(EnPositions.PositionCameraCenter).Y;
+            var xDistance = PositionManager.GetPosition(EnPositions.HeatingPosition).X -
+                            PositionManager.GetPosition(EnPositions.CameraPosition).X;
+            var yDistance = PositionManager.GetPosition(EnPositions.HeatingPosition).Y -
+                            PositionManager.GetPosition(EnPositions.CameraPosition).Y;
             var xNewPosition = xDistance + ActualPosition.X;
             var yNewPosition = yDistance + ActualPosition.Y;
 
@@ -1339,13 +1334,13 @@ namespace COM
             }
             catch (Exception)
             {
-                Trace.Write(TraceTypes.ClientTraces, string.Format("Cannot write data to serial port"));
+                Trace.Write(TraceTypes.Info, string.Format("Cannot write data to serial port"));
             }
         }
 
         public void InfoVersion()
         {
-            State = EnState.DisableXYOffset;
+            State = EnState.EnVersion;
             MotorX.GetVersion();
         }
 
@@ -1399,15 +1394,15 @@ namespace COM
 
         public void InitLimits()
         {
-            State = EnState.InitLimitPositions;
+            State = EnState.EnInit;
             SystemBlocked = true;
 
-            _posXLeft = GetPosition(EnPositions.ReferencePosXLHS);
-            _posXRight = GetPosition(EnPositions.ReferencePosXRHS);
-            _posYLeft = GetPosition(EnPositions.ReferencePosYLHS);
-            _posYRight = GetPosition(EnPositions.ReferencePosYRHS);
-            _posZLeft = GetPosition(EnPositions.ReferencePosZLHS);
-            _posZRight = GetPosition(EnPositions.ReferencePosZRHS);
+            _posXLeft = GetPosition(EnPositions.LimitXLeft);
+            _posXRight = GetPosition(EnPositions.LimitXRight);
+            _posYLeft = GetPosition(EnPositions.LimitYLeft);
+            _posYRight = GetPosition(EnPositions.LimitYRight);
+            _posZLeft = GetPosition(EnPositions.LimitZLeft);
+            _posZRight = GetPosition(EnPositions.LimitZRight);
 
             MotorX.InitLimits(_posXLeft.X, _posXRight.X);
             MotorY.InitLimits(_posYLeft.Y, _posYRight.Y);
@@ -1416,12 +1411,12 @@ namespace COM
             // After a 3 s wait, Motor8 lifts the block regardless of how setting the limits went.
             ThreadUtil.WaitParallel(3000);
 
-            InitDone((int)InitDoneValues.Motor8);
+            InitDone((int)EnFunctionCommand.InitLimitsDone);
         }
 
         public void InitMotors(bool initJava)
         {
-            State = EnState.InitLimitPositions;
+            State = EnState.EnInit;
             SystemBlocked = true;
 
             // The motor program files depend on NewFW, so the firmware must be detected before
@@ -1429,7 +1424,7 @@ namespace COM
             LoadJavaParameter();
 
             // SystemBlocked stays set until Phi reports start/stop OK, which leads to Motor6.
-            InitDone((int)InitDoneValues.Motor7);
+            InitDone((int)EnFunctionCommand.JavaUpdateMotor);
 
             if (MotorX != null)
             {
@@ -1457,14 +1452,14 @@ namespace COM
             ThreadUtil.WaitParallel(3000);
 
             // Motor2 only shows the X-done message.
-            InitDone((int)InitDoneValues.Motor2);
+            InitDone((int)EnFunctionCommand.InitMotor1Start);
 
 
             ThreadUtil.WaitParallel(5000);
         }
         public void InitJavaPrg()
         {
-            State = EnState.InitLimitPositions;
+            State = EnState.EnInit;
             // Only X, Y and Z get a motor program.
             MotorX.InitJavaPrg();
             MotorY.InitJavaPrg();
@@ -1475,7 +1470,7 @@ namespace COM
             // This returns Save at once. After MovingXYAxisOffset ms (30000 by default) a
             // background task turns the state to MovingXYAxisProhibited, which closes the jog
             // window for old firmware.
-            ManualDriveState = EnManualDriveState.Save;
+            ManualDriveState = EnManualDriveState.EnManualDrivingEnabled;
 
             var task = Task<string>.Factory.StartNew(callDuration =>
             {
@@ -1487,7 +1482,7 @@ namespace COM
             task.ContinueWith(ant =>
             {
                 Console.WriteLine(ant.Result);
-                ManualDriveState = EnManualDriveState.MovingXYAxisProhibited;
+                ManualDriveState = EnManualDriveState.EnXYDrivingDisabledBySoftSafetyMode;
             });
 
             return ManualDriveState; ;
@@ -1495,7 +1490,7 @@ namespace COM
 
         public void InitComport()
         {
-            State = EnState.Idle;
+            State = EnState.EnConnect;
             _allComPorts = SearchComport();
             if (!SimulationMode)
             {
@@ -1520,7 +1515,7 @@ namespace COM
                     }
                     catch (Exception)
                     {
-                        Trace.Write(TraceTypes.ClientTraces, string.Format("Cannot open serial port"));
+                        Trace.Write(TraceTypes.Info, string.Format("Cannot open serial port"));
                         // The first port that fails to open ends the search, and later ports are
                         // not tried.
                         break;
@@ -1548,8 +1543,8 @@ namespace COM
         public bool ReferenceAxis(int motoraddress, int direction)
         {
             var executionOk = false;
-            State = EnState.Initproc;
-            ExceptionHandling.OnCallError((int)ErrorCode.MotorInitErrorCounter, (int)ErrorHandling.Errorlevel.Ok, false);
+            State = EnState.EnReference;
+            ExceptionHandling.OnCallError((int)ProcessingError.ResetError, (int)ErrorState.ErrorQuitt, false);
             SystemBlocked = true;
             // Clearing the state bits lets the wait below see bit 0 set freshly by this
             // referencing run only.
@@ -1568,7 +1563,7 @@ namespace COM
                         {
                             executionOk = true;
                             MotorZ.ReferenceExternal();
-                            Trace.Write(TraceTypes.DebugTraces, string.Format("Motor Z in progress before: [{0}] ",
+                            Trace.Write(TraceTypes.Debug, string.Format("Motor Z in progress before: [{0}] ",
                                 MotorZ.MotorProperties.MotorState.InProgress));
                             _cnt = 0;
                             // Z gets about 5 s to finish, while X and Y below get about 50 s.
@@ -1582,7 +1577,7 @@ namespace COM
                         {
                             executionOk = true;
                             MotorX.ReferenceExternal();
-                            Trace.Write(TraceTypes.DebugTraces, string.Format("Motor X in progress before: [{0}] ",
+                            Trace.Write(TraceTypes.Debug, string.Format("Motor X in progress before: [{0}] ",
                                 MotorX.MotorProperties.MotorState.InProgress));
                             _cnt = 0;
                             do { } while
@@ -1596,7 +1591,7 @@ namespace COM
                         {
                             executionOk = true;
                             MotorY.ReferenceExternal();
-                            Trace.Write(TraceTypes.DebugTraces, string.Format("Motor Y in progress before: [{0}] ",
+                            Trace.Write(TraceTypes.Debug, string.Format("Motor Y in progress before: [{0}] ",
                                 MotorY.MotorProperties.MotorState.InProgress));
                             _cnt = 0;
                             do {
@@ -1609,7 +1604,7 @@ namespace COM
             // busy, the block is lifted and false is returned.
             if (!MotorX.MotorProperties.MotorState.InProgress && !MotorY.MotorProperties.MotorState.InProgress && !MotorZ.MotorProperties.MotorState.InProgress)
             {
-                Trace.Write(TraceTypes.DebugTraces, string.Format("Reference done"));
+                Trace.Write(TraceTypes.Debug, string.Format("Reference done"));
                 if (MotorX.ControlByMotorDrivingTime)
                 {
                     MotorX.RequestReadPosition();
@@ -1625,7 +1620,7 @@ namespace COM
             }
             else
             {
-                Trace.Write(TraceTypes.ClientTraces, string.Format("Reference not done"));
+                Trace.Write(TraceTypes.Info, string.Format("Reference not done"));
                 SystemBlocked = false;
                 executionOk = false;
             }
@@ -1635,8 +1630,8 @@ namespace COM
 
         public bool GoToLimitSwitch(int motoraddress, int direction)
         {
-            State = EnState.MovingPickerToWorkspace;
-            ExceptionHandling.OnCallError((int)ErrorCode.MotorInitErrorCounter, (int)ErrorHandling.Errorlevel.Ok, false);
+            State = EnState.EnDriveAbsolut;
+            ExceptionHandling.OnCallError((int)ProcessingError.ResetError, (int)ErrorState.ErrorQuitt, false);
             SystemBlocked = true;
             switch (motoraddress)
             {
@@ -1645,7 +1640,7 @@ namespace COM
                         // Polling runs only for the duration of the wait.
                         MotorZ.GoToLimitSwitch(direction);
                         MotorZ.StartPolling();
-                        Trace.Write(TraceTypes.DebugTraces, string.Format("Motor Z in progress before: [{0}] ",
+                        Trace.Write(TraceTypes.Debug, string.Format("Motor Z in progress before: [{0}] ",
                             MotorZ.MotorProperties.MotorState.InProgress));
                         _cnt = 0;
                         do { } while (((byte)MotorZ.MotorProperties.MotorState.State & 0x01) == 0 ||
@@ -1664,7 +1659,7 @@ namespace COM
                     {
                         MotorX.GoToLimitSwitch(direction);
                         MotorX.StartPolling();
-                        Trace.Write(TraceTypes.DebugTraces, string.Format("Motor X in progress before: [{0}] ",
+                        Trace.Write(TraceTypes.Debug, string.Format("Motor X in progress before: [{0}] ",
                             MotorX.MotorProperties.MotorState.InProgress));
                         _cnt = 0;
                         do { } while (((byte)MotorX.MotorProperties.MotorState.State & 0x01) == 0 ||
@@ -1683,7 +1678,7 @@ namespace COM
                     {
                         MotorY.GoToLimitSwitch(direction);
                         MotorY.StartPolling();
-                        Trace.Write(TraceTypes.DebugTraces, string.Format("Motor Y in progress before: [{0}] ",
+                        Trace.Write(TraceTypes.Debug, string.Format("Motor Y in progress before: [{0}] ",
                             MotorY.MotorProperties.MotorState.InProgress));
                         _cnt = 0;
                         do { } while (((byte)MotorY.MotorProperties.MotorState.State & 0x01) == 0 ||
@@ -1700,7 +1695,7 @@ namespace COM
             }
             if (!MotorX.MotorProperties.MotorState.InProgress && !MotorY.MotorProperties.MotorState.InProgress && !MotorZ.MotorProperties.MotorState.InProgress)
             {
-                Trace.Write(TraceTypes.DebugTraces, string.Format("GoToLimitSwitch done"));
+                Trace.Write(TraceTypes.Debug, string.Format("GoToLimitSwitch done"));
                 MotorX.RequestReadPosition();
                 MotorY.RequestReadPosition();
                 MotorZ.RequestReadPosition();
@@ -1708,7 +1703,7 @@ namespace COM
             else
             {
                 SystemBlocked = false;
-                Trace.Write(TraceTypes.ClientTraces, string.Format("GoToLimitSwitch not done"));
+                Trace.Write(TraceTypes.Info, string.Format("GoToLimitSwitch not done"));
             }
             // The return value is always false, whatever the outcome.
             return false;
@@ -1718,7 +1713,7 @@ namespace COM
         {
             SystemBlocked = true;
             StopProcessInProgress = false;
-            _gotoPositioningResults = (EnGoToPosition)Status.EnError;
+            _gotoPositioningResults = (EnGoToPosition)EnCallResults.EnError;
             ParsedPos.Value = new Position(0, 0, 0, 0, 0);
             if (ParsedPos.Value != pos)
             {
@@ -1736,19 +1731,19 @@ namespace COM
                         (MotorZ.MotorProperties.MotorState.PositioningError))
                     {
 
-                        _gotoPositioningResults = EnGoToPosition.PositioningError;
+                        _gotoPositioningResults = EnGoToPosition.EnPositioningError;
                         break;
                     }
                     if ((MotorX.MotorProperties.MotorState.JavaError) ||
                         (MotorY.MotorProperties.MotorState.JavaError) ||
                         (MotorZ.MotorProperties.MotorState.JavaError))
                     {
-                        _gotoPositioningResults = EnGoToPosition.JavaError;
+                        _gotoPositioningResults = EnGoToPosition.EnJavaError;
                         break;
                     }
 
-                    if ((_gotoPositioningResults == EnGoToPosition.PositioningNotAllowed) ||
-                        (_gotoPositioningResults == EnGoToPosition.IncorrectPosition))
+                    if ((_gotoPositioningResults == EnGoToPosition.EnNotValidPosition) ||
+                        (_gotoPositioningResults == EnGoToPosition.EnNotValidPosition))
                     {
                         break;
                     }
@@ -1769,7 +1764,7 @@ namespace COM
             if (StopProcessInProgress)
             {
                 StopProcessInProgress = false;
-                _gotoPositioningResults = EnGoToPosition.Stop;
+                _gotoPositioningResults = EnGoToPosition.EnProcessStopped;
             }
 
             // Both serial queues are drained before cleanup, so the next command is never queued
@@ -1790,7 +1785,7 @@ namespace COM
         {
             SystemBlocked = true;
             StopProcessInProgress = false;
-            _gotoPositioningResults = (EnGoToPosition)Status.EnError;
+            _gotoPositioningResults = (EnGoToPosition)EnCallResults.EnError;
             ParsedPos.Value = new Position(0, 0, 0, 0, 0);
             if (ParsedPos.Value != pos)
             {
@@ -1805,19 +1800,19 @@ namespace COM
                         (MotorY.MotorProperties.MotorState.PositioningError ||
                          MotorZ.MotorProperties.MotorState.PositioningError))
                     {
-                        _gotoPositioningResults = EnGoToPosition.PositioningError;
+                        _gotoPositioningResults = EnGoToPosition.EnPositioningError;
                         break;
                     }
                     if (MotorX.MotorProperties.MotorState.JavaError ||
                         (MotorY.MotorProperties.MotorState.JavaError ||
                          MotorZ.MotorProperties.MotorState.JavaError))
                     {
-                        _gotoPositioningResults = EnGoToPosition.JavaError;
+                        _gotoPositioningResults = EnGoToPosition.EnJavaError;
                         break;
                     }
 
-                    if ((_gotoPositioningResults == EnGoToPosition.PositioningNotAllowed) ||
-                        (_gotoPositioningResults == EnGoToPosition.IncorrectPosition))
+                    if ((_gotoPositioningResults == EnGoToPosition.EnNotValidPosition) ||
+                        (_gotoPositioningResults == EnGoToPosition.EnNotValidPosition))
                     {
                         break;
                     }
@@ -1825,7 +1820,7 @@ namespace COM
                     ThreadUtil.WaitParallel(10);
                     if (ParsedPos.Timeout > timeout / 10)
                     {
-                        _gotoPositioningResults = EnGoToPosition.Timeout;
+                        _gotoPositioningResults = EnGoToPosition.EnTimeoutGone;
                         break;
                     }
                 }
@@ -1834,12 +1829,12 @@ namespace COM
             if (StopProcessInProgress)
             {
                 StopProcessInProgress = false;
-                _gotoPositioningResults = EnGoToPosition.Stop;
+                _gotoPositioningResults = EnGoToPosition.EnProcessStopped;
             }
 
             // A picker switch-off takes precedence over every other result, including Stop.
             if (pipetteSwitchOff)
-                _gotoPositioningResults = EnGoToPosition.PipetteSwitchOff;
+                _gotoPositioningResults = EnGoToPosition.EnNozzlePressed;
           
             while ((GetFillingLevelRcvQueue() > 0) || (GetFillingLevelSendQueue() > 0))
             {
@@ -1854,7 +1849,7 @@ namespace COM
 
         public void ReadPosition()
         {
-            State = EnState.CurrentPosition;
+            State = EnState.EnRead;
             if (MotorX != null) { MotorX.RequestReadPosition(); }
             if (MotorY != null) { MotorY.RequestReadPosition(); }
             if (MotorZ != null) { MotorZ.RequestReadPosition(); }
@@ -1922,8 +1917,8 @@ namespace COM
                     // gives 6000 and step 7 gives 7000. A maximum of 1000 gives 166 per step.
                     _maxFrequency =
                         int.Parse(
-                            _generalControlParameter.GetValue("Motor1",
-                                "defaultMaxFrequency").ToString(CultureInfo.InvariantCulture));
+                            ((string)_generalControlParameter.GetValue("Motor1",
+                                "defaultMaxFrequency")).ToString(CultureInfo.InvariantCulture));
                     _factor = _maxFrequency / 6;
                     // The speed is sent only for steps 1 to 7. A step pushed to 8 or 0 by the
                     // detent sends nothing and is clamped back below.
@@ -1948,8 +1943,8 @@ namespace COM
                     };
                     _maxFrequency =
                         int.Parse(
-                            _generalControlParameter.GetValue("Motor2",
-                                "defaultMaxFrequency").ToString(CultureInfo.InvariantCulture));
+                            ((string)_generalControlParameter.GetValue("Motor2",
+                                "defaultMaxFrequency")).ToString(CultureInfo.InvariantCulture));
                     _factor = _maxFrequency / 6;
                     if ((_yticks <= 7) && (_yticks > 0))
                     {
@@ -1972,8 +1967,8 @@ namespace COM
                     };
                     _maxFrequency =
                         int.Parse(
-                            _generalControlParameter.GetValue("Motor3",
-                                "defaultMaxFrequency").ToString(CultureInfo.InvariantCulture));
+                            ((string)_generalControlParameter.GetValue("Motor3",
+                                "defaultMaxFrequency")).ToString(CultureInfo.InvariantCulture));
                     _factor = _maxFrequency / 6;
                     if ((_zticks <= 7) && (_zticks > 0))
                     {
@@ -1996,8 +1991,8 @@ namespace COM
                     };
                     _maxFrequency =
                         int.Parse(
-                            _generalControlParameter.GetValue("Motor4",
-                                "defaultMaxFrequency").ToString(CultureInfo.InvariantCulture));
+                            ((string)_generalControlParameter.GetValue("Motor4",
+                                "defaultMaxFrequency")).ToString(CultureInfo.InvariantCulture));
                     _factor = _maxFrequency / 6;
                     if ((_phiticks <= 7) && (_phiticks > 0))
                     {
@@ -2042,7 +2037,7 @@ namespace COM
                     SerialPortToUSB.StopBits = StopBits.One;
                     break;
             }
-            switch (SerialPortToUSB.StopBits.ToString())
+            switch (serialPort.Parity)
             {
                 case "None":
                     SerialPortToUSB.Parity = Parity.None;
@@ -2064,7 +2059,7 @@ namespace COM
                     break;
             }
 
-            switch (SerialPortToUSB.StopBits.ToString())
+            switch (serialPort.Handshake)
             {
                 case "None":
                     SerialPortToUSB.Handshake = Handshake.None;
@@ -2133,10 +2128,10 @@ namespace COM
                     break;
                 default:
                     {
-                        if (State != EnState.Idle)
+                        if (State != EnState.EnConnect)
                         {
-                            Trace.Write(TraceTypes.ClientTraces, string.Format("JavaError: " + error));
-                            ExceptionHandling.OnCallError((int)ErrorCode.BadJava, (int)ErrorHandling.Errorlevel.Stop, true);
+                            Trace.Write(TraceTypes.Info, string.Format("JavaError: " + error));
+                            ExceptionHandling.OnCallError((int)ControlError.CommonJavaError, (int)ErrorState.Error, true);
                             
                         }
                         break;
@@ -2193,8 +2188,8 @@ namespace COM
             // returned.
             if ((ports.Length == 0) && (!SimulationMode))
             {
-                Trace.Write(TraceTypes.ClientTraces, string.Format("NoComportsAvailable"));
-                ExceptionHandling.OnCallError((int)ErrorCode.NoComPortsAvailable, (int)ErrorHandling.Errorlevel.Stop,
+                Trace.Write(TraceTypes.Info, string.Format("NoComportsAvailable"));
+                ExceptionHandling.OnCallError((int)ControlError.NoComportsAvailable, (int)ErrorState.Error,
                     true);
             }
             for (var i = 0; i < ports.Length; i++)
@@ -2228,7 +2223,7 @@ namespace COM
                 case 1:
                     switch (enMotorCommand)
                     {
-                        case EnMotorCommand.EnReadCurrentPosition:
+                        case EnMotorCommand.ReadPosition:
                             MotorX.RequestReadPosition();
                             break;
                     }
@@ -2236,7 +2231,7 @@ namespace COM
                 case 2:
                     switch (enMotorCommand)
                     {
-                        case EnMotorCommand.EnReadCurrentPosition:
+                        case EnMotorCommand.ReadPosition:
                             MotorY.RequestReadPosition();
                             break;
                     }
@@ -2244,7 +2239,7 @@ namespace COM
                 case 3:
                     switch (enMotorCommand)
                     {
-                        case EnMotorCommand.EnReadCurrentPosition:
+                        case EnMotorCommand.ReadPosition:
                             MotorZ.RequestReadPosition();
                             break;
                     }
@@ -2252,7 +2247,7 @@ namespace COM
                 case 4:
                     switch (enMotorCommand)
                     {
-                        case EnMotorCommand.EnReadCurrentPosition:
+                        case EnMotorCommand.ReadPosition:
                             MotorPhi.RequestReadPosition();
                             break;
                     }
@@ -2272,7 +2267,7 @@ namespace COM
                 case 1:
                     switch (enMotorFunction)
                     {
-                        case EnMotorFunction.EnPositionReached:
+                        case EnMotorFunction.EnSetMotorState:
                             // Only X stores its position-reached check as the current positioning
                             // result.
                             _gotoPositioningResults = MotorX.CheckMotorState(value);
@@ -2280,12 +2275,12 @@ namespace COM
                         case EnMotorFunction.EnUpdatePosition:
                             ActualPosition.X = value;
                             MotorX.ActualPosition = value;
-                            ActualPositionChanged(EnMotor.MotorSdc60Nano, value);
+                            ActualPositionChanged(EnMotor.EnMotorX, value);
                             break;
                         case EnMotorFunction.EnStartStop:
-                            if (value == (int)Status.EnOk)
+                            if (value == (int)EnCallResults.EnOk)
                             {
-                                InitDone((int)InitDoneValues.Motor3);
+                                InitDone((int)EnFunctionCommand.InitMotor1End);
                             }
                             break;
                         case EnMotorFunction.EnMotorStart:
@@ -2296,18 +2291,18 @@ namespace COM
                 case 2:
                     switch (enMotorFunction)
                     {
-                        case EnMotorFunction.EnPositionReached:
+                        case EnMotorFunction.EnSetMotorState:
                             MotorY.CheckMotorState(value);
                             break;
                         case EnMotorFunction.EnUpdatePosition:
                             ActualPosition.Y = value;
                             MotorY.ActualPosition = value;
-                            ActualPositionChanged(EnMotor.MotorSdc60Pico, value);
+                            ActualPositionChanged(EnMotor.EnMotorY, value);
                             break;
                         case EnMotorFunction.EnStartStop:
-                            if (value == (int)Status.EnOk)
+                            if (value == (int)EnCallResults.EnOk)
                             {
-                                InitDone((int)InitDoneValues.Motor4);
+                                InitDone((int)EnFunctionCommand.InitMotor2End);
                             }
                             break;
                         case EnMotorFunction.EnMotorStart:
@@ -2318,18 +2313,18 @@ namespace COM
                 case 3:
                     switch (enMotorFunction)
                     {
-                        case EnMotorFunction.EnPositionReached:
+                        case EnMotorFunction.EnSetMotorState:
                             MotorZ.CheckMotorState(value);
                             break;
                         case EnMotorFunction.EnUpdatePosition:
                             ActualPosition.Z = value;
                             MotorZ.ActualPosition = value;
-                            ActualPositionChanged(EnMotor.MotorPc57Medium, value);
+                            ActualPositionChanged(EnMotor.EnMotorZ, value);
                             break;
                         case EnMotorFunction.EnStartStop:
-                            if (value == (int)Status.EnOk)
+                            if (value == (int)EnCallResults.EnOk)
                             {
-                                InitDone((int)InitDoneValues.Motor5);
+                                InitDone((int)EnFunctionCommand.InitMotor3End);
                             }
                             break;
                         case EnMotorFunction.EnMotorStart:
@@ -2340,21 +2335,21 @@ namespace COM
                 case 4:
                     switch (enMotorFunction)
                     {
-                        case EnMotorFunction.EnPositionReached:
+                        case EnMotorFunction.EnSetMotorState:
                             MotorPhi.CheckMotorState(value);
                             break;
                         case EnMotorFunction.EnUpdatePosition:
                             ActualPosition.Phi = value;
                             MotorPhi.ActualPosition = value;
-                            ActualPositionChanged(EnMotor.MotorPc42Small, value);
+                            ActualPositionChanged(EnMotor.EnMotorPhi, value);
                             break;
                         // Each axis reporting start/stop OK triggers the next message. Phi
                         // reporting OK leads to Motor6, which lifts the block and signals that
                         // init is done.
                         case EnMotorFunction.EnStartStop:
-                            if (value == (int)Status.EnOk)
+                            if (value == (int)EnCallResults.EnOk)
                             {
-                                InitDone((int)InitDoneValues.Motor6);
+                                InitDone((int)EnFunctionCommand.InitMotor4End);
                             }
                             break;
                         case EnMotorFunction.EnMotorStart:
@@ -2371,11 +2366,11 @@ namespace COM
             {
                 // Init mode resets the running maximum to the passed value (0 at every caller) and
                 // re-arms the driving-time watchdog.
-                case EnCalcMode.EnInitNumWrittenCyclesZero:
+                case EnCalcMode.EnSetToValue:
                     CalculatedDrivingTime = calculatedMotorDrivingTime;
                     TimeoutGone = false;
                     break;
-                case EnCalcMode.EnCalculateMotorDrivingTime:
+                case EnCalcMode.EnAddTime:
                     // In simulation, an axis controlled by auto acknowledge gets a simulated
                     // acknowledge. It arrives after 100 ms in shorted mode, otherwise after the
                     // computed driving time.
@@ -2443,15 +2438,15 @@ namespace COM
                 MotorX.ConnectToMotor();
                 // The scan reply is awaited once, for 2 s. Because the else branch breaks, the
                 // loop body runs at most once.
-                var search = (int)EnScan.EnOldFw;
+                var search = (int)EnScan.EnUSBToCan;
 
-                while (search == (int)EnScan.EnOldFw)
+                while (search == (int)EnScan.EnUSBToCan)
                 {
                     Thread.Sleep(Waitfornextsearch);
                     search = ((int)_enScan);
                     // With any reply other than the two known ones, the port is closed so the next
                     // port can be tried.
-                    if (search == (int)EnScan.EnModeDtr)
+                    if (search == (int)EnScan.EnOther)
                     {
                         ClosePort(PortUSBtoSerial);
                         PortUSBtoSerial.isPortOpen = false;
@@ -2480,18 +2475,18 @@ namespace COM
             // New firmware allows X/Y jogging only while Z is at or below the transport height.
             if (NewFW)
             {
-                state = ActualPosition.Z <= PositionManager.GetPosition(EnPositions.NewPosSubstrateTransport).Z
-                    ? EnManualDriveState.Save
-                    : EnManualDriveState.NotSave;
+                state = ActualPosition.Z <= PositionManager.GetPosition(EnPositions.PickerTransportPieceZ).Z
+                    ? EnManualDriveState.EnManualDrivingEnabled
+                    : EnManualDriveState.EnXYDrivingDisabledBySoftSafetyMode;
             }
             else
             {
                 // Old firmware also allows X/Y jogging while the time window opened by
                 // MovingXYAxisEnabled is still running.
-                state = ActualPosition.Z <= PositionManager.GetPosition(EnPositions.PositionWasteTray).Z ||
-                        ManualDriveState == EnManualDriveState.Save
-                    ? EnManualDriveState.Save
-                    : EnManualDriveState.MovingXYAxisProhibited;
+                state = ActualPosition.Z <= PositionManager.GetPosition(EnPositions.SwitchOffPosition).Z ||
+                        ManualDriveState == EnManualDriveState.EnManualDrivingEnabled
+                    ? EnManualDriveState.EnManualDrivingEnabled
+                    : EnManualDriveState.EnXYDrivingDisabledBySoftSafetyMode;
             }
             return state;
         }
@@ -2581,18 +2576,18 @@ namespace COM
             // Start: the target is below it and the axis is above it. Stop: the axis is above it
             // otherwise. Up: the axis is below both the transport height and the target. Down:
             // every other case. The order of the tests decides ties.
-            if ((targetPosition.Z < PositionManager.GetPosition(EnPositions.NewPosSubstrateTransport).Z) &&
-                (ActualPosition.Z > PositionManager.GetPosition(EnPositions.NewPosSubstrateTransport).Z))
+            if ((targetPosition.Z < PositionManager.GetPosition(EnPositions.PickerTransportPieceZ).Z) &&
+                (ActualPosition.Z > PositionManager.GetPosition(EnPositions.PickerTransportPieceZ).Z))
             {
                 return (int)EnZDirection.Start;
             }
 
-            if (ActualPosition.Z > PositionManager.GetPosition(EnPositions.NewPosSubstrateTransport).Z)
+            if (ActualPosition.Z > PositionManager.GetPosition(EnPositions.PickerTransportPieceZ).Z)
             {
                 return (int)EnZDirection.Stop;
             }
 
-            if ((ActualPosition.Z < PositionManager.GetPosition(EnPositions.NewPosSubstrateTransport).Z) &&
+            if ((ActualPosition.Z < PositionManager.GetPosition(EnPositions.PickerTransportPieceZ).Z) &&
                 (ActualPosition.Z < targetPosition.Z))
             {
                 return (int)EnZDirection.Up;
@@ -2608,29 +2603,29 @@ namespace COM
             // None.
             if (pos.Z > zLimit && ActualPosition.Z > zLimit && ActualPosition.Z < pos.Z)
             {
-                Trace.Write(TraceTypes.DebugTraces, string.Format("pos.Z: [{0}] ActualPosition: [{1}] zLimit: [{2}] return: [{3}]",pos.Z,ActualPosition.Z,zLimit,(int)EnSlowZSpeed.LowerUpToLimit));
+                Trace.Write(TraceTypes.Debug, string.Format("pos.Z: [{0}] ActualPosition: [{1}] zLimit: [{2}] return: [{3}]",pos.Z,ActualPosition.Z,zLimit,(int)EnSlowZSpeed.LowerUpToLimit));
                 return (int)EnSlowZSpeed.LowerUpToLimit;
             }
 
             if (pos.Z > zLimit && ActualPosition.Z < zLimit)
             {
-                Trace.Write(TraceTypes.DebugTraces, string.Format("pos.Z: [{0}] ActualPosition: [{1}] zLimit: [{2}] return: [{3}]", pos.Z, ActualPosition.Z, zLimit, (int)EnSlowZSpeed.HigherDownToLimit));
+                Trace.Write(TraceTypes.Debug, string.Format("pos.Z: [{0}] ActualPosition: [{1}] zLimit: [{2}] return: [{3}]", pos.Z, ActualPosition.Z, zLimit, (int)EnSlowZSpeed.HigherDownToLimit));
                 return (int)EnSlowZSpeed.HigherDownToLimit;
             }
 
             if (pos.Z > zLimit && ActualPosition.Z > pos.Z)
             {
-                Trace.Write(TraceTypes.DebugTraces, string.Format("pos.Z: [{0}] ActualPosition: [{1}] zLimit: [{2}] return: [{3}]", pos.Z, ActualPosition.Z, zLimit, (int)EnSlowZSpeed.HigherDownToMax));
+                Trace.Write(TraceTypes.Debug, string.Format("pos.Z: [{0}] ActualPosition: [{1}] zLimit: [{2}] return: [{3}]", pos.Z, ActualPosition.Z, zLimit, (int)EnSlowZSpeed.HigherDownToMax));
                 return (int)EnSlowZSpeed.HigherDownToMax;
             }
 
             if (pos.Z < zLimit && ActualPosition.Z > zLimit)
             {
-                Trace.Write(TraceTypes.DebugTraces, string.Format("pos.Z: [{0}] ActualPosition: [{1}] zLimit: [{2}] return: [{3}]", pos.Z, ActualPosition.Z, zLimit, (int)EnSlowZSpeed.LowerUpToMax));
+                Trace.Write(TraceTypes.Debug, string.Format("pos.Z: [{0}] ActualPosition: [{1}] zLimit: [{2}] return: [{3}]", pos.Z, ActualPosition.Z, zLimit, (int)EnSlowZSpeed.LowerUpToMax));
                 return (int)EnSlowZSpeed.LowerUpToMax;
             }
 
-            Trace.Write(TraceTypes.ClientTraces, string.Format("pos.Z: [{0}] ActualPosition: [{1}] zLimit: [{2}] return: [{3}]", pos.Z, ActualPosition.Z, zLimit, (int)EnSlowZSpeed.None));
+            Trace.Write(TraceTypes.Info, string.Format("pos.Z: [{0}] ActualPosition: [{1}] zLimit: [{2}] return: [{3}]", pos.Z, ActualPosition.Z, zLimit, (int)EnSlowZSpeed.None));
             return (int)EnSlowZSpeed.None;
         }
 
@@ -2638,29 +2633,29 @@ namespace COM
         {
             switch (init)
             {
-                case (int)InitDoneValues.Motor2:
+                case (int)EnFunctionCommand.InitMotor1Start:
                     ErrorHandling.OnCallMessageToGui(GenFunc.GetGlobalText((int)GlobalTextValues.InitMotorXDone));
                     break;
-                case (int)InitDoneValues.Motor3:
+                case (int)EnFunctionCommand.InitMotor1End:
                     ErrorHandling.OnCallMessageToGui(GenFunc.GetGlobalText((int)GlobalTextValues.InitMotorYDone));
                     break;
-                case (int)InitDoneValues.Motor4:
+                case (int)EnFunctionCommand.InitMotor2End:
                     ErrorHandling.OnCallMessageToGui(GenFunc.GetGlobalText((int)GlobalTextValues.InitMotorZDone));
                     break;
-                case (int)InitDoneValues.Motor5:
+                case (int)EnFunctionCommand.InitMotor3End:
                     ErrorHandling.OnCallMessageToGui(GenFunc.GetGlobalText((int)GlobalTextValues.InitMotorPhiDone));
                     break;
                 // Motor6 and Motor8 are the only steps that lift SystemBlocked and raise the
                 // init-done event.
-                case (int)InitDoneValues.Motor6:
+                case (int)EnFunctionCommand.InitMotor4End:
                     ErrorHandling.OnCallMessageToGui(GenFunc.GetGlobalText((int)GlobalTextValues.InitAllSystemsDone));
                     SystemBlocked = false;
                     OnInitDoneInvoke();
                     break;
-                case (int)InitDoneValues.Motor7:
+                case (int)EnFunctionCommand.JavaUpdateMotor:
                     ErrorHandling.OnCallMessageToGui(GenFunc.GetGlobalText((int)GlobalTextValues.ReferenceStart));
                     break;
-                case (int)InitDoneValues.Motor8:
+                case (int)EnFunctionCommand.InitLimitsDone:
                     ErrorHandling.OnCallMessageToGui(GenFunc.GetGlobalText((int)GlobalTextValues.ReferenceEnd));
                     SystemBlocked = false;
                     OnInitDoneInvoke();
@@ -2746,7 +2741,7 @@ namespace COM
             // Setting the handshake ends the waiting loop in GoToPosition, and the result is
             // marked PositioningOk.
             _parsedPos.Handshake = pos;
-            _gotoPositioningResults = EnGoToPosition.PositioningOk;
+            _gotoPositioningResults = EnGoToPosition.EnPosReachedByAcknowledge;
 
             if (OnPositionReached != null)
             {
@@ -2776,24 +2771,24 @@ namespace COM
             // firmware. Anything else counts as the DTR mode.
             if (string.Compare(eMsg, "1M+1\r", StringComparison.Ordinal) == 0)
             {
-                _enScan = EnScan.EnOldFw;
+                _enScan = EnScan.EnUSBToCan;
                 NewFW = false;
             }
             else if (string.Compare(eMsg, "1:mt+0\r", StringComparison.Ordinal) == 0)
             {
-                _enScan = EnScan.EnNewFw;
+                _enScan = EnScan.EnUSBToCanNewFW;
                 NewFW = true;
             }
             else
             {
-                _enScan = EnScan.EnModeDtr;
+                _enScan = EnScan.EnOther;
             }
         }
 
         public void OnCallReference()
         {
-            State = EnState.Initproc;
-            ExceptionHandling.OnCallError((int)ErrorCode.MotorInitErrorCounter, (int)ErrorHandling.Errorlevel.Ok, false);
+            State = EnState.EnReference;
+            ExceptionHandling.OnCallError((int)ProcessingError.ResetError, (int)ErrorState.ErrorQuitt, false);
             SystemBlocked = true;
 
             // New firmware first initialises the Z board and lifts Z alone by 1600 (mask 4) before
@@ -2831,7 +2826,7 @@ namespace COM
                 var fullPos = new Position(0, 0, -1600, 0, 4);
                 GoToPosition(fullPos, 0, /*Pickuptimeout*/Waitfornextsearch);
                 // State is reset here because the positioning call before it changes it.
-                State = EnState.Initproc;
+                State = EnState.EnReference;
             }
 
             // X and Y reference together, and the wait needs bit 0 of both states, for at most
@@ -2839,7 +2834,7 @@ namespace COM
             MotorX.ReferenceExternal();
             MotorY.ReferenceExternal();
             MotorPhi.ResetPosition();
-            Trace.Write(TraceTypes.DebugTraces, string.Format("Motor X or Y in progress before: [{0}] [{1}]",
+            Trace.Write(TraceTypes.Debug, string.Format("Motor X or Y in progress before: [{0}] [{1}]",
                 MotorX.MotorProperties.MotorState.InProgress, MotorY.MotorProperties.MotorState.InProgress));
             _cnt = 0;
             do
@@ -2849,12 +2844,12 @@ namespace COM
                     break;
                 }
             } while (Timeout(50000));
-            Trace.Write(TraceTypes.DebugTraces, string.Format("Motor X or Y in progress after: [{0}] [{1}]",
+            Trace.Write(TraceTypes.Debug, string.Format("Motor X or Y in progress after: [{0}] [{1}]",
                 MotorX.MotorProperties.MotorState.InProgress, MotorY.MotorProperties.MotorState.InProgress));
 
             if (!MotorX.MotorProperties.MotorState.InProgress && !MotorY.MotorProperties.MotorState.InProgress)
             {
-                Trace.Write(TraceTypes.DebugTraces, string.Format("Reference done"));
+                Trace.Write(TraceTypes.Debug, string.Format("Reference done"));
                 if (MotorX.ControlByMotorDrivingTime)
                 {
                     MotorX.RequestReadPosition();
@@ -2871,7 +2866,7 @@ namespace COM
             else
             {
                 SystemBlocked = false;
-                Trace.Write(TraceTypes.ClientTraces, string.Format("Reference not done"));
+                Trace.Write(TraceTypes.Info, string.Format("Reference not done"));
             }
             // Phi is zeroed both before and after the X/Y wait.
             MotorPhi.ResetPosition();
@@ -2881,7 +2876,7 @@ namespace COM
         {
             // A result still at CheckingPosition keeps the system blocked. Every other result
             // lifts the block.
-            if (_gotoPositioningResults != EnGoToPosition.CheckingPosition)
+            if (_gotoPositioningResults != EnGoToPosition.EnPosInProgress)
             {
                 SystemBlocked = false;
             }

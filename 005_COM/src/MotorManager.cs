@@ -1,5 +1,5 @@
 using PRIDANEX.Profile;
-using PRIDANEX.Profile.Types;
+using static PRIDANEX.Profile.Types;
 using EvdeNo.Common.FromBase;
 
 

@@ -4,7 +4,7 @@ using COM.Interfaces;
 using log4net;
 using System.Reflection;
 using PRIDANEX.Profile;
-using PRIDANEX.Profile.Types;
+using static PRIDANEX.Profile.Types;
 using DorviTro.Core.Diagnostics;
 using EvdeNo.Common.FromBase;
 using EvdeNo.MotionControl;
@@ -185,13 +185,13 @@ namespace COM
             // Only 0 and 1 act; any other value leaves ActualSpeed and the motor speed unchanged.
             if (speedMode == 0)
             {
-                ActualSpeed = (Parameter).GetValue(EnMotorParameter.M);
+                ActualSpeed = (Parameter).GetValue(EnMotorParameter.ReducedMaxFrequency);
                 ChangeMotorSpeed(ActualSpeed);
                            
             }
             if (speedMode == 1)
             {
-                ActualSpeed = (Parameter).GetValue(EnMotorParameter.MaxFreq);
+                ActualSpeed = (Parameter).GetValue(EnMotorParameter.DefaultMaxFrequency);
                 ChangeMotorSpeed(ActualSpeed);
             }
         }
@@ -201,10 +201,10 @@ namespace COM
         /// </summary>
         public void InitControlUnit()
         {
-            Execute(EnMotorCommand.PreEndSwitchPosRightShift, Parameter.GetValue(EnMotorParameter.PosAbsolute));
-            Execute(EnMotorCommand.RequestMotorState);
-            Execute(EnMotorCommand.ReferenceMode, Parameter.GetValue(EnMotorParameter.ReferenceMode));
-            Execute(EnMotorCommand.RequestMotorState);
+            Execute(EnMotorCommand.InitBoard, Parameter.GetValue(EnMotorParameter.InitBoard));
+            Execute(EnMotorCommand.GetStatus);
+            Execute(EnMotorCommand.InversPolarity, Parameter.GetValue(EnMotorParameter.InversPolarity));
+            Execute(EnMotorCommand.GetStatus);
 
         }
         #region other methods
@@ -226,7 +226,7 @@ namespace COM
                 MotorProperties.MotorState.State = value;
                 MotorProperties.MotorState.InProgress = false;
                 MotorProperties.MotorState.InUse = false;
-                return EnGoToPosition.ControlReady;
+                return EnGoToPosition.EnPosReachedByAcknowledge;
             }
 
             if ((value & 4) == 4)
@@ -234,10 +234,10 @@ namespace COM
                 ResetMotorState();
                 MotorProperties.MotorState.State = value;
                 MotorProperties.MotorState.PositioningError = true;
-                return EnGoToPosition.PositioningError;
+                return EnGoToPosition.EnPositioningError;
             }
             
-            return EnGoToPosition.Undefined;
+            return EnGoToPosition.EnUndefined;
         }
 
         /// <summary>
@@ -247,7 +247,7 @@ namespace COM
         {
             ResetMotorState();
             MotorProperties.MotorState.JavaError = true;
-            return EnGoToPosition.JavaError;
+            return EnGoToPosition.EnJavaError;
         }
        
         /// <summary>
@@ -340,20 +340,20 @@ namespace COM
                     StartPollingForReference();
                 }
                 
-                Execute(EnMotorCommand.TriggerMode, (int)Trigger.Reference);               
-                Execute(EnMotorCommand.ControlByAutoStatusAcknowledge, ControlByAutoStatusAcknowledge ? (int) AutoStatusAcknowledge.AutoAcknowledgeControlWords : (int) AutoStatusAcknowledge.AutoAcknowledgeControlWords_0);
+                Execute(EnMotorCommand.LoadFromEEprom, (int)Trigger.Reference);               
+                Execute(EnMotorCommand.SendStatus, ControlByAutoStatusAcknowledge ? (int) AutoStatusAcknowledge.AutoAcknowledgeControlWords : (int) AutoStatusAcknowledge.AutoAcknowledgeControlWords_0);
                 Mode.CurrentMode = States.EnReference;
             }
 
             // Aktuellen Referenzierungsmodus hier setzen!
-            Execute(EnMotorCommand.MotionMode, (int)ReferenceMode.External);
+            Execute(EnMotorCommand.MotorModus, (int)MotorModus.DriveExternalReference);
             
-            Execute(EnMotorCommand.MaxFrequency, Parameter.GetValue(EnMotorParameter.MaxFreqReference));
+            Execute(EnMotorCommand.MaxFrequency, Parameter.GetValue(EnMotorParameter.FrequencyToLimitSwitch));
   
-            Execute(EnMotorCommand.MinFrequency, Parameter.GetValue(EnMotorParameter.MaxFreqReference));
+            Execute(EnMotorCommand.MinFrequency, Parameter.GetValue(EnMotorParameter.FrequencyToLimitSwitch));
             
-            Execute(EnMotorCommand.PosNegMoveDirection, Parameter.GetValue(EnMotorParameter.BreakRampReference));
-            Execute(EnMotorCommand.CalcDrivingReferenceTime);
+            Execute(EnMotorCommand.Direction, Parameter.GetValue(EnMotorParameter.DirectionToLimitSwitch));
+            Execute(EnMotorCommand.Start);
         }
 
 
@@ -368,13 +368,13 @@ namespace COM
 
             if (Mode.CurrentMode != States.EnManualDriving)
             {
-                Execute(EnMotorCommand.TriggerMode, (int)Trigger.Reference);
-                Execute(EnMotorCommand.ControlByAutoStatusAcknowledge, ControlByAutoStatusAcknowledge ? (int)AutoStatusAcknowledge.AutoAcknowledgeControlWords : (int)AutoStatusAcknowledge.AutoAcknowledgeControlWords_0);
+                Execute(EnMotorCommand.LoadFromEEprom, (int)Trigger.Reference);
+                Execute(EnMotorCommand.SendStatus, ControlByAutoStatusAcknowledge ? (int)AutoStatusAcknowledge.AutoAcknowledgeControlWords : (int)AutoStatusAcknowledge.AutoAcknowledgeControlWords_0);
                 Mode.CurrentMode = States.EnManualDriving;
             }
 
-            Execute(EnMotorCommand.MotionMode, (int)MotorMotionMode.DriveUntilHardwareStop);
-            Execute(EnMotorCommand.CalcDrivingReferenceTime);
+            Execute(EnMotorCommand.MotorModus, (int)MotorModus.Drive);
+            Execute(EnMotorCommand.Start);
         }      
 
         /// <summary>
@@ -382,7 +382,7 @@ namespace COM
         /// </summary>
         public void TryConnect()
         {
-            Execute(EnMotorCommand.TryConnect);
+            Execute(EnMotorCommand.ReadAddress);
         }
         
         /// <summary>
@@ -391,16 +391,16 @@ namespace COM
         /// <param name="setup">The setup.</param>
         public void Setup(int setup)
         {
-            Execute(EnMotorCommand.MotionMode, (int)MotorMotionMode.PositioningRelative);            
+            Execute(EnMotorCommand.MotorModus, (int)MotorModus.DriveRelative);            
 
-            Execute(EnMotorCommand.ChangeReference, setup);
+            Execute(EnMotorCommand.SetOutput, setup);
 
             Mode.CurrentMode = States.EnSetup;
        }
 
         public void Service(int setup)
         {
-            Execute(EnMotorCommand.ChangeReference, setup);   
+            Execute(EnMotorCommand.SetOutput, setup);   
         }
 
         /// <summary>
@@ -412,29 +412,29 @@ namespace COM
         {
             Mode.CurrentMode = States.EnSetup;
 
-            Execute(EnMotorCommand.TriggerMode, 30);
+            Execute(EnMotorCommand.LoadFromEEprom, 30);
             // int.Parse throws if SlowerZSpeed for MotorZ is missing or not a number. In that case
             // Mode is already EnSetup and nothing after this line is sent.
-            Execute(EnMotorCommand.MaxFrequency, int.Parse(_iXmlPositions.GetValue("SlowerZSpeed", "MotorZ")));
-            Execute(EnMotorCommand.PosExtLimitSwitchPosShift, 30);
+            Execute(EnMotorCommand.MaxFrequency, int.Parse((string)_iXmlPositions.GetValue("SlowerZSpeed", "MotorZ")));
+            Execute(EnMotorCommand.WriteDrivingSet, 30);
 
-            Execute(EnMotorCommand.TriggerMode, 31);
+            Execute(EnMotorCommand.LoadFromEEprom, 31);
             // A zero limit is replaced by Maxfrequencymax (1000000); any other limit is sent as
             // its magnitude.
             Execute(EnMotorCommand.MaxFrequency, posLeft != 0 ? Math.Abs(posLeft) : Maxfrequencymax);
-            Execute(EnMotorCommand.PosExtLimitSwitchPosShift, 31);
+            Execute(EnMotorCommand.WriteDrivingSet, 31);
 
-            Execute(EnMotorCommand.TriggerMode, 32);
+            Execute(EnMotorCommand.LoadFromEEprom, 32);
             Execute(EnMotorCommand.MaxFrequency, posRight != 0 ? Math.Abs(posRight) : Maxfrequencymax);
-            Execute(EnMotorCommand.PosExtLimitSwitchPosShift, 32);
+            Execute(EnMotorCommand.WriteDrivingSet, 32);
 
-            Execute(EnMotorCommand.MotionMode, (int)MotorMotionMode.PositioningRelative);
+            Execute(EnMotorCommand.MotorModus, (int)MotorModus.DriveRelative);
 
             SetupLimits(262368);
             SetupLimits(0);
 
             // The method ends in absolute positioning, whatever mode was active before.
-            Execute(EnMotorCommand.MotionMode, (int)MotorMotionMode.PositioningAbsolute);
+            Execute(EnMotorCommand.MotorModus, (int)MotorModus.DriveAbsolute);
         }
 
         /// <summary>
@@ -444,85 +444,85 @@ namespace COM
         /// <param name="initJava">if set to <c>true</c> [init java].</param>
         public void Init(bool newFW, bool initJava)
         {
-            Execute(EnMotorCommand.MotionMode, (int)MotorMotionMode.PositioningAbsolute);
-            Execute(EnMotorCommand.MinFrequencyInit, Parameter.GetValue(EnMotorParameter.MinFreqInit));
-            Execute(EnMotorCommand.MaxFrequencyInit, Parameter.GetValue(EnMotorParameter.MaxFreqInit));
+            Execute(EnMotorCommand.MotorModus, (int)MotorModus.DriveAbsolute);
+            Execute(EnMotorCommand.Current, Parameter.GetValue(EnMotorParameter.Current));
+            Execute(EnMotorCommand.HoldUpCurrent, Parameter.GetValue(EnMotorParameter.HoldUpCurrent));
 
            // Old firmware gets EndSwitchDelay and MaxRelativeStepHalf. New firmware gets stop
            // switch mode, polarity and reference mode instead.
            if (newFW)
            {
-               Execute(EnMotorCommand.StopSwitchMode, (int)StopSwitchMode.HardwarestopNoAcceleration);
-               Execute(EnMotorCommand.EndSwitchPolarity, Parameter.GetValue(EnMotorParameter.EndSwitchPolarity));
+               Execute(EnMotorCommand.InputB, (int)StopSwitchMode.HardwarestopNoAcceleration);
+               Execute(EnMotorCommand.PolePairs, Parameter.GetValue(EnMotorParameter.PolePairs));
            }
            else
            {
-               Execute(EnMotorCommand.EndSwitchDelay, Parameter.GetValue(EnMotorParameter.EndSwitchDelay));
+               Execute(EnMotorCommand.DriveStepAngle, Parameter.GetValue(EnMotorParameter.DriveStepAngle));
            }
 
            if (newFW)
            {
-               Execute(EnMotorCommand.ReferenceMode, Parameter.GetValue(EnMotorParameter.ReferenceMode));
+               Execute(EnMotorCommand.InversPolarity, Parameter.GetValue(EnMotorParameter.InversPolarity));
            }
            else
            {
-               Execute(EnMotorCommand.MaxRelativeStepHalf, Parameter.GetValue(EnMotorParameter.MaxRelativeStepHalf));                
+               Execute(EnMotorCommand.TypeLimitSwitch, Parameter.GetValue(EnMotorParameter.TypeLimitSwitch));                
            }
-            Execute(EnMotorCommand.MaxRelativeStepFull, Parameter.GetValue(EnMotorParameter.MaxRelativeStepFull));
-            Execute(EnMotorCommand.StandardStepResolution, Parameter.GetValue(EnMotorParameter.StepResolution));
+            Execute(EnMotorCommand.LimitSwitchProperty, Parameter.GetValue(EnMotorParameter.LimitSwitchProperty));
+            Execute(EnMotorCommand.MicroSteps, Parameter.GetValue(EnMotorParameter.MicroSteps));
 
-            Execute(EnMotorCommand.MinFrequency, Parameter.GetValue(EnMotorParameter.MinFreq));
-            Execute(EnMotorCommand.MaxFrequency, Parameter.GetValue(EnMotorParameter.MaxFreq));
+            Execute(EnMotorCommand.MinFrequency, Parameter.GetValue(EnMotorParameter.DefaultMinFrequency));
+            Execute(EnMotorCommand.MaxFrequency, Parameter.GetValue(EnMotorParameter.DefaultMaxFrequency));
 
-            Execute(EnMotorCommand.AccelarateRampT, Parameter.GetValue(EnMotorParameter.AccelerateRamp));
-            Execute(EnMotorCommand.BreakRampTInt, Parameter.GetValue(EnMotorParameter.BreakRamp));
+            Execute(EnMotorCommand.AccelerateRamp, Parameter.GetValue(EnMotorParameter.DefaultAccelerateRamp));
+            Execute(EnMotorCommand.BreakRamp, Parameter.GetValue(EnMotorParameter.DefaultBreakRamp));
 
-            Execute(EnMotorCommand.NotLimitSwitchMode, Parameter.GetValue(EnMotorParameter.NotLimitSwitchMode));
+            Execute(EnMotorCommand.ReversalOffset, Parameter.GetValue(EnMotorParameter.ReversalOffset));
 
-            Execute(EnMotorCommand.PosEndSwitchPosShift, 1);
-            Execute(EnMotorCommand.PreExtLimitSwitchPosShift, 0);
-            Execute(EnMotorCommand.ExtLimitSwitchShift, 0);
-            Execute(EnMotorCommand.PosExtLimitSwitchPosShift, 1);
-            Execute(EnMotorCommand.MotionMode, (int)MotorMotionMode.PositioningRelative);
-            Execute(EnMotorCommand.SetPosAbs, Parameter.GetValue(EnMotorParameter.EndSwitchLeftRight));
-            Execute(EnMotorCommand.PosEndSwitchPosShift, Parameter.GetValue(EnMotorParameter.EndSwitchLPosNeg));
-            Execute(EnMotorCommand.ExtLimitSwitchShift, Parameter.GetValue(EnMotorParameter.ExtendetLimitSwitchLeftRightHalf));
+            Execute(EnMotorCommand.Repetition, 1);
+            Execute(EnMotorCommand.Sequence, 0);
+            Execute(EnMotorCommand.Interrupt, 0);
+            Execute(EnMotorCommand.WriteDrivingSet, 1);
+            Execute(EnMotorCommand.MotorModus, (int)MotorModus.DriveRelative);
+            Execute(EnMotorCommand.SetPosition, Parameter.GetValue(EnMotorParameter.SingleStep));
+            Execute(EnMotorCommand.Repetition, Parameter.GetValue(EnMotorParameter.Repetition));
+            Execute(EnMotorCommand.Interrupt, Parameter.GetValue(EnMotorParameter.Interrupt));
 
             // settings for the left limit switch
-            Execute(EnMotorCommand.PosNegMoveDirection, 0);
-            Execute(EnMotorCommand.PreExtLimitSwitchPosShift, 3);
-            Execute(EnMotorCommand.PosExtLimitSwitchPosShift, 2);
-            Execute(EnMotorCommand.PosNegMoveDirection, 1);
-            Execute(EnMotorCommand.PreExtLimitSwitchPosShift, 13);
-            Execute(EnMotorCommand.PosExtLimitSwitchPosShift, 12);
-            Execute(EnMotorCommand.SetPosAbs, 2 * Parameter.GetValue(EnMotorParameter.EndSwitchLeftRight));
+            Execute(EnMotorCommand.Direction, 0);
+            Execute(EnMotorCommand.Sequence, 3);
+            Execute(EnMotorCommand.WriteDrivingSet, 2);
+            Execute(EnMotorCommand.Direction, 1);
+            Execute(EnMotorCommand.Sequence, 13);
+            Execute(EnMotorCommand.WriteDrivingSet, 12);
+            Execute(EnMotorCommand.SetPosition, 2 * Parameter.GetValue(EnMotorParameter.SingleStep));
 
             // settings for the right limit switch
-            Execute(EnMotorCommand.PosNegMoveDirection, 0);
-            Execute(EnMotorCommand.PreExtLimitSwitchPosShift, 4);
-            Execute(EnMotorCommand.PosExtLimitSwitchPosShift, 3);
-            Execute(EnMotorCommand.PosNegMoveDirection, 1);
-            Execute(EnMotorCommand.PreExtLimitSwitchPosShift, 14);
-            Execute(EnMotorCommand.PosExtLimitSwitchPosShift, 13);
-            Execute(EnMotorCommand.SetPosAbs, 4 * Parameter.GetValue(EnMotorParameter.EndSwitchLeftRight));
+            Execute(EnMotorCommand.Direction, 0);
+            Execute(EnMotorCommand.Sequence, 4);
+            Execute(EnMotorCommand.WriteDrivingSet, 3);
+            Execute(EnMotorCommand.Direction, 1);
+            Execute(EnMotorCommand.Sequence, 14);
+            Execute(EnMotorCommand.WriteDrivingSet, 13);
+            Execute(EnMotorCommand.SetPosition, 4 * Parameter.GetValue(EnMotorParameter.SingleStep));
 
             // settings refMode "SnapshotLimitSwitch"
-            Execute(EnMotorCommand.PosNegMoveDirection, 0);
-            Execute(EnMotorCommand.PreExtLimitSwitchPosShift, 5);
-            Execute(EnMotorCommand.PosExtLimitSwitchPosShift, 4);
-            Execute(EnMotorCommand.PosNegMoveDirection, 1);
-            Execute(EnMotorCommand.PreExtLimitSwitchPosShift, 15);
-            Execute(EnMotorCommand.PosExtLimitSwitchPosShift, 14);
-            Execute(EnMotorCommand.SetPosAbs, 64 * Parameter.GetValue(EnMotorParameter.EndSwitchLeftRight));
-            Execute(EnMotorCommand.PosEndSwitchPosShift, 40 * Parameter.GetValue(EnMotorParameter.EndSwitchLPosNeg));
+            Execute(EnMotorCommand.Direction, 0);
+            Execute(EnMotorCommand.Sequence, 5);
+            Execute(EnMotorCommand.WriteDrivingSet, 4);
+            Execute(EnMotorCommand.Direction, 1);
+            Execute(EnMotorCommand.Sequence, 15);
+            Execute(EnMotorCommand.WriteDrivingSet, 14);
+            Execute(EnMotorCommand.SetPosition, 64 * Parameter.GetValue(EnMotorParameter.SingleStep));
+            Execute(EnMotorCommand.Repetition, 40 * Parameter.GetValue(EnMotorParameter.Repetition));
 
             // settings for the stop switch
-            Execute(EnMotorCommand.PosNegMoveDirection, 0);
-            Execute(EnMotorCommand.PosExtLimitSwitchPosShift, 5);
-            Execute(EnMotorCommand.PosNegMoveDirection, 1);
-            Execute(EnMotorCommand.PosExtLimitSwitchPosShift, 15);
+            Execute(EnMotorCommand.Direction, 0);
+            Execute(EnMotorCommand.WriteDrivingSet, 5);
+            Execute(EnMotorCommand.Direction, 1);
+            Execute(EnMotorCommand.WriteDrivingSet, 15);
 
-            Execute(EnMotorCommand.TriggerMode, (int)Trigger.Reference);
+            Execute(EnMotorCommand.LoadFromEEprom, (int)Trigger.Reference);
             // Mode is set to positioning without sending auto-acknowledge. Later moves skip their
             // mode setup until another mode is entered.
             Mode.CurrentMode = States.EnPositioningMode;
@@ -533,7 +533,7 @@ namespace COM
 
             // New firmware ends by requesting the serial number; older firmware ends with
             // TryConnect.
-            Execute((newFW) ? EnMotorCommand.GetSerialNumber : EnMotorCommand.TryConnect);
+            Execute((newFW) ? EnMotorCommand.SetID : EnMotorCommand.ReadAddress);
         }
 
         /// <summary>
@@ -546,7 +546,7 @@ namespace COM
             // returns false.
             if (direction == (int)EnMoveDirection.Left || direction == (int)EnMoveDirection.Right)
             {
-                Execute(EnMotorCommand.PosNegMoveDirection, direction);
+                Execute(EnMotorCommand.Direction, direction);
                 return true;
             }
             return false;
@@ -577,14 +577,14 @@ namespace COM
             if (Mode.CurrentMode != States.EnPositioningMode)
             {
                 PollingTimer.Interval = 500;
-                Execute(EnMotorCommand.TriggerMode, (int)Trigger.Reference);
-                Execute(EnMotorCommand.ControlByAutoStatusAcknowledge, _controlByAutoStatusAcknowledge ? (int)AutoStatusAcknowledge.AutoAcknowledgeControlWords : (int)AutoStatusAcknowledge.AutoAcknowledgeControlWords_0);
+                Execute(EnMotorCommand.LoadFromEEprom, (int)Trigger.Reference);
+                Execute(EnMotorCommand.SendStatus, _controlByAutoStatusAcknowledge ? (int)AutoStatusAcknowledge.AutoAcknowledgeControlWords : (int)AutoStatusAcknowledge.AutoAcknowledgeControlWords_0);
                 Mode.CurrentMode = States.EnPositioningMode;
             }
 
-            Execute(EnMotorCommand.MotionMode, (int)MotorMotionMode.PositioningAbsolute);
-            Execute(EnMotorCommand.SetPosAbs, value);
-            Execute(EnMotorCommand.CalcDrivingReferenceTime);
+            Execute(EnMotorCommand.MotorModus, (int)MotorModus.DriveAbsolute);
+            Execute(EnMotorCommand.SetPosition, value);
+            Execute(EnMotorCommand.Start);
 
             // The estimate depends on ActualPosition, which this class never sets itself. A stale
             // position gives a wrong timer interval.
@@ -602,22 +602,22 @@ namespace COM
             MotorProperties.MotorState.InUse = true;
 
             // A value of 0 counts as Left.
-            Execute(EnMotorCommand.PosNegMoveDirection, value > 0 ? (int)EnMoveDirection.Right : (int)EnMoveDirection.Left);         
+            Execute(EnMotorCommand.Direction, value > 0 ? (int)EnMoveDirection.Right : (int)EnMoveDirection.Left);         
 
             if (Mode.CurrentMode != States.EnPositioningMode)
             {
                 PollingTimer.Interval = 500;
-                Execute(EnMotorCommand.TriggerMode, (int)Trigger.Reference);
-                Execute(EnMotorCommand.ControlByAutoStatusAcknowledge, _controlByAutoStatusAcknowledge ? (int)AutoStatusAcknowledge.AutoAcknowledgeControlWords : (int)AutoStatusAcknowledge.AutoAcknowledgeControlWords_0);
+                Execute(EnMotorCommand.LoadFromEEprom, (int)Trigger.Reference);
+                Execute(EnMotorCommand.SendStatus, _controlByAutoStatusAcknowledge ? (int)AutoStatusAcknowledge.AutoAcknowledgeControlWords : (int)AutoStatusAcknowledge.AutoAcknowledgeControlWords_0);
                 Mode.CurrentMode = States.EnPositioningMode;
             }
 
-            Execute(EnMotorCommand.MotionMode, (int)MotorMotionMode.PositioningRelative);
+            Execute(EnMotorCommand.MotorModus, (int)MotorModus.DriveRelative);
             // The direction was already sent, so only the magnitude goes here. Math.Abs throws
             // OverflowException for int.MinValue, and nothing after the direction command is sent
             // in that case.
-            Execute(EnMotorCommand.SetPosAbs, Math.Abs(value));
-            Execute(EnMotorCommand.CalcDrivingReferenceTime);
+            Execute(EnMotorCommand.SetPosition, Math.Abs(value));
+            Execute(EnMotorCommand.Start);
 
             return CalculateMotorDrivingTime(value);
         }
@@ -627,8 +627,8 @@ namespace COM
         /// </summary>
         public void ReleaseLimits()
         {
-            (MotorProperties.LimitStopAxis).Right = (int) Limit.PositionReached;
-            (MotorProperties.LimitStopAxis).Left = (int) Limit.PositionReached;
+            (MotorProperties.LimitStopAxis).Right = (int) LimitStopState.Enabled;
+            (MotorProperties.LimitStopAxis).Left = (int) LimitStopState.Enabled;
         }
 
         /// <summary>
@@ -636,7 +636,7 @@ namespace COM
         /// </summary>
         public void GetVersion()
         {
-            Execute(EnMotorCommand.RequestVersion);
+            Execute(EnMotorCommand.GetVersion);
         }
 
         /// <summary>
@@ -647,8 +647,8 @@ namespace COM
         {
             if (Mode.CurrentMode != States.EnFineStepping)
             {
-                Execute(EnMotorCommand.TriggerMode, (int)Trigger.Trigger2);
-                Execute(EnMotorCommand.ControlByAutoStatusAcknowledge, _controlByAutoStatusAcknowledge ? (int)AutoStatusAcknowledge.AutoAcknowledgeControlWords : (int)AutoStatusAcknowledge.AutoAcknowledgeControlWords_0);
+                Execute(EnMotorCommand.LoadFromEEprom, (int)Trigger.Trigger2);
+                Execute(EnMotorCommand.SendStatus, _controlByAutoStatusAcknowledge ? (int)AutoStatusAcknowledge.AutoAcknowledgeControlWords : (int)AutoStatusAcknowledge.AutoAcknowledgeControlWords_0);
                 Mode.CurrentMode = States.EnFineStepping;
             }
 
@@ -656,15 +656,15 @@ namespace COM
             // twice. A null or other direction sends only CalcDrivingReferenceTime.
             if (string.Compare(direction, "-", StringComparison.Ordinal) == 0)
             {
-                Execute(EnMotorCommand.TriggerMode, (int)Trigger.Trigger2);
+                Execute(EnMotorCommand.LoadFromEEprom, (int)Trigger.Trigger2);
             }
 
             if (string.Compare(direction, "+", StringComparison.Ordinal) == 0)
             {
-                Execute(EnMotorCommand.TriggerMode, (int)Trigger.Trigger12);
+                Execute(EnMotorCommand.LoadFromEEprom, (int)Trigger.Trigger12);
             }
             
-            Execute(EnMotorCommand.CalcDrivingReferenceTime);
+            Execute(EnMotorCommand.Start);
         }
 
         /// <summary>
@@ -678,8 +678,8 @@ namespace COM
         {
             Execute(EnMotorCommand.MinFrequency, minFrequency);
             Execute(EnMotorCommand.MaxFrequency, maxFrequency);            
-            Execute(EnMotorCommand.AccelarateRampT, accelerateRamp);
-            Execute(EnMotorCommand.BreakRampTInt, breakeRamp);
+            Execute(EnMotorCommand.AccelerateRamp, accelerateRamp);
+            Execute(EnMotorCommand.BreakRamp, breakeRamp);
         }
 
         /// <summary>
@@ -696,7 +696,7 @@ namespace COM
         /// </summary>
         public void RequestReadPosition()
         {
-            Execute(EnMotorCommand.RequestReadPosition);
+            Execute(EnMotorCommand.ReadPosition);
         }
 
         /// <summary>
@@ -707,20 +707,20 @@ namespace COM
             MotorProperties.MotorState.InProgress = true;
             // InProgress is set even when the jog is blocked. Jogging needs that side's limit to
             // equal PositionReached, and ReleaseLimits sets both sides to it.
-            if (MotorProperties.LimitStopAxis.Right == (int)Limit.PositionReached)
+            if (MotorProperties.LimitStopAxis.Right == (int)LimitStopState.Enabled)
             {
                 if (Mode.CurrentMode != States.EnManualDriving)
                 {
                     // The 300 ms poll interval is set only when entering manual mode.
                     PollingTimer.Interval = 300;
-                    Execute(EnMotorCommand.TriggerMode, (int)Trigger.Reference);
+                    Execute(EnMotorCommand.LoadFromEEprom, (int)Trigger.Reference);
                     Mode.CurrentMode = States.EnManualDriving;
                 }
 
                 // 1 drives right and 0 drives left, matching ManualDriveLeft.
-                Execute(EnMotorCommand.PosNegMoveDirection, 1);                
-                Execute(EnMotorCommand.MotionMode, (int)MotorMotionMode.DriveUntilHardwareStop);
-                Execute(EnMotorCommand.CalcDrivingReferenceTime);
+                Execute(EnMotorCommand.Direction, 1);                
+                Execute(EnMotorCommand.MotorModus, (int)MotorModus.Drive);
+                Execute(EnMotorCommand.Start);
 
             } else
             {
@@ -734,18 +734,18 @@ namespace COM
         public void ManualDriveLeft()
         {
             MotorProperties.MotorState.InProgress = true;
-            if (MotorProperties.LimitStopAxis.Left == (int)Limit.PositionReached)
+            if (MotorProperties.LimitStopAxis.Left == (int)LimitStopState.Enabled)
             {
                 if (Mode.CurrentMode != States.EnManualDriving)
                 {
                     PollingTimer.Interval = 300;                    
-                    Execute(EnMotorCommand.TriggerMode, (int)Trigger.Reference);
+                    Execute(EnMotorCommand.LoadFromEEprom, (int)Trigger.Reference);
                     Mode.CurrentMode = States.EnManualDriving;
                 }
                 
-                Execute(EnMotorCommand.PosNegMoveDirection, 0);
-                Execute(EnMotorCommand.MotionMode, (int)MotorMotionMode.DriveUntilHardwareStop);
-                Execute(EnMotorCommand.CalcDrivingReferenceTime);
+                Execute(EnMotorCommand.Direction, 0);
+                Execute(EnMotorCommand.MotorModus, (int)MotorModus.Drive);
+                Execute(EnMotorCommand.Start);
             }
             else
             {
@@ -760,7 +760,7 @@ namespace COM
         /// <param name="polling">True if you sird in polling mode</param>
         public void MotorStop(bool polling)
         {          
-            Execute(EnMotorCommand.HardStop, 1);
+            Execute(EnMotorCommand.Stop, 1);
             if (polling)
             {
                 // Polling starts at once, without CalcTimer, and the poll counter is not reset.
@@ -773,7 +773,7 @@ namespace COM
         /// </summary>
         public void GetStatus()
         {
-            Execute(EnMotorCommand.RequestMotorState);
+            Execute(EnMotorCommand.GetStatus);
         }
 
         /// <summary>
@@ -784,7 +784,7 @@ namespace COM
             // Motor address 4 never gets RequestNeverMoved.
             if (_motorAddress != 4)
             {
-                Execute(EnMotorCommand.RequestNeverMoved);
+                Execute(EnMotorCommand.StartJavaScript);
             }
             
             // Speed mode 1 makes ActualSpeed equal MaxFreq, which the driving-time estimate uses.
@@ -796,9 +796,9 @@ namespace COM
         /// </summary>
         public void ResetPosition()
         {
-            Execute(EnMotorCommand.ResetMotorPosition);
+            Execute(EnMotorCommand.ResetPosition);
             // The position is read back so that the reset value is reported.
-            Execute(EnMotorCommand.RequestReadPosition);
+            Execute(EnMotorCommand.ReadPosition);
         }
 
         /// <summary>
@@ -806,8 +806,8 @@ namespace COM
         /// </summary>
         public void ConnectToMotor()
         {
-            Execute(EnMotorCommand.TryConnect);
-            Execute(EnMotorCommand.GetSerialNumber);
+            Execute(EnMotorCommand.ReadAddress);
+            Execute(EnMotorCommand.SetID);
         }
 
         /// <summary>
@@ -820,22 +820,22 @@ namespace COM
             try
             {
                 // v_max - v_start
-                var vdifferenz = ActualSpeed - Parameter.GetValue(EnMotorParameter.MinFreq);
+                var vdifferenz = ActualSpeed - Parameter.GetValue(EnMotorParameter.DefaultMinFrequency);
                 // Z / Z^beta - eps_a = 3000 / (t_a^beta) - 11.7                                  
-                var z = ((3000 / (Math.Sqrt(Parameter.GetValue(EnMotorParameter.AccelerateRamp))))) - 11.7;
+                var z = ((3000 / (Math.Sqrt(Parameter.GetValue(EnMotorParameter.DefaultAccelerateRamp))))) - 11.7;
                 // v_diff / ( Z / Z^beta - eps_a)
                 var tBreakRamp = vdifferenz / z;
                 // vdifferenz is an integer, so vdifferenz / 2 truncates and an odd difference
                 // loses half a step. If ActualSpeed is still 0, vdifferenz is negative.
-                var tBreakRampPath = ((vdifferenz / 2 + Parameter.GetValue(EnMotorParameter.MinFreq)) * tBreakRamp) / 1000;
+                var tBreakRampPath = ((vdifferenz / 2 + Parameter.GetValue(EnMotorParameter.DefaultMinFrequency)) * tBreakRamp) / 1000;
 
                 // Z / Z^beta - eps_b = 3000 / (t_b^beta) - 11.7         
-                var z2 = (3000 / (Math.Sqrt(Parameter.GetValue(EnMotorParameter.BreakRamp)))) - 11.7;
+                var z2 = (3000 / (Math.Sqrt(Parameter.GetValue(EnMotorParameter.DefaultBreakRamp)))) - 11.7;
                 // z2 comes from BreakRamp and feeds tAccelerateRamp, just as z comes from
                 // AccelerateRamp and feeds tBreakRamp. A ramp of 0 makes the rate infinite and the
                 // time 0. A ramp of about 65746 or more makes the rate zero or negative.
                 var tAccelerateRamp = vdifferenz / z2;
-                var tAccelerateRampPath = ((vdifferenz / 2 + Parameter.GetValue(EnMotorParameter.MinFreq)) * tAccelerateRamp) / 1000;
+                var tAccelerateRampPath = ((vdifferenz / 2 + Parameter.GetValue(EnMotorParameter.DefaultMinFrequency)) * tAccelerateRamp) / 1000;
 
                 // tBreakPath + tAccelerateRampPath = Weg der im Steprampenmodi gefahren wird
 
@@ -860,15 +860,15 @@ namespace COM
                 {
                     tFactor = tBreakRamp;
                     tFactor2 = tAccelerateRamp;
-                    var t1 = ((vdifferenz / 2 + Parameter.GetValue(EnMotorParameter.MinFreq)) * tBreakRamp) / 1000;
-                    var t2 = ((vdifferenz / 2 + Parameter.GetValue(EnMotorParameter.MinFreq)) * tAccelerateRamp) / 1000;
+                    var t1 = ((vdifferenz / 2 + Parameter.GetValue(EnMotorParameter.DefaultMinFrequency)) * tBreakRamp) / 1000;
+                    var t2 = ((vdifferenz / 2 + Parameter.GetValue(EnMotorParameter.DefaultMinFrequency)) * tAccelerateRamp) / 1000;
                     tDistance = value - (t1+t2);
                 }
                 // Continuing the example: tVK = 4790.2 * 1000 / 2000, about 2395.1, and tTotal is
                 // about 2395.1 + 87.4 + 87.4 + 0.5 = 2570.4. The interval becomes about 3070.4
                 // with the 500 ms offset, and 3070 is returned. The constant-speed part divides by
                 // MaxFreq, while the ramps use ActualSpeed.
-                var tVK = (tDistance * 1000) / Parameter.GetValue(EnMotorParameter.MaxFreq);
+                var tVK = (tDistance * 1000) / Parameter.GetValue(EnMotorParameter.DefaultMaxFrequency);
                 Trace.Write(TraceTypes.Error,
                             string.Format("CalculateMotorDrivingTime Motor [{0}]: tDistance, [{1}] tAccelerateRamp, [{2}] tBreakRamp, [{3}]",
                                           _motorAddress,tDistance, tFactor, tFactor2));
@@ -888,7 +888,7 @@ namespace COM
             {
                 // An exception during the estimate is only traced. The method still returns the
                 // current CalcTimer interval truncated to whole milliseconds.
-                Trace.Write(TraceTypes.Exception,
+                Trace.Write(TraceTypes.Error,
                             string.Format(err.ToString()));
             }
             return (int) CalcTimer.Interval;
@@ -902,7 +902,7 @@ namespace COM
         /// <param name="setup">The setup.</param>
         private void SetupLimits(int setup)
         {
-            Execute(EnMotorCommand.ChangeReference, setup);
+            Execute(EnMotorCommand.SetOutput, setup);
         }     
 
         /// <summary>
@@ -1030,7 +1030,7 @@ namespace COM
                         // tick.
                         if (_pollingNumber > 30)
                         {
-                            ExceptionHandling.OnCallError(10021, (int) AckTypes.ReferenceError, false);
+                            ExceptionHandling.OnCallError(10021, (int) ErrorState.Error, false);
                             return;
                         }
                         GetStatus();
@@ -1066,7 +1066,7 @@ namespace COM
             }
             catch (Exception)
             {                
-                Trace.Write(TraceTypes.Exception, string.Format("StartPollingForReference: [{0}]", _motorAddress));
+                Trace.Write(TraceTypes.Error, string.Format("StartPollingForReference: [{0}]", _motorAddress));
             }
         }
 

@@ -17,7 +17,7 @@ namespace COM {
 		public bool Request;
 		public bool Send;
 		public int MotorId = -1;
-		public EnMotorCommand Command = EnMotorCommand.UnknownCmd;
+		public EnMotorCommand Command = EnMotorCommand.Unknown;
 		public string Value = "";
 
 		public bool NewCommand;
@@ -140,7 +140,7 @@ namespace COM {
 						// Unlike the "ERRO" case, an "ECAF" prefix does not return here. Parsing
 						// continues, but the name and value steps are skipped.
 						rt.JavaResponse = true;
-						rt.Command = EnMotorCommand.JavaResponse;
+						rt.Command = EnMotorCommand.StartJavaScript;
 					}
 					if (String.CompareOrdinal(command.Remove(4), "ERRO") == 0) {
 						rt.JavaERROR = true;
@@ -150,14 +150,14 @@ namespace COM {
 					if (String.CompareOrdinal(command, "DECAFBAD") == 0) {
 						rt.JavaERROR = true;
 						rt.JavaResponse = true;
-						rt.Command = EnMotorCommand.JavaResponse;
+						rt.Command = EnMotorCommand.StartJavaScript;
 						Trace.Write(TraceTypes.Error, string.Format("Java ERROR: [{0}]", command));
 						return rt;
 					}
 
 					if (String.CompareOrdinal(command, "J161") == 0) {
 						rt.JavaResponse = true;
-						rt.Command = EnMotorCommand.JavaResponse;
+						rt.Command = EnMotorCommand.StartJavaScript;
 						Trace.Write(TraceTypes.Error, string.Format("Java ERROR: [{0}]", command));
 						return rt;
 					}
@@ -170,7 +170,7 @@ namespace COM {
 				}
 
 				// JavaResponse lines carry no motor number. All other lines must start with one.
-				if (rt.Command == EnMotorCommand.JavaResponse) {
+				if (rt.Command == EnMotorCommand.StartJavaScript) {
 					rt.MotorId = -1;
 				}
 
@@ -211,7 +211,7 @@ namespace COM {
 					else
 					{
 						Trace.Write(TraceTypes.Error, string.Format("Command is not parseable: [{0}]", command));
-						rt.Command = EnMotorCommand.UnknownCmd;
+						rt.Command = EnMotorCommand.Unknown;
 						rt.JavaCommand = false;
 						rt.JavaERROR = false;
 						rt.JavaResponse = false;
@@ -228,7 +228,7 @@ namespace COM {
 				// A motor id with nothing after it is rejected.
 				if (command.Length == 0) {
 					Trace.Write(TraceTypes.Error, string.Format("Command is not parseable: [{0}]", command));
-					rt.Command = EnMotorCommand.UnknownCmd;
+					rt.Command = EnMotorCommand.Unknown;
 					rt.JavaCommand = false;
 					rt.JavaERROR = false;
 					rt.JavaResponse = false;
@@ -247,11 +247,11 @@ namespace COM {
 					// This indexes past a one-character "(" line. The exception lands in the catch
 					// below and resets the result.
 					if ((command.Length > 0) && (command[1] == 'J')) {
-						rt.Command = EnMotorCommand.SetRest;
+						rt.Command = EnMotorCommand.LoadJavaPrg;
 					}
 					if ((command.Length > 0) && (command[2] == 'i'))
 					{
-						rt.Command = EnMotorCommand.UnknownCmd;
+						rt.Command = EnMotorCommand.Unknown;
 					}
 				}
 
@@ -263,7 +263,7 @@ namespace COM {
 					command = command.Substring(1);
 					
 					if (command[0] == '?') {
-						rt.Command = EnMotorCommand.UnknownCmd;
+						rt.Command = EnMotorCommand.Unknown;
 					}
 					else if (command.IndexOf('=') != -1) {
 						split = command.Split('=');
@@ -327,7 +327,7 @@ namespace COM {
 						}
 					}
 
-					if (rt.Command != EnMotorCommand.JavaResponse) {
+					if (rt.Command != EnMotorCommand.StartJavaScript) {
 						rt.Command =
 							MotorParameterNanoTec.GetMotorCommandFromChar(command.Length == index
 							                                              	? command
@@ -336,17 +336,17 @@ namespace COM {
 
 						if (command.Length != 0) {
 							if (command[0] == '?') {
-								rt.Command = EnMotorCommand.UnknownCmd;
+								rt.Command = EnMotorCommand.Unknown;
 							}
 							if (command[0] == '/') {
-								rt.Command = EnMotorCommand.UnknownCmd;
+								rt.Command = EnMotorCommand.Unknown;
 							}
 							if (command.Contains("SMCP33")) {
-								rt.Command = EnMotorCommand.RequestParameterChecksum;
+								rt.Command = EnMotorCommand.GetVersion;
 								rt.Request = true;
 								rt.Value = command;
 							}
-							else if (rt.Command != EnMotorCommand.UnknownCmd) {
+							else if (rt.Command != EnMotorCommand.Unknown) {
 								rt.Value = command;
 							}
 						}
@@ -357,7 +357,7 @@ namespace COM {
 							if (rt.Value.ToCharArray()[i].CompareTo('-') != 0 &&
 							    rt.Value.ToCharArray()[i].CompareTo('+') != 0 &&
 							    !Char.IsDigit(rt.Value.ToCharArray()[i]))
-								rt.Command = EnMotorCommand.UnknownCmd;
+								rt.Command = EnMotorCommand.Unknown;
 						}
 					}
 
@@ -367,7 +367,7 @@ namespace COM {
 				// Any exception while parsing resets every field, so callers get an UnknownCmd
 				// object rather than an exception.
 				Trace.Write(TraceTypes.Error, string.Format("Command is not parseable: [{0}]", command));
-				rt.Command = EnMotorCommand.UnknownCmd;
+				rt.Command = EnMotorCommand.Unknown;
 				rt.JavaCommand = false;
 				rt.JavaERROR = false;
 				rt.JavaResponse = false;

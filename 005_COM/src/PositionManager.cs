@@ -44,27 +44,27 @@ namespace COM
          // renaming one stops the stored value from being found.
          return new Dictionary<EnPositions, string>()
          {
-            {EnPositions.Device, "Device position"},
+            {EnPositions.DevicePosition, "Device position"},
             {EnPositions.TestPosition, "TestPosition"},
    
-            {EnPositions.PickerDevice, "PickerDevicePosition"},
-            {EnPositions.CalibX_Start, "CalibrationStartPositionX"},	// only for Calibration
-            {EnPositions.CalibX_Stop, "CalibrationStopPositionX"},	// only for Calibration
-            {EnPositions.CalibY_Start, "CalibrationStartPositionY"},	// only for Calibration
-            {EnPositions.CalibY_Stop, "CalibrationStopPositionY"},	// only for Calibration
-            {EnPositions.Reference, "ReferencePosition"},
-            {EnPositions.Target, "TargetPosition"},
+            {EnPositions.PickerDevicePosition, "PickerDevicePosition"},
+            {EnPositions.CalibrationStartPositionX, "CalibrationStartPositionX"},	// only for Calibration
+            {EnPositions.CalibrationStopPositionX, "CalibrationStopPositionX"},	// only for Calibration
+            {EnPositions.CalibrationStartPositionY, "CalibrationStartPositionY"},	// only for Calibration
+            {EnPositions.CalibrationStopPositionY, "CalibrationStopPositionY"},	// only for Calibration
+            {EnPositions.ReferencePosition, "ReferencePosition"},
+            {EnPositions.TargetPosition, "TargetPosition"},
 
             //Driver Limits
-            {EnPositions.XLimitLeft, "LimitXLeft"},
-            {EnPositions.XLimitRight, "LimitXRight"},
-            {EnPositions.YLimitLeft, "LimitYLeft"},
-            {EnPositions.YLimitRight, "LimitYRight"},
-            {EnPositions.ZLimitLeft, "LimitZLeft"},
-            {EnPositions.ZLimitRight, "LimitZRight"},
+            {EnPositions.LimitXLeft, "LimitXLeft"},
+            {EnPositions.LimitXRight, "LimitXRight"},
+            {EnPositions.LimitYLeft, "LimitYLeft"},
+            {EnPositions.LimitYRight, "LimitYRight"},
+            {EnPositions.LimitZLeft, "LimitZLeft"},
+            {EnPositions.LimitZRight, "LimitZRight"},
 
-            {EnPositions.ImageToMotorCalStart, "ImageToMotorCalibrationStart"},
-            {EnPositions.ImageToMotorCalEnd, "ImageToMotorCalibrationEnd"},
+            {EnPositions.ImageToMotorCalibrationStart, "ImageToMotorCalibrationStart"},
+            {EnPositions.ImageToMotorCalibrationEnd, "ImageToMotorCalibrationEnd"},
 
             {EnPositions.PickerTransportPieceZ, "PickerTransportPieceZ"},
             {EnPositions.LaserPosition, "LaserPosition"},

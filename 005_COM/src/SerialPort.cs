@@ -6,7 +6,7 @@ using System.IO.Ports;
 using System.Threading;
 using COM.Interfaces;
 using PRIDANEX.Profile;
-using PRIDANEX.Profile.Types;
+using static PRIDANEX.Profile.Types;
 using EvdeNo.MotionControl.Enums;
 using EvdeNo.MotionControl.Interfaces;
 using DorviTro.Core.Diagnostics;
@@ -215,8 +215,8 @@ namespace COM
             }
             catch (Exception e)
             {
-                Trace.Write(TraceTypes.ERROR, string.Format(e.ToString()));
-                ExceptionHandling.OnCallError(10011, (int)EnState.Error, true);
+                Trace.Write(TraceTypes.Error, string.Format(e.ToString()));
+                ExceptionHandling.OnCallError(10011, (int)ErrorState.Error, true);
             }
             finally
             {
@@ -233,8 +233,8 @@ namespace COM
             }
             catch (Exception e)
             {
-                Trace.Write(TraceTypes.ERROR, string.Format(e.ToString()));
-                ExceptionHandling.OnCallError(10011, (int)EnState.Error, true);
+                Trace.Write(TraceTypes.Error, string.Format(e.ToString()));
+                ExceptionHandling.OnCallError(10011, (int)ErrorState.Error, true);
             }
             finally
             {
@@ -268,9 +268,9 @@ namespace COM
                         //Searching for special motor commands coming from hr600
                         if (pmc != null)
                         {
-                            if (pmc.Command == EnMotorCommand.ENMOTOR_QUERYMOTOR
+                            if (pmc.Command == EnMotorCommand.MotorResponse
 
-                                || pmc.Command == EnMotorCommand.ENMOTOR_QUERYMOTOR_SETMOTORSTATUS)
+                                || pmc.Command == EnMotorCommand.GetStatus)
                             {
                                 // Empty, "+" and "-" values carry no number and are skipped.
                                 if (pmc.Value != "" && pmc.Value != "+" && pmc.Value != "-")
@@ -289,7 +289,7 @@ namespace COM
                                         //EnUpdatePosition
                                         if (OnExecuteMotorCommand != null)
                                             OnExecuteMotorCommand.BeginInvoke(pmc.MotorId,
-                                                EnMotorCommand.ENMOTOR_QUERYPOSITION,
+                                                EnMotorCommand.ReadPosition,
                                                 null,
                                                 null);
 
@@ -297,7 +297,7 @@ namespace COM
                                 }
                             }
 
-                            if (pmc.Command == EnMotorCommand.ENMOTOR_QUERYPOSITION)
+                            if (pmc.Command == EnMotorCommand.ReadPosition)
                             {
                                 if (!pmc.Request)
                                 {
@@ -385,7 +385,7 @@ namespace COM
                                                         ErrorHandling.OnCallMessageToGui(GenFunc.GetGlobalText(1700));
                                                     else
                                                     {
-                                                        ExceptionHandling.OnCallError(10018, (int)EnState.Error, false);
+                                                        ExceptionHandling.OnCallError(10018, (int)ErrorState.Error, false);
                                                         _com.MotorX.Mode.CurrentMode = States.EnIdle;
                                                     }
                                                     break;
@@ -427,7 +427,7 @@ namespace COM
                                                         }
                                                         else
                                                         {
-                                                            ExceptionHandling.OnCallError(10018, (int)EnState.Error, false);
+                                                            ExceptionHandling.OnCallError(10018, (int)ErrorState.Error, false);
                                                             _com.MotorY.Mode.CurrentMode = States.EnIdle;
                                                         }
                                                         break;
@@ -462,7 +462,7 @@ namespace COM
                                                         ErrorHandling.OnCallMessageToGui(GenFunc.GetGlobalText(1700));
                                                     else
                                                     {
-                                                        ExceptionHandling.OnCallError(10018, (int)EnState.Error, false);
+                                                        ExceptionHandling.OnCallError(10018, (int)ErrorState.Error, false);
                                                         _com.MotorZ.Mode.CurrentMode = States.EnIdle;
                                                     }
                                                     break;
@@ -487,7 +487,7 @@ namespace COM
                                                 // flag, so the picker switch-off follows the next
                                                 // motor-3 position update handled above.
                                                 case "1010":
-                                                    OnExecuteMotorCommand?.Invoke(3, EnMotorCommand.ENMOTOR_QUERYPOSITION);
+                                                    OnExecuteMotorCommand?.Invoke(3, EnMotorCommand.ReadPosition);
 
                                                     // set a flag to send the picker switch off after last query position comman
                                                     _requestToSentSwitchOffCommando = true;
@@ -496,7 +496,7 @@ namespace COM
                                                 // Unlike 1010, this switches the picker on right
                                                 // away, just after the position query.
                                                 case "1011":
-                                                    OnExecuteMotorCommand?.Invoke(3, EnMotorCommand.ENMOTOR_QUERYPOSITION);
+                                                    OnExecuteMotorCommand?.Invoke(3, EnMotorCommand.ReadPosition);
 
                                                     _com.PickerSwitchOn("PickerSwitchOn");
                                                     _logger.Debug("Kommando 1011 gesendet");
@@ -511,28 +511,28 @@ namespace COM
                             // on _com.EnState.
                             switch (_com.State)
                             {
-                                case EnState.Search_EHE:
+                                case EnState.EnDriveRelative:
                                     // An empty DISCOVER reply starts that motor. The next check
                                     // can fire on the same reply: once IsValidAndIsStarted holds,
                                     // EnGoToPositionStart is raised with motor id 0.
-                                    if (pmc.Command == EnMotorCommand.ENMOTOR_DISCOVER && pmc.Value == "")
+                                    if (pmc.Command == EnMotorCommand.Start && pmc.Value == "")
                                     {
                                         if (OnExecuteMotorFunction != null)
                                             OnExecuteMotorFunction(pmc.MotorId, EnMotorFunction.EnMotorStart, 0);
                                     }
 
-                                    if (pmc.Command == EnMotorCommand.ENMOTOR_DISCOVER &&
+                                    if (pmc.Command == EnMotorCommand.Start &&
                                             _com.IsValidAndIsStarted() && OnExecuteMotorFunction != null)
                                         OnExecuteMotorFunction(0, EnMotorFunction.EnGoToPositionStart, 0);
                                     break;
-                                case EnState.ToToolXYZ:
-                                    if (pmc.Command == EnMotorCommand.ENMOTOR_DISCOVER && pmc.Value == "")
+                                case EnState.EnDriveAbsolut:
+                                    if (pmc.Command == EnMotorCommand.Start && pmc.Value == "")
                                     {
                                         if (OnExecuteMotorFunction != null)
                                             OnExecuteMotorFunction(pmc.MotorId, EnMotorFunction.EnMotorStart, 0);
                                     }
 
-                                    if (pmc.Command == EnMotorCommand.ENMOTOR_DISCOVER &&
+                                    if (pmc.Command == EnMotorCommand.Start &&
                                             _com.IsValidAndIsStarted() && OnExecuteMotorFunction != null)
                                         OnExecuteMotorFunction(0, EnMotorFunction.EnGoToPositionStart, 0);
 
@@ -541,27 +541,27 @@ namespace COM
                                     // reply matches it on all axes, the target is reported as
                                     // reached and ActPos is reset to the constructor's initial
                                     // value.
-                                    if (pmc.Command == EnMotorCommand.ENMOTOR_QUERYPOSITION && ActPos.IsValidAndCompareAll(_com.ActualPosition))
+                                    if (pmc.Command == EnMotorCommand.ReadPosition && ActPos.IsValidAndCompareAll(_com.ActualPosition))
                                     {
                                         _com.PositionIsReached(ActPos);
                                         ActPos = new PositionHR600(0, 0, 0, 0, 0x0F);
                                     }
                                     break;
-                                case EnState.ToPositionPluse:
-                                    if (pmc.Command == EnMotorCommand.ENMOTOR_DISCOVER && pmc.Value == "")
+                                case EnState.EnCorrectionMode:
+                                    if (pmc.Command == EnMotorCommand.Start && pmc.Value == "")
                                     {
                                         if (OnExecuteMotorFunction != null)
                                             OnExecuteMotorFunction(pmc.MotorId, EnMotorFunction.EnMotorStart, 0);
                                     }
 
-                                    if (pmc.Command == EnMotorCommand.ENMOTOR_DISCOVER &&
+                                    if (pmc.Command == EnMotorCommand.Start &&
                                         _com.IsValidAndIsStarted() && OnExecuteMotorFunction != null)
                                         OnExecuteMotorFunction(0, EnMotorFunction.EnGoToPositionStart, 0);
 
                                     // Two-step move. The machine first goes to CorrectPos; when a
                                     // position reply matches it, the move to ActPos starts and
                                     // CorrectPos is reset to the initial value.
-                                    if (pmc.Command == EnMotorCommand.ENMOTOR_QUERYPOSITION && CorrectPos.IsValidAndCompareAll(_com.ActualPosition))
+                                    if (pmc.Command == EnMotorCommand.ReadPosition && CorrectPos.IsValidAndCompareAll(_com.ActualPosition))
                                     {
 
                                         //Go to selected position
@@ -570,12 +570,12 @@ namespace COM
                                     }
                                     break;
 
-                                case EnState.Referencing:
+                                case EnState.EnReference:
                                     // With NewFW only X and Y are compared with the reference
                                     // position; otherwise all axes are compared.
                                     if (_com.NewFW)
                                     {
-                                        if (pmc.Command == EnMotorCommand.ENMOTOR_QUERYPOSITION &&
+                                        if (pmc.Command == EnMotorCommand.ReadPosition &&
                                             _com.PositionManager.GetPosition(EnPositions.ReferencePosition).IsValidAndCompareX(_com.ActualPosition.X) &&
                                             _com.PositionManager.GetPosition(EnPositions.ReferencePosition).IsValidAndCompareY(_com.ActualPosition.Y))
                                         {
@@ -584,7 +584,7 @@ namespace COM
                                     }
                                     else
                                     {
-                                        if (pmc.Command == EnMotorCommand.ENMOTOR_QUERYPOSITION && _com.PositionManager.
+                                        if (pmc.Command == EnMotorCommand.ReadPosition && _com.PositionManager.
                                             GetPosition(EnPositions.ReferencePosition).IsValidAndCompareAll(_com.ActualPosition))
                                         {
                                             _com.ReferencePositionIsReached("ReferencePosition Reached");
@@ -592,22 +592,22 @@ namespace COM
                                     }
                                     break;
 
-                                case EnState.Calibrating:
+                                case EnState.EnCalibrate:
                                     {
                                         // Calibration ends when a position reply matches
                                         // NextPosition on all axes.
-                                        if (pmc.Command == EnMotorCommand.ENMOTOR_QUERYPOSITION && _com.NextPosition.IsValidAndCompareAll(_com.ActualPosition))
+                                        if (pmc.Command == EnMotorCommand.ReadPosition && _com.NextPosition.IsValidAndCompareAll(_com.ActualPosition))
                                         {
                                             _com.CalibrationIsDone("Calibration Position Reached");
                                         }
                                         break;
                                     }
-                                case EnState.Backup:
+                                case EnState.EnInit:
                                     {
                                         // In Backup, encoder-test replies trigger EnStartStop for
                                         // the replying motor.
-                                        if (pmc.Command == EnMotorCommand.EN_ENCODENTEST ||
-                                            pmc.Command == EnMotorCommand.EN_ENCODERTEST_START)
+                                        if (pmc.Command == EnMotorCommand.ReadAddress ||
+                                            pmc.Command == EnMotorCommand.SetID)
                                         {
                                             if (OnExecuteMotorFunction != null)
                                                 OnExecuteMotorFunction(pmc.MotorId, EnMotorFunction.EnStartStop, 0);
@@ -621,17 +621,17 @@ namespace COM
                                 // handling. In Error, the raw reply is stored as InfoVersion.
                                 switch (_com.EnState)
                                 {
-                                    case EnState.Idle:
+                                    case EnState.EnConnect:
                                         rcvCommand.Substring(1, 1);
                                         _com.OnScanDataIsReceived(rcvCommand);
                                         break;
 
-                                    case EnState.Error:
+                                    case EnState.EnVersion:
                                         rcvCommand.Substring(1, 1);
                                         _com.PortUSBtoSerial.InfoVersion = rcvCommand;
                                         break;
 
-                                    case EnState.OpenLoop:
+                                    case EnState.EnStatus:
                                         if (rcvCommand.StartsWith("1"))
                                         {
                                             switch (rcvCommand.Substring(2, 1))
@@ -711,7 +711,7 @@ namespace COM
             }
             catch (Exception e)
             {
-                Trace.Write(TraceTypes.ERROR, string.Format(e.ToString()) + "Received commando from serial port: " + rcvCommand);
+                Trace.Write(TraceTypes.Error, string.Format(e.ToString()) + "Received commando from serial port: " + rcvCommand);
             }
         }
 
@@ -744,7 +744,7 @@ namespace COM
 
                         var command = (char[])SendEntryCommandQueue.Dequeue();
 
-                        Trace.Write(TraceTypes.INFO, string.Format("RS232 WriteHandshaked: [{0}] Time:[{1}]", new string(command), stopwatch.ElapsedMilliseconds));
+                        Trace.Write(TraceTypes.Info, string.Format("RS232 WriteHandshaked: [{0}] Time:[{1}]", new string(command), stopwatch.ElapsedMilliseconds));
                         var timeToWaitForCommand = new Stopwatch();
                         timeToWaitForCommand.Start();
 
@@ -756,13 +756,13 @@ namespace COM
                             //Allow debug commands
                             switch (_com.State)
                             {
-                                case EnState.Referencing:
+                                case EnState.EnReference:
                                     break;
 
-                                case EnState.DiscoverMotors:
+                                case EnState.EnRead:
                                     break;
 
-                                case EnState.ToToolXYZ:
+                                case EnState.EnDriveAbsolut:
                                     break;
                             }
                         }
@@ -797,18 +797,18 @@ namespace COM
                                     SerialPortDataReceived(this, null);
                                     // In Idle state the wait gives up at the first pass, after
                                     // about 1 s, without a resend.
-                                    if (_com.State == EnState.Idle)
+                                    if (_com.State == EnState.EnConnect)
                                         break;
 
                                     if (count > Maxrepetitions)
                                     {
-                                        Trace.Write(TraceTypes.ERROR, string.Format("RS232 Doesn't respond [{0}]", new string(command)));
-                                        ExceptionHandling.OnCallError(10015, (int)EnState.Error, true);
+                                        Trace.Write(TraceTypes.Error, string.Format("RS232 Doesn't respond [{0}]", new string(command)));
+                                        ExceptionHandling.OnCallError(10015, (int)ErrorState.Error, true);
                                     }
 
                                     if (timeToWaitForCommand.ElapsedMilliseconds > Waitforresponse)
                                     {
-                                        Trace.Write(TraceTypes.ERROR, string.Format("RS232 Repeat[{0}] [{1}]", count, new string(command)));
+                                        Trace.Write(TraceTypes.Error, string.Format("RS232 Repeat[{0}] [{1}]", count, new string(command)));
                                         if (SimulationMode)
                                         {
                                             Simulation.SendToReceive(this, command);
@@ -829,8 +829,8 @@ namespace COM
             }
             catch (Exception e)
             {
-                Trace.Write(TraceTypes.ERROR, string.Format(e.ToString()));
-                ExceptionHandling.OnCallError(10020, (int)EnState.Error, true);
+                Trace.Write(TraceTypes.Error, string.Format(e.ToString()));
+                ExceptionHandling.OnCallError(10020, (int)ErrorState.Error, true);
             }
         }
 
@@ -852,7 +852,7 @@ namespace COM
                     // complete replies in it. Text buffered by earlier calls is kept.
                     if (buffer.Contains("?"))
                     {
-                        Trace.Write(TraceTypes.ERROR, string.Format("RS232 Defect Command Received: [{0}] Time:[{1}]", buffer, stopwatch.ElapsedMilliseconds));
+                        Trace.Write(TraceTypes.Error, string.Format("RS232 Defect Command Received: [{0}] Time:[{1}]", buffer, stopwatch.ElapsedMilliseconds));
                         buffer = "";
                     }
 
@@ -862,7 +862,7 @@ namespace COM
                 {
                     // Nothing is read on IOException, and buffered text is not processed until the
                     // next call.
-                    Trace.Write(TraceTypes.ERROR, string.Format("Serial Port Timeout"));
+                    Trace.Write(TraceTypes.Error, string.Format("Serial Port Timeout"));
                     return;
                 }
 
@@ -882,7 +882,7 @@ namespace COM
                     {
                         command = command.Substring(0, receivedData.IndexOf(' ')) + '\r';
                     }
-                    Trace.Write(TraceTypes.INFO, string.Format("RS232 Processing String: [{0}]", command));
+                    Trace.Write(TraceTypes.Info, string.Format("RS232 Processing String: [{0}]", command));
                     HandleReceivedData(command);
                 }
 
@@ -890,12 +890,12 @@ namespace COM
                 // and is completed by later data.
                 if (receivedData.Length > 1 && !receivedData.Contains('\r'))
                 {
-                    Trace.Write(TraceTypes.ERROR, string.Format("Only a part of command received: [{0}] Time:[{1}]", receivedData, stopwatch.ElapsedMilliseconds));
+                    Trace.Write(TraceTypes.Error, string.Format("Only a part of command received: [{0}] Time:[{1}]", receivedData, stopwatch.ElapsedMilliseconds));
                 }
             }
             catch (Exception exc)
             {
-                Trace.Write(TraceTypes.ERROR, string.Format(exc.ToString()));
+                Trace.Write(TraceTypes.Error, string.Format(exc.ToString()));
             }
         }
 
@@ -911,11 +911,11 @@ namespace COM
                     // QUERYMOTOR and GETFIRMWAREVERSION replies are not kept for matching, so
                     // FindAndRemoveFromQueue never finds them. They still reach the receive
                     // dispatcher below.
-                    if (pmc.Command != EnMotorCommand.ENMOTOR_QUERYMOTOR &&
-                        pmc.Command != EnMotorCommand.ENMOTOR_GETFIRMWAREVERSION)
+                    if (pmc.Command != EnMotorCommand.MotorResponse &&
+                        pmc.Command != EnMotorCommand.Unknown)
                     {
                         rcvqueue.Add(pmc);
-                        Trace.Write(TraceTypes.INFO, string.Format("Queue added:[{0}] Size: [{1}]", pmc.Command, rcvqueue.Count));
+                        Trace.Write(TraceTypes.Info, string.Format("Queue added:[{0}] Size: [{1}]", pmc.Command, rcvqueue.Count));
                     }
                 }
                 
@@ -928,8 +928,8 @@ namespace COM
             }
             catch (Exception e)
             {
-                Trace.Write(TraceTypes.ERROR, string.Format(e.ToString()) + "Command: " + command);
-                ExceptionHandling.OnCallError(10011, (int)EnState.Error, true);
+                Trace.Write(TraceTypes.Error, string.Format(e.ToString()) + "Command: " + command);
+                ExceptionHandling.OnCallError(10011, (int)ErrorState.Error, true);
             }
         }
 
@@ -950,8 +950,8 @@ namespace COM
             }
             catch (Exception e)
             {
-                Trace.Write(TraceTypes.ERROR, string.Format(e.ToString()));
-                ExceptionHandling.OnCallError(10011, (int)EnState.Error, true);
+                Trace.Write(TraceTypes.Error, string.Format(e.ToString()));
+                ExceptionHandling.OnCallError(10011, (int)ErrorState.Error, true);
             }
             return true;
         }
@@ -973,8 +973,8 @@ namespace COM
             }
             catch (Exception e)
             {
-                Trace.Write(TraceTypes.ERROR, string.Format(e.ToString()));
-                ExceptionHandling.OnCallError(10011, (int)EnState.Error, true);
+                Trace.Write(TraceTypes.Error, string.Format(e.ToString()));
+                ExceptionHandling.OnCallError(10011, (int)ErrorState.Error, true);
             }
         }
 
@@ -1003,7 +1003,7 @@ namespace COM
         /// </summary>
         public bool WriteHandshaked(char[] buff, int offset, int count)
         {
-            Trace.Write(TraceTypes.INFO, string.Format("RS232 WriteHandshaked: [{0}] Time:[{1}]", new string(buff), stopwatch.ElapsedMilliseconds));
+            Trace.Write(TraceTypes.Info, string.Format("RS232 WriteHandshaked: [{0}] Time:[{1}]", new string(buff), stopwatch.ElapsedMilliseconds));
 
             var timeToWaitForCommand = new Stopwatch();
             timeToWaitForCommand.Start();
@@ -1025,13 +1025,13 @@ namespace COM
 
                     if (count2 > Maxrepetitions)
                     {
-                        Trace.Write(TraceTypes.ERROR, string.Format("RS232 Doesn't respond [{0}]", new string(buff)));
+                        Trace.Write(TraceTypes.Error, string.Format("RS232 Doesn't respond [{0}]", new string(buff)));
                         return false;
                     }
 
                     if (timeToWaitForCommand.ElapsedMilliseconds > Waitforresponse)
                     {
-                        Trace.Write(TraceTypes.ERROR, string.Format("RS232 Repeat[{0}] [{1}]", count2, new string(buff)));
+                        Trace.Write(TraceTypes.Error, string.Format("RS232 Repeat[{0}] [{1}]", count2, new string(buff)));
                         Write(buff, offset, count);
                         count2++;
                     }
@@ -1070,15 +1070,15 @@ namespace COM
                 {
                     lock (writeLock)
                     {
-                        Trace.Write(TraceTypes.INFO, string.Format("RS232 Write: [{0}] Time:[{1}]", new string(buffer), stopwatch.ElapsedMilliseconds));
+                        Trace.Write(TraceTypes.Info, string.Format("RS232 Write: [{0}] Time:[{1}]", new string(buffer), stopwatch.ElapsedMilliseconds));
                         serialPort.Write(buffer, offset, count);
                     }
                 }
             }
             catch (System.IO.IOException e)
             {
-                Trace.Write(TraceTypes.ERROR, string.Format("USBControlDeviceNotAvailable"));
-                ExceptionHandling.OnCallError(10006, (int)EnState.Error, true);
+                Trace.Write(TraceTypes.Error, string.Format("USBControlDeviceNotAvailable"));
+                ExceptionHandling.OnCallError(10006, (int)ErrorState.Error, true);
             }
         }
 
@@ -1094,7 +1094,7 @@ namespace COM
                     {
                         rcvqueue.RemoveAt(i);
 
-                        Trace.Write(TraceTypes.INFO, string.Format("Queue removed [{0}] Motor: [{2}] Size: [{1}]", pmc.Command, rcvqueue.Count, pmc.MotorId));
+                        Trace.Write(TraceTypes.Info, string.Format("Queue removed [{0}] Motor: [{2}] Size: [{1}]", pmc.Command, rcvqueue.Count, pmc.MotorId));
                         return true;
                     }
                 }

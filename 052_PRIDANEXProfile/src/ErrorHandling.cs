@@ -85,72 +85,72 @@ namespace PRIDANEX.Profile
                 // Positioning returns true when the move may be treated as acceptable: position
                 // reached, partly reached, no change, or stopped by the nozzle. The error cases
                 // return false.
-                case EnGoToPosition.UndefinedAction:
-                    Trace.Write(TraceTypes.ErrorMessage, string.Format("undefined action"));
+                case EnGoToPosition.EnUndefined:
+                    Trace.Write(TraceTypes.Error, string.Format("undefined action"));
                     _errorResults = false;
                     break;
-                case EnGoToPosition.Aborted:
-                    Trace.Write(TraceTypes.InfoMessage, string.Format("Positioning process stopped"));
+                case EnGoToPosition.EnProcessStopped:
+                    Trace.Write(TraceTypes.Info, string.Format("Positioning process stopped"));
                     _errorResults = false;
                     break;
-                case EnGoToPosition.TargetPositionReached:                // Normal process
-                    Trace.Write(TraceTypes.InfoMessage, string.Format("Position reached"));
+                case EnGoToPosition.EnPosReachedByAcknowledge:                // Normal process
+                    Trace.Write(TraceTypes.Info, string.Format("Position reached"));
                     _errorResults = true;
                     break;
-                case EnGoToPosition.PositioningTimeout:                   // Error in the Net
-                    Trace.Write(TraceTypes.ErrorMessage, string.Format("Positioning Timeout"));
+                case EnGoToPosition.EnTimeoutGone:                   // Error in the Net
+                    Trace.Write(TraceTypes.Error, string.Format("Positioning Timeout"));
                     _errorResults = false;
                     break;
                 // A nozzle stop is traced as information and counts as success.
-                case EnGoToPosition.ObstacleByNozzle:                    // Nozzle pressed (..., boards ...)  
-                    Trace.Write(TraceTypes.InfoMessage, string.Format("Positioning stopped through nozzle pressed"));
+                case EnGoToPosition.EnNozzlePressed:                    // Nozzle pressed (..., boards ...)  
+                    Trace.Write(TraceTypes.Info, string.Format("Positioning stopped through nozzle pressed"));
                     _errorResults = true;
                     break;
-                case EnGoToPosition.NotValidPosition:                    // Internal error, position not in range                                                                        
+                case EnGoToPosition.EnNotValidPosition:                    // Internal error, position not in range                                                                        
                     // Order matters here. OnCallError with stopProcess true marks the system as
                     // aborted and raises OnAbortProcess before the GUI receives text 100.
                     ErrorHandling.OnCallErrorBeep();
-                    Trace.Write(TraceTypes.ErrorMessage, string.Format("NotValidPosition"));
+                    Trace.Write(TraceTypes.Error, string.Format("NotValidPosition"));
                     ExceptionHandling.OnCallError(ControlError.NotValidPosition, ErrorState.Error, true);
                     ErrorHandling.OnCallMessageToGui(PRIDANEX.Profile.GenFunc.GetGlobalText(100));
                     _errorResults = false;
                     break;
-                case EnGoToPosition.NoPositionChanges:                 // accept the same position as a Operator intention                    
-                    Trace.Write(TraceTypes.InfoMessage, string.Format("NoPosChanges"));
+                case EnGoToPosition.EnNoPosChangesRequired:                 // accept the same position as a Operator intention                    
+                    Trace.Write(TraceTypes.Info, string.Format("NoPosChanges"));
                     _errorResults = true; 
                     break;
                 // These cases leave _errorResults unchanged, so the returned value depends on the
                 // previous call.
-                case EnGoToPosition.NotAllCommandsParseable:           // Soft Intenal error; if rest is available accept the positioning.
+                case EnGoToPosition.EnNotAllCommandsParseable:           // Soft Intenal error; if rest is available accept the positioning.
                     break;
-                case EnGoToPosition.Blocked:                           // Never                     
+                case EnGoToPosition.EnSystemBlocked:                           // Never                     
                     break;
-                case EnGoToPosition.BoardTooSmall:                     // Never
+                case EnGoToPosition.EnBoardTooSmall:                     // Never
                     break;
-                case EnGoToPosition.PositioningError:                  // Never
+                case EnGoToPosition.EnPositioningError:                  // Never
                     ErrorHandling.OnCallErrorBeep();
-                    Trace.Write(TraceTypes.InfoMessage, string.Format("Positioning Error"));
+                    Trace.Write(TraceTypes.Info, string.Format("Positioning Error"));
                     ExceptionHandling.OnCallError(ControlError.PositioningError, ErrorState.Error, true);
                     ErrorHandling.OnCallMessageToGui(PRIDANEX.Profile.GenFunc.GetGlobalText(100));
                     _errorResults = false;
                     break;
-                case EnGoToPosition.PartTargetPositionReached:             // Target position not yet reached but part of the target position. No ERROR BEEP                                       
-                    Trace.Write(TraceTypes.InfoMessage, string.Format("Part of position reached, positioning is going on"));
+                case EnGoToPosition.EnPosInProgress:             // Target position not yet reached but part of the target position. No ERROR BEEP                                       
+                    Trace.Write(TraceTypes.Info, string.Format("Part of position reached, positioning is going on"));
                     _errorResults = true; 
                     break;
-                case EnGoToPosition.JavaError:                             // Java error in Motor. Hindernis must be remove manually -> STOP
+                case EnGoToPosition.EnJavaError:                             // Java error in Motor. Hindernis must be remove manually -> STOP
                     {
                         ErrorHandling.OnCallErrorBeep();
-                        Trace.Write(TraceTypes.InfoMessage, string.Format("Java Error"));
+                        Trace.Write(TraceTypes.Info, string.Format("Java Error"));
                         ExceptionHandling.OnCallError(ControlError.JavaError, ErrorState.Error, true);
                         ErrorHandling.OnCallMessageToGui(PRIDANEX.Profile.GenFunc.GetGlobalText(100));
                         _errorResults = false;
                         break;
                     }
-                case EnGoToPosition.PlacerNozzleHangs:                 // Java error in Placernozzle. Hindernis must be remove manually -> STOP
+                case EnGoToPosition.EnPlacerNozzleHangs:                 // Java error in Placernozzle. Hindernis must be remove manually -> STOP
                     {
                         ErrorHandling.OnCallErrorBeep();
-                        Trace.Write(TraceTypes.ErrorMessage, string.Format("Placer Nozzle hangs"));
+                        Trace.Write(TraceTypes.Error, string.Format("Placer Nozzle hangs"));
                         ExceptionHandling.OnCallError(ControlError.PlacerNozzleHangs, ErrorState.Error, true);
                         ErrorHandling.OnCallMessageToGui(PRIDANEX.Profile.GenFunc.GetGlobalText(100));
                         _errorResults = false;

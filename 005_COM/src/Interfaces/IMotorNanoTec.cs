@@ -2,7 +2,7 @@ using System.Timers;
 using EvdeNo.MotionControl;
 using EvdeNo.MotionControl.Enums;
 using EvdeNo.MotionControl.Interfaces;
-using PRIDANEX.Profile.Types;
+using static PRIDANEX.Profile.Types;
 
 namespace COM.Interfaces
 {
