@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using EvdeNo.Common.Commands;
 using EvdeNo.Common.Interfaces;
-using EvdeNo.Common.ReturnValues;
 
 namespace EvdeNo.SystemBoardControl.Commands
 {

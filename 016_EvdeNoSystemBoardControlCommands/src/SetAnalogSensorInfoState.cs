@@ -6,7 +6,6 @@ using EvdeNo.Common.Commands;
 using EvdeNo.Common.Enums;
 using EvdeNo.Common.Events;
 using EvdeNo.Common.Interfaces;
-using EvdeNo.Common.ReturnValues;
 using log4net;
 using System.Threading;
 using System.Reflection;
@@ -142,7 +141,7 @@ namespace EvdeNo.SystemBoardControl.Commands
 
             // A new protocol object is made for each call; only _inputBuffer carries state between
             // calls.
-            var protocol = new PridanexProtocol { Version = PridanexProtocolVersionType.Version1 };
+            var protocol = new PridanexProtocol { Version = PridanexProtocolVersionType.Version2014 };
 
 
             _inputBuffer.AddRange(e.Data);

@@ -5,7 +5,6 @@ using EvdeNo.Common;
 using EvdeNo.Common.Enums;
 using EvdeNo.Common.Commands;
 using EvdeNo.Common.Interfaces;
-using EvdeNo.SystemBoardControl.Enums;
 
 #endregion Using Directives
 

@@ -121,7 +121,7 @@ namespace EvdeNo.SystemBoardControl.Commands {
         /// </summary>
         private void PridanexComponentConnection_DataReceived(object source, DataTransmissionEventArgs e) {
             _logger.Debug("e.Data=" + Helper.GetByteArrayToString(e.Data));
-            PridanexProtocol protocol = new PridanexProtocol { Version = PridanexProtocolVersionType.v1 };
+            PridanexProtocol protocol = new PridanexProtocol { Version = PridanexProtocolVersionType.Version2014 };
             _inputBuffer.AddRange(e.Data);
             while (_inputBuffer.Count > 0) {
                 IDataPackage p = protocol.GetNextDataPackage(_inputBuffer.ToArray());

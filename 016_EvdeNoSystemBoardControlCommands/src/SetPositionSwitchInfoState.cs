@@ -121,7 +121,7 @@ namespace EvdeNo.SystemBoardControl.Commands {
             if (_logger.IsDebugEnabled) {
                 _logger.Debug("e.Data=" + Helper.GetByteArrayToString(e.Data));
             }
-            PridanexProtocol protocol = new PridanexProtocol { Version = PridanexProtocolVersionType.v1 };
+            PridanexProtocol protocol = new PridanexProtocol { Version = PridanexProtocolVersionType.Version2014 };
             // Bytes can arrive split over several calls, so they collect here until a whole
             // package can be cut from the front.
             _inputBuffer.AddRange(e.Data);

@@ -127,7 +127,7 @@ namespace EvdeNo.SystemBoardControl.Commands
         {
             _logger.Debug("e.Data=" + Helper.GetByteArrayToString(e.Data));
 
-            var protocol = new PridanexProtocol { Version = PridanexProtocolVersionType.Version1 };
+            var protocol = new PridanexProtocol { Version = PridanexProtocolVersionType.Version2014 };
 
 
             _inputBuffer.AddRange(e.Data);

@@ -121,7 +121,7 @@ namespace EvdeNo.SystemBoardControl.Commands
 			_logger.Debug("e.Data=" + Helper.GetByteArrayToString(e.Data));
 			EvdeNo.Common.PridanexProtocol protocol = new PridanexProtocol
 			                                             {
-				                                             Version = PridanexProtocolVersionType.Version020
+				                                             Version = PridanexProtocolVersionType.Version2014
 			                                             };
 			_inputBuffer.AddRange(e.Data);
 			// One read can carry several packets, so the loop runs until none is left. A null

@@ -135,18 +135,18 @@ namespace EvdeNo.SystemBoardControl.Commands
 				if (_states[0])
 					return PridanexSolderStateType.Stopped;
 				if (_states[1])
-					return PridanexSolderStateType.Init;
+					return PridanexSolderStateType.InitialState;
 				if (_states[2])
-					return PridanexSolderStateType.HeatingState1;
+					return PridanexSolderStateType.HeatingPhase1;
 				if (_states[3])
-					return PridanexSolderStateType.HeatingState2;
+					return PridanexSolderStateType.HeatingPhase2;
 				if (_states[4])
-					return PridanexSolderStateType.HeatingState3;
+					return PridanexSolderStateType.HeatingPhase3;
 				if (_states[5])
-					return PridanexSolderStateType.HoldTemperatureState;
+					return PridanexSolderStateType.HoldTemperature;
 
 				// Reached when bits 0 to 5 are all clear, even if the cooling bit is set.
-				return PridanexSolderStateType.Unknown;
+				return PridanexSolderStateType.Undefined;
 			}
 		}
 
@@ -188,7 +188,7 @@ namespace EvdeNo.SystemBoardControl.Commands
 			_logger.Debug("e.Data=" + Helper.GetByteArrayToString(e.Data));
 			EvdeNo.Common.PridanexProtocol protocol = new PridanexProtocol
 																										 {
-																											 Version = PridanexProtocolVersionType.Version020
+																											 Version = PridanexProtocolVersionType.Version2014
 																										 };
 			_inputBuffer.AddRange(e.Data);
 			while (_inputBuffer.Count > 0)

@@ -126,7 +126,7 @@ namespace EvdeNo.SystemBoardControl.Commands
 			_logger.Debug("e.Data=" + Helper.GetByteArrayToString(e.Data));
 			EvdeNo.Common.PridanexProtocol protocol = new PridanexProtocol
 																										 {
-																											 Version = PridanexProtocolVersionType.Version020
+																											 Version = PridanexProtocolVersionType.Version2014
 																										 };
 			_inputBuffer.AddRange(e.Data);
 			// Loops because one read can hold several packets. A null package leaves the

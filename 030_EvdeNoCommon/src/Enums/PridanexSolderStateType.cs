@@ -12,6 +12,7 @@ namespace EvdeNo.Common.Enums
     HeatingPhase3,
     HoldTemperature,
     Cooling,
-    Stopped
+    Stopped,
+    Error
   }
 }

@@ -33,186 +33,186 @@ namespace EvdeNo.SystemBoardControl
 
             if (command is SetHeaterValues)
             {
-                protocol = FillProtocol(this, 0x11, PridanexProtocolFunctionCodeType.WRITE, 0x3080, 5);
+                protocol = FillProtocol(this, 0x11, PridanexProtocolFunctionCodeType.WriteRegister, 0x3080, 5);
             }
 
             if (command is SetPositionSwitchInfoState)
             {
-                protocol = FillProtocol(this, PridanexProtocolFunctionCodeType.INFO, 0x4A90, 1);
+                protocol = FillProtocol(this, PridanexProtocolFunctionCodeType.SetOption, 0x4A90, 1);
             }
             else if (command is SetTemperatureInfoState)
             {
-                protocol = FillProtocol(this, PridanexProtocolFunctionCodeType.INFO, 0x4CE0, 1);
+                protocol = FillProtocol(this, PridanexProtocolFunctionCodeType.SetOption, 0x4CE0, 1);
             }
             else if (command is SetPyroSensorTemperaturInfoState)
             {
-                protocol = FillProtocol(this, PridanexProtocolFunctionCodeType.INFO, 0x0420, 2);
+                protocol = FillProtocol(this, PridanexProtocolFunctionCodeType.SetOption, 0x0420, 2);
             }
             else if (command is SetPushButtonInfoState)
             {
-                protocol = FillProtocol(this, 0x22, PridanexProtocolFunctionCodeType.INFO, 0x4CA90, 1);
+                protocol = FillProtocol(this, 0x22, PridanexProtocolFunctionCodeType.SetOption, 0x4A90, 1);
             }
             else if (command is SetTemperaturHeaterHeadInfoState)
             {
-                protocol = FillProtocol(this, 0x23, PridanexProtocolFunctionCodeType.INFO, 0x4B40, 1);
+                protocol = FillProtocol(this, 0x23, PridanexProtocolFunctionCodeType.SetOption, 0x4B40, 1);
             }
             else if (command is SetTemperaturBottomHeaterInfoState)
             {
-                protocol = FillProtocol(this, 0x22, PridanexProtocolFunctionCodeType.INFO, 0x4B40, 1);
+                protocol = FillProtocol(this, 0x22, PridanexProtocolFunctionCodeType.SetOption, 0x4B40, 1);
             }
             else if (command is SetHeaterPowerInputInfoState)
             {
-                protocol = FillProtocol(this, 0x30, PridanexProtocolFunctionCodeType.INFO, 0x4B50, 1);
+                protocol = FillProtocol(this, 0x30, PridanexProtocolFunctionCodeType.SetOption, 0x4B50, 1);
             }
             else if (command is SetSolderInfoState)
             {
-                protocol = FillProtocol(this, PridanexProtocolFunctionCodeType.INFO, 0x4CF0, 1);
+                protocol = FillProtocol(this, PridanexProtocolFunctionCodeType.SetOption, 0x4CF0, 1);
             }
             else if (command is SetOnBoardThermoElementInfoState)
             {
-                protocol = FillProtocol(this, PridanexProtocolFunctionCodeType.INFO, 0x4B40, 2);
+                protocol = FillProtocol(this, PridanexProtocolFunctionCodeType.SetOption, 0x4B40, 2);
             }
             else if (command is SetAnalogSensorInfoState)
             {
-                protocol = FillProtocol(this, PridanexProtocolFunctionCodeType.INFO, 0x4B00, 8);
+                protocol = FillProtocol(this, PridanexProtocolFunctionCodeType.SetOption, 0x4B00, 8);
             }
             else if (command is SetLaserPower)
             {
-                protocol = FillProtocol(this, PridanexProtocolFunctionCodeType.WRITE, 0x0400, 2);
+                protocol = FillProtocol(this, PridanexProtocolFunctionCodeType.WriteRegister, 0x0400, 2);
             }
             else if (command is SetCoolerPower)
             {
-                protocol = FillProtocol(this, PridanexProtocolFunctionCodeType.WRITE, 0x0310, 1);
+                protocol = FillProtocol(this, PridanexProtocolFunctionCodeType.WriteRegister, 0x0310, 1);
             }
             else if (command is GetAnalogSensorValues)
             {
-                protocol = FillProtocol(this, PridanexProtocolFunctionCodeType.READ, 0x4B00, 8);
+                protocol = FillProtocol(this, PridanexProtocolFunctionCodeType.ReadRegister, 0x4B00, 8);
             }
             else if (command is SetScopeValuesInfoState)
             {
-                protocol = FillProtocol(this, PridanexProtocolFunctionCodeType.READ, 0x4400, 32);
+                protocol = FillProtocol(this, PridanexProtocolFunctionCodeType.ReadRegister, 0x4400, 32);
             }
             else if (command is SetScopeValuesInfoStateTwo)
             {
-                protocol = FillProtocol(this, PridanexProtocolFunctionCodeType.READ, 0x4420, 32);
+                protocol = FillProtocol(this, PridanexProtocolFunctionCodeType.ReadRegister, 0x4420, 32);
             }
             else if (command is SetScopeValuesInfoStateThree)
             {
-                protocol = FillProtocol(this, PridanexProtocolFunctionCodeType.READ, 0x4440, 32);
+                protocol = FillProtocol(this, PridanexProtocolFunctionCodeType.ReadRegister, 0x4440, 32);
             }
             else if (command is GetForceSensorLevel)
             {
-                protocol = FillProtocol(this, PridanexProtocolFunctionCodeType.READ, 0x4BA0, 2);
+                protocol = FillProtocol(this, PridanexProtocolFunctionCodeType.ReadRegister, 0x4BA0, 2);
             }
             else if (command is GetMotorEnable)
             {
-                protocol = FillProtocol(this, PridanexProtocolFunctionCodeType.READ, 0x4A96, 1);
+                protocol = FillProtocol(this, PridanexProtocolFunctionCodeType.ReadRegister, 0x4A96, 1);
             }
             else if (command is GetMotorEnableResult)
             {
-                protocol = FillProtocol(this, PridanexProtocolFunctionCodeType.READ, 0x4A98, 1);
+                protocol = FillProtocol(this, PridanexProtocolFunctionCodeType.ReadRegister, 0x4A98, 1);
             }
             else if (command is GetPyroSensorTemperatur)
             {
-                protocol = FillProtocol(this, PridanexProtocolFunctionCodeType.READ, 0x0420, 2);
+                protocol = FillProtocol(this, PridanexProtocolFunctionCodeType.ReadRegister, 0x0420, 2);
             }
             else if (command is GetPushButton)
             {
-                protocol = FillProtocol(this, 0x22, PridanexProtocolFunctionCodeType.READ, 0x4A90, 1);
+                protocol = FillProtocol(this, 0x22, PridanexProtocolFunctionCodeType.ReadRegister, 0x4A90, 1);
             }
             else if (command is GetTemperaturHeaterHead)
             {
                 // Reads register 0x4B40 like the bottom-heater and power-board requests. Only the
                 // leading byte (0x23, 0x22, 0x11) tells these requests apart.
-                protocol = FillProtocol(this, 0x23, PridanexProtocolFunctionCodeType.READ, 0x4B40, 2);
+                protocol = FillProtocol(this, 0x23, PridanexProtocolFunctionCodeType.ReadRegister, 0x4B40, 2);
             }
             else if (command is GetTemperaturBottomHeater)
             {
-                protocol = FillProtocol(this, 0x22, PridanexProtocolFunctionCodeType.READ, 0x4B40, 2);
+                protocol = FillProtocol(this, 0x22, PridanexProtocolFunctionCodeType.ReadRegister, 0x4B40, 2);
             }
             else if (command is GetTypeIdHeaterHead)
             {
-                protocol = FillProtocol(this, 0x23, PridanexProtocolFunctionCodeType.READ, 0x2300, 1);
+                protocol = FillProtocol(this, 0x23, PridanexProtocolFunctionCodeType.ReadRegister, 0x2300, 1);
             }
             else if (command is GetTypeIdBottomHeater)
             {
-                protocol = FillProtocol(this, 0x22, PridanexProtocolFunctionCodeType.READ, 0x2300, 1);
+                protocol = FillProtocol(this, 0x22, PridanexProtocolFunctionCodeType.ReadRegister, 0x2300, 1);
             }
             else if (command is GetPowerBoardTemperatur)
             {
-                protocol = FillProtocol(this, 0x11, PridanexProtocolFunctionCodeType.READ, 0x4B40, 2);
+                protocol = FillProtocol(this, 0x11, PridanexProtocolFunctionCodeType.ReadRegister, 0x4B40, 2);
             }
             else if (command is GetHeaterPowerInput)
             {
-                protocol = FillProtocol(this, 0x11, PridanexProtocolFunctionCodeType.READ, 0x4B50, 5);
+                protocol = FillProtocol(this, 0x11, PridanexProtocolFunctionCodeType.ReadRegister, 0x4B50, 5);
             }
             else if (command is GetSolderSmokeExhaustionConnected)
             {
-                protocol = FillProtocol(this, PridanexProtocolFunctionCodeType.READ, 0x0419, 1);
+                protocol = FillProtocol(this, PridanexProtocolFunctionCodeType.ReadRegister, 0x0419, 1);
             }
             else if (command is GetOnBoardThermoElementValue)
             {
-                protocol = FillProtocol(this, PridanexProtocolFunctionCodeType.READ, 0x4B40, 2);
+                protocol = FillProtocol(this, PridanexProtocolFunctionCodeType.ReadRegister, 0x4B40, 2);
             }
             else if (command is GetPositionSwitchState)
             {
-                protocol = FillProtocol(this, PridanexProtocolFunctionCodeType.READ, 0x4A90, 1);
+                protocol = FillProtocol(this, PridanexProtocolFunctionCodeType.ReadRegister, 0x4A90, 1);
             }
             else if (command is GetSolderState)
             {
-                protocol = FillProtocol(this, PridanexProtocolFunctionCodeType.READ, 0x4CF0, 1);
+                protocol = FillProtocol(this, PridanexProtocolFunctionCodeType.ReadRegister, 0x4CF0, 1);
             }
             else if (command is GetTemperatureState)
             {
-                protocol = FillProtocol(this, PridanexProtocolFunctionCodeType.READ, 0x4CE0, 1);
+                protocol = FillProtocol(this, PridanexProtocolFunctionCodeType.ReadRegister, 0x4CE0, 1);
             }
             else if (command is SetForceSensorLevel)
             {
-                protocol = FillProtocol(this, PridanexProtocolFunctionCodeType.WRITE, 0x4BA0, 2);
+                protocol = FillProtocol(this, PridanexProtocolFunctionCodeType.WriteRegister, 0x4BA0, 2);
             }
             else if (setHeaterConfig != null)
             {
                 // Each heater zone owns a 32-register block: zone 0 starts at 0x4C40, zone 1 at
                 // 0x4C60 and zone 2 at 0x4C80.
                 var address = (ushort)(0x4C40 + setHeaterConfig.HeaterConfig.Zone * 32);
-                protocol = FillProtocol(this, PridanexProtocolFunctionCodeType.WRITE, address, 8);
+                protocol = FillProtocol(this, PridanexProtocolFunctionCodeType.WriteRegister, address, 8);
             }
             else if (command is SetHeatingHeadFanPower)
             {
-                protocol = FillProtocol(this, PridanexProtocolFunctionCodeType.WRITE, 0x0300, 3);
+                protocol = FillProtocol(this, PridanexProtocolFunctionCodeType.WriteRegister, 0x0300, 3);
             }
             else if (command is SetHoldingMagnetPower)
             {
-                protocol = FillProtocol(this, PridanexProtocolFunctionCodeType.WRITE, 0x0400, 2);
+                protocol = FillProtocol(this, PridanexProtocolFunctionCodeType.WriteRegister, 0x0400, 2);
             }
             else if (command is SetLampBrightness)
             {
-                protocol = FillProtocol(this, PridanexProtocolFunctionCodeType.WRITE, 0x0300, 3);
+                protocol = FillProtocol(this, PridanexProtocolFunctionCodeType.WriteRegister, 0x0300, 3);
             }
             else if (command is SetMotorEnable)
             {
-                protocol = FillProtocol(this, PridanexProtocolFunctionCodeType.WRITE, 0x0400, 2);
+                protocol = FillProtocol(this, PridanexProtocolFunctionCodeType.WriteRegister, 0x0400, 2);
             }
             else if (command is SetProfileData)
             {
                 // The 19 registers match the 19-byte profile payload built in SetParameters.
-                protocol = FillProtocol(this, PridanexProtocolFunctionCodeType.WRITE, 0x4C20, 19);
+                protocol = FillProtocol(this, PridanexProtocolFunctionCodeType.WriteRegister, 0x4C20, 19);
             }
             else if (command is SetPumpPower)
             {
-                protocol = FillProtocol(this, PridanexProtocolFunctionCodeType.WRITE, 0x0400, 2);
+                protocol = FillProtocol(this, PridanexProtocolFunctionCodeType.WriteRegister, 0x0400, 2);
             }
             else if (command is SetTwoWayValvePower)
             {
-                protocol = FillProtocol(this, PridanexProtocolFunctionCodeType.WRITE, 0x0400, 2);
+                protocol = FillProtocol(this, PridanexProtocolFunctionCodeType.WriteRegister, 0x0400, 2);
             }
             else if (command is StartSolder)
             {
-                protocol = FillProtocol(this, PridanexProtocolFunctionCodeType.WRITE, 0x4C00, 1);
+                protocol = FillProtocol(this, PridanexProtocolFunctionCodeType.WriteRegister, 0x4C00, 1);
             }
             else if (command is StopSolder)
             {
-                protocol = FillProtocol(this, PridanexProtocolFunctionCodeType.WRITE, 0x4C10, 1);
+                protocol = FillProtocol(this, PridanexProtocolFunctionCodeType.WriteRegister, 0x4C10, 1);
             }
 
             // A command matched by none of the checks is left to the base protocol.
@@ -274,7 +274,7 @@ namespace EvdeNo.SystemBoardControl
                 // Short or null data logs the error and raises the error event. It then falls
                 // through to base.GetResult instead of returning here.
                 _logger.Error("Wrong data!");
-                OnErrorOccurred(ProtocolErrorType.ResultCalculatingError);
+                OnErrorOccurred(ProtocolErrorType.CouldNotParseResultValue);
             }
             else if (command is GetForceSensorLevel)
             {
@@ -344,7 +344,7 @@ namespace EvdeNo.SystemBoardControl
                 }
 
                 _logger.Error("Wrong data!");
-                OnErrorOccurred(ProtocolErrorType.ResultCalculatingError);
+                OnErrorOccurred(ProtocolErrorType.CouldNotParseResultValue);
             }
             else if (command is GetMotorEnable)
             {
@@ -369,7 +369,7 @@ namespace EvdeNo.SystemBoardControl
                 }
 
                 _logger.Error("Wrong data!");
-                OnErrorOccurred(ProtocolErrorType.ResultCalculatingError);
+                OnErrorOccurred(ProtocolErrorType.CouldNotParseResultValue);
             }
             else if (command is GetMotorEnableResult)
             {
@@ -394,7 +394,7 @@ namespace EvdeNo.SystemBoardControl
                 }
 
                 _logger.Error("Wrong data!");
-                OnErrorOccurred(ProtocolErrorType.ResultCalculatingError);
+                OnErrorOccurred(ProtocolErrorType.CouldNotParseResultValue);
             }
             else if (command is GetOnBoardThermoElementValue)
             {
@@ -538,7 +538,7 @@ namespace EvdeNo.SystemBoardControl
                 }
 
                 _logger.Error("Wrong data!");
-                OnErrorOccurred(ProtocolErrorType.ResultCalculatingError);
+                OnErrorOccurred(ProtocolErrorType.CouldNotParseResultValue);
             }
             else if (command is GetSolderState)
             {
@@ -563,7 +563,7 @@ namespace EvdeNo.SystemBoardControl
                 }
 
                 _logger.Error("Wrong data!");
-                OnErrorOccurred(ProtocolErrorType.ResultCalculatingError);
+                OnErrorOccurred(ProtocolErrorType.CouldNotParseResultValue);
             }
             else if (command is GetTemperatureState)
             {
@@ -588,7 +588,7 @@ namespace EvdeNo.SystemBoardControl
                 }
 
                 _logger.Error("Wrong data!");
-                OnErrorOccurred(ProtocolErrorType.ResultCalculatingError);
+                OnErrorOccurred(ProtocolErrorType.CouldNotParseResultValue);
             }
 
             return base.GetResult(command);
@@ -602,7 +602,7 @@ namespace EvdeNo.SystemBoardControl
             var protocol = command.Protocol as PridanexSystemBoardProtocol;
             if (protocol == null)
             {
-                OnErrorOccurred(ProtocolErrorType.CommandError);
+                OnErrorOccurred(ProtocolErrorType.WrongProtocol);
                 return false;
             }
 
@@ -835,6 +835,23 @@ namespace EvdeNo.SystemBoardControl
         public override IProtocol Clone()
         {
             return new PridanexSystemBoardProtocol { Version = Version, ReceiveBytes = ReceiveBytes, SourceAddress = SourceAddress, DestinationAddress = DestinationAddress, DeviceId = DeviceId, FunctionCode = FunctionCode, PridanexRegisterAddress = PridanexRegisterAddress, DataLength = DataLength, Data = Data, TicketNumber = TicketNumber, UseTicketNumber = UseTicketNumber };
+        }
+
+        #endregion
+
+        #region Private Helper
+
+        /// <summary>
+        /// FillProtocol without payload; the data is set later by SetParameters.
+        /// </summary>
+        private static IProtocol FillProtocol(IProtocol protocol, PridanexProtocolFunctionCodeType functionCode, int registerAdress, byte dataLength)
+        {
+            return FillProtocol(protocol, functionCode, registerAdress, dataLength, null);
+        }
+
+        private static IProtocol FillProtocol(IProtocol protocol, byte destination, PridanexProtocolFunctionCodeType functionCode, int registerAdress, byte dataLength)
+        {
+            return FillProtocol(protocol, destination, functionCode, registerAdress, dataLength, null);
         }
 
         #endregion

@@ -3,13 +3,10 @@ using System.Collections.Generic;
 using System.Reflection;
 using System.Threading;
 using EvdeNo.Common;
-using EvdeNo.Common.CommandAttributes;
 using EvdeNo.Common.Commands;
 using EvdeNo.Common.Enums;
 using EvdeNo.Common.Events;
-using EvdeNo.Common.Exceptions;
 using EvdeNo.Common.Interfaces;
-using EvdeNo.Common.ResponseTypes;
 using EvdeNo.SystemBoardControl.Commands;
 using log4net;
 
@@ -128,7 +125,7 @@ namespace EvdeNo.SystemBoardControl
                     _analogValues[1] = _activatedProfile.TempInit;
                     _analogValues[2] = _activatedProfile.Temp1;
                     _analogValues[3] = _activatedProfile.Temp2;
-                    _state = PridanexSolderStateType.Init;
+                    _state = PridanexSolderStateType.InitialState;
                     OnSolderStateChanged();
                 }
 
@@ -140,7 +137,7 @@ namespace EvdeNo.SystemBoardControl
             {
                 _simulationTimer.Stop();
                 _simulationTimer.Enabled = false;
-                _state = PridanexSolderStateType.Finished;
+                _state = PridanexSolderStateType.Stopped;
                 OnSolderStateChanged();
             }
             else if (command is SetPumpPower)
@@ -265,7 +262,7 @@ namespace EvdeNo.SystemBoardControl
             {
                 // Heats at the start gain of 1.5 until TempInit is passed. Then chart time is
                 // reset, so the phase ends count from here.
-                case PridanexSolderStateType.Init:
+                case PridanexSolderStateType.InitialState:
                     if (_activatedProfile.TempInit < _analogValues[0])
                     {
                         _timeInChart = 0;
@@ -280,12 +277,12 @@ namespace EvdeNo.SystemBoardControl
                         {
                             _actualGain = 2.5;
                         }
-                        _state = PridanexSolderStateType.Dwell;
+                        _state = PridanexSolderStateType.HeatingPhase1;
                         OnSolderStateChanged();
                     }
                     break;
 
-                case PridanexSolderStateType.Dwell:
+                case PridanexSolderStateType.HeatingPhase1:
                     // The comparison is against cumulative ends because _timeInChart is reset only
                     // on leaving Init, not between phases.
                     if (time1InMs < _timeInChart)
@@ -298,12 +295,12 @@ namespace EvdeNo.SystemBoardControl
                         {
                             _actualGain = 2.5;
                         }
-                        _state = PridanexSolderStateType.Pre;
+                        _state = PridanexSolderStateType.HeatingPhase2;
                         OnSolderStateChanged();
                     }
                     break;
 
-                case PridanexSolderStateType.Pre:
+                case PridanexSolderStateType.HeatingPhase2:
                     if (time2InMs < _timeInChart)
                     {
                         if (_activatedProfile.Time3 > 0.01)
@@ -314,36 +311,36 @@ namespace EvdeNo.SystemBoardControl
                         {
                             _actualGain = 2.5;
                         }
-                        _state = PridanexSolderStateType.Peak;
+                        _state = PridanexSolderStateType.HeatingPhase3;
                         OnSolderStateChanged();
                     }
                     break;
 
-                case PridanexSolderStateType.Peak:
+                case PridanexSolderStateType.HeatingPhase3:
                     if (time3InMs < _timeInChart)
                     {
                         // On entering Final the temperature rises slowly at 0.1. Rest then cools
                         // at 1 per unit, and Finished cools at 0.5.
                         _actualGain = 0.1;
-                        _state = PridanexSolderStateType.Final;
+                        _state = PridanexSolderStateType.HoldTemperature;
                         OnSolderStateChanged();
                     }
                     break;
 
-                case PridanexSolderStateType.Final:
+                case PridanexSolderStateType.HoldTemperature:
                     if (time4InMs < _timeInChart)
                     {
                         _actualGain = -1;
-                        _state = PridanexSolderStateType.Rest;
+                        _state = PridanexSolderStateType.Cooling;
                         OnSolderStateChanged();
                     }
                     break;
 
-                case PridanexSolderStateType.Rest:
+                case PridanexSolderStateType.Cooling:
                     if (rest < _timeInChart)
                     {
                         _actualGain = -.5;
-                        _state = PridanexSolderStateType.Finished;
+                        _state = PridanexSolderStateType.Stopped;
                         OnSolderStateChanged();
                     }
                     break;
@@ -403,12 +400,12 @@ namespace EvdeNo.SystemBoardControl
             {
                 _commandSetSolderInfoState.States.Clear();
                 // One flag per phase, with at most one true. Finished sends all six as false.
-                _commandSetSolderInfoState.States.Add(_state == PridanexSolderStateType.Init);
-                _commandSetSolderInfoState.States.Add(_state == PridanexSolderStateType.Dwell);
-                _commandSetSolderInfoState.States.Add(_state == PridanexSolderStateType.Pre);
-                _commandSetSolderInfoState.States.Add(_state == PridanexSolderStateType.Peak);
-                _commandSetSolderInfoState.States.Add(_state == PridanexSolderStateType.Final);
-                _commandSetSolderInfoState.States.Add(_state == PridanexSolderStateType.Rest);
+                _commandSetSolderInfoState.States.Add(_state == PridanexSolderStateType.InitialState);
+                _commandSetSolderInfoState.States.Add(_state == PridanexSolderStateType.HeatingPhase1);
+                _commandSetSolderInfoState.States.Add(_state == PridanexSolderStateType.HeatingPhase2);
+                _commandSetSolderInfoState.States.Add(_state == PridanexSolderStateType.HeatingPhase3);
+                _commandSetSolderInfoState.States.Add(_state == PridanexSolderStateType.HoldTemperature);
+                _commandSetSolderInfoState.States.Add(_state == PridanexSolderStateType.Cooling);
                 _commandSetSolderInfoState.OnNewValueReached();
             }
         }

@@ -1,13 +1,10 @@
 using System;
 using System.Reflection;
 using EvdeNo.Common;
-using EvdeNo.Common.CommandAttributes;
 using EvdeNo.Common.Enums;
 using EvdeNo.Common.ErrorDefinitions;
 using EvdeNo.Common.Events;
-using EvdeNo.Common.Exceptions;
 using EvdeNo.Common.Interfaces;
-using EvdeNo.Common.ResponseTypes;
 using EvdeNo.SystemBoardControl.Commands;
 using log4net;
 
@@ -33,7 +30,7 @@ namespace EvdeNo.SystemBoardControl
         {
             // Sets the 7-bit framing on the shared protocol when the instance is built, so the
             // handler parses that format from the first message on.
-            _pridanexProtocol.Version = PridanexProtocolVersionType.Low_Level_7Bits;
+            _pridanexProtocol.Version = PridanexProtocolVersionType.Version2014;
         }
 
         #endregion
@@ -129,7 +126,7 @@ namespace EvdeNo.SystemBoardControl
 
                     switch (connectionErrorType)
                     {
-                        case ConnectionErrorType.PortClosed:
+                        case ConnectionErrorType.CouldNotSendDataConnectionClosed:
 
                             // A closed port clears Initialized, so the next Init call runs the
                             // full setup again instead of only logging.
@@ -181,7 +178,7 @@ namespace EvdeNo.SystemBoardControl
                         
                         Protocol.UseTicketNumber = true;
                         PridanexProtocol pridanexProtocol = Protocol as PridanexProtocol;
-                        pridanexProtocol.Version = PridanexProtocolVersionType.Low_Level_7Bits;
+                        pridanexProtocol.Version = PridanexProtocolVersionType.Version2014;
 
                         Initialized = true;
                     }
