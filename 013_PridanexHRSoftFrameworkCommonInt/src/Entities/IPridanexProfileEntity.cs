@@ -6,8 +6,8 @@ using Pridanex.HRSoft.Framework.Common.Interfaces.Enums;
 namespace Pridanex.HRSoft.Framework.Common.Interfaces.Entities
 {
     /// <summary>
-    /// Also raises PropertyChanged, so bound views can follow edits; it is the only entity
-    /// interface among these contracts that does.
+    /// Also raises PropertyChanged, so bound views can follow edits; of the entity interfaces only
+    /// this one and IPridanexTimeZoneEntity do.
     /// </summary>
     public interface IPridanexProfileEntity : IBaseEntity, System.ComponentModel.INotifyPropertyChanged
     {

@@ -3,7 +3,7 @@ using Pridanex.HRSoft.Framework.Common.Interfaces.Enums;
 
 namespace Pridanex.HRSoft.Framework.Common.Interfaces.Entities
 {
-    public interface IPridanexTimeZoneEntity : IBaseEntity
+    public interface IPridanexTimeZoneEntity : IBaseEntity, System.ComponentModel.INotifyPropertyChanged
     {
         #region Properties
 

@@ -7,6 +7,8 @@ namespace Pridanex.HRSoft.Framework.Common.Interfaces.Enums
     {
         // ReSharper disable once InconsistentNaming
         NextButtonLed = 10,
-        CancelButtonLed=12
+        CancelButtonLed=12,
+        Tele,
+        Wide
     }
 }

@@ -16,7 +16,8 @@ namespace Pridanex.HRSoft.Framework.Common.Interfaces.Enums
         /// <summary>
         /// Type HR 600/XL
         /// </summary>
-        HR600XL = 1
+        HR600XL = 1,
+        None = 2
 
     }
 }

@@ -12,6 +12,10 @@ namespace Pridanex.HRSoft.Framework.Common.Interfaces.Enums
         TC1 = 1,
         TC2 = 2,
         TC3 = 3,
-        TC4 = 4
+        TC4 = 4,
+        Output = 5,
+        TcBoardSensor = 6,
+        Extern = 7,
+        None = 8
     }
 }

@@ -13,6 +13,8 @@ namespace Pridanex.HRSoft.Framework.Common.Interfaces.Enums
 
         Information,
 
-        Error
+        Error,
+
+        Warning
     }
 }

@@ -8,6 +8,8 @@ namespace Pridanex.HRSoft.Framework.Common.Interfaces.Enums
         CurrentThread ,
         NewThread ,       
         BackgroundThread,
-        UIThread
+        UIThread,
+        // On the UI thread, without the publisher waiting for the handlers.
+        UIThreadAsync
     }
 }

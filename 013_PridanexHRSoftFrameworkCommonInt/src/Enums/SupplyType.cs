@@ -10,5 +10,8 @@ namespace Pridanex.HRSoft.Framework.Common.Interfaces.Enums
     {
         FromTray = 0,
         FromBoard = 0x01,
+        Tape = 0x02,
+        Pallet = 0x03,
+        HotAir = 0x04,
     }
 }
