@@ -2284,7 +2284,7 @@ namespace EvdeNo.SelreVan
                         _logger.Debug("Try to execute Sql-Command " + cmd.CommandText);
                         cmd.ExecuteNonQuery();
                     }
-                    if (sqlProfileTreeNode.NodeType == Common.Enums.PridanexProfileTreeNodeType.Sammel)
+                    if (sqlProfileTreeNode.NodeType == Common.Enums.PridanexProfileTreeNodeType.ContainerNode)
                     {
                         using (
                             var cmd =
@@ -2562,7 +2562,7 @@ namespace EvdeNo.SelreVan
                         _logger.Debug("Try to execute Sql-Command " + cmd.CommandText);
                         cmd.ExecuteNonQuery();
                     }
-                    if (sqlPridanexProfileTreeNode.NodeType == Common.Enums.PridanexProfileTreeNodeType.Sammel)
+                    if (sqlPridanexProfileTreeNode.NodeType == Common.Enums.PridanexProfileTreeNodeType.ContainerNode)
                     {
                         using (
                                 var cmd =

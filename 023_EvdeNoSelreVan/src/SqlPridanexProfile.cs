@@ -424,23 +424,23 @@ namespace EvdeNo.SelreVan
             TempLiquid = Convert.ToInt64(reader["TempLiquid"]);
             OrientationResID = Convert.ToInt64(reader["OrientationResID"]);
             // The raw Sensor number is kept, but SetAllCommandParameter writes
-            // (int)TemperatureSensor. An undefined stored value is therefore replaced by Unknown's
+            // (int)TemperatureSensor. An undefined stored value is therefore replaced by Undefined's
             // number on the next save. The same applies to AdapterResID and HeadPos.
             Sensor = Convert.ToInt32(reader["Sensor"]);
-            // A stored number that is not defined in the enum maps to Unknown instead of becoming
+            // A stored number that is not defined in the enum maps to Undefined instead of becoming
             // an undefined enum value. Enum.IsDefined throws ArgumentException when given a boxed
             // int, so this enum and the ones below must have int as their underlying type.
             TemperatureSensor = Enum.IsDefined(typeof(PridanexTemperatureSensorType), Sensor)
                                         ? (PridanexTemperatureSensorType) Sensor
-                                        : PridanexTemperatureSensorType.Unknown;
+                                        : PridanexTemperatureSensorType.Undefined;
             AdapterResID = Convert.ToInt32(reader["AdapterResID"]);
             Adapter = Enum.IsDefined(typeof(PridanexAdapterType), AdapterResID)
                               ? (PridanexAdapterType) AdapterResID
-                              : PridanexAdapterType.Unknown;
+                              : PridanexAdapterType.Undefined;
             HeadPos = Convert.ToInt32(reader["HeadPos"]);
             HeaterHeadPosition = Enum.IsDefined(typeof(PridanexHeaterHeadPositionType), HeadPos)
                                          ? (PridanexHeaterHeadPositionType) HeadPos
-                                         : PridanexHeaterHeadPositionType.Unknown;
+                                         : PridanexHeaterHeadPositionType.Undefined;
             ProfilType = Convert.ToInt64(reader["ProfilType"]);
             ImageID = Convert.ToInt64(reader["ImageID"]);
             DocID = Convert.ToInt64(reader["DocID"]);
@@ -472,19 +472,19 @@ namespace EvdeNo.SelreVan
                                                     : -1);
             HeaterHead = Enum.IsDefined(typeof(PridanexHeaterHeadType), HeaterHeadInt)
                                  ? (PridanexHeaterHeadType) HeaterHeadInt
-                                 : PridanexHeaterHeadType.Unknown;
+                                 : PridanexHeaterHeadType.Undefined;
             int ObjectLensInt = Convert.ToInt32(reader["ObjectLensId"] != DBNull.Value
                                                     ? reader["ObjectLensId"]
                                                     : -1);
             ObjectLens = Enum.IsDefined(typeof (PridanexSplitOpticLensType), ObjectLensInt)
                                  ? (PridanexSplitOpticLensType) ObjectLensInt
-                                 : PridanexSplitOpticLensType.Unknown;
+                                 : PridanexSplitOpticLensType.Undefined;
             int pipetteInt = Convert.ToInt32(reader["PipetteId"] != DBNull.Value
                                                  ? reader["PipetteId"]
                                                  : -1);
             Pipette = Enum.IsDefined(typeof (PridanexPipetteType), pipetteInt)
                               ? (PridanexPipetteType) pipetteInt
-                              : PridanexPipetteType.Unknown;
+                              : PridanexPipetteType.Undefined;
             // Only template reads carry the Language column; asking a profile reader for it would
             // throw, so the field count decides whether to read it.
             if (reader.FieldCount > FIELD_COUNT_WITHOUT_C100)

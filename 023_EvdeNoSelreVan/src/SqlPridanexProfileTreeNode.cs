@@ -499,7 +499,7 @@ namespace EvdeNo.SelreVan
 
             switch (type)
             {
-                case PridanexProfileTreeNodeType.User:
+                case PridanexProfileTreeNodeType.UserNameNode:
                     var user = SqlPridanexUser.GetUserByName(data as string) as ISqlPridanexUser;
 
                     if (user != null)
@@ -508,7 +508,7 @@ namespace EvdeNo.SelreVan
                     }
                     break;
 
-                case PridanexProfileTreeNodeType.Profile:
+                case PridanexProfileTreeNodeType.ProfileNode:
                     var profile = Data as ISqlPridanexProfile;
 
                     if (profile != null)
@@ -536,7 +536,7 @@ namespace EvdeNo.SelreVan
 
             switch (type)
             {
-                case PridanexProfileTreeNodeType.Directory:
+                case PridanexProfileTreeNodeType.ContainerNode:
                     using (var connection = SqlDataManager.Connection)
                     {
                         _logger.Debug("Try to open connection.");
@@ -569,11 +569,11 @@ namespace EvdeNo.SelreVan
                     }
                     break;
 
-                case PridanexProfileTreeNodeType.User:
+                case PridanexProfileTreeNodeType.UserNameNode:
                     result = SqlPridanexUser.GetUserNameById(objectId);
                     break;
 
-                case PridanexProfileTreeNodeType.Profile:
+                case PridanexProfileTreeNodeType.ProfileNode:
                     result = SqlPridanexProfile.GetProfileById(objectId);
                     break;
 

@@ -7,6 +7,7 @@ using System.Security.Cryptography;
 
 using log4net;
 
+using EvdeNo.Common;
 using EvdeNo.Common.Enums;
 using EvdeNo.Common.Interfaces;
 

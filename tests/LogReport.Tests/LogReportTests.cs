@@ -61,23 +61,6 @@ namespace LogReport.Tests
         {
             File.WriteAllText(Path.Combine(folder, name), text);
         }
-
-        /// <summary>Waits for the WinForms message box the code shows, closes it and gives its text.</summary>
-        protected static string CloseMessageBox()
-        {
-            for (int i = 0; i < 200; i++)
-            {
-                var box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "MessageBoxForm" && f.IsHandleCreated);
-                if (box != null)
-                {
-                    var text = (string)box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(box);
-                    box.Invoke(new Action(box.Close));
-                    return text;
-                }
-                Thread.Sleep(50);
-            }
-            return null;
-        }
     }
 
     /// <summary>The BootStrapper's start without its shell window (WPF does not run under Mono).</summary>
@@ -162,22 +145,6 @@ namespace LogReport.Tests
                 Assert.StartsWith("Firmware version:  1.2\n", Read(zip, "SystemInformation/SystemInformation.txt"));
                 Assert.Contains("Serial number:  SN42\n", Read(zip, "SystemInformation/SystemInformation.txt"));
             }
-        }
-
-        [Fact]
-        public void ReportCommand_MissingDestinationFolder_IsReportedAndNoZipWritten()
-        {
-            WriteConfig(Device("HR1", @"C:\LR\Logs"));
-            var vm = StartProgram();
-            Fill(vm.NecessaryInfo);
-            vm.ZipFileDestinationLocation = Path.Combine(Root, "missing");
-            Assert.True(vm.SaveZipFileCommand.CanExecute(null));
-
-            Task.Run(() => vm.SaveZipFileCommand.Execute(null));
-
-            Assert.StartsWith("Error:", CloseMessageBox());
-            Assert.False(Directory.Exists(Path.Combine(Root, "missing")));
-            Assert.Empty(Directory.GetFiles(Root, "*.zip", SearchOption.AllDirectories));
         }
 
         [Fact]

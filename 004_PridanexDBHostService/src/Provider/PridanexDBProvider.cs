@@ -9,7 +9,7 @@ namespace Pridanex.DBHost.Service.Provider
 {
 	public class PridanexDBProvider
 	{
-		WCF.ServiceHost _serviceHost;
+		WCF::ServiceHost _serviceHost;
 
 		#region Custom Methods
 		public void StartWCFService()
@@ -26,14 +26,14 @@ namespace Pridanex.DBHost.Service.Provider
 				// ServiceHost cannot be reopened.
 				if (_serviceHost == null)
 				{
-					_serviceHost = new WCF.ServiceHost(typeof(PridanexWCFLib), new []{tcpBaseAddress});
+					_serviceHost = new WCF::ServiceHost(typeof(PridanexWCFLib), new []{tcpBaseAddress});
 				}
 
 				// Only a freshly created host is opened, so repeated starts while it is open are
 				// no-ops.
-				if (_serviceHost.State == WCF.CommunicationState.Created)
+				if (_serviceHost.State == WCF::CommunicationState.Created)
 				{
-					if (_serviceHost.State != WCF.CommunicationState.Opened)
+					if (_serviceHost.State != WCF::CommunicationState.Opened)
 					{
 						_serviceHost.Open();		
 					}

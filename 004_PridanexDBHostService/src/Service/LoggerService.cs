@@ -13,14 +13,14 @@ namespace Pridanex.DBHost.Service.Service
 		// Making it thread safe
 		private static readonly Lazy<LoggerService> MySingleton
 			= new Lazy<LoggerService>(() => new LoggerService());
-		private Shared.Basic.LogWriter _logger;
+		private GarneVo.Basic.LogWriter _logger;
 
 		public static LoggerService Instance
 		{
 			get { return MySingleton.Value; }
 		}
 
-		public Shared.Basic.LogWriter GetLogger()
+		public GarneVo.Basic.LogWriter GetLogger()
 		{
 			// Either branch of InitializeLogger assigns a writer, so this normally builds it only
 			// once.

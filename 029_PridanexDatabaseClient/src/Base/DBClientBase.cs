@@ -227,11 +227,15 @@ namespace Pridanex.Database.Client.Base
             objClientBinding.ReaderQuotas.MaxBytesPerRead = 4096;
             objClientBinding.ReaderQuotas.MaxNameTableCharCount = 35000;
 
-            objClientBinding.ReliableSession.Ordered = true;
-            // Reliable session is disabled below, so ordering and the 4-hour inactivity timeout
-            // have no effect.
-            objClientBinding.ReliableSession.InactivityTimeout = new TimeSpan(4, 0, 0);
-            objClientBinding.ReliableSession.Enabled = false;
+            // Mono's NetTcpBinding has no ReliableSession object (null): there it stays off.
+            if (objClientBinding.ReliableSession != null)
+            {
+                objClientBinding.ReliableSession.Ordered = true;
+                // Reliable session is disabled below, so ordering and the 4-hour inactivity timeout
+                // have no effect.
+                objClientBinding.ReliableSession.InactivityTimeout = new TimeSpan(4, 0, 0);
+                objClientBinding.ReliableSession.Enabled = false;
+            }
 
             // The address is fixed to this computer on port 8041, so only a host listening locally
             // can be reached.

@@ -1,0 +1,165 @@
+using System;
+using System.IO;
+using System.Net.Sockets;
+using System.ServiceProcess;
+using LanreRia.DataObjects;
+using Pridanex.Database.Client;
+using Pridanex.DBHost.Service;
+using SqlServerStandIn;
+using Xunit;
+
+namespace DBHost.Tests
+{
+    /// <summary>
+    /// Runs the DB host service in its own AppDomain with the service's shipped config
+    /// (Pridanex.DBHost.Service.exe.config), driven as the service control manager drives it, and
+    /// beside it a SQL Server stand-in on a free port of 127.0.0.1 (that domain does not shadow-copy,
+    /// so SQLite finds its native library).
+    /// </summary>
+    public sealed class DBHostFixture : IDisposable
+    {
+        public readonly AppDomain Domain;
+        public readonly string SqlServer;
+        public readonly string SqlData = Path.Combine(Path.GetTempPath(), "dbhost-" + Guid.NewGuid().ToString("N"));
+
+        public DBHostFixture()
+        {
+            var dir = AppDomain.CurrentDomain.BaseDirectory;
+            Domain = AppDomain.CreateDomain("PridanexDAService", null, new AppDomainSetup
+            {
+                ApplicationBase = dir,
+                ConfigurationFile = Path.Combine(dir, "Pridanex.DBHost.Service.exe.config")
+            });
+            Domain.SetData("sqlData", SqlData);
+            Domain.DoCallBack(SqlInDomain.Start);
+            SqlServer = "127.0.0.1," + Domain.GetData("sqlPort");
+            Domain.DoCallBack(ServiceInDomain.Start);
+        }
+
+        public void Dispose()
+        {
+            Domain.DoCallBack(ServiceInDomain.Stop);
+            Domain.DoCallBack(SqlInDomain.Stop);
+            AppDomain.Unload(Domain);
+            Directory.Delete(SqlData, true);
+        }
+    }
+
+    public static class SqlInDomain
+    {
+        private static TdsServer _sql;
+
+        public static void Start()
+        {
+            _sql = TdsServer.Start(0, (string)AppDomain.CurrentDomain.GetData("sqlData"), false);
+            AppDomain.CurrentDomain.SetData("sqlPort", _sql.Port);
+        }
+
+        public static void Stop()
+        {
+            _sql.Stop();
+        }
+    }
+
+    /// <summary>The service as the service control manager sees it; lives in the fixture's domain.</summary>
+    public class ServiceInDomain : PridanexDBHostService
+    {
+        private static ServiceInDomain _service;
+
+        public static void Start()
+        {
+            _service = new ServiceInDomain();
+            _service.OnStart(new string[0]);
+        }
+
+        public static void Stop()
+        {
+            _service.OnStop();
+        }
+
+        public static void Suspend()
+        {
+            _service.OnPowerEvent(PowerBroadcastStatus.Suspend);
+        }
+
+        public static void Resume()
+        {
+            _service.OnPowerEvent(PowerBroadcastStatus.ResumeSuspend);
+        }
+    }
+
+    public class DBHostServiceTests : IClassFixture<DBHostFixture>
+    {
+        private readonly DBHostFixture _host;
+
+        public DBHostServiceTests(DBHostFixture host)
+        {
+            _host = host;
+        }
+
+        private static bool Listens()
+        {
+            try
+            {
+                using (var client = new TcpClient())
+                {
+                    client.Connect("127.0.0.1", 8041);
+                    return true;
+                }
+            }
+            catch (SocketException)
+            {
+                return false;
+            }
+        }
+
+        /// <summary>Connects 029's client the way it connects by default and points the service at the stand-in.</summary>
+        private ZaldeTo Connect()
+        {
+            var client = ZaldeTo.Instance;
+            Assert.True(client.CreateDefaultConnection());
+            client.InitializeConnectionEx(_host.SqlServer, "PridanexHrData", "sa", "pridanex", false);
+            if (!client.CheckDatabaseExist())
+            {
+                Assert.True(client.CreateNewSqlDatabase(_host.SqlData));
+            }
+            Assert.True(client.CreateMissingTables());
+            return client;
+        }
+
+        [Fact]
+        public void ServiceStoresUserAndProfilAndRefusesUnknownUser()
+        {
+            var client = Connect();
+            Assert.True(client.CheckDatabaseExist());
+
+            var name = "anna-" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            var userId = client.AddNewUser(0, new AppUser { sUserName = name, sPassword = "geheim", nUserGroup = 1 });
+            Assert.NotEqual(0u, userId);
+            var user = client.GetUserByCredentials(0, name, "geheim");
+            Assert.Equal(userId, user.nUserId);
+            Assert.True(client.LoggInUser(0, userId));
+            Assert.Null(client.GetUserByCredentials(0, "nobody-" + name, "geheim"));
+
+            Assert.Equal(1, client.GetRootUserNodesCount(userId, false));
+            var userNode = uint.Parse(client.GetUserNodeByIndex(0).Split('|')[0]);
+            var profilId = client.InsertNewProfil(0, new ProfilDataObj { Guid = Guid.NewGuid().ToString(), sProfilName = "BGA 256", sBoardName = "B1", nTemp1 = 215 }, userNode);
+            Assert.NotEqual(0u, profilId);
+
+            var profil = client.GetProfilById(0, profilId);
+            Assert.Equal("BGA 256", profil.sProfilName);
+            Assert.Equal("B1", profil.sBoardName);
+            Assert.Equal(215u, profil.nTemp1);
+        }
+
+        [Fact]
+        public void SuspendClosesTheEndpointAndResumeReopensIt()
+        {
+            Assert.True(Listens());
+            _host.Domain.DoCallBack(ServiceInDomain.Suspend);
+            Assert.False(Listens());
+            _host.Domain.DoCallBack(ServiceInDomain.Resume);
+            Assert.True(Listens());
+        }
+    }
+}
