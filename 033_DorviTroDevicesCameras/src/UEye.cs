@@ -65,7 +65,7 @@ namespace DorviTro.Devices.Cameras
         /// </summary>
         private void ReleaseCamera()
         {
-            if (this.State != DeviceState.Closed)
+            if (this.State != DeviceState.OffLine)
                 this.Close();
         }
 
@@ -783,7 +783,7 @@ namespace DorviTro.Devices.Cameras
         /// <summary>
         /// Closes the camera and suppresses finalization.
         /// </summary>
-        public sealed override void Dispose()
+        public void Dispose()
         {
             Dispose(true);
             System.GC.SuppressFinalize(this);

@@ -881,6 +881,64 @@ namespace DorviTro.Devices.Cameras
 
 			return updated;
 		}
+		/// <summary>
+		/// Reads the camera's current settings back into the parameters without sending them to
+		/// the camera again. Before the wrapper is initialized nothing is read.
+		/// </summary>
+		public void ActualizeParameters()
+		{
+			if (uEyeWrapper == null || !uEyeWrapper.IsInitialized)
+			{
+				return;
+			}
+			foreach (String name in parameterNames)
+			{
+				Parameters[name] = GetParameterFromCamera(name);
+			}
+		}
+
+		/// <summary>
+		/// The camera's current value of the parameter. The camera port, the size and the hotpixel
+		/// correction are not reported by the camera and keep their stored values, as do all
+		/// parameters before the wrapper is initialized.
+		/// </summary>
+		protected override Object GetParameterFromCamera(String parameterName)
+		{
+			if (uEyeWrapper == null || !uEyeWrapper.IsInitialized)
+			{
+				return Parameters[parameterName];
+			}
+			if (String.Compare(parameterName, Params.ColorMode) == 0) return uEyeWrapper.ColorMode;
+			if (String.Compare(parameterName, Params.PixelClock) == 0) return uEyeWrapper.PixelClock;
+			if (String.Compare(parameterName, Params.Exposure) == 0) return uEyeWrapper.ExposureTime;
+			if (String.Compare(parameterName, Params.Framerate) == 0) return uEyeWrapper.Framerate;
+			if (String.Compare(parameterName, Params.Brightness) == 0) return uEyeWrapper.Brightness;
+			if (String.Compare(parameterName, Params.Binning) == 0)
+			{
+				UEyeBinningSettings binning = uEyeWrapper.Binning;
+				return new Size(binning.X, binning.Y);
+			}
+			if (String.Compare(parameterName, Params.Subsampling) == 0)
+			{
+				UEyeSubsamplingSettings subsampling = uEyeWrapper.Subsampling;
+				return new Size(subsampling.X, subsampling.Y);
+			}
+			if (String.Compare(parameterName, Params.Resolution) == 0) return uEyeWrapper.ImageSize;
+			if (String.Compare(parameterName, Params.MirrorUpDown) == 0) return uEyeWrapper.MirrorUpDown;
+			if (String.Compare(parameterName, Params.MirrorLeftRight) == 0) return uEyeWrapper.MirrorLeftRight;
+			if (String.Compare(parameterName, Params.FlashMode) == 0) return uEyeWrapper.FlashMode;
+			if (String.Compare(parameterName, Params.TriggerMode) == 0) return uEyeWrapper.TriggerMode;
+			if (String.Compare(parameterName, Params.Aoi) == 0) return uEyeWrapper.Aoi;
+			if (String.Compare(parameterName, Params.AutoGain) == 0) return uEyeWrapper.AutoGain;
+			if (String.Compare(parameterName, Params.AutoExposure) == 0) return uEyeWrapper.AutoExposure;
+			if (String.Compare(parameterName, Params.AutoReferenceValue) == 0) return uEyeWrapper.AutoReferenceValue;
+			if (String.Compare(parameterName, Params.HardwareGamma) == 0) return uEyeWrapper.HardwareGamma;
+			if (String.Compare(parameterName, Params.GainMaster) == 0) return uEyeWrapper.GainMaster;
+			if (String.Compare(parameterName, Params.GainRed) == 0) return uEyeWrapper.GainRed;
+			if (String.Compare(parameterName, Params.GainGreen) == 0) return uEyeWrapper.GainGreen;
+			if (String.Compare(parameterName, Params.GainBlue) == 0) return uEyeWrapper.GainBlue;
+			return Parameters[parameterName];
+		}
 		#endregion
 
 		#region Events Handling

@@ -38,11 +38,11 @@ namespace DorviTro.Devices.Cameras
                 //RGBA formát ako BGRA
                 case UEyeColorMode.Rgb32:
                     channels = 4;
-                    channelSorting = Image.ChannelSorting.Bgra;
+                    channelSorting = Image.ChannelSorting.BGRA;
                     break;
                 case UEyeColorMode.Rgb24:
                     channels = 3;
-                    channelSorting = Image.ChannelSorting.Bgr;
+                    channelSorting = Image.ChannelSorting.BGR;
                     break;
                 case UEyeColorMode.Monochrom:
                     channels = 1;

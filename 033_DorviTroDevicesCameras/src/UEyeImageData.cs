@@ -53,6 +53,22 @@ namespace DorviTro.Devices.Cameras
         }
 
         /// <summary>
+        /// Metóda na alokáciu pamäte pre snímok v kamere.
+        /// </summary>
+        public unsafe void AllocateMemory(uint camera)
+        {
+            sbyte* memory;
+            int id;
+            int result = uEyeWrapper.is_AllocImageMem(camera, imageSize.Width, imageSize.Height, color.BitsPerPixel, &memory, &id);
+            if (result == 0)
+            {
+                data = memory;
+                memoryId = id;
+            }
+            allocated = (result == 0);
+        }
+
+        /// <summary>
         /// Metóda na uvoľnenie pamäte.
         /// </summary>
         public unsafe void FreeMemory(uint camera)

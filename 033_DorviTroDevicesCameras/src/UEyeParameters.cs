@@ -201,7 +201,7 @@ namespace DorviTro.Devices.Cameras
             get { return (UEyeBinningSettings)this.Parameters[Params.Binning]; }
             set
             {
-                if (this.Binning == value) return;
+                if (this.Binning.Equals(value)) return;
                 this.UpdateParameter(Params.Binning, value);
             }
         }
@@ -217,7 +217,7 @@ namespace DorviTro.Devices.Cameras
             get { return (UEyeSubsamplingSettings)this.Parameters[Params.Subsampling]; }
             set
             {
-                if (this.Subsampling == value) return;
+                if (this.Subsampling.Equals(value)) return;
                 this.UpdateParameter(Params.Subsampling, value);
             }
         }

@@ -545,5 +545,213 @@ namespace DorviTro.Devices.Cameras
                 lastMessage = uEyeWrapper.is_SetRopEffect(camera, uEyeWrapper.IS_SET_ROP_MIRROR_LEFTRIGHT, allow, 0);
             }
         }
+
+        /// <summary>
+        /// zoznam kamier z posledného volania GetCameraList
+        /// </summary>
+        private static unsafe _UEYE_CAMERA_LIST* cameraList;
+
+        /// <summary>
+        /// výber kamery: deviceId je ID kamery pri useDeviceId, inak 0 pre prvú voľnú kameru
+        /// </summary>
+        /// <param name="deviceId">device id</param>
+        /// <param name="useDeviceId">deviceId je ID kamery</param>
+        public unsafe void InitCamera(int deviceId, bool useDeviceId)
+        {
+            uint handle = (uint)deviceId;
+            if (useDeviceId)
+            {
+                handle |= (uint)uEyeWrapper.IS_USE_DEVICE_ID;
+            }
+            lastMessage = uEyeWrapper.is_InitCamera(&handle, null);
+            if (lastMessage == 0)
+            {
+                camera = handle;
+            }
+        }
+
+        /// <summary>
+        /// inicializácia eventu pre nový frame
+        /// </summary>
+        /// <param name="enable">event sa hneď aj povolí</param>
+        public unsafe void InitEventNewFrame(bool enable)
+        {
+            // The event is auto-reset, so each WaitForNewFrame waits for the next frame. It is
+            // created once and kept for later calls.
+            if (eventHandleNewFrame == null)
+            {
+                eventHandleNewFrame = Module1.CreateEvent(null, 0, 0, null);
+            }
+            lastMessage = uEyeWrapper.is_InitEvent(camera, eventHandleNewFrame, uEyeWrapper.IS_SET_EVENT_FRAME);
+            if (enable && lastMessage == 0)
+            {
+                lastMessage = uEyeWrapper.is_EnableEvent(camera, uEyeWrapper.IS_SET_EVENT_FRAME);
+            }
+        }
+
+        /// <summary>
+        /// vráti zoznam pripojených kamier, alebo null, keď nie je pripojená žiadna kamera
+        /// </summary>
+        public static unsafe _UEYE_CAMERA_LIST* GetCameraList()
+        {
+            _UEYE_CAMERA_LIST count = new _UEYE_CAMERA_LIST();
+            if (uEyeWrapper.is_GetCameraList(&count) != 0 || count.Count == 0)
+            {
+                return null;
+            }
+
+            // The list is the count followed by Count entries. The previous list is freed, so a
+            // returned list stays valid until the next call.
+            int size = sizeof(uint) + ((int)count.Count * sizeof(_UEYE_CAMERA_INFO));
+            _UEYE_CAMERA_LIST* list = (_UEYE_CAMERA_LIST*)System.Runtime.InteropServices.Marshal.AllocHGlobal(size).ToPointer();
+            list->Count = count.Count;
+            if (uEyeWrapper.is_GetCameraList(list) != 0)
+            {
+                System.Runtime.InteropServices.Marshal.FreeHGlobal(new IntPtr(list));
+                return null;
+            }
+            if (cameraList != null)
+            {
+                System.Runtime.InteropServices.Marshal.FreeHGlobal(new IntPtr(cameraList));
+            }
+            cameraList = list;
+            return list;
+        }
+
+        /// <summary>
+        /// informácie o senzore kamery: názov (model kamery) a plná veľkosť
+        /// </summary>
+        public unsafe UEyeSensor GetSensorInformation()
+        {
+            _SENSORINFO info = new _SENSORINFO();
+            lastMessage = uEyeWrapper.is_GetSensorInfo(camera, &info);
+            string name = string.Empty;
+            _UEYE_CAMERA_LIST* list = GetCameraList();
+            for (uint i = 0; list != null && i < list->Count; i++)
+            {
+                if ((uint)list->List[i].CameraID == camera)
+                {
+                    name = new string(list->List[i].Model);
+                }
+            }
+            return new UEyeSensor(name, new Size((int)info.MaxWidth, (int)info.MaxHeight));
+        }
+
+        /// <summary>
+        /// číslo pamäte sekvencie (od 1), do ktorej ide nasledujúci snímok
+        /// </summary>
+        public unsafe int ActiveSequence
+        {
+            get
+            {
+                int number = 0;
+                sbyte* active, last;
+                uEyeWrapper.is_GetActSeqBuf(camera, &number, &active, &last);
+                return number;
+            }
+        }
+
+        /// <summary>
+        /// oblasť záujmu (AOI)
+        /// </summary>
+        public unsafe Rectangle Aoi
+        {
+            get
+            {
+                int x, y, width, height;
+                uEyeWrapper.is_SetAOI(camera, uEyeWrapper.IS_GET_IMAGE_AOI, &x, &y, &width, &height);
+                return new Rectangle(x, y, width, height);
+            }
+            set
+            {
+                int x = value.X, y = value.Y, width = value.Width, height = value.Height;
+                lastMessage = uEyeWrapper.is_SetAOI(camera, uEyeWrapper.IS_SET_IMAGE_AOI, &x, &y, &width, &height);
+            }
+        }
+
+        /// <summary>
+        /// čas expozície v ms
+        /// </summary>
+        public unsafe double ExposureTime
+        {
+            get
+            {
+                double exposure = 0;
+                uEyeWrapper.is_SetExposureTime(camera, uEyeWrapper.IS_GET_EXPOSURE_TIME, &exposure);
+                return exposure;
+            }
+            set
+            {
+                double exposure;
+                lastMessage = uEyeWrapper.is_SetExposureTime(camera, value, &exposure);
+            }
+        }
+
+        /// <summary>
+        /// počet snímkov za sekundu
+        /// </summary>
+        public unsafe double Framerate
+        {
+            get
+            {
+                double framerate = 0;
+                uEyeWrapper.is_SetFrameRate(camera, uEyeWrapper.IS_GET_FRAMERATE, &framerate);
+                return framerate;
+            }
+            set
+            {
+                double framerate;
+                lastMessage = uEyeWrapper.is_SetFrameRate(camera, value, &framerate);
+            }
+        }
+
+        /// <summary>
+        /// automatická expozícia
+        /// </summary>
+        public bool AutoExposure
+        {
+            get { return GetAutoParameter(uEyeWrapper.IS_GET_ENABLE_AUTO_SHUTTER) != 0; }
+            set { SetAutoParameter(uEyeWrapper.IS_SET_ENABLE_AUTO_SHUTTER, value ? 1 : 0); }
+        }
+
+        /// <summary>
+        /// automatické zosilnenie
+        /// </summary>
+        public bool AutoGain
+        {
+            get { return GetAutoParameter(uEyeWrapper.IS_GET_ENABLE_AUTO_GAIN) != 0; }
+            set { SetAutoParameter(uEyeWrapper.IS_SET_ENABLE_AUTO_GAIN, value ? 1 : 0); }
+        }
+
+        /// <summary>
+        /// referenčná hodnota automatických funkcií
+        /// </summary>
+        public int AutoReferenceValue
+        {
+            get { return (int)GetAutoParameter(uEyeWrapper.IS_GET_AUTO_REFERENCE); }
+            set { SetAutoParameter(uEyeWrapper.IS_SET_AUTO_REFERENCE, value); }
+        }
+
+        /// <summary>
+        /// mód blesku
+        /// </summary>
+        public UEyeFlashMode FlashMode
+        {
+            get { return (UEyeFlashMode)uEyeWrapper.is_SetFlashStrobe(camera, uEyeWrapper.IS_GET_FLASHSTROBE_MODE, 0); }
+            set { lastMessage = uEyeWrapper.is_SetFlashStrobe(camera, (int)value, 0); }
+        }
+
+        private unsafe double GetAutoParameter(int parameter)
+        {
+            double value = 0, unused = 0;
+            uEyeWrapper.is_SetAutoParameter(camera, parameter, &value, &unused);
+            return value;
+        }
+
+        private unsafe void SetAutoParameter(int parameter, double value)
+        {
+            double unused = 0;
+            lastMessage = uEyeWrapper.is_SetAutoParameter(camera, parameter, &value, &unused);
+        }
     }
 }

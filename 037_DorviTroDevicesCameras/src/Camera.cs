@@ -265,14 +265,14 @@ namespace DorviTro.Devices.Cameras
             // Close, Error and any other state not listed yield false.
             switch (this.State)
             {
-                case DeviceState.Grabbing:
+                case DeviceState.Busy:
                     if ( !Live )
                     {
                         // While live, a Grabbing camera returns false at once instead of waiting.
                         result = eventImageReady.WaitOne(millisecondsTimeout, exitContext);
                     }
                     break;
-                case DeviceState.Ready:
+                case DeviceState.Idle:
                     result = eventImageReady.WaitOne(millisecondsTimeout, exitContext);
                     // The event is manual-reset, so it has to be reset by hand after the wait.
                     eventImageReady.Reset();
@@ -299,7 +299,7 @@ namespace DorviTro.Devices.Cameras
                 // Stored before the state change, because the work thread hands target to the
                 // ImageReady handlers.
                 this.target = target;
-                this.State = DeviceState.Grabbing;
+                this.State = DeviceState.Busy;
             }
             return result;
         }
@@ -380,9 +380,9 @@ namespace DorviTro.Devices.Cameras
         {
             // Open proceeds only from Close. Calling it in any other state, or a false result from
             // OnOpen, ends in Error.
-            if ( this.State == DeviceState.Close && OnOpen() )
+            if ( this.State == DeviceState.OffLine && OnOpen() )
             {
-                this.State = DeviceState.Ready;
+                this.State = DeviceState.Idle;
                 // Blocks with no timeout until the Live case of OnDeviceStateChanged sets
                 // eventImageReady. If the state never reaches Live, Open does not return.
                 eventImageReady.WaitOne(); //Makes sence when Camera.Open is called in SynchronizingObject.BeginInvoke				
@@ -398,7 +398,7 @@ namespace DorviTro.Devices.Cameras
 		/// </summary>
         public override void Close()
         {
-            this.State = DeviceState.Close;
+            this.State = DeviceState.OffLine;
 
             if ( this.thread != null )
             {
@@ -463,7 +463,7 @@ namespace DorviTro.Devices.Cameras
         {
             switch ( this.State )
             {
-                case DeviceState.Grabbing: //If state is changed to Grabbing, then run thread
+                case DeviceState.Busy: //If state is changed to Grabbing, then run thread
                     // Reset comes before Set, so a signal left by the previous frame is not taken
                     // as completion of this grab.
                     this.eventImageReady.Reset();
@@ -475,7 +475,7 @@ namespace DorviTro.Devices.Cameras
                     this.eventImageReady.Set();
                     break;
 
-                case DeviceState.Ready:
+                case DeviceState.Idle:
                     this.Live = false;
                     this.runAction = true;
                     // A new work thread starts on every change to Ready. IsBackground keeps it
@@ -485,7 +485,7 @@ namespace DorviTro.Devices.Cameras
                     this.thread.Start();
                     break;
 
-                case DeviceState.Close:
+                case DeviceState.OffLine:
                     // runAction is cleared before the wake-up, so the thread sees false right
                     // after its WaitOne.
                     this.runAction = false;
@@ -568,7 +568,7 @@ namespace DorviTro.Devices.Cameras
             {
                 // Stored values take priority and are written to the camera. Only names without a
                 // stored value are read from the camera, and null results are not stored.
-                if ( Parameters.FindParameter(paramName, ref param) ) //Pokus se najit v samostatnem listu Parameters
+                if ( Parameters.FindParameter(paramName, out param) ) //Pokus se najit v samostatnem listu Parameters
                 {
                     SetCameraParameter(param.Key, param.Value);
                 }
@@ -656,7 +656,7 @@ namespace DorviTro.Devices.Cameras
                     // A CameraException only skips this frame and the loop keeps running. State
                     // stays Grabbing and lastImage keeps the previous frame, so a waiting Grab
                     // times out. Any other exception ends the thread.
-                    DorviTro.Core.Diagnostics.Trace.Write(ex, false);
+                    DorviTro.Core.Diagnostics.Trace.Write(ex);
 				}
             }
 

@@ -129,7 +129,7 @@ namespace DorviTro.Devices.Cameras
         /// </summary>
         ~Camera2()
         {
-            if ( this.State != DeviceState.Close )
+            if ( this.State != DeviceState.OffLine )
             {
                 Close();
             }
@@ -441,11 +441,11 @@ namespace DorviTro.Devices.Cameras
             // Close, Error and any other state not listed yield false.
             switch (State)
             {
-                case DeviceState.Grabbing:
+                case DeviceState.Busy:
 						// Unlike Camera, this waits even while live.
 						result = eventImageRequestDone.WaitOne(millisecondsTimeout, exitContext);
                     break;
-                case DeviceState.Ready:
+                case DeviceState.Idle:
 					result = eventImageRequestDone.WaitOne(millisecondsTimeout, exitContext);
 					// The event is manual-reset, so it has to be reset by hand after the wait.
 					eventImageRequestDone.Reset();
@@ -468,7 +468,7 @@ namespace DorviTro.Devices.Cameras
             if ( result )
             {
                 this.target = target;
-                State = DeviceState.Grabbing;
+                State = DeviceState.Busy;
 				// Reset comes before Set, so the completion left by the previous frame is not
 				// taken for this one.
 				eventImageRequestDone.Reset();
@@ -492,7 +492,7 @@ namespace DorviTro.Devices.Cameras
             if (asyncres) 
 			{
 				this.target = target;
-				State = DeviceState.Grabbing;
+				State = DeviceState.Busy;
 				eventImageRequestDone.Reset();
 				eventPerformImageRequest.Set();
             }
@@ -559,11 +559,33 @@ namespace DorviTro.Devices.Cameras
 
 
 		/// <summary>
+		/// Opens this instance.
+		/// </summary>
+        public override void Open()
+        {
+            // Open proceeds only from OffLine; in any other state, or when OnOpen fails, it ends in
+            // Error. It returns once the work thread has set Live and takes requests, or after
+            // Timeout.
+            if ( State == DeviceState.OffLine && OnOpen() )
+            {
+                runAction = true;
+                thread = new System.Threading.Thread(Action);
+                thread.IsBackground = true;
+                thread.Start();
+                eventImageRequestDone.WaitOne(Timeout);
+            }
+            else
+            {
+                State = DeviceState.Error;
+            }
+        }
+
+		/// <summary>
 		/// Closes this instance.
 		/// </summary>
         public override void Close()
         {
-            State = DeviceState.Close;
+            State = DeviceState.OffLine;
 
 			// runAction is cleared before the wake-up, so the thread leaves its loop instead of
 			// capturing. The done event is reset, so pending waits time out instead of returning
@@ -721,7 +743,7 @@ namespace DorviTro.Devices.Cameras
             {
                 // Stored values win and are written to the camera. Names without a stored value
                 // are read from the camera, and only non-null results are stored.
-                if ( Parameters.FindParameter(paramName, ref param) ) //Pokus se najit v samostatnem listu Parameters
+                if ( Parameters.FindParameter(paramName, out param) ) //Pokus se najit v samostatnem listu Parameters
                 {
                     SetCameraParameter(param.Key, param.Value);
                 }
@@ -821,7 +843,7 @@ namespace DorviTro.Devices.Cameras
 						// A CameraException sets Error and the loop goes on, but
 						// eventImageRequestDone is not set. Later waits then return false at once,
 						// because Error is neither Grabbing, Ready nor Live.
-						DorviTro.Core.Diagnostics.Trace.Write(ex, false);
+						DorviTro.Core.Diagnostics.Trace.Write(ex);
 						System.Windows.Forms.MessageBox.Show("Action: while crashed");
 						State = DeviceState.Error;
 					}

@@ -60,7 +60,7 @@ namespace DorviTro.Devices.Cameras
         public object RefreshCameraParameter(string parameterName)
         {
             // No camera read while closed or grabbing; null is returned then.
-            if ((camera == null) || (camera.State == DeviceState.Closed) || (camera.State == DeviceState.Grabbing))
+            if ((camera == null) || (camera.State == DeviceState.OffLine) || (camera.State == DeviceState.Busy))
             {
                 return null;
             }

@@ -172,7 +172,7 @@ namespace DorviTro.Devices.Cameras
         private void toolStripButtonInit_Click(object sender, EventArgs e)
         {
             // Any state other than Closed counts as open, so the same button closes it.
-            if (camera.State == DeviceState.Closed)
+            if (camera.State == DeviceState.OffLine)
             {
                 camera.Open();
             }

@@ -321,14 +321,14 @@ namespace DorviTro.Data.Imaging
             base.InsertItem(index, item);
             UpdateBounds();
             OnChanged(new FeaturesCollection.EventFeaturesCollectionChanged(
-                item, FeaturesCollection.EventFeaturesCollectionChanged.EReason.Inserted));
+                item, FeaturesCollection.EventFeaturesCollectionChanged.EReason.Insert));
         }
 
         public void Add(Feature f)
         {
             base.Add(new AxisData(f));
             OnChanged(new FeaturesCollection.EventFeaturesCollectionChanged(
-                f, FeaturesCollection.EventFeaturesCollectionChanged.EReason.Inserted));
+                f, FeaturesCollection.EventFeaturesCollectionChanged.EReason.Insert));
         }
 
         public void Set(Feature f)
@@ -340,19 +340,19 @@ namespace DorviTro.Data.Imaging
             }
             base.Add(new AxisData(f));
             OnChanged(new FeaturesCollection.EventFeaturesCollectionChanged(
-                f, FeaturesCollection.EventFeaturesCollectionChanged.EReason.Inserted));
+                f, FeaturesCollection.EventFeaturesCollectionChanged.EReason.Insert));
         }
 
         public void ClearValues()
         {
             foreach (AxisData f in this)
             {
-                // Null resets each axis to Unknown with length 0 and bounds (0,0). The Cleared
+                // Null resets each axis to Unknown with length 0 and bounds (0,0). The Set
                 // event carries no item.
                 this[f.Name].Value = null;
             }
             OnChanged(new FeaturesCollection.EventFeaturesCollectionChanged(
-                null, FeaturesCollection.EventFeaturesCollectionChanged.EReason.Cleared));
+                null, FeaturesCollection.EventFeaturesCollectionChanged.EReason.Set));
         }
 
         #region Данные

@@ -26,6 +26,7 @@ namespace DorviTro.Data.Imaging
 			Standard,
 			BGR,
 			BGRA,
+			Grayscale,
 		}
 
 		/// <summary>
@@ -714,6 +715,64 @@ namespace DorviTro.Data.Imaging
 			else
 				transformType = ipp.IppInterType.ippLinear;
 			return Transform(dstSize, translationMatrix, (int) transformType);
+		}
+
+		/// <summary>
+		/// A new dstSize image whose pixel x, y shows this image at matrix * (x, y, 1), the centre of that
+		/// pixel in source coordinates. ippSupersample averages the source pixels one destination pixel
+		/// covers, ippLinear interpolates between the four nearest. Points outside this image give 0.
+		/// </summary>
+		unsafe public Image Transform(Size dstSize, double[,] matrix, int interpolation)
+		{
+			CheckDisposed();
+			var dest = new Image(dstSize.Width, dstSize.Height, 8, Channels);
+			var srcPtr = (byte*) Data.ToPointer();
+			var dstPtr = (byte*) dest.Data.ToPointer();
+			int channels = Channels, srcStep = WidthStep, dstStep = dest.WidthStep;
+			// Extent of one destination pixel in the source.
+			double extentX = Math.Abs(matrix[0, 0]) + Math.Abs(matrix[0, 1]);
+			double extentY = Math.Abs(matrix[1, 0]) + Math.Abs(matrix[1, 1]);
+			for (var y = 0; y < dstSize.Height; y++)
+			{
+				for (var x = 0; x < dstSize.Width; x++)
+				{
+					double sx = matrix[0, 0]*x + matrix[0, 1]*y + matrix[0, 2];
+					double sy = matrix[1, 0]*x + matrix[1, 1]*y + matrix[1, 2];
+					if (sx < 0 || sy < 0 || sx >= Width || sy >= Height)
+					{
+						continue;
+					}
+					for (var c = 0; c < channels; c++)
+					{
+						double value;
+						if (interpolation == (int) ipp.IppInterType.ippSupersample)
+						{
+							int x0 = Math.Max(0, (int) Math.Floor(sx - extentX/2)), x1 = Math.Min(Width, Math.Max(x0 + 1, (int) Math.Ceiling(sx + extentX/2)));
+							int y0 = Math.Max(0, (int) Math.Floor(sy - extentY/2)), y1 = Math.Min(Height, Math.Max(y0 + 1, (int) Math.Ceiling(sy + extentY/2)));
+							double sum = 0;
+							for (var j = y0; j < y1; j++)
+							{
+								for (var i = x0; i < x1; i++)
+								{
+									sum += srcPtr[j*srcStep + i*channels + c];
+								}
+							}
+							value = sum/((x1 - x0)*(y1 - y0));
+						}
+						else
+						{
+							// Pixel centres lie at .5, so the four nearest pixels surround (sx - 0.5, sy - 0.5).
+							double px = Math.Max(0, Math.Min(Width - 1, sx - 0.5)), py = Math.Max(0, Math.Min(Height - 1, sy - 0.5));
+							int i0 = (int) px, j0 = (int) py, i1 = Math.Min(i0 + 1, Width - 1), j1 = Math.Min(j0 + 1, Height - 1);
+							double fx = px - i0, fy = py - j0;
+							value = (srcPtr[j0*srcStep + i0*channels + c]*(1 - fx) + srcPtr[j0*srcStep + i1*channels + c]*fx)*(1 - fy)
+							        + (srcPtr[j1*srcStep + i0*channels + c]*(1 - fx) + srcPtr[j1*srcStep + i1*channels + c]*fx)*fy;
+						}
+						dstPtr[y*dstStep + x*channels + c] = (byte) (value + 0.5);
+					}
+				}
+			}
+			return dest;
 		}
 
 		unsafe public Image To8Bits(int min, int max, int channel)

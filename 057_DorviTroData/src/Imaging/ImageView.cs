@@ -14,8 +14,6 @@ namespace DorviTro.Data.Imaging
     using DorviTro.Core.Windows.Forms;
     using DorviTro.Core.Diagnostics;
 
-    using Image = DorviTro.Data.Imaging.Image;
-
     public partial class ImageView : ZoomControl, IStorable, IDataView
     {
         public class ImageViewParameters : INotifyPropertyChanged, INotifyPropertyChanging
@@ -222,7 +220,7 @@ namespace DorviTro.Data.Imaging
                 {
                     // Only the data is cleared. The layer stays in place and keeps its position in
                     // the layer list. A null value leaves the current image shown.
-                    DeleteData("ImageVisualizer", false);
+                    DeleteData(ImageVisualizerName, false);
                     Image im = value;
 
                     // Full value range of the channel depth: 8 bits gives 256, 12 bits 4096, 16
@@ -230,7 +228,7 @@ namespace DorviTro.Data.Imaging
                     int maxValue = (1 << im.BitsPerChannel);
                     scaleImage = new ScaleImage(scaleImage, maxValue);
 
-                    AddData("ImageVisualizer", new Feature("NoName", im));
+                    AddData(ImageVisualizerName, new Feature("NoName", im));
                 }
 
                 Invalidate(true);
@@ -505,8 +503,8 @@ namespace DorviTro.Data.Imaging
             CfgNode ndScale = node.GetNode("ImageScale");
             // Missing entries fall back to the current scale values. Node names here must match
             // those written by Save.
-            scaleImage.MinValue = ndScale.GetValueType<int>("MinValue", scaleImage.MinValue);
-            scaleImage.MaxValue = ndScale.GetValueType<int>("MaxValue", scaleImage.MaxValue);
+            scaleImage.MinValue = ndScale.GetValue<int>("MinValue", scaleImage.MinValue);
+            scaleImage.MaxValue = ndScale.GetValue<int>("MaxValue", scaleImage.MaxValue);
 
             CfgNode ndBk = node.GetNode("Background");
             StorableProperties opt = new StorableProperties();

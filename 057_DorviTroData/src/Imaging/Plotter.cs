@@ -4,9 +4,7 @@ using DorviTro.Core.Utils;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.ComponentModel;
-using DorviTro.Core.Utils.ComponentModel;
 using System.Drawing.Design;
-using DorviTro.Core.Windows.Forms.ZoomControl;
 using System.Runtime.InteropServices;
 
 namespace DorviTro.Data.Imaging
@@ -367,7 +365,7 @@ namespace DorviTro.Data.Imaging
                 Matrix m = new Matrix();
                 switch (VisualizerPrperties.ZoomMode)
                 {
-                    case DorviTro.Core.Windows.Forms.ZoomControl.ZoomType.ZoomXY:
+                    case DorviTro.Core.Windows.Forms.ZoomControl.ZoomType.CustomUnproportional:
                         m.Scale(
                             (float)VisualizerPrperties.XScaleFactor,
                             (float)VisualizerPrperties.YScaleFactor);
@@ -383,7 +381,7 @@ namespace DorviTro.Data.Imaging
                             );
                         break;
                     
-                    case DorviTro.Core.Windows.Forms.ZoomControl.ZoomType.FitBitmap:
+                    case DorviTro.Core.Windows.Forms.ZoomControl.ZoomType.FitToWindow:
                         // Maps documentRectangle onto viewBounds through three points: upper-left,
                         // upper-right and lower-left. An empty document leaves the identity
                         // matrix, as do other zoom modes.

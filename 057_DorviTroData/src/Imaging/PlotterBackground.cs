@@ -182,9 +182,9 @@ namespace DorviTro.Data.Imaging
             sf90Max.FormatFlags = StringFormatFlags.DirectionVertical;
             sf90Max.Alignment = StringAlignment.Center;
 
-            // The end label on X is measured only for Diagrammm. For other types strMaxValueX
+            // The end label on X is measured only for Diagram. For other types strMaxValueX
             // stays empty, so that label is skipped below.
-            if (this.options.ScaleXLabels > 0 && this.typeGraph == EGraphType.Diagrammm)
+            if (this.options.ScaleXLabels > 0 && this.typeGraph == EGraphType.Diagram)
             {
                 strMaxValueX = this.dataAxisNames.GetFormatedString(documentRectangle.Right);
                 if (string.Empty != strMaxValueX)
@@ -210,15 +210,15 @@ namespace DorviTro.Data.Imaging
 
                     if (this.options.ScaleXLabels > 0 && this.typeGraph != EGraphType.Mixed)
                     {
-                        // Diagrammm divides the width into ScaleXLabels - 1 gaps so ticks land on
+                        // Diagram divides the width into ScaleXLabels - 1 gaps so ticks land on
                         // both ends; other types use ScaleXLabels gaps. Example: width 400 with 5
                         // labels gives 100 vs 80 px.
                         double dbScaleX = 1.0 * this.plotterRect.Width / (this.options.ScaleXLabels - 1.0);
                         double dbScaleX2 = 1.0 * this.plotterRect.Width / ((double)this.options.ScaleXLabels);
-                        double dbScale5XInterval = this.typeGraph == EGraphType.Diagrammm ? dbScaleX : dbScaleX2;
-                        // Document units per pixel. Non-Diagrammm types count one more unit,
+                        double dbScale5XInterval = this.typeGraph == EGraphType.Diagram ? dbScaleX : dbScaleX2;
+                        // Document units per pixel. Non-Diagram types count one more unit,
                         // matching the extra unit PlotterBar.ScaleMatrix adds on the right.
-                        double dbScale5XValidator = this.typeGraph == EGraphType.Diagrammm ? (this.documentRectangle.Width) / this.plotterRect.Width : (this.documentRectangle.Width + 1) / this.plotterRect.Width;
+                        double dbScale5XValidator = this.typeGraph == EGraphType.Diagram ? (this.documentRectangle.Width) / this.plotterRect.Width : (this.documentRectangle.Width + 1) / this.plotterRect.Width;
                         if (this.options.OriginOnTop)
                         {
                             path.AddLine(plotterRect.Right, plotterRect.Top - 5, plotterRect.Right, plotterRect.Top);

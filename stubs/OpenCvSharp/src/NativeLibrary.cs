@@ -25,6 +25,9 @@ namespace OpenCvSharp
                 return;
             }
             loaded = true;
+            // The native library brings GTK 3 into the process; Mono's WinForms would then start GTK 2 for its desktop
+            // colours and abort. With a non-GNOME desktop session it does not start GTK.
+            Environment.SetEnvironmentVariable("DESKTOP_SESSION", "KDE");
             string[] folders =
             {
                 Path.GetDirectoryName(new Uri(typeof(NativeLibrary).Assembly.CodeBase).LocalPath),

@@ -1,0 +1,13 @@
+namespace DorviTro.Data.Imaging
+{
+    /// <summary>
+    /// Тип данных оси
+    /// </summary>
+    public enum EAxisDataType
+    {
+        Unknown,
+        Integer,
+        Real,
+        DateTime
+    }
+}
