@@ -6,6 +6,7 @@ using System.Linq;
 using System.Windows.Forms;
 using Pridanex.Base;
 using Pridanex.Utils;
+using EvdeNo.Common.FromBase;
 using System.Security.Principal;
 using System.Security.AccessControl;
 

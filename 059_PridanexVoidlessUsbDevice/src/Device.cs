@@ -8,6 +8,7 @@ using System.Threading;
 using System.Windows.Forms;
 using Pridanex.Base;
 using Pridanex.Utils;
+using GarneVo.Basic;
 using LibUsbDotNet;
 using LibUsbDotNet.DeviceNotify;
 using LibUsbDotNet.Main;
