@@ -175,7 +175,7 @@ namespace Pridanex.HRSoft.Framework.Common.Entities
         {
             // A null or empty name returns null instead of entity-level errors, which
             // INotifyDataErrorInfo allows. The collection returned is the stored one, not a copy.
-            if (string.IsNullOrEmpty(propertyName) || (!this._validationErrors.ContainsKey(propertyName)))
+            if (string.IsNullOrEmpty(propertyName) || (!this.ValidationErrors.ContainsKey(propertyName)))
             {
                 return null;
             }

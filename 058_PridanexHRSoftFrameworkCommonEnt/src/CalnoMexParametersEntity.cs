@@ -256,7 +256,7 @@ namespace Pridanex.HRSoft.Framework.Common.Entities
 
         public override object Deserialize(string serialized)
         {
-            return SerializationHelper.Deserialize<ICalnoMexParametersEntity>(serialized);
+            return SerializationHelper.Deserialize<CalnoMexParametersEntity>(serialized);
         }
 
         #endregion

@@ -212,12 +212,12 @@ namespace Pridanex.HRSoft.Framework.Common.Entities
 			_timeZones = new List<IPridanexTimeZoneEntity>();
 			_documents = new List<IPridanexDocumentEntity>();
 			_isSynchronized = true;
-			_adapter = PridanexAdapterType.NLBQ;
+			_adapter = PridanexAdapterType.AD0Square60x60;
 		    _initialTemperature = 30;
 		    // The default of 300 sits at the upper bound that the MaxTemperature setter clamps to,
 		    // so the range check in Validate passes for a new profile.
 		    _maxTemperature = 300;
-		    _profileType = ProfileType.Production;
+		    _profileType = ProfileType.Profile;
 		    _temperaturLiquid = 60;
 		    _tempraturePipette = 80;
 
