@@ -9,7 +9,7 @@ using System.Windows.Input;
 using System.Windows.Interactivity;
 using log4net;
 
-namespace Pridanex.GarbeVia.Framework.UI.Utils.Behaviors
+namespace Pridanex.HRSoft.Framework.UI.Utils.Behaviors
 {
     /// <summary>
     /// Add keyboard option to modify double value of TextBox control.

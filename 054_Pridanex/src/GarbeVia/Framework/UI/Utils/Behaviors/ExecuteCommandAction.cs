@@ -1,4 +1,4 @@
-namespace Pridanex.GarbeVia.Framework.UI.Utils.Behaviors
+namespace Pridanex.HRSoft.Framework.UI.Utils.Behaviors
 {
     using System.Reflection;
     using System.Windows;

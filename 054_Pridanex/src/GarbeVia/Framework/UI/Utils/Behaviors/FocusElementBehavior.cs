@@ -3,7 +3,7 @@ using System.Windows;
 using System.Windows.Interactivity;
 using System.Windows.Threading;
 
-namespace Pridanex.GarbeVia.Framework.UI.Utils.Behaviors
+namespace Pridanex.HRSoft.Framework.UI.Utils.Behaviors
 {
     public class FocusElementBehavior : Behavior<FrameworkElement>
     {

@@ -5,7 +5,7 @@ using System.Windows.Data;
 using System.Windows.Input;
 using log4net;
 
-namespace Pridanex.GarbeVia.Framework.UI.Utils.Behaviors
+namespace Pridanex.HRSoft.Framework.UI.Utils.Behaviors
 {
     /// <summary>
     /// Digit-only integer field: Up/Add add 1, Down/Subtract take 1, and Return rewrites the parsed

@@ -3,7 +3,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using log4net;
 
-namespace Pridanex.GarbeVia.Framework.UI.Utils.Behaviors
+namespace Pridanex.HRSoft.Framework.UI.Utils.Behaviors
 {
     /// <summary>
     /// Moves focus to the next control in tab order when Return is released.

@@ -7,7 +7,7 @@ using System.Windows.Data;
 using System.Windows.Input;
 using log4net;
 
-namespace Pridanex.GarbeVia.Framework.UI.Utils.Behaviors
+namespace Pridanex.HRSoft.Framework.UI.Utils.Behaviors
 {
     /// <summary>
     /// Signed decimal field stepped by 0.01, which also holds focus while the text is in certain
