@@ -76,7 +76,7 @@ namespace Pridanex.HRSoft.Framework.Modules.DataAccess.EntityFramework
                 Roles = roles,
                 Description = "ManualModeToolbarPermissionKey",
                 HasPermission = true,
-                PermissionName = PridanexPermissionName.ManageToolbarMenu.ToString(),
+                PermissionName = PridanexPermissionName.ManualModeToolbar.ToString(),
                 PermissionID = Guid.NewGuid()
             };
 
@@ -85,7 +85,7 @@ namespace Pridanex.HRSoft.Framework.Modules.DataAccess.EntityFramework
                 Roles = roles,
                 Description = "ProfileManagementPermissionKey",
                 HasPermission = true,
-                PermissionName = PridanexPermissionName.ManageProfileMenu.ToString(),
+                PermissionName = PridanexPermissionName.ProfileManagement.ToString(),
                 PermissionID = Guid.NewGuid()
             };
 

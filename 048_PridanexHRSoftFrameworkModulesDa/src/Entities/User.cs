@@ -31,7 +31,7 @@ namespace Pridanex.HRSoft.Framework.Modules.DataAccess.EntityFramework.Entities
         public DateTime CreationDate { get; set; }
 
         /// <summary>
-        /// Required strings here reject empty or whitespace-only values on save.
+        /// Required strings here, the password aside, reject empty or whitespace-only values on save.
         /// </summary>
         [Required]
         [StringLength(30)]
@@ -44,7 +44,7 @@ namespace Pridanex.HRSoft.Framework.Modules.DataAccess.EntityFramework.Entities
         [StringLength(30)]
         public string LastName { get; set; }
 
-        [Required]
+        [Required(AllowEmptyStrings = true)]
         [StringLength(100)]
         public string Password { get; set; }
 

@@ -29,15 +29,15 @@ namespace Pridanex.HRSoft.Framework.Modules.DataAccess.EntityFramework.Migration
                 c => new
                     {
                         ErrorLogID = c.Guid(nullable: false),
-                        BatchID = c.Guid(nullable: false),
-                        UserLoginID = c.Guid(nullable: false),
-                        CharID_Index_Tag = c.Int(nullable: false),
-                        ModificationTime = c.DateTime(),
-                        ModificationUser = c.Byte(nullable: false),
-                        RecordCreationTime = c.DateTime(),
-                        RecordCreationUser = c.Byte(nullable: false),
-                        RecordModificationCounter = c.Boolean(nullable: false),
-                        SyncRequirted = c.Boolean(nullable: false),
+                        SourceID = c.Guid(nullable: false),
+                        DeviceID = c.Guid(nullable: false),
+                        Error = c.Int(nullable: false),
+                        ErrorDisappearedTime = c.DateTime(),
+                        ErrorName = c.Int(nullable: false),
+                        ErrorOccuredTime = c.DateTime(),
+                        ErrorSource = c.Byte(nullable: false),
+                        IsActive = c.Boolean(nullable: false),
+                        IsConfirmed = c.Boolean(nullable: false),
                     })
                 .PrimaryKey(t => t.ErrorLogID);
             

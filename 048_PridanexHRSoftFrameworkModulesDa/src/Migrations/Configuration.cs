@@ -1,6 +1,7 @@
 using System.Data.Entity;
 using System.Data.Entity.Migrations;
 using System.Linq;
+using Pridanex.HRSoft.Framework.Common.Interfaces.Enums;
 using Pridanex.HRSoft.Framework.Modules.DataAccess.EntityFramework.Entities;
 using log4net;
 using System;
@@ -70,7 +71,7 @@ namespace Pridanex.HRSoft.Framework.Modules.DataAccess.EntityFramework.Migration
                 Logger.Debug("Change the number of Timezones of the templateProfiles");
             }
             var profilesAll =
-                context.Profiles.Where(p => p.ProfileType == (byte)ProfileType.TemplateProfile)
+                context.Profiles.Where(p => p.ProfileType == (byte)ProfileType.Template)
                     .Include(p => p.TimeZones)
                     .Include(p => p.TimeZones.Select(tz => tz.HeaterConfig)).ToList();
 
@@ -185,7 +186,7 @@ namespace Pridanex.HRSoft.Framework.Modules.DataAccess.EntityFramework.Migration
                 Logger.Debug("Set all heaterConfigs of the templateProfiles as same object");
             }
             var profilesAll =
-                context.Profiles.Where(p => p.ProfileType == (byte)ProfileType.TemplateProfile)
+                context.Profiles.Where(p => p.ProfileType == (byte)ProfileType.Template)
                     .Include(p => p.TimeZones)
                     .Include(p => p.TimeZones.Select(tz => tz.HeaterConfig)).ToList();
 
@@ -203,7 +204,7 @@ namespace Pridanex.HRSoft.Framework.Modules.DataAccess.EntityFramework.Migration
                         Temperature = 60,
                         ProfileID = profile.ProfileID,
                         TimeValue = 20,
-                        TimeZoneType = (byte)TimeZoneType.InitTimeZone,
+                        TimeZoneType = (byte)PridanexTimeZoneType.InitialTemperature,
                         TimeZoneNumber = 0,
                         TimeZoneName = "Tinit",
                         HeaterConfig = lastHeaderConfig

@@ -29,37 +29,37 @@ namespace Pridanex.HRSoft.Framework.Modules.DataAccess.EntityFramework.Migration
 
             // UserID is nullable, so entries without a user are allowed. This foreign key has no
             // cascade, so SQL Server rejects deleting a User that archive rows still reference.
-            // ContainerID and ContainerType are plain columns with no foreign key to Container.
+            // SerializedProfileID is a plain column with no foreign key to Profiles.
             CreateTable(
                 "dbo.Archive",
                 c => new
                     {
                         ArchiveID = c.Guid(nullable: false),
                         UserID = c.Guid(),
-                        Action = c.String(nullable: false, maxLength: 100),
-                        Date = c.DateTime(nullable: false),
-                        ObjectName = c.String(),
-                        ContainerID = c.Guid(nullable: false),
-                        ContainerType = c.String(nullable: false),
-                        Object = c.Binary(),
-                        ObjectEntity = c.String(maxLength: 100),
-                        ObjectType = c.String(maxLength: 100),
-                        ValueBefore = c.String(maxLength: 100),
+                        TrackingID = c.String(nullable: false, maxLength: 100),
+                        CreationDate = c.DateTime(nullable: false),
+                        Remark = c.String(),
+                        SerializedProfileID = c.Guid(nullable: false),
+                        SerializedProfile = c.String(nullable: false),
+                        SerializedDocument = c.Binary(),
+                        BoardName = c.String(maxLength: 100),
+                        ComponentName = c.String(maxLength: 100),
+                        ProfileName = c.String(maxLength: 100),
                     })
                 .PrimaryKey(t => t.ArchiveID)
                 .ForeignKey("dbo.User", t => t.UserID)
                 .Index(t => t.UserID);
             
             // The composite key allows the same ContainerID once for each ContainerType value.
-            // Parent is a plain column, so the database does not check it against any row.
+            // ParentID is a plain column, so the database does not check it against any row.
             CreateTable(
                 "dbo.Container",
                 c => new
                     {
                         ContainerID = c.Guid(nullable: false),
                         ContainerType = c.Byte(nullable: false),
-                        Parent = c.Guid(),
-                        Description = c.String(),
+                        ParentID = c.Guid(),
+                        ContainerValue = c.String(),
                     })
                 .PrimaryKey(t => new { t.ContainerID, t.ContainerType });
         
@@ -72,11 +72,11 @@ namespace Pridanex.HRSoft.Framework.Modules.DataAccess.EntityFramework.Migration
                         DocumentID = c.Guid(nullable: false),
                         ProfileID = c.Guid(nullable: false),
                         Name = c.String(maxLength: 50),
-                        Description = c.String(maxLength: 1000),
-                        Date = c.DateTime(),
-                        Creator = c.String(nullable: false, maxLength: 30),
+                        Comment = c.String(maxLength: 1000),
+                        CreationDate = c.DateTime(),
+                        DocumentType = c.String(nullable: false, maxLength: 30),
                         Document = c.Binary(nullable: false),
-                        DataResult = c.Binary(),
+                        Thumbnail = c.Binary(),
                     })
                 .PrimaryKey(t => t.DocumentID)
                 .ForeignKey("dbo.Profiles", t => t.ProfileID, cascadeDelete: true)
@@ -88,44 +88,44 @@ namespace Pridanex.HRSoft.Framework.Modules.DataAccess.EntityFramework.Migration
                 c => new
                     {
                         GeneralDataID = c.Guid(nullable: false),
-                        OffsetX0 = c.String(nullable: false, maxLength: 100),
-                        Env_OffsetY0 = c.String(),
-                        Binar_OffsetY0 = c.Binary(),
-                        Date = c.DateTime(nullable: false),
-                        FrameBufferLevelItem0 = c.String(maxLength: 50),
+                        Key = c.String(nullable: false, maxLength: 100),
+                        StringValue = c.String(),
+                        BinaryValue = c.Binary(),
+                        CreationTime = c.DateTime(nullable: false),
+                        DataType = c.String(maxLength: 50),
                     })
                 .PrimaryKey(t => t.GeneralDataID);
             
             // Every column is non-null, so an insert must supply every flag and value. The Byte
-            // speeds are tinyint, which limits them to 0 to 255.
+            // settings are tinyint, which limits them to 0 to 255.
             CreateTable(
                 "dbo.HeaterConfig",
                 c => new
                     {
                         HeaterConfigID = c.Guid(nullable: false),
-                        UseIRChannel_1 = c.Boolean(nullable: false),
-                        UseIRChannel_2 = c.Boolean(nullable: false),
-                        UseIRChannel_3 = c.Boolean(nullable: false),
-                        UseIRChannel_4 = c.Boolean(nullable: false),
-                        UseIRChannel_5 = c.Boolean(nullable: false),
-                        CP_XCE04_PX_enable = c.Int(nullable: false),
-                        CP_XCE04_PY_enable = c.Int(nullable: false),
-                        CP_XCE04_PZ_enable = c.Int(nullable: false),
-                        X_Speed = c.Byte(nullable: false),
-                        Y_Speed = c.Byte(nullable: false),
-                        Z_Speed = c.Byte(nullable: false),
-                        Hysteres = c.Int(nullable: false),
-                        WorkPit_Active_CurrentGraph = c.Boolean(nullable: false),
-                        WorkPit_Active_VanishingPoints = c.Boolean(nullable: false),
-                        WorkPit_Active_Bottom = c.Boolean(nullable: false),
-                        UseMLX90632 = c.Boolean(nullable: false),
-                        UseIRChannel_6 = c.Boolean(nullable: false),
-                        WorkPit_Active_Top = c.Boolean(nullable: false),
+                        BottomZone1Enabled = c.Boolean(nullable: false),
+                        BottomZone2Enabled = c.Boolean(nullable: false),
+                        BottomZone3Enabled = c.Boolean(nullable: false),
+                        HotAirEnabled = c.Boolean(nullable: false),
+                        IREnabled = c.Boolean(nullable: false),
+                        BottomBoostZone1 = c.Int(nullable: false),
+                        BottomBoostZone2 = c.Int(nullable: false),
+                        BottomBoostZone3 = c.Int(nullable: false),
+                        Fan = c.Byte(nullable: false),
+                        HeaterBalance = c.Byte(nullable: false),
+                        IR2FanBalance = c.Byte(nullable: false),
+                        ContactOffset = c.Int(nullable: false),
+                        BottomHeaterFixed1 = c.Boolean(nullable: false),
+                        BottomHeaterFixed2 = c.Boolean(nullable: false),
+                        BottomHeaterFixed3 = c.Boolean(nullable: false),
+                        PipetteHeatingEnabled = c.Boolean(nullable: false),
+                        TopInnerZoneEnabled = c.Boolean(nullable: false),
+                        TopOuterZoneEnabled = c.Boolean(nullable: false),
                     })
                 .PrimaryKey(t => t.HeaterConfigID);
         
             // Each row belongs to both a HeaterConfig and a Profile, and deleting either one
-            // deletes the row. Repeat is a tinyint, so it holds 0 to 255.
+            // deletes the row. TimeZoneType is a tinyint, so it holds 0 to 255.
             CreateTable(
                 "dbo.TimeZone",
                 c => new
@@ -133,11 +133,11 @@ namespace Pridanex.HRSoft.Framework.Modules.DataAccess.EntityFramework.Migration
                         TimeZoneID = c.Guid(nullable: false),
                         HeaterConfigID = c.Guid(nullable: false),
                         ProfileID = c.Guid(nullable: false),
-                        Tme = c.String(nullable: false, maxLength: 50),
-                        Time = c.Int(nullable: false),
-                        SV_Temperature = c.Int(nullable: false),
-                        Repeat = c.Byte(nullable: false),
-                        Pyro_Power = c.Int(nullable: false),
+                        TimeZoneName = c.String(nullable: false, maxLength: 50),
+                        TimeValue = c.Int(nullable: false),
+                        Temperature = c.Int(nullable: false),
+                        TimeZoneType = c.Byte(nullable: false),
+                        TimeZoneNumber = c.Int(nullable: false),
                     })
                 .PrimaryKey(t => t.TimeZoneID)
                 .ForeignKey("dbo.HeaterConfig", t => t.HeaterConfigID, cascadeDelete: true)
@@ -153,19 +153,19 @@ namespace Pridanex.HRSoft.Framework.Modules.DataAccess.EntityFramework.Migration
                 c => new
                     {
                         ImageProcessingParametersID = c.Guid(nullable: false),
-                        Enabled = c.Boolean(nullable: false),
-                        ProcessImageMaxCount = c.Byte(nullable: false),
-                        Corr_XTemperature = c.Byte(nullable: false),
-                        Corr_YTemperature = c.Byte(nullable: false),
-                        BAnl_WorkplaceColorCompensation = c.Byte(nullable: false),
-                        BAnl_WorkplaceEdgeRejection = c.Byte(nullable: false),
-                        BAnl_Camera_Enabled = c.Boolean(nullable: false),
-                        BAnl_Camera_LimitValue = c.Byte(nullable: false),
-                        BAnl_Camera_BarrierKeepover = c.Boolean(nullable: false),
-                        BAnl_Camera_LimitТemperature = c.Int(nullable: false),
-                        CalibY_ProfX_T0 = c.Int(nullable: false),
-                        CalibY_ProfY_T0 = c.Int(nullable: false),
-                        CalibY_ProfY_Diff_T = c.Int(nullable: false),
+                        SplitOpticEnabled = c.Boolean(nullable: false),
+                        ImageProcessingAlgorithm = c.Byte(nullable: false),
+                        ThresholdRedLowerBoundary = c.Byte(nullable: false),
+                        ThresholdRedUpperBoundary = c.Byte(nullable: false),
+                        ThreshouldGreenLowerBoundary = c.Byte(nullable: false),
+                        ThresholdGreenUpperBoundary = c.Byte(nullable: false),
+                        SplitChannelEnabled = c.Boolean(nullable: false),
+                        SplitOpticZoomFactor = c.Byte(nullable: false),
+                        SplitOpticDebugModeEnabled = c.Boolean(nullable: false),
+                        SplitOpticTop = c.Int(nullable: false),
+                        SplitOpticLeft = c.Int(nullable: false),
+                        SplitOpticRight = c.Int(nullable: false),
+                        SplitOpticBottom = c.Int(nullable: false),
                     })
                 .PrimaryKey(t => t.ImageProcessingParametersID)
                 .ForeignKey("dbo.Profiles", t => t.ImageProcessingParametersID, cascadeDelete: true)
@@ -179,27 +179,27 @@ namespace Pridanex.HRSoft.Framework.Modules.DataAccess.EntityFramework.Migration
                 c => new
                     {
                         ProfileID = c.Guid(nullable: false),
-                        Name = c.String(nullable: false, maxLength: 100),
-                        Description = c.String(maxLength: 100),
-                        Comment = c.String(maxLength: 100),
-                        OffsetY = c.Int(nullable: false),
-                        LumpModelMeasurement = c.Int(nullable: false),
-                        DonVerticalMovementIncrease = c.Byte(nullable: false),
-                        STM_StabilizationCommand = c.Byte(nullable: false),
-                        MemosPlusToprawProfileType = c.Byte(nullable: false),
-                        Misc = c.Byte(nullable: false),
-                        Parameter1 = c.Byte(nullable: false),
-                        Parameter2 = c.Int(nullable: false),
-                        Parameter3 = c.Int(nullable: false),
-                        Parameter4 = c.Byte(nullable: false),
-                        Parameter5 = c.Int(nullable: false),
-                        Parameter6 = c.Int(nullable: false),
-                        Parameter7 = c.Byte(nullable: false),
-                        Parameter8 = c.Byte(nullable: false),
-                        Parameter9 = c.Byte(nullable: false),
-                        Parameter10 = c.Int(nullable: false),
-                        Parameter11 = c.Byte(nullable: false),
-                        UseRFID = c.Boolean(nullable: false),
+                        ProfileName = c.String(nullable: false, maxLength: 100),
+                        BoardName = c.String(maxLength: 100),
+                        ComponentName = c.String(maxLength: 100),
+                        CircuitBoardPosX = c.Int(nullable: false),
+                        CircuitBoardPosY = c.Int(nullable: false),
+                        Adapter = c.Byte(nullable: false),
+                        HeaterHeadType = c.Byte(nullable: false),
+                        ProfileType = c.Byte(nullable: false),
+                        Sensor = c.Byte(nullable: false),
+                        PipetteType = c.Byte(nullable: false),
+                        InitialTemperature = c.Int(nullable: false),
+                        MaxTemperature = c.Int(nullable: false),
+                        HeadPosition = c.Byte(nullable: false),
+                        TemperaturLiquid = c.Int(nullable: false),
+                        TempraturePipette = c.Int(nullable: false),
+                        ProcessSteps = c.Byte(nullable: false),
+                        ObjectLensType = c.Byte(nullable: false),
+                        Orientation = c.Byte(nullable: false),
+                        CalibrationValue = c.Int(nullable: false),
+                        DesolderProfile = c.Byte(nullable: false),
+                        IsSynchronized = c.Boolean(nullable: false),
                     })
                 .PrimaryKey(t => t.ProfileID);
             
@@ -211,18 +211,18 @@ namespace Pridanex.HRSoft.Framework.Modules.DataAccess.EntityFramework.Migration
                 c => new
                     {
                         PlacerPosID = c.Guid(nullable: false),
-                        Appearance = c.Int(),
-                        BoarginEdge = c.Int(),
-                        TransitionHeight = c.Int(nullable: false),
-                        TransitionVelosity = c.Byte(nullable: false),
-                        VerticalMovement = c.Byte(nullable: false),
-                        Moveup = c.Int(),
+                        PlacerPosX = c.Int(),
+                        PlacerPosY = c.Int(),
+                        PlacerPosZ = c.Int(nullable: false),
+                        PlacerMode = c.Byte(nullable: false),
+                        PlaceDipMode = c.Byte(nullable: false),
+                        PlacerSlowDownHeight = c.Int(),
                     })
                 .PrimaryKey(t => t.PlacerPosID)
                 .ForeignKey("dbo.Profiles", t => t.PlacerPosID, cascadeDelete: true)
                 .Index(t => t.PlacerPosID);
             
-            // CreationDate is datetime2(7), while the other Date columns use the default SQL
+            // CreationDate is datetime2(7), while the other date columns use the default SQL
             // Server datetime mapping, so its range and precision differ from theirs. Deleting a
             // user cascades to UserSettings, UserRoles and UserProfiles, but not to Archive.
             CreateTable(
@@ -230,14 +230,14 @@ namespace Pridanex.HRSoft.Framework.Modules.DataAccess.EntityFramework.Migration
                 c => new
                     {
                         UserID = c.Guid(nullable: false),
-                        Login = c.String(nullable: false, maxLength: 50),
-                        Password = c.String(nullable: false, maxLength: 30),
+                        Username = c.String(nullable: false, maxLength: 50),
+                        Password = c.String(nullable: false, maxLength: 100),
                         FirstName = c.String(nullable: false, maxLength: 30),
-                        LastName = c.String(nullable: false, maxLength: 100),
-                        Description = c.String(maxLength: 30),
+                        LastName = c.String(nullable: false, maxLength: 30),
+                        Gender = c.String(maxLength: 30),
                         CreationDate = c.DateTime(nullable: false, precision: 7, storeType: "datetime2"),
-                        ReadOnly = c.Boolean(nullable: false),
-                        Active = c.Boolean(nullable: false),
+                        ShowAssemblyHints = c.Boolean(nullable: false),
+                        AutoArchive = c.Boolean(nullable: false),
                     })
                 .PrimaryKey(t => t.UserID);
             
@@ -247,7 +247,7 @@ namespace Pridanex.HRSoft.Framework.Modules.DataAccess.EntityFramework.Migration
                 c => new
                     {
                         RoleID = c.Guid(nullable: false),
-                        Name = c.String(nullable: false, maxLength: 100),
+                        RoleName = c.String(nullable: false, maxLength: 100),
                     })
                 .PrimaryKey(t => t.RoleID);
             
@@ -256,22 +256,22 @@ namespace Pridanex.HRSoft.Framework.Modules.DataAccess.EntityFramework.Migration
                 c => new
                     {
                         PermissionID = c.Guid(nullable: false),
-                        Descriprion = c.String(nullable: false, maxLength: 50),
-                        Active = c.Boolean(nullable: false),
-                        Name = c.String(),
+                        PermissionName = c.String(nullable: false, maxLength: 50),
+                        HasPermission = c.Boolean(nullable: false),
+                        Description = c.String(),
                     })
                 .PrimaryKey(t => t.PermissionID);
             
-            // No unique constraint covers UserID and Name, so the database accepts duplicate
-            // setting names for one user. Value is required but unbounded.
+            // No unique constraint covers UserID and Key, so the database accepts duplicate
+            // setting keys for one user. StringValue is required but unbounded.
             CreateTable(
                 "dbo.UserSettings",
                 c => new
                     {
                         SettingsID = c.Guid(nullable: false),
                         UserID = c.Guid(nullable: false),
-                        Name = c.String(nullable: false, maxLength: 100),
-                        Value = c.String(nullable: false),
+                        Key = c.String(nullable: false, maxLength: 100),
+                        StringValue = c.String(nullable: false),
                     })
                 .PrimaryKey(t => t.SettingsID)
                 .ForeignKey("dbo.User", t => t.UserID, cascadeDelete: true)
