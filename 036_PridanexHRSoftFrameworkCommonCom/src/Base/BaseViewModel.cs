@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Linq.Expressions;
 using System.Runtime.CompilerServices;
 using System.Runtime.Serialization;
 using EvdeNo.Common.Annotations;
@@ -71,6 +72,13 @@ namespace Pridanex.HRSoft.Framework.Common.Common.Base {
       PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
     }
 
+    /// <summary>
+    ///   Notify a change in the property that the expression (() => Property) names.
+    /// </summary>
+    protected void OnPropertyChanged<T>(Expression<Func<T>> propertyExpression) {
+      OnPropertyChanged(((MemberExpression)propertyExpression.Body).Member.Name);
+    }
+
     protected void RaiseErrorsChanged(string propertyName) {
       ErrorsChanged?.Invoke(this, new DataErrorsChangedEventArgs(propertyName));
     }
@@ -110,6 +118,10 @@ namespace Pridanex.HRSoft.Framework.Common.Common.Base {
       field = value;
       OnPropertyChanged(propertyName);
       return true;
+    }
+
+    protected bool SetProperty<T>(ref T field, T value, Expression<Func<T>> propertyExpression) {
+      return SetProperty(ref field, value, ((MemberExpression)propertyExpression.Body).Member.Name);
     }
 
     /// <summary>

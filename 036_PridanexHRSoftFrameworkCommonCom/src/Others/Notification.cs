@@ -1,6 +1,4 @@
 using System;
-using Pridanex.HRSoft.Framework.Common.Interfaces.Base;
-using Pridanex.HRSoft.Framework.Common.Interfaces.Helpers;
 using Pridanex.HRSoft.Framework.Common.Interfaces.Others;
 
 namespace Pridanex.HRSoft.Framework.Common.Common.Others

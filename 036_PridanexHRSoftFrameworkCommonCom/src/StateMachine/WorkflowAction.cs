@@ -1,7 +1,7 @@
-using Pridanex.HRSoft.Framework.Common.Interfaces.Helpers;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Xml;
 
 namespace Pridanex.HRSoft.Framework.Common.Common.StateMachine
 {
@@ -92,6 +92,8 @@ namespace Pridanex.HRSoft.Framework.Common.Common.StateMachine
             // which compares Name and NextState.
             return (Name?.GetHashCode() ?? 0) + (NextState?.GetHashCode() ?? 0);
         }
+
+        public abstract bool LoadFromXmlDefinition(XmlNode xmlDefinition);
 
         public virtual void SetConditions(IWorkflowCondition[] conditions)
         {

@@ -1,8 +1,8 @@
 using Pridanex.HRSoft.Framework.Common.Common.Events;
-using Pridanex.HRSoft.Framework.Common.Interfaces.Log;
 using log4net;
 using System;
 using System.Reflection;
+using System.Xml;
 
 namespace Pridanex.HRSoft.Framework.Common.Common.StateMachine
 {
@@ -81,6 +81,8 @@ namespace Pridanex.HRSoft.Framework.Common.Common.StateMachine
             // Hashes Name only, matching Equals, which compares Name only.
             return Name?.GetHashCode() ?? 0;
         }
+
+        public abstract bool LoadFromXmlDefinition(XmlNode xmlDefinition);
 
         /// <summary>
         /// Starts a re-check of the condition. There is no guarantee that the

@@ -1,9 +1,9 @@
-using Pridanex.HRSoft.Framework.Common.Interfaces.Log;
 using log4net;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Xml;
 
 namespace Pridanex.HRSoft.Framework.Common.Common.StateMachine
 {
@@ -69,6 +69,8 @@ namespace Pridanex.HRSoft.Framework.Common.Common.StateMachine
         {
             return Name?.GetHashCode() ?? 0;
         }
+
+        public abstract bool LoadFromXmlDefinition(XmlNode xmlDefinition);
 
         public override string ToString()
         {

@@ -1,5 +1,4 @@
 using Pridanex.HRSoft.Framework.Common.Common.Events;
-using Pridanex.HRSoft.Framework.Common.Interfaces.Log;
 using log4net;
 using System;
 using System.Collections.Generic;
