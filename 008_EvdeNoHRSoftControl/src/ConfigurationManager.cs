@@ -2,6 +2,7 @@ using System;
 using EvdeNo.Common.Interfaces;
 using EvdeNo.Common.Events;
 using EvdeNo.HRSoftControl.Enums;
+using EvdeNo.HRSoftControl.Interfaces;
 using EvdeNo.SystemBoardControl;
 using log4net;
 

@@ -182,8 +182,8 @@ namespace EvdeNo.HRSoftControl
                                                         Value = 1000000
                                                     });
 
-            // ENTIRE_OPENING maps to 100, so the target is (100 - 100) * 51200 = 0.
-            result = result && MoveHeatingHeadToPosition(PridanexHeaterHeadPositionType.ENTIRE_OPENING);
+            // ParkPosition maps to 100, so the target is (100 - 100) * 51200 = 0.
+            result = result && MoveHeatingHeadToPosition(PridanexHeaterHeadPositionType.ParkPosition);
             return result;
         }
 
@@ -243,7 +243,7 @@ namespace EvdeNo.HRSoftControl
             var result = ExecuteMotionCommand(new SetPositioningMode()
                                               {
                                                   MotorNumber = HEATING_HEAD_MOTOR_NUMBER,
-                                                  PositioningMode = PositioningModeType.ABSOLUTE
+                                                  PositioningMode = PositioningModeType.Absolute
                                               });
             result = result && ExecuteMotionCommand(new SetTargetPosition()
                                                     {
@@ -262,7 +262,7 @@ namespace EvdeNo.HRSoftControl
             var result = ExecuteMotionCommand(new SetPositioningMode()
                                               {
                                                   MotorNumber = PIPETTE_MOTOR_NUMBER,
-                                                  PositioningMode = PositioningModeType.ABSOLUTE
+                                                  PositioningMode = PositioningModeType.Absolute
                                               });
             result = result && ExecuteMotionCommand(new SetTargetPosition()
                                                     {
@@ -343,8 +343,8 @@ namespace EvdeNo.HRSoftControl
 
         /// <summary>
         /// Maps a head position type to a percentage of the opening, and then to steps. Values not
-        /// listed keep the default of 100, which gives target 0. For example, MIDDLE_SIZE_ELEMENTS
-        /// is 50, giving (100 - 50) * 51200 = 2,560,000, and VERY_SMALL_ELEMENTS is 30, giving
+        /// listed keep the default of 100, which gives target 0. For example, Distance50mm
+        /// is 50, giving (100 - 50) * 51200 = 2,560,000, and Distance30mm is 30, giving
         /// 3,584,000.
         /// </summary>
         private static long GetPositionByType(PridanexHeaterHeadPositionType position)
@@ -352,28 +352,28 @@ namespace EvdeNo.HRSoftControl
             long requestedPos = 100;
             switch (position)
             {
-                case PridanexHeaterHeadPositionType.VERY_SMALL_ELEMENTS:
+                case PridanexHeaterHeadPositionType.Distance30mm:
                     requestedPos = 30;
                     break;
-                case PridanexHeaterHeadPositionType.QUITE_SMALL_ELEMENTS:
+                case PridanexHeaterHeadPositionType.Distance35mm:
                     requestedPos = 35;
                     break;
-                case PridanexHeaterHeadPositionType.SMALL_ELEMENTS_2:
+                case PridanexHeaterHeadPositionType.Distance40mm:
                     requestedPos = 40;
                     break;
-                case PridanexHeaterHeadPositionType.SMALL_ELEMENTS:
+                case PridanexHeaterHeadPositionType.Distance45mm:
                     requestedPos = 45;
                     break;
-                case PridanexHeaterHeadPositionType.MIDDLE_SIZE_ELEMENTS:
+                case PridanexHeaterHeadPositionType.Distance50mm:
                     requestedPos = 50;
                     break;
-                case PridanexHeaterHeadPositionType.BIG_ELEMENTS:
+                case PridanexHeaterHeadPositionType.Distance55mm:
                     requestedPos = 55;
                     break;
-                case PridanexHeaterHeadPositionType.VERY_BIG_ELEMENTS:
+                case PridanexHeaterHeadPositionType.Distance60mm:
                     requestedPos = 60;
                     break;
-                case PridanexHeaterHeadPositionType.ENTIRE_OPENING:
+                case PridanexHeaterHeadPositionType.ParkPosition:
                     requestedPos = 100;
                     break;
             }

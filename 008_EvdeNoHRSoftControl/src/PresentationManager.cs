@@ -309,7 +309,7 @@ namespace EvdeNo.HRSoftControl
 
                 _isInitialized = isInitialized;
             }
-            OnInfoMessageReached(isInitialized ? InfoMessageType.PresentationManagerInitialized : InfoMessageType.PresentationManagerInitializationFailed);
+            OnInfoMessageReached(isInitialized ? InfoMessageType.PresentationManagerInitDone : InfoMessageType.PresentationManagerInitFailed);
             return isInitialized;
         }
 

@@ -387,7 +387,7 @@ namespace EvdeNo.HRSoftControl
             }
 
             var profileNode = _dataManager.NewProfileTreeNode;
-            profileNode.NodeType = PridanexProfileTreeNodeType.Profile;
+            profileNode.NodeType = PridanexProfileTreeNodeType.ProfileNode;
             profileNode.Data = pridanexProfile;
             // Only the in-memory tree changes; Save(IPridanexProfileTreeNode) persists it.
             pridanexProfileTreeNode.ChildNodes.Add(profileNode);
@@ -405,7 +405,7 @@ namespace EvdeNo.HRSoftControl
             }
 
             var containerNode = _dataManager.NewProfileTreeNode;
-            containerNode.NodeType = PridanexProfileTreeNodeType.Container;
+            containerNode.NodeType = PridanexProfileTreeNodeType.ContainerNode;
             containerNode.Data = containerName;
             containerNode.Parent = pridanexProfileTreeNode;
             pridanexProfileTreeNode.ChildNodes.Add(containerNode);
@@ -433,7 +433,7 @@ namespace EvdeNo.HRSoftControl
                 // Non-administrators get their own tree even if it is null or empty.
                 // Administrators get every user's tree that has at least one child. With no
                 // current user the result is empty, and allUsers is only read for administrators.
-                if (actualUser.UserGroup != PridanexUserGroupType.Administrator)
+                if (actualUser.UserGroup != PridanexUserGroupType.AdminUser)
                     profileTreeNodes.Add(actualUser.ProfilTree);
                 else
                 {
@@ -454,12 +454,12 @@ namespace EvdeNo.HRSoftControl
         {
             // Built from concrete nodes rather than through the data manager. It is rebuilt on
             // every call and never saved.
-            var templateTreeNode = new PridanexProfileTreeNode { NodeType = PridanexProfileTreeNodeType.Container, Data = folderName };
+            var templateTreeNode = new PridanexProfileTreeNode { NodeType = PridanexProfileTreeNodeType.ContainerNode, Data = folderName };
 
             IPridanexProfileTreeNode profileTreeNode;
             foreach (var pridanexProfile in AllProfileTemplates)
             {
-                profileTreeNode = new PridanexProfileTreeNode {NodeType = PridanexProfileTreeNodeType.Profile, Data = pridanexProfile};
+                profileTreeNode = new PridanexProfileTreeNode {NodeType = PridanexProfileTreeNodeType.ProfileNode, Data = pridanexProfile};
                 templateTreeNode.ChildNodes.Add(profileTreeNode);
             }
 

@@ -115,6 +115,10 @@ namespace EvdeNo.HRSoftControl
 		{
 			_logger.Debug("Try to create a new instance.");
 			_simulationTimer.Enabled = false;
+			using (var stream = typeof(SolderManager).Assembly.GetManifestResourceStream("EvdeNo.HRSoftControl.Data.StateMachineDefinitionDesolder.xml"))
+			{
+				_desolderStateMachine.LoadWorkflowStatesFromResourceStream(stream);
+			}
 			// The state machine drives the sequence. Each state entered runs its step in
 			// DesolderStateMachine_ActualWorkflowStateChanged, and a failed step confirms
 			// AbortDesolder.
@@ -767,6 +771,10 @@ namespace EvdeNo.HRSoftControl
 					actionTheadData.Result = MotionControlManager.MovePipetteToPosition(actionTheadData.PipettePosition);
 					break;
 
+				case MotionControlActionType.MovePipetteToParkposition:
+					actionTheadData.Result = MotionControlManager.MovePipetteToPosition(actionTheadData.PipettePosition);
+					break;
+
 				case MotionControlActionType.MoveHeatingHeadUp:
 					OnInfoMessageReached(InfoMessageType.SolderManagerMoveHeatingHeadToParkPosition, "Move heating head to park position..");
 					actionTheadData.Result = MotionControlManager.MoveHeatingHeadToPosition(actionTheadData.HeadPosition);
@@ -880,16 +888,16 @@ namespace EvdeNo.HRSoftControl
 		{
 			OnInfoMessageReached(InfoMessageType.Undefined, "NEW SOLDER INFO=" + _solderState);
 			// Reset on every solder info message, so it holds only while the board reports
-			// CoolingWithOldElement. FinishDesolder reads it.
+			// Cooling. FinishDesolder reads it.
 			_coolingActiv = false;
 
 			switch (_solderState)
 			{
-				case PridanexSolderStateType.CoolingWithOldElement:
+				case PridanexSolderStateType.Cooling:
 					_coolingActiv = true;
 					_desolderStateMachine.ConfirmWorkflowAction(DesolderActionType.PickElenentFromBoard);
 					break;
-				case PridanexSolderStateType.StopSolder:
+				case PridanexSolderStateType.Stopped:
 					_desolderStateMachine.ConfirmWorkflowAction(DesolderActionType.Stop);
 					break;
 			}
@@ -959,7 +967,7 @@ namespace EvdeNo.HRSoftControl
 						break;
 
 					case DesolderStateType.FinishDesolder:
-						// While cooling, stopping waits for the board to report StopSolder, which
+						// While cooling, stopping waits for the board to report Stopped, which
 						// confirms Stop. Otherwise it stops right away.
 						if (_coolingActiv)
 						{

@@ -87,7 +87,7 @@ namespace EvdeNo.HRSoftControl
         {
             get
             {
-                return ( _dataManager.AllPridanexUsers.Where( pridanexUser => pridanexUser.UserGroup != PridanexUserGroupType.FctTree && pridanexUser.UserGroup != PridanexUserGroupType.Special ).ToList() );
+                return ( _dataManager.AllPridanexUsers.Where( pridanexUser => pridanexUser.UserGroup != PridanexUserGroupType.TreeUser && pridanexUser.UserGroup != PridanexUserGroupType.InspectorUser ).ToList() );
             }
         }
 
@@ -96,7 +96,7 @@ namespace EvdeNo.HRSoftControl
         {
             get
             {
-                return new List<PridanexUserGroupType>() { PridanexUserGroupType.Admin, PridanexUserGroupType.Default, PridanexUserGroupType.User };                
+                return new List<PridanexUserGroupType>() { PridanexUserGroupType.AdminUser, PridanexUserGroupType.PowerUser, PridanexUserGroupType.StandardUser };                
             }
         }
 
@@ -115,7 +115,7 @@ namespace EvdeNo.HRSoftControl
                 pridanexUser.DateCreate = DateTime.Now;
                 pridanexUser.DateLastLock = DateTime.Now;
                 pridanexUser.LogginCount = 0;
-                pridanexUser.UserGroup= PridanexUserGroupType.Admin;
+                pridanexUser.UserGroup= PridanexUserGroupType.AdminUser;
                 pridanexUser.AppName = UserApplicationName;
                 pridanexUser.Name = "Admin";
                 pridanexUser.Password = "Admin";
@@ -141,7 +141,7 @@ namespace EvdeNo.HRSoftControl
                 pridanexUser.DateCreate = DateTime.Now;
                 pridanexUser.DateLastLock = DateTime.Now;
                 pridanexUser.LogginCount = 0;
-                pridanexUser.UserGroup = PridanexUserGroupType.Special;
+                pridanexUser.UserGroup = PridanexUserGroupType.InspectorUser;
                 pridanexUser.AppName = UserApplicationName;
                 pridanexUser.Name = "Inspector";
                 pridanexUser.Password = "Work4me";
@@ -165,7 +165,7 @@ namespace EvdeNo.HRSoftControl
                 pridanexUser.DateCreate = DateTime.Now;
                 pridanexUser.DateLastLock = DateTime.Now;
                 pridanexUser.LogginCount = 0;
-                pridanexUser.UserGroup = PridanexUserGroupType.FctTree;
+                pridanexUser.UserGroup = PridanexUserGroupType.TreeUser;
                 pridanexUser.AppName = UserApplicationName;
                 pridanexUser.Name = "TreeUser";
                 pridanexUser.Password = "TreeUser";
@@ -188,7 +188,7 @@ namespace EvdeNo.HRSoftControl
                 allPridanexUsers.AddRange( AllPridanexUsers );
                 foreach ( var pridanexUser in allPridanexUsers )
                 {
-                    if ( pridanexUser.UserGroup != PridanexUserGroupType.Special && pridanexUser.UserGroup != PridanexUserGroupType.FctTree && !pridanexUser.Deprecated && !pridanexUser.Blocked && pridanexUser.DateLastLock >= date )
+                    if ( pridanexUser.UserGroup != PridanexUserGroupType.InspectorUser && pridanexUser.UserGroup != PridanexUserGroupType.TreeUser && !pridanexUser.Deprecated && !pridanexUser.Blocked && pridanexUser.DateLastLock >= date )
                     {
                         lastLoggedInUser = pridanexUser;
                         date = pridanexUser.DateLastLock;
@@ -319,8 +319,8 @@ namespace EvdeNo.HRSoftControl
         internal readonly Dictionary<PridanexUserGroupType, List<UserPermissionType>> _goupPermissions =
                                           new Dictionary<PridanexUserGroupType, List<UserPermissionType>>()                                           
                                            {
-                                             {PridanexUserGroupType.User, new List<UserPermissionType>()},
-                                             {PridanexUserGroupType.Default, new List<UserPermissionType>()
+                                             {PridanexUserGroupType.StandardUser, new List<UserPermissionType>()},
+                                             {PridanexUserGroupType.PowerUser, new List<UserPermissionType>()
                                                  {
                                                  UserPermissionType.EditProfil,
                                                  UserPermissionType.ChangeOptions,
@@ -331,7 +331,7 @@ namespace EvdeNo.HRSoftControl
                                                  UserPermissionType.AdminAxisPositions                                            
                                                  }
                                              },                                           
-                                             {PridanexUserGroupType.Admin, new List<UserPermissionType>()
+                                             {PridanexUserGroupType.AdminUser, new List<UserPermissionType>()
                                                  {
                                                  UserPermissionType.EditProfil,
                                                  UserPermissionType.ChangeOptions,
@@ -350,7 +350,7 @@ namespace EvdeNo.HRSoftControl
                                                  UserPermissionType.ExtraControls                                            
                                                  }
                                               },
-                                             {PridanexUserGroupType.Special, new List<UserPermissionType>()
+                                             {PridanexUserGroupType.InspectorUser, new List<UserPermissionType>()
                                                  {
                                                  UserPermissionType.FirmwareUpdate,       
                                                  UserPermissionType.EditProfil,
@@ -365,7 +365,7 @@ namespace EvdeNo.HRSoftControl
                                                  UserPermissionType.ShowDiagnose,
                                                  }
                                               },
-                                               {PridanexUserGroupType.FctTree, new List<UserPermissionType>()
+                                               {PridanexUserGroupType.TreeUser, new List<UserPermissionType>()
                                                  {
                                                  UserPermissionType.EditProfil,
                                                  UserPermissionType.ChangeOptions,
@@ -417,7 +417,7 @@ namespace EvdeNo.HRSoftControl
             }
 
             pridanexUser.ProfilTree              = _dataManager.NewProfileTreeNode;
-            pridanexUser.ProfilTree.NodeType     = PridanexProfileTreeNodeType.Root;
+            pridanexUser.ProfilTree.NodeType     = PridanexProfileTreeNodeType.UserNameNode;
             pridanexUser.ProfilTree.Data         = pridanexUser.Name;
 
             _logger.Debug( "Try to save user data.");
@@ -461,7 +461,7 @@ namespace EvdeNo.HRSoftControl
                 return ( false );
             }
 
-            if ( pridanexUser.ProfilTree == null && pridanexUser.UserGroup != PridanexUserGroupType.Special )
+            if ( pridanexUser.ProfilTree == null && pridanexUser.UserGroup != PridanexUserGroupType.InspectorUser )
             {
                 CreateForUserProfilTreeRootNode( pridanexUser );
             }

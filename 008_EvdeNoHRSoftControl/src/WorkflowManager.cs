@@ -48,6 +48,7 @@ namespace EvdeNo.HRSoftControl
             _reworkStateMachine.ActualWorkflowStateChanged += _reworkStateMachine_ActualWorkflowStateChanged;
             _reworkStateMachine.BeforeWorkflowStateChange += _reworkStateMachine_BeforeWorkflowStateChange;
             _reworkStateMachine.ErrorOccurred += _reworkStateMachine_ErrorOccurred;
+            _reworkStateMachine.AllowedActionsChanged += ReworkStateMachineAllowedActionsChanged;
         }
 
         /// <summary>
@@ -91,7 +92,7 @@ namespace EvdeNo.HRSoftControl
                 }
                 else if(ConfigurationManager == null || !ConfigurationManager.IsDataManagerReady)
                 {
-                    OnErrorOccurred(WorkflowManagerErrorType.DataManager_IsNotReady);
+                    OnErrorOccurred(WorkflowManagerErrorType.NoDatabaseConnection);
                 }
                 return lastUser;
             }

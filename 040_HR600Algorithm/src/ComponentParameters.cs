@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using DorviTro.Algorithms;
-using DorviTro.Algorithms.Images;
 using OpenCvSharp;
 
 namespace HR600Algorithm

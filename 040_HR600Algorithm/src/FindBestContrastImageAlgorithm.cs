@@ -5,11 +5,8 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using DorviTro.Core;
 using DorviTro.Algorithms;
-using Demos;
-using DemoData;
 using EvdeNo.MotionControl;
 using OpenCvSharp;
-using DorviTro.OcvRegionSharp;
 
 namespace HR600Algorithm
 {
@@ -382,7 +379,7 @@ namespace HR600Algorithm
                 // max is the pixel count of the fullest of the 32 histogram bins, not a gray
                 // value, so the image with the lowest peak count wins and bestValue is that count.
                 // The strict < keeps the earlier image on ties.
-                hist.GetMinMaxValue(ref min, ref max);
+                hist.GetMinMaxValue(out min, out max);
                 if (max < minMin)
                 {
                     bestImage = image;

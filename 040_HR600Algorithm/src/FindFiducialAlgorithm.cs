@@ -5,7 +5,6 @@ using DorviTro.Algorithms;
 using OpenCvSharp;
 using System.Collections.ObjectModel;
 using DorviTro.Core.Parameters;
-using DorviTro.OcvRegionSharp;
 using System.Drawing;
 using System.Diagnostics;
 

@@ -61,23 +61,23 @@ namespace HR600Algorithm
             {
                 // The component and board searches start with different matching methods. They are
                 // kept as separate parameters so each can be tuned without affecting the other.
-                this.parameters.Add(ParameterNames.ComponentMatchingMethod, (int)BaseFunctions.MatchingMethod.CV_TM_CCORR_NORMED);
-                this.parameters.Add(ParameterNames.ComponentRotationTolerance, (double)30);
-                this.parameters.Add(ParameterNames.ComponentRotationToleranceStep, (double)0.5f);
-                this.parameters.Add(ParameterNames.ComponentRoiGrowFactor, (double)1.3);
-                this.parameters.Add(ParameterNames.BoardMatchingMethod, (int)BaseFunctions.MatchingMethod.CV_TM_CCOEFF_NORMED);
-                this.parameters.Add(ParameterNames.BoardRotationTolerance, (double)30);
-                this.parameters.Add(ParameterNames.BoardRotationToleranceStep, (double)0.5f);
-                this.parameters.Add(ParameterNames.BoardRoiGrowFactor, (double)1.3);
-                this.parameters.Add(ParameterNames.UseMultiThreading, (bool)true);
-                this.parameters.Add(ParameterNames.NumberOfThreadsLeftForOtherOperations, (int)1);
+                this.Parameters.Add(ParameterNames.ComponentMatchingMethod, (int)MatchTemplateMethod.CCorrNormed);
+                this.Parameters.Add(ParameterNames.ComponentRotationTolerance, (double)30);
+                this.Parameters.Add(ParameterNames.ComponentRotationToleranceStep, (double)0.5f);
+                this.Parameters.Add(ParameterNames.ComponentRoiGrowFactor, (double)1.3);
+                this.Parameters.Add(ParameterNames.BoardMatchingMethod, (int)MatchTemplateMethod.CCoeffNormed);
+                this.Parameters.Add(ParameterNames.BoardRotationTolerance, (double)30);
+                this.Parameters.Add(ParameterNames.BoardRotationToleranceStep, (double)0.5f);
+                this.Parameters.Add(ParameterNames.BoardRoiGrowFactor, (double)1.3);
+                this.Parameters.Add(ParameterNames.UseMultiThreading, (bool)true);
+                this.Parameters.Add(ParameterNames.NumberOfThreadsLeftForOtherOperations, (int)1);
             }
 
             public int ComponentMatchingMethod
             {
                 get
                 {
-                    return (int)this.parameters[ParameterNames.ComponentMatchingMethod];
+                    return (int)this.Parameters[ParameterNames.ComponentMatchingMethod];
                 }
                 set
                 {
@@ -89,7 +89,7 @@ namespace HR600Algorithm
             {
                 get
                 {
-                    return (double)this.parameters[ParameterNames.ComponentRotationTolerance];
+                    return (double)this.Parameters[ParameterNames.ComponentRotationTolerance];
                 }
                 set
                 {
@@ -101,7 +101,7 @@ namespace HR600Algorithm
             {
                 get
                 {
-                    return (double)this.parameters[ParameterNames.ComponentRotationToleranceStep];
+                    return (double)this.Parameters[ParameterNames.ComponentRotationToleranceStep];
                 }
                 set
                 {
@@ -113,7 +113,7 @@ namespace HR600Algorithm
             {
                 get
                 {
-                    return (double)this.parameters[ParameterNames.ComponentRoiGrowFactor];
+                    return (double)this.Parameters[ParameterNames.ComponentRoiGrowFactor];
                 }
                 set
                 {
@@ -125,7 +125,7 @@ namespace HR600Algorithm
             {
                 get
                 {
-                    return (int)this.parameters[ParameterNames.BoardMatchingMethod];
+                    return (int)this.Parameters[ParameterNames.BoardMatchingMethod];
                 }
                 set
                 {
@@ -137,7 +137,7 @@ namespace HR600Algorithm
             {
                 get
                 {
-                    return (double)this.parameters[ParameterNames.BoardRotationTolerance];
+                    return (double)this.Parameters[ParameterNames.BoardRotationTolerance];
                 }
                 set
                 {
@@ -149,7 +149,7 @@ namespace HR600Algorithm
             {
                 get
                 {
-                    return (double)this.parameters[ParameterNames.BoardRotationToleranceStep];
+                    return (double)this.Parameters[ParameterNames.BoardRotationToleranceStep];
                 }
                 set
                 {
@@ -161,7 +161,7 @@ namespace HR600Algorithm
             {
                 get
                 {
-                    return (double)this.parameters[ParameterNames.BoardRoiGrowFactor];
+                    return (double)this.Parameters[ParameterNames.BoardRoiGrowFactor];
                 }
                 set
                 {
@@ -173,7 +173,7 @@ namespace HR600Algorithm
             {
                 get
                 {
-                    return (bool)this.parameters[ParameterNames.UseMultiThreading];
+                    return (bool)this.Parameters[ParameterNames.UseMultiThreading];
                 }
                 set
                 {
@@ -185,7 +185,7 @@ namespace HR600Algorithm
             {
                 get
                 {
-                    return (int)this.parameters[ParameterNames.NumberOfThreadsLeftForOtherOperations];
+                    return (int)this.Parameters[ParameterNames.NumberOfThreadsLeftForOtherOperations];
                 }
                 set
                 {

@@ -4,8 +4,6 @@ using OpenCvSharp;
 using DorviTro.OpenCVRegionSharp;
 using DorviTro.Algorithms;
 using System.IO;
-using DorviTro.ImageProcessing;
-using DorviTro.DataStructures;
 
 namespace HR600Algorithm
 {

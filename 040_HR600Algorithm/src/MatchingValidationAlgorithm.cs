@@ -2,7 +2,6 @@ namespace HR600Algorithm
 {
     using System;
     using DorviTro.Algorithms;
-    using DorviTro.Algorithms.Components;
     using OpenCvSharp;
     using System.Collections.Generic;
 

@@ -1,7 +1,6 @@
 namespace HR600Algorithm
 {
     using DorviTro.Algorithms;
-    using DorviTro.Algorithms.Components;
     using OpenCvSharp;
     
     /// <summary>

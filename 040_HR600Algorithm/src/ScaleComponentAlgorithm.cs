@@ -7,7 +7,6 @@ namespace HR600Algorithm
   using DorviTro.Algorithms;
   using DorviTro.Core;
   using DorviTro.Core.Diagnostics;
-  using DorviTro.Geometry;
   using OpenCvSharp;
   using System.ComponentModel;
 

@@ -3,8 +3,6 @@ using System.Linq;
 using DorviTro.Algorithms;
 using DataItem = DorviTro.Algorithms.DataItem;
 using OpenCvSharp;
-using OpenCvSharp.Blob;
-using DorviTro.Algorithm;
 using OpenCvSharp.CPlusPlus;
 
 

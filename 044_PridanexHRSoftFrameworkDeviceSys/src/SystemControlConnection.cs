@@ -142,7 +142,7 @@ namespace Pridanex.HRSoft.Framework.Device.SystemControl
                 try
                 {
                     // Try to set board into observing mode
-                    var ret = await _protocol.SendCommandMessageAsync(new BoardModeMessage(CommunicationComponent.Observering)).ConfigureAwait(false);
+                    var ret = await _protocol.SendCommandMessageAsync(new BoardModeMessage(CommunicationComponent.ControlBoard)).ConfigureAwait(false);
                     // Connected only reflects whether the board accepted observing mode. The
                     // method still returns true and starts the watcher when it is false.
                     Connected = ret;
@@ -508,7 +508,7 @@ namespace Pridanex.HRSoft.Framework.Device.SystemControl
                     try
                     {
                         // Try to set board into observing mode
-                        var ret = await _protocol.SendCommandMessageAsync(new BoardModeMessage(CommunicationComponent.Observering)).ConfigureAwait(false);
+                        var ret = await _protocol.SendCommandMessageAsync(new BoardModeMessage(CommunicationComponent.ControlBoard)).ConfigureAwait(false);
                         // Each pass re-sends observing mode, and the board's answer decides
                         // Connected.
                         Connected = ret;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Pridanex.HRSoft.Framework.Device.SystemControl.Enums;
 using Pridanex.HRSoft.Framework.Device.SystemControl.Message.SpecialMessages;
-using Pridanex.HRSoft.Framework.Device.SystemControl.Stream;
 
 namespace Pridanex.HRSoft.Framework.Device.SystemControl.Message.Messages
 {
@@ -20,7 +19,7 @@ namespace Pridanex.HRSoft.Framework.Device.SystemControl.Message.Messages
         ///     Initializes a new instance of the <see cref="BottomHeaterStandbyMessage" /> class.
         /// </summary>
         public BottomHeaterStandbyMessage()
-            : base(CommunicationComponent.CoreModuleRpc, FunctionCode.Read)
+            : base(CommunicationComponent.ControlBoard, FunctionCode.Read)
         {
             RegisterAddress = 0x4E00;
             ReadDataCount = 2;
@@ -30,7 +29,7 @@ namespace Pridanex.HRSoft.Framework.Device.SystemControl.Message.Messages
         /// The payload byte is built later from StandbyOn in SerializePayload.
         /// </summary>
         public BottomHeaterStandbyMessage(bool on)
-            : base(CommunicationComponent.CoreModuleRpc, FunctionCode.Write)
+            : base(CommunicationComponent.ControlBoard, FunctionCode.Write)
         {
             RegisterAddress = 0x4E00;
             StandbyOn = on;

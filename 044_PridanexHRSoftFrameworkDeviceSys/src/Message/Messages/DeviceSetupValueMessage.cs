@@ -18,7 +18,7 @@ namespace Pridanex.HRSoft.Framework.Device.SystemControl.Message.Messages
         /// <param name="heatingHeadId">The heating head id.</param>
         /// <param name="pipette">if set to <c>true</c> [pipette].</param>
         public DeviceSetupValueMessage(Guid heatingHeadId, bool pipette)
-            : base(CommunicationComponent.DeviceFirmware, FunctionCode.Read)
+            : base(CommunicationComponent.ControlBoard, FunctionCode.Read)
         {
             // Reads use register 1090 for the pipette and 1089 otherwise. These differ from the
             // write registers 1073/1074 set in the other constructor.
@@ -39,7 +39,7 @@ namespace Pridanex.HRSoft.Framework.Device.SystemControl.Message.Messages
         /// <param name="trayPosition">The tray position.</param>
         /// <param name="visionBoxPosition">The vision box position.</param>
         public DeviceSetupValueMessage(Guid heatingHeadId, bool pipette, int nullPosition, int trayPosition, int visionBoxPosition)
-            : base(CommunicationComponent.DeviceFirmware, FunctionCode.Write)
+            : base(CommunicationComponent.ControlBoard, FunctionCode.Write)
         {
             // No ReadDataCount is set here. The payload is the head id followed by the three
             // positions.

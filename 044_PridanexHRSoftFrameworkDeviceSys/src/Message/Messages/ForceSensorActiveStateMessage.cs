@@ -16,7 +16,7 @@ namespace Pridanex.HRSoft.Framework.Device.SystemControl.Message.Messages
         /// </summary>
         /// <param name="activateForceSensor">if set to <c>true</c> [activate force sensor].</param>
         public ForceSensorActiveStateMessage(bool activateForceSensor)
-            : base(CommunicationComponent.DeviceFirmware, FunctionCode.Write)
+            : base(CommunicationComponent.ControlBoard, FunctionCode.Write)
         {
             this.ForceSensorActiveState = activateForceSensor;
             // This message and the gradient error reset are the only ones shown here that set

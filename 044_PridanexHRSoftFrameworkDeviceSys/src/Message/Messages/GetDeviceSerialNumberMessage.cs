@@ -17,7 +17,7 @@ namespace Pridanex.HRSoft.Framework.Device.SystemControl.Message.Messages
         /// Initializes a new instance of the <see cref="GetDeviceSerialNumberMessage"/> class.
         /// </summary>
         public GetDeviceSerialNumberMessage()
-            : base(CommunicationComponent.DeviceFirmware, FunctionCode.Read)
+            : base(CommunicationComponent.ControlBoard, FunctionCode.Read)
         {
             this.RegisterAddress = 632;
             // Four bytes hold one Int32 serial.

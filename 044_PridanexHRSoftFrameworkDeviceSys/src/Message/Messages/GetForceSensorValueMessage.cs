@@ -17,7 +17,7 @@ namespace Pridanex.HRSoft.Framework.Device.SystemControl.Message.Messages
         /// Initializes a new instance of the <see cref="GetForceSensorValueMessage"/> class.
         /// </summary>
         public GetForceSensorValueMessage()
-            : base(CommunicationComponent.DeviceFirmware, FunctionCode.Read)
+            : base(CommunicationComponent.ControlBoard, FunctionCode.Read)
         {
             this.RegisterAddress = 19325;
             // Four bytes hold one Int32 reading.

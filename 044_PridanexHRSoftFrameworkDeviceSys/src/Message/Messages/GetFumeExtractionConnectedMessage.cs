@@ -17,7 +17,7 @@ namespace Pridanex.HRSoft.Framework.Device.SystemControl.Message.Messages
         /// Initializes a new instance of the <see cref="GetFumeExtractionConnectedMessage"/> class.
         /// </summary>
         public GetFumeExtractionConnectedMessage()
-            : base(CommunicationComponent.DeviceFirmware, FunctionCode.Read)
+            : base(CommunicationComponent.ControlBoard, FunctionCode.Read)
         {
             this.RegisterAddress = 1049;
             // The reply is a single flag byte.

@@ -23,7 +23,7 @@ namespace Pridanex.HRSoft.Framework.Device.SystemControl.Message.Messages
         /// <param name="wideX">The wide x.</param>
         /// <param name="wideY">The wide y.</param>
         public PixelShiftValuesMessage(IList<byte> guidHeatingHead, float teleX, float teleY, float wideX, float wideY)
-            : base(CommunicationComponent.DeviceFirmware, FunctionCode.Write)
+            : base(CommunicationComponent.ControlBoard, FunctionCode.Write)
         {
             // Writes use register 1072 and reads use register 1088.
             this.RegisterAddress = 1072;
@@ -40,7 +40,7 @@ namespace Pridanex.HRSoft.Framework.Device.SystemControl.Message.Messages
         /// </summary>
         /// <param name="guidHeatingHead">The guid heating head.</param>
         public PixelShiftValuesMessage(IList<byte> guidHeatingHead)
-            : base(CommunicationComponent.DeviceFirmware, FunctionCode.Read)
+            : base(CommunicationComponent.ControlBoard, FunctionCode.Read)
         {
             this.RegisterAddress = 1088;
             this.GuidHeatingHead = guidHeatingHead;

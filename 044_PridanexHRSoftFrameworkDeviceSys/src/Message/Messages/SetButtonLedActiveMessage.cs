@@ -18,9 +18,8 @@ namespace Pridanex.HRSoft.Framework.Device.SystemControl.Message.Messages
         /// <param name="led">The led.</param>
         /// <param name="active">if set to <c>true</c> [active].</param> 
         public SetButtonLedActiveMessage(PridanexButtonLedType led, bool active)
-            : base(CommunicationComponent.Panel, FunctionCode.Write)
+            : base(CommunicationComponent.ControlBoard, FunctionCode.Write)
         {
-            // This message goes to the panel board, unlike the device firmware messages around it.
             this.Led = led;
             this.Active = active;
             this.RegisterAddress = 1040;

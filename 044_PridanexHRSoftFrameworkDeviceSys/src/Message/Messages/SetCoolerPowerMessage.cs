@@ -16,7 +16,7 @@ namespace Pridanex.HRSoft.Framework.Device.SystemControl.Message.Messages
         /// </summary>
         /// <param name="active">if set to <c>true</c> [active].</param>
         public SetCoolerPowerMessage(bool active)
-            : base(CommunicationComponent.DeviceFirmware, FunctionCode.Write)
+            : base(CommunicationComponent.ControlBoard, FunctionCode.Write)
         {
             this.Active = active;
             // The register is fixed. Only the payload varies.

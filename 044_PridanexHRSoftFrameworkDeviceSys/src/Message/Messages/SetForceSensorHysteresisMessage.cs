@@ -15,7 +15,7 @@ namespace Pridanex.HRSoft.Framework.Device.SystemControl.Message.Messages
         /// </summary>
         /// <param name="hysteresis">The hysteresis.</param>
         public SetForceSensorHysteresisMessage(int hysteresis)
-            : base(CommunicationComponent.DeviceFirmware, FunctionCode.Write)
+            : base(CommunicationComponent.ControlBoard, FunctionCode.Write)
         {
             this.Hysteresis = hysteresis;
             // The register is fixed. Only the payload varies.

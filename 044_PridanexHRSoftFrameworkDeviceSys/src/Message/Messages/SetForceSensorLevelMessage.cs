@@ -15,7 +15,7 @@ namespace Pridanex.HRSoft.Framework.Device.SystemControl.Message.Messages
         /// </summary>
         /// <param name="level">The level.</param>
         public SetForceSensorLevelMessage(int level)
-            : base(CommunicationComponent.DeviceFirmware, FunctionCode.Write)
+            : base(CommunicationComponent.ControlBoard, FunctionCode.Write)
         {
             this.Level = level;
             // The register is fixed. Only the payload varies.

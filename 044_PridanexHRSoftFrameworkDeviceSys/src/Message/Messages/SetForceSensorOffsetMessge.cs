@@ -16,7 +16,7 @@ namespace Pridanex.HRSoft.Framework.Device.SystemControl.Message.Messages
         /// </summary>
         /// <param name="offset">The offset.</param>
         public SetForceSensorOffsetMessge(int offset)
-            : base(CommunicationComponent.DeviceFirmware, FunctionCode.Write)
+            : base(CommunicationComponent.ControlBoard, FunctionCode.Write)
         {
             this.Offset = offset;
             // The register is fixed. Only the payload varies.

@@ -30,7 +30,7 @@ namespace Pridanex.HRSoft.Framework.Device.SystemControl.Message.Messages
         /// <param name="heaterConfigZone">The heater configuration zone.</param>
         /// <exception cref="ArgumentNullException">heaterConfig - Heater configuration can't be null!</exception>
         public SetHeaterConfigurationMessage(IPridanexHeaterConfigEntity heaterConfig, int heaterConfigZone)
-            : base(CommunicationComponent.DeviceFirmware, FunctionCode.Write)
+            : base(CommunicationComponent.ControlBoard, FunctionCode.Write)
         {
             // Both properties are assigned before the null check, but the constructor throws
             // before RegisterAddress is set.

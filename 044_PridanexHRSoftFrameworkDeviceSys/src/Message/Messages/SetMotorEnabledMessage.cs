@@ -17,7 +17,7 @@ namespace Pridanex.HRSoft.Framework.Device.SystemControl.Message.Messages
         /// <param name="motorNumber">The motor number.</param>
         /// <param name="enable">The enable.</param>
         public SetMotorEnabledMessage(byte motorNumber, bool enable)
-            : base(CommunicationComponent.DeviceFirmware, FunctionCode.Write)
+            : base(CommunicationComponent.ControlBoard, FunctionCode.Write)
         {
             this.MotorNumber = motorNumber;
             this.Enable = enable;

@@ -17,7 +17,7 @@ namespace Pridanex.HRSoft.Framework.Device.SystemControl.Message.Messages
         /// <param name="heatingHeadNullPos">The heating head null position.</param>
         /// <param name="pipetteNullPos">The pipette null position.</param>
         public SetMotorNullPositionMessage(int heatingHeadNullPos, int pipetteNullPos)
-            : base(CommunicationComponent.DeviceFirmware, FunctionCode.Write)
+            : base(CommunicationComponent.ControlBoard, FunctionCode.Write)
         {
             this.HeatingHeadNullPos = heatingHeadNullPos;
             this.PipetteNullPos = pipetteNullPos;

@@ -17,7 +17,7 @@ namespace Pridanex.HRSoft.Framework.Device.SystemControl.Message.Messages
         /// <param name="heatingHeadTrayPos">The heating head tray position.</param>
         /// <param name="pipetteTrayPos">The pipette tray position.</param>
         public SetMotorTrayPositionMessage(int heatingHeadTrayPos, int pipetteTrayPos)
-            : base(CommunicationComponent.DeviceFirmware, FunctionCode.Write)
+            : base(CommunicationComponent.ControlBoard, FunctionCode.Write)
         {
             this.HeatingHeadTrayPos = heatingHeadTrayPos;
             this.PipetteTrayPos = pipetteTrayPos;

@@ -17,7 +17,7 @@ namespace Pridanex.HRSoft.Framework.Device.SystemControl.Message.Messages
         /// <param name="heatingHeadPos">The heating head position.</param>
         /// <param name="pipettePos">The pipette position.</param>
         public SetMotorVisionBoxPositionMessage(int heatingHeadPos, int pipettePos)
-            : base(CommunicationComponent.DeviceFirmware, FunctionCode.Write)
+            : base(CommunicationComponent.ControlBoard, FunctionCode.Write)
         {
             this.HeatingHeadPos = heatingHeadPos;
             this.PipettePos = pipettePos;

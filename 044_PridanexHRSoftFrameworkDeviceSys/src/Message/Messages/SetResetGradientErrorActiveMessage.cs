@@ -14,7 +14,7 @@ namespace Pridanex.HRSoft.Framework.Device.SystemControl.Message.Messages
         /// Initializes a new instance of the <see cref="SetResetGradientErrorActiveMessage"/> class.
         /// </summary>
         public SetResetGradientErrorActiveMessage()
-            : base(CommunicationComponent.DeviceFirmware, FunctionCode.Write)
+            : base(CommunicationComponent.ControlBoard, FunctionCode.Write)
         {
             // This is sent as a command, and takes no argument from the caller.
             this.MessageKind = MessageKind.Command;

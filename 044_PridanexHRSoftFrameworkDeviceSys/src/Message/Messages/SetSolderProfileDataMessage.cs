@@ -51,8 +51,8 @@ namespace Pridanex.HRSoft.Framework.Device.SystemControl.Message.Messages
             // the plain casts used below.
             ushort initialTemperatureLine1 = Convert.ToUInt16(Profile.InitialTemperature);
 
-            var timeZone1 = Profile.TimeZones.FirstOrDefault(tz => tz.TimeZoneType == PridanexTimeZoneType.Time && tz.TimeZoneNumber == 1);
-            var timeZone2 = Profile.TimeZones.FirstOrDefault(tz => tz.TimeZoneType == PridanexTimeZoneType.Time && tz.TimeZoneNumber == 2);
+            var timeZone1 = Profile.TimeZones.FirstOrDefault(tz => tz.TimeZoneType == PridanexTimeZoneType.HeatingPhase && tz.TimeZoneNumber == 1);
+            var timeZone2 = Profile.TimeZones.FirstOrDefault(tz => tz.TimeZoneType == PridanexTimeZoneType.HeatingPhase && tz.TimeZoneNumber == 2);
 
             Common.Interfaces.Entities.IPridanexTimeZoneEntity timeZoneSolder;
             Common.Interfaces.Entities.IPridanexTimeZoneEntity timeZoneHeat;
@@ -62,15 +62,15 @@ namespace Pridanex.HRSoft.Framework.Device.SystemControl.Message.Messages
             // synchronized; every other case uses the solder zones.
             if (DesolderProcess && !Profile.IsSynchronized)
             {
-                timeZoneSolder = Profile.TimeZones.FirstOrDefault(tz => tz.TimeZoneType == PridanexTimeZoneType.DesolderTemperature);
-                timeZoneHeat = Profile.TimeZones.FirstOrDefault(tz => tz.TimeZoneType == PridanexTimeZoneType.DesolderHeat);
-                timeZoneCool = Profile.TimeZones.FirstOrDefault(tz => tz.TimeZoneType == PridanexTimeZoneType.DesolderCool);
+                timeZoneSolder = Profile.TimeZones.FirstOrDefault(tz => tz.TimeZoneType == PridanexTimeZoneType.Desoldering);
+                timeZoneHeat = Profile.TimeZones.FirstOrDefault(tz => tz.TimeZoneType == PridanexTimeZoneType.HeatingPhasePreDesoldering);
+                timeZoneCool = Profile.TimeZones.FirstOrDefault(tz => tz.TimeZoneType == PridanexTimeZoneType.CoolDownPhaseDesoldering);
             }
             else
             {
-                timeZoneSolder = Profile.TimeZones.FirstOrDefault(tz => tz.TimeZoneType == PridanexTimeZoneType.SolderTemperature);
-                timeZoneHeat = Profile.TimeZones.FirstOrDefault(tz => tz.TimeZoneType == PridanexTimeZoneType.Heat);
-                timeZoneCool = Profile.TimeZones.FirstOrDefault(tz => tz.TimeZoneType == PridanexTimeZoneType.Cool);
+                timeZoneSolder = Profile.TimeZones.FirstOrDefault(tz => tz.TimeZoneType == PridanexTimeZoneType.Soldering);
+                timeZoneHeat = Profile.TimeZones.FirstOrDefault(tz => tz.TimeZoneType == PridanexTimeZoneType.HeatingPhasePreSoldering);
+                timeZoneCool = Profile.TimeZones.FirstOrDefault(tz => tz.TimeZoneType == PridanexTimeZoneType.CoolDownPhaseSoldering);
             }
 
             // Hack for set solder profile on Soldering and Desoldering Machines.

@@ -21,6 +21,7 @@ namespace Pridanex.HRSoft.Framework.Device.SystemControl.Message.Messages
 
         public SetSolderProfileIdMessage(byte[] data) : base(data)
         {
+            Deserailize(data);
         }
 
         public Guid ProfileId { get; }

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using Pridanex.HRSoft.Framework.Device.SystemControl.Enums;
 using Pridanex.HRSoft.Framework.Device.SystemControl.Message.SpecialMessages;
-using Pridanex.HRSoft.Framework.Device.SystemControl.Stream;
 
 namespace Pridanex.HRSoft.Framework.Device.SystemControl.Message.StateEvents
 {
@@ -24,11 +23,11 @@ namespace Pridanex.HRSoft.Framework.Device.SystemControl.Message.StateEvents
         }
 
         /// <summary>
-        /// This targets BottomHeaterThermoElement1 rather than CoreModuleRpc;
-        /// PositionSwitchStateEventMessage uses the same register 0x4A90 on CoreModuleRpc.
+        /// This targets SatelliteBottomHeaterBoard rather than ControlBoard;
+        /// PositionSwitchStateEventMessage uses the same register 0x4A90 on ControlBoard.
         /// </summary>
         public ButtonsHandleStateEventMessage(bool enable)
-            : base(CommunicationComponent.BottomHeaterThermoElement1, 1, StateEventMode.OnChange,
+            : base(CommunicationComponent.SatelliteBottomHeaterBoard, 1, StateEventMode.OnChange,
                 1000)
         {
             if (!enable)

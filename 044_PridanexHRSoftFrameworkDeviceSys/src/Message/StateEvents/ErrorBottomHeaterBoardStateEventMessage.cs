@@ -8,7 +8,7 @@ namespace Pridanex.HRSoft.Framework.Device.SystemControl.Message.StateEvents
 	public sealed class ErrorBottomHeaterBoardStateEventMessage : ErrorBaseStateEventMessage
 	{
 		public ErrorBottomHeaterBoardStateEventMessage(bool enable):
-		base(enable, CommunicationComponent.BottomHeating)
+		base(enable, CommunicationComponent.SatelliteBottomHeaterBoard)
 		{
 		}
 

@@ -8,7 +8,7 @@ namespace Pridanex.HRSoft.Framework.Device.SystemControl.Message.StateEvents
 	public sealed class ErrorHeatingHeadBoardStateEventMessage : ErrorBaseStateEventMessage
 	{
 		public ErrorHeatingHeadBoardStateEventMessage(bool enable):
-		base(enable, CommunicationComponent.HeatingHeadtBoard)
+		base(enable, CommunicationComponent.SatelliteHeatingHeadBoard)
 		{
 		}
 

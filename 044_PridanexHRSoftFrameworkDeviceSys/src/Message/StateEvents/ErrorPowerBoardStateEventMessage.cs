@@ -8,7 +8,7 @@ namespace Pridanex.HRSoft.Framework.Device.SystemControl.Message.StateEvents
 	public class ErrorPowerBoardStateEventMessage : ErrorBaseStateEventMessage
 	{
 		public ErrorPowerBoardStateEventMessage(bool enable):
-		base(enable, CommunicationComponent.Power)
+		base(enable, CommunicationComponent.PowerBoard)
 		{
 		}
 

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using Pridanex.HRSoft.Framework.Device.SystemControl.Enums;
 using Pridanex.HRSoft.Framework.Device.SystemControl.Message.SpecialMessages;
-using Pridanex.HRSoft.Framework.Device.SystemControl.Stream;
 
 namespace Pridanex.HRSoft.Framework.Device.SystemControl.Message.StateEvents
 {
@@ -16,7 +15,7 @@ namespace Pridanex.HRSoft.Framework.Device.SystemControl.Message.StateEvents
         /// it goes out with mode Disabled.
         /// </summary>
         public ForceSensorLimitReachedStateEventMessage(bool enable)
-            : base(CommunicationComponent.CoreModuleRpc, 1, StateEventMode.OnChange, 1000)
+            : base(CommunicationComponent.ControlBoard, 1, StateEventMode.OnChange, 1000)
         {
             if (!enable)
                 Mode = StateEventMode.Disabled;

@@ -1,7 +1,6 @@
 using System.Linq;
 using Pridanex.HRSoft.Framework.Device.SystemControl.Enums;
 using Pridanex.HRSoft.Framework.Device.SystemControl.Message.SpecialMessages;
-using Pridanex.HRSoft.Framework.Device.SystemControl.Stream;
 
 namespace Pridanex.HRSoft.Framework.Device.SystemControl.Message.StateEvents
 {
@@ -21,7 +20,7 @@ namespace Pridanex.HRSoft.Framework.Device.SystemControl.Message.StateEvents
         /// goes out with mode Disabled instead.
         /// </summary>
         public GradienterrorCounterEventStateMessage(bool enable)
-            : base(CommunicationComponent.CoreModuleRpc, 1, StateEventMode.OnChange, 1000)
+            : base(CommunicationComponent.ControlBoard, 1, StateEventMode.OnChange, 1000)
         {
             if (!enable)
                 Mode = StateEventMode.Disabled;

@@ -1,6 +1,5 @@
 using Pridanex.HRSoft.Framework.Device.SystemControl.Enums;
 using Pridanex.HRSoft.Framework.Device.SystemControl.Message.SpecialMessages;
-using Pridanex.HRSoft.Framework.Device.SystemControl.Stream;
 
 namespace Pridanex.HRSoft.Framework.Device.SystemControl.Message.StateEvents
 {
@@ -14,7 +13,7 @@ namespace Pridanex.HRSoft.Framework.Device.SystemControl.Message.StateEvents
         /// it goes out with mode Disabled.
         /// </summary>
         public HeatersOutputValueStateEventMessage(bool enable)
-            : base(CommunicationComponent.CoreModuleRpc, 5, StateEventMode.Interval,
+            : base(CommunicationComponent.ControlBoard, 5, StateEventMode.Interval,
                 1000)
         {
             if (!enable)

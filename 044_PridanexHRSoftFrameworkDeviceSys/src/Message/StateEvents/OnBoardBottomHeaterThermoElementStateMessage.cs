@@ -3,7 +3,7 @@ using Pridanex.HRSoft.Framework.Device.SystemControl.Enums;
 namespace Pridanex.HRSoft.Framework.Device.SystemControl.Message.StateEvents
 {
     /// <summary>
-    /// Reads the on-board thermo element of BottomHeaterThermoElement1; the register, length,
+    /// Reads the on-board thermo element of SatelliteBottomHeaterBoard; the register, length,
     /// interval and temperature conversion all come from the base class.
     /// </summary>
     public sealed class OnBoardBottomHeaterThermoElementStateMessage : OnBoardThermoElementBaseStateEventMessage
@@ -17,7 +17,12 @@ namespace Pridanex.HRSoft.Framework.Device.SystemControl.Message.StateEvents
         ///     if set to <c>true</c> [enable].
         /// </param>
         public OnBoardBottomHeaterThermoElementStateMessage(bool enable)
-            : base(enable, CommunicationComponent.BottomHeaterThermoElement1)
+            : base(enable, CommunicationComponent.SatelliteBottomHeaterBoard)
+        {
+        }
+
+        public OnBoardBottomHeaterThermoElementStateMessage(byte[] data)
+            : base(data)
         {
         }
 

@@ -3,7 +3,7 @@ using Pridanex.HRSoft.Framework.Device.SystemControl.Enums;
 namespace Pridanex.HRSoft.Framework.Device.SystemControl.Message.StateEvents
 {
     /// <summary>
-    /// Reads the on-board thermo element of HeatingHeadThermoElement2; the register, length,
+    /// Reads the on-board thermo element of SatelliteHeatingHeadBoard; the register, length,
     /// interval and temperature conversion all come from the base class.
     /// </summary>
     public sealed class OnBoardHeatingHeadThermoElementStateMessage : OnBoardThermoElementBaseStateEventMessage
@@ -17,7 +17,12 @@ namespace Pridanex.HRSoft.Framework.Device.SystemControl.Message.StateEvents
         ///     if set to <c>true</c> [enable].
         /// </param>
         public OnBoardHeatingHeadThermoElementStateMessage(bool enable)
-            : base(enable, CommunicationComponent.HeatingHeadThermoElement2)
+            : base(enable, CommunicationComponent.SatelliteHeatingHeadBoard)
+        {
+        }
+
+        public OnBoardHeatingHeadThermoElementStateMessage(byte[] data)
+            : base(data)
         {
         }
 

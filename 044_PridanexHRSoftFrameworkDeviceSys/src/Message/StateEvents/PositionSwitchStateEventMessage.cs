@@ -3,7 +3,6 @@ using System.Linq;
 using Pridanex.HRSoft.Framework.Common.Interfaces.Enums;
 using Pridanex.HRSoft.Framework.Device.SystemControl.Enums;
 using Pridanex.HRSoft.Framework.Device.SystemControl.Message.SpecialMessages;
-using Pridanex.HRSoft.Framework.Device.SystemControl.Stream;
 
 namespace Pridanex.HRSoft.Framework.Device.SystemControl.Message.StateEvents
 {
@@ -27,11 +26,11 @@ namespace Pridanex.HRSoft.Framework.Device.SystemControl.Message.StateEvents
         }
 
         /// <summary>
-        /// Same register 0x4A90 as ButtonsHandleStateEventMessage, but read from CoreModuleRpc and
+        /// Same register 0x4A90 as ButtonsHandleStateEventMessage, but read from ControlBoard and
         /// reported on change.
         /// </summary>
         public PositionSwitchStateEventMessage(bool enable)
-            : base(CommunicationComponent.CoreModuleRpc, 1, StateEventMode.OnChange, 1000)
+            : base(CommunicationComponent.ControlBoard, 1, StateEventMode.OnChange, 1000)
         {
             if (!enable)
                 Mode = StateEventMode.Disabled;
@@ -72,9 +71,9 @@ namespace Pridanex.HRSoft.Framework.Device.SystemControl.Message.StateEvents
             // Shift binds tighter than &, so this tests bit 7; when bits 7 and 6 are both set, Low
             // wins.
             if (Convert.ToBoolean(payload & 1 << CameraLense25X33))
-                ActiveCameraObjective = ObjectLensType.Low;
+                ActiveCameraObjective = ObjectLensType.Lens25X33;
             else if (Convert.ToBoolean(payload & 1 << CameraLense70X70))
-                ActiveCameraObjective = ObjectLensType.High;
+                ActiveCameraObjective = ObjectLensType.Lens70X70;
             else
                 ActiveCameraObjective = ObjectLensType.Undefined;
         }
@@ -84,26 +83,26 @@ namespace Pridanex.HRSoft.Framework.Device.SystemControl.Message.StateEvents
             var leftPosition = Convert.ToBoolean(payload & 1 << DepotLeft);
             var rightPosition = Convert.ToBoolean(payload & 1 << DepotRight);
 
-            // Both depot bits set is reported as Undefined, and neither set as Unknown.
+            // Both depot bits set is reported as Undefined, and neither set as Center.
             if (leftPosition && rightPosition)
                 TrayPosition = PridanexTrayPositionType.Undefined;
             else if (leftPosition)
-                TrayPosition = PridanexTrayPositionType.Left;
+                TrayPosition = PridanexTrayPositionType.LeftTrayInCenter;
             else if (rightPosition)
-                TrayPosition = PridanexTrayPositionType.Right;
+                TrayPosition = PridanexTrayPositionType.RightTrayInCenter;
             else
-                TrayPosition = PridanexTrayPositionType.Unknown;
+                TrayPosition = PridanexTrayPositionType.Center;
         }
 
         private void SetVisionBoxPosition(byte payload)
         {
             // Bit 5 takes precedence over bit 4 when both are set.
             if (Convert.ToBoolean(payload & 1 << VisionBoxIn))
-                VisionBoxPosition = PridanexVisionBoxPositionType.VisionBoxIn;
+                VisionBoxPosition = PridanexVisionBoxPositionType.InactivePosition;
             else if (Convert.ToBoolean(payload & 1 << VisionBoxOut))
-                VisionBoxPosition = PridanexVisionBoxPositionType.VisionBoxOut;
+                VisionBoxPosition = PridanexVisionBoxPositionType.ActivePosition;
             else
-                VisionBoxPosition = PridanexVisionBoxPositionType.Unknown;
+                VisionBoxPosition = PridanexVisionBoxPositionType.Undefined;
         }
 
         #endregion Protected Methods

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Pridanex.HRSoft.Framework.Device.SystemControl.Enums;
 using Pridanex.HRSoft.Framework.Device.SystemControl.Message.SpecialMessages;
-using Pridanex.HRSoft.Framework.Device.SystemControl.Stream;
 
 namespace Pridanex.HRSoft.Framework.Device.SystemControl.Message.StateEvents
 {
@@ -19,7 +18,7 @@ namespace Pridanex.HRSoft.Framework.Device.SystemControl.Message.StateEvents
         #region Public Constructors
 
         public PwmPowerStateEventMessage(bool enable)
-            : base(CommunicationComponent.CoreModuleRpc, 12, StateEventMode.OnChange, 1000)
+            : base(CommunicationComponent.ControlBoard, 12, StateEventMode.OnChange, 1000)
         {
             if (!enable)
                 Mode = StateEventMode.Disabled;

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using Pridanex.HRSoft.Framework.Device.SystemControl.Enums;
 using Pridanex.HRSoft.Framework.Device.SystemControl.Message.SpecialMessages;
-using Pridanex.HRSoft.Framework.Device.SystemControl.Stream;
 
 namespace Pridanex.HRSoft.Framework.Device.SystemControl.Message.StateEvents
 {
@@ -15,7 +14,7 @@ namespace Pridanex.HRSoft.Framework.Device.SystemControl.Message.StateEvents
         /// enable false it goes out with mode Disabled.
         /// </summary>
         public SolderTimeStampStateEventMessage(bool enable)
-            : base(CommunicationComponent.CoreModuleRpc, 2, StateEventMode.Interval, 1000)
+            : base(CommunicationComponent.ControlBoard, 2, StateEventMode.Interval, 1000)
         {
             if (!enable)
                 Mode = StateEventMode.Disabled;

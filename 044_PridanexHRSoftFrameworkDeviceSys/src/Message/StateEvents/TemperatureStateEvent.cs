@@ -4,7 +4,6 @@ using System.Linq;
 using Pridanex.HRSoft.Framework.Common.Interfaces.Others;
 using Pridanex.HRSoft.Framework.Device.SystemControl.Enums;
 using Pridanex.HRSoft.Framework.Device.SystemControl.Message.SpecialMessages;
-using Pridanex.HRSoft.Framework.Device.SystemControl.Stream;
 
 namespace Pridanex.HRSoft.Framework.Device.SystemControl.Message.StateEvents
 {
@@ -27,7 +26,7 @@ namespace Pridanex.HRSoft.Framework.Device.SystemControl.Message.StateEvents
         }
 
         public TemperatureStateEvent(bool enable)
-            : base(CommunicationComponent.CoreModuleRpc, 22, StateEventMode.Interval, 1000)
+            : base(CommunicationComponent.ControlBoard, 22, StateEventMode.Interval, 1000)
         {
             if (!enable)
                 Mode = StateEventMode.Disabled;
