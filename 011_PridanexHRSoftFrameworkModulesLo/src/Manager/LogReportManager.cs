@@ -62,9 +62,9 @@ namespace Pridanex.HRSoft.Framework.Modules.LogReport.BL.Manager
             _container = container;
             _zipService = zipService;
             var manager = new PridanexLogConfigurationManager();
-            // Only the Hr550 entry is used; without one this stays null, and log files are then
+            // Only the HR550 entry is used; without one this stays null, and log files are then
             // neither collected nor deleted.
-            _logConfiguration = manager.DeviceConfigs.FirstOrDefault(d => d.DeviceType.Equals(PridanexReworkDeviceType.Hr550));
+            _logConfiguration = manager.DeviceConfigs.FirstOrDefault(d => d.DeviceType.Equals(PridanexReworkDeviceType.HR550));
             LogInfoEntity = new PridanexLogInfoEntity();
             // Version data is filled once here, so every report from this instance carries the
             // same serial and firmware text.

@@ -96,11 +96,11 @@ namespace Pridanex.HRSoft.Framework.Modules.Archive.BL.Manager
 			if (_archiveData != null)
 			{
 				// Both checks run, so a graph type other than solder or desolder is ignored.
-				if (@event.GraphType == TemperatureGraphSelection.DeSolder)
+				if (@event.GraphType == TemperatureGraphSelection.DesolderGraph)
 				{
 					_archiveData.ActualDesolderGraphs = @event.Graph;
 				}
-				if (@event.GraphType == TemperatureGraphSelection.Solder)
+				if (@event.GraphType == TemperatureGraphSelection.SolderGraph)
 				{
 					_archiveData.ActualSolderGraphs = @event.Graph;
 				}
@@ -153,7 +153,7 @@ namespace Pridanex.HRSoft.Framework.Modules.Archive.BL.Manager
 				}
 
 				var serializedProfile = item.SerializedProfile; //get a storage
-				var deserializedFile = serializedProfile.Deserialize<WorkflowArchiveData>(); //reverse serializing
+				var deserializedFile = SerializationHelper.Deserialize<WorkflowArchiveData>(serializedProfile); //reverse serializing
 				// The profile is restored from the serialized archive data.
 				item.Profile = deserializedFile.ProfileToSerialize;
 				item.SerializedProfile = serializedProfile; //overwrite back with initial storage
