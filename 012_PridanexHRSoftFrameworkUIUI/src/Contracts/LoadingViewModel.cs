@@ -20,7 +20,7 @@ namespace Pridanex.HRSoft.Framework.UI.UI.Contracts
         /// </summary>
         public LoadingViewModel()
         {
-            ActionType = PridanexActionType.Init;
+            ActionType = PridanexActionType.DeviceAction;
         }
 
         #endregion

@@ -135,7 +135,7 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel
 
                 // ConfigureAwait(false) means the code after this await may no longer run on the
                 // UI thread.
-                isSuccessfull = await _updateManager.FirmwareUpdateHr550BoardAsync(HR550BoardTypes.Interface, _controlBoardUpdateFile, uploadProgress, _cancellationTokenSource.Token).ConfigureAwait(false);
+                isSuccessfull = await _updateManager.FirmwareUpdateHr550BoardAsync(HR550BoardTypes.ControlBoard, _controlBoardUpdateFile, uploadProgress, _cancellationTokenSource.Token).ConfigureAwait(false);
                 processedData += new FileInfo(_controlBoardUpdateFile).Length;
                 OverallProgress = (int)((processedData * 100) / overallFileSize);
             }
@@ -148,7 +148,7 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel
                 // counted, so the overall bar still reaches 100.
                 if (isSuccessfull)
                 {
-                    isSuccessfull = await _updateManager.FirmwareUpdateHr550BoardAsync(HR550BoardTypes.PowerInterface, _powerBoardUpdateFile, uploadProgress, _cancellationTokenSource.Token).ConfigureAwait(false);
+                    isSuccessfull = await _updateManager.FirmwareUpdateHr550BoardAsync(HR550BoardTypes.PowerBoard, _powerBoardUpdateFile, uploadProgress, _cancellationTokenSource.Token).ConfigureAwait(false);
                 }
                 processedData += new FileInfo(_powerBoardUpdateFile).Length;
                 OverallProgress = (int)((processedData * 100) / overallFileSize);
@@ -161,7 +161,7 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel
 
                 if (isSuccessfull)
                 {
-                    isSuccessfull = await _updateManager.FirmwareUpdateHr550BoardAsync(HR550BoardTypes.HeatingheadSatellite, _satellitesUpdateFile, uploadProgress, _cancellationTokenSource.Token).ConfigureAwait(false);
+                    isSuccessfull = await _updateManager.FirmwareUpdateHr550BoardAsync(HR550BoardTypes.SatelliteHeatingHead, _satellitesUpdateFile, uploadProgress, _cancellationTokenSource.Token).ConfigureAwait(false);
                 }
                 processedData += new FileInfo(_satellitesUpdateFile).Length;
                 OverallProgress = (int)((processedData * 100) / overallFileSize);
@@ -170,7 +170,7 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel
                 ProgressName = _localizationService.GetStringByKey("SatelliteHandleFirmwareUpdateKey");
                 if (isSuccessfull)
                 {
-                    isSuccessfull = await _updateManager.FirmwareUpdateHr550BoardAsync(HR550BoardTypes.HandleSatellite, _satellitesUpdateFile, uploadProgress, _cancellationTokenSource.Token).ConfigureAwait(false);
+                    isSuccessfull = await _updateManager.FirmwareUpdateHr550BoardAsync(HR550BoardTypes.SatelliteBottomHeater, _satellitesUpdateFile, uploadProgress, _cancellationTokenSource.Token).ConfigureAwait(false);
                 }
                 processedData += new FileInfo(_satellitesUpdateFile).Length;
                 OverallProgress = (int)((processedData * 100) / overallFileSize);

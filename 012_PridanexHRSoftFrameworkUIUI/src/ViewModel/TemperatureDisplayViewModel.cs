@@ -181,8 +181,8 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel
                 return;
             }
 
-            if ((@event.ChangedSensor == TemperatureSensorChangedType.IRS && _activeProfile.Sensor == PridanexSensorType.IRS) ||
-                (@event.ChangedSensor == TemperatureSensorChangedType.TC && (_activeProfile.Sensor == PridanexSensorType.TC1 || _activeProfile.Sensor == PridanexSensorType.TC2 || _activeProfile.Sensor == PridanexSensorType.TC3)))
+            if ((@event.ChangedSensor == TemperatureSensorChangedType.Ir && _activeProfile.Sensor == PridanexSensorType.IRS) ||
+                (@event.ChangedSensor == TemperatureSensorChangedType.Tc && (_activeProfile.Sensor == PridanexSensorType.TC1 || _activeProfile.Sensor == PridanexSensorType.TC2 || _activeProfile.Sensor == PridanexSensorType.TC3)))
             {
                 return;
             }

@@ -150,7 +150,7 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel.ProfileViewModel
                 if (Profile == null)
                     return _isDrop;
 
-                if (Profile.PlacerPosition.PlacerMode == PridanexPlacerModeType.DROP)
+                if (Profile.PlacerPosition.PlacerMode == PridanexPlacerModeType.Drop)
                     return _isDrop = true;
 
                 return _isDrop = false;
@@ -172,7 +172,7 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel.ProfileViewModel
                 // TwoFivesth is never offered as a lens choice. The removal is checked on every
                 // read, so the entry stays out of whatever list the factory leaves in the field.
                 var item = _lensTypeCollection?
-                    .FirstOrDefault(i => (ObjectLensType) i.Content == ObjectLensType.TwoFivesth);
+                    .FirstOrDefault(i => (ObjectLensType) i.Content == ObjectLensType.Lens25X33);
                 if (item != null)
                 {
                     _lensTypeCollection?.Remove(item);
@@ -229,7 +229,7 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel.ProfileViewModel
             // The getter falls back to DOD without a profile, but the setter writes through
             // _profile, so a profile must be loaded before assigning. The same holds for the other
             // Selected setters that do not check for null.
-            get { return _profile?.Adapter ?? PridanexAdapterType.DOD; }
+            get { return _profile?.Adapter ?? PridanexAdapterType.AD0Square60x60; }
             set
             {
                 _profile.Adapter = value;
@@ -243,7 +243,7 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel.ProfileViewModel
             {
                 // IMMERSION is only a display fallback when the profile or its placer position is
                 // missing. The setter then ignores the value and raises no notification.
-                if (_profile?.PlacerPosition == null) return PridanexPlaceDipModeType.IMMERSION;
+                if (_profile?.PlacerPosition == null) return PridanexPlaceDipModeType.Dip;
                 return _profile.PlacerPosition.PlaceDipMode;
             }
             set
@@ -255,16 +255,16 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel.ProfileViewModel
                 // ATTRACT is kept apart from any automatic supply, so choosing it switches the
                 // supply to Manual. That assignment raises its own SelectedSupplyType
                 // notification.
-                if (value == PridanexPlaceDipModeType.ATTRACT)
+                if (value == PridanexPlaceDipModeType.Print)
                 {
-                    SelectedSupplyType = SupplyType.Manual;
+                    SelectedSupplyType = SupplyType.FromTray;
                 }
             }
         }
 
         public PridanexHeaterHeadPositionType SelectedHeaterHeadPosition
         {
-            get { return _profile?.HeaterHeadPosition ?? PridanexHeaterHeadPositionType.H_60; }
+            get { return _profile?.HeaterHeadPosition ?? PridanexHeaterHeadPositionType.Distance60mm; }
             set
             {
                 _profile.HeaterHeadPosition = value;
@@ -274,7 +274,7 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel.ProfileViewModel
 
         public HeaterHeadType SelectedHeaterHeadType
         {
-            get { return _profile?.HeaterHead ?? HeaterHeadType.A; }
+            get { return _profile?.HeaterHead ?? HeaterHeadType.LHead; }
             set
             {
                 _profile.HeaterHead = value;
@@ -284,7 +284,7 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel.ProfileViewModel
 
         public ObjectLensType SelectedObjectLenseType
         {
-            get { return _profile?.ObjectLens ?? ObjectLensType.Universal; }
+            get { return _profile?.ObjectLens ?? ObjectLensType.Undefined; }
             set
             {
                 _profile.ObjectLens = value;
@@ -294,7 +294,7 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel.ProfileViewModel
 
         public PipetteType SelectedPipetteType
         {
-            get { return _profile?.Pipette ?? PipetteType.Medium; }
+            get { return _profile?.Pipette ?? PipetteType.Pipette3; }
             set
             {
                 _profile.Pipette = value;
@@ -304,7 +304,7 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel.ProfileViewModel
 
         public SupplyType SelectedSupplyType
         {
-            get { return _profile?.ComponentSupplyType ?? SupplyType.Manual; }
+            get { return _profile?.ComponentSupplyType ?? SupplyType.FromTray; }
             set
             {
                 _profile.ComponentSupplyType = value;
@@ -314,9 +314,9 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel.ProfileViewModel
                 // SelectedDipMode, where ATTRACT forces Manual supply. Neither correction can
                 // trigger the other: IMMERSION is not ATTRACT, and Manual is not
                 // BandInMOSelection, so one assignment never bounces back.
-                if (value == SupplyType.BandInMOSelection && this.SelectedDipMode == PridanexPlaceDipModeType.ATTRACT)
+                if (value == SupplyType.Tape && this.SelectedDipMode == PridanexPlaceDipModeType.Print)
                 {
-                    this.SelectedDipMode = PridanexPlaceDipModeType.IMMERSION;
+                    this.SelectedDipMode = PridanexPlaceDipModeType.Dip;
                 }
             }
         }
@@ -327,7 +327,7 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel.ProfileViewModel
             {
                 // PICK_DIP_PLACE is only a display fallback when there is no placer position.
                 // Assignments are ignored in that case.
-                if (_profile?.PlacerPosition == null) return PridanexPlacerModeType.PICK_DIP_PLACE;
+                if (_profile?.PlacerPosition == null) return PridanexPlacerModeType.Place;
                 return _profile.PlacerPosition.PlacerMode;
             }
             set
@@ -339,7 +339,7 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel.ProfileViewModel
                 // While a profile is loaded, the IsDrop getter derives its value from the placer
                 // mode and overwrites _isDrop. Assigning IsDrop here therefore chiefly raises the
                 // IsDrop notification, so drop-dependent controls follow the new mode.
-                if (SelectedPlacerMode == PridanexPlacerModeType.DROP)
+                if (SelectedPlacerMode == PridanexPlacerModeType.Drop)
                 {
                     IsDrop = true;
                 }
@@ -352,7 +352,7 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel.ProfileViewModel
 
         public PridanexSensorType SelectedSensor
         {
-            get { return _profile?.Sensor ?? PridanexSensorType.Plunger; }
+            get { return _profile?.Sensor ?? PridanexSensorType.IRS; }
             set
             {
                 _profile.Sensor = value;

@@ -16,9 +16,7 @@ using Pridanex.HRSoft.Framework.Common.Interfaces.Events.TemperatureEvents;
 using Pridanex.HRSoft.Framework.Common.Interfaces.Manager;
 using Pridanex.HRSoft.Framework.Common.Interfaces.Others;
 using Pridanex.HRSoft.Framework.Common.Interfaces.Services;
-using Pridanex.HRSoft.Framework.Common.Utils.TraceHandling;
 using Pridanex.HRSoft.Framework.UI.Localization;
-using Pridanex.HRSoft.Framework.Common.Utils.Utils;
 using Pridanex.HRSoft.Framework.UI.UI.Model.SensorInfo;
 using Pridanex.HRSoft.Framework.UI.UI.Resources;
 using Pridanex.HRSoft.Framework.UI.UI.ViewModel.ColorPicker;
@@ -82,7 +80,7 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel.ProfileViewModel
 			MaxTemperature = 300;
 
 			_isCombinedSelected = true;
-			Selection = TemperatureGraphSelection.Combined;
+			Selection = TemperatureGraphSelection.Both;
 			_chartTaskCancellationTokenSource = new CancellationTokenSource();
 
 			ActualGraphs = new ObservableCollection<IActualGraph>();
@@ -103,7 +101,7 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel.ProfileViewModel
 		/// </summary>
 		public TemperatureProfileViewModel(ProfileViewModel profileViewModel, IEventAggregator eventAggregator,
 			IPridanexSettingManager settingManager, ISolderManager solderManager, ILocalizationService localizationService,
-			bool isLiveMode = false, TemperatureGraphSelection graph = TemperatureGraphSelection.Combined) :
+			bool isLiveMode = false, TemperatureGraphSelection graph = TemperatureGraphSelection.Both) :
 			this(eventAggregator, settingManager, solderManager, localizationService)
 		{
 			_eventAggregator = eventAggregator;
@@ -171,7 +169,7 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel.ProfileViewModel
 				SetProperty(ref _isCombinedSelected, value);
 				if (_isCombinedSelected)
 				{
-					Selection = TemperatureGraphSelection.Combined;
+					Selection = TemperatureGraphSelection.Both;
 					IsSolderSelected = false;
 					IsDesolderSelected = false;
 				}
@@ -195,7 +193,7 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel.ProfileViewModel
 
 				if (_isDesolderSelected)
 				{
-					Selection = TemperatureGraphSelection.Desolder;
+					Selection = TemperatureGraphSelection.DesolderGraph;
 					IsSolderSelected = false;
 					IsCombinedSelected = false;
 				}
@@ -237,7 +235,7 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel.ProfileViewModel
 
 				if (_isSolderSelected)
 				{
-					Selection = TemperatureGraphSelection.Solder;
+					Selection = TemperatureGraphSelection.SolderGraph;
 					IsDesolderSelected = false;
 					IsCombinedSelected = false;
 				}
@@ -348,13 +346,13 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel.ProfileViewModel
 					return;
 				}
 				SetProperty(ref _graphSelection, value);
-				if (value == TemperatureGraphSelection.Desolder)
+				if (value == TemperatureGraphSelection.DesolderGraph)
 				{
 					IsCombinedSelected = false;
 					IsDesolderSelected = true;
 					IsSolderSelected = false;
 				}
-				else if (value == TemperatureGraphSelection.Solder)
+				else if (value == TemperatureGraphSelection.SolderGraph)
 				{
 					IsCombinedSelected = false;
 					IsDesolderSelected = false;
@@ -428,7 +426,7 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel.ProfileViewModel
 				{
 					chart.Label = _localizationService?.GetStringByKey("Tc3Label");
 				}
-				else if (chart.ChartType == PridanexChartType.IR)
+				else if (chart.ChartType == PridanexChartType.IRS)
 				{
 					chart.Label = _localizationService?.GetStringByKey("IRLabel");
 				}
@@ -436,27 +434,27 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel.ProfileViewModel
 				{
 					chart.Label = _localizationService?.GetStringByKey("IRTopLabel");
 				}
-				else if (chart.ChartType == PridanexChartType.TcHotAir)
+				else if (chart.ChartType == PridanexChartType.TCHotAir)
 				{
 					chart.Label = _localizationService?.GetStringByKey("TCHotAirLabel");
 				}
-				else if (chart.ChartType == PridanexChartType.TcUstr)
+				else if (chart.ChartType == PridanexChartType.TCUSTR)
 				{
 					chart.Label = _localizationService?.GetStringByKey("TCUSTRLabel");
 				}
-				else if (chart.ChartType == PridanexChartType.TcChannelEnd)
+				else if (chart.ChartType == PridanexChartType.TCChannelEnd)
 				{
 					chart.Label = _localizationService?.GetStringByKey("TCChannelEndLabel");
 				}
-				else if (chart.ChartType == PridanexChartType.LeftBottom)
+				else if (chart.ChartType == PridanexChartType.BottomLeft)
 				{
 					chart.Label = _localizationService?.GetStringByKey("LeftBottomheaterLabel");
 				}
-				else if (chart.ChartType == PridanexChartType.CenterBottom)
+				else if (chart.ChartType == PridanexChartType.BottomCenter)
 				{
 					chart.Label = _localizationService?.GetStringByKey("CenterBottomheaterLabel");
 				}
-				else if (chart.ChartType == PridanexChartType.RightBottom)
+				else if (chart.ChartType == PridanexChartType.BottomRight)
 				{
 					chart.Label = _localizationService?.GetStringByKey("RightBottomheaterLabel");
 				}
@@ -464,7 +462,7 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel.ProfileViewModel
 				{
 					chart.Label = _localizationService?.GetStringByKey("HotAirOutputLabel");
 				}
-				else if (chart.ChartType == PridanexChartType.IREmitter)
+				else if (chart.ChartType == PridanexChartType.IRErmitter)
 				{
 					chart.Label = _localizationService?.GetStringByKey("IREmitterLabel");
 				}
@@ -600,7 +598,7 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel.ProfileViewModel
 			}
 			else if (key == "IRS")
 			{
-				var tempCtrlSensorGraph = ActualGraphs.FirstOrDefault(g => g.ChartType == PridanexChartType.IR);
+				var tempCtrlSensorGraph = ActualGraphs.FirstOrDefault(g => g.ChartType == PridanexChartType.IRS);
 
 				if (tempCtrlSensorGraph != null)
 				{
@@ -640,7 +638,7 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel.ProfileViewModel
 			}
 			else if (key == "TcHotAir")
 			{
-				var tempCtrlSensorGraph = ActualGraphs.FirstOrDefault(g => g.ChartType == PridanexChartType.TcHotAir);
+				var tempCtrlSensorGraph = ActualGraphs.FirstOrDefault(g => g.ChartType == PridanexChartType.TCHotAir);
 				if (tempCtrlSensorGraph != null)
 				{
 					tempCtrlSensorGraph.Show = value.Show;
@@ -657,7 +655,7 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel.ProfileViewModel
 			else if (key == "TCChannelEnd")
 			{
 				var tempCtrlSensorGraph =
-					ActualGraphs.FirstOrDefault(g => g.ChartType == PridanexChartType.TcChannelEnd);
+					ActualGraphs.FirstOrDefault(g => g.ChartType == PridanexChartType.TCChannelEnd);
 				if (tempCtrlSensorGraph != null)
 				{
 					tempCtrlSensorGraph.Show = value.Show;
@@ -674,7 +672,7 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel.ProfileViewModel
 			else if (key == "TCUSTR")
 			{
 				var tempCtrlSensorGraph =
-					ActualGraphs.FirstOrDefault(g => g.ChartType == PridanexChartType.TcUstr);
+					ActualGraphs.FirstOrDefault(g => g.ChartType == PridanexChartType.TCUSTR);
 				if (tempCtrlSensorGraph != null)
 				{
 					tempCtrlSensorGraph.Show = value.Show;
@@ -691,7 +689,7 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel.ProfileViewModel
 			else if (key == "BottomLeft")
 			{
 				var tempCtrlSensorGraph =
-					ActualGraphs.FirstOrDefault(g => g.ChartType == PridanexChartType.LeftBottom);
+					ActualGraphs.FirstOrDefault(g => g.ChartType == PridanexChartType.BottomLeft);
 				if (tempCtrlSensorGraph != null)
 				{
 					tempCtrlSensorGraph.Show = value.Show;
@@ -708,7 +706,7 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel.ProfileViewModel
 			else if (key == "BottomCenter")
 			{
 				var tempCtrlSensorGraph =
-					ActualGraphs.FirstOrDefault(g => g.ChartType == PridanexChartType.CenterBottom);
+					ActualGraphs.FirstOrDefault(g => g.ChartType == PridanexChartType.BottomCenter);
 				if (tempCtrlSensorGraph != null)
 				{
 					tempCtrlSensorGraph.Show = value.Show;
@@ -725,7 +723,7 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel.ProfileViewModel
 			else if (key == "BottomRight")
 			{
 				var tempCtrlSensorGraph =
-					ActualGraphs.FirstOrDefault(g => g.ChartType == PridanexChartType.RightBottom);
+					ActualGraphs.FirstOrDefault(g => g.ChartType == PridanexChartType.BottomRight);
 				if (tempCtrlSensorGraph != null)
 				{
 					tempCtrlSensorGraph.Show = value.Show;
@@ -742,7 +740,7 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel.ProfileViewModel
 			else if (key == "IRErmitter")
 			{
 				var tempCtrlSensorGraph =
-					ActualGraphs.FirstOrDefault(g => g.ChartType == PridanexChartType.IREmitter);
+					ActualGraphs.FirstOrDefault(g => g.ChartType == PridanexChartType.IRErmitter);
 				if (tempCtrlSensorGraph != null)
 				{
 					tempCtrlSensorGraph.Show = value.Show;
@@ -845,7 +843,7 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel.ProfileViewModel
 			}
 			else if (key == "IRS")
 			{
-				var tempCtrlSensorGraph = ActualGraphs.FirstOrDefault(g => g.ChartType == PridanexChartType.IR);
+				var tempCtrlSensorGraph = ActualGraphs.FirstOrDefault(g => g.ChartType == PridanexChartType.IRS);
 
 				if (tempCtrlSensorGraph != null)
 				{
@@ -918,7 +916,7 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel.ProfileViewModel
 
 			if (!float.IsNaN(controlSensorChanged.Ir))
 			{
-				var control = ActualGraphs.FirstOrDefault(g => g.ChartType == PridanexChartType.IR);
+				var control = ActualGraphs.FirstOrDefault(g => g.ChartType == PridanexChartType.IRS);
 				if (control?.ActualPoints.LastOrDefault().X != time && control != null)
 				{
 					control.ActualPoints.Add(new Point(time, controlSensorChanged.Ir));
@@ -941,7 +939,7 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel.ProfileViewModel
 				}
 			}
 
-			satelliteControl = ActualGraphs.FirstOrDefault(gr => gr.ChartType == PridanexChartType.TcHotAir);
+			satelliteControl = ActualGraphs.FirstOrDefault(gr => gr.ChartType == PridanexChartType.TCHotAir);
 			if (satelliteControl != null)
 			{
 				if (satelliteControl.ActualPoints.LastOrDefault().X < time && satelliteControl != null)
@@ -950,7 +948,7 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel.ProfileViewModel
 				}
 			}
 
-			satelliteControl = ActualGraphs.FirstOrDefault(gr => gr.ChartType == PridanexChartType.TcChannelEnd);
+			satelliteControl = ActualGraphs.FirstOrDefault(gr => gr.ChartType == PridanexChartType.TCChannelEnd);
 			if (satelliteControl != null)
 			{
 				if (satelliteControl.ActualPoints.LastOrDefault().X < time && satelliteControl != null)
@@ -960,7 +958,7 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel.ProfileViewModel
 				}
 			}
 
-			satelliteControl = ActualGraphs.FirstOrDefault(gr => gr.ChartType == PridanexChartType.TcUstr);
+			satelliteControl = ActualGraphs.FirstOrDefault(gr => gr.ChartType == PridanexChartType.TCUSTR);
 			if (satelliteControl != null)
 			{
 				if (satelliteControl.ActualPoints.LastOrDefault().X < time && satelliteControl != null)
@@ -969,7 +967,7 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel.ProfileViewModel
 				}
 			}
 
-			satelliteControl = ActualGraphs.FirstOrDefault(g => g.ChartType == PridanexChartType.LeftBottom);
+			satelliteControl = ActualGraphs.FirstOrDefault(g => g.ChartType == PridanexChartType.BottomLeft);
 			if (satelliteControl != null)
 			{
 				if (satelliteControl.ActualPoints.LastOrDefault().X < time && satelliteControl != null)
@@ -978,7 +976,7 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel.ProfileViewModel
 				}
 			}
 
-			satelliteControl = ActualGraphs.FirstOrDefault(g => g.ChartType == PridanexChartType.CenterBottom);
+			satelliteControl = ActualGraphs.FirstOrDefault(g => g.ChartType == PridanexChartType.BottomCenter);
 			if (satelliteControl != null)
 			{
 				if (satelliteControl.ActualPoints.LastOrDefault().X < time && satelliteControl != null)
@@ -987,7 +985,7 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel.ProfileViewModel
 				}
 			}
 
-			satelliteControl = ActualGraphs.FirstOrDefault(g => g.ChartType == PridanexChartType.RightBottom);
+			satelliteControl = ActualGraphs.FirstOrDefault(g => g.ChartType == PridanexChartType.BottomRight);
 			if (satelliteControl != null)
 			{
 				if (satelliteControl.ActualPoints.LastOrDefault().X < time && satelliteControl != null)
@@ -996,7 +994,7 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel.ProfileViewModel
 				}
 			}
 
-			satelliteControl = ActualGraphs.FirstOrDefault(g => g.ChartType == PridanexChartType.IREmitter);
+			satelliteControl = ActualGraphs.FirstOrDefault(g => g.ChartType == PridanexChartType.IRErmitter);
 			if (satelliteControl != null)
 			{
 				if (satelliteControl.ActualPoints.LastOrDefault().X < time && satelliteControl != null)
@@ -1209,14 +1207,14 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel.ProfileViewModel
 			}
 
 			tempCtrlSensorChart = 
-				item.Common.ChartList.FirstOrDefault(c => c.ChartType == PridanexChartType.IR);
+				item.Common.ChartList.FirstOrDefault(c => c.ChartType == PridanexChartType.IRS);
 			
 			if (tempCtrlSensorChart != null)
 			{
 				var control = new TemperatureChartActualGraphViewModel
 				{
 					Color = tempCtrlSensorChart.SelectedChartColor,
-					ChartType = PridanexChartType.IR,
+					ChartType = PridanexChartType.IRS,
 					Label = _localizationService?.GetStringByKey("IRLabel"),
 					Show = IsLiveMode && tempCtrlSensorChart.Show,
 					Thickness = tempCtrlSensorChart.Thickness
@@ -1232,7 +1230,7 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel.ProfileViewModel
 			{
 				ActualGraphs.Add(new TemperatureChartActualGraphViewModel
 				{
-					Color = Colors.Green, ChartType = PridanexChartType.IR, 
+					Color = Colors.Green, ChartType = PridanexChartType.IRS, 
 					Label = _localizationService?.GetStringByKey("IRLabel"), 
 					Show = true, Thickness = 2.5
 				});
@@ -1246,25 +1244,25 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel.ProfileViewModel
 				PridanexChartType.IRTop);
 
 			InitChartSetting(item.Common.ChartList, Colors.Orchid,
-				_localizationService?.GetStringByKey("TCHotAirLabel"), PridanexChartType.TcHotAir);
+				_localizationService?.GetStringByKey("TCHotAirLabel"), PridanexChartType.TCHotAir);
 
 			InitChartSetting(item.Common.ChartList, Colors.PaleGreen,
-				_localizationService?.GetStringByKey("TCChannelEndLabel"), PridanexChartType.TcChannelEnd);
+				_localizationService?.GetStringByKey("TCChannelEndLabel"), PridanexChartType.TCChannelEnd);
 
 			InitChartSetting(item.Common.ChartList, Colors.Cyan, _localizationService?.GetStringByKey("TCUSTRLabel"),
-				PridanexChartType.TcUstr);
+				PridanexChartType.TCUSTR);
 
 			InitChartSetting(item.Common.ChartList, Colors.PaleTurquoise,
-				_localizationService?.GetStringByKey("LeftBottomheaterLabel"), PridanexChartType.LeftBottom, false);
+				_localizationService?.GetStringByKey("LeftBottomheaterLabel"), PridanexChartType.BottomLeft, false);
 
 			InitChartSetting(item.Common.ChartList, Colors.Lime,
-				_localizationService?.GetStringByKey("CenterBottomheaterLabel"), PridanexChartType.CenterBottom, false);
+				_localizationService?.GetStringByKey("CenterBottomheaterLabel"), PridanexChartType.BottomCenter, false);
 
 			InitChartSetting(item.Common.ChartList, Colors.DarkMagenta,
-				_localizationService?.GetStringByKey("RightBottomheaterLabel"), PridanexChartType.RightBottom, false);
+				_localizationService?.GetStringByKey("RightBottomheaterLabel"), PridanexChartType.BottomRight, false);
 
 			InitChartSetting(item.Common.ChartList, Colors.LightPink,
-				_localizationService?.GetStringByKey("IREmitterLabel"), PridanexChartType.IREmitter, false);
+				_localizationService?.GetStringByKey("IREmitterLabel"), PridanexChartType.IRErmitter, false);
 
 			InitChartSetting(item.Common.ChartList, Colors.Orange,
 				_localizationService?.GetStringByKey("HotAirOutputLabel"), PridanexChartType.HotAirOutput, false);
@@ -1349,7 +1347,7 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel.ProfileViewModel
 				// In StartInit or Undefined, a reading below the initial temperature stops here
 				// after updating the indicator. A reading at or above it falls through to the
 				// state check below, which also skips plotting in these states.
-				if (_solderState == PridanexSolderStateType.StartInit || _solderState == PridanexSolderStateType.Undefined)
+				if (_solderState == PridanexSolderStateType.InitialState || _solderState == PridanexSolderStateType.Stopped)
 				{
 					if ((convertedTemperature < Profile?.Profile?.InitialTemperature) && Profile?.Profile?.InitialTemperature!= null)
 					{
@@ -1360,7 +1358,7 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel.ProfileViewModel
 
 			// Graph points are added only after the solder state has left StartInit and Undefined.
 			// Before that, readings only move the current-state indicator.
-			if (_solderState != PridanexSolderStateType.StartInit &&_solderState != PridanexSolderStateType.Undefined )
+			if (_solderState != PridanexSolderStateType.InitialState &&_solderState != PridanexSolderStateType.Stopped )
 			{
 				// The same flag is checked again because a NaN reading for the profile's sensor
 				// skips the block above. The first such reading in a running state is then the one
@@ -1388,7 +1386,7 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel.ProfileViewModel
 			// The elapsed time is SignalTime minus the last section start, in whole seconds after
 			// the casts below.
 			var sectionTime = elapsedEventArgs.SignalTime.Subtract(_processSectionStartTime).TotalSeconds;
-			if (_solderState == PridanexSolderStateType.Undefined)
+			if (_solderState == PridanexSolderStateType.Stopped)
 			{
 				return;
 			}
@@ -1397,7 +1395,7 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel.ProfileViewModel
 			// The label grows with the process: "init" in StartInit, "init \ solder" in the Body
 			// to Cooling phases, and "init \ solder \ current" after that, for example 12 \ 95 \
 			// 4.
-			if (_solderState == PridanexSolderStateType.StartInit)
+			if (_solderState == PridanexSolderStateType.InitialState)
 			{
 				// Fluxing, Liquidation and Cooling do not reset the section start time; only Body
 				// does. The solder period therefore keeps counting from the moment Body was
@@ -1413,8 +1411,8 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel.ProfileViewModel
 
 				labelContent = _initTimePeriod.ToString();
 			}
-			else if (_solderState == PridanexSolderStateType.Body || _solderState == PridanexSolderStateType.Fluxing ||
-			         _solderState == PridanexSolderStateType.Liquidation || _solderState == PridanexSolderStateType.Cooling)
+			else if (_solderState == PridanexSolderStateType.HeatingPhase1 || _solderState == PridanexSolderStateType.HeatingPhase2 ||
+			         _solderState == PridanexSolderStateType.HeatingPhase3 || _solderState == PridanexSolderStateType.Cooling)
 			{
 				_solderTimePeriod = (int) sectionTime;
 				if (_solderTimePeriod < 0)
@@ -1469,7 +1467,7 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel.ProfileViewModel
 
 		private void SetCurrentStateIndicatorValues(int temperature, int time)
 		{
-			if (_solderState == PridanexSolderStateType.StartInit)
+			if (_solderState == PridanexSolderStateType.InitialState)
 			{
 				// During StartInit the indicator stays at time 0 until the initial temperature is
 				// reached. After that, and in every other state, the time is capped at EntireTime.
@@ -1509,10 +1507,10 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel.ProfileViewModel
 		{
 			// The section clock restarts only on these states. Any other state keeps measuring
 			// from the last restart, so its seconds run on from the previous section.
-			if (_solderState == PridanexSolderStateType.PrefEnd ||
-			    _solderState == PridanexSolderStateType.Body ||
-			    _solderState == PridanexSolderStateType.StartInit ||
-			    _solderState == PridanexSolderStateType.Undefined)
+			if (_solderState == PridanexSolderStateType.HoldTemperature ||
+			    _solderState == PridanexSolderStateType.HeatingPhase1 ||
+			    _solderState == PridanexSolderStateType.InitialState ||
+			    _solderState == PridanexSolderStateType.Stopped)
 			{
 				_processSectionStartTime = DateTime.Now;
 			}

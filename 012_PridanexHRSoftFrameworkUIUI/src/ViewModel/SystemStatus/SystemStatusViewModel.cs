@@ -10,8 +10,6 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel.SystemStatus
     /// </summary>
     public class SystemStatusViewModel : StandardWindowViewModelBase
     {
-        private bool _closeWindow;
-
         public SystemStatusViewModel()
         {
             // The window starts open, and only the command sets the flag.
@@ -20,12 +18,6 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel.SystemStatus
         }
 
         public ICommand CloseCommand { get; }
-
-        public bool CloseWindow
-        {
-            get { return _closeWindow; }
-            set { SetProperty(ref _closeWindow, value); }
-        }
 
         private void ExecuteCloseCommand()
         {

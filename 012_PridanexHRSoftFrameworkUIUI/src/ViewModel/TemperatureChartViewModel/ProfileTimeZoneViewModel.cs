@@ -233,8 +233,8 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel.TemperatureChartViewModel
             get { return TimeZone.Temperature; }
             set
             {
-                if (TimeZone.TimeZoneType == PridanexTimeZoneType.Gradient ||
-                    TimeZone.TimeZoneType == PridanexTimeZoneType.Plateau)
+                if (TimeZone.TimeZoneType == PridanexTimeZoneType.CoolDownPhaseDesoldering ||
+                    TimeZone.TimeZoneType == PridanexTimeZoneType.CoolDownPhaseSoldering)
                 {
                     if (PreviousTimeZoneSoldering != null && PreviousTimeZoneSoldering.Temperature < value)
                     {
@@ -271,7 +271,7 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel.TemperatureChartViewModel
                 TimeZone.Temperature = value;
 
                 // The start point also holds the profile's initial temperature.
-                if (TimeZone.TimeZoneType == PridanexTimeZoneType.StartPoint)
+                if (TimeZone.TimeZoneType == PridanexTimeZoneType.InitialTemperature)
                 {
                     _profileViewModel.Profile.InitialTemperature = TimeZone.Temperature;
                 }
@@ -297,7 +297,7 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel.TemperatureChartViewModel
                     return;
 
                 //Startpoint time must be zero!
-                if (TimeZone.TimeZoneType == PridanexTimeZoneType.StartPoint)
+                if (TimeZone.TimeZoneType == PridanexTimeZoneType.InitialTemperature)
                 {
                     if (_time != 0)
                     {
@@ -507,7 +507,7 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel.TemperatureChartViewModel
         /// </summary>
         private void SetTemperatureOfNextItem()
         {
-            if (NextTimeZoneDesoldering?.TimeZone.TimeZoneType == PridanexTimeZoneType.Gradient)
+            if (NextTimeZoneDesoldering?.TimeZone.TimeZoneType == PridanexTimeZoneType.CoolDownPhaseDesoldering)
             {
                 if (NextTimeZoneDesoldering?.Temperature > TimeZone.Temperature)
                 {
@@ -520,12 +520,12 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel.TemperatureChartViewModel
                 NextTimeZoneDesoldering.Temperature = TimeZone.Temperature;
                 return;
             }
-            else if (NextTimeZoneSoldering?.TimeZone.TimeZoneType == PridanexTimeZoneType.Cooling)
+            else if (NextTimeZoneSoldering?.TimeZone.TimeZoneType == PridanexTimeZoneType.Soldering)
             {
                 NextTimeZoneSoldering.Temperature = TimeZone.Temperature;
                 return;
             }
-            else if (NextTimeZoneSoldering?.TimeZone.TimeZoneType == PridanexTimeZoneType.Plateau)
+            else if (NextTimeZoneSoldering?.TimeZone.TimeZoneType == PridanexTimeZoneType.CoolDownPhaseSoldering)
             {
                 if (NextTimeZoneSoldering?.Temperature > TimeZone.Temperature)
                 {
@@ -559,12 +559,12 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel.TemperatureChartViewModel
                 PreviousTimeZoneSoldering.Temperature = TimeZone.Temperature;
             }
 
-            if (PreviousTimeZoneDesoldering?.TimeZone.TimeZoneType == PridanexTimeZoneType.Lifting)
+            if (PreviousTimeZoneDesoldering?.TimeZone.TimeZoneType == PridanexTimeZoneType.HeatingPhasePreDesoldering)
             {
                 PreviousTimeZoneDesoldering.Temperature = TimeZone.Temperature;
                 return;
             }
-            else if (PreviousTimeZoneSoldering?.TimeZone.TimeZoneType == PridanexTimeZoneType.Soldering)
+            else if (PreviousTimeZoneSoldering?.TimeZone.TimeZoneType == PridanexTimeZoneType.HeatingPhasePreSoldering)
             {
                 PreviousTimeZoneSoldering.Temperature = TimeZone.Temperature;
                 return;

@@ -282,14 +282,14 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel.TemperatureChartViewModel
                 return;
             }
 
-            if (selectedGraph == TemperatureGraphSelection.Desoldering)
+            if (selectedGraph == TemperatureGraphSelection.DesolderGraph)
             {
                 UnregisterForSolderTimeZoneChanges();
                 RegisterForDesolderTimeZoneChanges();
                 return;
             }
 
-            if (selectedGraph == TemperatureGraphSelection.Soldering)
+            if (selectedGraph == TemperatureGraphSelection.SolderGraph)
             {
                 UnregisterForDesolderTimeZoneChanges();
                 RegisterForSolderTimeZoneChanges();
@@ -316,12 +316,12 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel.TemperatureChartViewModel
             // Only the first base zone is used. A missing one is created from
             // Profile.InitialTemperature at time 0 and inserted into the profile, so building this
             // view model can change the stored profile.
-            var tz0 = tmpHolderList.FirstOrDefault(tz => tz.TimeZoneType == PridanexTimeZoneType.Base);
+            var tz0 = tmpHolderList.FirstOrDefault(tz => tz.TimeZoneType == PridanexTimeZoneType.InitialTemperature);
             if (tz0 == null)
             {
                 tz0 = new PridanexTimeZoneEntity
                 {
-                    TimeZoneType = PridanexTimeZoneType.Base,
+                    TimeZoneType = PridanexTimeZoneType.InitialTemperature,
                     TimeZoneNumber = 0,
                     Temperature = Profile.InitialTemperature,
                     TimeValue = 0,
@@ -338,25 +338,25 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel.TemperatureChartViewModel
             // Preheat zones keep their number order, and this same wrapper list is added to the
             // desolder curve below.
             var tz1List =
-                tmpHolderList.Where(tz => tz.TimeZoneType == PridanexTimeZoneType.Preheat)
+                tmpHolderList.Where(tz => tz.TimeZoneType == PridanexTimeZoneType.HeatingPhase)
                     .OrderBy(tz => tz.TimeZoneNumber)
                     .ToList()
                     .ConvertAll(CreateTimeZoneWrapper);
             wrappedTimeZonesSolder.AddRange(tz1List);
 
             wrappedTimeZonesSolder.AddRange(
-                tmpHolderList.Where(tz => tz.TimeZoneType == PridanexTimeZoneType.Soldering)
+                tmpHolderList.Where(tz => tz.TimeZoneType == PridanexTimeZoneType.HeatingPhasePreSoldering)
                     .OrderBy(tz => tz.TimeZoneNumber)
                     .ToList()
                     .ConvertAll(CreateTimeZoneWrapper));
             wrappedTimeZonesSolder.AddRange(
-                tmpHolderList.Where(tz => tz.TimeZoneType == PridanexTimeZoneType.Prepare)
+                tmpHolderList.Where(tz => tz.TimeZoneType == PridanexTimeZoneType.Soldering)
                     .OrderBy(tz => tz.TimeZoneNumber)
                     .ToList()
                     .ConvertAll(CreateTimeZoneWrapper));
 
             // Only the first wetting zone is added to the solder curve.
-            var tz49 = tmpHolderList.FirstOrDefault(tz => tz.TimeZoneType == PridanexTimeZoneType.Wetting);
+            var tz49 = tmpHolderList.FirstOrDefault(tz => tz.TimeZoneType == PridanexTimeZoneType.CoolDownPhaseSoldering);
             if (tz49 != null)
             {
                 var tz49Wrapper = CreateTimeZoneWrapper(tz49);
@@ -370,18 +370,18 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel.TemperatureChartViewModel
             wrappedTimeZonesDesolder.AddRange(tz1List);
 
             wrappedTimeZonesDesolder.AddRange(
-                tmpHolderList.Where(tz => tz.TimeZoneType == PridanexTimeZoneType.Desoldering)
+                tmpHolderList.Where(tz => tz.TimeZoneType == PridanexTimeZoneType.HeatingPhasePreDesoldering)
                     .OrderBy(tz => tz.TimeZoneNumber)
                     .ToList()
                     .ConvertAll(CreateTimeZoneWrapper));
             wrappedTimeZonesDesolder.AddRange(
-                tmpHolderList.Where(tz => tz.TimeZoneType == PridanexTimeZoneType.Prepare2)
+                tmpHolderList.Where(tz => tz.TimeZoneType == PridanexTimeZoneType.Desoldering)
                     .OrderBy(tz => tz.TimeZoneNumber)
                     .ToList()
                     .ConvertAll(CreateTimeZoneWrapper));
 
             // Only the first dewetting zone is added to the desolder curve.
-            var tz50 = tmpHolderList.FirstOrDefault(tz => tz.TimeZoneType == PridanexTimeZoneType.Dewetting);
+            var tz50 = tmpHolderList.FirstOrDefault(tz => tz.TimeZoneType == PridanexTimeZoneType.CoolDownPhaseDesoldering);
             if (tz50 != null)
             {
                 var tz50Wrapper = CreateTimeZoneWrapper(tz50);
@@ -605,9 +605,9 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel.TemperatureChartViewModel
             {
                 // Only zone types that belong to the desolder curve alone are watched; the shared
                 // base and preheat wrappers need no mirroring.
-                if (desolderTimeZone.TimeZone.TimeZoneType == PridanexTimeZoneType.Desoldering ||
-                    desolderTimeZone.TimeZone.TimeZoneType == PridanexTimeZoneType.Prepare2 ||
-                    desolderTimeZone.TimeZone.TimeZoneType == PridanexTimeZoneType.Dewetting)
+                if (desolderTimeZone.TimeZone.TimeZoneType == PridanexTimeZoneType.HeatingPhasePreDesoldering ||
+                    desolderTimeZone.TimeZone.TimeZoneType == PridanexTimeZoneType.Desoldering ||
+                    desolderTimeZone.TimeZone.TimeZoneType == PridanexTimeZoneType.CoolDownPhaseDesoldering)
                 {
                     desolderTimeZone.PropertyChanged += DesolderChanged;
                 }
@@ -624,9 +624,9 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel.TemperatureChartViewModel
             foreach (var solderTimeZone in _timeZonesSolder)
             {
                 // Only zone types that belong to the solder curve alone are watched.
-                if (solderTimeZone.TimeZone.TimeZoneType == PridanexTimeZoneType.Soldering ||
-                    solderTimeZone.TimeZone.TimeZoneType == PridanexTimeZoneType.Prepare ||
-                    solderTimeZone.TimeZone.TimeZoneType == PridanexTimeZoneType.Wetting)
+                if (solderTimeZone.TimeZone.TimeZoneType == PridanexTimeZoneType.HeatingPhasePreSoldering ||
+                    solderTimeZone.TimeZone.TimeZoneType == PridanexTimeZoneType.Soldering ||
+                    solderTimeZone.TimeZone.TimeZoneType == PridanexTimeZoneType.CoolDownPhaseSoldering)
                 {
                     solderTimeZone.PropertyChanged += SolderChanged;
                 }
@@ -727,16 +727,16 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel.TemperatureChartViewModel
             }
 
             // Solder-only zones do not affect the desolder marker.
-            if (item.TimeZone.TimeZoneType == PridanexTimeZoneType.Soldering ||
-                item.TimeZone.TimeZoneType == PridanexTimeZoneType.Prepare ||
-                item.TimeZone.TimeZoneType == PridanexTimeZoneType.Wetting)
+            if (item.TimeZone.TimeZoneType == PridanexTimeZoneType.HeatingPhasePreSoldering ||
+                item.TimeZone.TimeZoneType == PridanexTimeZoneType.Soldering ||
+                item.TimeZone.TimeZoneType == PridanexTimeZoneType.CoolDownPhaseSoldering)
             {
                 return;
             }
 
             // A marker at or below the base temperature is pinned to the base zone's temperature
             // and time.
-            if (item.TimeZone.TimeZoneType == PridanexTimeZoneType.Base && tLiquid.Temperature <= item.Temperature)
+            if (item.TimeZone.TimeZoneType == PridanexTimeZoneType.InitialTemperature && tLiquid.Temperature <= item.Temperature)
             {
                 tLiquid.Temperature = item.Temperature;
                 tLiquid.Time = item.Time;
@@ -763,9 +763,9 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel.TemperatureChartViewModel
                 }
             }
 
-            if (item.TimeZone.TimeZoneType == PridanexTimeZoneType.Soldering ||
-                item.TimeZone.TimeZoneType == PridanexTimeZoneType.Prepare ||
-                item.TimeZone.TimeZoneType == PridanexTimeZoneType.Wetting)
+            if (item.TimeZone.TimeZoneType == PridanexTimeZoneType.HeatingPhasePreSoldering ||
+                item.TimeZone.TimeZoneType == PridanexTimeZoneType.Soldering ||
+                item.TimeZone.TimeZoneType == PridanexTimeZoneType.CoolDownPhaseSoldering)
             {
                 return;
             }
@@ -781,7 +781,7 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel.TemperatureChartViewModel
                 return;
             }
 
-            if (item.TimeZone.TimeZoneType == PridanexTimeZoneType.Base && tLiquid.Temperature <= item.Temperature)
+            if (item.TimeZone.TimeZoneType == PridanexTimeZoneType.InitialTemperature && tLiquid.Temperature <= item.Temperature)
             {
                 tLiquid.Temperature = item.Temperature;
                 tLiquid.Time = item.Time;
@@ -809,9 +809,9 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel.TemperatureChartViewModel
             }
 
             // Desolder-only zones are not on the solder curve and give no interpolated time.
-            if (item.TimeZone.TimeZoneType == PridanexTimeZoneType.Desoldering ||
-                item.TimeZone.TimeZoneType == PridanexTimeZoneType.Prepare2 ||
-                item.TimeZone.TimeZoneType == PridanexTimeZoneType.Dewetting)
+            if (item.TimeZone.TimeZoneType == PridanexTimeZoneType.HeatingPhasePreDesoldering ||
+                item.TimeZone.TimeZoneType == PridanexTimeZoneType.Desoldering ||
+                item.TimeZone.TimeZoneType == PridanexTimeZoneType.CoolDownPhaseDesoldering)
             {
                 return;
             }
@@ -830,14 +830,14 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel.TemperatureChartViewModel
                 return;
             }
 
-            if (item.TimeZone.TimeZoneType == PridanexTimeZoneType.Soldering ||
-                item.TimeZone.TimeZoneType == PridanexTimeZoneType.Prepare ||
-                item.TimeZone.TimeZoneType == PridanexTimeZoneType.Wetting)
+            if (item.TimeZone.TimeZoneType == PridanexTimeZoneType.HeatingPhasePreSoldering ||
+                item.TimeZone.TimeZoneType == PridanexTimeZoneType.Soldering ||
+                item.TimeZone.TimeZoneType == PridanexTimeZoneType.CoolDownPhaseSoldering)
             {
                 return;
             }
 
-            if (item.TimeZone.TimeZoneType == PridanexTimeZoneType.Base && _tPipette.Temperature <= item.Temperature)
+            if (item.TimeZone.TimeZoneType == PridanexTimeZoneType.InitialTemperature && _tPipette.Temperature <= item.Temperature)
             {
                 _tPipette.Temperature = item.Temperature;
                 _tPipette.Time = item.Time;
