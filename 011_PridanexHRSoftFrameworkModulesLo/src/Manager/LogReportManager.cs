@@ -36,8 +36,8 @@ namespace Pridanex.HRSoft.Framework.Modules.LogReport.BL.Manager
     {
         private const string DESCRIPTION_FILE_NAME = "ProblemDescription.txt";
         private const string FILE_EXTENSION = ".zip";
-        private const string STORE_ZIP_LOCATION = @"C:\Temp\";
-        private const string SYSTEM_INFO_DIRECTORY = @"C:\HRTemp\HRLogsTemp";
+        private const string STORE_ZIP_LOCATION = "C:/Temp/";
+        private const string SYSTEM_INFO_DIRECTORY = "C:/HRTemp/HRLogsTemp";
         private const string SYSTEM_INFO_FILE_NAME = "SystemInformation.txt";
 
         #region Fields
