@@ -1,14 +1,14 @@
-using Pridanex.GarbeVia.Framework.Common.Interfaces.Enums;
-using Pridanex.GarbeVia.Framework.Common.Interfaces.Services;
-using Pridanex.GarbeVia.Framework.UI.Data.Prism.Helper;
-using Pridanex.GarbeVia.Framework.UI.Localization;
-using Pridanex.GarbeVia.Framework.UI.UI.Contracts;
-using Pridanex.GarbeVia.Framework.UI.UI.View;
+using Pridanex.HRSoft.Framework.Common.Interfaces.Enums;
+using Pridanex.HRSoft.Framework.Common.Interfaces.Services;
+using Pridanex.HRSoft.Framework.UI.Data.Prism.Helper;
+using Pridanex.HRSoft.Framework.UI.Localization;
+using Pridanex.HRSoft.Framework.UI.UI.Contracts;
+using Pridanex.HRSoft.Framework.UI.UI.View;
 using log4net;
 using Microsoft.Practices.Prism.Regions;
 using System.Threading.Tasks;
 
-namespace Pridanex.GarbeVia.Framework.UI.Data.Services.LoadingService
+namespace Pridanex.HRSoft.Framework.UI.Data.Services.LoadingService
 {
     public class LoadingService : ILoadingService
     {
@@ -46,7 +46,7 @@ namespace Pridanex.GarbeVia.Framework.UI.Data.Services.LoadingService
         }
 
         public async Task ShowLoadingScreenAsync(string messageKey = "DefaultLoadingMessage",
-                                                 PridanexActionType actionType = PridanexActionType.Undefined)
+                                                 PridanexActionType actionType = PridanexActionType.DeviceAction)
         {
             if(Logger.IsDebugEnabled)
             {

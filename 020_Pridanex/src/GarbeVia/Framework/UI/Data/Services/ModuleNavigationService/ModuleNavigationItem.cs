@@ -1,7 +1,7 @@
 using Microsoft.Practices.Prism.Mvvm;
 using System;
 
-namespace Pridanex.GarbeVia.Framework.UI.Data.Services.ModuleNavigationService
+namespace Pridanex.HRSoft.Framework.UI.Data.Services.ModuleNavigationService
 {
     /// <summary>
     /// Only Title raises change notification, because only Title is rewritten after registration,

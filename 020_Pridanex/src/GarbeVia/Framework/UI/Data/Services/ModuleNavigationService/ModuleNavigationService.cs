@@ -1,10 +1,10 @@
-using Pridanex.GarbeVia.Framework.Common.Common.Events;
-using Pridanex.GarbeVia.Framework.Common.Interfaces.Events;
-using Pridanex.GarbeVia.Framework.Common.Interfaces.Manager;
-using Pridanex.GarbeVia.Framework.Common.Interfaces.Others;
-using Pridanex.GarbeVia.Framework.Common.Interfaces.Services;
-using Pridanex.GarbeVia.Framework.UI.Data.Events;
-using Pridanex.GarbeVia.Framework.UI.Localization;
+using Pridanex.HRSoft.Framework.Common.Common.Events;
+using Pridanex.HRSoft.Framework.Common.Interfaces.Events;
+using Pridanex.HRSoft.Framework.Common.Interfaces.Manager;
+using Pridanex.HRSoft.Framework.Common.Interfaces.Others;
+using Pridanex.HRSoft.Framework.Common.Interfaces.Services;
+using Pridanex.HRSoft.Framework.UI.Data.Events;
+using Pridanex.HRSoft.Framework.UI.Localization;
 using log4net;
 using Microsoft.Practices.Prism.Mvvm;
 using Microsoft.Practices.Prism.Regions;
@@ -20,7 +20,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 
-namespace Pridanex.GarbeVia.Framework.UI.Data.Services.ModuleNavigationService
+namespace Pridanex.HRSoft.Framework.UI.Data.Services.ModuleNavigationService
 {
     /// <summary>
     /// Keeps every registered module in _moduleList and shows through Modules only those the

@@ -2,7 +2,7 @@ using log4net;
 using System;
 using System.Windows;
 
-namespace Pridanex.GarbeVia.Framework.UI.Data.Services.ResourceService
+namespace Pridanex.HRSoft.Framework.UI.Data.Services.ResourceService
 {
     public class ResourceService : IResourceService
     {

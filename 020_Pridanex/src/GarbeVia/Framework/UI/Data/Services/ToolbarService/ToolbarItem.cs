@@ -1,13 +1,13 @@
-using Pridanex.GarbeVia.Framework.Common.Interfaces.Events;
-using Pridanex.GarbeVia.Framework.Common.Interfaces.Others;
-using Pridanex.GarbeVia.Framework.Common.Interfaces.Services;
-using Pridanex.GarbeVia.Framework.UI.Localization;
+using Pridanex.HRSoft.Framework.Common.Interfaces.Events;
+using Pridanex.HRSoft.Framework.Common.Interfaces.Others;
+using Pridanex.HRSoft.Framework.Common.Interfaces.Services;
+using Pridanex.HRSoft.Framework.UI.Localization;
 using log4net;
 using Microsoft.Practices.Prism.Mvvm;
 using System.Windows;
 using System.Windows.Input;
 
-namespace Pridanex.GarbeVia.Framework.UI.Data.Services.ToolbarService
+namespace Pridanex.HRSoft.Framework.UI.Data.Services.ToolbarService
 {
     /// <summary>
     /// Toolbar entry whose title follows the application language. ToolbarService compares

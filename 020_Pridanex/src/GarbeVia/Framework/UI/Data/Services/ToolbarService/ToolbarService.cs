@@ -1,6 +1,6 @@
-using Pridanex.GarbeVia.Framework.Common.Common.Events;
-using Pridanex.GarbeVia.Framework.Common.Interfaces.Manager;
-using Pridanex.GarbeVia.Framework.Common.Interfaces.Others;
+using Pridanex.HRSoft.Framework.Common.Common.Events;
+using Pridanex.HRSoft.Framework.Common.Interfaces.Manager;
+using Pridanex.HRSoft.Framework.Common.Interfaces.Others;
 using log4net;
 using Microsoft.Practices.Prism.Mvvm;
 using Microsoft.Practices.Prism.UnityExtensions;
@@ -11,7 +11,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 
-namespace Pridanex.GarbeVia.Framework.UI.Data.Services.ToolbarService
+namespace Pridanex.HRSoft.Framework.UI.Data.Services.ToolbarService
 {
     /// <summary>
     /// Holds the toolbar entries the current user may see. Entries without permission are dropped

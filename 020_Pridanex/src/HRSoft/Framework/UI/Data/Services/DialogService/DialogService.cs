@@ -227,7 +227,7 @@ namespace Pridanex.HRSoft.Framework.UI.Data.Services.DialogService
 
 		public void ShowErrorDialog(string title, string message)
 		{
-			ShowViewModel(new BaseDialogViewModel(title, message, DialogType.Error, _localizationService));
+			ShowViewModel(new BaseDialogViewModel(title, message, DialogType.Exception, _localizationService));
 
 			if (Logger.IsDebugEnabled)
 			{
