@@ -1482,7 +1482,7 @@ namespace Pridanex.HRSoft.HR550.UI.ViewModel.SystemStatus
         {
             // Three tray positions are defined. Every other value, and a lost connection, shows
             // the undefined position with the item disabled.
-            if (this._systemBoardState.Connected && this._systemBoardState.TrayPosition == PridanexTrayPositionType.TrayInCenter)
+            if (this._systemBoardState.Connected && this._systemBoardState.TrayPosition == PridanexTrayPositionType.Center)
             {
                 this.TrayTableStateViewModel.StateEnabled = true;
                 this.TrayTableStateViewModel.IconName = "TableDefinedPositionIcon";
@@ -1494,7 +1494,7 @@ namespace Pridanex.HRSoft.HR550.UI.ViewModel.SystemStatus
                     Logger.Debug($"Tray position state is changed to '{this._systemBoardState.TrayPosition}'");
                 }
             }
-            else if (this._systemBoardState.Connected && this._systemBoardState.TrayPosition == PridanexTrayPositionType.LeftTrayUnderPipette)
+            else if (this._systemBoardState.Connected && this._systemBoardState.TrayPosition == PridanexTrayPositionType.LeftTrayInCenter)
             {
                 this.TrayTableStateViewModel.StateEnabled = true;
                 this.TrayTableStateViewModel.IconName = "TableDefinedPositionIcon";
@@ -1506,7 +1506,7 @@ namespace Pridanex.HRSoft.HR550.UI.ViewModel.SystemStatus
                     Logger.Debug($"Tray position state is changed to '{this._systemBoardState.TrayPosition}'");
                 }
             }
-            else if (this._systemBoardState.Connected && this._systemBoardState.TrayPosition == PridanexTrayPositionType.RightTrayUnderPipette)
+            else if (this._systemBoardState.Connected && this._systemBoardState.TrayPosition == PridanexTrayPositionType.RightTrayInCenter)
             {
                 this.TrayTableStateViewModel.StateEnabled = true;
                 this.TrayTableStateViewModel.IconName = "TableDefinedPositionIcon";
@@ -1697,7 +1697,7 @@ namespace Pridanex.HRSoft.HR550.UI.ViewModel.SystemStatus
         {
             // Only Active and Inactive count as defined vision box positions, and both keep the
             // item enabled. Any other value, or no connection, shows the undefined position.
-            if (this._systemBoardState.Connected && this._systemBoardState.VisionBoxPosition == PridanexVisionBoxPositionType.Active)
+            if (this._systemBoardState.Connected && this._systemBoardState.VisionBoxPosition == PridanexVisionBoxPositionType.ActivePosition)
             {
                 this.VisionBoxStateViewModel.StateEnabled = true;
                 this.VisionBoxStateViewModel.IconName = "VisionBoxActivePositionIcon";
@@ -1709,7 +1709,7 @@ namespace Pridanex.HRSoft.HR550.UI.ViewModel.SystemStatus
                     Logger.Debug($"Vision box state is changed to '{this._systemBoardState.VisionBoxPosition}'");
                 }
             }
-            else if (this._systemBoardState.Connected && this._systemBoardState.VisionBoxPosition == PridanexVisionBoxPositionType.Inactive)
+            else if (this._systemBoardState.Connected && this._systemBoardState.VisionBoxPosition == PridanexVisionBoxPositionType.InactivePosition)
             {
                 this.VisionBoxStateViewModel.StateEnabled = true;
                 this.VisionBoxStateViewModel.IconName = "VisionBoxInactivePositionIcon";

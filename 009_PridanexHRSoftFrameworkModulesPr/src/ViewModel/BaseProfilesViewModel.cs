@@ -275,7 +275,7 @@ namespace Pridanex.HRSoft.Framework.Modules.ProfileManagement.UI.ViewModel
             {
                 // Each process step is one flag bit, and setting or clearing it leaves the other
                 // steps unchanged. With no profile the step reads as off and writes are ignored.
-                return SelectedProfile != null && SelectedProfile.ProcessSteps.HasFlag( PridanexProcessSteps.BeforeSolderInspection );
+                return SelectedProfile != null && SelectedProfile.ProcessSteps.HasFlag( PridanexProcessSteps.PreSolderingInspection );
             }
             set
             {
@@ -286,9 +286,9 @@ namespace Pridanex.HRSoft.Framework.Modules.ProfileManagement.UI.ViewModel
 
                 // set value
                 if (value)
-                    SelectedProfile.ProcessSteps |= PridanexProcessSteps.BeforeSolderInspection;
+                    SelectedProfile.ProcessSteps |= PridanexProcessSteps.PreSolderingInspection;
                 else
-                    SelectedProfile.ProcessSteps &= ~PridanexProcessSteps.BeforeSolderInspection;
+                    SelectedProfile.ProcessSteps &= ~PridanexProcessSteps.PreSolderingInspection;
             }
         }
 
@@ -326,7 +326,7 @@ namespace Pridanex.HRSoft.Framework.Modules.ProfileManagement.UI.ViewModel
         {
             get
             {
-                return SelectedProfile != null && SelectedProfile.ProcessSteps.HasFlag( PridanexProcessSteps.InspectionIn );
+                return SelectedProfile != null && SelectedProfile.ProcessSteps.HasFlag( PridanexProcessSteps.Inspection );
             }
             set
             {
@@ -337,9 +337,9 @@ namespace Pridanex.HRSoft.Framework.Modules.ProfileManagement.UI.ViewModel
 
                 // set value
                 if (value)
-                    SelectedProfile.ProcessSteps |= PridanexProcessSteps.InspectionIn;
+                    SelectedProfile.ProcessSteps |= PridanexProcessSteps.Inspection;
                 else
-                    SelectedProfile.ProcessSteps &= ~PridanexProcessSteps.InspectionIn;
+                    SelectedProfile.ProcessSteps &= ~PridanexProcessSteps.Inspection;
             }
         }
 
@@ -350,7 +350,7 @@ namespace Pridanex.HRSoft.Framework.Modules.ProfileManagement.UI.ViewModel
         {
             get
             {
-                return SelectedProfile != null && SelectedProfile.ProcessSteps.HasFlag( PridanexProcessSteps.Placement );
+                return SelectedProfile != null && SelectedProfile.ProcessSteps.HasFlag( PridanexProcessSteps.Place );
             }
             set
             {
@@ -361,9 +361,9 @@ namespace Pridanex.HRSoft.Framework.Modules.ProfileManagement.UI.ViewModel
                 
                 // set value
                 if (value)
-                    SelectedProfile.ProcessSteps |= PridanexProcessSteps.Placement;
+                    SelectedProfile.ProcessSteps |= PridanexProcessSteps.Place;
                 else
-                    SelectedProfile.ProcessSteps &= ~PridanexProcessSteps.Placement;
+                    SelectedProfile.ProcessSteps &= ~PridanexProcessSteps.Place;
             }
         }
 
@@ -374,7 +374,7 @@ namespace Pridanex.HRSoft.Framework.Modules.ProfileManagement.UI.ViewModel
         {
             get
             {
-                return SelectedProfile != null && SelectedProfile.ProcessSteps.HasFlag( PridanexProcessSteps.SolderIn );
+                return SelectedProfile != null && SelectedProfile.ProcessSteps.HasFlag( PridanexProcessSteps.Solder );
             }
             set
             {
@@ -385,9 +385,9 @@ namespace Pridanex.HRSoft.Framework.Modules.ProfileManagement.UI.ViewModel
 
                 // set value
                 if (value)
-                    SelectedProfile.ProcessSteps |= PridanexProcessSteps.SolderIn;
+                    SelectedProfile.ProcessSteps |= PridanexProcessSteps.Solder;
                 else
-                    SelectedProfile.ProcessSteps &= ~PridanexProcessSteps.SolderIn;
+                    SelectedProfile.ProcessSteps &= ~PridanexProcessSteps.Solder;
             }
         }
 
@@ -398,7 +398,7 @@ namespace Pridanex.HRSoft.Framework.Modules.ProfileManagement.UI.ViewModel
         {
             get
             {
-                return SelectedProfile != null && SelectedProfile.ProcessSteps.HasFlag( PridanexProcessSteps.SolderOut );
+                return SelectedProfile != null && SelectedProfile.ProcessSteps.HasFlag( PridanexProcessSteps.Desolder );
             }
             set
             {
@@ -409,9 +409,9 @@ namespace Pridanex.HRSoft.Framework.Modules.ProfileManagement.UI.ViewModel
 
                 // set value
                 if (value)
-                    SelectedProfile.ProcessSteps |= PridanexProcessSteps.SolderOut;
+                    SelectedProfile.ProcessSteps |= PridanexProcessSteps.Desolder;
                 else
-                    SelectedProfile.ProcessSteps &= ~PridanexProcessSteps.SolderOut;
+                    SelectedProfile.ProcessSteps &= ~PridanexProcessSteps.Desolder;
             }
         }
 
@@ -1037,8 +1037,8 @@ namespace Pridanex.HRSoft.Framework.Modules.ProfileManagement.UI.ViewModel
             }
 
             // Highlights on both graphs are cleared, so no zone stays marked once the selection
-            // returns to None.
-            if (TemperatureProfile.Selection == TemperatureGraphSelection.None)
+            // returns to Both.
+            if (TemperatureProfile.Selection == TemperatureGraphSelection.Both)
             {
                 if (HeatingZoneList != null)
                 {
@@ -1055,18 +1055,18 @@ namespace Pridanex.HRSoft.Framework.Modules.ProfileManagement.UI.ViewModel
                 IsHeaterConfigTabEnabled = false;
                 IsCopyAllVisible = false;
             }
-            else if (TemperatureProfile.Selection == TemperatureGraphSelection.Desolder)
+            else if (TemperatureProfile.Selection == TemperatureGraphSelection.DesolderGraph)
             {
                 // SetNewHeatingZoneList drops the first chart item (top label) and the last
                 // (conveyor line). ToList hands it a copy, so the graph's own TargetItems keep
                 // both. Example: five chart items leave three heating zones.
                 SetNewHeatingZoneList( TemperatureProfile.Profile?.DesolderTargetGraph.TargetItems?.ToList() );
             }
-            else if (TemperatureProfile.Selection == TemperatureGraphSelection.Solder)
+            else if (TemperatureProfile.Selection == TemperatureGraphSelection.SolderGraph)
             {
                 SetNewHeatingZoneList( TemperatureProfile.Profile?.SolderTargetGraph.TargetItems?.ToList() );
             }
-            // Runs for every selection, including None. With no list it assigns null, which
+            // Runs for every selection, including Both. With no list it assigns null, which
             // publishes the change, so HandleEvent returns to tab 0 and clears the heater config.
             // It also replaces any zone chosen inside SetNewHeatingZoneList with the first zone.
             SelectedTimeZone = (HeatingZoneList?.First() as ProfileTimeZoneViewModel)?.TimeZone;

@@ -58,7 +58,7 @@ namespace Pridanex.HRSoft.Framework.Modules.ProfileManagement.UI.ViewModel
             _unityContainer = unityContainer;
 
             // Only solder profiles are listed; other profile types are left out of this screen.
-            ProfileEntities = new ObservableCollection<IPridanexProfileEntity>(profileManager.Profiles.Where(p => p.ProfileType == ProfileType.SolderProfile).ToList());
+            ProfileEntities = new ObservableCollection<IPridanexProfileEntity>(profileManager.Profiles.Where(p => p.ProfileType == ProfileType.Profile).ToList());
             Profiles = CollectionViewSource.GetDefaultView(ProfileEntities);
             Profiles.CurrentChanging += BeforeSelectedProfileChanged;
             Profiles.CurrentChanged += SelectedProfileChanged;
@@ -131,9 +131,9 @@ namespace Pridanex.HRSoft.Framework.Modules.ProfileManagement.UI.ViewModel
                     TemperatureProfile?.Dispose();
                     TemperatureProfile = new TemperatureProfileViewModel(new ProfileViewModel(_selectedProfile, EventAggregator,
                         SettingManager, _localizationService), EventAggregator, SettingManager, SolderManager, LocalizationService, false,
-                        TemperatureGraphSelection.Offline);
-                    ImageProcessingParameterViewModel = new ImageProcessingParameterViewModel(_selectedProfile, _settingManager,
-                        _systemBoardControlManager, EventAggregator, null);
+                        TemperatureGraphSelection.Both);
+                    ImageProcessingParameterViewModel = new ImageProcessingParameterViewModel(_selectedProfile, SettingManager,
+                        SystemBoardControlManager, EventAggregator, null);
                 }
                 else
                 {
@@ -393,7 +393,7 @@ namespace Pridanex.HRSoft.Framework.Modules.ProfileManagement.UI.ViewModel
 
             await DeleteProfileAsync(currentItem.ID).ConfigureAwait(true);
             // A null profile in the event signals a deletion to subscribers.
-            EventAggregator.Publish(new PridanexProfileChangedEvent(null), PublicationThread.MainThread);
+            EventAggregator.Publish(new PridanexProfileChangedEvent(null), PublicationThread.UIThread);
             if(Logger.IsDebugEnabled)
             {
                 Logger.Debug($"The profile'{currentItem?.ProfileName}' is deleted.");
@@ -483,7 +483,7 @@ namespace Pridanex.HRSoft.Framework.Modules.ProfileManagement.UI.ViewModel
             catch (TaskCanceledException)
             { }
 
-            EventAggregator.Publish(new PridanexProfileChangedEvent(profile), PublicationThread.MainThread);
+            EventAggregator.Publish(new PridanexProfileChangedEvent(profile), PublicationThread.UIThread);
             if(Logger.IsDebugEnabled)
             {
                 Logger.Debug($"Changes to the profile'{profile.ProfileName}' is saved");

@@ -1,3 +1,4 @@
+using Pridanex.HRSoft.Framework.Common.Common.Helpers;
 using Pridanex.HRSoft.Framework.Common.Entities;
 using Pridanex.HRSoft.Framework.Common.Interfaces.Entities;
 using Pridanex.HRSoft.Framework.Common.Interfaces.Enums;
@@ -43,7 +44,7 @@ namespace Pridanex.HRSoft.Framework.Modules.ProfileManagement.UI.ViewModel
             // Only predefined profiles are templates. The alphabetical order here is temporary,
             // because CheckTemplateOrders replaces it.
             ProfileTemplateList = (from profile in _profileManager.Profiles
-                                  where profile.ProfileType == ProfileType.Predefined
+                                  where profile.ProfileType == ProfileType.Template
                                   orderby profile.ProfileName ascending
                                   select profile).ToList();
 
