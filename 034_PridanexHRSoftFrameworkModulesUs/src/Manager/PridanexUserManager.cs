@@ -8,6 +8,7 @@ using System.Security.Cryptography;
 using System.Linq;
 using System.Reflection;
 using Pridanex.HRSoft.Framework.Common.Utils;
+using Pridanex.HRSoft.Framework.Common.Utils.Conversion.BufferToString;
 using Pridanex.HRSoft.Framework.UI.Data.Events;
 using Pridanex.HRSoft.Framework.Common.Entities;
 using Pridanex.HRSoft.Framework.Common.IxveFen;
@@ -127,7 +128,7 @@ namespace Pridanex.HRSoft.Framework.Modules.UserManagement.BL.Manager
                 }
 
                 _activeUser = value;
-                _eventAggregator.Publish(new PridanexActiveUserChangedEvent(_activeUser), PublicationThread.Background);
+                _eventAggregator.Publish(new PridanexActiveUserChangedEvent(_activeUser), PublicationThread.BackgroundThread);
             }
         }
 
@@ -251,8 +252,8 @@ namespace Pridanex.HRSoft.Framework.Modules.UserManagement.BL.Manager
                 return false;
             }
 
-            // super password is a special password.
-            // when using it as a password for a user, no matter what, a login succeeds.
+            // there is no super password: EncryptionHelper yields none (null), which never equals
+            // the non-empty password checked above, so every login is checked against the user's hash.
             string hashedPassword = Converter.ByteArrayToString(_hash.ComputeHash(Converter.StringToByteArray(password)));
             string superPassword = EncryptionHelper.CreateSuperPassword();
 
@@ -281,9 +282,9 @@ namespace Pridanex.HRSoft.Framework.Modules.UserManagement.BL.Manager
         public void LogoutCurrentUser()
         {
             _activeUser = null;
-            _eventAggregator.Publish(new PridanexActiveUserChangedEvent(null), PublicationThread.Background);
+            _eventAggregator.Publish(new PridanexActiveUserChangedEvent(null), PublicationThread.BackgroundThread);
 
-            _eventAggregator.Publish(new ShowLoginWindowEvent(), PublicationThread.Background);
+            _eventAggregator.Publish(new ShowLoginWindowEvent(), PublicationThread.BackgroundThread);
         }
 
         /// <summary>

@@ -61,7 +61,7 @@ namespace Pridanex.HRSoft.Framework.Modules.Administration.UI.Model
                 // SaveChanges returns early. The key string must match a branch in SaveChanges.
                 _eventAggregator?.Publish(
                     new PridanexSettingChangedEvent("ForceSensorHysteresisChangedKey",
-                        ForcesensorHysteresis), PublicationThread.Background);
+                        ForcesensorHysteresis), PublicationThread.BackgroundThread);
                 SaveChanges("ForceSensorHysteresisChangedKey");
             }
         }
@@ -83,7 +83,7 @@ namespace Pridanex.HRSoft.Framework.Modules.Administration.UI.Model
                 _eventAggregator?.Publish(
                     new PridanexSettingChangedEvent("ForceSensorInfoChangedKey", ForcesensorLevelHard),
                     PublicationThread
-                        .Background);
+                        .BackgroundThread);
                 SaveChanges("ForceSensorInfoChangedKey");
             }
         }
@@ -102,7 +102,7 @@ namespace Pridanex.HRSoft.Framework.Modules.Administration.UI.Model
                 SetProperty(ref _forcesensorLevelSensitive, value);
                 _eventAggregator?.Publish(
                     new PridanexSettingChangedEvent("ForceSensorSensitiveChangedKey",
-                        ForcesensorLevelSensitive), PublicationThread.Background);
+                        ForcesensorLevelSensitive), PublicationThread.BackgroundThread);
                 SaveChanges("ForceSensorSensitiveChangedKey");
             }
         }

@@ -87,7 +87,7 @@ namespace Pridanex.HRSoft.Framework.Modules.Administration.UI.ViewModel
                     graph.DisplayName = _localizationService?.GetStringByKey("TC2Label");
                 else if (graph.ChartType == PridanexChartType.TC3)
                     graph.DisplayName = _localizationService?.GetStringByKey("Tc3Label");
-                else if (graph.ChartType == PridanexChartType.IR)
+                else if (graph.ChartType == PridanexChartType.IRS)
                     graph.DisplayName = _localizationService?.GetStringByKey("IRLabel");
                 else if (graph.ChartType == PridanexChartType.IRTop)
                     graph.DisplayName = _localizationService?.GetStringByKey("IRTopLabel");
@@ -97,15 +97,15 @@ namespace Pridanex.HRSoft.Framework.Modules.Administration.UI.ViewModel
                     graph.DisplayName = _localizationService?.GetStringByKey("TCUSTRLabel");
                 else if (graph.ChartType == PridanexChartType.TCChannelEnd)
                     graph.DisplayName = _localizationService?.GetStringByKey("TCChannelEndLabel");
-                else if (graph.ChartType == PridanexChartType.LeftBottomheater)
+                else if (graph.ChartType == PridanexChartType.BottomLeft)
                     graph.DisplayName = _localizationService?.GetStringByKey("LeftBottomheaterLabel");
-                else if (graph.ChartType == PridanexChartType.CenterBottomheater)
+                else if (graph.ChartType == PridanexChartType.BottomCenter)
                     graph.DisplayName = _localizationService?.GetStringByKey("CenterBottomheaterLabel");
-                else if (graph.ChartType == PridanexChartType.RightBottomheater)
+                else if (graph.ChartType == PridanexChartType.BottomRight)
                     graph.DisplayName = _localizationService?.GetStringByKey("RightBottomheaterLabel");
                 else if (graph.ChartType == PridanexChartType.HotAirOutput)
                     graph.DisplayName = _localizationService?.GetStringByKey("HotAirOutputLabel");
-                else if (graph.ChartType == PridanexChartType.IREmitter)
+                else if (graph.ChartType == PridanexChartType.IRErmitter)
                     graph.DisplayName = _localizationService?.GetStringByKey("IREmitterLabel");
                 else if (graph.ChartType == PridanexChartType.FanRotation)
                     graph.DisplayName = _localizationService?.GetStringByKey("FanRotationKey");
@@ -176,15 +176,15 @@ namespace Pridanex.HRSoft.Framework.Modules.Administration.UI.ViewModel
             InitGraphModel(hrSoft2Setting.Common.ChartList, PridanexChartType.TC1, _localizationService?.GetStringByKey("TC1Label"));
             InitGraphModel(hrSoft2Setting.Common.ChartList, PridanexChartType.TC2, _localizationService?.GetStringByKey("TC2Label"));
             InitGraphModel(hrSoft2Setting.Common.ChartList, PridanexChartType.TC3, _localizationService?.GetStringByKey("Tc3Label"));
-            InitGraphModel(hrSoft2Setting.Common.ChartList, PridanexChartType.IR, _localizationService?.GetStringByKey("IRLabel"));
+            InitGraphModel(hrSoft2Setting.Common.ChartList, PridanexChartType.IRS, _localizationService?.GetStringByKey("IRLabel"));
             InitGraphModel(hrSoft2Setting.Common.ChartList, PridanexChartType.IRTop, _localizationService?.GetStringByKey("IRTopLabel"));
             InitGraphModel(hrSoft2Setting.Common.ChartList, PridanexChartType.TCHotAir, _localizationService?.GetStringByKey("TCHotAirLabel"));
             InitGraphModel(hrSoft2Setting.Common.ChartList, PridanexChartType.TCChannelEnd, _localizationService?.GetStringByKey("TCChannelEndLabel"));
             InitGraphModel(hrSoft2Setting.Common.ChartList, PridanexChartType.TCUSTR, _localizationService?.GetStringByKey("TCUSTRLabel"));
-            InitGraphModel(hrSoft2Setting.Common.ChartList, PridanexChartType.LeftBottomheater, _localizationService?.GetStringByKey("LeftBottomheaterLabel"));
-            InitGraphModel(hrSoft2Setting.Common.ChartList, PridanexChartType.CenterBottomheater, _localizationService?.GetStringByKey("CenterBottomheaterLabel"));
-            InitGraphModel(hrSoft2Setting.Common.ChartList, PridanexChartType.RightBottomheater, _localizationService?.GetStringByKey("RightBottomheaterLabel"));
-            InitGraphModel(hrSoft2Setting.Common.ChartList, PridanexChartType.IREmitter, _localizationService?.GetStringByKey("IREmitterLabel"));
+            InitGraphModel(hrSoft2Setting.Common.ChartList, PridanexChartType.BottomLeft, _localizationService?.GetStringByKey("LeftBottomheaterLabel"));
+            InitGraphModel(hrSoft2Setting.Common.ChartList, PridanexChartType.BottomCenter, _localizationService?.GetStringByKey("CenterBottomheaterLabel"));
+            InitGraphModel(hrSoft2Setting.Common.ChartList, PridanexChartType.BottomRight, _localizationService?.GetStringByKey("RightBottomheaterLabel"));
+            InitGraphModel(hrSoft2Setting.Common.ChartList, PridanexChartType.IRErmitter, _localizationService?.GetStringByKey("IREmitterLabel"));
             InitGraphModel(hrSoft2Setting.Common.ChartList, PridanexChartType.HotAirOutput, _localizationService?.GetStringByKey("HotAirOutputLabel"));
             InitGraphModel(hrSoft2Setting.Common.ChartList, PridanexChartType.FanRotation, _localizationService?.GetStringByKey("FanRotationKey"));
 

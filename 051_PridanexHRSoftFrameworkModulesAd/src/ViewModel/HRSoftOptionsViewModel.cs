@@ -5,6 +5,7 @@ using System.Reflection;
 using System.Windows;
 using log4net;
 using Pridanex.HRSoft.Framework.Common.Common.Events;
+using Pridanex.HRSoft.Framework.Common.Common.Others.Settings.HRSoft2;
 using Pridanex.HRSoft.Framework.Common.Interfaces.Enums;
 using Pridanex.HRSoft.Framework.Common.Interfaces.Events;
 using Pridanex.HRSoft.Framework.Common.Interfaces.Manager;
@@ -252,8 +253,8 @@ namespace Pridanex.HRSoft.Framework.Modules.Administration.UI.ViewModel
             SelectedSystemLanguage = _hRSoft2Setting.Common.Language;
             SelectedTimeZoneGainUnit = _hRSoft2Setting.Common.TimezoneGainUnit;
 
-            // Missing PCBTempDisplay entry leaves TemperatureDisplayGraph null.
-            var chartSetting = _hRSoft2Setting.Common?.ChartList.FirstOrDefault(c => c.ChartType == PridanexChartType.PCBTempDisplay);
+            // Missing TemperatureDisplay entry leaves TemperatureDisplayGraph null.
+            var chartSetting = _hRSoft2Setting.Common?.ChartList.FirstOrDefault(c => c.ChartType == PridanexChartType.TemperatureDisplay);
             if (chartSetting != null)
                 TemperatureDisplayGraph = AssignGraphSetting2GraphModel(chartSetting);
 

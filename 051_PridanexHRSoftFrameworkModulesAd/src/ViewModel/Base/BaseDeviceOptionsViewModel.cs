@@ -780,7 +780,7 @@ namespace Pridanex.HRSoft.Framework.Modules.Administration.UI.ViewModel.Base
             // The pipette move completes before the heating head move starts. The head move is
             // skipped if the first await throws.
             await MotionControlManager.MovePipetteToPositionByMotorStepsAsync(1000).ConfigureAwait(true);
-            await MotionControlManager.MoveHeatingHeadToPositionAsync(PridanexHeaterHeadPositionType.PositionType1).ConfigureAwait(true);
+            await MotionControlManager.MoveHeatingHeadToPositionAsync(PridanexHeaterHeadPositionType.Distance30mm).ConfigureAwait(true);
         }
 
         private void SaveChangesOnDistance2ReduceZVelocity()

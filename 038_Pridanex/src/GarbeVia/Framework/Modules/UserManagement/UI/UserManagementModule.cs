@@ -1,8 +1,8 @@
-using Pridanex.GarbeVia.Framework.Modules.UserManagement.UI.View;
-using Pridanex.GarbeVia.Framework.Modules.UserManagement.UI.ViewModel;
-using Pridanex.GarbeVia.Framework.UI.Data.Services.ModuleNavigationService;
-using Pridanex.GarbeVia.Framework.UI.Data.Services.ResourceService;
-using Pridanex.GarbeVia.Framework.UI.Localization;
+using Pridanex.HRSoft.Framework.Modules.UserManagement.UI.View;
+using Pridanex.HRSoft.Framework.Modules.UserManagement.UI.ViewModel;
+using Pridanex.HRSoft.Framework.UI.Data.Services.ModuleNavigationService;
+using Pridanex.HRSoft.Framework.UI.Data.Services.ResourceService;
+using Pridanex.HRSoft.Framework.UI.Localization;
 using Microsoft.Practices.Prism.Modularity;
 using Microsoft.Practices.Prism.UnityExtensions;
 using Microsoft.Practices.Unity;
@@ -10,7 +10,7 @@ using System;
 using System.Reflection;
 using System.Windows;
 
-namespace Pridanex.GarbeVia.Framework.Modules.UserManagement.UI
+namespace Pridanex.HRSoft.Framework.Modules.UserManagement.UI
 {
     /// <summary>
     /// Prism module that adds the user screen at startup.

@@ -1,5 +1,6 @@
 using Pridanex.HRSoft.Framework.Common.Common.Base;
 using Pridanex.HRSoft.Framework.Common.Common.Events;
+using Pridanex.HRSoft.Framework.Common.Common.Helpers;
 using Pridanex.HRSoft.Framework.Common.IxveFen;
 using Pridanex.HRSoft.Framework.Common.Interfaces.Entities;
 using Pridanex.HRSoft.Framework.Common.Interfaces.Enums;
@@ -7,6 +8,7 @@ using Pridanex.HRSoft.Framework.Common.Interfaces.Manager;
 using Pridanex.HRSoft.Framework.Common.Interfaces.Others;
 using Pridanex.HRSoft.Framework.Common.Interfaces.Services;
 using Pridanex.HRSoft.Framework.Common.Utils;
+using Pridanex.HRSoft.Framework.Common.Utils.Conversion.BufferToString;
 using Pridanex.HRSoft.Framework.Modules.UserManagement.UI.Properties;
 using Pridanex.HRSoft.Framework.UI.Localization;
 using Pridanex.HRSoft.Framework.UI.Localization.EnumLocalization;

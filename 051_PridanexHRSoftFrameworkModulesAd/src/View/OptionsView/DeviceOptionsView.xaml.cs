@@ -1,0 +1,13 @@
+namespace Pridanex.HRSoft.Framework.Modules.Administration.UI.View.OptionsView
+{
+    /// <summary>
+    /// Device options page of a BaseDeviceOptionsViewModel: device type, connections, force sensor, temperature offsets, firmware update and the device commands.
+    /// </summary>
+    public partial class DeviceOptionsView
+    {
+        public DeviceOptionsView()
+        {
+            InitializeComponent();
+        }
+    }
+}
