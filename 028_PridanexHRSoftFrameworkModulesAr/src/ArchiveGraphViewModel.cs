@@ -68,11 +68,11 @@ namespace Pridanex.HRSoft.Framework.Modules.Archive.UI.ViewModel
         private bool _isSolderVisible = true;
         private IPridanexProfileEntity _selectedProfile;
         /// <summary>
-        /// Starts at DESOLDER. Because the Selection setter returns early on an equal value,
-        /// assigning DESOLDER in InitializeChart changes nothing on the chart, and InitializeChart
+        /// Starts at DesolderGraph. Because the Selection setter returns early on an equal value,
+        /// assigning DesolderGraph in InitializeChart changes nothing on the chart, and InitializeChart
         /// loads the curves itself afterwards.
         /// </summary>
-        private TemperatureGraphSelection _selection = TemperatureGraphSelection.DESOLDER;
+        private TemperatureGraphSelection _selection = TemperatureGraphSelection.DesolderGraph;
         private ArchiveGraphAdditionalView _view;
 
         /// <summary>
@@ -186,7 +186,7 @@ namespace Pridanex.HRSoft.Framework.Modules.Archive.UI.ViewModel
 
                 // Leaving desolder for solder. If the archive holds no solder curves, this returns
                 // before SetProperty, so Selection keeps its old value.
-                if (Selection == TemperatureGraphSelection.DESOLDER)
+                if (Selection == TemperatureGraphSelection.DesolderGraph)
                 {
                     if (Data?.ActualSolderGraphs == null) return;
                     TemperatureProfile.IsLiveMode = false;
@@ -203,7 +203,7 @@ namespace Pridanex.HRSoft.Framework.Modules.Archive.UI.ViewModel
 
                 // Leaving solder for desolder, with the same early return when the archive holds
                 // no desolder curves.
-                if (Selection == TemperatureGraphSelection.SOLDER)
+                if (Selection == TemperatureGraphSelection.SolderGraph)
                 {
                     if (Data?.ActualDesolderGraphs == null) return;
                     TemperatureProfile.IsLiveMode = false;
@@ -317,27 +317,27 @@ namespace Pridanex.HRSoft.Framework.Modules.Archive.UI.ViewModel
                     return LocalizationService?.GetStringByKey("TC2Label");
                 case PridanexChartType.TC3:
                     return LocalizationService?.GetStringByKey("Tc3Label");
-                case PridanexChartType.IR:
+                case PridanexChartType.IRS:
                     return LocalizationService?.GetStringByKey("IRLabel");
-                case PridanexChartType.TC_IR_COIL:
+                case PridanexChartType.IRTop:
                     return LocalizationService?.GetStringByKey("IRTopLabel");
-                case PridanexChartType.TC_HOT_AIR:
+                case PridanexChartType.TCHotAir:
                     return LocalizationService?.GetStringByKey("TCHotAirLabel");
-                case PridanexChartType.TC_CH_USR:
+                case PridanexChartType.TCUSTR:
                     return LocalizationService?.GetStringByKey("TCUSTRLabel");
-                case PridanexChartType.TC_CH_END:
+                case PridanexChartType.TCChannelEnd:
                     return LocalizationService?.GetStringByKey("TCChannelEndLabel");
-                case PridanexChartType.HEATER_LEFT_BOTTOM:
+                case PridanexChartType.BottomLeft:
                     return LocalizationService?.GetStringByKey("LeftBottomheaterLabel");
-                case PridanexChartType.HEATER_CENTER_BOTTOM:
+                case PridanexChartType.BottomCenter:
                     return LocalizationService?.GetStringByKey("CenterBottomheaterLabel");
-                case PridanexChartType.HEATER_RIGHT_BOTTOM:
+                case PridanexChartType.BottomRight:
                     return LocalizationService?.GetStringByKey("RightBottomheaterLabel");
-                case PridanexChartType.HEATER_HOT_AIR:
+                case PridanexChartType.HotAirOutput:
                     return LocalizationService?.GetStringByKey("HotAirOutputLabel");
-                case PridanexChartType.HEATER_IR_EMITTER:
+                case PridanexChartType.IRErmitter:
                     return LocalizationService?.GetStringByKey("IREmitterLabel");
-                case PridanexChartType.FAN_ROTATION:
+                case PridanexChartType.FanRotation:
                     return LocalizationService?.GetStringByKey("FanRotationKey");
                 default:
                     return null;
@@ -347,8 +347,8 @@ namespace Pridanex.HRSoft.Framework.Modules.Archive.UI.ViewModel
         /// <summary>
         /// Writes one row per point index of the longest graph, taking the time column from that
         /// graph's rounded X values. Shorter graphs leave empty cells. Example with A =
-        /// (0.4,100.6),(1.2,101.4),(2.0,102.0) and B = (0.4,50.2),(1.2,51.7): "DESOLDER;0;101;50;",
-        /// "DESOLDER;1;101;52;", "DESOLDER;2;102;;".
+        /// (0.4,100.6),(1.2,101.4),(2.0,102.0) and B = (0.4,50.2),(1.2,51.7): "DesolderGraph;0;101;50;",
+        /// "DesolderGraph;1;101;52;", "DesolderGraph;2;102;;".
         /// </summary>
         private StringBuilder CreateCsvStringFromGraphes(ObservableCollection<IActualGraph> graphes,
             StringBuilder csvText, TemperatureGraphSelection selection)
@@ -361,7 +361,7 @@ namespace Pridanex.HRSoft.Framework.Modules.Archive.UI.ViewModel
             var time = new List<double>();
             var max = graphes.Max(x => x.ActualPoints.Count);
             // If several graphs share the maximum length, the first one supplies the times.
-            graphes.First(x => x.ActualPoints.Count == max).ActualPoints.ForEach(x => { time.Add(Math.Round(x.X)); });
+            graphes.First(x => x.ActualPoints.Count == max).ActualPoints.ForEach(x => { time.Add(System.Math.Round(x.X)); });
 
             for (; i < max; i++)
             {
@@ -371,7 +371,7 @@ namespace Pridanex.HRSoft.Framework.Modules.Archive.UI.ViewModel
                 {
                     try
                     {
-                        var val = Math.Round(graphes[j].ActualPoints[i].Y);
+                        var val = System.Math.Round(graphes[j].ActualPoints[i].Y);
                         row += val + ";";
                     }
                     catch (ArgumentOutOfRangeException)
@@ -440,13 +440,13 @@ namespace Pridanex.HRSoft.Framework.Modules.Archive.UI.ViewModel
                 if (Data?.ActualDesolderGraphs != null)
                 {
                     stringBuilder = CreateCsvStringFromGraphes(ClonedGraphes(DesolderGraphes), stringBuilder,
-                        TemperatureGraphSelection.DESOLDER);
+                        TemperatureGraphSelection.DesolderGraph);
                 }
 
                 if (Data?.ActualSolderGraphs != null)
                 {
                     stringBuilder = CreateCsvStringFromGraphes(ClonedGraphes(SolderGraphes), stringBuilder,
-                        TemperatureGraphSelection.SOLDER);
+                        TemperatureGraphSelection.SolderGraph);
                 }
 
                 return stringBuilder;
@@ -501,16 +501,16 @@ namespace Pridanex.HRSoft.Framework.Modules.Archive.UI.ViewModel
             {
                 // Desolder wins when both phases have curves. Solder is chosen only when desolder
                 // has none.
-                Selection = TemperatureGraphSelection.DESOLDER;
-                TemperatureProfile.Selection = TemperatureGraphSelection.DESOLDER;
+                Selection = TemperatureGraphSelection.DesolderGraph;
+                TemperatureProfile.Selection = TemperatureGraphSelection.DesolderGraph;
             }
 
             if (Data.ActualSolderGraphs != null && Data.ActualSolderGraphs.Any())
             {
                 if (!(Data.ActualDesolderGraphs != null && Data.ActualDesolderGraphs.Any()))
                 {
-                    Selection = TemperatureGraphSelection.SOLDER;
-                    TemperatureProfile.Selection = TemperatureGraphSelection.SOLDER;
+                    Selection = TemperatureGraphSelection.SolderGraph;
+                    TemperatureProfile.Selection = TemperatureGraphSelection.SolderGraph;
                 }
             }
 
@@ -523,14 +523,14 @@ namespace Pridanex.HRSoft.Framework.Modules.Archive.UI.ViewModel
 
             // When neither phase has curves, Selection keeps its previous value. One of these
             // branches still runs, and ClonedGraphes turns a null list into an empty one.
-            if (Selection == TemperatureGraphSelection.DESOLDER)
+            if (Selection == TemperatureGraphSelection.DesolderGraph)
             {
                 TemperatureProfile.ActualGraphs = ClonedGraphes(Data.ActualDesolderGraphs);
                 TemperatureProfile.Profile.DesolderTargetGraph.Show = true;
                 TemperatureProfile.Profile.SolderTargetGraph.Show = false;
             }
 
-            if (Selection == TemperatureGraphSelection.SOLDER)
+            if (Selection == TemperatureGraphSelection.SolderGraph)
             {
                 TemperatureProfile.ActualGraphs = ClonedGraphes(Data.ActualSolderGraphs);
                 TemperatureProfile.Profile.SolderTargetGraph.Show = true;
@@ -541,7 +541,7 @@ namespace Pridanex.HRSoft.Framework.Modules.Archive.UI.ViewModel
 
         private string PointToString(Point point)
         {
-            return Math.Round(point.X) + ";" + Math.Round(point.Y);
+            return System.Math.Round(point.X) + ";" + System.Math.Round(point.Y);
         }
     }
 }

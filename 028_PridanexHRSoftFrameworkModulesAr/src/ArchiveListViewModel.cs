@@ -7,7 +7,6 @@ using System.Windows.Input;
 using Pridanex.HRSoft.Framework.Common.Common.Base;
 using Pridanex.HRSoft.Framework.Common.Utils;
 using Pridanex.HRSoft.Framework.Common.Interfaces.Entities;
-using Pridanex.HRSoft.Framework.Common.Interfaces.Entities.ProcessValues;
 using Pridanex.HRSoft.Framework.Common.Interfaces.Enums;
 using Pridanex.HRSoft.Framework.Common.Interfaces.Manager;
 using Pridanex.HRSoft.Framework.Common.Interfaces.Services;
@@ -159,9 +158,9 @@ namespace Pridanex.HRSoft.Framework.Modules.Archive.UI.ViewModel
         {
             get
             {
-                // Bound to the PlacementInspection flag, not SolderInspection. HasFlag is true
+                // Bound to the PreSolderingInspection flag, not Inspection. HasFlag is true
                 // only when all bits of that flag are set.
-                if (SelectedArchiveEntry?.Profile != null && SelectedArchiveEntry.Profile.ProcessSteps.HasFlag(PridanexProcessSteps.PlacementInspection))
+                if (SelectedArchiveEntry?.Profile != null && SelectedArchiveEntry.Profile.ProcessSteps.HasFlag(PridanexProcessSteps.PreSolderingInspection))
                 {
                     return true;
                 }
@@ -173,8 +172,8 @@ namespace Pridanex.HRSoft.Framework.Modules.Archive.UI.ViewModel
         {
             get
             {
-                // Bound to the SolderInspection flag.
-                if (SelectedArchiveEntry?.Profile != null && SelectedArchiveEntry.Profile.ProcessSteps.HasFlag(PridanexProcessSteps.SolderInspection))
+                // Bound to the Inspection flag.
+                if (SelectedArchiveEntry?.Profile != null && SelectedArchiveEntry.Profile.ProcessSteps.HasFlag(PridanexProcessSteps.Inspection))
                 {
                     return true;
                 }
@@ -186,7 +185,7 @@ namespace Pridanex.HRSoft.Framework.Modules.Archive.UI.ViewModel
         {
             get
             {
-                if (SelectedArchiveEntry?.Profile != null && SelectedArchiveEntry.Profile.ProcessSteps.HasFlag(PridanexProcessSteps.Placement))
+                if (SelectedArchiveEntry?.Profile != null && SelectedArchiveEntry.Profile.ProcessSteps.HasFlag(PridanexProcessSteps.Place))
                 {
                     return true;
                 }
@@ -198,7 +197,7 @@ namespace Pridanex.HRSoft.Framework.Modules.Archive.UI.ViewModel
         {
             get
             {
-                if (SelectedArchiveEntry?.Profile != null && SelectedArchiveEntry.Profile.ProcessSteps.HasFlag(PridanexProcessSteps.SolderIn))
+                if (SelectedArchiveEntry?.Profile != null && SelectedArchiveEntry.Profile.ProcessSteps.HasFlag(PridanexProcessSteps.Solder))
                 {
                     return true;
                 }
@@ -210,7 +209,7 @@ namespace Pridanex.HRSoft.Framework.Modules.Archive.UI.ViewModel
         {
             get
             {
-                if (SelectedArchiveEntry?.Profile != null && SelectedArchiveEntry.Profile.ProcessSteps.HasFlag(PridanexProcessSteps.SolderOut))
+                if (SelectedArchiveEntry?.Profile != null && SelectedArchiveEntry.Profile.ProcessSteps.HasFlag(PridanexProcessSteps.Desolder))
                 {
                     return true;
                 }
