@@ -125,7 +125,14 @@ namespace HR600.Tests
             Setting("EthernetConnectionTcpIpServerPort", Board.Port);
             Setting("EthernetConnectionTcpIpListenerPort", listenerPort);
 
-            Controller = SystemBoardController.Instance;
+            // The controller is a process-wide singleton that another test class may have set up
+            // already (008's MotionControlManager inits the real board in simulation mode too), and
+            // Init skips the set-up of its new connection then: start from a controller not yet set up.
+            var controller = (SystemBoardController)SystemBoardController.Instance;
+            if (controller.Connected)
+                controller.StopConnection();
+            controller.Initialized = false;
+            Controller = controller;
             Assert.True(Controller.Init());
             Assert.True(Controller.StartConnection());
         }
@@ -233,7 +240,11 @@ namespace HR600.Tests
         [Fact]
         public void Simulation_StartSolder_NeedsProfileThenStepsPhasesWithEvents()
         {
-            var simulation = SimulationOfSystemBoardController.Instance;
+            // a simulation no profile has been sent to yet (the singleton keeps the one 008's solder
+            // manager sent); the singleton's run, if another test left one, is stopped: both raise
+            // their phases through the same info-state commands
+            SimulationOfSystemBoardController.Instance.Execute(new StopSolder());
+            var simulation = new NewSimulation();
             Assert.True(simulation.Init());
             Assert.False(simulation.Execute(new StartSolder()));
 
@@ -264,7 +275,12 @@ namespace HR600.Tests
                 solder.InfoOn = false;
                 solder.NewValueReached -= handler;
                 simulation.Execute(new StopSolder());
+                simulation.Dispose();
             }
+        }
+
+        private sealed class NewSimulation : SimulationOfSystemBoardController
+        {
         }
 
         [Fact]
