@@ -6,14 +6,14 @@ using System.Reflection;
 using System.Threading.Tasks;
 using AutoMapper;
 using log4net;
-using Pridanex.GarbeVia.Framework.Modules.DataAccess.EntityFramework;
-using Pridanex.GarbeVia.Framework.Common.Interfaces;
-using Pridanex.GarbeVia.Framework.Common.Interfaces.Entities;
-using Pridanex.GarbeVia.Framework.Common.Interfaces.DataAccess;
-using Pridanex.GarbeVia.Framework.Common.IxveFen;
-using DbEntity = Pridanex.GarbeVia.Framework.Modules.DataAccess.EntityFramework.Entities.ErrorLog;
+using Pridanex.HRSoft.Framework.Modules.DataAccess.EntityFramework;
+using Pridanex.HRSoft.Framework.Common.Interfaces;
+using Pridanex.HRSoft.Framework.Common.Interfaces.Entities;
+using Pridanex.HRSoft.Framework.Common.Interfaces.DataAccess;
+using Pridanex.HRSoft.Framework.Common.IxveFen;
+using DbEntity = Pridanex.HRSoft.Framework.Modules.DataAccess.EntityFramework.Entities.ErrorLog;
 
-namespace Pridanex.GarbeVia.Framework.Modules.DataAccess.DataAccessLayer.Repositories
+namespace Pridanex.HRSoft.Framework.Modules.DataAccess.DataAccessLayer.Repositories
 {
     /// <summary>
     /// Represents a Repository with ability to save and receive errorLogs
@@ -205,7 +205,7 @@ namespace Pridanex.GarbeVia.Framework.Modules.DataAccess.DataAccessLayer.Reposit
                 // Mapper is the static AutoMapper instance, and a null result is turned into the
                 // framework's own mapping exception.
                 if (dbData == null)
-                    throw new Pridanex.GarbeVia.Framework.Common.IxveFen.AutoMapperMappingException();
+                    throw new Pridanex.HRSoft.Framework.Common.IxveFen.AutoMapperMappingException();
 
                 // The entry is only tracked in the context here. The row is written when SaveAsync
                 // runs, so HasChanged is already false before anything reaches the database.

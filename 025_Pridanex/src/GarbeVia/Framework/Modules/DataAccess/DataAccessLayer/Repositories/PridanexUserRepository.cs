@@ -8,18 +8,19 @@ using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using AutoMapper;
-using Pridanex.GarbeVia.Framework.Common.Entities;
-using Pridanex.GarbeVia.Framework.Common.IxveFen;
-using Pridanex.GarbeVia.Framework.Common.Interfaces.DataAccess;
-using Pridanex.GarbeVia.Framework.Common.Interfaces.Entities;
-using Pridanex.GarbeVia.Framework.Modules.DataAccess.EntityFramework;
-using Pridanex.GarbeVia.Framework.Modules.DataAccess.EntityFramework.Entities;
+using Pridanex.HRSoft.Framework.Common.Entities;
+using Pridanex.HRSoft.Framework.Common.IxveFen;
+using Pridanex.HRSoft.Framework.Common.Interfaces.DataAccess;
+using Pridanex.HRSoft.Framework.Common.Interfaces.Entities;
+using Pridanex.HRSoft.Framework.Modules.DataAccess.EntityFramework;
+using Pridanex.HRSoft.Framework.Modules.DataAccess.EntityFramework.Entities;
 using log4net;
 using Microsoft.Practices.ObjectBuilder2;
+using Database = Pridanex.HRSoft.Framework.Modules.DataAccess.EntityFramework.Database;
 
 #endregion
 
-namespace Pridanex.GarbeVia.Framework.Modules.DataAccess.DataAccessLayer.Repositories
+namespace Pridanex.HRSoft.Framework.Modules.DataAccess.DataAccessLayer.Repositories
 {
     /// <summary>
     /// Represents a object for accessing all data of the user-object.

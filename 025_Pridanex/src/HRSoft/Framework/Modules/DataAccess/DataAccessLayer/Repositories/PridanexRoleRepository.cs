@@ -15,6 +15,7 @@ using Pridanex.HRSoft.Framework.Modules.DataAccess.EntityFramework;
 using Pridanex.HRSoft.Framework.Modules.DataAccess.EntityFramework.Entities;
 using log4net;
 using AutoMapper;
+using Database = Pridanex.HRSoft.Framework.Modules.DataAccess.EntityFramework.Database;
 using Permission = Pridanex.HRSoft.Framework.Modules.DataAccess.EntityFramework.Entities.Permission;
 using Role = Pridanex.HRSoft.Framework.Modules.DataAccess.EntityFramework.Entities.Role;
 
@@ -460,20 +461,11 @@ namespace Pridanex.HRSoft.Framework.Modules.DataAccess.DataAccessLayer.Repositor
                 return null;
             }
 
-            // Roles holds role IDs. IDs with no matching role are skipped.
+            // Roles holds role IDs. IDs with no matching role are skipped. Runs inside the
+            // caller's lock, which SemaphoreSlim does not let it take again.
             foreach (Guid role in permissionEntity.Roles)
             {
-                await _semaphore.WaitAsync().ConfigureAwait(false);
-
-                Role dbRole;
-                try
-                {
-                    dbRole = await _dbContext.Roles.FindAsync(role).ConfigureAwait(false);
-                }
-                finally
-                {
-                    _semaphore.Release();
-                }
+                Role dbRole = await _dbContext.Roles.FindAsync(role).ConfigureAwait(false);
 
                 if (dbRole != null)
                 {
@@ -494,29 +486,22 @@ namespace Pridanex.HRSoft.Framework.Modules.DataAccess.DataAccessLayer.Repositor
                 Logger.Debug("Updating permissions for the mappedRole '" + mappedRole + "'");
             }
 
-            // The list is copied because the loop changes mappedRole.Permissions.
+            // The list is copied because the loop changes mappedRole.Permissions. Runs inside the
+            // caller's lock, which SemaphoreSlim does not let it take again.
             foreach (Permission permission in mappedRole.Permissions.ToList())
             {
-                await _semaphore.WaitAsync().ConfigureAwait(false);
-                try
+                Permission dbPermission = await _dbContext.Permissions.FindAsync(permission.PermissionID).ConfigureAwait(false);
+                if (dbPermission == null)
                 {
-                    Permission dbPermission = await _dbContext.Permissions.FindAsync(permission.PermissionID).ConfigureAwait(false);
-                    if (dbPermission == null)
-                    {
-                        mappedRole.Permissions.Add(permission);
-                        continue;
-                    }
-                    // The tracked permission takes the incoming values, so SaveAsync updates that
-                    // row.
-                    _dbContext.Entry(dbPermission).CurrentValues.SetValues(permission);
+                    mappedRole.Permissions.Add(permission);
+                    continue;
+                }
+                // The tracked permission takes the incoming values, so SaveAsync updates that
+                // row.
+                _dbContext.Entry(dbPermission).CurrentValues.SetValues(permission);
 
-                    mappedRole.Permissions.Remove(permission);
-                    mappedRole.Permissions.Add(dbPermission);
-                }
-                finally
-                {
-                    _semaphore.Release();
-                }
+                mappedRole.Permissions.Remove(permission);
+                mappedRole.Permissions.Add(dbPermission);
             }
         }
 
@@ -532,30 +517,23 @@ namespace Pridanex.HRSoft.Framework.Modules.DataAccess.DataAccessLayer.Repositor
                 Logger.Debug("Updating permissions for the mappedRole '" + mappedRole + "' and the dbRole '" + dbRole + "'");
             }
 
+            // Runs inside the caller's lock, which SemaphoreSlim does not let it take again.
             foreach (Permission permission in mappedRole.Permissions.ToList())
             {
-                await _semaphore.WaitAsync().ConfigureAwait(false);
-                try
+                Permission dbPermission = await _dbContext.Permissions.FindAsync(permission.PermissionID).ConfigureAwait(false);
+                if (dbPermission == null)
                 {
-                    Permission dbPermission = await _dbContext.Permissions.FindAsync(permission.PermissionID).ConfigureAwait(false);
-                    if (dbPermission == null)
-                    {
-                        // An unknown permission is added to the tracked role, so saving inserts
-                        // both the permission and its link.
-                        dbRole.Permissions.Add(permission);
-                        continue;
-                    }
-
-                    _dbContext.Entry(dbPermission).CurrentValues.SetValues(permission);
-
-                    dbRole.Permissions.Remove(permission);
-                    // dbRole is linked to the tracked instance, not to the mapped copy.
-                    dbRole.Permissions.Add(dbPermission);
+                    // An unknown permission is added to the tracked role, so saving inserts
+                    // both the permission and its link.
+                    dbRole.Permissions.Add(permission);
+                    continue;
                 }
-                finally
-                {
-                    _semaphore.Release();
-                }
+
+                _dbContext.Entry(dbPermission).CurrentValues.SetValues(permission);
+
+                dbRole.Permissions.Remove(permission);
+                // dbRole is linked to the tracked instance, not to the mapped copy.
+                dbRole.Permissions.Add(dbPermission);
             }
         }
 
