@@ -208,20 +208,20 @@ namespace Pridanex.HRSoft.Framework.Common.HRSoftControl
         /// <param name="uuid"></param>
         public void SetBoardUuid(HR550BoardTypes board, Guid uuid)
         {
-            // HotAirControllerHock sets the bottom heater uuid; other board types are ignored.
+            // SatelliteBottomHeater sets the bottom heater uuid; other board types are ignored.
             if (board == HR550BoardTypes.ControlBoard)
             {
                 _controlBoardUuid = uuid;
             }
-            else if (board == HR550BoardTypes.Powerboard)
+            else if (board == HR550BoardTypes.PowerBoard)
             {
                 _powerBoardUuid = uuid;
             }
-            else if (board == HR550BoardTypes.HeatingHead)
+            else if (board == HR550BoardTypes.SatelliteHeatingHead)
             {
                 _heatingHeadUuid = uuid;
             }
-            else if (board == HR550BoardTypes.HotAirControllerHock)
+            else if (board == HR550BoardTypes.SatelliteBottomHeater)
             {
                 _bottomHeaterUuid = uuid;
             }
@@ -242,7 +242,7 @@ namespace Pridanex.HRSoft.Framework.Common.HRSoftControl
             {
                 //Pub an Event to notify HrSoftDialogControl to show
                 _eventAggregator?.Publish(new GradientErrorInfoOccuredEvent(),
-                    PublicationThread.BackgroundAsynchronous);
+                    PublicationThread.BackgroundThread);
 
                 if (Logger.IsDebugEnabled)
                 {
@@ -279,14 +279,14 @@ namespace Pridanex.HRSoft.Framework.Common.HRSoftControl
                     {
                         InitialControlBoardErrorStatus.Add(new FwErrorStatus
                         {
-                            ErrorSource = PridanexErrorSourceType.ControlBoardType,
+                            ErrorSource = PridanexErrorSourceType.ControlBoard,
                             ErrorNumber = (PridanexFwErrorNumber)i,
                             IsActive = status[i]
                         });
                     }
                 }
             }
-            else if (boardType == HR550BoardTypes.Powerboard)
+            else if (boardType == HR550BoardTypes.PowerBoard)
             {
                 if (status == null || status.Count < 128) return;
                 InitialPowerBoardErrorStatus.Clear();
@@ -296,14 +296,14 @@ namespace Pridanex.HRSoft.Framework.Common.HRSoftControl
                     {
                         InitialPowerBoardErrorStatus.Add(new FwErrorStatus
                         {
-                            ErrorSource = PridanexErrorSourceType.PowerboardErrorType,
+                            ErrorSource = PridanexErrorSourceType.PowerBoard,
                             ErrorNumber = (PridanexFwErrorNumber)i,
                             IsActive = status[i]
                         });
                     }
                 }
             }
-            else if (boardType == HR550BoardTypes.HotAirControllerHock)
+            else if (boardType == HR550BoardTypes.SatelliteBottomHeater)
             {
                 if (status == null || status.Count < 128) return;
                 InitialBottomHeaterErrorStatus.Clear();
@@ -315,14 +315,14 @@ namespace Pridanex.HRSoft.Framework.Common.HRSoftControl
                     {
                         InitialBottomHeaterErrorStatus.Add(new FwErrorStatus
                         {
-                            ErrorSource = PridanexErrorSourceType.HotAirControllerHockType,
+                            ErrorSource = PridanexErrorSourceType.BottomHeater,
                             ErrorNumber = (PridanexFwErrorNumber)i,
                             IsActive = status[i]
                         });
                     }
                 }
             }
-            else if (boardType == HR550BoardTypes.HeatingHead)
+            else if (boardType == HR550BoardTypes.SatelliteHeatingHead)
             {
                 if (status == null || status.Count < 128) return;
                 InitialHeatingHeadErrorStatus.Clear();
@@ -334,7 +334,7 @@ namespace Pridanex.HRSoft.Framework.Common.HRSoftControl
                     {
                         InitialHeatingHeadErrorStatus.Add(new FwErrorStatus
                         {
-                            ErrorSource = PridanexErrorSourceType.HeatingHeadType,
+                            ErrorSource = PridanexErrorSourceType.TopHeater,
                             ErrorNumber = (PridanexFwErrorNumber)i,
                             IsActive = status[i]
                         });
@@ -396,7 +396,7 @@ namespace Pridanex.HRSoft.Framework.Common.HRSoftControl
             };
             if (boardType == HR550BoardTypes.ControlBoard)
             {
-                errorlog.ErrorSource = PridanexErrorSourceType.ControlBoardType;
+                errorlog.ErrorSource = PridanexErrorSourceType.ControlBoard;
                 // The ID is a hash of the board uuid text followed by the error id, for example
                 // the uuid text plus "12" for errorIntId 12. The same error id from the same board
                 // therefore always yields the same ID. An unlisted board type leaves ErrorSource,
@@ -404,21 +404,21 @@ namespace Pridanex.HRSoft.Framework.Common.HRSoftControl
                 errorlog.ID = HashHelper.HashGuid(_controlBoardUuid + errorIntId.ToString());
                 errorlog.SourceId = _controlBoardUuid;
             }
-            else if (boardType == HR550BoardTypes.Powerboard)
+            else if (boardType == HR550BoardTypes.PowerBoard)
             {
-                errorlog.ErrorSource = PridanexErrorSourceType.PowerboardErrorType;
+                errorlog.ErrorSource = PridanexErrorSourceType.PowerBoard;
                 errorlog.ID = HashHelper.HashGuid(_powerBoardUuid + errorIntId.ToString());
                 errorlog.SourceId = _powerBoardUuid;
             }
-            else if (boardType == HR550BoardTypes.HotAirControllerHock)
+            else if (boardType == HR550BoardTypes.SatelliteBottomHeater)
             {
-                errorlog.ErrorSource = PridanexErrorSourceType.HotAirControllerHockType;
+                errorlog.ErrorSource = PridanexErrorSourceType.BottomHeater;
                 errorlog.ID = HashHelper.HashGuid(_bottomHeaterUuid + errorIntId.ToString());
                 errorlog.SourceId = _bottomHeaterUuid;
             }
-            else if (boardType == HR550BoardTypes.HeatingHead)
+            else if (boardType == HR550BoardTypes.SatelliteHeatingHead)
             {
-                errorlog.ErrorSource = PridanexErrorSourceType.HeatingHeadType;
+                errorlog.ErrorSource = PridanexErrorSourceType.TopHeater;
                 errorlog.ID = HashHelper.HashGuid(_heatingHeadUuid + errorIntId.ToString());
                 errorlog.SourceId = _heatingHeadUuid;
             }
@@ -429,10 +429,10 @@ namespace Pridanex.HRSoft.Framework.Common.HRSoftControl
             // published or saved.
             if (ErrorsSavedInDevice.Count < HISTORY_ERRORS_NUMBER)
                 return;
-            var controlBoardErrors = ErrorsSavedInDevice.Where(e => e.ErrorSource == PridanexErrorSourceType.ControlBoardType).ToList();
-            var powerBoardErrors = ErrorsSavedInDevice.Where(e => e.ErrorSource == PridanexErrorSourceType.PowerboardErrorType).ToList();
-            var bottomHeaterErrors = ErrorsSavedInDevice.Where(e => e.ErrorSource == PridanexErrorSourceType.HotAirControllerHockType).ToList();
-            var heatingHeadErrors = ErrorsSavedInDevice.Where(e => e.ErrorSource == PridanexErrorSourceType.HeatingHeadType).ToList();
+            var controlBoardErrors = ErrorsSavedInDevice.Where(e => e.ErrorSource == PridanexErrorSourceType.ControlBoard).ToList();
+            var powerBoardErrors = ErrorsSavedInDevice.Where(e => e.ErrorSource == PridanexErrorSourceType.PowerBoard).ToList();
+            var bottomHeaterErrors = ErrorsSavedInDevice.Where(e => e.ErrorSource == PridanexErrorSourceType.BottomHeater).ToList();
+            var heatingHeadErrors = ErrorsSavedInDevice.Where(e => e.ErrorSource == PridanexErrorSourceType.TopHeater).ToList();
 
             // ConcurrentBag has no Clear on .NET Framework, so the list is emptied by assigning a
             // new bag. Every rebuild in this class does the same, and code still holding the old
@@ -518,7 +518,7 @@ namespace Pridanex.HRSoft.Framework.Common.HRSoftControl
         {
             // A null event clears ControlSensor and counts as being outside the workflow.
             ControlSensor = @event?.ControlSensor;
-            TracedApplicationStatus = @event?.TracedApplicationStatus ?? TraceApplicationStatus.OutsiderPridanexHrsoftWorkflow;
+            TracedApplicationStatus = @event?.TracedApplicationStatus ?? TraceApplicationStatus.OutsideWorkflow;
             if (Logger.IsDebugEnabled)
             {
                 Logger.Debug($"Application is navigate to '{TracedApplicationStatus}'");
@@ -580,10 +580,10 @@ namespace Pridanex.HRSoft.Framework.Common.HRSoftControl
                 DeviceId = _deviceGuid
             };
             // An error source not listed here leaves SourceId as the entity initializes it.
-            if (errorSource == PridanexErrorSourceType.ControlBoardType) error.SourceId = _controlBoardUuid;
-            else if (errorSource == PridanexErrorSourceType.PowerboardErrorType) error.SourceId = _powerBoardUuid;
-            else if (errorSource == PridanexErrorSourceType.HotAirControllerHockType) error.SourceId = _bottomHeaterUuid;
-            else if (errorSource == PridanexErrorSourceType.HeatingHeadType) error.SourceId = _heatingHeadUuid;
+            if (errorSource == PridanexErrorSourceType.ControlBoard) error.SourceId = _controlBoardUuid;
+            else if (errorSource == PridanexErrorSourceType.PowerBoard) error.SourceId = _powerBoardUuid;
+            else if (errorSource == PridanexErrorSourceType.BottomHeater) error.SourceId = _bottomHeaterUuid;
+            else if (errorSource == PridanexErrorSourceType.TopHeater) error.SourceId = _heatingHeadUuid;
             if (currentErrorActive)
             {
                 // Active reports get the same stable ID as in SetHistoryErrorAsync. Inactive
@@ -598,7 +598,7 @@ namespace Pridanex.HRSoft.Framework.Common.HRSoftControl
                 error.ErrorDisappearedTime = errorOccuredtime;
             }
 
-            if (error.Error == PridanexFwErrorNumber.GradientErrorOfAir)
+            if (error.Error == PridanexFwErrorNumber.GradientError)
             {
                 DebugHelper.WriteLineAsync(
                     $@"YYYYYYYYYYYYYYYYYYYYY>>>>>>>>>>>>>>>>>>>>GradientError active information:{currentErrorActive}");
@@ -607,7 +607,7 @@ namespace Pridanex.HRSoft.Framework.Common.HRSoftControl
             if (currentErrorActive)
             {
                 // A second active report for an error number and source that is already shown is
-                // dropped without saving. GradientErrorOfAir is stored inactive by
+                // dropped without saving. GradientError is stored inactive by
                 // ProcessActiveErrorInfoAsync, so this check never matches it, and each active
                 // report of it is added and saved again.
                 if (ErrorsToShow.Count(e => e.IsActive && e.Error == errorNumber && e.ErrorSource == errorSource) >= 1)
@@ -624,7 +624,7 @@ namespace Pridanex.HRSoft.Framework.Common.HRSoftControl
             // if it is a inactive error, firstly updating the list, then save to database, 
             else
             {
-                if (error.Error == PridanexFwErrorNumber.GradientErrorOfAir)
+                if (error.Error == PridanexFwErrorNumber.GradientError)
                 {
                     DebugHelper.WriteLineAsync($@"YYYYYYYYYYYYYYYYYYYYY>>>>>>>>>>>>>>>>>>>>Before Processing inactive gradient Error");
                 }
@@ -650,14 +650,14 @@ namespace Pridanex.HRSoft.Framework.Common.HRSoftControl
             // Rates severity from the error number and, for some groups, from the current workflow
             // status or control sensor, then loads the message. Errors not listed keep the
             // severity they already have. The message key is the enum name plus "Message":
-            // GradientErrorOfAir looks up "GradientErrorOfAirMessage", and
+            // GradientError looks up "GradientErrorMessage", and
             // SensorOffsetChangedMessage looks up "SensorOffsetChangedMessageMessage".
             if (errorLog.Error == PridanexFwErrorNumber.AutoWaitHeatersNotReadyError ||
                 errorLog.Error == PridanexFwErrorNumber.BoardInterLockCounterTooHigh ||
-                errorLog.Error == PridanexFwErrorNumber.GradientErrorOfAir)
-                errorLog.ErrorSeverity = PridanexErrorSeverity.SevenError;
+                errorLog.Error == PridanexFwErrorNumber.GradientError)
+                errorLog.ErrorSeverity = PridanexErrorSeverity.SpecialError;
             else if (errorLog.Error == PridanexFwErrorNumber.SensorOffsetChangedMessage)
-                errorLog.ErrorSeverity = PridanexErrorSeverity.OneInformation;
+                errorLog.ErrorSeverity = PridanexErrorSeverity.Uncertain;
             else if (errorLog.Error == PridanexFwErrorNumber.SheduleForNonVolatileExceedsHardMessage ||
                      errorLog.Error == PridanexFwErrorNumber.SheduleForNonVolatileExceedsSoftMessage ||
                      errorLog.Error == PridanexFwErrorNumber.SafeHardLimitsFaultMessage ||
@@ -666,13 +666,13 @@ namespace Pridanex.HRSoft.Framework.Common.HRSoftControl
                      errorLog.Error == PridanexFwErrorNumber.SetValueExeedsSafMessage ||
                      errorLog.Error == PridanexFwErrorNumber.NTCSignalOutOfRange)
             {
-                // This group is informational during a rework run and EightError otherwise.
+                // This group is informational during a rework run and Error otherwise.
                 // DeviceHotErrorHandling re-applies the same rule to active entries when the
                 // status changes.
-                if (TracedApplicationStatus == TraceApplicationStatus.ReworkWorkflow)
-                    errorLog.ErrorSeverity = PridanexErrorSeverity.OneInformation;
+                if (TracedApplicationStatus == TraceApplicationStatus.InsideWorkflow)
+                    errorLog.ErrorSeverity = PridanexErrorSeverity.Uncertain;
                 else
-                    errorLog.ErrorSeverity = PridanexErrorSeverity.EightError;
+                    errorLog.ErrorSeverity = PridanexErrorSeverity.Error;
             }
             else if (errorLog.Error == PridanexFwErrorNumber.WarningComPollToPridanexControlBoard ||
                      errorLog.Error == PridanexFwErrorNumber.ErrorComPollToPridanexControlBoard ||
@@ -684,7 +684,7 @@ namespace Pridanex.HRSoft.Framework.Common.HRSoftControl
                      errorLog.Error == PridanexFwErrorNumber.UnderVoltageMessage ||
                      errorLog.Error == PridanexFwErrorNumber.VoltageRatedMessage ||
                      errorLog.Error == PridanexFwErrorNumber.ControlBoardOverTemperatureMessage)
-                errorLog.ErrorSeverity = PridanexErrorSeverity.EightError;
+                errorLog.ErrorSeverity = PridanexErrorSeverity.Error;
             else if (errorLog.Error == PridanexFwErrorNumber.DipSwitchResetError ||
                      errorLog.Error == PridanexFwErrorNumber.FirmWareResetError)
                 errorLog.ErrorSeverity = PridanexErrorSeverity.FatalError;
@@ -697,35 +697,35 @@ namespace Pridanex.HRSoft.Framework.Common.HRSoftControl
                      errorLog.Error == PridanexFwErrorNumber.ExternSensorFail3Message ||
                      errorLog.Error == PridanexFwErrorNumber.SensorCommunincationFaultMessage ||
                      errorLog.Error == PridanexFwErrorNumber.HUBOverLoadMessage)
-                errorLog.ErrorSeverity = PridanexErrorSeverity.LowInformation;
+                errorLog.ErrorSeverity = PridanexErrorSeverity.Information;
             else if (errorLog.Error == PridanexFwErrorNumber.OutputSensorErrorInActualTemperatureValue
                      || errorLog.Error == PridanexFwErrorNumber.OutputSensorErrorIsOutOfAbsoluteRange
                      || errorLog.Error == PridanexFwErrorNumber.OutputSensorErrorSuddenChange)
             {
-                // Only errors of the sensor in control count as EightError. A null ControlSensor
-                // rates all three sensor groups TwoImportant.
+                // Only errors of the sensor in control count as Error. A null ControlSensor
+                // rates all three sensor groups Warning.
                 if (ControlSensor == PridanexSensorType.Output)
-                    errorLog.ErrorSeverity = PridanexErrorSeverity.EightError;
+                    errorLog.ErrorSeverity = PridanexErrorSeverity.Error;
                 else
-                    errorLog.ErrorSeverity = PridanexErrorSeverity.TwoImportant;
+                    errorLog.ErrorSeverity = PridanexErrorSeverity.Warning;
             }
             else if (errorLog.Error == PridanexFwErrorNumber.TcBoardSensorErrorInActualTemperatureValue
                      || errorLog.Error == PridanexFwErrorNumber.TcBoardSensorErrorIsOutOfAbsoluteRange
                      || errorLog.Error == PridanexFwErrorNumber.TcBoardSensorErrorSuddenChange)
             {
                 if (ControlSensor == PridanexSensorType.TcBoardSensor)
-                    errorLog.ErrorSeverity = PridanexErrorSeverity.EightError;
+                    errorLog.ErrorSeverity = PridanexErrorSeverity.Error;
                 else
-                    errorLog.ErrorSeverity = PridanexErrorSeverity.TwoImportant;
+                    errorLog.ErrorSeverity = PridanexErrorSeverity.Warning;
             }
             else if (errorLog.Error == PridanexFwErrorNumber.ExtSensorErrorInActualTemperatureValue
                      || errorLog.Error == PridanexFwErrorNumber.ExtSensorErrorIsOutOfAbsoluteRange
                      || errorLog.Error == PridanexFwErrorNumber.ExtSensorErrorSuddenChange)
             {
                 if (ControlSensor == PridanexSensorType.Extern)
-                    errorLog.ErrorSeverity = PridanexErrorSeverity.EightError;
+                    errorLog.ErrorSeverity = PridanexErrorSeverity.Error;
                 else
-                    errorLog.ErrorSeverity = PridanexErrorSeverity.TwoImportant;
+                    errorLog.ErrorSeverity = PridanexErrorSeverity.Warning;
             }
             errorLog.ErrorMessage = _localizationService?.GetStringByKey($"{errorLog.Error}Message");
             return errorLog;
@@ -743,7 +743,7 @@ namespace Pridanex.HRSoft.Framework.Common.HRSoftControl
         private void DeviceHotErrorHandling()
         {
             var errors = ErrorsToShow.ToList();
-            if (TracedApplicationStatus == TraceApplicationStatus.ReworkWorkflow)
+            if (TracedApplicationStatus == TraceApplicationStatus.InsideWorkflow)
             {
                 for (var i = 0; i < errors.Count; i++)
                 {
@@ -757,7 +757,7 @@ namespace Pridanex.HRSoft.Framework.Common.HRSoftControl
                         error.Error == PridanexFwErrorNumber.NTCSignalOutOfRange)
                     {
                         if (error.IsActive)
-                            errors[i].ErrorSeverity = PridanexErrorSeverity.OneInformation;
+                            errors[i].ErrorSeverity = PridanexErrorSeverity.Uncertain;
                     }
                 }
             }
@@ -775,7 +775,7 @@ namespace Pridanex.HRSoft.Framework.Common.HRSoftControl
                         error.Error == PridanexFwErrorNumber.NTCSignalOutOfRange)
                     {
                         if (error.IsActive)
-                            errors[i].ErrorSeverity = PridanexErrorSeverity.EightError;
+                            errors[i].ErrorSeverity = PridanexErrorSeverity.Error;
                     }
                 }
             }
@@ -863,9 +863,9 @@ namespace Pridanex.HRSoft.Framework.Common.HRSoftControl
         private void HandleErrorByStartWorkflow()
         {
             HandleSpecialErrors();
-            // Starting a workflow is blocked at EightError and above; below that only the list is
+            // Starting a workflow is blocked at Error and above; below that only the list is
             // refreshed.
-            if (MaxSeverity >= PridanexErrorSeverity.EightError)
+            if (MaxSeverity >= PridanexErrorSeverity.Error)
             {
                 _eventAggregator.Publish(new DisableWorkflowStartEvent(true));
             }
@@ -874,7 +874,7 @@ namespace Pridanex.HRSoft.Framework.Common.HRSoftControl
         }
 
         /// <summary>
-        /// No dialog is shown inside a rework run. At EightError and above, the run is cancelled
+        /// No dialog is shown inside a rework run. At Error and above, the run is cancelled
         /// and the workflow is frozen with a hint text.
         /// </summary>
         private void HandleErrorInsiderWorkflow()
@@ -882,13 +882,13 @@ namespace Pridanex.HRSoft.Framework.Common.HRSoftControl
             //If we are in a Workflow (inside workflow), we shoud do the specific operation depend on the concrete severity
             HandleSpecialErrors();
             //We do not dispaly the error dialog when the application is in workflow
-            if (MaxSeverity >= PridanexErrorSeverity.EightError)
+            if (MaxSeverity >= PridanexErrorSeverity.Error)
             {
                 _eventAggregator.Publish(new CancelReworkWorkflowEvent());
                 //Publish an event to notify workflow that an error occurs
                 _eventAggregator.Publish(
                     new WorkflowProcessInformationEvent(_localizationService.GetStringByKey("FwErrorOccuredCancelReworkHintText"),
-                        PridanexWorkFlowStepNotificationType.Freeze));
+                        PridanexWorkFlowStepNotificationType.Error));
             }
 
             _eventAggregator.Publish(new UpdateErrorListEvent());
@@ -909,7 +909,7 @@ namespace Pridanex.HRSoft.Framework.Common.HRSoftControl
                     .ToList();
                 if (fatalErrors.Count == 0)
                     return;
-                var max = fatalErrors.MaxBy(a => a.ErrorOccuredTime);
+                var max = fatalErrors.MaxBy(a => a.ErrorOccuredTime).First();
                 var errorMessageContent = _localizationService.GetStringByKey("FatalErrorMessageKey") + max.ErrorMessage;
                 _dialogService.ShowErrorDialog(_localizationService.GetStringByKey("FatalErrorTitleKey"), errorMessageContent);
             }
@@ -1011,7 +1011,7 @@ namespace Pridanex.HRSoft.Framework.Common.HRSoftControl
         /// </summary>
         private void HandleStatusChanged()
         {
-            if (TracedApplicationStatus == TraceApplicationStatus.OutsiderPridanexHrsoftWorkflow)
+            if (TracedApplicationStatus == TraceApplicationStatus.OutsideWorkflow)
             {
                 HandleErrorOutsideWorkflow();
             }
@@ -1019,7 +1019,7 @@ namespace Pridanex.HRSoft.Framework.Common.HRSoftControl
             {
                 HandleErrorByStartWorkflow();
             }
-            else if (TracedApplicationStatus == TraceApplicationStatus.ReworkWorkflow)
+            else if (TracedApplicationStatus == TraceApplicationStatus.InsideWorkflow)
             {
                 HandleErrorInsiderWorkflow();
             }
@@ -1035,10 +1035,10 @@ namespace Pridanex.HRSoft.Framework.Common.HRSoftControl
         private bool IsNotError(PridanexFwErrorNumber errorNumber, PridanexErrorSourceType errorSource, bool isActive)
         {
             // Decides which reports are ignored entirely. The startup and communication errors are
-            // ignored only from the control board and HotAirControllerHock sources; from other
+            // ignored only from the control board and bottom heater sources; from other
             // sources they count. The number -1 never counts.
-            if (errorSource == PridanexErrorSourceType.ControlBoardType
-                || errorSource == PridanexErrorSourceType.HotAirControllerHockType)
+            if (errorSource == PridanexErrorSourceType.ControlBoard
+                || errorSource == PridanexErrorSourceType.BottomHeater)
             {
                 if (errorNumber == PridanexFwErrorNumber.StartupErrorIncorrectNumberOfBoardsDetected
                     || errorNumber == PridanexFwErrorNumber.StartupErrorIncorrectNumberOfPowerBoardsDetected
@@ -1059,24 +1059,24 @@ namespace Pridanex.HRSoft.Framework.Common.HRSoftControl
             if (errorNumber == PridanexFwErrorNumber.BoardInterLockCounterTooHigh)
             {
                 // An inactive interlock report always counts, so its clearing is still processed.
-                // An active one is ignored while the force sensor level is Force.
+                // An active one is ignored while the force sensor level is Hard.
                 if (!isActive) return false;
                 // The board manager is resolved lazily. If resolution fails it stays null, both
                 // checks treat the report as an error, and resolution is tried again on the next
                 // call.
                 if (_systemBoardControlManager == null)
                     ResolveSysteBoardControlManager();
-                if (_systemBoardControlManager?.SystemBoardState.ForceSensorLevel == ForceSensorState.Force)
+                if (_systemBoardControlManager?.SystemBoardState.ForceSensorLevel == ForceSensorState.Hard)
                 {
                     return true;
                 }
             }
             else if (errorNumber == PridanexFwErrorNumber.AutoWaitHeatersNotReadyError)
             {
-                // AutoWaitHeatersNotReadyError is ignored under NoForce, whether active or not.
+                // AutoWaitHeatersNotReadyError is ignored under Inactive, whether active or not.
                 if (_systemBoardControlManager == null)
                     ResolveSysteBoardControlManager();
-                if (_systemBoardControlManager?.SystemBoardState.ForceSensorLevel == ForceSensorState.NoForce)
+                if (_systemBoardControlManager?.SystemBoardState.ForceSensorLevel == ForceSensorState.Inactive)
                 {
                     return true;
                 }
@@ -1094,7 +1094,7 @@ namespace Pridanex.HRSoft.Framework.Common.HRSoftControl
             // A gradient error is published as occurred and shown, but it is kept inactive with
             // the disappearance time set to now. It therefore never raises MaxSeverity, which only
             // looks at active entries.
-            if (error.Error == PridanexFwErrorNumber.GradientErrorOfAir)
+            if (error.Error == PridanexFwErrorNumber.GradientError)
             {
                 error.IsActive = false;
                 error.ErrorDisappearedTime = DateTime.Now;
@@ -1170,7 +1170,7 @@ namespace Pridanex.HRSoft.Framework.Common.HRSoftControl
 
         /// <summary>
         /// Re-rates sensor errors for the current ControlSensor. The controlling sensor's active
-        /// errors become EightError, and other sensors' errors become TwoImportant whether active
+        /// errors become Error, and other sensors' errors become Warning whether active
         /// or not. The controlling sensor's inactive errors keep their severity. A null
         /// ControlSensor changes nothing.
         /// </summary>
@@ -1187,7 +1187,7 @@ namespace Pridanex.HRSoft.Framework.Common.HRSoftControl
                         || error.Error == PridanexFwErrorNumber.TcBoardSensorErrorSuddenChange)
                     {
                         if (error.IsActive)
-                            errors[i].ErrorSeverity = PridanexErrorSeverity.EightError;
+                            errors[i].ErrorSeverity = PridanexErrorSeverity.Error;
                     }
                     if (error.Error == PridanexFwErrorNumber.OutputSensorErrorSuddenChange
                         || error.Error == PridanexFwErrorNumber.OutputSensorErrorInActualTemperatureValue
@@ -1196,7 +1196,7 @@ namespace Pridanex.HRSoft.Framework.Common.HRSoftControl
                         || error.Error == PridanexFwErrorNumber.ExtSensorErrorIsOutOfAbsoluteRange
                         || error.Error == PridanexFwErrorNumber.ExtSensorErrorSuddenChange)
                     {
-                        errors[i].ErrorSeverity = PridanexErrorSeverity.TwoImportant;
+                        errors[i].ErrorSeverity = PridanexErrorSeverity.Warning;
                     }
                 }
             }
@@ -1210,7 +1210,7 @@ namespace Pridanex.HRSoft.Framework.Common.HRSoftControl
                         || error.Error == PridanexFwErrorNumber.OutputSensorErrorIsOutOfAbsoluteRange)
                     {
                         if (error.IsActive)
-                            errors[i].ErrorSeverity = PridanexErrorSeverity.EightError;
+                            errors[i].ErrorSeverity = PridanexErrorSeverity.Error;
                     }
                     if (error.Error == PridanexFwErrorNumber.TcBoardSensorErrorInActualTemperatureValue
                         || error.Error == PridanexFwErrorNumber.TcBoardSensorErrorIsOutOfAbsoluteRange
@@ -1219,7 +1219,7 @@ namespace Pridanex.HRSoft.Framework.Common.HRSoftControl
                         || error.Error == PridanexFwErrorNumber.ExtSensorErrorIsOutOfAbsoluteRange
                         || error.Error == PridanexFwErrorNumber.ExtSensorErrorSuddenChange)
                     {
-                        errors[i].ErrorSeverity = PridanexErrorSeverity.TwoImportant;
+                        errors[i].ErrorSeverity = PridanexErrorSeverity.Warning;
                     }
                 }
             }
@@ -1233,7 +1233,7 @@ namespace Pridanex.HRSoft.Framework.Common.HRSoftControl
                         || error.Error == PridanexFwErrorNumber.ExtSensorErrorSuddenChange)
                     {
                         if (error.IsActive)
-                            errors[i].ErrorSeverity = PridanexErrorSeverity.EightError;
+                            errors[i].ErrorSeverity = PridanexErrorSeverity.Error;
                     }
                     if (error.Error == PridanexFwErrorNumber.TcBoardSensorErrorInActualTemperatureValue
                         || error.Error == PridanexFwErrorNumber.TcBoardSensorErrorIsOutOfAbsoluteRange
@@ -1242,7 +1242,7 @@ namespace Pridanex.HRSoft.Framework.Common.HRSoftControl
                         || error.Error == PridanexFwErrorNumber.OutputSensorErrorInActualTemperatureValue
                         || error.Error == PridanexFwErrorNumber.OutputSensorErrorIsOutOfAbsoluteRange)
                     {
-                        errors[i].ErrorSeverity = PridanexErrorSeverity.TwoImportant;
+                        errors[i].ErrorSeverity = PridanexErrorSeverity.Warning;
                     }
                 }
             }
@@ -1261,7 +1261,7 @@ namespace Pridanex.HRSoft.Framework.Common.HRSoftControl
                         || error.Error == PridanexFwErrorNumber.ExtSensorErrorIsOutOfAbsoluteRange
                         || error.Error == PridanexFwErrorNumber.ExtSensorErrorSuddenChange)
                     {
-                        errors[i].ErrorSeverity = PridanexErrorSeverity.TwoImportant;
+                        errors[i].ErrorSeverity = PridanexErrorSeverity.Warning;
                     }
                 }
             }
@@ -1269,23 +1269,23 @@ namespace Pridanex.HRSoft.Framework.Common.HRSoftControl
         }
 
         /// <summary>
-        /// Example: A is active at EightError, B is inactive and unconfirmed at OneInformation, C
-        /// is active at TwoImportant. MaxSeverity is the larger of A's and C's severities, since
-        /// only active entries count. Count is 2 (A and B), because TwoImportant entries are never
-        /// counted. When every entry is inactive, MaxSeverity drops to LowInformation and only
+        /// Example: A is active at Error, B is inactive and unconfirmed at Uncertain, C
+        /// is active at Warning. MaxSeverity is the larger of A's and C's severities, since
+        /// only active entries count. Count is 2 (A and B), because Warning entries are never
+        /// counted. When every entry is inactive, MaxSeverity drops to Information and only
         /// unconfirmed entries are counted.
         /// </summary>
         private void Updates()
         {
             if (ErrorsToShow.Count <= 0 || ErrorsToShow.All(e => e.IsConfirmed))
             {
-                MaxSeverity = PridanexErrorSeverity.LowInformation;
+                MaxSeverity = PridanexErrorSeverity.Information;
                 Count = 0;
             }
             else if (ErrorsToShow.All(e => e.IsActive == false))
             {
-                MaxSeverity = PridanexErrorSeverity.LowInformation;
-                Count = ErrorsToShow.Where(e => e.ErrorSeverity != PridanexErrorSeverity.TwoImportant)
+                MaxSeverity = PridanexErrorSeverity.Information;
+                Count = ErrorsToShow.Where(e => e.ErrorSeverity != PridanexErrorSeverity.Warning)
                     .Count(e => !e.IsConfirmed);
             }
             else
@@ -1293,7 +1293,7 @@ namespace Pridanex.HRSoft.Framework.Common.HRSoftControl
                 // This branch runs only when at least one entry is active, so Max never sees an
                 // empty sequence, which would throw.
                 MaxSeverity = ErrorsToShow.Where(err => err.IsActive).Select(e => e.ErrorSeverity).Max();
-                Count = ErrorsToShow.Where(e => e.ErrorSeverity != PridanexErrorSeverity.TwoImportant)
+                Count = ErrorsToShow.Where(e => e.ErrorSeverity != PridanexErrorSeverity.Warning)
                     .Count(e => e.IsActive || !e.IsConfirmed);
             }
         }

@@ -23,8 +23,8 @@ namespace Pridanex.HRSoft.Framework.Common.HRSoftControl
         private NetworkCredential _ftpCredential;
 
         private string _reachableFTPServerAddress;
-        private readonly string _ftpServerExternalAddress = "ftp://203.0.113.10/";
-        private readonly string _ftpServerInternalAddress = "ftp://192.168.69.56/";
+        private readonly string _ftpServerExternalAddress = Properties.Settings.Default.FtpServerExternalAddress;
+        private readonly string _ftpServerInternalAddress = Properties.Settings.Default.FtpServerInternalAddress;
         #endregion
 
         #region Constructor

@@ -82,8 +82,8 @@ namespace Pridanex.HRSoft.Framework.Common.HRSoftControl
             // with it. MaxTemperature 300 is above every zone temperature set below.
             var profile = new PridanexProfileEntity
             {
-                HeaterHeadPosition = PridanexHeaterHeadPositionType.Open400,
-                Sensor = PridanexSensorType.Default,
+                HeaterHeadPosition = PridanexHeaterHeadPositionType.Distance70mm,
+                Sensor = PridanexSensorType.IRS,
                 MaxTemperature = 300,
             };
 
@@ -136,7 +136,7 @@ namespace Pridanex.HRSoft.Framework.Common.HRSoftControl
                 Temperature = 100,
                 ProfileID = profile.ID,
                 TimeValue = 20,
-                TimeZoneType = PridanexTimeZoneType.PresolderingPhase,
+                TimeZoneType = PridanexTimeZoneType.HeatingPhasePreSoldering,
                 TimeZoneNumber = 3,
                 TimeZoneName = _localizationService.GetStringByKey("Profile_PresolderingPhase")
             });
@@ -146,7 +146,7 @@ namespace Pridanex.HRSoft.Framework.Common.HRSoftControl
                 Temperature = 100,
                 ProfileID = profile.ID,
                 TimeValue = 20,
-                TimeZoneType = PridanexTimeZoneType.SolderingPhase,
+                TimeZoneType = PridanexTimeZoneType.Soldering,
                 TimeZoneNumber = 4,
                 TimeZoneName = _localizationService.GetStringByKey("Profile_SolderingPhase")
             });
@@ -156,7 +156,7 @@ namespace Pridanex.HRSoft.Framework.Common.HRSoftControl
                 Temperature = 40,
                 ProfileID = profile.ID,
                 TimeValue = 20,
-                TimeZoneType = PridanexTimeZoneType.CoolDownPhase,
+                TimeZoneType = PridanexTimeZoneType.CoolDownPhaseSoldering,
                 TimeZoneNumber = 5,
                 TimeZoneName = _localizationService.GetStringByKey("Profile_CoolDownPhase")
             });
@@ -166,7 +166,7 @@ namespace Pridanex.HRSoft.Framework.Common.HRSoftControl
                 Temperature = 100,
                 ProfileID = profile.ID,
                 TimeValue = 20,
-                TimeZoneType = PridanexTimeZoneType.PredesolderingPhase,
+                TimeZoneType = PridanexTimeZoneType.HeatingPhasePreDesoldering,
                 TimeZoneNumber = 6,
                 TimeZoneName = _localizationService.GetStringByKey("Profile_PredesolderingPhase")
             });
@@ -176,25 +176,25 @@ namespace Pridanex.HRSoft.Framework.Common.HRSoftControl
                 Temperature = 100,
                 ProfileID = profile.ID,
                 TimeValue = 20,
-                TimeZoneType = PridanexTimeZoneType.DesolderingPhase,
+                TimeZoneType = PridanexTimeZoneType.Desoldering,
                 TimeZoneNumber = 7,
                 TimeZoneName = _localizationService.GetStringByKey("Profile_DesolderingPhase")
             });
-            // Shares the name key of zone 5 but has its own type, DesolderingCoolDownPhase.
+            // Shares the name key of zone 5 but has its own type, CoolDownPhaseDesoldering.
             profile.InsertTimeZone(new PridanexTimeZoneEntity
             {
                 HeaterConfig = CreateHeaterConfigEntity(),
                 Temperature = 40,
                 ProfileID = profile.ID,
                 TimeValue = 20,
-                TimeZoneType = PridanexTimeZoneType.DesolderingCoolDownPhase,
+                TimeZoneType = PridanexTimeZoneType.CoolDownPhaseDesoldering,
                 TimeZoneNumber = 8,
                 TimeZoneName = _localizationService.GetStringByKey("Profile_CoolDownPhase")
             });
             profile.PlacerPosition = new PridanexPlacerPositionEntity(profile.ID)
             {
-                PlaceDipMode = PridanexPlaceDipModeType.ReferenceSetup,
-                PlacerMode = PridanexPlacerModeType.Placer
+                PlaceDipMode = PridanexPlaceDipModeType.None,
+                PlacerMode = PridanexPlacerModeType.Place
             };
 
             return profile;
@@ -243,9 +243,9 @@ namespace Pridanex.HRSoft.Framework.Common.HRSoftControl
             }
 
             var profiles = await _profileRepository.GetAllProfilesOfUserAsync(userID).ConfigureAwait(false);
-            // Only CustomProfile entries are returned; any other profile type the repository
+            // Only Profile entries are returned; any other profile type the repository
             // yields for the user is filtered out.
-            return profiles.Where(p => p.ProfileType == ProfileType.CustomProfile).ToList().AsReadOnly();
+            return profiles.Where(p => p.ProfileType == ProfileType.Profile).ToList().AsReadOnly();
         }
 
         /// <summary>

@@ -14,9 +14,9 @@ using Pridanex.HRSoft.Framework.Common.Common.Others.Settings.HRSoft2;
 using Pridanex.HRSoft.Framework.Common.Common.Others.Settings.ImageProcessing;
 using Pridanex.HRSoft.Framework.Common.Common.Others.Settings.MotionControl;
 using Pridanex.HRSoft.Framework.Common.Common.Others.Settings.SystemBoard;
+using Pridanex.HRSoft.Framework.Common.Interfaces.Enums;
 using Pridanex.HRSoft.Framework.Common.Interfaces.Manager;
 using Pridanex.HRSoft.Framework.Common.Interfaces.Services;
-using Pridanex.HRSoft.Framework.Common.Logger;
 using Pridanex.HRSoft.Framework.UI.UI.Resources;
 
 namespace Pridanex.HRSoft.Framework.Common.HRSoftControl
@@ -373,7 +373,7 @@ namespace Pridanex.HRSoft.Framework.Common.HRSoftControl
                             {
                                 compItem.SelectedChartColor = item.SelectedChartColor;
                             }
-                            if (compItem.ChartType == default(Interfaces.Enums.PridanexChartType))
+                            if (compItem.ChartType == default(PridanexChartType))
                             {
                                 compItem.ChartType = item.ChartType;
                             }
@@ -775,21 +775,21 @@ namespace Pridanex.HRSoft.Framework.Common.HRSoftControl
 
                     ChartList = new List<PridanexChart>
                     {
-                        new PridanexChart{ChartType = Interfaces.Enums.PridanexChartType.HeatingHeadTemperature,Show = true,SelectedChartColor = Colors.Red,Thickness=2},
-                        new PridanexChart{ChartType =Interfaces.Enums.PridanexChartType.PipetteTemperature,Show = true,SelectedChartColor = Colors.Yellow,Thickness=2},
-                        new PridanexChart{ChartType =Interfaces.Enums.PridanexChartType.WindingTemperature,Show = true,SelectedChartColor = Color.FromArgb(255, 32, 130, 186),Thickness=2},
-                        new PridanexChart{ChartType = Interfaces.Enums.PridanexChartType.SensorAT1,Show =false,SelectedChartColor = Colors.Olive,Thickness=2},
-                        new PridanexChart{ChartType = Interfaces.Enums.PridanexChartType.SensorAT2,Show =false,SelectedChartColor = Colors.Orchid,Thickness=2},
-                        new PridanexChart{ChartType = Interfaces.Enums.PridanexChartType.SensorAT3,Show =false,SelectedChartColor = Colors.PaleGreen,Thickness=2},
-                        new PridanexChart{ChartType = Interfaces.Enums.PridanexChartType.SensorAT4,Show =false,SelectedChartColor = Colors.Cyan,Thickness=2},
-                        new PridanexChart{ChartType = Interfaces.Enums.PridanexChartType.SensorAT5,Show =false,SelectedChartColor = Colors.PaleTurquoise,Thickness=2},
-                        new PridanexChart{ChartType = Interfaces.Enums.PridanexChartType.SensorRT1,Show =false,SelectedChartColor = Colors.Lime,Thickness=2},
-                        new PridanexChart{ChartType = Interfaces.Enums.PridanexChartType.SensorRT2,Show =false,SelectedChartColor = Colors.DarkMagenta,Thickness=2},
-                        new PridanexChart{ChartType = Interfaces.Enums.PridanexChartType.SensorRT3,Show =false,SelectedChartColor = Colors.LightPink,Thickness=2},
-                        new PridanexChart{ChartType = Interfaces.Enums.PridanexChartType.SensorRT4,Show =false,SelectedChartColor = Colors.Orange,Thickness=2},
-                        new PridanexChart{ChartType = Interfaces.Enums.PridanexChartType.ZSwitch,Show =true,SelectedChartColor = Colors.Cyan,Thickness=2},
-                        new PridanexChart{ChartType = Interfaces.Enums.PridanexChartType.TSwitch,Show =false,SelectedChartColor = Colors.Brown,Thickness=2},
-                        new PridanexChart{ChartType = Interfaces.Enums.PridanexChartType.PipetteForce,Show =true,SelectedChartColor = Colors.DarkGreen,Thickness=2}
+                        new PridanexChart{ChartType = PridanexChartType.HeatingHeadTemperature,Show = true,SelectedChartColor = Colors.Red,Thickness=2},
+                        new PridanexChart{ChartType =PridanexChartType.PipetteTemperature,Show = true,SelectedChartColor = Colors.Yellow,Thickness=2},
+                        new PridanexChart{ChartType =PridanexChartType.WindingTemperature,Show = true,SelectedChartColor = Color.FromArgb(255, 32, 130, 186),Thickness=2},
+                        new PridanexChart{ChartType = PridanexChartType.SensorAT1,Show =false,SelectedChartColor = Colors.Olive,Thickness=2},
+                        new PridanexChart{ChartType = PridanexChartType.SensorAT2,Show =false,SelectedChartColor = Colors.Orchid,Thickness=2},
+                        new PridanexChart{ChartType = PridanexChartType.SensorAT3,Show =false,SelectedChartColor = Colors.PaleGreen,Thickness=2},
+                        new PridanexChart{ChartType = PridanexChartType.SensorAT4,Show =false,SelectedChartColor = Colors.Cyan,Thickness=2},
+                        new PridanexChart{ChartType = PridanexChartType.SensorAT5,Show =false,SelectedChartColor = Colors.PaleTurquoise,Thickness=2},
+                        new PridanexChart{ChartType = PridanexChartType.SensorRT1,Show =false,SelectedChartColor = Colors.Lime,Thickness=2},
+                        new PridanexChart{ChartType = PridanexChartType.SensorRT2,Show =false,SelectedChartColor = Colors.DarkMagenta,Thickness=2},
+                        new PridanexChart{ChartType = PridanexChartType.SensorRT3,Show =false,SelectedChartColor = Colors.LightPink,Thickness=2},
+                        new PridanexChart{ChartType = PridanexChartType.SensorRT4,Show =false,SelectedChartColor = Colors.Orange,Thickness=2},
+                        new PridanexChart{ChartType = PridanexChartType.ZSwitch,Show =true,SelectedChartColor = Colors.Cyan,Thickness=2},
+                        new PridanexChart{ChartType = PridanexChartType.TSwitch,Show =false,SelectedChartColor = Colors.Brown,Thickness=2},
+                        new PridanexChart{ChartType = PridanexChartType.PipetteForce,Show =true,SelectedChartColor = Colors.DarkGreen,Thickness=2}
                     }
                 }
             };

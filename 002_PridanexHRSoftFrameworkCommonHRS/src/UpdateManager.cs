@@ -10,26 +10,15 @@ using System.Security.Cryptography;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
-using Pridanex.HRSoft.Framework.Common.Common.Enums;
-using Pridanex.HRSoft.Framework.Common.Common.ExportLib.Enums;
-using Pridanex.HRSoft.Framework.Common.Common.ExportLib.Objects;
-using Pridanex.HRSoft.Framework.Common.Common.Fonts;
-using Pridanex.HRSoft.Framework.Common.Common.Languages;
 using Pridanex.HRSoft.Framework.Common.Common.Others;
 using Pridanex.HRSoft.Framework.Common.Entities;
 using Pridanex.HRSoft.Framework.Common.Interfaces.Entities;
 using Pridanex.HRSoft.Framework.Common.Interfaces.Enums;
-using Pridanex.HRSoft.Framework.Common.Interfaces.Interfaces;
-using Pridanex.HRSoft.Framework.Common.Interfaces.Interfaces.DataAccess;
 using Pridanex.HRSoft.Framework.Common.Interfaces.Manager;
 using Pridanex.HRSoft.Framework.Common.Interfaces.Others;
 using Pridanex.HRSoft.Framework.Common.Interfaces.Services;
 using Pridanex.HRSoft.Framework.Common.Utils;
-using Pridanex.HRSoft.Framework.UI.Data.Commands;
 using Pridanex.HRSoft.Framework.UI.Localization;
-using Pridanex.HRSoft.Framework.UI.UI.ExportLib;
-using Pridanex.HRSoft.Framework.UI.UI.UI;
-using Pridanex.HRSoft.Framework.UI.UI.UI.Dialogs;
 using Pridanex.HRSoft.Framework.UI.UI.ViewModel;
 using log4net;
 using Microsoft.Practices.Prism.Commands;
@@ -405,11 +394,11 @@ namespace Pridanex.HRSoft.Framework.Common.HRSoftControl
             }
 
             var controlBoardVersions = await
-                _systemBoardControlManager.GetBoardVersionsAsync(HR550BoardTypes.SystemboardControl)
+                _systemBoardControlManager.GetBoardVersionsAsync(HR550BoardTypes.ControlBoard)
                     .ConfigureAwait(false);
 
             var powerBoardVersions = await
-                _systemBoardControlManager.GetBoardVersionsAsync(HR550BoardTypes.Powerboard)
+                _systemBoardControlManager.GetBoardVersionsAsync(HR550BoardTypes.PowerBoard)
                     .ConfigureAwait(false);
 
             var satelliteBottomHeater =

@@ -64,7 +64,7 @@ namespace Pridanex.HRSoft.Framework.Common.HRSoftControl.StateMachine
                 return true;
             }
 
-            if (leftObject == null || rightObject == null)
+            if (ReferenceEquals(leftObject, null) || ReferenceEquals(rightObject, null))
             {
                 return false;
             }

@@ -63,7 +63,7 @@ namespace Pridanex.HRSoft.Framework.Common.HRSoftControl.StateMachine.PixelShift
                 return true;
             }
 
-            if (leftObject == null || rightObject == null)
+            if (ReferenceEquals(leftObject, null) || ReferenceEquals(rightObject, null))
             {
                 return false;
             }

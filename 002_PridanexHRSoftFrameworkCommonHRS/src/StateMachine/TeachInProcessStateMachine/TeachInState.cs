@@ -76,7 +76,7 @@ namespace Pridanex.HRSoft.Framework.Common.HRSoftControl.StateMachine.TeachInPro
                 return true;
             }
 
-            if (leftObject == null || rightObject == null)
+            if (ReferenceEquals(leftObject, null) || ReferenceEquals(rightObject, null))
             {
                 return false;
             }
