@@ -18,6 +18,12 @@ namespace Pridanex.HRSoft.Framework.Common.HRSoftControl.StateMachine
     StartInspection,
     RedoLastStep,
     StartOrientWithVisionBox,
-    RedoOrientWithVisionBox    
+    RedoOrientWithVisionBox,
+    Idle,
+    ConveyorLiftUpForStart,
+    OpenProfileSelector,
+    OnCancel,
+    OnOrientElementFromBoardFinished,
+    Switch,
   }
 }

@@ -20,5 +20,11 @@ namespace Pridanex.HRSoft.Framework.Common.Interfaces.Enums
         Place = 1 << 3,
 
         PreSolderingInspection = 1 << 4, 
+
+        FirstPassYield = 1 << 5,
+
+        Contact = 1 << 6,
+
+        UseLocalSolderInspection = 1 << 7,
     }
 }

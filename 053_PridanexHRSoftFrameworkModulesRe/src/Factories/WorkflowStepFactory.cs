@@ -1,7 +1,6 @@
 using Pridanex.HRSoft.Framework.Common.Interfaces;
 using Pridanex.HRSoft.Framework.Common.Interfaces.Entities;
 using Pridanex.HRSoft.Framework.Common.Interfaces.Manager;
-using Pridanex.HRSoft.Framework.Common.Interfaces.Models;
 using Pridanex.HRSoft.Framework.Common.Interfaces.Services;
 using Pridanex.HRSoft.Framework.Device.CalnoMex.Interfaces;
 using Pridanex.HRSoft.Framework.Modules.Rework.ViewModel.Workflow;

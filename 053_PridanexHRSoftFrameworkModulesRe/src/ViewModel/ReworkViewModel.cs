@@ -11,7 +11,6 @@ using Pridanex.HRSoft.Framework.Common.Interfaces.Manager;
 using Pridanex.HRSoft.Framework.Common.Interfaces.Others;
 using Pridanex.HRSoft.Framework.Common.Interfaces.Services;
 using Pridanex.HRSoft.Framework.Common.Utils;
-using Pridanex.HRSoft.Framework.Modules.ProfileManagement.UI.Events;
 using Pridanex.HRSoft.Framework.Modules.Rework.Factories;
 using Pridanex.HRSoft.Framework.Modules.Rework.View.ProfileSelector;
 using Pridanex.HRSoft.Framework.Modules.Rework.View.Workflow;

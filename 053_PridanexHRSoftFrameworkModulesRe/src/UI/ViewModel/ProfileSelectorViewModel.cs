@@ -14,7 +14,6 @@ using Pridanex.HRSoft.Framework.Common.HRSoftControl.Interfaces;
 using Pridanex.HRSoft.Framework.Common.HRSoftControl.StateMachine;
 using Pridanex.HRSoft.Framework.Common.Interfaces.Entities;
 using Pridanex.HRSoft.Framework.Common.Interfaces.Enums;
-using Pridanex.HRSoft.Framework.Common.Interfaces.Exceptions;
 using Pridanex.HRSoft.Framework.Common.Interfaces.Manager;
 using Pridanex.HRSoft.Framework.Common.Interfaces.Others;
 using Pridanex.HRSoft.Framework.Common.Interfaces.Services;
@@ -126,7 +125,7 @@ namespace Pridanex.HRSoft.Framework.Modules.Rework.UI.ViewModel
 
             _manualModeToolbarItem = new ToolbarItem(eventAggregator, localizationService, "ManualModeItem",
                 "ManualModeToolbarItemKey", "UserActionIcon",
-                new DelegateCommand(ExecuteManualMode), PridanexPermissionName.CanManualMode.ToString())
+                new DelegateCommand(ExecuteManualMode), PridanexPermissionName.ManualModeToolbar.ToString())
             { Active = ManualActions.ManualModeOpen };
         }
 
@@ -194,10 +193,10 @@ namespace Pridanex.HRSoft.Framework.Modules.Rework.UI.ViewModel
                     TemperatureProfile = new TemperatureProfileViewModel(
                         new ProfileViewModel(_selectedProfile, EventAggregator, SettingManager, LocalizationService),
                         EventAggregator, _settingManager, SolderManager, LocalizationService,
-                        graphSelection: TemperatureGraphSelection.ViewOnlySelectedProfileTemperatures);
+                        graph: TemperatureGraphSelection.Both);
 
                     ImageProcessingParameterViewModel = new ImageProcessingParameterViewModel(_selectedProfile,
-                        _settingManager, _systemBoardControlManager, EventAggregator, imageProcessingControlManager: null);
+                        _settingManager, _systemBoardControlManager, EventAggregator, calnoMexControlManager: null);
                 }
 
                 // This also runs when the value is null, so clearing the selection clears the
@@ -249,7 +248,7 @@ namespace Pridanex.HRSoft.Framework.Modules.Rework.UI.ViewModel
             // Only records the error for the next start attempt and sets the trace status back to
             // Idle.
             HasFwError = @event.DisableWorkflowStart;
-            _eventAggregator.Publish(new TraceApplicationStatusChangedEvent(TraceApplicationStatus.Idle));
+            _eventAggregator.Publish(new TraceApplicationStatusChangedEvent(TraceApplicationStatus.OutsideWorkflow));
         }
 
         public void HandleEvent(PridanexActiveUserChangedEvent @event)
@@ -410,11 +409,11 @@ namespace Pridanex.HRSoft.Framework.Modules.Rework.UI.ViewModel
 
             // At least one of these five process steps must be enabled. After that, every board
             // must be connected and in operating mode, and motion control must be initialized.
-            if (!profile.ProcessSteps.HasFlag(PridanexProcessSteps.AlignmentInspection) &&
+            if (!profile.ProcessSteps.HasFlag(PridanexProcessSteps.Inspection) &&
                 !profile.ProcessSteps.HasFlag(PridanexProcessSteps.UseLocalSolderInspection) &&
-                !profile.ProcessSteps.HasFlag(PridanexProcessSteps.SolderInspection) &&
-                !profile.ProcessSteps.HasFlag(PridanexProcessSteps.Placement) &&
-                !profile.ProcessSteps.HasFlag(PridanexProcessSteps.BeforeSolderInspection))
+                !profile.ProcessSteps.HasFlag(PridanexProcessSteps.Inspection) &&
+                !profile.ProcessSteps.HasFlag(PridanexProcessSteps.Place) &&
+                !profile.ProcessSteps.HasFlag(PridanexProcessSteps.PreSolderingInspection))
             {
                 return false;
             }
@@ -435,11 +434,11 @@ namespace Pridanex.HRSoft.Framework.Modules.Rework.UI.ViewModel
         {
             // is start allowed?
             if (profile == null ||
-                !profile.ProcessSteps.HasFlag(PridanexProcessSteps.AlignmentInspection) &&
+                !profile.ProcessSteps.HasFlag(PridanexProcessSteps.Inspection) &&
                 !profile.ProcessSteps.HasFlag(PridanexProcessSteps.UseLocalSolderInspection) &&
-                !profile.ProcessSteps.HasFlag(PridanexProcessSteps.SolderInspection) &&
-                !profile.ProcessSteps.HasFlag(PridanexProcessSteps.Placement) &&
-                !profile.ProcessSteps.HasFlag(PridanexProcessSteps.BeforeSolderInspection))
+                !profile.ProcessSteps.HasFlag(PridanexProcessSteps.Inspection) &&
+                !profile.ProcessSteps.HasFlag(PridanexProcessSteps.Place) &&
+                !profile.ProcessSteps.HasFlag(PridanexProcessSteps.PreSolderingInspection))
             {
                 return false;
             }
@@ -456,7 +455,7 @@ namespace Pridanex.HRSoft.Framework.Modules.Rework.UI.ViewModel
             // works teach-in available?
 
             Tuple<int, int, int, int, int, int> motorPositions =
-                await SystemBoardControlManager.GetMotorPositionsAsync(motorCarrierId: 0)
+                await SystemBoardControlManager.GetMotorPositionsAsync(trys: 0)
                     .ConfigureAwait(continueOnCapturedContext: true);
 
             // Every one of the six taught positions of carrier 0 must be non-zero. A null result
@@ -481,12 +480,12 @@ namespace Pridanex.HRSoft.Framework.Modules.Rework.UI.ViewModel
             try
             {
                 //avoid UiAccess error
-                if (e.PropertyName == nameof(SystemBoardState.Connected) ||
-                    e.PropertyName == nameof(SystemBoardState.BottomHeaterBoardOperatingMode) ||
-                    e.PropertyName == nameof(SystemBoardState.ControlBoardOperatingMode) ||
-                    e.PropertyName == nameof(SystemBoardState.PowerBoardOperatingMode) ||
-                    e.PropertyName == nameof(SystemBoardState.HeatingHeadBoardOperatingMode) ||
-                    e.PropertyName == nameof(IMotionControlState.IsMotionControlInitialized))
+                if (e.PropertyName == nameof(IPridanexSystemBoardState.Connected) ||
+                    e.PropertyName == nameof(IPridanexSystemBoardState.BottomHeaterBoardOperatingMode) ||
+                    e.PropertyName == nameof(IPridanexSystemBoardState.ControlBoardOperatingMode) ||
+                    e.PropertyName == nameof(IPridanexSystemBoardState.PowerBoardOperatingMode) ||
+                    e.PropertyName == nameof(IPridanexSystemBoardState.HeatingHeadBoardOperatingMode) ||
+                    e.PropertyName == nameof(IPridanexMotionControlState.IsMotionControlInitialized))
                 {
                     // State changes may be raised off the UI thread. Invoke with Send priority
                     // runs the CanExecute refresh synchronously on the UI dispatcher.
@@ -527,7 +526,7 @@ namespace Pridanex.HRSoft.Framework.Modules.Rework.UI.ViewModel
 
             // Inspecting is published before the checks. ProfileChanged is published only once the
             // start sequence has completed.
-            _eventAggregator?.Publish(new TraceApplicationStatusChangedEvent(TraceApplicationStatus.Inspecting, profile.Sensor));
+            _eventAggregator?.Publish(new TraceApplicationStatusChangedEvent(TraceApplicationStatus.InsideWorkflow, profile.Sensor));
 
             var checkIsStartWorkflowAllowed = await CheckIsStartWorkflowAllowedAsync(profile)
                     .ConfigureAwait(continueOnCapturedContext: true);
@@ -539,7 +538,7 @@ namespace Pridanex.HRSoft.Framework.Modules.Rework.UI.ViewModel
 
             await StartReworkProcessAsync(profile).ConfigureAwait(true);
 
-            _eventAggregator?.Publish(new TraceApplicationStatusChangedEvent(TraceApplicationStatus.ProfileChanged, profile.Sensor));
+            _eventAggregator?.Publish(new TraceApplicationStatusChangedEvent(TraceApplicationStatus.StartWorkflow, profile.Sensor));
         }
 
         private void LoadProfilesOfActiveUserAsync()
@@ -548,7 +547,7 @@ namespace Pridanex.HRSoft.Framework.Modules.Rework.UI.ViewModel
             // fetch off the UI synchronization context, so blocking here does not wait on a
             // continuation that needs this thread. With no active user the list is empty;
             // otherwise only rework profiles are kept.
-            ProfileEntities = _userManager.ActiveUser == null ? new ObservableCollection<IPridanexProfileEntity>() : new ObservableCollection<IPridanexProfileEntity>(Task.Run(() => ProfileManager.GetAllProfilesOfUserAsync(_userManager.ActiveUser.ID)).Result.Where(p => p.ProfileType == ProfileType.ReworkProfile));
+            ProfileEntities = _userManager.ActiveUser == null ? new ObservableCollection<IPridanexProfileEntity>() : new ObservableCollection<IPridanexProfileEntity>(Task.Run(() => ProfileManager.GetAllProfilesOfUserAsync(_userManager.ActiveUser.ID)).Result.Where(p => p.ProfileType == ProfileType.Profile));
 
             // The old view's handlers are removed before it is replaced, so a stale view no longer
             // drives selection changes here. Each new collection gets its own default view, so the
@@ -599,26 +598,26 @@ namespace Pridanex.HRSoft.Framework.Modules.Rework.UI.ViewModel
             // position, reference the motors, wait for the tray center position. Each wait is
             // skipped when the reported position already matches.
             await _loadingService.ShowLoadingScreenAsync("InitializeDeviceLoadingMessage",
-                    PridanexActionType.DeviceIndependent)
+                    PridanexActionType.UserAction)
                 .ConfigureAwait(true);
 
             await _workflowManager.InitializeWorkflowAsync().ConfigureAwait(true);
 
             if (_systemBoardControlManager.SystemBoardState.VisionBoxPosition !=
-                PridanexVisionBoxPositionType.StandbyPosition)
+                PridanexVisionBoxPositionType.InactivePosition)
             {
                 await _loadingService.ShowLoadingScreenAsync("VisionboxSlideInHintText",
-                        PridanexActionType.DeviceDependent)
+                        PridanexActionType.DeviceAction)
                     .ConfigureAwait(true);
                 await _systemBoardControlManager.WaitForVisionBoxInStandbyPositionAsync().ConfigureAwait(true);
             }
 
             await _motionControlManager.ReferenceMotorsAsync().ConfigureAwait(true);
 
-            if (_systemBoardControlManager.SystemBoardState.TrayPosition != PridanexTrayPositionType.CenterPosition)
+            if (_systemBoardControlManager.SystemBoardState.TrayPosition != PridanexTrayPositionType.Center)
             {
                 await _loadingService.ShowLoadingScreenAsync("MoveTrayTableToCenterPosition",
-                        PridanexActionType.DeviceDependent)
+                        PridanexActionType.DeviceAction)
                     .ConfigureAwait(true);
                 await _systemBoardControlManager.WaitForTrayTableInCenterPositionAsync().ConfigureAwait(true);
             }
@@ -634,7 +633,7 @@ namespace Pridanex.HRSoft.Framework.Modules.Rework.UI.ViewModel
             _regionManager
                 ?.RemoveByName("ModuleMainRegion", typeof(WorkflowView).Name);
             _regionManager
-                ?.SafeRequestNavigate("ModuleMainRegion", typeof(WorkflowView).Name, createInstanceCallback: () =>
+                ?.SafeRequestNavigate("ModuleMainRegion", typeof(WorkflowView).Name, getContentDelegate: () =>
                 {
                     WorkFlowViewModel = new ReworkWorkflowViewModel(_profileManager, _regionManager, _eventAggregator, _workflowManager,
                         _workflowStepFactory, _solderManager, _dialogService, _systemBoardControlManager, _settingManager, _localizationService);
@@ -653,7 +652,7 @@ namespace Pridanex.HRSoft.Framework.Modules.Rework.UI.ViewModel
             {
                 return _workflowManager.ChangeWorkflowState(ReworkActionType.ConveyorLiftUpForStart);
             }
-            return _workflowManager.ChangeWorkflowState(ReworkActionType.SimpleStart);
+            return _workflowManager.ChangeWorkflowState(ReworkActionType.StartReworkProcess);
         }
 
         private void StopProfileSelector()

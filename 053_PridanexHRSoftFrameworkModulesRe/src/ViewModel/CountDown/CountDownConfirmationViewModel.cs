@@ -6,9 +6,9 @@ namespace Pridanex.HRSoft.Framework.Modules.Rework.ViewModel.CountDown
     using Common.Interfaces.Services;
     using log4net;
     using Microsoft.Practices.Prism.Commands;
-    using UI.Data.Events;
-    using UI.Localization;
-    using UI.UI.ViewModel.StandardWindow;
+    using Pridanex.HRSoft.Framework.UI.Data.Events;
+    using Pridanex.HRSoft.Framework.UI.Localization;
+    using Pridanex.HRSoft.Framework.UI.UI.ViewModel.StandardWindow;
     using System;
     using System.Reflection;
     using System.Threading.Tasks;
@@ -79,10 +79,10 @@ namespace Pridanex.HRSoft.Framework.Modules.Rework.ViewModel.CountDown
             CloseWindow = true;
 
             //cancel the whole rework workflow
-            _eventAggregator.Publish(new CancelReworkWorkflowEvent(), PublicationThread.Background);
+            _eventAggregator.Publish(new CancelReworkWorkflowEvent(), PublicationThread.BackgroundThread);
             // This hint text differs from the timeout one, so the user can tell a manual cancel
             // from an expired countdown.
-            _eventAggregator.Publish(new WorkflowProcessInformationEvent(_localizationService.GetStringByKey("GradientErrorOccuredCancelReworkHintText"), PridanexWorkFlowStepNotificationType.Error), PublicationThread.Background);
+            _eventAggregator.Publish(new WorkflowProcessInformationEvent(_localizationService.GetStringByKey("GradientErrorOccuredCancelReworkHintText"), PridanexWorkFlowStepNotificationType.Error), PublicationThread.BackgroundThread);
             if (Logger.IsDebugEnabled) Logger.Debug("Gradient error popup is shown and the cancel command is executed so that the heating process will be stopped.");
         }
 
@@ -96,8 +96,8 @@ namespace Pridanex.HRSoft.Framework.Modules.Rework.ViewModel.CountDown
                 CloseWindow = true;
 
                 //cancel the whole rework workflow
-                _eventAggregator.Publish(new CancelReworkWorkflowEvent(), PublicationThread.Background);
-                _eventAggregator.Publish(new WorkflowProcessInformationEvent(_localizationService.GetStringByKey("GradientErrorCounterCancelReworkHintText"), PridanexWorkFlowStepNotificationType.Error), PublicationThread.Background);
+                _eventAggregator.Publish(new CancelReworkWorkflowEvent(), PublicationThread.BackgroundThread);
+                _eventAggregator.Publish(new WorkflowProcessInformationEvent(_localizationService.GetStringByKey("GradientErrorCounterCancelReworkHintText"), PridanexWorkFlowStepNotificationType.Error), PublicationThread.BackgroundThread);
             }
         }
 

@@ -227,37 +227,37 @@ namespace Pridanex.HRSoft.Framework.Modules.Rework.ViewModel.Workflow
 
         private async Task ExecuteDistance30MmAsync()
         {
-            await MoveHeatingHeadToPositonAsync(PridanexHeaterHeadPositionType.Distance30Mm).ConfigureAwait(false);
+            await MoveHeatingHeadToPositonAsync(PridanexHeaterHeadPositionType.Distance30mm).ConfigureAwait(false);
         }
 
         private async Task ExecuteDistance35MmAsync()
         {
-            await MoveHeatingHeadToPositonAsync(PridanexHeaterHeadPositionType.Distance35Mm).ConfigureAwait(false);
+            await MoveHeatingHeadToPositonAsync(PridanexHeaterHeadPositionType.Distance35mm).ConfigureAwait(false);
         }
 
         private async Task ExecuteDistance40MmAsync()
         {
-            await MoveHeatingHeadToPositonAsync(PridanexHeaterHeadPositionType.Distance40Mm).ConfigureAwait(false);
+            await MoveHeatingHeadToPositonAsync(PridanexHeaterHeadPositionType.Distance40mm).ConfigureAwait(false);
         }
 
         private async Task ExecuteDistance45MmAsync()
         {
-            await MoveHeatingHeadToPositonAsync(PridanexHeaterHeadPositionType.Distance45Mm).ConfigureAwait(false);
+            await MoveHeatingHeadToPositonAsync(PridanexHeaterHeadPositionType.Distance45mm).ConfigureAwait(false);
         }
 
         private async Task ExecuteDistance50MmAsync()
         {
-            await MoveHeatingHeadToPositonAsync(PridanexHeaterHeadPositionType.Distance50Mm).ConfigureAwait(false);
+            await MoveHeatingHeadToPositonAsync(PridanexHeaterHeadPositionType.Distance50mm).ConfigureAwait(false);
         }
 
         private async Task ExecuteDistance55MmAsync()
         {
-            await MoveHeatingHeadToPositonAsync(PridanexHeaterHeadPositionType.Distance55Mm).ConfigureAwait(false);
+            await MoveHeatingHeadToPositonAsync(PridanexHeaterHeadPositionType.Distance55mm).ConfigureAwait(false);
         }
 
         private async Task ExecuteDistance60MmAsync()
         {
-            await MoveHeatingHeadToPositonAsync(PridanexHeaterHeadPositionType.Distance60Mm).ConfigureAwait(false);
+            await MoveHeatingHeadToPositonAsync(PridanexHeaterHeadPositionType.Distance60mm).ConfigureAwait(false);
         }
 
         private async Task ExecuteParkPositionAsync()

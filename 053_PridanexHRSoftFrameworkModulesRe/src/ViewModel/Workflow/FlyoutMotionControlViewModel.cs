@@ -281,9 +281,9 @@ namespace Pridanex.HRSoft.Framework.Modules.Rework.ViewModel.Workflow
             {
                 try
                 {
-                    // Pressing down sends the head to N1, and the up button sends it to the park
+                    // Pressing down sends the head to the lowest distance (30 mm), and the up button sends it to the park
                     // position.
-                    await _motionControlManager.MoveHeatingHeadToPositionAsync(PridanexHeaterHeadPositionType.N1).ConfigureAwait(true);
+                    await _motionControlManager.MoveHeatingHeadToPositionAsync(PridanexHeaterHeadPositionType.Distance30mm).ConfigureAwait(true);
                 }
                 finally
                 {

@@ -172,7 +172,7 @@ namespace Pridanex.HRSoft.Framework.Modules.Rework.ViewModel.Workflow
         {            
             // Capture is allowed only in the UnderVisionBox position, regardless of the board
             // connection state.
-            if (_systemBoardControlManager.SystemBoardState.VisionBoxPosition == PridanexVisionBoxPositionType.UnderVisionBox)
+            if (_systemBoardControlManager.SystemBoardState.VisionBoxPosition == PridanexVisionBoxPositionType.ActivePosition)
                 return true;
             return false;                                
         }       
@@ -311,7 +311,7 @@ namespace Pridanex.HRSoft.Framework.Modules.Rework.ViewModel.Workflow
                 _generalDataManager.DeleteGeneralData(generalDataEntity.ID);
                 // Leaving standby publishes null and entering publishes true. Subscribers must
                 // treat null as "off".
-                _eventAggregator.Publish(new StandbyChangedEvent(null), PublicationThread.Background);
+                _eventAggregator.Publish(new StandbyChangedEvent(null), PublicationThread.BackgroundThread);
                 await _systemBoardControlManager.SetStandbyAsync(false).ConfigureAwait(false);
             }
             else
@@ -321,7 +321,7 @@ namespace Pridanex.HRSoft.Framework.Modules.Rework.ViewModel.Workflow
                 generalDataEntity.Key = STANDBYDATAKEY;
                 _generalDataManager.Save(generalDataEntity);
 
-                _eventAggregator.Publish(new StandbyChangedEvent(true), PublicationThread.Background);
+                _eventAggregator.Publish(new StandbyChangedEvent(true), PublicationThread.BackgroundThread);
                 await _systemBoardControlManager.SetStandbyAsync(true).ConfigureAwait(false);
             }           
         }
@@ -363,7 +363,7 @@ namespace Pridanex.HRSoft.Framework.Modules.Rework.ViewModel.Workflow
             // requeried whenever the position changes.
             if (e.PropertyName == @"VisionBoxPosition")
             {
-                if (_systemBoardControlManager.SystemBoardState.VisionBoxPosition == PridanexVisionBoxPositionType.UnderVisionBox)
+                if (_systemBoardControlManager.SystemBoardState.VisionBoxPosition == PridanexVisionBoxPositionType.ActivePosition)
                     ((DelegateCommand) _captureImageSidebarItem.Command).RaiseCanExecuteChanged();
                 else
                     ((DelegateCommand) _captureImageSidebarItem.Command).RaiseCanExecuteChanged();

@@ -177,20 +177,20 @@ namespace Pridanex.HRSoft.Framework.Modules.Rework.ViewModel.Workflow
         {
             // Output and Both show the general orientation hint, Input shows the split-optic hint,
             // and any other mode leaves the hint unchanged.
-            if (@event.SplitOpticMode == SplitOpticViewerMode.Output ||
-                @event.SplitOpticMode == SplitOpticViewerMode.Both)
+            if (@event.SplitOpticMode == SplitOpticViewerMode.SplitLive ||
+                @event.SplitOpticMode == SplitOpticViewerMode.SplitLive)
             {
                 CurrentGroupStep.SelectedStep.HintText =
                     _localizationService?.GetStringByKey("OrientElemenAndBoardtHintText");
-                CurrentGroupStep.SelectedStep.HintType = PridanexWorkFlowStepNotificationType.Hint;
+                CurrentGroupStep.SelectedStep.HintType = PridanexWorkFlowStepNotificationType.Signal2User;
             }
             else
             {
-                if (@event.SplitOpticMode == SplitOpticViewerMode.Input)
+                if (@event.SplitOpticMode == SplitOpticViewerMode.SplitConfig)
                 {
                     CurrentGroupStep.SelectedStep.HintText =
                         _localizationService?.GetStringByKey("OrientElementAndBoardOnSplitOpticHintText");
-                    CurrentGroupStep.SelectedStep.HintType = PridanexWorkFlowStepNotificationType.Hint;
+                    CurrentGroupStep.SelectedStep.HintType = PridanexWorkFlowStepNotificationType.Signal2User;
                 }
             }
         }
@@ -213,7 +213,7 @@ namespace Pridanex.HRSoft.Framework.Modules.Rework.ViewModel.Workflow
             if (CurrentGroupStep?.SelectedStep?.ViewModel is CancelWorkflowStepViewModel)
                 return;
 
-            _workflowManager.ChangeWorkflowState(ReworkActionType.Cancel);
+            _workflowManager.ChangeWorkflowState(ReworkActionType.CancelRework);
             // This reads CurrentGroupStep after the state change. It only sees the cancel step if
             // the state-changed handler has already moved the collection view. In that case the
             // cancel view model is flagged as not normally cancelled, which the log attributes to
@@ -253,25 +253,25 @@ namespace Pridanex.HRSoft.Framework.Modules.Rework.ViewModel.Workflow
             // binds tighter than ?:, the whole conjunction picks which action is checked. In this
             // branch the confirm button LED is not updated.
             if ((ReworkStateType) _workflowManager.CurrentWorkflowState.Name ==
-                ReworkStateType.FinishWorkListChecked)
+                ReworkStateType.FinishRework)
                 return
                     !ActiveProfile.ProcessSteps.HasFlag(PridanexProcessSteps.FirstPassYield) &&
-                    ActiveProfile.ProcessSteps.HasFlag(PridanexProcessSteps.Placement) &&
+                    ActiveProfile.ProcessSteps.HasFlag(PridanexProcessSteps.Place) &&
                     ActiveProfile.ComponentSupplyType == SupplyType.HotAir
-                        ? _workflowManager.IsActionAllowed(ReworkActionType.SelctOutputForSystemActionInPlacement)
-                        : _workflowManager.IsActionAllowed(ReworkActionType.Finish);
+                        ? _workflowManager.IsActionAllowed(ReworkActionType.StartPlacing)
+                        : _workflowManager.IsActionAllowed(ReworkActionType.FinishRework);
 
-            var actionAllowed = _workflowManager.IsActionAllowed(ReworkActionType.Next);
+            var actionAllowed = _workflowManager.IsActionAllowed(ReworkActionType.NextStep);
             // The confirm button LED mirrors whether Next is allowed. The call is not awaited, so
             // CanExecute stays synchronous.
-            _systemBoardControlManager.ChangeButtonLedStateAsync(PridanexButtonLedType.ConfirmButtonLed, actionAllowed)
+            _systemBoardControlManager.ChangeButtonLedStateAsync(PridanexButtonLedType.NextButtonLed, actionAllowed)
                 .ConfigureAwait(false);
             return actionAllowed;
         }
 
         private bool CanExecutePreviousCommand()
         {
-            return _workflowManager.IsActionAllowed(ReworkActionType.Previous);
+            return _workflowManager.IsActionAllowed(ReworkActionType.PreviousStep);
         }
 
         #endregion
@@ -304,7 +304,7 @@ namespace Pridanex.HRSoft.Framework.Modules.Rework.ViewModel.Workflow
         /// </summary>
         private void ExecuteCancelCommand()
         {
-            _workflowManager.ChangeWorkflowState(ReworkActionType.Cancel);
+            _workflowManager.ChangeWorkflowState(ReworkActionType.CancelRework);
         }
 
         /// <summary>
@@ -317,18 +317,18 @@ namespace Pridanex.HRSoft.Framework.Modules.Rework.ViewModel.Workflow
             // Placement, hot-air supply and no FirstPassYield, two transitions are requested in
             // sequence: the placement output action first, then Finish.
             if ((ReworkStateType) _workflowManager.CurrentWorkflowState.Name ==
-                ReworkStateType.FinishWorkListChecked)
+                ReworkStateType.FinishRework)
             {
                 _workflowItems.ForEach(a => { a.IsDone = false; });
                 if (!ActiveProfile.ProcessSteps.HasFlag(PridanexProcessSteps.FirstPassYield) &&
-                    ActiveProfile.ProcessSteps.HasFlag(PridanexProcessSteps.Placement) &&
+                    ActiveProfile.ProcessSteps.HasFlag(PridanexProcessSteps.Place) &&
                     ActiveProfile.ComponentSupplyType == SupplyType.HotAir)
-                    _workflowManager.ChangeWorkflowState(ReworkActionType.SelctOutputForSystemActionInPlacement);
-                _workflowManager.ChangeWorkflowState(ReworkActionType.Finish);
+                    _workflowManager.ChangeWorkflowState(ReworkActionType.StartPlacing);
+                _workflowManager.ChangeWorkflowState(ReworkActionType.FinishRework);
             }
             else
             {
-                _workflowManager.ChangeWorkflowState(ReworkActionType.Next);
+                _workflowManager.ChangeWorkflowState(ReworkActionType.NextStep);
             }
         }
 
@@ -337,7 +337,7 @@ namespace Pridanex.HRSoft.Framework.Modules.Rework.ViewModel.Workflow
         /// </summary>
         private void ExecutePreviousCommand()
         {
-            _workflowManager?.ChangeWorkflowState(ReworkActionType.Previous);
+            _workflowManager?.ChangeWorkflowState(ReworkActionType.PreviousStep);
         }
         #endregion
         #region Creation Methods
@@ -366,12 +366,12 @@ namespace Pridanex.HRSoft.Framework.Modules.Rework.ViewModel.Workflow
                         _workflowStepFactory?.CreateOrientBoardWorkflowStepViewModel(ActiveProfile))
                     {
                         HintText = _localizationService?.GetStringByKey("OrientBoardHintText"),
-                        HintType = PridanexWorkFlowStepNotificationType.InstructionHint
+                        HintType = PridanexWorkFlowStepNotificationType.Signal2User
                     }
                 });
             // With an IRS sensor the single Orient Board step gets a different hint; the step
             // itself is the same.
-            if (_profileManager.ActiveProfile.Sensor == PridanexSensorType.Irs)
+            if (_profileManager.ActiveProfile.Sensor == PridanexSensorType.IRS)
             {
                 workFlowOrientBoardGroup.Steps.First().HintText =
                     _localizationService?.GetStringByKey("OrientBoardWithIrsHintText");
@@ -394,18 +394,18 @@ namespace Pridanex.HRSoft.Framework.Modules.Rework.ViewModel.Workflow
                 _localizationService?.GetStringByKey("DesolderStepName"), ++index,
                 new List<WorkflowStep>
                 {
-                    new WorkflowStep(ReworkStateType.DesolderByUsingVisionBox,
+                    new WorkflowStep(ReworkStateType.UseVisionBoxForDesolder,
                         _workflowStepFactory?.CreateUseVisionBoxFordesolderWorkflowStepViewModel(ActiveProfile))
                     {
                         HintText =
                             _localizationService?.GetStringByKey("UseVisionBoxForDesolderHintText"),
-                        HintType = PridanexWorkFlowStepNotificationType.InstructionHint
+                        HintType = PridanexWorkFlowStepNotificationType.Signal2User
                     },
-                    new WorkflowStep(ReworkStateType.Desolder,
+                    new WorkflowStep(ReworkStateType.DesolderElement,
                         _workflowStepFactory?.CreateDesolderWorkflowStepViewModel(ActiveProfile))
                     {
                         HintText = _localizationService?.GetStringByKey("DesolderElementHintText"),
-                        HintType = PridanexWorkFlowStepNotificationType.Hint
+                        HintType = PridanexWorkFlowStepNotificationType.Signal2User
                     }
                 });
 
@@ -423,25 +423,25 @@ namespace Pridanex.HRSoft.Framework.Modules.Rework.ViewModel.Workflow
                 _localizationService?.GetStringByKey("ReleaseElementStepName"), ++index,
                 new List<WorkflowStep>
                 {
-                    new WorkflowStep(ReworkStateType.DesolderPrepareRelease,
+                    new WorkflowStep(ReworkStateType.PrepareReleaseElement,
                         _workflowStepFactory?.CreatePrepareReleaseElementWorkflowStepViewModel(ActiveProfile))
                     {
                         HintText =
                             _localizationService?.GetStringByKey("PrepareReleaseElementHintText"),
-                        HintType = PridanexWorkFlowStepNotificationType.ActionHint
+                        HintType = PridanexWorkFlowStepNotificationType.SystemAction
                     },
-                    new WorkflowStep(ReworkStateType.DesolderRelease,
+                    new WorkflowStep(ReworkStateType.ReleaseElement,
                         _workflowStepFactory?.CreateReleaseElementWorkflowStepViewModel(ActiveProfile))
                     {
                         HintText = _localizationService?.GetStringByKey("ReleaseElementHintText"),
-                        HintType = PridanexWorkFlowStepNotificationType.Hint
+                        HintType = PridanexWorkFlowStepNotificationType.Signal2User
                     },
-                    new WorkflowStep(ReworkStateType.DesolderFinishRelease,
+                    new WorkflowStep(ReworkStateType.FinishReleaseElement,
                         _workflowStepFactory?.CreateFinishReleaseElementWorkflowStepViewModel(ActiveProfile))
                     {
                         HintText =
                             _localizationService?.GetStringByKey("AfterReleaseElementHintText"),
-                        HintType = PridanexWorkFlowStepNotificationType.InstructionHint
+                        HintType = PridanexWorkFlowStepNotificationType.Signal2User
                     }
                 });
 
@@ -456,59 +456,59 @@ namespace Pridanex.HRSoft.Framework.Modules.Rework.ViewModel.Workflow
                 _localizationService?.GetStringByKey("SupplyElementStepName"), ++index,
                 new List<WorkflowStep>
                 {
-                    new WorkflowStep(ReworkStateType.TrayPrepareSupply,
+                    new WorkflowStep(ReworkStateType.PrepareSupplyFromTray,
                         _workflowStepFactory?.CreatePrepareSupplyFromTrayWorkflowStepViewModel(ActiveProfile))
                     {
                         HintText = _localizationService?.GetStringByKey("SupplyElementHintText"),
-                        HintType = PridanexWorkFlowStepNotificationType.InstructionHint
+                        HintType = PridanexWorkFlowStepNotificationType.Signal2User
                     },
-                    new WorkflowStep(ReworkStateType.TraySupply,
+                    new WorkflowStep(ReworkStateType.SupplyElementFromTray,
                         _workflowStepFactory?.CreateSupplyElementFromTrayWorkflowStepViewModel(ActiveProfile))
                     {
                         HintText =
                             _localizationService?.GetStringByKey("TakeUpComponentHintText"),
-                        HintType = PridanexWorkFlowStepNotificationType.Hint
+                        HintType = PridanexWorkFlowStepNotificationType.Signal2User
                     },
-                    new WorkflowStep(ReworkStateType.TrayDip,
+                    new WorkflowStep(ReworkStateType.DipElement,
                         _workflowStepFactory?.CreateDipElementWorkflowStepViewModel(ActiveProfile))
                     {
                         HintText = _localizationService?.GetStringByKey("DipElementHintText"),
-                        HintType = PridanexWorkFlowStepNotificationType.ActionHint
+                        HintType = PridanexWorkFlowStepNotificationType.SystemAction
                     },
-                    new WorkflowStep(ReworkStateType.TrayDipProcess,
+                    new WorkflowStep(ReworkStateType.DipElementProcess,
                         _workflowStepFactory?.CreateDipElementProcessWorkflowStepViewModel(ActiveProfile))
                     {
                         HintText =
                             _localizationService?.GetStringByKey("DipElementProcessHintText"),
-                        HintType = PridanexWorkFlowStepNotificationType.Hint
+                        HintType = PridanexWorkFlowStepNotificationType.Signal2User
                     },
-                    new WorkflowStep(ReworkStateType.PrepareOrientBoardFromVisionBox,
+                    new WorkflowStep(ReworkStateType.PrepareOrientBoardWithVisionBox,
                         _workflowStepFactory?.CreatePrepareOrientBoardWithVisionBoxViewModel(ActiveProfile))
                     {
                         HintText =
                             _localizationService?.GetStringByKey("PrepareOrientBoardWithVisionBoxHintText"),
-                        HintType = PridanexWorkFlowStepNotificationType.InstructionHint
+                        HintType = PridanexWorkFlowStepNotificationType.Signal2User
                     },
-                    new WorkflowStep(ReworkStateType.OrientBoardFromVisionBox,
+                    new WorkflowStep(ReworkStateType.OrientBoardWithVisionBox,
                         _workflowStepFactory?.CreateUseVisionBoxFordesolderWorkflowStepViewModel(ActiveProfile))
                     {
                         HintText =
                             _localizationService?.GetStringByKey("OrientBoardWithVisionBoxHintText"),
-                        HintType = PridanexWorkFlowStepNotificationType.Hint
+                        HintType = PridanexWorkFlowStepNotificationType.Signal2User
                     },
-                    new WorkflowStep(ReworkStateType.FinnishOrientBoardFromVisionBox,
+                    new WorkflowStep(ReworkStateType.FinishOrientBoardWithVisionBox,
                         _workflowStepFactory?.CreateFinishOrientBoardWithVisionBox(ActiveProfile))
                     {
                         HintText =
                             _localizationService?.GetStringByKey("FinishOrientBoardWithVisionBoxHintText"),
-                        HintType = PridanexWorkFlowStepNotificationType.InstructionHint
+                        HintType = PridanexWorkFlowStepNotificationType.Signal2User
                     },
-                    new WorkflowStep(ReworkStateType.SupplyFromVisionBox,
+                    new WorkflowStep(ReworkStateType.SupplyElementFromBoard,
                         _workflowStepFactory?.CreateSupplyElementFromBoardWorkflowStepViewModel(ActiveProfile))
                     {
                         HintText =
                             _localizationService?.GetStringByKey("SupplyElementFromBoardHintText"),
-                        HintType = PridanexWorkFlowStepNotificationType.ActionHint
+                        HintType = PridanexWorkFlowStepNotificationType.SystemAction
                     }
                 });
             // Supply Element and Ajust Element belong only to the placement subset.
@@ -524,37 +524,37 @@ namespace Pridanex.HRSoft.Framework.Modules.Rework.ViewModel.Workflow
                 _localizationService?.GetStringByKey("AjustElementStepName"), ++index,
                 new List<WorkflowStep>
                 {
-                    new WorkflowStep(ReworkStateType.OrientSingleElement,
+                    new WorkflowStep(ReworkStateType.OrientElement,
                         _workflowStepFactory?.CreateOrientElementWorklowStepViewModel(ActiveProfile))
                     {
                         HintText = _localizationService?.GetStringByKey("OrientElementHintText"),
-                        HintType = PridanexWorkFlowStepNotificationType.InstructionHint
+                        HintType = PridanexWorkFlowStepNotificationType.Signal2User
                     },
-                      new WorkflowStep(ReworkStateType.OrientSingleElementForVisionbox,
+                      new WorkflowStep(ReworkStateType.OrientElementFromBoard,
                         _workflowStepFactory?.CreateOrientElementFromBoardViewModel(ActiveProfile))
                     {
                         HintText = _localizationService?.GetStringByKey("OrientElementFromBoardHintText"),
-                        HintType = PridanexWorkFlowStepNotificationType.InstructionHint
+                        HintType = PridanexWorkFlowStepNotificationType.Signal2User
                     },
-                    new WorkflowStep(ReworkStateType.OrientSingleElementAndBoard,
+                    new WorkflowStep(ReworkStateType.OrientElementAndBoard,
                         _workflowStepFactory?.CreateOrientElementAndBoardWorklowStepViewModel(ActiveProfile, true))
                     {
                         HintText =
                             _localizationService?.GetStringByKey("OrientElemenAndBoardtHintText"),
-                        HintType = PridanexWorkFlowStepNotificationType.InstructionHint
+                        HintType = PridanexWorkFlowStepNotificationType.Signal2User
                     },
                     new WorkflowStep(ReworkStateType.SpotElement,
                         _workflowStepFactory?.CreateSpotElementWorkflowStepViewModel(ActiveProfile))
                     {
                         HintText = _localizationService?.GetStringByKey("SpotElementHintText"),
-                        HintType = PridanexWorkFlowStepNotificationType.ActionHint
+                        HintType = PridanexWorkFlowStepNotificationType.SystemAction
                     },
-                    new WorkflowStep(ReworkStateType.SystemActionInPlacement,
+                    new WorkflowStep(ReworkStateType.PlacingElementOnBoard,
                         _workflowStepFactory?.CreatePlacingElementOnBoardWorkflowViewModel(ActiveProfile))
                     {
                         HintText =
                             _localizationService?.GetStringByKey("SystemActionInPlacementHintText"),
-                        HintType = PridanexWorkFlowStepNotificationType.Hint
+                        HintType = PridanexWorkFlowStepNotificationType.Signal2User
                     }
                 });
             _workflowplacementItems.Add(workFlowAjustElementGroup);
@@ -574,26 +574,26 @@ namespace Pridanex.HRSoft.Framework.Modules.Rework.ViewModel.Workflow
                     _localizationService?.GetStringByKey("InspectionStepName"), ++index,
                     new List<WorkflowStep>
                     {
-                        new WorkflowStep(ReworkStateType.PreConfirmBeforeInspection,
+                        new WorkflowStep(ReworkStateType.PreparePreSolderingInspect,
                             _workflowStepFactory?.CreatePrepareInspectionWorkflowStepViewModel(ActiveProfile))
                         {
                             HintText =
                                 _localizationService?.GetStringByKey("PrepreBeforeSolderInspectiontHintText"),
-                            HintType = PridanexWorkFlowStepNotificationType.InstructionHint
+                            HintType = PridanexWorkFlowStepNotificationType.Signal2User
                         },
-                        new WorkflowStep(ReworkStateType.BeforeSolderInspection,
+                        new WorkflowStep(ReworkStateType.PreSolderingInspect,
                             _workflowStepFactory?.CreateInspectionWorkflowStepViewModel(ActiveProfile))
                         {
                             HintText =
                                 _localizationService?.GetStringByKey("BeforeSolderInspectionHintText"),
-                            HintType = PridanexWorkFlowStepNotificationType.Hint
+                            HintType = PridanexWorkFlowStepNotificationType.Signal2User
                         },
-                        new WorkflowStep(ReworkStateType.InspectBeforeSolderingWithVisioboxPrepare,
+                        new WorkflowStep(ReworkStateType.FinishPreSolderingInspect,
                             _workflowStepFactory?.CreateSpotElementWorkflowStepViewModel(ActiveProfile))
                         {
                             HintText =
                                 _localizationService?.GetStringByKey("SlideVisionboxAfterInspectiontHintText"),
-                            HintType = PridanexWorkFlowStepNotificationType.InstructionHint
+                            HintType = PridanexWorkFlowStepNotificationType.Signal2User
                         }
                     });
                 _workflowBeforesolderInspectionItems.Add(workFlowBeforeSolderInspectionGroup);
@@ -605,26 +605,26 @@ namespace Pridanex.HRSoft.Framework.Modules.Rework.ViewModel.Workflow
                     _localizationService?.GetStringByKey("InspectionStepName"), ++index,
                     new List<WorkflowStep>
                     {
-                        new WorkflowStep(ReworkStateType.PreConfirmBeforeInspection,
+                        new WorkflowStep(ReworkStateType.PreparePreSolderingInspect,
                             _workflowStepFactory?.CreatePrepareInspectionWorkflowStepViewModel(ActiveProfile))
                         {
                             HintText =
                                 _localizationService?.GetStringByKey("PrepreBeforeSolderInspectiontHintText"),
-                            HintType = PridanexWorkFlowStepNotificationType.InstructionHint
+                            HintType = PridanexWorkFlowStepNotificationType.Signal2User
                         },
-                        new WorkflowStep(ReworkStateType.BeforeSolderInspection,
+                        new WorkflowStep(ReworkStateType.PreSolderingInspect,
                             _workflowStepFactory?.CreateInspectionWorkflowStepViewModel(ActiveProfile))
                         {
                             HintText =
                                 _localizationService?.GetStringByKey("BeforeSolderInspectionHintText"),
-                            HintType = PridanexWorkFlowStepNotificationType.Hint
+                            HintType = PridanexWorkFlowStepNotificationType.Signal2User
                         },
-                        new WorkflowStep(ReworkStateType.InspectBeforeSolderingWithVisioboxPrepare,
+                        new WorkflowStep(ReworkStateType.FinishPreSolderingInspect,
                             _workflowStepFactory?.CreateSpotElementWorkflowStepViewModel(ActiveProfile))
                         {
                             HintText =
                                 _localizationService?.GetStringByKey("SlideVisionboxAfterInspectiontHintTextWithSolder"),
-                            HintType = PridanexWorkFlowStepNotificationType.InstructionHint
+                            HintType = PridanexWorkFlowStepNotificationType.Signal2User
                         }
                     });
                 _workflowBeforesolderInspectionItems.Add(workFlowBeforeSolderInspection_SolderGroup);
@@ -637,11 +637,11 @@ namespace Pridanex.HRSoft.Framework.Modules.Rework.ViewModel.Workflow
                 _localizationService?.GetStringByKey("SolderStepName"), ++index,
                 new List<WorkflowStep>
                 {
-                    new WorkflowStep(ReworkStateType.Solder,
+                    new WorkflowStep(ReworkStateType.SolderElement,
                         _workflowStepFactory?.CreateSolderWorkflowStepViewModel(ActiveProfile))
                     {
                         HintText = _localizationService?.GetStringByKey("SolderElementHintText"),
-                        HintType = PridanexWorkFlowStepNotificationType.Hint
+                        HintType = PridanexWorkFlowStepNotificationType.Signal2User
                     }
                 });
             _workflowsolderinItems.Add(workFlowSolderGroup);
@@ -653,25 +653,25 @@ namespace Pridanex.HRSoft.Framework.Modules.Rework.ViewModel.Workflow
                 _localizationService?.GetStringByKey("InspectionStepName"), ++index,
                 new List<WorkflowStep>
                 {
-                    new WorkflowStep(ReworkStateType.AfterSolderFixOI,
+                    new WorkflowStep(ReworkStateType.PrepareInspectElement,
                         _workflowStepFactory?.CreatePrepareInspectionWorkflowStepViewModel(ActiveProfile))
                     {
                         HintText =
                             _localizationService?.GetStringByKey("PrepreInspectiontHintText"),
-                        HintType = PridanexWorkFlowStepNotificationType.InstructionHint
+                        HintType = PridanexWorkFlowStepNotificationType.Signal2User
                     },
-                    new WorkflowStep(ReworkStateType.AfterSolderInspection,
+                    new WorkflowStep(ReworkStateType.InspectElement,
                         _workflowStepFactory?.CreateInspectionWorkflowStepViewModel(ActiveProfile))
                     {
                         HintText = _localizationService?.GetStringByKey("InspectElementHintText"),
-                        HintType = PridanexWorkFlowStepNotificationType.Hint
+                        HintType = PridanexWorkFlowStepNotificationType.Signal2User
                     },
-                    new WorkflowStep(ReworkStateType.InspectAfterSolderingWithVisioboxPrepare,
+                    new WorkflowStep(ReworkStateType.FinishInspection,
                         _workflowStepFactory?.CreateSpotElementWorkflowStepViewModel(ActiveProfile))
                     {
                         HintText =
                             _localizationService?.GetStringByKey("SlideVisionboxAfterInspectiontHintText"),
-                        HintType = PridanexWorkFlowStepNotificationType.InstructionHint
+                        HintType = PridanexWorkFlowStepNotificationType.Signal2User
                     }
                 });
             _workflowinspectionItems.Add(workFlowInspectionGroup);
@@ -687,17 +687,17 @@ namespace Pridanex.HRSoft.Framework.Modules.Rework.ViewModel.Workflow
                 _localizationService?.GetStringByKey("CloseStepName"), ++index,
                 new List<WorkflowStep>
                 {
-                    new WorkflowStep(ReworkStateType.FinishWorkListChecked,
+                    new WorkflowStep(ReworkStateType.FinishRework,
                         _workflowStepFactory?.CreateFinishWorkflowStepViewModel(ActiveProfile))
                     {
                         HintText = _localizationService?.GetStringByKey("FinishReworkHintText"),
-                        HintType = PridanexWorkFlowStepNotificationType.InstructionHint
+                        HintType = PridanexWorkFlowStepNotificationType.Signal2User
                     },
-                    new WorkflowStep(ReworkStateType.Cancel,
+                    new WorkflowStep(ReworkStateType.CancelRework,
                         _workflowStepFactory?.CreateCancelWorkWorkflowStepViewModel(ActiveProfile))
                     {
                         HintText = _localizationService?.GetStringByKey("FinishReworkHintText"),
-                        HintType = PridanexWorkFlowStepNotificationType.InstructionHint
+                        HintType = PridanexWorkFlowStepNotificationType.Signal2User
                     }
                 });
             _workflowSolderOutItems.Add(workFlowCloseGroup);
@@ -966,7 +966,7 @@ namespace Pridanex.HRSoft.Framework.Modules.Rework.ViewModel.Workflow
             // left as completed.
             if (reworkGroupTo?.Index > reworkGroupFrom?.Index)
             {
-                if ((ReworkStateType) toState.Name != ReworkStateType.Cancel)
+                if ((ReworkStateType) toState.Name != ReworkStateType.CancelRework)
                 {
                     reworkGroupTo.IsDone = false;
                     reworkGroupFrom.IsDone = true;
@@ -992,7 +992,7 @@ namespace Pridanex.HRSoft.Framework.Modules.Rework.ViewModel.Workflow
             // profile never enabled. Jumping from 5 to 7 therefore also marks group 6 done.
             // Because this runs after the backward branch above, a backward move to 5 still ends
             // with 1 to 4 marked done.
-            if (reworkGroupTo == null || (ReworkStateType) toState.Name == ReworkStateType.Cancel)
+            if (reworkGroupTo == null || (ReworkStateType) toState.Name == ReworkStateType.CancelRework)
                 return;
 
             _workflowItems.ForEach(item =>
@@ -1050,13 +1050,13 @@ namespace Pridanex.HRSoft.Framework.Modules.Rework.ViewModel.Workflow
             // the active profile on every call.
             if (ActiveProfile.ProcessSteps.HasFlag(PridanexProcessSteps.FirstPassYield))
                 CheckWorkflowEnabledSteps(_workflowSolderOutItems, nextstates);
-            if (ActiveProfile.ProcessSteps.HasFlag(PridanexProcessSteps.Placement))
+            if (ActiveProfile.ProcessSteps.HasFlag(PridanexProcessSteps.Place))
                 CheckWorkflowEnabledSteps(_workflowplacementItems, nextstates);
             if (ActiveProfile.ProcessSteps.HasFlag(PridanexProcessSteps.Solder))
                 CheckWorkflowEnabledSteps(_workflowsolderinItems, nextstates);
             if (ActiveProfile.ProcessSteps.HasFlag(PridanexProcessSteps.Inspection))
                 CheckWorkflowEnabledSteps(_workflowinspectionItems, nextstates);
-            if (ActiveProfile.ProcessSteps.HasFlag(PridanexProcessSteps.InspecBeforeSolder))
+            if (ActiveProfile.ProcessSteps.HasFlag(PridanexProcessSteps.PreSolderingInspection))
                 CheckWorkflowEnabledSteps(_workflowBeforesolderInspectionItems, nextstates);
         }
         #endregion

@@ -8,13 +8,13 @@ namespace Pridanex.HRSoft.Framework.Modules.Rework.ViewModel.Workflow.SensorsInf
     using Common.Interfaces.Services;
     using Common.Common.Others.Settings.HRSoft2;
     using log4net;
-    using UI.Localization;
-    using UI.UI.Resources;
-    using UI.UI.ViewModel.ColorPicker;
+    using Pridanex.HRSoft.Framework.UI.Localization;
+    using Pridanex.HRSoft.Framework.UI.UI.Resources;
+    using Pridanex.HRSoft.Framework.UI.UI.ViewModel.ColorPicker;
     using System;
     using System.Collections.Generic;
     using System.Linq;
-    using UI.UI.Model.SensorInfo;
+    using Pridanex.HRSoft.Framework.UI.UI.Model.SensorInfo;
 
     /// <summary>
     ///     The ViewModel for sensor information.
@@ -84,25 +84,25 @@ namespace Pridanex.HRSoft.Framework.Modules.Rework.ViewModel.Workflow.SensorsInf
             // TC1
             if (!float.IsNaN(@event.Tc1))
             {
-                UpdateSensorvalue(@event.Tc1, PridanexChartType.PreRegister);
+                UpdateSensorvalue(@event.Tc1, PridanexChartType.TC1);
             }
 
             // TC2
             if (!float.IsNaN(@event.Tc2))
             {
-                UpdateSensorvalue(@event.Tc2, PridanexChartType.PostRegister);
+                UpdateSensorvalue(@event.Tc2, PridanexChartType.TC2);
             }
 
             // TC3
             if (!float.IsNaN(@event.Tc3))
             {
-                UpdateSensorvalue(@event.Tc3, PridanexChartType.ProcessRegister);
+                UpdateSensorvalue(@event.Tc3, PridanexChartType.TC3);
             }
 
             // IR
             if (!float.IsNaN(@event.Ir))
             {
-                UpdateSensorvalue(@event.Ir, PridanexChartType.Ir);
+                UpdateSensorvalue(@event.Ir, PridanexChartType.IRS);
             }
         }
 
@@ -113,21 +113,21 @@ namespace Pridanex.HRSoft.Framework.Modules.Rework.ViewModel.Workflow.SensorsInf
         public void HandleEvent(TemperatureSatelliteChangedEvent @event)
         {
             // IRTop
-            UpdateSensorvalue(@event.TcIrTop, PridanexChartType.IrTop);
+            UpdateSensorvalue(@event.TcIrTop, PridanexChartType.IRTop);
             // TCHotAir
-            UpdateSensorvalue(@event.TcHotAir, PridanexChartType.HotAir);
+            UpdateSensorvalue(@event.TcHotAir, PridanexChartType.TCHotAir);
             // TCPreChamber
-            UpdateSensorvalue(@event.TcPreChamber, PridanexChartType.ChannelEnd);
+            UpdateSensorvalue(@event.TcPreChamber, PridanexChartType.TCChannelEnd);
             // TCUSTR
-            UpdateSensorvalue(@event.TCUSTR, PridanexChartType.TcUstr);
+            UpdateSensorvalue(@event.TCUSTR, PridanexChartType.TCUSTR);
             // BottomLeftOutput
-            UpdatePerformanceStatusValue(@event.BottomLeftOutput, PridanexChartType.BottomHeaterLeft);
+            UpdatePerformanceStatusValue(@event.BottomLeftOutput, PridanexChartType.BottomLeft);
             // BottomCenterOutput
-            UpdatePerformanceStatusValue(@event.BottomCenterOutput, PridanexChartType.BottomHeaterCenter);
+            UpdatePerformanceStatusValue(@event.BottomCenterOutput, PridanexChartType.BottomCenter);
             // BottomRightOutput
-            UpdatePerformanceStatusValue(@event.BottomRightOutput, PridanexChartType.BottomHeaterRight);
+            UpdatePerformanceStatusValue(@event.BottomRightOutput, PridanexChartType.BottomRight);
             // IREmitterOutput
-            UpdatePerformanceStatusValue(@event.IrEmitterOutput, PridanexChartType.IREmitter);
+            UpdatePerformanceStatusValue(@event.IrEmitterOutput, PridanexChartType.IRErmitter);
             // HotAirOutput
             UpdatePerformanceStatusValue(@event.HotAirOutput, PridanexChartType.HotAirOutput);
             UpdatePerformanceStatusValue(@event.FanRotation, PridanexChartType.FanRotation);
@@ -192,7 +192,7 @@ namespace Pridanex.HRSoft.Framework.Modules.Rework.ViewModel.Workflow.SensorsInf
             var idealSensorModel = new PridanexSensorModel(_eventAggregator)
             {
                 DisplayName = _localizationService?.GetStringByKey("IdealChartLabel"),
-                Show = true, ChartType = PridanexChartType.Ideal
+                Show = true, ChartType = PridanexChartType.ExpectedChart
             };
             PridanexSensorModelList.Add(idealSensorModel);
 
@@ -203,22 +203,22 @@ namespace Pridanex.HRSoft.Framework.Modules.Rework.ViewModel.Workflow.SensorsInf
             }
 
             var charts = setting.Common?.ChartList;
-            InitSensorModel(charts, PridanexChartType.PreRegister, _localizationService?.GetStringByKey("TC1Label"));
-            InitSensorModel(charts, PridanexChartType.PostRegister, _localizationService?.GetStringByKey("TC2Label"));
-            InitSensorModel(charts, PridanexChartType.ProcessRegister, _localizationService?.GetStringByKey("Tc3Label"));
-            InitSensorModel(charts, PridanexChartType.Ir, _localizationService?.GetStringByKey("IRLabel"));
-            InitSensorModel(charts, PridanexChartType.IrTop, _localizationService?.GetStringByKey("IRTopLabel"));
-            InitSensorModel(charts, PridanexChartType.HotAir, _localizationService?.GetStringByKey("TCHotAirLabel"));
-            InitSensorModel(charts, PridanexChartType.ChannelEnd,
+            InitSensorModel(charts, PridanexChartType.TC1, _localizationService?.GetStringByKey("TC1Label"));
+            InitSensorModel(charts, PridanexChartType.TC2, _localizationService?.GetStringByKey("TC2Label"));
+            InitSensorModel(charts, PridanexChartType.TC3, _localizationService?.GetStringByKey("Tc3Label"));
+            InitSensorModel(charts, PridanexChartType.IRS, _localizationService?.GetStringByKey("IRLabel"));
+            InitSensorModel(charts, PridanexChartType.IRTop, _localizationService?.GetStringByKey("IRTopLabel"));
+            InitSensorModel(charts, PridanexChartType.TCHotAir, _localizationService?.GetStringByKey("TCHotAirLabel"));
+            InitSensorModel(charts, PridanexChartType.TCChannelEnd,
                 _localizationService?.GetStringByKey("TCChannelEndLabel"));
-            InitSensorModel(charts, PridanexChartType.TcUstr, _localizationService?.GetStringByKey("TCUSTRLabel"));
-            InitSensorModel(charts, PridanexChartType.BottomHeaterLeft,
+            InitSensorModel(charts, PridanexChartType.TCUSTR, _localizationService?.GetStringByKey("TCUSTRLabel"));
+            InitSensorModel(charts, PridanexChartType.BottomLeft,
                 _localizationService?.GetStringByKey("LeftBottomheaterLabel"));
-            InitSensorModel(charts, PridanexChartType.BottomHeaterCenter,
+            InitSensorModel(charts, PridanexChartType.BottomCenter,
                 _localizationService?.GetStringByKey("CenterBottomheaterLabel"));
-            InitSensorModel(charts, PridanexChartType.BottomHeaterRight,
+            InitSensorModel(charts, PridanexChartType.BottomRight,
                 _localizationService?.GetStringByKey("RightBottomheaterLabel"));
-            InitSensorModel(charts, PridanexChartType.IREmitter, _localizationService?.GetStringByKey("IREmitterLabel"));
+            InitSensorModel(charts, PridanexChartType.IRErmitter, _localizationService?.GetStringByKey("IREmitterLabel"));
             InitSensorModel(charts, PridanexChartType.HotAirOutput,
                 _localizationService?.GetStringByKey("HotAirOutputLabel"));
             InitSensorModel(charts, PridanexChartType.FanRotation, _localizationService?.GetStringByKey("FanRotationKey"));
@@ -253,9 +253,9 @@ namespace Pridanex.HRSoft.Framework.Modules.Rework.ViewModel.Workflow.SensorsInf
                 if ((int) value > 400 || (int) value < 0)
                 {
                     var type = chartType;
-                    if (type == PridanexChartType.PreRegister || type == PridanexChartType.PostRegister ||
-                        type == PridanexChartType.ProcessRegister ||
-                        type == PridanexChartType.Ir)
+                    if (type == PridanexChartType.TC1 || type == PridanexChartType.TC2 ||
+                        type == PridanexChartType.TC3 ||
+                        type == PridanexChartType.IRS)
                     {
                         sensorModel.Temperaturevalue = "---";
                         return;

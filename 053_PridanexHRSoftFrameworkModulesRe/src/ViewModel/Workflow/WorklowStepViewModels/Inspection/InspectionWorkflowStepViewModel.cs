@@ -79,7 +79,7 @@ namespace Pridanex.HRSoft.Framework.Modules.Rework.ViewModel.Workflow.WorklowSte
                 new DelegateCommand<IEnumerable<Rect>>(OnSelectionCompleted);
             // Starts with split view off; this sets only view-model state, not the adapter's
             // UseSplitOptic flag.
-            ViewerMode = SplitOpticViewerMode.Off;
+            ViewerMode = SplitOpticViewerMode.Live;
         }
 
         #endregion
@@ -140,7 +140,7 @@ namespace Pridanex.HRSoft.Framework.Modules.Rework.ViewModel.Workflow.WorklowSte
 
             // Only Off clears the adapter flag; other modes leave it unchanged, and
             // OnSelectionCompleted is what sets it to true.
-            if (ViewerMode == SplitOpticViewerMode.Off)
+            if (ViewerMode == SplitOpticViewerMode.Live)
             {
                 _calnoMexControlManager.VisionBoxAdapter.UseSplitOptic = false;
             }
@@ -190,7 +190,7 @@ namespace Pridanex.HRSoft.Framework.Modules.Rework.ViewModel.Workflow.WorklowSte
             // Precondition: the VisionBox setting exists and is of type VisionBox; its live-mode
             // MultiCam frame rate is applied.
             var visionBoxSetting =
-                _settingManager.GetSetting(Resources.SettingsKeys.VisionBox) as VisionBox;
+                _settingManager.GetSetting(Pridanex.HRSoft.Framework.UI.UI.Resources.SettingsKeys.VisionBox) as VisionBox;
 
             // Because of ConfigureAwait(false), the steps after this await run without the UI
             // context.
@@ -304,7 +304,7 @@ namespace Pridanex.HRSoft.Framework.Modules.Rework.ViewModel.Workflow.WorklowSte
             _calnoMexControlManager.VisionBoxAdapter.SplitOpticAlgorithm.SetSplitOpticRectangles(obj);
             _calnoMexControlManager.VisionBoxAdapter.UseAlgorithms = true;
             _calnoMexControlManager.VisionBoxAdapter.UseSplitOptic = true;
-            ViewerMode = SplitOpticViewerMode.WithSplitOptic;
+            ViewerMode = SplitOpticViewerMode.SplitLive;
             // Other listeners learn that split view is now active.
             _eventAggregator.Publish(new ViewerModeChangedEvent(ViewerMode));
         }

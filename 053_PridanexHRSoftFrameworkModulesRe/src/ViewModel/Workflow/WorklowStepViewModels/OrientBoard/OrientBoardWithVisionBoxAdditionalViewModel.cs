@@ -1,17 +1,13 @@
 using System;
 using System.Reflection;
-using Pridanex.HRSoft.Framework.Common.Common.PridanexMachine;
 using Pridanex.HRSoft.Framework.Common.Common.Events;
 using Pridanex.HRSoft.Framework.Common.Common.Others.Settings.ImageProcessing;
 using Pridanex.HRSoft.Framework.Common.Interfaces.Entities;
-using Pridanex.HRSoft.Framework.Common.Interfaces.Extensions;
 using Pridanex.HRSoft.Framework.Common.Interfaces.Manager;
 using Pridanex.HRSoft.Framework.Common.Interfaces.Others;
 using Pridanex.HRSoft.Framework.Common.Interfaces.Services;
 using Pridanex.HRSoft.Framework.Modules.Rework.Base;
 using Pridanex.HRSoft.Framework.Modules.Rework.Events;
-using Pridanex.HRSoft.Framework.Modules.Rework.UI.UI.Adorner.UndoRepair;
-using Pridanex.HRSoft.Framework.UI.UI.Control;
 using Pridanex.HRSoft.Framework.UI.UI.Resources;
 using Pridanex.HRSoft.Framework.UI.Utils.Enums;
 using log4net;
@@ -210,7 +206,7 @@ namespace Pridanex.HRSoft.Framework.Modules.Rework.ViewModel.Workflow.WorklowSte
             {
                 _calnoMexControlManager.VisionBoxAdapter.UseComparator = true;
                 _calnoMexControlManager.VisionBoxAdapter.UseSplitOptic = false;
-                SplitOpticviewerMode                                              = SplitOpticViewerMode.NoSplitOptic;
+                SplitOpticviewerMode                                              = SplitOpticViewerMode.Live;
                 _calnoMexControlManager.VisionBoxAdapter.ComparatorAlgorithm.ThresholdRed   = 0.0;
                 _calnoMexControlManager.VisionBoxAdapter.ComparatorAlgorithm.ThresholdGreen = 0.0;
             }

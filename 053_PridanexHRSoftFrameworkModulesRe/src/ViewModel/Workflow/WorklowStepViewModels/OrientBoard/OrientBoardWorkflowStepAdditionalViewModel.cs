@@ -1,15 +1,12 @@
 using System;
 using Pridanex.HRSoft.Framework.Common.Common.Others;
-using Pridanex.HRSoft.Framework.Common.Common.Others.Settings.ProfileTemplates;
 using Pridanex.HRSoft.Framework.Common.Interfaces.Entities;
 using Pridanex.HRSoft.Framework.Common.Interfaces.Enums;
 using Pridanex.HRSoft.Framework.Common.Interfaces.Services;
 using Pridanex.HRSoft.Framework.Modules.Rework.Base;
 using Pridanex.HRSoft.Framework.UI.Localization;
-using Pridanex.HRSoft.Framework.UI.UI.Command;
 using log4net;
 using Microsoft.Practices.Prism.Mvvm;
-using Pridanex.HRSoft.Framework.Common.Common.PridanexMachine;
 
 namespace Pridanex.HRSoft.Framework.Modules.Rework.ViewModel.Workflow.WorklowStepViewModels.OrientBoard
 {

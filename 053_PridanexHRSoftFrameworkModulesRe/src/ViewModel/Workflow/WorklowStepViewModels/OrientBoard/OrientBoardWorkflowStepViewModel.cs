@@ -3,7 +3,6 @@ using Pridanex.HRSoft.Framework.Common.Interfaces.Enums;
 using Pridanex.HRSoft.Framework.Common.Interfaces.Entities;
 using Pridanex.HRSoft.Framework.Modules.Rework.Base;
 using Pridanex.HRSoft.Framework.UI.Localization;
-using Pridanex.HRSoft.Framework.UI.UI.Command;
 using Pridanex.HRSoft.Framework.UI.UI.Resources;
 using log4net;
 using Microsoft.Practices.Prism.Mvvm;

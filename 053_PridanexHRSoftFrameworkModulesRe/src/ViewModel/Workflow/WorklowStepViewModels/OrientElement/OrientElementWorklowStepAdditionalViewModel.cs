@@ -96,7 +96,7 @@ namespace Pridanex.HRSoft.Framework.Modules.Rework.ViewModel.Workflow.WorklowSte
         {
             // Without a profile or PlacerPosition this reads as Normal, and the setter ignores
             // writes, so the view shows Normal although nothing is stored.
-            get { return ActiveProfile?.PlacerPosition == null ? PridanexPlaceDipModeType.Normal : ActiveProfile.PlacerPosition.PlaceDipMode; }
+            get { return ActiveProfile?.PlacerPosition == null ? PridanexPlaceDipModeType.None : ActiveProfile.PlacerPosition.PlaceDipMode; }
             set
             {
                 if (ActiveProfile?.PlacerPosition == null)
@@ -111,7 +111,7 @@ namespace Pridanex.HRSoft.Framework.Modules.Rework.ViewModel.Workflow.WorklowSte
 
         public PridanexPlacerModeType SelectedPlacerMode
         {
-            get { return ActiveProfile?.PlacerPosition == null ? PridanexPlacerModeType.Normal : ActiveProfile.PlacerPosition.PlacerMode; }
+            get { return ActiveProfile?.PlacerPosition == null ? PridanexPlacerModeType.Place : ActiveProfile.PlacerPosition.PlacerMode; }
             set
             {
                 if (ActiveProfile?.PlacerPosition == null)

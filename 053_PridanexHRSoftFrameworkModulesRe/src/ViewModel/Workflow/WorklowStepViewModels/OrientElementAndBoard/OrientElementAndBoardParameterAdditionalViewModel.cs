@@ -374,7 +374,7 @@ namespace Pridanex.HRSoft.Framework.Modules.Rework.ViewModel.Workflow.WorklowSte
             {
                 _calnoMexControlManager.VisionBoxAdapter.UseComparator = true;
                 _calnoMexControlManager.VisionBoxAdapter.UseSplitOptic = false;
-                ImageProcessingParameterViewModel.SplitOpticviewerMode = SplitOpticViewerMode.Disaled;
+                ImageProcessingParameterViewModel.SplitOpticviewerMode = SplitOpticViewerMode.Live;
 
                 _calnoMexControlManager.VisionBoxAdapter.ComparatorAlgorithm.ThresholdRed = 0;
                 _calnoMexControlManager.VisionBoxAdapter.ComparatorAlgorithm.ThresholdGreen = 0;

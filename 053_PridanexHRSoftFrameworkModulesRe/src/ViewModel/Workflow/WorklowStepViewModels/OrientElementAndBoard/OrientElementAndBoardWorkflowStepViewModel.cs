@@ -83,7 +83,7 @@ namespace Pridanex.HRSoft.Framework.Modules.Rework.ViewModel.Workflow.WorklowSte
             SelectionCompletedCommand = new DelegateCommand<IEnumerable<Rect>>(OnSelectionCompleted);
             // The step starts with split optic disabled. It becomes SplitOptic only after a
             // complete selection in OnSelectionCompleted.
-            ViewerMode = SplitOpticViewerMode.Disaled;
+            ViewerMode = SplitOpticViewerMode.Live;
         }
 
         #endregion
@@ -162,7 +162,7 @@ namespace Pridanex.HRSoft.Framework.Modules.Rework.ViewModel.Workflow.WorklowSte
             ViewerMode = @event.SplitOpticMode;
             // Only disabling reaches the adapter here. Enabling happens in OnSelectionCompleted,
             // after the rectangles are set.
-            if (ViewerMode == SplitOpticViewerMode.Disaled)
+            if (ViewerMode == SplitOpticViewerMode.Live)
                 _calnoMexControlManager.VisionBoxAdapter.UseSplitOptic = false;
         }
 
@@ -280,7 +280,7 @@ namespace Pridanex.HRSoft.Framework.Modules.Rework.ViewModel.Workflow.WorklowSte
             _calnoMexControlManager.VisionBoxAdapter.SplitOpticAlgorithm.SetSplitOpticRectangles(rectangles);
             _calnoMexControlManager.VisionBoxAdapter.UseAlgorithms = true;
             _calnoMexControlManager.VisionBoxAdapter.UseSplitOptic = true;
-            ViewerMode = SplitOpticViewerMode.SplitOptic;
+            ViewerMode = SplitOpticViewerMode.SplitLive;
             // Other subscribers learn the new mode. This view model also receives it; HandleEvent
             // then leaves the adapter alone because the mode is not Disaled.
             _eventAggregator.Publish(new ViewerModeChangedEvent(ViewerMode));

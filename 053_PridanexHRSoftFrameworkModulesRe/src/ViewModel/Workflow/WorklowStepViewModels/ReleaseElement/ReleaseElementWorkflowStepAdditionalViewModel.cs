@@ -29,7 +29,7 @@ namespace Pridanex.HRSoft.Framework.Modules.Rework.ViewModel.Workflow.WorklowSte
         /// One window per view model, reused for every magnify. A WPF window cannot be shown again
         /// once it has closed, so WindowOnClosing hides it instead.
         /// </summary>
-        private readonly Window _window = new Window();
+        private readonly System.Windows.Window _window = new System.Windows.Window();
         private readonly ICalnoMexControlManager _calnoMexControlManager;
         private readonly ILocalizationService _localizationService;
         private readonly IPridanexSettingManager _settingManager;

@@ -158,7 +158,7 @@ namespace Pridanex.HRSoft.Framework.Modules.Rework.ViewModel.Workflow.WorklowSte
             {
                 _eventAggregator.Publish(
                     new ArchiveSaveGraphEvent(TemperatureProfile.ActualGraphs,
-                        TemperatureGraphSelection.ActualGraphs),
+                        TemperatureGraphSelection.SolderGraph),
                     PublicationThread.UIThread);
                 _eventAggregator.Publish(new ArchiveDataSaveEvent(string.Empty), PublicationThread.UIThread);
             }
@@ -171,7 +171,7 @@ namespace Pridanex.HRSoft.Framework.Modules.Rework.ViewModel.Workflow.WorklowSte
             if (TemperatureProfile?.ActualGraphs != null)
                 _eventAggregator?.Publish(
                     new ArchiveSaveGraphEvent(TemperatureProfile.ActualGraphs,
-                        TemperatureGraphSelection.DesolderGraphs),
+                        TemperatureGraphSelection.DesolderGraph),
                     PublicationThread.UIThread);
             
             // Handlers are detached before the chart is disposed, so edits made after leaving
@@ -210,7 +210,7 @@ namespace Pridanex.HRSoft.Framework.Modules.Rework.ViewModel.Workflow.WorklowSte
             // The previous chart is disposed before it is replaced.
             TemperatureProfile?.Dispose();
             TemperatureProfile = new TemperatureProfileViewModel(profileViewModel, _eventAggregator,
-                _settingManager, _solderManager, _localizationService, true, TemperatureGraphSelection.DesolderGraphs)
+                _settingManager, _solderManager, _localizationService, true, TemperatureGraphSelection.DesolderGraph)
             {
                 ExpectedCurveShow = AdditionalViewModel.ExpectedCurveShow
             };
@@ -310,7 +310,7 @@ namespace Pridanex.HRSoft.Framework.Modules.Rework.ViewModel.Workflow.WorklowSte
                 // succeeded.
                 _eventAggregator.Publish(
                     new ArchiveSaveGraphEvent(TemperatureProfile.ActualGraphs,
-                        TemperatureGraphSelection.ActualGraphs),
+                        TemperatureGraphSelection.SolderGraph),
                     PublicationThread.UIThread);
                 _eventAggregator.Publish(new ArchiveDataSaveEvent(string.Empty), PublicationThread.UIThread);
 

@@ -175,7 +175,7 @@ namespace Pridanex.HRSoft.Framework.Modules.Rework.UI.ViewModel.Workflow.Worklow
         {
             // Archive before TemperatureProfile is disposed and cleared below, or the recorded
             // graphs are lost. With no chart, the event carries null graphs.
-            _eventAggregator?.Publish(new ArchiveSaveGraphEvent(TemperatureProfile?.ActualGraphs, TemperatureGraphSelection.Desolder));
+            _eventAggregator?.Publish(new ArchiveSaveGraphEvent(TemperatureProfile?.ActualGraphs, TemperatureGraphSelection.DesolderGraph));
 
             if (_activeProfile != null)
             {
@@ -218,7 +218,7 @@ namespace Pridanex.HRSoft.Framework.Modules.Rework.UI.ViewModel.Workflow.Worklow
             var model = new ProfileViewModel(_activeProfile,_eventAggregator, _settingManager, _localizationService) { SolderTargetGraph = { Show = false }, DesolderTargetGraph = { Show = ((DesolderWorkflowStepAdditionalViewModel)AdditionalViewModel).ExpectedCurveShow } };
  
             TemperatureProfile?.Dispose();
-            TemperatureProfile = new TemperatureProfileViewModel(model,_eventAggregator, _settingManager, _solderManager, _localizationService, true,TemperatureGraphSelection.Desolder) { ExpectedCurveShow = ((DesolderWorkflowStepAdditionalViewModel)AdditionalViewModel).ExpectedCurveShow };
+            TemperatureProfile = new TemperatureProfileViewModel(model,_eventAggregator, _settingManager, _solderManager, _localizationService, true,TemperatureGraphSelection.DesolderGraph) { ExpectedCurveShow = ((DesolderWorkflowStepAdditionalViewModel)AdditionalViewModel).ExpectedCurveShow };
             if (Logger.IsDebugEnabled)
             {
                 Logger.Debug("Application is navigated to desolder workflowviewmodel");
@@ -284,7 +284,7 @@ namespace Pridanex.HRSoft.Framework.Modules.Rework.UI.ViewModel.Workflow.Worklow
                     }
 
 
-                    _eventAggregator.Publish(new ArchiveSaveGraphEvent(TemperatureProfile.ActualGraphs, TemperatureGraphSelection.Desolder));
+                    _eventAggregator.Publish(new ArchiveSaveGraphEvent(TemperatureProfile.ActualGraphs, TemperatureGraphSelection.DesolderGraph));
                     _eventAggregator.Publish(new ArchiveDataSaveEvent(string.Empty));
 
                     await _systemBoardControlManager.StartSolderAsync().ConfigureAwait(false);
@@ -345,7 +345,7 @@ namespace Pridanex.HRSoft.Framework.Modules.Rework.UI.ViewModel.Workflow.Worklow
             // left by navigation.
             if (TemperatureProfile?.ActualGraphs != null)
             {
-                _eventAggregator.Publish(new ArchiveSaveGraphEvent(TemperatureProfile.ActualGraphs, TemperatureGraphSelection.Desolder));
+                _eventAggregator.Publish(new ArchiveSaveGraphEvent(TemperatureProfile.ActualGraphs, TemperatureGraphSelection.DesolderGraph));
                 _eventAggregator.Publish(new ArchiveDataSaveEvent(string.Empty));
             }
         }

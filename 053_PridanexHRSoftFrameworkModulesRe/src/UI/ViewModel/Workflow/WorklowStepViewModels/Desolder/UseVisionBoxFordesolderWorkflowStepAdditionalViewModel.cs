@@ -106,7 +106,7 @@ namespace Pridanex.HRSoft.Framework.Modules.Rework.UI.ViewModel.Workflow.Worklow
         SetProperty(ref _splitOpticViewerMode, value);
 
         // Published on the UI thread so subscribers switch to the chosen mode.
-        _eventAggregator.Publish(new ViewerModeChangedEvent(_splitOpticViewerMode), thread: PublicationThread.UI);
+        _eventAggregator.Publish(new ViewerModeChangedEvent(_splitOpticViewerMode), publicationThread: PublicationThread.UIThread);
       }
     }
 

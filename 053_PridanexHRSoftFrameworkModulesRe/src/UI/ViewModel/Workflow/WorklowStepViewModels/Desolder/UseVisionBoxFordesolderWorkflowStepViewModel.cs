@@ -81,7 +81,7 @@ namespace Pridanex.HRSoft.Framework.Modules.Rework.UI.ViewModel.Workflow.Worklow
       SelectionCompletedCommand = new DelegateCommand<IEnumerable<Rect>>(OnSelectionCompleted);
 
       // Every step starts with the raw image.
-      ViewerMode = SplitOpticViewerMode.RawImage;
+      ViewerMode = SplitOpticViewerMode.Live;
     }
 
 
@@ -137,7 +137,7 @@ namespace Pridanex.HRSoft.Framework.Modules.Rework.UI.ViewModel.Workflow.Worklow
 
       // Only raw mode turns split optic off on the adapter. Other modes leave the adapter as it
       // is.
-      if (ViewerMode == SplitOpticViewerMode.RawImage)
+      if (ViewerMode == SplitOpticViewerMode.Live)
         _calnoMexControlManager.VisionBoxAdapter.UseSplitOptic = false;
     }
 
@@ -235,11 +235,11 @@ namespace Pridanex.HRSoft.Framework.Modules.Rework.UI.ViewModel.Workflow.Worklow
 
       _calnoMexControlManager.VisionBoxAdapter.UseSplitOptic = true;
 
-      ViewerMode = SplitOpticViewerMode.SplitOpticSensitivityImage;
+      ViewerMode = SplitOpticViewerMode.SplitLive;
 
       // Published so other subscribers follow. This model is subscribed as well, and its handler
       // sets the same mode again, which has no further effect outside raw mode.
-      _eventAggregator.Publish(new ViewerModeChangedEvent(ViewerMode), thread: PublicationThread.UI);
+      _eventAggregator.Publish(new ViewerModeChangedEvent(ViewerMode), publicationThread: PublicationThread.UIThread);
     }
 
     private void PersistRectangleSizeInDB()

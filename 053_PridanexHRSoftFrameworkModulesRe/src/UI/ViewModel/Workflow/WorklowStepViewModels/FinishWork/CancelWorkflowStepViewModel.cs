@@ -146,7 +146,7 @@ namespace Pridanex.HRSoft.Framework.Modules.Rework.UI.ViewModel.Workflow.Worklow
                 _activePofile.ProcessSteps.HasFlag(PridanexProcessSteps.Solder) &&
                 _activePofile.ComponentSupplyType == SupplyType.Pallet)
             {
-                _workflowManager.ChangeWorkflowState(ReworkActionType.OpenPlacer);
+                _workflowManager.ChangeWorkflowState(ReworkActionType.StartPlacing);
             }
             else
             {
@@ -170,12 +170,12 @@ namespace Pridanex.HRSoft.Framework.Modules.Rework.UI.ViewModel.Workflow.Worklow
                 _activePofile.ProcessSteps.HasFlag(PridanexProcessSteps.Solder) &&
                 _activePofile.ComponentSupplyType == SupplyType.Pallet)
             {
-                _workflowManager.ChangeWorkflowState(ReworkActionType.OpenPlacer);
+                _workflowManager.ChangeWorkflowState(ReworkActionType.StartPlacing);
             }
             else
             {
 
-                _workflowManager.ChangeWorkflowState(ReworkActionType.RepeatLastTimeZone);
+                _workflowManager.ChangeWorkflowState(ReworkActionType.RedoLastStep);
             }
         }
 

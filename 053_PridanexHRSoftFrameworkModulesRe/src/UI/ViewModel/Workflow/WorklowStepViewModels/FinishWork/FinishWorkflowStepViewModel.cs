@@ -95,7 +95,7 @@ namespace Pridanex.HRSoft.Framework.Modules.Rework.UI.ViewModel.Workflow.Worklow
                 _activePofile.ProcessSteps.HasFlag(PridanexProcessSteps.Solder) &&
                 _activePofile.ComponentSupplyType == SupplyType.Pallet)
             {
-                _workflowManager.ChangeWorkflowState(ReworkActionType.OpenPlacer);
+                _workflowManager.ChangeWorkflowState(ReworkActionType.StartPlacing);
             }
             else
             {
