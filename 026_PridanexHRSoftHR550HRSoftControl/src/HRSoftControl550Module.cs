@@ -3,6 +3,7 @@ using System.Reflection;
 using Microsoft.Practices.Unity;
 using log4net;
 using Pridanex.HRSoft.Framework.Common.HRSoftControl;
+using Pridanex.HRSoft.Framework.Common.HRSoftControl.Interfaces;
 using Pridanex.HRSoft.Framework.Common.Interfaces;
 using Pridanex.HRSoft.Framework.Common.Interfaces.Enums;
 using Pridanex.HRSoft.Framework.Common.Interfaces.Manager;
@@ -12,6 +13,7 @@ using Pridanex.HRSoft.Framework.UI.Data.Services.ResourceService;
 using Pridanex.HRSoft.Framework.UI.Localization;
 using Pridanex.HRSoft.Framework.UI.UI.Resources;
 using Pridanex.HRSoft.Framework.UI.UI.ViewModel;
+using Pridanex.HRSoft.HR550.HRSoftControl.Manager;
 using Pridanex.HRSoft.HR550.HRSoftControl.Properties;
 using Pridanex.HRSoft.HR550.UI.ViewModel.SystemStatus;
 using HRSoft2Settings = Pridanex.HRSoft.Framework.Common.Common.Others.Settings.HRSoft2.HRSoft2;
@@ -99,6 +101,16 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl
                     _container.RegisterType<BaseSystemStatusViewModel, SystemStatusHr550ViewModel>();
                 }
             }
+
+            // Register the HR550 managers the component manager is built from
+            _container.RegisterType<IPridanexSystemBoardControlManager, PridanexSystemBoardControlManagerHR550>(new ContainerControlledLifetimeManager());
+            _container.RegisterType<IPridanexMotionControlManager, PridanexMotionControlManagerHR550>(new ContainerControlledLifetimeManager());
+            _container.RegisterType<ICalnoMexControlManager, CalnoMexControlManagerHR550>(new ContainerControlledLifetimeManager());
+            _container.RegisterType<ISolderManager, SolderManagerHr550>(new ContainerControlledLifetimeManager());
+            _container.RegisterType<IWorkflowManager, WorkflowManagerHR550>(new ContainerControlledLifetimeManager());
+
+            // Common managers, then the component manager of the factory registered above
+            base.Initialize();
         }
 
         #endregion

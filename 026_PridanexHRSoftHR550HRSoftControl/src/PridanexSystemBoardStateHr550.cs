@@ -15,7 +15,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl
         /// Every field starts at its type's default (false, 0, null, enum value 0) except the lens,
         /// which starts as SmallLens. Bindings show these values until the first update arrives.
         /// </summary>
-        private ObjectLensType _activeCameraLens = ObjectLensType.SmallLens;
+        private ObjectLensType _activeCameraLens = ObjectLensType.Lens25X33;
         private bool _bottomHeaterBoardOperatingMode;
         private int _bottomHeaterCenterOutputValue;
         private int _bottomHeaterLeftOutputValue;

@@ -10,6 +10,10 @@ namespace Pridanex.HRSoft.Framework.Common.HRSoftControl.StateMachine
     MovePipetteToContact,
     PickElementFromBoard,
     Stop,
-    AbortDesolder
+    AbortDesolder,
+    AbortForError,
+    ExecuteDesolder,
+    MotorControl,
+    Solder,
   }
 }

@@ -17,6 +17,18 @@ namespace Pridanex.HRSoft.Framework.Common.HRSoftControl.StateMachine
     StoppingDesolder,
     DesolderingHeatingHeadToParkPosition,
     Error,
-    DesolderAbort
+    DesolderAbort,
+    AbortDown,
+    AbortDownFinished,
+    AbortFinished,
+    Clamp,
+    Eject,
+    ErrorExecuted,
+    ExecutionFinished,
+    Load,
+    PreStop,
+    Solder,
+    UnLoad,
+    Unclamp,
   }
 }

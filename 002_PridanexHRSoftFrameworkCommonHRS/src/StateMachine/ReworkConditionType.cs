@@ -69,5 +69,15 @@ namespace Pridanex.HRSoft.Framework.Common.HRSoftControl.StateMachine
     OrientBoardWithVisionBoxFinished,
     SupplyElementFromBoardFinished,
     OrientElementFromBoardFinished,
+    BreakInPlacementWithoutVisionBox,
+    Desolder,
+    Placing,
+    PreSolderingInspect,
+    PreSolderingInspectPrevNotSelected,
+    ReleaseElementSelected,
+    SupplyElement,
+    ToInspectElement,
+    ToSolderElement,
+    VisionBoxNotInParkPosition,
   }
 }

@@ -37,6 +37,15 @@ namespace Pridanex.HRSoft.Framework.Common.HRSoftControl.StateMachine
     FinishOrientBoardWithVisionBox,
     SupplyElementFromBoard,
     OrientElementFromBoard,
-    Back2PrepareOrientBoardWithVisionBox
+    Back2PrepareOrientBoardWithVisionBox,
+    CheckReworkReady,
+    FillingUp,
+    HandleReworkStatus,
+    HighPressureFilling,
+    PlaceLid,
+    ReworkRunning,
+    SupplyTray,
+    WaitForVisionBox,
+    WaitingProcessStart,
   }
 }

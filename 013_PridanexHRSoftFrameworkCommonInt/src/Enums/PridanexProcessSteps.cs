@@ -3,11 +3,11 @@ using System;
 namespace Pridanex.HRSoft.Framework.Common.Interfaces.Enums
 {
     /// <summary>
-    /// Byte-backed flags: steps combine with |, so Solder | Inspection is 5.
+    /// Flags: steps combine with |, so Solder | Inspection is 5.
     /// </summary>
     [Serializable]
     [Flags]
-    public enum PridanexProcessSteps:byte
+    public enum PridanexProcessSteps:ushort
     {
         Undefined = 0,
 
@@ -26,5 +26,17 @@ namespace Pridanex.HRSoft.Framework.Common.Interfaces.Enums
         Contact = 1 << 6,
 
         UseLocalSolderInspection = 1 << 7,
+
+        Supply = 1 << 8,
+
+        SupplyComponent = 1 << 9,
+
+        Reject = 1 << 10,
+
+        OrientCompAndBoardWithVisionBox = 1 << 11,
+
+        BALLGRID_RECOGNITION = 1 << 12,
+
+        COMPONENT_PARALLEL_PLACE = 1 << 13,
     }
 }

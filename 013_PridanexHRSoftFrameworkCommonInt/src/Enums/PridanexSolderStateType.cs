@@ -18,5 +18,7 @@ namespace Pridanex.HRSoft.Framework.Common.Interfaces.Enums
         HoldTemperature,
 
         Cooling,
+
+        Desolder,
     }
 }

@@ -289,12 +289,12 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
             // A lens change uses LiveMode exposures, whereas Initialize and SetOpticParameter use
             // Comparator exposures. Lens values other than Tele and Wide leave exposure and offset
             // unchanged.
-            if (@event.ActiveObjectiveLens == ObjectLensType.Tele)
+            if (@event.ActiveObjectiveLens == ObjectLensType.Lens25X33)
             {
                 _adapterVisionBox.PridanexCam.DeviceExposure = _visionBoxSettings.LiveMode.Tele.Exposure;
                 SetOffsetGreen = _telePixelShift;
             }
-            else if (@event.ActiveObjectiveLens == ObjectLensType.Wide)
+            else if (@event.ActiveObjectiveLens == ObjectLensType.Lens70X70)
             {
                 _adapterVisionBox.PridanexCam.DeviceExposure = _visionBoxSettings.LiveMode.WideAngle.Exposure;
                 SetOffsetGreen = _widePixelShift;
@@ -309,7 +309,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
             _widePixelShift = new Point(Convert.ToInt32(@event.WideX), Convert.ToInt32(@event.WideY));
             // Any lens other than Tele is treated as Wide here, unlike the lens-change handler,
             // which ignores other values.
-            if (_systemBoardControlManager.SystemBoardState.CameraLens == ObjectLensType.Tele)
+            if (_systemBoardControlManager.SystemBoardState.CameraLens == ObjectLensType.Lens25X33)
             {
                 SetOffsetGreen = _telePixelShift;
             }
@@ -509,7 +509,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
 
             // Startup exposure comes from the Comparator section for the lens reported by the
             // system board. Anything other than Tele gets the wide-angle values.
-            if (_systemBoardControlManager.SystemBoardState.CameraLens == ObjectLensType.Tele)
+            if (_systemBoardControlManager.SystemBoardState.CameraLens == ObjectLensType.Lens25X33)
             {
                 _adapterVisionBox.PridanexCam.DeviceExposure = _visionBoxSettings.Comparator.Tele.Exposure;
                 SetOffsetGreen = _telePixelShift;
@@ -585,12 +585,12 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
         /// </summary>
         private void SetOpticParameter(ObjectLensType optic)
         {
-            if (optic == ObjectLensType.Tele)
+            if (optic == ObjectLensType.Lens25X33)
             {
                 _adapterVisionBox.PridanexCam.DeviceExposure = _visionBoxSettings.Comparator.Tele.Exposure;
                 SetOffsetGreen = _telePixelShift;
             }
-            else if (optic == ObjectLensType.Wide)
+            else if (optic == ObjectLensType.Lens70X70)
             {
                 _adapterVisionBox.PridanexCam.DeviceExposure = _visionBoxSettings.Comparator.WideAngle.Exposure;
                 SetOffsetGreen = _widePixelShift;

@@ -17,7 +17,6 @@ using Pridanex.HRSoft.Framework.Common.Interfaces.Events.EventArgs;
 using Pridanex.HRSoft.Framework.Common.Interfaces.Manager;
 using Pridanex.HRSoft.Framework.Common.Interfaces.Services;
 using Pridanex.HRSoft.Framework.Common.Utils;
-using Pridanex.HRSoft.Framework.Device.CalnoMex.Algorithm;
 using Pridanex.HRSoft.Framework.Device.CalnoMex.Enums;
 using log4net;
 using Microsoft.Practices.Unity;
@@ -126,7 +125,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
             set
             {
                 _greenTele = value;
-                ImageChangedEvent?.Invoke(this, new PixelShiftImageChangedEventArgs(PixelShiftImageType.OpticGreenTele, _greenTele));
+                ImageChangedEvent?.Invoke(this, new PixelShiftImageChangedEventArgs(PixelShiftImageType.GreenTele, _greenTele));
             }
         }
 
@@ -136,7 +135,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
             set
             {
                 _greenWideAngle = value;
-                ImageChangedEvent?.Invoke(this, new PixelShiftImageChangedEventArgs(PixelShiftImageType.OpticGreenWide, _greenWideAngle));
+                ImageChangedEvent?.Invoke(this, new PixelShiftImageChangedEventArgs(PixelShiftImageType.GreenWideAngle, _greenWideAngle));
             }
         }
 
@@ -151,7 +150,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
             set
             {
                 _redTele = value;
-                ImageChangedEvent?.Invoke(this, new PixelShiftImageChangedEventArgs(PixelShiftImageType.OpticRedTele, _redTele));
+                ImageChangedEvent?.Invoke(this, new PixelShiftImageChangedEventArgs(PixelShiftImageType.RedTele, _redTele));
             }
         }
 
@@ -161,7 +160,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
             set
             {
                 _redWideAngle = value;
-                ImageChangedEvent?.Invoke(this, new PixelShiftImageChangedEventArgs(PixelShiftImageType.OpticRedWideAngle, _redWideAngle));
+                ImageChangedEvent?.Invoke(this, new PixelShiftImageChangedEventArgs(PixelShiftImageType.RedWideAngle, _redWideAngle));
             }
         }
 
@@ -228,9 +227,9 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
             // type would not satisfy.
             PixelShiftStateType currentState = (PixelShiftStateType) CurrentWorkflowState.Name;
 
-            if ((currentState == PixelShiftStateType.TakeFirstGreenImage || currentState == PixelShiftStateType.TakeGreenImages))
+            if ((currentState == PixelShiftStateType.TakeFirstGreenImageState || currentState == PixelShiftStateType.TakeGreenImages))
             {
-                if (_systemBoardControlManager.SystemBoardState.CameraLens == ObjectLensType.Telezentric)
+                if (_systemBoardControlManager.SystemBoardState.CameraLens == ObjectLensType.Lens25X33)
                 {
                     GreenTele = image;
                 }
@@ -243,7 +242,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
                 // filled. For example, a tele frame in TakeFirstGreenImage finishes that state,
                 // and after the lens change a wide frame in TakeGreenImages finishes it, because
                 // GreenTele is still set.
-                if (currentState == PixelShiftStateType.TakeFirstGreenImage && (GreenTele != null || GreenWideAngle != null))
+                if (currentState == PixelShiftStateType.TakeFirstGreenImageState && (GreenTele != null || GreenWideAngle != null))
                 {
                     CurrentActionFinished = true;
                 }
@@ -252,9 +251,9 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
                     CurrentActionFinished = true;
                 }
             }
-            else if ((currentState == PixelShiftStateType.TakeFirstRedImage || currentState == PixelShiftStateType.TakeRedImages))
+            else if ((currentState == PixelShiftStateType.TakeFirstRedImageState || currentState == PixelShiftStateType.TakeRedImages))
             {
-                if (_systemBoardControlManager.SystemBoardState.CameraLens == ObjectLensType.Telezentric)
+                if (_systemBoardControlManager.SystemBoardState.CameraLens == ObjectLensType.Lens25X33)
                 {
                     RedTele = image;
                 }
@@ -263,7 +262,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
                     RedWideAngle = image;
                 }
 
-                if (currentState == PixelShiftStateType.TakeFirstRedImage && (RedTele != null || RedWideAngle != null))
+                if (currentState == PixelShiftStateType.TakeFirstRedImageState && (RedTele != null || RedWideAngle != null))
                 {
                     CurrentActionFinished = true;
                 }
@@ -443,29 +442,29 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
                 Logger.Debug("Initializing conditions for pixel shift state machine......");
             }
 
-            _previousWasAlignTemplateStateCondition = PixelShiftCondition.GetWorkflowCondition(PixelShiftConditionType.PreviousWasAlignTemplateState);
+            _previousWasAlignTemplateStateCondition = PixelShiftCondition.GetWorkflowCondition(PixelShiftConditionType.PreviousWasAlignTemplateStateCondition);
             _previousWasMoveTemplateToFocusPositionStateCondition =
-                PixelShiftCondition.GetWorkflowCondition(PixelShiftConditionType.PreviousWasMoveTemplateToFocusPositionState);
+                PixelShiftCondition.GetWorkflowCondition(PixelShiftConditionType.PreviousWasMoveTemplateToFocusPositionStateCondition);
 
             _previousWasTakeFirstGreenImageStateCondition =
-                PixelShiftCondition.GetWorkflowCondition(PixelShiftConditionType.PreviousWasTakeFirstGreenImageState);
+                PixelShiftCondition.GetWorkflowCondition(PixelShiftConditionType.PreviousWasTakeFirstGreenImageStateCondition);
             _previousWasMoveTakeFirstRedImageStateCondition =
-                PixelShiftCondition.GetWorkflowCondition(PixelShiftConditionType.PreviousWasMoveTakeFirstRedImageState);
-            _previousWasTakeGreenImagesStateCondition = PixelShiftCondition.GetWorkflowCondition(PixelShiftConditionType.PreviousWasTakeGreenImagesState);
-            _previousWasTakeRedImagesStateCondition = PixelShiftCondition.GetWorkflowCondition(PixelShiftConditionType.PreviousWasTakeRedImagesState);
+                PixelShiftCondition.GetWorkflowCondition(PixelShiftConditionType.PreviousWasMoveTakeFirstRedImageStateCondition);
+            _previousWasTakeGreenImagesStateCondition = PixelShiftCondition.GetWorkflowCondition(PixelShiftConditionType.PreviousWasTakeGreenImagesStateCondition);
+            _previousWasTakeRedImagesStateCondition = PixelShiftCondition.GetWorkflowCondition(PixelShiftConditionType.PreviousWasTakeRedImagesStateCondition);
 
             // Fetched with the MoveComponentAboveVisionBox type, although its check answers
             // whether the vision box is at StandByPosition.
             _visionBoxInParkPositionCondition = PixelShiftCondition.GetWorkflowCondition(PixelShiftConditionType.MoveComponentAboveVisionBox);
             _alreadyBothGreenOpticImagesTakenCondition =
-                PixelShiftCondition.GetWorkflowCondition(PixelShiftConditionType.AlreadyBothGreenOpticImagesTaken);
+                PixelShiftCondition.GetWorkflowCondition(PixelShiftConditionType.AlreadyBothGreenOpticImagesTakenCondition);
             _alreadyBothRedOpticImagesTakenCondition =
-                PixelShiftCondition.GetWorkflowCondition(PixelShiftConditionType.AlreadyBothRedOpticImagesTaken);
+                PixelShiftCondition.GetWorkflowCondition(PixelShiftConditionType.AlreadyBothRedOpticImagesTakenCondition);
             _currentStateActionFinishedCondition = PixelShiftCondition.GetWorkflowCondition(PixelShiftConditionType.CurrentStateActionFinished);
-            _trayUnderPipetteCondition = PixelShiftCondition.GetWorkflowCondition(PixelShiftConditionType.TrayUnderPipette);
-            _trayInCenterPositionCondition = PixelShiftCondition.GetWorkflowCondition(PixelShiftConditionType.TrayInCenterPosition);
-            _templateDropOnTrayCondition = PixelShiftCondition.GetWorkflowCondition(PixelShiftConditionType.TemplateDropOnTray);
-            _pixelShiftCalculationCondition = PixelShiftCondition.GetWorkflowCondition(PixelShiftConditionType.CalculatePixelShift);
+            _trayUnderPipetteCondition = PixelShiftCondition.GetWorkflowCondition(PixelShiftConditionType.TrayUnderPipetteCondition);
+            _trayInCenterPositionCondition = PixelShiftCondition.GetWorkflowCondition(PixelShiftConditionType.TrayInCenterPositionCondition);
+            _templateDropOnTrayCondition = PixelShiftCondition.GetWorkflowCondition(PixelShiftConditionType.TemplateDropOnTrayCondition);
+            _pixelShiftCalculationCondition = PixelShiftCondition.GetWorkflowCondition(PixelShiftConditionType.PixelShiftIsCalculated);
 
             _previousWasAlignTemplateStateCondition.CheckCondition += PreviousWasAlignTemplateStateConditionOnCheckCondition;
             _previousWasMoveTemplateToFocusPositionStateCondition.CheckCondition +=
@@ -497,7 +496,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
 
         private void TrayInCenterPositionConditionOnCheckCondition(object sender, CheckConditionEventArgs e)
         {
-            e.IsTrue = _systemBoardControlManager.SystemBoardState.TrayPosition == PridanexTrayPositionType.CenterGripPosition;
+            e.IsTrue = _systemBoardControlManager.SystemBoardState.TrayPosition == PridanexTrayPositionType.Center;
         }
 
         /// <summary>
@@ -505,8 +504,8 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
         /// </summary>
         private void TrayUnderPipetteConditionOnCheckCondition(object sender, CheckConditionEventArgs e)
         {
-            e.IsTrue = _systemBoardControlManager.SystemBoardState.TrayPosition == PridanexTrayPositionType.HotPosition ||
-                       _systemBoardControlManager.SystemBoardState.TrayPosition == PridanexTrayPositionType.ColdPosition;
+            e.IsTrue = _systemBoardControlManager.SystemBoardState.TrayPosition == PridanexTrayPositionType.LeftTrayInCenter ||
+                       _systemBoardControlManager.SystemBoardState.TrayPosition == PridanexTrayPositionType.RightTrayInCenter;
         }
 
         private void PixelShiftWorkflowAllowedActionsChanged(object sender, EventArgs e)
@@ -541,34 +540,34 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
                 // An abort cancels the token, so other pending waits throw here too. The check
                 // stops them from confirming Abort again while the machine is already in
                 // WorkflowAborted.
-                if (!_pixelShiftStateMachine.CurrentWorkflowState.Name.Equals(PixelShiftStateType.WorkflowAborted))
+                if (!_pixelShiftStateMachine.CurrentWorkflowState.Name.Equals(PixelShiftStateType.PixelShiftCancelledState))
                 {
-                    _pixelShiftStateMachine.ConfirmWorkflowAction(PixelShiftActionType.Abort);
+                    _pixelShiftStateMachine.ConfirmWorkflowAction(PixelShiftActionType.CancelPixelShift);
                 }
             }
         }
 
         private void PreviousWasAlignTemplateStateConditionOnCheckCondition(object sender, CheckConditionEventArgs checkConditionEventArgs)
         {
-            checkConditionEventArgs.IsTrue = ((PixelShiftStateType) _pixelShiftStateMachine.PreviousWorkflowState.Name) == PixelShiftStateType.AlignTemplate;
+            checkConditionEventArgs.IsTrue = ((PixelShiftStateType) _pixelShiftStateMachine.PreviousWorkflowState.Name) == PixelShiftStateType.AlignTemplateState;
         }
 
         private void PreviousWasMoveTakeFirstRedImageStateConditionOnCheckCondition(object sender, CheckConditionEventArgs checkConditionEventArgs)
         {
             checkConditionEventArgs.IsTrue = ((PixelShiftStateType) _pixelShiftStateMachine.PreviousWorkflowState.Name) ==
-                                             PixelShiftStateType.TakeFirstRedImage;
+                                             PixelShiftStateType.TakeFirstRedImageState;
         }
 
         private void PreviousWasMoveTemplateToFocusPositionStateConditionOnCheckCondition(object sender, CheckConditionEventArgs checkConditionEventArgs)
         {
             checkConditionEventArgs.IsTrue = ((PixelShiftStateType) _pixelShiftStateMachine.PreviousWorkflowState.Name) ==
-                                             PixelShiftStateType.MoveTemplateToFocusPosition;
+                                             PixelShiftStateType.MoveTemplateToFocusPositionState;
         }
 
         private void PreviousWasTakeFirstGreenImageStateConditionOnCheckCondition(object sender, CheckConditionEventArgs checkConditionEventArgs)
         {
             checkConditionEventArgs.IsTrue = ((PixelShiftStateType) _pixelShiftStateMachine.PreviousWorkflowState.Name) ==
-                                             PixelShiftStateType.TakeFirstGreenImage;
+                                             PixelShiftStateType.TakeFirstGreenImageState;
         }
 
         /// <summary>
@@ -580,7 +579,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
             checkConditionEventArgs.IsTrue = ((PixelShiftStateType) _pixelShiftStateMachine.PreviousWorkflowState.Name) ==
                                              PixelShiftStateType.TakeGreenImages ||
                                              ((PixelShiftStateType) _pixelShiftStateMachine.PreviousWorkflowState.Name) ==
-                                             PixelShiftStateType.TakeFirstGreenImage;
+                                             PixelShiftStateType.TakeFirstGreenImageState;
         }
 
         /// <summary>
@@ -591,13 +590,13 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
             checkConditionEventArgs.IsTrue = ((PixelShiftStateType) _pixelShiftStateMachine.PreviousWorkflowState.Name) ==
                                              PixelShiftStateType.TakeRedImages ||
                                              ((PixelShiftStateType) _pixelShiftStateMachine.PreviousWorkflowState.Name) ==
-                                             PixelShiftStateType.TakeFirstRedImage;
+                                             PixelShiftStateType.TakeFirstRedImageState;
         }
 
         [SuppressMessage("ReSharper", "AsyncConverter.AsyncWait")]
         private async Task ToWorkflowStateChangeAsync(IWorkflowState toState)
         {
-            if (toState.Name.Equals(PixelShiftStateType.AlignTemplate))
+            if (toState.Name.Equals(PixelShiftStateType.AlignTemplateState))
             {
                 // A fresh source per run keeps an earlier abort's cancellation from reaching this
                 // run's waits.
@@ -615,9 +614,9 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
                 await _systemBoardControlManager.WaitForVisionBoxInActivePositionAsync(_cancellationTokenSource.Token).ConfigureAwait(false);
 
                 CurrentActionFinished = true;
-                _pixelShiftStateMachine.ConfirmWorkflowAction(PixelShiftActionType.Complete);
+                _pixelShiftStateMachine.ConfirmWorkflowAction(PixelShiftActionType.NextStateAction);
             }
-            else if (toState.Name.Equals(PixelShiftStateType.TakeFirstGreenImage))
+            else if (toState.Name.Equals(PixelShiftStateType.TakeFirstGreenImageState))
             {
                 CurrentActionFinished = false;
                 // The two flags are the reverse of the red-image call below. The
@@ -644,15 +643,15 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
                 await WaitForVisionBoxInParkPositionAsync().ConfigureAwait(false);
 
                 CurrentActionFinished = true;
-                _pixelShiftStateMachine.ConfirmWorkflowAction(PixelShiftActionType.Complete);
+                _pixelShiftStateMachine.ConfirmWorkflowAction(PixelShiftActionType.NextStateAction);
             }
-            else if (toState.Name.Equals(PixelShiftStateType.MoveTemplateToFocusPosition))
+            else if (toState.Name.Equals(PixelShiftStateType.MoveTemplateToFocusPositionState))
             {
                 // The heating head goes to idle before the pipette moves. Vacuum goes on only
                 // after the pipette reaches contact and before the head moves away, so the
                 // template travels on the pipette.
                 CurrentActionFinished = false;
-                await _motionControlManager.MoveHeatingHeadToPositionAsync(PridanexHeaterHeadPositionType.IdlePosition).ConfigureAwait(false);
+                await _motionControlManager.MoveHeatingHeadToPositionAsync(PridanexHeaterHeadPositionType.Distance70mm).ConfigureAwait(false);
 
                 await _motionControlManager.MovePipetteToPositionAsync(50).ConfigureAwait(false);
 
@@ -664,9 +663,9 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
                 await _motionControlManager.MoveComponentAboveVisionBoxAsync().ConfigureAwait(false);
 
                 CurrentActionFinished = true;
-                _pixelShiftStateMachine.ConfirmWorkflowAction(PixelShiftActionType.Complete);
+                _pixelShiftStateMachine.ConfirmWorkflowAction(PixelShiftActionType.NextStateAction);
             }
-            else if (toState.Name.Equals(PixelShiftStateType.TakeFirstRedImage))
+            else if (toState.Name.Equals(PixelShiftStateType.TakeFirstRedImageState))
             {
                 CurrentActionFinished = false;
                 await _systemBoardControlManager.SetVisionBoxLedAsync(false, true, 100, 100).ConfigureAwait(false);
@@ -675,7 +674,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
             {
                 CurrentActionFinished = false;
             }
-            else if (toState.Name.Equals(PixelShiftStateType.CalculatePixelShift))
+            else if (toState.Name.Equals(PixelShiftStateType.ExecutePixelShiftAlgorithmState))
             {
                 // The flag and condition are reset and the algorithm's earlier images disposed
                 // before the new inputs are set, so the condition stays false until both runs
@@ -689,7 +688,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
                 // read right after its Execute, because the wide run overwrites PixelOffsetX and
                 // PixelOffsetY. All four images are read here, so both green and both red captures
                 // must exist.
-                _calnoMexControlManager.VisionBoxAdapter.PixelShiftAlgorithm.SelectedOptic = Optic.Telezentric;
+                _calnoMexControlManager.VisionBoxAdapter.PixelShiftAlgorithm.SelectedOptic = Optic.TeleOptic;
                 _calnoMexControlManager.VisionBoxAdapter.PixelShiftAlgorithm.InputGreenImage = GreenTele.BitmapFromSource();
                 _calnoMexControlManager.VisionBoxAdapter.PixelShiftAlgorithm.InputRedImage = RedTele.BitmapFromSource();
 
@@ -708,7 +707,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
 		await ImageHelper.SaveImageAsync(GreenTele, @"C:\Temp\PridanexPixelShift\", "GreenTele.png");
 		await ImageHelper.SaveImageAsync(RedTele, @"C:\Temp\PridanexPixelShift\", "RedTele.png");
 
-                _calnoMexControlManager.VisionBoxAdapter.PixelShiftAlgorithm.SelectedOptic = Optic.Wide;
+                _calnoMexControlManager.VisionBoxAdapter.PixelShiftAlgorithm.SelectedOptic = Optic.WideAngleOptic;
                 _calnoMexControlManager.VisionBoxAdapter.PixelShiftAlgorithm.InputGreenImage = GreenWideAngle.BitmapFromSource();
                 _calnoMexControlManager.VisionBoxAdapter.PixelShiftAlgorithm.InputRedImage = RedWideAngle.BitmapFromSource();
 
@@ -756,7 +755,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
                 // turns into the aborted path.
                 await _systemBoardControlManager.WaitForTrayUnderPipetteAsync(_cancellationTokenSource.Token).ConfigureAwait(false);
                 _trayUnderPipetteCondition.RecheckCondition();
-                _pixelShiftStateMachine.ConfirmWorkflowAction(PixelShiftActionType.Complete);
+                _pixelShiftStateMachine.ConfirmWorkflowAction(PixelShiftActionType.NextStateAction);
             }
             else if (toState.Name.Equals(PixelShiftStateType.DropTemplateOnTray))
             {
@@ -777,7 +776,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
                 _templateDroppedOnTray = true;
                 _templateDropOnTrayCondition.RecheckCondition();
 
-                _pixelShiftStateMachine.ConfirmWorkflowAction(PixelShiftActionType.Complete);
+                _pixelShiftStateMachine.ConfirmWorkflowAction(PixelShiftActionType.NextStateAction);
             }
             else if (toState.Name.Equals(PixelShiftStateType.MoveTemplateToOriginalPosition))
             {
@@ -786,25 +785,25 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
                 _trayInCenterPositionCondition.RecheckCondition();
                 await _systemBoardControlManager.WaitForTrayTableInCenterPositionAsync(_cancellationTokenSource.Token).ConfigureAwait(false);
                 _trayInCenterPositionCondition.RecheckCondition();
-                _pixelShiftStateMachine.ConfirmWorkflowAction(PixelShiftActionType.Complete);
+                _pixelShiftStateMachine.ConfirmWorkflowAction(PixelShiftActionType.NextStateAction);
             }
-            else if (toState.Name.Equals(PixelShiftStateType.WorkflowComplete))
+            else if (toState.Name.Equals(PixelShiftStateType.PixelShiftFinishedSuccessfulState))
             {
                 // Cleanup runs before Complete, so the images and hardware are reset before the
                 // machine leaves the final state.
                 await CleanUpAsync();
 
-                _pixelShiftStateMachine.ConfirmWorkflowAction(PixelShiftActionType.Complete);
+                _pixelShiftStateMachine.ConfirmWorkflowAction(PixelShiftActionType.NextStateAction);
             }
-            else if (toState.Name.Equals(PixelShiftStateType.WorkflowAborted))
+            else if (toState.Name.Equals(PixelShiftStateType.PixelShiftCancelledState))
             {
                 // Cancel comes before cleanup, so any wait still pending in an earlier state's
                 // handler stops before the hardware is switched off.
                 _cancellationTokenSource.Cancel();
                 await CleanUpAsync();
-                _pixelShiftStateMachine.ConfirmWorkflowAction(PixelShiftActionType.Complete);
+                _pixelShiftStateMachine.ConfirmWorkflowAction(PixelShiftActionType.NextStateAction);
             }
-            else if (toState.Name.Equals(PixelShiftStateType.None))
+            else if (toState.Name.Equals(PixelShiftStateType.UndefinedState))
             {
             }
         }
@@ -812,7 +811,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
         private void VisionBoxInParkPositionConditionOnCheckCondition(object sender, CheckConditionEventArgs checkConditionEventArgs)
         {
             checkConditionEventArgs.IsTrue = _systemBoardControlManager.SystemBoardState.VisionBoxPosition ==
-                                             PridanexVisionBoxPositionType.StandByPosition;
+                                             PridanexVisionBoxPositionType.InactivePosition;
         }
 
         private async Task WaitForVisionBoxInParkPositionAsync()

@@ -123,9 +123,9 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
             MotionControlState = new PridanexMotionControlStateHr550();
             InitSettingsInfo();
 
-            // Listens on any local interface and sends to the board's fixed address. Both ends use
-            // port 4711.
-            var con = new UdpConnection(IPAddress.Any, 4711, IPAddress.Parse("169.254.10.10"), 4711);
+            // Listens on any local interface and sends to the board's address from the settings. Both
+            // ends use the same port (default 4711).
+            var con = new UdpConnection(IPAddress.Any, Properties.Settings.Default.MotionControlPort, IPAddress.Parse(Properties.Settings.Default.MotionControlAddress), Properties.Settings.Default.MotionControlPort);
 
             _motionControl = new MotionControlConnection(con);
 
@@ -233,7 +233,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
         {
             // Item1 of the result is always the pipette and Item2 the heating head.
             var pipettePositonMessage =
-                await _motionControl.SendMessageAsync<MotorPositionMessage>(new MotorPositionMessage(MotorType.Pipette))
+                await _motionControl.SendMessageAsync<MotorPositionMessage>(new MotorPositionMessage(MotorType.Nozzle))
                     .ConfigureAwait(false);
             var heatingHeadPositionMessage =
                 await
@@ -359,7 +359,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
                             _motionControl.SendCommandMessageAsync<ControlModeMessage>(
                                 new ControlModeMessage(MotorType.HeatingHead,
                                     ControlModeType
-                                        .OpenLoop)).ConfigureAwait(false);
+                                        .StepControl)).ConfigureAwait(false);
                 }
 
                 if (result)
@@ -377,8 +377,8 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
                         await
                             _motionControl.SendCommandMessageAsync<LimitSwitchModeMessage>(
                                 new LimitSwitchModeMessage(MotorType.HeatingHead,
-                                    LimitSwitchModeType.LimitSwitchInEnabled,
-                                    LimitSwitchReferenceIgnoreType.IgnoreLimitSwitchInDisabled))
+                                    LimitSwitchModeType.Stop,
+                                    LimitSwitchReferenceIgnoreType.IgnoreSwitch1))
                                 .ConfigureAwait(false);
                 }
 
@@ -530,7 +530,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
                     result =
                         await
                             _motionControl.SendCommandMessageAsync<EnforceReferenceDriveMessage>(
-                                new EnforceReferenceDriveMessage(MotorType.Pipette, true))
+                                new EnforceReferenceDriveMessage(MotorType.Nozzle, true))
                                 .ConfigureAwait(false);
                 }
                 if (result)
@@ -541,21 +541,21 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
                     result =
                         await
                             _motionControl.SendCommandMessageAsync<MaxPhaseCurrentStandingMessage>(
-                                new MaxPhaseCurrentStandingMessage(MotorType.Pipette, 15)).ConfigureAwait(false);
+                                new MaxPhaseCurrentStandingMessage(MotorType.Nozzle, 15)).ConfigureAwait(false);
                 }
                 if (result)
                 {
                     result =
                         await
                             _motionControl.SendCommandMessageAsync<MaxPhaseCurrentMovementMessage>(
-                                new MaxPhaseCurrentMovementMessage(MotorType.Pipette, 25)).ConfigureAwait(false);
+                                new MaxPhaseCurrentMovementMessage(MotorType.Nozzle, 25)).ConfigureAwait(false);
                 }
                 if (result)
                 {
                     result =
                         await
                             _motionControl.SendCommandMessageAsync<StepResolutionMessage>(
-                                new StepResolutionMessage(MotorType.Pipette, 32))
+                                new StepResolutionMessage(MotorType.Nozzle, 32))
                                 .ConfigureAwait(false);
                 }
                 if (result)
@@ -563,16 +563,16 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
                     result =
                         await
                             _motionControl.SendCommandMessageAsync<ControlModeMessage>(
-                                new ControlModeMessage(MotorType.Pipette,
+                                new ControlModeMessage(MotorType.Nozzle,
                                     ControlModeType
-                                        .OpenLoop)).ConfigureAwait(false);
+                                        .StepControl)).ConfigureAwait(false);
                 }
                 if (result)
                 {
                     result =
                         await
                             _motionControl.SendCommandMessageAsync<SetLimitSwitchMaxDistanceMessage>(
-                                new SetLimitSwitchMaxDistanceMessage(MotorType.Pipette, 100000))
+                                new SetLimitSwitchMaxDistanceMessage(MotorType.Nozzle, 100000))
                                 .ConfigureAwait(false);
                 }
 
@@ -581,9 +581,9 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
                     result =
                         await
                             _motionControl.SendCommandMessageAsync<LimitSwitchModeMessage>(
-                                new LimitSwitchModeMessage(MotorType.Pipette,
-                                    LimitSwitchModeType.LimitSwitchInEnabled,
-                                    LimitSwitchReferenceIgnoreType.IgnoreLimitSwitchOutDisabled))
+                                new LimitSwitchModeMessage(MotorType.Nozzle,
+                                    LimitSwitchModeType.Stop,
+                                    LimitSwitchReferenceIgnoreType.IgnoreSwitch2))
                                 .ConfigureAwait(false);
                 }
 
@@ -592,7 +592,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
                     result =
                         await
                             _motionControl.SendCommandMessageAsync<ReferenceMoveDirectionMessage>(
-                                new ReferenceMoveDirectionMessage(MotorType.Pipette, false))
+                                new ReferenceMoveDirectionMessage(MotorType.Nozzle, false))
                                 .ConfigureAwait(false);
                 }
                 if (result)
@@ -600,7 +600,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
                     result =
                         await
                             _motionControl.SendCommandMessageAsync<ReferenceDriveApproachSpeedMessage>(
-                                new ReferenceDriveApproachSpeedMessage(MotorType.Pipette, 128000))
+                                new ReferenceDriveApproachSpeedMessage(MotorType.Nozzle, 128000))
                                 .ConfigureAwait(false);
                 }
 
@@ -609,7 +609,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
                     result =
                         await
                             _motionControl.SendCommandMessageAsync<ReferenceDriveOutSpeedMessage>(
-                                new ReferenceDriveOutSpeedMessage(MotorType.Pipette, 16000)).ConfigureAwait(false);
+                                new ReferenceDriveOutSpeedMessage(MotorType.Nozzle, 16000)).ConfigureAwait(false);
                 }
 
                 if (result)
@@ -617,7 +617,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
                     result =
                         await
                             _motionControl.SendCommandMessageAsync<ReferenceDriveOutDistanceMessage>(
-                                new ReferenceDriveOutDistanceMessage(MotorType.Pipette, 10000)).ConfigureAwait(false);
+                                new ReferenceDriveOutDistanceMessage(MotorType.Nozzle, 10000)).ConfigureAwait(false);
                 }
 
                 if (result)
@@ -625,7 +625,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
                     result =
                         await
                             _motionControl.SendCommandMessageAsync<ReferenceDriveLoopMessage>(
-                                new ReferenceDriveLoopMessage(MotorType.Pipette, 1))
+                                new ReferenceDriveLoopMessage(MotorType.Nozzle, 1))
                                 .ConfigureAwait(false);
                 }
 
@@ -634,7 +634,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
                     result =
                         await
                             _motionControl.SendCommandMessageAsync<RotationDirectionMessage>(
-                                new RotationDirectionMessage(MotorType.Pipette, true))
+                                new RotationDirectionMessage(MotorType.Nozzle, true))
                                 .ConfigureAwait(false);
                 }
                 if (result)
@@ -642,7 +642,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
                     result =
                         await
                             _motionControl.SendCommandMessageAsync<MaxSpeedMessage>(
-                                new MaxSpeedMessage(MotorType.Pipette, _pipetteSpeedMax))
+                                new MaxSpeedMessage(MotorType.Nozzle, _pipetteSpeedMax))
                                 .ConfigureAwait(false);
                 }
 
@@ -651,7 +651,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
                     result =
                             await
                                 _motionControl.SendCommandMessageAsync<MinSpeedMessage>(
-                                    new MinSpeedMessage(MotorType.Pipette, 10000))
+                                    new MinSpeedMessage(MotorType.Nozzle, 10000))
                                     .ConfigureAwait(false);
                 }
 
@@ -660,7 +660,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
                     result =
                         await
                             _motionControl.SendCommandMessageAsync<MaxAccelerationMessage>(
-                                new MaxAccelerationMessage(MotorType.Pipette, _accelerationPipette))
+                                new MaxAccelerationMessage(MotorType.Nozzle, _accelerationPipette))
                                 .ConfigureAwait(false);
                 }
 
@@ -669,7 +669,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
                     result =
                         await
                             _motionControl.SendCommandMessageAsync<AccelerationJerkMessage>(
-                                new AccelerationJerkMessage(MotorType.Pipette, _accelerationJerkPipette))
+                                new AccelerationJerkMessage(MotorType.Nozzle, _accelerationJerkPipette))
                                 .ConfigureAwait(false);
                 }
 
@@ -678,7 +678,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
                     result =
                         await
                             _motionControl.SendCommandMessageAsync<DecelerationMessage>(
-                                new DecelerationMessage(MotorType.Pipette, _decelerationPipette))
+                                new DecelerationMessage(MotorType.Nozzle, _decelerationPipette))
                                 .ConfigureAwait(false);
                 }
                 if (result)
@@ -686,7 +686,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
                     result =
                         await
                             _motionControl.SendCommandMessageAsync<DecelerationJerkMessage>(
-                                new DecelerationJerkMessage(MotorType.Pipette, _decelerationJerkPipette))
+                                new DecelerationJerkMessage(MotorType.Nozzle, _decelerationJerkPipette))
                                 .ConfigureAwait(false);
                 }
 
@@ -695,7 +695,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
                     result =
                         await
                             _motionControl.SendCommandMessageAsync<QuickStopDecelerationMessage>(
-                                new QuickStopDecelerationMessage(MotorType.Pipette, 1000000))
+                                new QuickStopDecelerationMessage(MotorType.Nozzle, 1000000))
                                 .ConfigureAwait(false);
                 }
 
@@ -704,7 +704,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
                     result =
                         await
                             _motionControl.SendCommandMessageAsync<DecelerationJerkMessage>(
-                                new DecelerationJerkMessage(MotorType.Pipette, 0))
+                                new DecelerationJerkMessage(MotorType.Nozzle, 0))
                                 .ConfigureAwait(false);
                 }
 
@@ -713,7 +713,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
                     result =
                         await
                             _motionControl.SendCommandMessageAsync<PositioningModeMessage>(
-                                new PositioningModeMessage(MotorType.Pipette, PositioningMode.Absolute))
+                                new PositioningModeMessage(MotorType.Nozzle, PositioningMode.Absolute))
                                 .ConfigureAwait(false);
                 }
 
@@ -722,7 +722,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
                     result =
                         await
                             _motionControl.SendCommandMessageAsync<ParameterSetSaveMessage>(
-                                new ParameterSetSaveMessage(MotorType.Pipette, 1)).ConfigureAwait(false);
+                                new ParameterSetSaveMessage(MotorType.Nozzle, 1)).ConfigureAwait(false);
                 }
 
                 if (result)
@@ -745,12 +745,12 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
             {
                 // A busy motor is retried after 1 s. A board that is not yet initialized is
                 // retried at once. Neither retry has a limit.
-                if ((PironexErrorType)exception.ErrorType == PironexErrorType.MotorNotReady)
+                if ((PironexErrorType)exception.ErrorType == PironexErrorType.ERR_MOTOR_BUSY)
                 {
                     await Task.Delay(1000).ConfigureAwait(false);
                     return await InitMotionControlBoardAsync().ConfigureAwait(false);
                 }
-                if ((PironexErrorType)exception.ErrorType == PironexErrorType.NotInitialized)
+                if ((PironexErrorType)exception.ErrorType == PironexErrorType.ERR_XMOS_IN_INIT)
                 {
                     return await InitMotionControlBoardAsync().ConfigureAwait(false);
                 }
@@ -813,7 +813,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
         {
             // A positive millimetre value becomes a negative step increment. The per-millimetre
             // factor is truncated first. Worked: 5 mm gives −5 * 13037 = −65,185 steps.
-            return MoveMotorSecureAsync(HeatingHeadMotorNumber, PositioningMode.Incremental,
+            return MoveMotorSecureAsync(HeatingHeadMotorNumber, PositioningMode.Relative,
                 -mm * (int)MicroStepsHeatingHeadForOneMillimeter);
         }
 
@@ -864,7 +864,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
                 // The board ends the slow contact move with MotorSettingsNotReady, and this method
                 // counts that as contact reached. Any other error type returns false. The finally
                 // block still runs and leaves the force sensor re-enabled.
-                if ((PironexErrorType)exception.ErrorType != PironexErrorType.MotorSettingsNotReady)
+                if ((PironexErrorType)exception.ErrorType != PironexErrorType.ERR_MOVE_STOPPED_RELEASE_IO)
                 {
                     return false;
                 }
@@ -925,7 +925,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
             try
             {
                 await _loadingService.ShowLoadingScreenAsync("MoveMotorsToReferencePositionMessage",
-                    PridanexActionType.WaitHint).ConfigureAwait(false);
+                    PridanexActionType.DeviceAction).ConfigureAwait(false);
                 await Task.Delay(1000).ConfigureAwait(false);
                 // With the tray off centre, the pipette park finishes before the heating head park
                 // starts. With the tray centred, both run together.
@@ -983,17 +983,17 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
                 catch (MotionControlException exception)
                 {
                     // Both error types are counted as having reached the component.
-                    if ((PironexErrorType)exception.ErrorType == PironexErrorType.MotorSettingsNotReady ||
-                        (PironexErrorType)exception.ErrorType == PironexErrorType.ForceSensorAlreadyActive)
+                    if ((PironexErrorType)exception.ErrorType == PironexErrorType.ERR_MOVE_STOPPED_RELEASE_IO ||
+                        (PironexErrorType)exception.ErrorType == PironexErrorType.ERR_MOVE_NOT_RELEASED)
                     {
                         return true;
                     }
-                    if ((PironexErrorType)exception.ErrorType == PironexErrorType.LimitSwitchHit ||
-                        (PironexErrorType)exception.ErrorType == PironexErrorType.LimitSwitchAlreadyActive)
+                    if ((PironexErrorType)exception.ErrorType == PironexErrorType.ERR_MOVE_STOPPED_BY_LS ||
+                        (PironexErrorType)exception.ErrorType == PironexErrorType.ERR_MOVE_STOPPED_BY_LS)
                     {
                         return false;
                     }
-                    if ((PironexErrorType)exception.ErrorType == PironexErrorType.MotorNotReady)
+                    if ((PironexErrorType)exception.ErrorType == PironexErrorType.ERR_MOTOR_BUSY)
                     {
                         if (_dialogService.ShowConfirmationViewModel("MotionControlMotorIsBusyTitleKey",
                             "MotionControlMotorIsBusyMessageKey", "RetryButtonText", ""))
@@ -1003,11 +1003,11 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
                         return false;
                     }
                     // Retried at once, with no delay or limit.
-                    if ((PironexErrorType)exception.ErrorType == PironexErrorType.NotInitialized)
+                    if ((PironexErrorType)exception.ErrorType == PironexErrorType.ERR_XMOS_IN_INIT)
                     {
                         return await MovePipetteCloseToComponentAsync().ConfigureAwait(false);
                     }
-                    if ((PironexErrorType)exception.ErrorType == PironexErrorType.ReferenceRunWithoutLimitSwitch)
+                    if ((PironexErrorType)exception.ErrorType == PironexErrorType.ERR_MOVE_LS_MAX_DIST)
                     {
                         return false;
                     }
@@ -1036,7 +1036,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
             // The pre-move steps are subtracted so the total travel stays as requested on a
             // downward move. Worked: 5 mm gives 128,000 − 25,600 = 102,400 after the 25,600-step
             // pre-move.
-            return await MoveMotorSecureAsync(PipetteMotorNumber, PositioningMode.Incremental,
+            return await MoveMotorSecureAsync(PipetteMotorNumber, PositioningMode.Relative,
                 ((int)MicroStepsPipetteForOneMillimeter * movementInMillimeter) -
                 _pipetteDownwardsSteps).ConfigureAwait(false);
         }
@@ -1056,13 +1056,13 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
 
             return
                 await
-                    MoveMotorSecureAsync(PipetteMotorNumber, PositioningMode.Incremental, (int) number)
+                    MoveMotorSecureAsync(PipetteMotorNumber, PositioningMode.Relative, (int) number)
                         .ConfigureAwait(false);
         }
 
         public Task<bool> MovePipetteRelativeInMicrostepsSecureAsync(int microsteps)
         {
-            return MoveMotorSecureAsync(PipetteMotorNumber, PositioningMode.Incremental, microsteps);
+            return MoveMotorSecureAsync(PipetteMotorNumber, PositioningMode.Relative, microsteps);
         }
 
         public Task<bool> MovePipetteSlowAsync(int micrometer)
@@ -1071,7 +1071,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
             // µm gives 2500 steps.
             return
                 MovePipetteMotorSlowAsync(
-                    (int)(MicroStepsPipetteForOneMillimeter / 1000) * micrometer, PositioningMode.Incremental);
+                    (int)(MicroStepsPipetteForOneMillimeter / 1000) * micrometer, PositioningMode.Relative);
         }
 
         public Task<bool> MovePipetteToAboveTrayPositionAsync()
@@ -1106,7 +1106,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
                     // The far target below is not meant to be reached. The board stops the slow
                     // move on contact and reports it as MotorSettingsNotReady, which is treated as
                     // success here.
-                    case PironexErrorType.MotorSettingsNotReady:
+                    case PironexErrorType.ERR_MOVE_STOPPED_RELEASE_IO:
                         {
                             if (Logger.IsDebugEnabled)
                             {
@@ -1116,7 +1116,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
                             // puts the normal max speed back before the sensor is switched from
                             // sensitive to hard.
                             await
-                                _motionControl.SendMessageAsync<MaxSpeedMessage>(new MaxSpeedMessage(MotorType.Pipette,
+                                _motionControl.SendMessageAsync<MaxSpeedMessage>(new MaxSpeedMessage(MotorType.Nozzle,
                                     _pipetteSpeedMax)).ConfigureAwait(false);
                             
                              await _systemBoardControlManager.SetForceSensorAsync(false).ConfigureAwait(false);
@@ -1128,7 +1128,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
 
                             return true;
                         }
-                    case PironexErrorType.MotorNotReady:
+                    case PironexErrorType.ERR_MOTOR_BUSY:
                         {
                             if (Logger.IsErrorEnabled)
                             {
@@ -1182,14 +1182,14 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
                 {
                     // Same contact handling as MovePipetteToContactAsync. Normal max speed is
                     // restored, then the sensor goes off, is set hard, and comes back on.
-                    case PironexErrorType.MotorSettingsNotReady:
+                    case PironexErrorType.ERR_MOVE_STOPPED_RELEASE_IO:
                         {
                             if (Logger.IsDebugEnabled)
                             {
                                 Logger.Debug("Successful moved to contact in manual mode");
                             }
                             await
-                                _motionControl.SendMessageAsync<MaxSpeedMessage>(new MaxSpeedMessage(MotorType.Pipette,
+                                _motionControl.SendMessageAsync<MaxSpeedMessage>(new MaxSpeedMessage(MotorType.Nozzle,
                                     _pipetteSpeedMax)).ConfigureAwait(false);
                             
                              await _systemBoardControlManager.SetForceSensorAsync(false).ConfigureAwait(false);
@@ -1201,7 +1201,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
 
                             return true;
                         }
-                    case PironexErrorType.MotorNotReady:
+                    case PironexErrorType.ERR_MOTOR_BUSY:
                         {
                             if (Logger.IsErrorEnabled)
                             {
@@ -1261,7 +1261,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
 
             return
                 await
-                    MoveMotorSlowAsync(PipetteMotorNumber, PositioningMode.Incremental, stepsForMillimeterDropHight)
+                    MoveMotorSlowAsync(PipetteMotorNumber, PositioningMode.Relative, stepsForMillimeterDropHight)
                         .ConfigureAwait(false);
         }
 
@@ -1340,7 +1340,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
         {
             var isDownwardsMovement =
                 await
-                    IsPipetteDownwardsAbsoluteMovementAsync(positionInMotorSteps, PositioningMode.Incremental).ConfigureAwait(false);
+                    IsPipetteDownwardsAbsoluteMovementAsync(positionInMotorSteps, PositioningMode.Relative).ConfigureAwait(false);
 
             if (isDownwardsMovement)
             {
@@ -1364,7 +1364,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
             // The per-millimetre factor is cast to int before multiplying. Worked with the
             // defaults: 3 mm gives 76,800 steps.
             return
-                MovePipetteMotorVerySlowAsync((int)MicroStepsPipetteForOneMillimeter * millimeter, PositioningMode.Incremental);
+                MovePipetteMotorVerySlowAsync((int)MicroStepsPipetteForOneMillimeter * millimeter, PositioningMode.Relative);
         }
 
         public async Task MoveToReferencePositionAsync()
@@ -1372,7 +1372,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
             try
             {
                 await _loadingService.ShowLoadingScreenAsync("MoveMotorsToReferencePositionMessage",
-                    PridanexActionType.WaitHint)
+                    PridanexActionType.DeviceAction)
                     .ConfigureAwait(false);
                 await ReferenceMotorsAsync().ConfigureAwait(false);
             }
@@ -1461,10 +1461,10 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
                 // Both axes reference together only when the tray is centred and the vision box is
                 // in standby. Otherwise the heating head waits until the operator has cleared
                 // both.
-                if (_systemBoardControlManager.SystemBoardState.TrayPosition == PridanexTrayPositionType.Center && _systemBoardControlManager.SystemBoardState.VisionBoxPosition == PridanexVisionBoxPositionType.StandBy)
+                if (_systemBoardControlManager.SystemBoardState.TrayPosition == PridanexTrayPositionType.Center && _systemBoardControlManager.SystemBoardState.VisionBoxPosition == PridanexVisionBoxPositionType.InactivePosition)
                 {
                     await _loadingService.ShowLoadingScreenAsync("ReferencePipetteAndHeatingHeadInitializationMessage",
-                        PridanexActionType.WaitHint).ConfigureAwait(false);
+                        PridanexActionType.DeviceAction).ConfigureAwait(false);
 
                     var taskPipette = ReferenceRunPipetteAsync();
                     var taskHeatingHead = ReferenceRunHeatingHeadAsync();
@@ -1477,7 +1477,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
                 else
                 {
                   await _loadingService.ShowLoadingScreenAsync("ReferencePipetteInitializationMessage",
-                        PridanexActionType.WaitHint).ConfigureAwait(false);
+                        PridanexActionType.DeviceAction).ConfigureAwait(false);
 
                     bool taskPipette = await ReferenceRunPipetteAsync().ConfigureAwait(false);
 
@@ -1487,21 +1487,21 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
                         // move the tray.
                         await MovePipetteToPositionAsync(20).ConfigureAwait(false);
                         await _loadingService.ShowLoadingScreenAsync("TableToCenterPushHintText",
-                    PridanexActionType.RequestUserInteraction).ConfigureAwait(false);
+                    PridanexActionType.UserAction).ConfigureAwait(false);
                         await
                             _systemBoardControlManager.WaitForTrayTableInCenterPositionAsync().ConfigureAwait(false);
                     }
 
-                    if (_systemBoardControlManager.SystemBoardState.VisionBoxPosition != PridanexVisionBoxPositionType.StandBy)
+                    if (_systemBoardControlManager.SystemBoardState.VisionBoxPosition != PridanexVisionBoxPositionType.InactivePosition)
                     {
                         await _loadingService.ShowLoadingScreenAsync("MoveInVisionBoxHintText",
-                    PridanexActionType.RequestUserInteraction).ConfigureAwait(false);
+                    PridanexActionType.UserAction).ConfigureAwait(false);
                         await
                             _systemBoardControlManager.WaitForVisionBoxInStandbyPositionAsync().ConfigureAwait(false);
                     }
 
                     await _loadingService.ShowLoadingScreenAsync("ReferenceHeatingHeadInitializationMessage",
-                        PridanexActionType.WaitHint).ConfigureAwait(false);
+                        PridanexActionType.DeviceAction).ConfigureAwait(false);
 
                     bool taskHeatingHead = await ReferenceRunHeatingHeadAsync().ConfigureAwait(false);
 
@@ -1537,10 +1537,10 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
             {
                 // Only this error type is turned into an operator message and false. Any other
                 // board error propagates.
-                if ((PironexErrorType)exception.ErrorType == PironexErrorType.ReferenceRunWithoutLimitSwitch)
+                if ((PironexErrorType)exception.ErrorType == PironexErrorType.ERR_MOVE_LS_MAX_DIST)
                 {
-                    await _dialogService.ShowMessageAsync("MotionControlErrorKey",
-                        "MotionControlReferenceFailedUnknownReasonMessage").ConfigureAwait(false);
+                    _dialogService.ShowWarningViewModel("MotionControlErrorKey",
+                        "MotionControlReferenceFailedUnknownReasonMessage");
                     return false;
                 }
                 throw;
@@ -1554,14 +1554,14 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
                 return
                     await
                         _motionControl.SendCommandMessageAsync<ExecuteReferenceDriveMessage>(
-                            new ExecuteReferenceDriveMessage(MotorType.Pipette)).ConfigureAwait(false);
+                            new ExecuteReferenceDriveMessage(MotorType.Nozzle)).ConfigureAwait(false);
             }
             catch (MotionControlException exception)
             {
-                if ((PironexErrorType)exception.ErrorType == PironexErrorType.ReferenceRunWithoutLimitSwitch)
+                if ((PironexErrorType)exception.ErrorType == PironexErrorType.ERR_MOVE_LS_MAX_DIST)
                 {
-                    await _dialogService.ShowMessageAsync("MotionControlErrorKey",
-                        "MotioncontrolReferenceFailedUnknownReasonMessage").ConfigureAwait(false);
+                    _dialogService.ShowWarningViewModel("MotionControlErrorKey",
+                        "MotioncontrolReferenceFailedUnknownReasonMessage");
                     return false;
                 }
                 throw;
@@ -1598,7 +1598,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
                         .ConfigureAwait(false);
             }
             catch (MotionControlException exception)
-                when ((PironexErrorType)exception.ErrorType == PironexErrorType.LimitSwitchHit)
+                when ((PironexErrorType)exception.ErrorType == PironexErrorType.ERR_MOVE_STOPPED_BY_LS)
             {
                 if (Logger.IsWarnEnabled)
                 {
@@ -1650,7 +1650,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
                 return false;
             }
 
-            if (_systemBoardControlManager.SystemBoardState.VisionBoxPosition != PridanexVisionBoxPositionType.StandBy)
+            if (_systemBoardControlManager.SystemBoardState.VisionBoxPosition != PridanexVisionBoxPositionType.InactivePosition)
             {
                 if (
                     _dialogService.ShowConfirmationViewModel("VisionBoxInActivePositionTitleKey",
@@ -1675,7 +1675,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
 
                 var isReferencedPipette =
                    await _motionControl.SendMessageAsync<CheckReferencedMessage>(
-                       new CheckReferencedMessage(MotorType.Pipette)).ConfigureAwait(false);
+                       new CheckReferencedMessage(MotorType.Nozzle)).ConfigureAwait(false);
 
                 // A missing reply surfaces as NullReferenceException here and is retried like a
                 // timeout.
@@ -1795,7 +1795,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
             return false;
         }
 
-        private bool IsPipetteDownwardsRelativeMovement(long value, PositioningMode pm = PositioningMode.Incremental,
+        private bool IsPipetteDownwardsRelativeMovement(long value, PositioningMode pm = PositioningMode.Relative,
             int motorNumber = PipetteMotorNumber)
         {
             if (motorNumber != PipetteMotorNumber)
@@ -1803,7 +1803,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
                 return false;
             }
             // A positive increment on the pipette axis counts as downwards.
-            return pm == PositioningMode.Incremental && value > 0;
+            return pm == PositioningMode.Relative && value > 0;
         }
 
         /// <summary>
@@ -1871,7 +1871,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
                     Logger.Warn($"{nameof(MotionControlException)} with {nameof(exception.ErrorType)} =='{exception.ErrorType}' occurs in MoveMotorSlowAsync method of {nameof(PridanexMotionControlManagerHR550)}.", exception);
                 }
 
-                if ((PironexErrorType)exception.ErrorType == PironexErrorType.ReferenceRunWithoutLimitSwitch)
+                if ((PironexErrorType)exception.ErrorType == PironexErrorType.ERR_MOVE_LS_MAX_DIST)
                 {
                     // This error repeats the same slow move immediately, with no delay and no
                     // limit. Every other error, including the contact report
@@ -1886,7 +1886,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
         /// Unlike MoveMotorSlowAsync, this starts through StartMotorSecureAsync. Contact and busy
         /// errors therefore lead to operator dialogs rather than reaching the caller.
         /// </summary>
-        private async Task<bool> MovePipetteMotorSlowAsync(int value, PositioningMode positioningMode = PositioningMode.Incremental, int motorNumber = PipetteMotorNumber)
+        private async Task<bool> MovePipetteMotorSlowAsync(int value, PositioningMode positioningMode = PositioningMode.Relative, int motorNumber = PipetteMotorNumber)
         {
             if (await SetPositioningModeAsync(motorNumber, positioningMode).ConfigureAwait(false) &&
                 await SetPipetteSlowSpeedAsync(motorNumber).ConfigureAwait(false) &&
@@ -1900,7 +1900,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
         /// <summary>
         /// Starts without the secure wrapper, so every board error reaches the caller unchanged.
         /// </summary>
-        private async Task<bool> MovePipetteMotorVerySlowAsync(int value, PositioningMode positioningMode = PositioningMode.Incremental, int motorNumber = PipetteMotorNumber)
+        private async Task<bool> MovePipetteMotorVerySlowAsync(int value, PositioningMode positioningMode = PositioningMode.Relative, int motorNumber = PipetteMotorNumber)
         {
             try
             {
@@ -1920,7 +1920,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
 
         private Task<bool> MovePipetteRelativeInMicrostepsAsync(int microsteps)
         {
-            return MoveMotorAsync(PipetteMotorNumber, PositioningMode.Incremental, microsteps);
+            return MoveMotorAsync(PipetteMotorNumber, PositioningMode.Relative, microsteps);
         }
 
         /// <summary>
@@ -1929,7 +1929,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
         /// </summary>
         private async Task<bool> PipetteDownwardsShortDistanceMovementAsync(int microsteps = _pipetteDownwardsSteps)
         {
-            if (await SetPositioningModeAsync(PipetteMotorNumber, PositioningMode.Incremental).ConfigureAwait(false) &&
+            if (await SetPositioningModeAsync(PipetteMotorNumber, PositioningMode.Relative).ConfigureAwait(false) &&
                 await SetMaxSpeedAsync(PipetteMotorNumber).ConfigureAwait(false) &&
                 await SetTargePositionAsync(PipetteMotorNumber, microsteps).ConfigureAwait(false))
             {
@@ -2119,8 +2119,8 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
                 {
                     // Both error types let the operator retry the start. Each confirmation starts
                     // the motor again with no limit.
-                    case PironexErrorType.MotorSettingsNotReady:
-                    case PironexErrorType.ForceSensorAlreadyActive:
+                    case PironexErrorType.ERR_MOVE_STOPPED_RELEASE_IO:
+                    case PironexErrorType.ERR_MOVE_NOT_RELEASED:
                         {
                             if (
                                 _dialogService.ShowConfirmationViewModel("MotionControlMotorDisabledTitleKey",
@@ -2131,14 +2131,13 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
                             return false;
                         }
                     // A limit switch ends the move with false and no dialog.
-                    case PironexErrorType.LimitSwitchAlreadyActive:
-                    case PironexErrorType.LimitSwitchHit:
+                    case PironexErrorType.ERR_MOVE_STOPPED_BY_LS:
                         {
                             return false;
                         }
 
                     // A busy motor is retried each time the operator confirms.
-                    case PironexErrorType.MotorNotReady:
+                    case PironexErrorType.ERR_MOTOR_BUSY:
                         {
                             if (
                                 _dialogService.ShowConfirmationViewModel("MotionControlMotorIsBusyTitleKey",
@@ -2150,17 +2149,17 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
                             return false;
                         }
                     // Retried at once, with no delay or limit.
-                    case PironexErrorType.NotInitialized:
+                    case PironexErrorType.ERR_XMOS_IN_INIT:
                         {
                             return await StartMotorSecureAsync(motorNumber).ConfigureAwait(false);
                         }
-                    case PironexErrorType.TwoLimitSwitchesActiveError:
+                    case PironexErrorType.ERR_MOVE_LS_BOTH_ACTIVE:
                         {
                             _dialogService.ShowWarningViewModel("MotionControlErrorKey",
                                 "MotionControlBothLsActiveErrorMessage");
                             return false;
                         }
-                    case PironexErrorType.ReferenceRunWithoutLimitSwitch:
+                    case PironexErrorType.ERR_MOVE_LS_MAX_DIST:
                         {
                             // The lock is only tried, never awaited. A reference run started here
                             // parks the motors, and that park comes back through this method. If
@@ -2206,7 +2205,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
                 return
                 await _motionControl.SendCommandMessageAsync(new StopMotorMessage(MotorType.HeatingHead, StopMode.QuickStop)).ConfigureAwait(false);
             }
-            catch (MotionControlException exception) when ((PironexErrorType)exception.ErrorType == PironexErrorType.LimitSwitchHit)
+            catch (MotionControlException exception) when ((PironexErrorType)exception.ErrorType == PironexErrorType.ERR_MOVE_STOPPED_BY_LS)
             {
                 if (Logger.IsWarnEnabled)
                 {
@@ -2221,9 +2220,9 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
             try
             {
                 return
-                await _motionControl.SendCommandMessageAsync(new StopMotorMessage(MotorType.Pipette, StopMode.QuickStop)).ConfigureAwait(false);
+                await _motionControl.SendCommandMessageAsync(new StopMotorMessage(MotorType.Nozzle, StopMode.QuickStop)).ConfigureAwait(false);
             }
-            catch (MotionControlException exception) when ((PironexErrorType)exception.ErrorType == PironexErrorType.LimitSwitchHit)
+            catch (MotionControlException exception) when ((PironexErrorType)exception.ErrorType == PironexErrorType.ERR_MOVE_STOPPED_BY_LS)
             {
                 if (Logger.IsWarnEnabled)
                 {

@@ -14,14 +14,9 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
     using System.Windows;
 
     using Pridanex.HRSoft.Framework.Common.Common.Events;
-    using Pridanex.HRSoft.Framework.Common.Common.Others.Settings.NotifyPropertyChanged;
     using Pridanex.HRSoft.Framework.Common.Common.Others.Settings.SystemBoard;
     using Pridanex.HRSoft.Framework.Common.Entities;
     using Pridanex.HRSoft.Framework.Common.IxveFen;
-    using Pridanex.HRSoft.Framework.Common.HRSoftControl.Enums;
-    using Pridanex.HRSoft.Framework.Common.HRSoftControl.Headers;
-    using Pridanex.HRSoft.Framework.Common.HRSoftControl.Headers.Systemboard;
-    using Pridanex.HRSoft.Framework.Common.HRSoftControl.Structs.Systemboard;
     using Pridanex.HRSoft.Framework.Common.Interfaces.Enums;
     using Pridanex.HRSoft.Framework.Common.Interfaces.Entities;
     using Pridanex.HRSoft.Framework.Common.Interfaces.Events;
@@ -153,7 +148,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
 
             this._eventAggregator.Subscribe(this);
 
-            this._systemControl = new SystemControlConnection(new TcpConnection(IPAddress.Parse("169.254.10.50"), 4660));
+            this._systemControl = new SystemControlConnection(new TcpConnection(IPAddress.Parse(Properties.Settings.Default.SystemBoardAddress), Properties.Settings.Default.SystemBoardPort));
             // On a lost connection, every state event registration is turned off first.
             // InitSystemControlBoardAsync then waits until the link returns and registers them
             // again. This handler is an async lambda, so nothing observes exceptions thrown inside
@@ -326,10 +321,10 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
                 case HR550BoardTypes.PowerBoard:
                     this._systemBoardStateHr550.PowerBoardOperatingMode = deviceIsOnOperatingMode;
                     break;
-                case HR550BoardTypes.HeaterHeadBoard:
+                case HR550BoardTypes.SatelliteHeatingHead:
                     this._systemBoardStateHr550.HeatingHeadBoardOperatingMode = deviceIsOnOperatingMode;
                     break;
-                case HR550BoardTypes.BottomHeaterBoard:
+                case HR550BoardTypes.SatelliteBottomHeater:
                     this._systemBoardStateHr550.BottomHeaterBoardOperatingMode = deviceIsOnOperatingMode;
                     break;
             }
@@ -584,7 +579,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
                     }
                     else
                     {
-                        var versionInfo = await this.GetBoardVersionsAsync(HR550BoardTypes.HeaterHeadBoard).ConfigureAwait(false);
+                        var versionInfo = await this.GetBoardVersionsAsync(HR550BoardTypes.SatelliteHeatingHead).ConfigureAwait(false);
                         this._systemBoardStateHr550.FirmwareVersionSatelliteHeatingHead = versionInfo.Item1;
                     }
 
@@ -595,7 +590,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
                     }
                     else
                     {
-                        var versionInfo = await this.GetBoardVersionsAsync(HR550BoardTypes.BottomHeaterBoard).ConfigureAwait(false);
+                        var versionInfo = await this.GetBoardVersionsAsync(HR550BoardTypes.SatelliteBottomHeater).ConfigureAwait(false);
                         this._systemBoardStateHr550.FirmwareVersionSatelliteHandle = versionInfo.Item1;
                     }
 
@@ -787,7 +782,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
                 var messageSucceed = await this._systemControl.SendCommandMessageAsync(new ForceSensorActiveStateMessage(false)).ConfigureAwait(false);
                 if (messageSucceed)
                 {
-                    this._systemBoardStateHr550.ForceSensorLevel = ForceSensorState.Off;
+                    this._systemBoardStateHr550.ForceSensorLevel = ForceSensorState.Inactive;
                 }
 
                 return messageSucceed;
@@ -811,7 +806,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
             var success = await this._systemControl.SendCommandMessageAsync(new SetForceSensorLevelMessage(this._forcesensorLevelSensitive)).ConfigureAwait(false);
             if (success)
             {
-                this._systemBoardStateHr550.ForceSensorLevel = ForceSensorState.Sensitive;
+                this._systemBoardStateHr550.ForceSensorLevel = ForceSensorState.Soft;
                 return true;
             }
 
@@ -881,19 +876,19 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
         {
             switch (position)
             {
-                case PridanexMotorPositions.PridanexMotorPositionTrayPosition:
+                case PridanexMotorPositions.TrayPosition:
                     return
                         await
                         this._systemControl.SendCommandMessageAsync(
                             new SetMotorTrayPositionMessage(heatingHeadMotorValue, pipetteMotorValue)).ConfigureAwait(false);
 
-                case PridanexMotorPositions.PridanexMotorPositionNullPosition:
+                case PridanexMotorPositions.NullPosition:
                     return
                         await
                         this._systemControl.SendCommandMessageAsync(
                             new SetMotorNullPositionMessage(heatingHeadMotorValue, pipetteMotorValue)).ConfigureAwait(false);
 
-                case PridanexMotorPositions.PridanexMotorPositionOpticPosition:
+                case PridanexMotorPositions.VisionBoxPosition:
                     return
                         await
                         this._systemControl.SendCommandMessageAsync(
@@ -986,7 +981,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
         /// </summary>
         public async Task WaitForLeftTrayInActivePositionAsync(CancellationToken cancellationToken = default(CancellationToken))
         {
-            while (this.SystemBoardState.TrayPosition != PridanexTrayPositionType.LeftTray)
+            while (this.SystemBoardState.TrayPosition != PridanexTrayPositionType.LeftTrayInCenter)
             {
                 cancellationToken.ThrowIfCancellationRequested();
                 await Task.Delay(Delay, cancellationToken).ConfigureAwait(false);
@@ -999,9 +994,9 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
             // known value waits for Tele. If it is Invalid, it waits for any change away from
             // Invalid.
             var oldState = this._systemBoardStateHr550.CameraLens;
-            if (oldState != ObjectLensType.Invalid)
+            if (oldState != ObjectLensType.Undefined)
             {
-                var targetState = oldState == ObjectLensType.Tele ? ObjectLensType.Wide : ObjectLensType.Tele;
+                var targetState = oldState == ObjectLensType.Lens25X33 ? ObjectLensType.Lens70X70 : ObjectLensType.Lens25X33;
                 while (this.SystemBoardState.CameraLens != targetState)
                 {
                     cancellationToken.ThrowIfCancellationRequested();
@@ -1020,7 +1015,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
 
         public async Task WaitForRightTrayInActivePositionAsync(CancellationToken cancellationToken = default(CancellationToken))
         {
-            while (this.SystemBoardState.TrayPosition != PridanexTrayPositionType.RightTray)
+            while (this.SystemBoardState.TrayPosition != PridanexTrayPositionType.RightTrayInCenter)
             {
                 cancellationToken.ThrowIfCancellationRequested();
                 await Task.Delay(Delay, cancellationToken).ConfigureAwait(false);
@@ -1029,7 +1024,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
 
         public async Task WaitForTrayTableInCenterPositionAsync(CancellationToken cancellationToken = default(CancellationToken))
         {
-            while (this.SystemBoardState.TrayPosition != PridanexTrayPositionType.Standby)
+            while (this.SystemBoardState.TrayPosition != PridanexTrayPositionType.Center)
             {
                 cancellationToken.ThrowIfCancellationRequested();
                 await Task.Delay(Delay, cancellationToken).ConfigureAwait(false);
@@ -1041,7 +1036,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
         /// </summary>
         public async Task WaitForTrayUnderPipetteAsync(CancellationToken cancellationToken = default(CancellationToken))
         {
-            while (this.SystemBoardState.TrayPosition != PridanexTrayPositionType.LeftTray && this.SystemBoardState.TrayPosition != PridanexTrayPositionType.RightTray)
+            while (this.SystemBoardState.TrayPosition != PridanexTrayPositionType.LeftTrayInCenter && this.SystemBoardState.TrayPosition != PridanexTrayPositionType.RightTrayInCenter)
             {
                 cancellationToken.ThrowIfCancellationRequested();
                 await Task.Delay(Delay, cancellationToken).ConfigureAwait(false);
@@ -1050,7 +1045,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
 
         public async Task WaitForVisionBoxInActivePositionAsync(CancellationToken cancellationToken = default(CancellationToken))
         {
-            while (this.SystemBoardState.VisionBoxPosition != PridanexVisionBoxPositionType.Active)
+            while (this.SystemBoardState.VisionBoxPosition != PridanexVisionBoxPositionType.ActivePosition)
             {
                 cancellationToken.ThrowIfCancellationRequested();
                 await Task.Delay(Delay, cancellationToken).ConfigureAwait(false);
@@ -1059,7 +1054,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
 
         public async Task WaitForVisionBoxInStandbyPositionAsync(CancellationToken cancellationToken = default(CancellationToken))
         {
-            while (this.SystemBoardState.VisionBoxPosition != PridanexVisionBoxPositionType.Standby)
+            while (this.SystemBoardState.VisionBoxPosition != PridanexVisionBoxPositionType.InactivePosition)
             {
                 cancellationToken.ThrowIfCancellationRequested();
                 await Task.Delay(Delay, cancellationToken).ConfigureAwait(false);
@@ -1069,7 +1064,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
         public async Task WaitForVisionBoxIsActiveAndTrayInCenterPositionAsync(CancellationToken cancellationToken = default(CancellationToken))
         {
             // Returns only once both conditions hold at the same poll.
-            while (this.SystemBoardState.TrayPosition != PridanexTrayPositionType.Standby || this.SystemBoardState.VisionBoxPosition != PridanexVisionBoxPositionType.Active)
+            while (this.SystemBoardState.TrayPosition != PridanexTrayPositionType.Center || this.SystemBoardState.VisionBoxPosition != PridanexVisionBoxPositionType.ActivePosition)
             {
                 cancellationToken.ThrowIfCancellationRequested();
                 await Task.Delay(Delay, cancellationToken).ConfigureAwait(false);
@@ -1181,7 +1176,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
         private async void BottomHeaterBoardErrorStateChanged(BaseStateEventMessage obj)
         {
             var message = obj as ErrorBottomHeaterBoardStateEventMessage;
-            await (this._errorInfoManager?.ReceiveNewErrorAsync(message.Error, message.ErrorId, message.CurrentErrorActive, DateTime.Now, PridanexErrorSourceType.BoardBottomHeater)).ConfigureAwait(false);
+            await (this._errorInfoManager?.ReceiveNewErrorAsync(message.Error, message.ErrorId, message.CurrentErrorActive, DateTime.Now, PridanexErrorSourceType.BottomHeater)).ConfigureAwait(false);
         }
 
         private void ButtonsHandleChanged(BaseStateEventMessage obj)
@@ -1321,7 +1316,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
         {
             if (obj is ErrorControlBoardStateEventMessage message)
             {
-                await (this._errorInfoManager?.ReceiveNewErrorAsync(message.Error, message.ErrorId, message.CurrentErrorActive, DateTime.Now, PridanexErrorSourceType.BoardControl)).ConfigureAwait(false);
+                await (this._errorInfoManager?.ReceiveNewErrorAsync(message.Error, message.ErrorId, message.CurrentErrorActive, DateTime.Now, PridanexErrorSourceType.ControlBoard)).ConfigureAwait(false);
             }
         }
 
@@ -1376,8 +1371,8 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
             // query counts as operating mode. Only a reply of 0 marks a board as not operating.
             this._systemBoardStateHr550.ControlBoardOperatingMode = Convert.ToBoolean(await this.GetDeviceModeAsync(HR550BoardTypes.ControlBoard).ConfigureAwait(false));
             this._systemBoardStateHr550.PowerBoardOperatingMode = Convert.ToBoolean(await this.GetDeviceModeAsync(HR550BoardTypes.PowerBoard).ConfigureAwait(false));
-            this._systemBoardStateHr550.HeatingHeadBoardOperatingMode = Convert.ToBoolean(await this.GetDeviceModeAsync(HR550BoardTypes.HeaterHeadBoard).ConfigureAwait(false));
-            this._systemBoardStateHr550.BottomHeaterBoardOperatingMode = Convert.ToBoolean(await this.GetDeviceModeAsync(HR550BoardTypes.BottomHeaterBoard).ConfigureAwait(false));
+            this._systemBoardStateHr550.HeatingHeadBoardOperatingMode = Convert.ToBoolean(await this.GetDeviceModeAsync(HR550BoardTypes.SatelliteHeatingHead).ConfigureAwait(false));
+            this._systemBoardStateHr550.BottomHeaterBoardOperatingMode = Convert.ToBoolean(await this.GetDeviceModeAsync(HR550BoardTypes.SatelliteBottomHeater).ConfigureAwait(false));
         }
 
         /// <summary>
@@ -1389,9 +1384,9 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
             this._systemBoardStateHr550.FirmwareVersionSystemBoard = versionInfo.Item1;
             versionInfo = await this.GetBoardVersionsAsync(HR550BoardTypes.PowerBoard).ConfigureAwait(false);
             this._systemBoardStateHr550.FirmwareVersionPowerBoard = versionInfo.Item1;
-            versionInfo = await this.GetBoardVersionsAsync(HR550BoardTypes.BottomHeaterBoard).ConfigureAwait(false);
+            versionInfo = await this.GetBoardVersionsAsync(HR550BoardTypes.SatelliteBottomHeater).ConfigureAwait(false);
             this._systemBoardStateHr550.FirmwareVersionSatelliteHandle = versionInfo.Item1;
-            versionInfo = await this.GetBoardVersionsAsync(HR550BoardTypes.HeaterHeadBoard).ConfigureAwait(false);
+            versionInfo = await this.GetBoardVersionsAsync(HR550BoardTypes.SatelliteHeatingHead).ConfigureAwait(false);
             this._systemBoardStateHr550.FirmwareVersionSatelliteHeatingHead = versionInfo.Item1;
         }
 
@@ -1404,7 +1399,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
             // request the guid of the heating header
             var guidMessage =
                 await
-                this._systemControl.SendMessageAsync<GetBoardIdMessage>(new GetBoardIdMessage((short)HR550BoardTypes.HeaterHeadBoard)).ConfigureAwait(false);
+                this._systemControl.SendMessageAsync<GetBoardIdMessage>(new GetBoardIdMessage((short)HR550BoardTypes.SatelliteHeatingHead)).ConfigureAwait(false);
 
             if (guidMessage == null)
             {
@@ -1456,7 +1451,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
         private async void HeatingHeadBoardErrorStateChanged(BaseStateEventMessage obj)
         {
             var message = obj as ErrorHeatingHeadBoardStateEventMessage;
-            await (this._errorInfoManager?.ReceiveNewErrorAsync(message.Error, message.ErrorId, message.CurrentErrorActive, DateTime.Now, PridanexErrorSourceType.BoardHeatingHeat)).ConfigureAwait(false);
+            await (this._errorInfoManager?.ReceiveNewErrorAsync(message.Error, message.ErrorId, message.CurrentErrorActive, DateTime.Now, PridanexErrorSourceType.TopHeater)).ConfigureAwait(false);
         }
 
         /// <summary>
@@ -1535,7 +1530,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
         private async void PowerBoardErrorStateChanged(BaseStateEventMessage obj)
         {
             var message = obj as ErrorPowerBoardStateEventMessage;
-            await (this._errorInfoManager?.ReceiveNewErrorAsync(message.Error, message.ErrorId, message.CurrentErrorActive, DateTime.Now, PridanexErrorSourceType.BoardPower)).ConfigureAwait(false);
+            await (this._errorInfoManager?.ReceiveNewErrorAsync(message.Error, message.ErrorId, message.CurrentErrorActive, DateTime.Now, PridanexErrorSourceType.PowerBoard)).ConfigureAwait(false);
         }
 
         private void PwmPowerStateChanged(BaseStateEventMessage obj)
@@ -1567,12 +1562,12 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
             var heatingHeadBoardIdMessage =
                 await
                 this._systemControl.SendMessageAsync<GetBoardIdMessage>(
-                    new GetBoardIdMessage(CommunicationComponent.HeaterHeadBoard)).ConfigureAwait(false);
+                    new GetBoardIdMessage(CommunicationComponent.SatelliteHeatingHeadBoard)).ConfigureAwait(false);
 
             var bottomHeaterBoardIdMessage =
                 await
                 this._systemControl.SendMessageAsync<GetBoardIdMessage>(
-                    new GetBoardIdMessage(CommunicationComponent.BottomHeaterBoard)).ConfigureAwait(false);
+                    new GetBoardIdMessage(CommunicationComponent.SatelliteBottomHeaterBoard)).ConfigureAwait(false);
 
             if (controlBoardIdMessage != null)
             {
@@ -1586,12 +1581,12 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
 
             if (heatingHeadBoardIdMessage != null)
             {
-                this._errorInfoManager?.SetBoardUuid(HR550BoardTypes.HeaterHeadBoard, heatingHeadBoardIdMessage.ID);
+                this._errorInfoManager?.SetBoardUuid(HR550BoardTypes.SatelliteHeatingHead, heatingHeadBoardIdMessage.ID);
             }
 
             if (bottomHeaterBoardIdMessage != null)
             {
-                this._errorInfoManager?.SetBoardUuid(HR550BoardTypes.BottomHeaterBoard, bottomHeaterBoardIdMessage.ID);
+                this._errorInfoManager?.SetBoardUuid(HR550BoardTypes.SatelliteBottomHeater, bottomHeaterBoardIdMessage.ID);
             }
         }
 
@@ -1623,21 +1618,21 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
 
             for (var i = 0; i < 16; i++)
             {
-                var message = await this._systemControl.SendMessageAsync<GetFirmwareErrorMessage>(new GetFirmwareErrorMessage(CommunicationComponent.HeaterHeadBoard, i)).ConfigureAwait(false);
+                var message = await this._systemControl.SendMessageAsync<GetFirmwareErrorMessage>(new GetFirmwareErrorMessage(CommunicationComponent.SatelliteHeatingHeadBoard, i)).ConfigureAwait(false);
 
                 if (message != null)
                 {
-                    await (this._errorInfoManager?.SetHistoryErrorAsync(message.ErrorNumber, message.ErrorId, message.Active, HR550BoardTypes.HeaterHeadBoard)).ConfigureAwait(false);
+                    await (this._errorInfoManager?.SetHistoryErrorAsync(message.ErrorNumber, message.ErrorId, message.Active, HR550BoardTypes.SatelliteHeatingHead)).ConfigureAwait(false);
                 }
             }
 
             for (var i = 0; i < 16; i++)
             {
-                var message = await this._systemControl.SendMessageAsync<GetFirmwareErrorMessage>(new GetFirmwareErrorMessage(CommunicationComponent.BottomHeaterBoard, i)).ConfigureAwait(false);
+                var message = await this._systemControl.SendMessageAsync<GetFirmwareErrorMessage>(new GetFirmwareErrorMessage(CommunicationComponent.SatelliteBottomHeaterBoard, i)).ConfigureAwait(false);
 
                 if (message != null)
                 {
-                    await (this._errorInfoManager?.SetHistoryErrorAsync(message.ErrorNumber, message.ErrorId, message.Active, HR550BoardTypes.BottomHeaterBoard)).ConfigureAwait(false);
+                    await (this._errorInfoManager?.SetHistoryErrorAsync(message.ErrorNumber, message.ErrorId, message.Active, HR550BoardTypes.SatelliteBottomHeater)).ConfigureAwait(false);
                 }
             }
         }
@@ -1651,10 +1646,10 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
                 new GetFirmwarErrorInitialStatusMessage(CommunicationComponent.PowerBoard)).ConfigureAwait(false);
 
             var heatingHeadErrorStatus = await this._systemControl.SendMessageAsync<GetFirmwarErrorInitialStatusMessage>(
-                new GetFirmwarErrorInitialStatusMessage(CommunicationComponent.HeaterHeadBoard)).ConfigureAwait(false);
+                new GetFirmwarErrorInitialStatusMessage(CommunicationComponent.SatelliteHeatingHeadBoard)).ConfigureAwait(false);
 
             var bottomHeaterErrorStatus = await this._systemControl.SendMessageAsync<GetFirmwarErrorInitialStatusMessage>(
-                new GetFirmwarErrorInitialStatusMessage(CommunicationComponent.BottomHeaterBoard)).ConfigureAwait(false);
+                new GetFirmwarErrorInitialStatusMessage(CommunicationComponent.SatelliteBottomHeaterBoard)).ConfigureAwait(false);
 
             // The initial status is passed on only when all four boards answered. Otherwise none
             // of the four is passed on.
@@ -1666,8 +1661,8 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
 
             await (this._errorInfoManager?.GetDeviceErrorsInitStatusAsync(controlBoardErrorStatus.InititialErrorStatus, HR550BoardTypes.ControlBoard)).ConfigureAwait(false);
             await (this._errorInfoManager?.GetDeviceErrorsInitStatusAsync(powerBoardErrorStatus.InititialErrorStatus, HR550BoardTypes.PowerBoard)).ConfigureAwait(false);
-            await (this._errorInfoManager?.GetDeviceErrorsInitStatusAsync(heatingHeadErrorStatus.InititialErrorStatus, HR550BoardTypes.HeaterHeadBoard)).ConfigureAwait(false);
-            await (this._errorInfoManager?.GetDeviceErrorsInitStatusAsync(bottomHeaterErrorStatus.InititialErrorStatus, HR550BoardTypes.BottomHeaterBoard)).ConfigureAwait(false);
+            await (this._errorInfoManager?.GetDeviceErrorsInitStatusAsync(heatingHeadErrorStatus.InititialErrorStatus, HR550BoardTypes.SatelliteHeatingHead)).ConfigureAwait(false);
+            await (this._errorInfoManager?.GetDeviceErrorsInitStatusAsync(bottomHeaterErrorStatus.InititialErrorStatus, HR550BoardTypes.SatelliteBottomHeater)).ConfigureAwait(false);
         }
 
         /// <summary>
@@ -1840,11 +1835,11 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
             if (e.PropertyName == "VisionBoxPosition")
             {
                 var active = false;
-                if (this.SystemBoardState.VisionBoxPosition != PridanexVisionBoxPositionType.Active)
+                if (this.SystemBoardState.VisionBoxPosition != PridanexVisionBoxPositionType.ActivePosition)
                 {
                     await this.SetVisionBoxLedAsync(false, false, 0, 0).ConfigureAwait(false);
                 }
-                else if (this.SystemBoardState.VisionBoxPosition == PridanexVisionBoxPositionType.Active)
+                else if (this.SystemBoardState.VisionBoxPosition == PridanexVisionBoxPositionType.ActivePosition)
                 {
                     active = true;
                 }
@@ -1866,8 +1861,8 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
             this._systemBoardStateHr550.Tc3SensorTemperature = this._filterTc3.Filter((float)message.Tc3);
             this._systemBoardStateHr550.IrSensorTemperature = this._filterIrs.Filter((float)message.Irs);
 
-            this._eventAggregator.Publish(new TemperatureControlSensorChangedEvent(TemperatureSensorChangedType.PreHeater, this._systemBoardStateHr550.Tc1SensorTemperature, this._systemBoardStateHr550.Tc2SensorTemperature, this._systemBoardStateHr550.IrSensorTemperature, this._systemBoardStateHr550.Tc3SensorTemperature));
-            this._eventAggregator.Publish(new TemperatureControlSensorChangedEvent(TemperatureSensorChangedType.BottomHeater, this._systemBoardStateHr550.Tc1SensorTemperature, this._systemBoardStateHr550.Tc2SensorTemperature, this._systemBoardStateHr550.IrSensorTemperature, this._systemBoardStateHr550.Tc3SensorTemperature));
+            this._eventAggregator.Publish(new TemperatureControlSensorChangedEvent(TemperatureSensorChangedType.Tc, this._systemBoardStateHr550.Tc1SensorTemperature, this._systemBoardStateHr550.Tc2SensorTemperature, this._systemBoardStateHr550.IrSensorTemperature, this._systemBoardStateHr550.Tc3SensorTemperature));
+            this._eventAggregator.Publish(new TemperatureControlSensorChangedEvent(TemperatureSensorChangedType.Ir, this._systemBoardStateHr550.Tc1SensorTemperature, this._systemBoardStateHr550.Tc2SensorTemperature, this._systemBoardStateHr550.IrSensorTemperature, this._systemBoardStateHr550.Tc3SensorTemperature));
 
             // Satellite readings are published unfiltered. The output values come from the most
             // recent HeatersOutput event.
@@ -1912,16 +1907,16 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
 
             // Add two dummy heating zones if profile has non or only one heating zone, that the count of heating zones = 4 (this have to be); 
             IPridanexTimeZoneEntity solderPhase1 =
-                new PridanexTimeZoneEntity { HeaterConfig = new PridanexHeaterConfigEntity(), TimeZoneType = PridanexTimeZoneType.SolderPhase1, TimeZoneNumber = 1 };
+                new PridanexTimeZoneEntity { HeaterConfig = new PridanexHeaterConfigEntity(), TimeZoneType = PridanexTimeZoneType.HeatingPhase, TimeZoneNumber = 1 };
             IPridanexTimeZoneEntity solderPhase2 =
-                new PridanexTimeZoneEntity { HeaterConfig = new PridanexHeaterConfigEntity(), TimeZoneType = PridanexTimeZoneType.SolderPhase1, TimeZoneNumber = 1 };
+                new PridanexTimeZoneEntity { HeaterConfig = new PridanexHeaterConfigEntity(), TimeZoneType = PridanexTimeZoneType.HeatingPhase, TimeZoneNumber = 1 };
             // The zone count alone decides how many real heating phases there are. 9 means two, 8
             // means one, 7 means none. Any other count adds no heating configs, so the list
             // reaches only 2 entries and the count check below throws.
             if (profile.TimeZones.Count == 9)
             {
                 // heating phase 1 and 2
-                var timeZoneSolder = profile.TimeZones.FirstOrDefault(tz => tz.TimeZoneType == PridanexTimeZoneType.SolderPhase1);
+                var timeZoneSolder = profile.TimeZones.FirstOrDefault(tz => tz.TimeZoneType == PridanexTimeZoneType.HeatingPhase);
                 if (timeZoneSolder == null)
                 {
                     throw new PridanexInvalidDataException("Profile has no heating phase 1 time zone");
@@ -1930,7 +1925,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
                 heaterConfigs.Add(timeZoneSolder.HeaterConfig);
 
                 timeZoneSolder =
-                    profile.TimeZones.FirstOrDefault(tz => tz.TimeZoneType == PridanexTimeZoneType.SolderPhase1 && tz.TimeZoneNumber == 2);
+                    profile.TimeZones.FirstOrDefault(tz => tz.TimeZoneType == PridanexTimeZoneType.HeatingPhase && tz.TimeZoneNumber == 2);
                 if (timeZoneSolder == null)
                 {
                     throw new PridanexInvalidDataException("Profile has no heating phase 2 time zone!!!");
@@ -1942,7 +1937,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
             if (profile.TimeZones.Count == 8)
             {
                 // heating phase 1 and dummy 2
-                var timeZoneSolder = profile.TimeZones.FirstOrDefault(tz => tz.TimeZoneType == PridanexTimeZoneType.SolderPhase1);
+                var timeZoneSolder = profile.TimeZones.FirstOrDefault(tz => tz.TimeZoneType == PridanexTimeZoneType.HeatingPhase);
                 if (timeZoneSolder == null)
                 {
                     throw new PridanexInvalidDataException("Profile has no heating phase 1 time zone");
@@ -1963,7 +1958,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
 
             if (isDesoldering)
             {
-                var timeZoneSolder = profile.TimeZones.FirstOrDefault(tz => tz.TimeZoneType == PridanexTimeZoneType.SolderPreTime);
+                var timeZoneSolder = profile.TimeZones.FirstOrDefault(tz => tz.TimeZoneType == PridanexTimeZoneType.HeatingPhasePreDesoldering);
                 if (timeZoneSolder == null)
                 {
                     throw new PridanexInvalidDataException("Profile has no predesoldering phase time zone!!!");
@@ -1971,7 +1966,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
 
                 heaterConfigs.Add(timeZoneSolder.HeaterConfig);
 
-                timeZoneSolder = profile.TimeZones.FirstOrDefault(tz => tz.TimeZoneType == PridanexTimeZoneType.DeSoldering);
+                timeZoneSolder = profile.TimeZones.FirstOrDefault(tz => tz.TimeZoneType == PridanexTimeZoneType.Desoldering);
                 if (timeZoneSolder == null)
                 {
                     throw new PridanexInvalidDataException("Profile has no desoldering phase time zone!!!");
@@ -1981,7 +1976,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
             }
             else
             {
-                var timeZoneSolder = profile.TimeZones.FirstOrDefault(tz => tz.TimeZoneType == PridanexTimeZoneType.PreSoldering);
+                var timeZoneSolder = profile.TimeZones.FirstOrDefault(tz => tz.TimeZoneType == PridanexTimeZoneType.HeatingPhasePreSoldering);
                 if (timeZoneSolder == null)
                 {
                     throw new PridanexInvalidDataException("Profile has no presoldering phase time zone!!!");

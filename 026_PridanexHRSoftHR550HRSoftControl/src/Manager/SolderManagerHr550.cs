@@ -66,7 +66,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
                 return currentWorkflowState != null
                        && !currentWorkflowState.Name.Equals(DesolderStateType.UnLoad)
                        && !currentWorkflowState.Name.Equals(DesolderStateType.ErrorExecuted)
-                       && !currentWorkflowState.Name.Equals(DesolderStateType.Abort)
+                       && !currentWorkflowState.Name.Equals(DesolderStateType.DesolderAbort)
                        && !currentWorkflowState.Name.Equals(DesolderStateType.PreStop)
                        && !currentWorkflowState.Name.Equals(DesolderStateType.Load)
                        && !currentWorkflowState.Name.Equals(DesolderStateType.AbortFinished);
@@ -144,7 +144,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
                 && temperature >= _activeProfile.TempraturePipette)
             {
                 _alreadyMovedPipetteDown =
-                    DesolderStateMachine.ConfirmWorkflowAction(DesolderActionType.PipetteDown);
+                    DesolderStateMachine.ConfirmWorkflowAction(DesolderActionType.MovePipetteToContact);
             }
         }
 
@@ -213,7 +213,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
             IsSolderingActive = false;
             // Abort is confirmed before cancelling. The cancel then makes pending cancellation
             // checks in workflow steps throw, and the state handler catches that.
-            var result = DesolderStateMachine.ConfirmWorkflowAction(DesolderActionType.Abort);
+            var result = DesolderStateMachine.ConfirmWorkflowAction(DesolderActionType.AbortDesolder);
             _solderingCancellationTokenSource?.Cancel();
             return result;
         }
@@ -282,7 +282,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
                 _eventAggregator.Publish(
                     new WorkflowProcessInformationEvent(
                         _localizationService.GetStringByKey("MoveTableToMiddleHintText"),
-                        PridanexWorkFlowStepNotificationType.Warning), PublicationThread.MainThread);
+                        PridanexWorkFlowStepNotificationType.Warning), PublicationThread.UIThread);
                 if (_solderingCancellationTokenSource == null)
                 {
                     await _systemBoardControlManager.WaitForTrayTableInCenterPositionAsync().ConfigureAwait(false);
@@ -297,12 +297,12 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
 
             _solderingCancellationTokenSource?.Token.ThrowIfCancellationRequested();
             if (_systemBoardControlManager.SystemBoardState.VisionBoxPosition
-                != PridanexVisionBoxPositionType.Standby)
+                != PridanexVisionBoxPositionType.InactivePosition)
             {
                 _eventAggregator.Publish(
                     new WorkflowProcessInformationEvent(
                         _localizationService.GetStringByKey("MoveInVisionBoxHintText"),
-                        PridanexWorkFlowStepNotificationType.Warning), PublicationThread.MainThread);
+                        PridanexWorkFlowStepNotificationType.Warning), PublicationThread.UIThread);
                 if (_solderingCancellationTokenSource == null)
                 {
                     await _systemBoardControlManager.WaitForVisionBoxInStandbyPositionAsync().ConfigureAwait(false);
@@ -332,7 +332,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
             _eventAggregator.Publish(
                 new WorkflowProcessInformationEvent(
                     _localizationService.GetStringByKey("DesolderStartCollerHintText"),
-                    PridanexWorkFlowStepNotificationType.Info), PublicationThread.MainThread);
+                    PridanexWorkFlowStepNotificationType.Information), PublicationThread.UIThread);
             var result = await _motionControlManager.MovePipetteToAboveTrayPositionAsync().ConfigureAwait(false);
             return result;
         }     
@@ -448,13 +448,13 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
         {
             if (!_coolingActiv)
             {
-                DesolderStateMachine.ConfirmWorkflowAction(DesolderActionType.Abort);
+                DesolderStateMachine.ConfirmWorkflowAction(DesolderActionType.AbortDesolder);
             }
 
             _eventAggregator.Publish(
                 new WorkflowProcessInformationEvent(
                     _localizationService.GetStringByKey("DesolderFinishedHintText"),
-                    PridanexWorkFlowStepNotificationType.Info), PublicationThread.MainThread);
+                    PridanexWorkFlowStepNotificationType.Information), PublicationThread.UIThread);
             return true;
         }
 
@@ -573,7 +573,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
             _eventAggregator.Publish(
                 new WorkflowProcessInformationEvent(
                     _localizationService.GetStringByKey("DesolderingInProgressHintText"),
-                    PridanexWorkFlowStepNotificationType.Info), PublicationThread.MainThread);
+                    PridanexWorkFlowStepNotificationType.Information), PublicationThread.UIThread);
             return result;
         }
 
@@ -628,7 +628,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
                             (DesolderStateType)DesolderStateMachine.CurrentWorkflowState.Name
                             != DesolderStateType.Clamp)
                         {
-                            DesolderStateMachine.ConfirmWorkflowAction(DesolderActionType.Abort);
+                            DesolderStateMachine.ConfirmWorkflowAction(DesolderActionType.AbortDesolder);
                         }
                     }
                     break;

@@ -12,7 +12,6 @@ using Pridanex.HRSoft.Framework.Common.Common.Events;
 using Pridanex.HRSoft.Framework.Common.Common.StateMachine;
 using Pridanex.HRSoft.Framework.Common.HRSoftControl;
 using Pridanex.HRSoft.Framework.Common.HRSoftControl.StateMachine.TeachInProcessStateMachine;
-using Pridanex.HRSoft.Framework.Common.Interfaces.Device;
 using Pridanex.HRSoft.Framework.Common.Interfaces.Enums;
 using Pridanex.HRSoft.Framework.Common.Interfaces.Events.EventArgs;
 using Pridanex.HRSoft.Framework.Common.Interfaces.Manager;
@@ -188,12 +187,12 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
 
             // When the laser lens is active, the search waits for the board to report a lens
             // change before it starts.
-            if (SystemBoardControlManager.SystemBoardState.CameraLens == ObjectLensType.Laser)
+            if (SystemBoardControlManager.SystemBoardState.CameraLens == ObjectLensType.Undefined)
             {
                 await SystemBoardControlManager.WaitForObjectLensChangedAsync().ConfigureAwait(false);
             }
 
-            _eventAggregator.Publish(new ImageProcessingModeChangedEvent(false), PublicationThread.MainThread);
+            _eventAggregator.Publish(new ImageProcessingModeChangedEvent(false), PublicationThread.UIThread);
 
             double oldFocusValue = -1;
 
@@ -319,7 +318,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
 
             // The heating head vision position is taken unchanged from the same reading, while the
             // pipette value passes through TakePositionWithDeltaComponent first.
-            _pipetteVisionBoxPosition = MotionControlManager.TakePositionWithDeltaComponent(pipetteVisionPos);
+            _pipetteVisionBoxPosition = MotionControlManager.TakePositionWithDeltaComponent((int)pipetteVisionPos);
             _heatingHeadVisionBoxPosition = motorFocusPosition.Item2;
 
             await MotionControlManager.MovePipetteToPositionByMotorStepsAsync(_pipetteVisionBoxPosition);
@@ -420,45 +419,45 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
             // Each condition reports its matching bool field. RemoveStateMachineConditions must
             // detach exactly these handlers.
             _pipetteContactDriveFinishedCondition =
-                TeachInCondition.GetWorkflowCondition(TeachInConditionType.IS_PIPETTECONTACTDRIVE_FINISHED);
+                TeachInCondition.GetWorkflowCondition(TeachInConditionType.PipetteContactDriveFinished);
             _pipetteContactDriveFinishedCondition.CheckCondition += PipetteContactDriveFinishedConditionOnCheckCondition;
 
             _heaterHeadExitPosDriveFinishedCondition =
-                TeachInCondition.GetWorkflowCondition(TeachInConditionType.IS_HEATERHEADEXITPOSDRIVE_FINISHED);
+                TeachInCondition.GetWorkflowCondition(TeachInConditionType.HeaterHeadExitposDriveFinished);
             _heaterHeadExitPosDriveFinishedCondition.CheckCondition +=
                 HeaterHeadExitposDriveFinishedConditionOnCheckCondition;
 
             _tableUnderPipetteCondition =
-                TeachInCondition.GetWorkflowCondition(TeachInConditionType.IS_TABLEUNDERPIPETTE);
+                TeachInCondition.GetWorkflowCondition(TeachInConditionType.TableUnderPippete);
             _tableUnderPipetteCondition.CheckCondition += TableUnderPippeteConditionOnCheckCondition;
 
             _isAutoFocusFinishedCondition =
-                TeachInCondition.GetWorkflowCondition(TeachInConditionType.IS_AUTOFOCUSFINISHED);
+                TeachInCondition.GetWorkflowCondition(TeachInConditionType.AutofocusFinished);
             _isAutoFocusFinishedCondition.CheckCondition += AutoFocusFinishedConditionCheckCondition;
 
             _pipetteExitPosDriveFinishedCondition =
-                TeachInCondition.GetWorkflowCondition(TeachInConditionType.IS_PIPETTEEXITPOSDRIVE_FINISHED);
+                TeachInCondition.GetWorkflowCondition(TeachInConditionType.PipetteExitPosDriveFinished);
             _pipetteExitPosDriveFinishedCondition.CheckCondition +=
                 PipetteExitPosDriveFinishedConditionOnCheckCondition;
 
             _isFetchedFinishedCondition = 
-                TeachInCondition.GetWorkflowCondition(TeachInConditionType.IS_FETCHEDFINISHED);
+                TeachInCondition.GetWorkflowCondition(TeachInConditionType.FetchPlateFromTrayFinished);
             _isFetchedFinishedCondition.CheckCondition += IsFetchedFinishedCheckCondition;
 
             _tableInCenterCondition =
-                TeachInCondition.GetWorkflowCondition(TeachInConditionType.IS_TABLEINCENTER);
+                TeachInCondition.GetWorkflowCondition(TeachInConditionType.TableInCenter);
             _tableInCenterCondition.CheckCondition += TableInCenterConditionOnCheckCondition;
 
             _visionBoxOutCondition =
-                TeachInCondition.GetWorkflowCondition(TeachInConditionType.IS_VISIONBOXOUT);
+                TeachInCondition.GetWorkflowCondition(TeachInConditionType.VisionBoxOut);
             _visionBoxOutCondition.CheckCondition += VisionBoxOutConditionOnCheckCondition;
 
             _heaterHead2ExitPositionDriveFinishedCondition =
-                TeachInCondition.GetWorkflowCondition(TeachInConditionType.IS_HEATERHEAD2EXIT_POSITIONDRIVE_FINISHED);
+                TeachInCondition.GetWorkflowCondition(TeachInConditionType.HeaterHead2ExitPositionDriveFinished);
             _heaterHead2ExitPositionDriveFinishedCondition.CheckCondition +=
                 HeaterHead2ExitPositionDriveFinishedConditionOnCheckCondition;
             _moveVisionbox2ParkPosFinishedCondition =
-                TeachInCondition.GetWorkflowCondition(TeachInConditionType.IS_MOVEVISIONBOX2PARKPOS_FINISHED);
+                TeachInCondition.GetWorkflowCondition(TeachInConditionType.MoveVisionbox2ParkposFinished);
             _moveVisionbox2ParkPosFinishedCondition.CheckCondition +=
                 MoveVisionbox2ParkposFinishedConditionOnCheckCondition;
             _isPlatePlacedFinishedCondition =
@@ -466,7 +465,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
             _isPlatePlacedFinishedCondition.CheckCondition += PlacePlateOnPlateFinishedConditionOnCheckCondition;
 
             _isStartPositionFinishedCondition =
-                TeachInCondition.GetWorkflowCondition(TeachInConditionType.IS_STARTED);
+                TeachInCondition.GetWorkflowCondition(TeachInConditionType.IsStartPositionFinished);
             _isStartPositionFinishedCondition.CheckCondition += IsStartPosotionFinishedConditionOnCheckCondition;
         }
 
@@ -592,7 +591,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
                 {
                     await SystemBoardControlManager.SetLaserAsync(false).ConfigureAwait(true);
                     await MotionControlManager.MoveMotorsToParkPositionAsync().ConfigureAwait(true);
-                    TeachInStateMachine.ConfirmWorkflowAction(TeachInActionType.DONE);
+                    TeachInStateMachine.ConfirmWorkflowAction(TeachInActionType.NextStep);
                 }
             }
         }
@@ -836,7 +835,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
                 // Check Cancel
                 CancellationTokenSource.Token.ThrowIfCancellationRequested();
             }
-            else if (toTeachInState.Name.Equals(TeachInStateType.FETCH_COMPONENT))
+            else if (toTeachInState.Name.Equals(TeachInStateType.FetchPlateFromTray))
             {
                 _isFetchedFinished = false;
                 _isFetchedFinishedCondition.RecheckCondition();
@@ -887,7 +886,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
 
                 // This is the same lens wait as in the focus search. Both flags become true only
                 // after it.
-                if (SystemBoardControlManager.SystemBoardState.CameraLens == ObjectLensType.Laser)
+                if (SystemBoardControlManager.SystemBoardState.CameraLens == ObjectLensType.Undefined)
                 {
                     await SystemBoardControlManager.WaitForObjectLensChangedAsync().ConfigureAwait(false);
                 }
@@ -901,7 +900,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
                 _visionBoxOutCondition.RecheckCondition();
                 TeachInStateMachine.ConfirmWorkflowAction(TeachInActionType.TIMER_ELAPSED);
             }
-            else if (toTeachInState.Name.Equals(TeachInStateType.AUTOFOCUS))
+            else if (toTeachInState.Name.Equals(TeachInStateType.AutoFocus))
             {
                 _isAutofocusFinished = false;
                 _isAutoFocusFinishedCondition.RecheckCondition();
@@ -916,7 +915,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
                 TeachInStateMachine.ConfirmWorkflowAction(TeachInActionType.TIMER_ELAPSED);
             }
 
-            else if (toTeachInState.Name.Equals(TeachInStateType.MOVEVISIONBOX2PARKPOS))
+            else if (toTeachInState.Name.Equals(TeachInStateType.VisionBox_Visionbox2Parkpos))
             {
                 _moveVisionbox2ParkPosFinished = false;
                 _moveVisionbox2ParkPosFinishedCondition.RecheckCondition();
@@ -938,7 +937,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
                 // Check Cancel
                 CancellationTokenSource.Token.ThrowIfCancellationRequested();
 
-                await MotionControlManager.MoveHeatingHeadToPositionAsync(PridanexHeaterHeadPositionType.FocusPosition)
+                await MotionControlManager.MoveHeatingHeadToPositionAsync(PridanexHeaterHeadPositionType.Distance50mm)
                     .ConfigureAwait(true);
 
                 // Check Cancel
@@ -971,7 +970,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
                 TeachInStateMachine.ConfirmWorkflowAction(
                     TeachInActionType.TIMER_ELAPSED);
             }
-            else if (toTeachInState.Name.Equals(TeachInStateType.FINISHED))
+            else if (toTeachInState.Name.Equals(TeachInStateType.FinishTeachIn))
             {
                 // Both park moves start before either is awaited, so they run concurrently.
                 var moveHeadTask = MotionControlManager.MoveHeatingHeadToParkPositionAsync();

@@ -9,9 +9,6 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager {
     using Pridanex.HRSoft.Framework.Common.IxveFen;
     using Pridanex.HRSoft.Framework.Common.HRSoftControl;
     using Pridanex.HRSoft.Framework.Common.HRSoftControl.StateMachine;
-    using Pridanex.HRSoft.Framework.Common.Interfaces.DeviceControl;
-    using Pridanex.HRSoft.Framework.Common.Interfaces.CalnoMex;
-    using Pridanex.HRSoft.Framework.Common.Interfaces.HRSoftControl;
     using Pridanex.HRSoft.Framework.Common.Interfaces.Manager;
     using Pridanex.HRSoft.Framework.Common.Interfaces.Others;
     using Pridanex.HRSoft.Framework.UI.UI.Resources;
@@ -27,7 +24,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager {
         private async Task FromWorkflowStateChangeAsync(ReworkState fromReworkState, WorkflowStateChangedEventArgs e) {
             // Each branch returns, so only one cleanup runs per transition; states not listed here
             // get no cleanup.
-            if (fromReworkState.Name.Equals(ReworkStateType.DesolderNewElement)) {
+            if (fromReworkState.Name.Equals(ReworkStateType.DesolderElement)) {
                 // ConfigureAwait(true) resumes on the captured context, so code after the await
                 // keeps running on the caller's thread.
                 await FromDesolderElementAsync().ConfigureAwait(true);
@@ -40,11 +37,11 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager {
                 return;
             }
 
-            if (fromReworkState.Name.Equals(ReworkStateType.Inspection)) {
+            if (fromReworkState.Name.Equals(ReworkStateType.InspectElement)) {
                 await FromInspectElementAsync().ConfigureAwait(true);
                 return;
             }
-            if (fromReworkState.Name.Equals(ReworkStateType.SupplyFromTray)) {
+            if (fromReworkState.Name.Equals(ReworkStateType.SupplyElementFromTray)) {
                 await FromSupplyFromTrayAsync().ConfigureAwait(true);
                 return;
             }
@@ -52,7 +49,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager {
                 await FromSolderElementAsync().ConfigureAwait(true);
                 return;
             }
-            if (fromReworkState.Name.Equals(ReworkStateType.ProfileSelector)) {
+            if (fromReworkState.Name.Equals(ReworkStateType.SelectProfile)) {
                 FromProfileSelector();
                 return;
             }
@@ -65,6 +62,104 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager {
                 // Unsubscribes the tray position handler so board state changes stop moving the
                 // tray once this state is left.
                 this.SystemBoardControlManager.SystemBoardState.PropertyChanged -= this.ChangeTrayPosition;
+            }
+        }
+
+        /// <summary>
+        /// Runs the step handler of the rework state that is entered; states not listed here have none.
+        /// </summary>
+        private async Task ToWorkflowStateChangeAsync(ReworkState toReworkState, WorkflowStateChangedEventArgs e) {
+            if (toReworkState.Name.Equals(ReworkStateType.SelectProfile)) {
+                await ToSelectProfileAsync().ConfigureAwait(true);
+                return;
+            }
+            if (toReworkState.Name.Equals(ReworkStateType.OrientBoard)) {
+                await ToOrientBoardAsync().ConfigureAwait(true);
+                return;
+            }
+            if (toReworkState.Name.Equals(ReworkStateType.PreviousState)) {
+                await ToOrientBoardPreviousStepAsync().ConfigureAwait(true);
+                return;
+            }
+            if (toReworkState.Name.Equals(ReworkStateType.Back2PrepareOrientBoardWithVisionBox)) {
+                await ToOrientBoardWithVisionboxPreviousStepAsync().ConfigureAwait(true);
+                return;
+            }
+            if (toReworkState.Name.Equals(ReworkStateType.OrientBoardWithVisionBox)) {
+                await ToOrientBoardWithVisionBoxAsync().ConfigureAwait(true);
+                return;
+            }
+            if (toReworkState.Name.Equals(ReworkStateType.UseVisionBoxForDesolder)) {
+                await ToUseVisionBoxForDesolder().ConfigureAwait(true);
+                return;
+            }
+            if (toReworkState.Name.Equals(ReworkStateType.DesolderElement)) {
+                await ToDesolderElementAsync().ConfigureAwait(true);
+                return;
+            }
+            if (toReworkState.Name.Equals(ReworkStateType.PrepareReleaseElement)) {
+                await ToPrepareReleaseElementAsync().ConfigureAwait(true);
+                return;
+            }
+            if (toReworkState.Name.Equals(ReworkStateType.ReleaseElement)) {
+                await ToReleaseElementAsync().ConfigureAwait(true);
+                return;
+            }
+            if (toReworkState.Name.Equals(ReworkStateType.FinishReleaseElement)) {
+                await ToFinishReleaseElementAsync().ConfigureAwait(true);
+                return;
+            }
+            if (toReworkState.Name.Equals(ReworkStateType.PrepareSupplyFromTray)) {
+                await ToPrepareSupplyFromTrayAsync().ConfigureAwait(true);
+                return;
+            }
+            if (toReworkState.Name.Equals(ReworkStateType.SupplyElementFromTray)) {
+                await ToSupplyElementFromTrayAsync().ConfigureAwait(true);
+                return;
+            }
+            if (toReworkState.Name.Equals(ReworkStateType.SupplyElementFromBoard)) {
+                await ToSupplyElementFromBoardAsync().ConfigureAwait(true);
+                return;
+            }
+            if (toReworkState.Name.Equals(ReworkStateType.OrientElementFromBoard)) {
+                await ToOrientElementFromBoardAsync().ConfigureAwait(true);
+                return;
+            }
+            if (toReworkState.Name.Equals(ReworkStateType.DipElement)) {
+                await ToDipElementAsync().ConfigureAwait(true);
+                return;
+            }
+            if (toReworkState.Name.Equals(ReworkStateType.DipElementProcess)) {
+                await ToDipProcessAsync().ConfigureAwait(true);
+                return;
+            }
+            if (toReworkState.Name.Equals(ReworkStateType.OrientElement)) {
+                await ToOrientElementAsync().ConfigureAwait(true);
+                return;
+            }
+            if (toReworkState.Name.Equals(ReworkStateType.OrientElementAndBoard)) {
+                await ToOrientElementAndBoardAsync().ConfigureAwait(true);
+                return;
+            }
+            if (toReworkState.Name.Equals(ReworkStateType.SpotElement)) {
+                await ToSpotElementAsync().ConfigureAwait(true);
+                return;
+            }
+            if (toReworkState.Name.Equals(ReworkStateType.PlacingElementOnBoard)) {
+                await ToPlacingElementOnBoardAsync().ConfigureAwait(true);
+                return;
+            }
+            if (toReworkState.Name.Equals(ReworkStateType.PreparePreSolderingInspect)) {
+                await ToPreparePreSolderingInspectAsync().ConfigureAwait(true);
+                return;
+            }
+            if (toReworkState.Name.Equals(ReworkStateType.PrepareInspectElement)) {
+                await ToPrepareInspectionAsync().ConfigureAwait(true);
+                return;
+            }
+            if (toReworkState.Name.Equals(ReworkStateType.SolderElement)) {
+                await ToSolderElementAsync().ConfigureAwait(true);
+                return;
             }
         }
 
@@ -109,7 +204,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager {
             }
 
             // Handlers are attached only after the definition has loaded.
-            this.ReworkStateMachine.BeforeWorkflowStateChange += this.WorkflowManagerHR550BeforeWorkflowStateChange;
+            this.ReworkStateMachine.BeforeWorkflowStateChange += WorkflowManagerHR550BeforeWorkflowStateChange;
             this.ReworkStateMachine.ActualWorkflowStateChanged += this.WorkflowManagerHR500WorkflowStateChanged;
             this.ReworkStateMachine.AllowedActionsChanged += this.WorkflowStateMachineAllowedActionsChanged;
 

@@ -32,7 +32,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
             // PreSolderingInspectionFinished is a different condition type from
             // PreSolderingInspectFinished, which is fetched further down. Each one has its own
             // field and its own handler, so the two must not be merged or swapped.
-            _preSolderingInspectionFinishedCondition = ReworkCondition.GetWorkflowCondition(ReworkConditionType.PreSolderingInspectionFinished);
+            _preSolderingInspectionFinishedCondition = ReworkCondition.GetWorkflowCondition(ReworkConditionType.PreSolderingInspectFinished);
 
             _finishReleaseElementFinishedCondition = ReworkCondition.GetWorkflowCondition(ReworkConditionType.FinishReleaseElementFinished);
 
@@ -43,7 +43,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
             var PlacingSelectedCondition = ReworkCondition.GetWorkflowCondition(ReworkConditionType.PlacingSelected);
             var InspectionSelectedCondition = ReworkCondition.GetWorkflowCondition(ReworkConditionType.InspectionSelected);
             var SolderSelectedCondition = ReworkCondition.GetWorkflowCondition(ReworkConditionType.SolderSelected);
-            var PreSolderingInspectSelected = ReworkCondition.GetWorkflowCondition(ReworkConditionType.PreSolderingInspectSelected);
+            var PreSolderingInspectSelected = ReworkCondition.GetWorkflowCondition(ReworkConditionType.PreSolderingInspectionSelected);
 
             _prepareReleaseElementFinishedCondition = ReworkCondition.GetWorkflowCondition(ReworkConditionType.PrepareReleaseElementFinished);
             _useVisionBoxIsPreparedCondition = ReworkCondition.GetWorkflowCondition(ReworkConditionType.UseVisionBoxIsPrepared);
@@ -55,13 +55,13 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
             var PlacingFinishedCondition = ReworkCondition.GetWorkflowCondition(ReworkConditionType.PlacingFinished);
             var DipSelectedCondition = ReworkCondition.GetWorkflowCondition(ReworkConditionType.DipSelected);
             var DipNotSelectedCondition = ReworkCondition.GetWorkflowCondition(ReworkConditionType.DipNotSelected);
-            var SupplyFromTrayCondition = ReworkCondition.GetWorkflowCondition(ReworkConditionType.SupplyFromTray);
-            var SupplyFromBoardCondition = ReworkCondition.GetWorkflowCondition(ReworkConditionType.SupplyFromBoard);
+            var SupplyFromTrayCondition = ReworkCondition.GetWorkflowCondition(ReworkConditionType.SupplyFromTraySelected);
+            var SupplyFromBoardCondition = ReworkCondition.GetWorkflowCondition(ReworkConditionType.SupplyFromBoardSelected);
             _orientBoardWithVisionBoxFinishedCondition = ReworkCondition.GetWorkflowCondition(ReworkConditionType.OrientBoardWithVisionBoxFinished);
             _desolderFinishedCondition = ReworkCondition.GetWorkflowCondition(ReworkConditionType.DesolderFinished);
             // The condition type is SoldererFinished, while the field and the handler use
             // "Solder".
-            _solderFinishedCondition = ReworkCondition.GetWorkflowCondition(ReworkConditionType.SoldererFinished);
+            _solderFinishedCondition = ReworkCondition.GetWorkflowCondition(ReworkConditionType.SolderFinished);
             _releaseElementFinishedCondition = ReworkCondition.GetWorkflowCondition(ReworkConditionType.ReleaseElementFinished);
             _prepareSupplyFromTrayFinishedCondition = ReworkCondition.GetWorkflowCondition(ReworkConditionType.PrepareSupplyFromTrayFinished);
             _dipElementFinishedCondition = ReworkCondition.GetWorkflowCondition(ReworkConditionType.DipElementFinished);

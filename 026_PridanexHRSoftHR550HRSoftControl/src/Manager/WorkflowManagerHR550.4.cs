@@ -8,18 +8,11 @@ using Pridanex.HRSoft.Framework.Common.Entities;
 using Pridanex.HRSoft.Framework.Common.HRSoftControl;
 using Pridanex.HRSoft.Framework.Common.HRSoftControl.StateMachine;
 using Pridanex.HRSoft.Framework.Common.Interfaces;
-using Pridanex.HRSoft.Framework.Common.Interfaces.Device.Motion.SystemBoard;
-using Pridanex.HRSoft.Framework.Common.Interfaces.Device.Process;
-using Pridanex.HRSoft.Framework.Common.Interfaces.Device.Vision;
 using Pridanex.HRSoft.Framework.Common.Interfaces.Entities;
 using Pridanex.HRSoft.Framework.Common.Interfaces.Enums;
 using Pridanex.HRSoft.Framework.Common.Interfaces.Manager;
 using Pridanex.HRSoft.Framework.Common.Interfaces.Others;
-using Pridanex.HRSoft.Framework.Common.Messages.Devices.Vision;
-using Pridanex.HRSoft.Framework.Device.Common.BoardParameters;
-using Pridanex.HRSoft.Framework.UI.Header.Events;
 using Pridanex.HRSoft.HR550.UI.ViewModel;
-using Microsoft.Practices.Prism.PubSubEvents;
 using Microsoft.Practices.Unity;
 
 namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
@@ -52,7 +45,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
             // active profile it is false.
             e.IsTrue = _profileManager.ActiveProfile != null &&
                        _profileManager.ActiveProfile.PlacerPosition.PlaceDipMode !=
-                       PridanexPlaceDipModeType.Manual;
+                       PridanexPlaceDipModeType.None;
         }
 
         private void PreSolderingInspectFinishedConditionOnCheckCondition(object o,
@@ -105,14 +98,14 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
             // true.
             e.IsTrue = _profileManager.ActiveProfile != null &&
                        _profileManager.ActiveProfile.ComponentSupplyType ==
-                       SupplyType.Board;
+                       SupplyType.FromBoard;
         }
 
         private void SupplyFromTrayConditionOnCheckCondition(object o, CheckConditionEventArgs e)
         {
             e.IsTrue = _profileManager.ActiveProfile != null &&
                        _profileManager.ActiveProfile.ComponentSupplyType ==
-                       SupplyType.Tray;
+                       SupplyType.FromTray;
         }
 
         /// <summary>
@@ -140,7 +133,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
             // and preparation counts as finished at once. Otherwise the flag is raised only after
             // the box has reached standby.
             if (SystemBoardControlManager.SystemBoardState.VisionBoxPosition ==
-                PridanexVisionBoxPositionType.AboveDesoldering)
+                PridanexVisionBoxPositionType.ActivePosition)
             {
                 _prepareInspectionFinished = true;
                 _prepareInspectionFinishedCondition.RecheckCondition();
@@ -186,8 +179,8 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
             if (ReworkStateMachine.CurrentWorkflowState.Name
                 .Equals(ReworkStateType.HandleReworkStatus))
                 if (profile.ProcessSteps.HasFlag(PridanexProcessSteps.SupplyComponent) ||
-                    profile.ProcessSteps.HasFlag(PridanexProcessSteps.Desoldering) ||
-                    profile.ProcessSteps.HasFlag(PridanexProcessSteps.Placement) ||
+                    profile.ProcessSteps.HasFlag(PridanexProcessSteps.Desolder) ||
+                    profile.ProcessSteps.HasFlag(PridanexProcessSteps.Place) ||
                     profile.ProcessSteps.HasFlag(PridanexProcessSteps.Reject))
                 {
                     e.IsTrue = false;
@@ -208,7 +201,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
         {
             e.IsTrue = _profileManager.ActiveProfile != null &&
                        _profileManager.ActiveProfile.ProcessSteps.HasFlag(
-                           PridanexProcessSteps.OrientComponent);
+                           PridanexProcessSteps.Inspection);
         }
 
         private async Task MovePipetteToVisionBoxPositionAsync()
@@ -263,7 +256,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
             // The null-conditional also yields false when there is no profile manager.
             e.IsTrue = _profileManager?.ActiveProfile != null &&
                        _profileManager.ActiveProfile.ProcessSteps.HasFlag(
-                           PridanexProcessSteps.Placement);
+                           PridanexProcessSteps.Place);
         }
 
         private void PreparePreSolderingInspectFinishedConditionOnCheckCondition(object sender,

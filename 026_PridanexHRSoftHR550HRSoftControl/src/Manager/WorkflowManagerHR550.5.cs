@@ -35,8 +35,8 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
             var preScorCondition = ReworkCondition.GetWorkflowCondition(ReworkConditionType.PreSolderingInspect);
             var releaseElementSelectedCondition = ReworkCondition.GetWorkflowCondition(ReworkConditionType.ReleaseElementSelected);
             var supplyElementSelectedCondition = ReworkCondition.GetWorkflowCondition(ReworkConditionType.SupplyElement);
-            var inSpectSelectedCondition = ReworkCondition.GetWorkflowCondition(ReworkConditionType.InspectSelected);
-            var preSolderingInspectSelectedCondition = ReworkCondition.GetWorkflowCondition(ReworkConditionType.PreSolderingInspectSelected);
+            var inSpectSelectedCondition = ReworkCondition.GetWorkflowCondition(ReworkConditionType.InspectionSelected);
+            var preSolderingInspectSelectedCondition = ReworkCondition.GetWorkflowCondition(ReworkConditionType.PreSolderingInspectionSelected);
             var placingFinishedCondition = ReworkCondition.GetWorkflowCondition(ReworkConditionType.PlacingFinished);
             var vBNotInParkPositionCondition = ReworkCondition.GetWorkflowCondition(ReworkConditionType.VisionBoxNotInParkPosition);
 
@@ -141,7 +141,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
             if (ReworkStateMachine.CurrentWorkflowState.Name.Equals(ReworkStateType.WaitingProcessStart) &&
                 (profile.ProcessSteps.HasFlag(PridanexProcessSteps.Supply)
                 || profile.ProcessSteps.HasFlag(PridanexProcessSteps.Place)
-                || profile.ProcessSteps.HasFlag(PridanexProcessSteps.PreInspect)))
+                || profile.ProcessSteps.HasFlag(PridanexProcessSteps.PreSolderingInspection)))
             {
                 e.IsTrue = false;
                 return;
@@ -240,7 +240,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
 
             // If the vision box is already at TileSensor, the step finishes without waiting for
             // the standby position.
-            if (SystemBoardControlManager.SystemBoardState.VisionBoxPosition == PridanexVisionBoxPositionType.TileSensor)
+            if (SystemBoardControlManager.SystemBoardState.VisionBoxPosition == PridanexVisionBoxPositionType.ActivePosition)
             {
                 _useVisionBoxForDesolderFinished = true;
                 _useVisionBoxForDesolderFinishedCondition.RecheckCondition();
@@ -285,7 +285,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
             {
                 _prepareReleaseElementFinished = true;
                 _prepareReleaseElementFinishedCondition.RecheckCondition();
-                ReworkStateMachine.ConfirmWorkflowAction(ReworkActionType.Desolder);
+                ReworkStateMachine.ConfirmWorkflowAction(ReworkActionType.StartDesolder);
             }
             else
             {
@@ -297,7 +297,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
                 // wait for tray moving and placed under pipette
                 _prepareReleaseElementFinished = true;
                 _prepareReleaseElementFinishedCondition.RecheckCondition();
-                ReworkStateMachine.ConfirmWorkflowAction(ReworkActionType.Desolder);
+                ReworkStateMachine.ConfirmWorkflowAction(ReworkActionType.StartDesolder);
             }
             if (Logger.IsDebugEnabled) { Logger.Debug("In desolder step: laser was switched on and desolder process was started."); }
             return result;

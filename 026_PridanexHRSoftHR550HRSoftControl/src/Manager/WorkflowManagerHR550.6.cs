@@ -5,15 +5,11 @@ using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
 using Pridanex.HRSoft.Framework.Common.Common.Events;
-using Pridanex.HRSoft.Framework.Common.Entities.Enums;
 using Pridanex.HRSoft.Framework.Common.HRSoftControl;
 using Pridanex.HRSoft.Framework.Common.HRSoftControl.StateMachine;
-using Pridanex.HRSoft.Framework.Common.Interfaces.Constants;
 using Pridanex.HRSoft.Framework.Common.Interfaces.Enums;
 using Pridanex.HRSoft.Framework.Common.Interfaces.Others;
 using Pridanex.HRSoft.Framework.UI.Data.Events;
-using Pridanex.HRSoft.Framework.UI.Data.Events.ProcessSettingView;
-using Pridanex.HRSoft.HR550.UI.Popups;
 
 namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
 {
@@ -65,12 +61,12 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
 
             // Only a tray that started on the right or left waits for its own active position. Any
             // other start position reaches the center check below.
-            if (currentTrayPos == PridanexTrayPositionType.Right)
+            if (currentTrayPos == PridanexTrayPositionType.RightTrayInCenter)
             {
                 await SystemBoardControlManager.WaitForRightTrayInActivePositionAsync(_cancelWorkflowTokenSource.Token).ConfigureAwait(false);
                 _dipElementFinished = true;
             }
-            else if (currentTrayPos == PridanexTrayPositionType.Left)
+            else if (currentTrayPos == PridanexTrayPositionType.LeftTrayInCenter)
             {
                 await SystemBoardControlManager.WaitForLeftTrayInActivePositionAsync(_cancelWorkflowTokenSource.Token).ConfigureAwait(false);
                 _dipElementFinished = true;
@@ -88,7 +84,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
             // _dipElementFinished rather than the reset above.
             _dipElementFinishedCondition.RecheckCondition();
 
-            ReworkStateMachine.ConfirmWorkflowAction(ReworkActionType.Next);
+            ReworkStateMachine.ConfirmWorkflowAction(ReworkActionType.NextStep);
         }
 
         #endregion
@@ -128,7 +124,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
 
             _cancelWorkflowTokenSource.Token.ThrowIfCancellationRequested();
 
-            ReworkStateMachine.ConfirmWorkflowAction(ReworkActionType.Next);
+            ReworkStateMachine.ConfirmWorkflowAction(ReworkActionType.NextStep);
 
             // This tray position is recorded only after the dip motion has finished.
             // ToOrientElementAsync compares the current tray against it to decide whether the tray
@@ -150,7 +146,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
             var tasks = new List<Task>
             {
                 SystemBoardControlManager.SetLaserAsync(true),
-                SystemBoardControlManager.ChangeButtonLedStateAsync(PridanexButtonLedType.Cancel, true)
+                SystemBoardControlManager.ChangeButtonLedStateAsync(PridanexButtonLedType.CancelButtonLed, true)
             };
 
             // The laser and the LED calls run concurrently. A fault in either one surfaces here,
@@ -162,12 +158,12 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
             _useVisionBoxIsPreparedCondition.RecheckCondition();
 
             // If the vision box is already active, Next is confirmed at once without polling.
-            if (SystemBoardControlManager.SystemBoardState.VisionBoxPosition == PridanexVisionBoxPositionType.Active)
+            if (SystemBoardControlManager.SystemBoardState.VisionBoxPosition == PridanexVisionBoxPositionType.ActivePosition)
             {
                 _useVisionBoxIsPrepared = true;
                 _useVisionBoxIsPreparedCondition.RecheckCondition();
 
-                ReworkStateMachine.ConfirmWorkflowAction(ReworkActionType.Next);
+                ReworkStateMachine.ConfirmWorkflowAction(ReworkActionType.NextStep);
             }
             else
             {
@@ -177,9 +173,9 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
                 // box becomes active or the state machine leaves WaitForVisionBox. In the second
                 // case the method returns without setting the flag or confirming Next, and the
                 // debug log below is skipped.
-                while (SystemBoardControlManager.SystemBoardState.VisionBoxPosition != PridanexVisionBoxPositionType.Active)
+                while (SystemBoardControlManager.SystemBoardState.VisionBoxPosition != PridanexVisionBoxPositionType.ActivePosition)
                 {
-                    if (ReworkStateMachine.CurrentWorkflowState.Name != ReworkStateType.WaitForVisionBox)
+                    if (!ReworkStateMachine.CurrentWorkflowState.Name.Equals(ReworkStateType.WaitForVisionBox))
                         return;
 
                     await Task.Delay(200).ConfigureAwait(false);
@@ -188,7 +184,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
                 _useVisionBoxIsPrepared = true;
                 _useVisionBoxIsPreparedCondition.RecheckCondition();
 
-                ReworkStateMachine.ConfirmWorkflowAction(ReworkActionType.Next);
+                ReworkStateMachine.ConfirmWorkflowAction(ReworkActionType.NextStep);
             }
 
             if (Logger.IsDebugEnabled)
@@ -209,8 +205,8 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
             var tasks = new List<Task>
             {
                 SystemBoardControlManager.SetLaserAsync(false),
-                SystemBoardControlManager.ChangeButtonLedStateAsync(PridanexButtonLedType.Cancel, true),
-                SystemBoardControlManager.ChangeButtonLedStateAsync(PridanexButtonLedType.Next, true)
+                SystemBoardControlManager.ChangeButtonLedStateAsync(PridanexButtonLedType.CancelButtonLed, true),
+                SystemBoardControlManager.ChangeButtonLedStateAsync(PridanexButtonLedType.NextButtonLed, true)
             };
 
             await Task.WhenAll(tasks.ToList()).ConfigureAwait(false);
@@ -235,7 +231,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
             var tasks = new List<Task>
             {
             SystemBoardControlManager.SetLaserAsync(true),
-            SystemBoardControlManager.ChangeButtonLedStateAsync(PridanexButtonLedType.Cancel, true)
+            SystemBoardControlManager.ChangeButtonLedStateAsync(PridanexButtonLedType.CancelButtonLed, true)
             };
 
             await Task.WhenAll(tasks.ToList()).ConfigureAwait(false);
@@ -345,11 +341,11 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
             _prepareBeforeSolderInspectFinished = false;
             _preparePreSolderingInspectFinishedCondition.RecheckCondition();
 
-            if (SystemBoardControlManager.SystemBoardState.VisionBoxPosition == PridanexVisionBoxPositionType.Active)
+            if (SystemBoardControlManager.SystemBoardState.VisionBoxPosition == PridanexVisionBoxPositionType.ActivePosition)
             {
                 _prepareBeforeSolderInspectFinished = true;
                 _preparePreSolderingInspectFinishedCondition.RecheckCondition();
-                ReworkStateMachine.ConfirmWorkflowAction(ReworkActionType.Next);
+                ReworkStateMachine.ConfirmWorkflowAction(ReworkActionType.NextStep);
             }
             else
             {
@@ -358,7 +354,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
                 await SystemBoardControlManager.WaitForVisionBoxInActivePositionAsync(_cancelWorkflowTokenSource.Token).ConfigureAwait(true);
                 _prepareBeforeSolderInspectFinished = true;
                 _preparePreSolderingInspectFinishedCondition.RecheckCondition();
-                ReworkStateMachine.ConfirmWorkflowAction(ReworkActionType.Next);
+                ReworkStateMachine.ConfirmWorkflowAction(ReworkActionType.NextStep);
             }
         }
         #endregion
@@ -383,11 +379,11 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
                 _cancelWorkflowTokenSource.Token.ThrowIfCancellationRequested();
             }
 
-            if (SystemBoardControlManager.SystemBoardState.VisionBoxPosition == PridanexVisionBoxPositionType.Active)
+            if (SystemBoardControlManager.SystemBoardState.VisionBoxPosition == PridanexVisionBoxPositionType.ActivePosition)
             {
                 _prepareInspectionFinished = true;
                 _prepareInspectionFinishedCondition.RecheckCondition();
-                ReworkStateMachine.ConfirmWorkflowAction(ReworkActionType.Next);
+                ReworkStateMachine.ConfirmWorkflowAction(ReworkActionType.NextStep);
             }
             else
             {
@@ -398,7 +394,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
                 _prepareInspectionFinished = true;
                 _prepareInspectionFinishedCondition.RecheckCondition();
 
-                ReworkStateMachine.ConfirmWorkflowAction(ReworkActionType.Next);
+                ReworkStateMachine.ConfirmWorkflowAction(ReworkActionType.NextStep);
             }
         }
         #endregion
@@ -426,7 +422,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
             _prepareReleaseElementFinished = true;
             _prepareReleaseElementFinishedCondition.RecheckCondition();
 
-            ReworkStateMachine.ConfirmWorkflowAction(ReworkActionType.Next);
+            ReworkStateMachine.ConfirmWorkflowAction(ReworkActionType.NextStep);
         }
         #endregion
 
@@ -459,7 +455,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
             _releaseElementFinished = true;
             _releaseElementFinishedCondition.RecheckCondition();
 
-            ReworkStateMachine.ConfirmWorkflowAction(ReworkActionType.Next);
+            ReworkStateMachine.ConfirmWorkflowAction(ReworkActionType.NextStep);
 
             return pipetteMovedCloseToComponent;
 
@@ -479,8 +475,8 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
             // because the workflow hands control to the profile selector.
             _cancelWorkflowTokenSource = new CancellationTokenSource();
 
-            await SystemBoardControlManager.ChangeButtonLedStateAsync(PridanexButtonLedType.Cancel, false).ConfigureAwait(true);
-            await SystemBoardControlManager.ChangeButtonLedStateAsync(PridanexButtonLedType.Next, false).ConfigureAwait(true);
+            await SystemBoardControlManager.ChangeButtonLedStateAsync(PridanexButtonLedType.CancelButtonLed, false).ConfigureAwait(true);
+            await SystemBoardControlManager.ChangeButtonLedStateAsync(PridanexButtonLedType.NextButtonLed, false).ConfigureAwait(true);
 
             _eventAggregator?.Publish(new StartProfileSelectorEvent());
 

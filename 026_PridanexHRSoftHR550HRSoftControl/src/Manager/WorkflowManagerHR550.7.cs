@@ -1,26 +1,16 @@
 using System;
 using System.Collections.Concurrent;
 using System.Threading.Tasks;
-using Pridanex.HRSoft.Framework.Common.Common.Data;
 using Pridanex.HRSoft.Framework.Common.Common.Events;
 using Pridanex.HRSoft.Framework.Common.Common.StateMachine;
-using Pridanex.HRSoft.Framework.Common.IxveFen.PridanexException;
 using Pridanex.HRSoft.Framework.Common.Entities;
-using Pridanex.HRSoft.Framework.Common.Entities.BackendMessages;
-using Pridanex.HRSoft.Framework.Common.Entities.Calibration;
 using Pridanex.HRSoft.Framework.Common.HRSoftControl;
-using Pridanex.HRSoft.Framework.Common.HRSoftControl.ActivityLog;
 using Pridanex.HRSoft.Framework.Common.HRSoftControl.StateMachine;
 using Pridanex.HRSoft.Framework.Common.Interfaces.Enums;
 using Pridanex.HRSoft.Framework.Common.Interfaces.Manager;
 using Pridanex.HRSoft.Framework.Common.Interfaces.Others;
 using Pridanex.HRSoft.Framework.Common.Utils.Extensions;
-using Pridanex.HRSoft.Framework.Device.DeviceControl.Helper;
-using Pridanex.HRSoft.Framework.Device.DeviceControl.Helper.MotionControlHelper;
-using Pridanex.HRSoft.Framework.Device.DeviceControl.Helper.MotionControlHelper.Results;
-using Pridanex.HRSoft.Framework.Device.DeviceControl.Helper.SystemBoardControlHelper;
 using Pridanex.HRSoft.Framework.Device.CalnoMex;
-using Pridanex.HRSoft.Framework.UI.Data.FrontendMessages;
 
 namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
 {
@@ -39,20 +29,20 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
             // In calibration position the step is confirmed at once. Otherwise it waits until the
             // vision box reports standby, and that wait ends early if the workflow token is
             // cancelled.
-            if (SystemBoardControlManager.SystemBoardState.VisionBoxPosition == PridanexVisionBoxPositionType.CalibrationPosition)
+            if (SystemBoardControlManager.SystemBoardState.VisionBoxPosition == PridanexVisionBoxPositionType.ActivePosition)
             {
-                ReworkStateMachine.ConfirmWorkflowAction(ReworkActionType.Cancel);
+                ReworkStateMachine.ConfirmWorkflowAction(ReworkActionType.CancelRework);
             }
             else
             {
                 await SystemBoardControlManager.WaitForVisionBoxInStandbyPositionAsync(_cancelWorkflowTokenSource.Token)
                     .ConfigureAwait(false);
-                ReworkStateMachine.ConfirmWorkflowAction(ReworkActionType.Cancel);
+                ReworkStateMachine.ConfirmWorkflowAction(ReworkActionType.CancelRework);
             }
 
             _spotElementFinished = true;
             _spotElementFinishedCondition.RecheckCondition();
-            ReworkStateMachine.ConfirmWorkflowAction(ReworkActionType.Cancel);
+            ReworkStateMachine.ConfirmWorkflowAction(ReworkActionType.CancelRework);
         }
 
         private async Task ToPrepareSupplyFromTrayAsync()
@@ -93,7 +83,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
 
             _cancelWorkflowTokenSource.Token.ThrowIfCancellationRequested();
             await
-                MotionControlManager.MoveHeatingHeadSecureToPositionAsync(PridanexHeaterHeadPositionType.ParkPosition)
+                MotionControlManager.MoveHeatingHeadSecureToPositionAsync(PridanexHeaterHeadPositionType.Distance70mm)
                     .ConfigureAwait(false);
 
             _cancelWorkflowTokenSource.Token.ThrowIfCancellationRequested();
@@ -118,7 +108,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
 
             _supplyElementFromBoardFinished = true;
             _supplyElementFromBoardFinishedCondition.RecheckCondition();
-            ReworkStateMachine.ConfirmWorkflowAction(ReworkActionType.Cancel);
+            ReworkStateMachine.ConfirmWorkflowAction(ReworkActionType.CancelRework);
         }
 
         private async Task<bool> ToPlacingElementOnBoardAsync()
@@ -134,12 +124,12 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
 
             _cancelWorkflowTokenSource.Token.ThrowIfCancellationRequested();
             await
-                MotionControlManager.MoveHeatingHeadSecureToPositionAsync(PridanexHeaterHeadPositionType.ParkPosition)
+                MotionControlManager.MoveHeatingHeadSecureToPositionAsync(PridanexHeaterHeadPositionType.Distance70mm)
                     .ConfigureAwait(true);
 
             // NORMAL mode drives to contact with the regular moves. Any other mode splits the way
             // down into a relative move and a slow move that both depend on the profile.
-            if (_profileManager.ActiveProfile.PlacerPosition.PlacerMode == PridanexPlacerModeType.NORMAL)
+            if (_profileManager.ActiveProfile.PlacerPosition.PlacerMode == PridanexPlacerModeType.Place)
             {
                 //防止被撞坏
                 if (_contactMovementDistance < COMPONENT_HEIGHT_BOUNDARY)
@@ -152,7 +142,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
             }
             else
             {
-                long microMetersAllowedToDrive = MotionControlManager.MicrometersAllowedToDriveWithComponent();
+                long microMetersAllowedToDrive = (long)MotionControlManager.MicrometersAllowedToDriveWithComponent();
 
                 const long endContactMovementInMicroMeter = 5000;
                 // This relative move covers everything allowed except the last 5000 micrometers.
@@ -186,7 +176,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
             _placingElementOnBoardFinished = true;
             _placingElementOnBoardFinishedCondition.RecheckCondition();
             // The result of confirming the action is what this method returns.
-            return ReworkStateMachine.ConfirmWorkflowAction(ReworkActionType.Cancel);
+            return ReworkStateMachine.ConfirmWorkflowAction(ReworkActionType.CancelRework);
         }
 
         private async Task ToSupplyElementFromTrayAsync()
@@ -221,7 +211,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
             // In SAFE dip mode, the pipette first moves the very slow drive way and then goes
             // above the vision box with the print offset. Other modes go above the vision box
             // directly.
-            if (_profileManager.ActiveProfile.PlacerPosition.PlaceDipMode == PridanexPlaceDipModeType.SAFE)
+            if (_profileManager.ActiveProfile.PlacerPosition.PlaceDipMode == PridanexPlaceDipModeType.None)
             {
                 await MotionControlManager.MovePipetteVerySlowAsync(verySlowDriveWay).ConfigureAwait(false);
                 _cancelWorkflowTokenSource.Token.ThrowIfCancellationRequested();
@@ -238,7 +228,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
 
             _supplyElementFromTrayFinished = true;
             _supplyElementFromTrayFinishedCondition.RecheckCondition();
-            ReworkStateMachine.ConfirmWorkflowAction(ReworkActionType.Cancel);
+            ReworkStateMachine.ConfirmWorkflowAction(ReworkActionType.CancelRework);
         }
     }
 }

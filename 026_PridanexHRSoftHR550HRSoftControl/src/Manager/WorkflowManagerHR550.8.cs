@@ -26,7 +26,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
         {
             _orientElementFromBoardFinished = false;
             _orientElementFromBoardFinishedCondition.RecheckCondition();
-            if (SystemBoardControlManager.SystemBoardState.VisionBoxPosition == PridanexVisionBoxPositionType.VisionTrayPosition)
+            if (SystemBoardControlManager.SystemBoardState.VisionBoxPosition == PridanexVisionBoxPositionType.ActivePosition)
             {
                 _orientElementFromBoardFinished = true;
                 _orientElementFromBoardFinishedCondition.RecheckCondition();
@@ -36,7 +36,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
             {
                 // Polls every 200 ms. If the workflow leaves ReworkRunning, it returns without
                 // confirming and the finished flag stays false.
-                while (SystemBoardControlManager.SystemBoardState.VisionBoxPosition != PridanexVisionBoxPositionType.VisionTrayPosition)
+                while (SystemBoardControlManager.SystemBoardState.VisionBoxPosition != PridanexVisionBoxPositionType.ActivePosition)
                 {
                     if ((ReworkStateType)ReworkStateMachine.CurrentWorkflowState.Name != ReworkStateType.ReworkRunning)
                         return;
@@ -78,7 +78,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
         {
             // True only at the board position, so any other position, not just park, reads as
             // false.
-            e.IsTrue = SystemBoardControlManager.SystemBoardState.VisionBoxPosition == PridanexVisionBoxPositionType.VisionBoardPosition;
+            e.IsTrue = SystemBoardControlManager.SystemBoardState.VisionBoxPosition == PridanexVisionBoxPositionType.ActivePosition;
         }
 
         /// <summary>

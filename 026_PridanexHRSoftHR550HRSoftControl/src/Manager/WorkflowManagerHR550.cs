@@ -8,22 +8,15 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
     using System.Threading.Tasks;
     using Framework.Common.Interfaces.Events;
     using Framework.Common.Common.Events;
-    using Framework.Common.HRSoftControl.Events;
     using Framework.Common.HRSoftControl.StateMachine;
-    using Framework.Common.Interfaces.Common;
     using Framework.Common.Interfaces.Entities;
-    using Framework.Common.Interfaces.Entities.Profiles;
-    using Framework.Common.Interfaces.Entities.Trays;
     using Framework.Common.Interfaces.Manager;
     using Framework.Common.Interfaces.Services;
     using Framework.Common.Utils;
-    using Framework.Device.CalnoMex.Common;
     using Framework.UI.Data.Prism.Helper;
     using Framework.UI.Localization;
     using Microsoft.Practices.Prism.Regions;
     using Microsoft.Practices.Unity;
-    using Framework.Common.Interfaces.Entities.Placement;
-    using Framework.Device.MotionControl.Common.Exceptions;
 
     using log4net;
 
@@ -258,7 +251,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
             _finishReleaseElementFinishedCondition.RecheckCondition();
             // The Cancel action is confirmed only after the finished condition has been rechecked
             // as true.
-            this.ReworkStateMachine.ConfirmWorkflowAction(ReworkActionType.Cancel);
+            this.ReworkStateMachine.ConfirmWorkflowAction(ReworkActionType.CancelRework);
         }
         #endregion
 
@@ -326,14 +319,14 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
         {
             // A missing active profile counts as the step not being selected.
             e.IsTrue = _profileManager.ActiveProfile != null &&
-               _profileManager.ActiveProfile.ProcessSteps.HasFlag(PridanexProcessSteps.SpecialComponentInspection);
+               _profileManager.ActiveProfile.ProcessSteps.HasFlag(PridanexProcessSteps.PreSolderingInspection);
         }
 
         private void PreSolderingInspectPreNotSelectedConditionOnCheckCondition(object sender, CheckConditionEventArgs e)
         {
             // This is only false in the PreInspection state with a profile that also desolders or
             // orients with the vision box; in every other state it is true.
-            if (ReworkStateMachine.CurrentWorkflowState.Name.Equals(ReworkStateType.PreInspection))
+            if (ReworkStateMachine.CurrentWorkflowState.Name.Equals(ReworkStateType.PreSolderingInspect))
             {
                 if (_profileManager.ActiveProfile.ProcessSteps.HasFlag(PridanexProcessSteps.Desolder)
                 || _profileManager.ActiveProfile.ProcessSteps.HasFlag(PridanexProcessSteps.OrientCompAndBoardWithVisionBox))
@@ -411,7 +404,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
 
                 // Both flags are set before either condition is rechecked, so the two conditions
                 // never see InCenter and NotInCenter agree with each other.
-                if (SystemBoardControlManager.SystemBoardState.TrayPosition == PridanexTrayPositionType.InCenter)
+                if (SystemBoardControlManager.SystemBoardState.TrayPosition == PridanexTrayPositionType.Center)
                 {
                     _trayIsNotInCenter = false;
                     _trayIsInCenter = true;
@@ -546,7 +539,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
                 await SystemBoardControlManager.SetRpcCameraLampAsync(false).ConfigureAwait(false);
                 // The pipette goes to the rear before the heating head is parked; this order is
                 // kept on purpose in the sequence.
-                await MotionControlManager.MovePipetteToPositionAsync(PipettePositionType.Rear).ConfigureAwait(false);
+                await MotionControlManager.MovePipetteToParkPositionAsync().ConfigureAwait(false);
                 await MotionControlManager.MoveHeatingHeadToParkPositionAsync().ConfigureAwait(false);
             }
             finally

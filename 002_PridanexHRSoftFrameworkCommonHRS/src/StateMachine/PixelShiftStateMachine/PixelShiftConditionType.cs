@@ -19,6 +19,7 @@ namespace Pridanex.HRSoft.Framework.Common.HRSoftControl.StateMachine.PixelShift
     TemplateDropOnTrayCondition,
     TrayInCenterPositionCondition,
     TrayUnderPipetteCondition,
-    PixelShiftIsCalculated
+    PixelShiftIsCalculated,
+    MoveComponentAboveVisionBox,
   }
 }

@@ -21,6 +21,13 @@ namespace Pridanex.HRSoft.Framework.Common.HRSoftControl.StateMachine.PixelShift
     DropTemplateOnTray,
     WaitForTrayInCenterPosition,
     PixelShiftFinishedSuccessfulState,
-    PixelShiftCancelledState
+    PixelShiftCancelledState,
+    MoveComponentAboveVisionBox,
+    MoveTemplateToOriginalPosition,
+    MoveTemplateToTrayPosition,
+    MoveVisionBoxToGreenImagesPosition,
+    MoveVisionBoxToTemplatePosition,
+    TakeGreenImages,
+    TakeRedImages,
   }
 }

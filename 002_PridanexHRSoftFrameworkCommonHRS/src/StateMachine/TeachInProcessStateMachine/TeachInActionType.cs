@@ -11,5 +11,6 @@ namespace Pridanex.HRSoft.Framework.Common.HRSoftControl.StateMachine.TeachInPro
     GoToPreviousStep,
     StopTeachIn,
     Repeat,
+    TIMER_ELAPSED,
   }
 }

@@ -17,6 +17,7 @@ namespace Pridanex.HRSoft.Framework.Common.HRSoftControl.StateMachine.TeachInPro
     HeaterHead2ExitPositionDriveFinished,
     MoveVisionbox2ParkposFinished,
     PlacePlateOnBoardFinished,
-    IsStartPositionFinished
+    IsStartPositionFinished,
+    IS_PLACEPLATEUNDERVISIONBOX2_FINISHED,
   }
 }

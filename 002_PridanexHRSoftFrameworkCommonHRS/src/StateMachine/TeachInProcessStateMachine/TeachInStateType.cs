@@ -23,5 +23,14 @@ namespace Pridanex.HRSoft.Framework.Common.HRSoftControl.StateMachine.TeachInPro
     FinishTeachIn,
     PlacePlateOnBoard,
     CancledTeachIn,
+    DONE,
+    HEATERHEADEXITPOSDRIVE,
+    LASERPROCESS_ON,
+    PIPETTEEXITPOSDRIVE,
+    PIPETTE_CONTACTDRIVE,
+    PLACE_COMPONENT,
+    SELECT_TRAY,
+    START_POSITION,
+    TABLEMOVINGTO_INCENTER,
   }
 }
