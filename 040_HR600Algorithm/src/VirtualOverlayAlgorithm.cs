@@ -50,7 +50,12 @@ namespace HR600Algorithm
             Red = 0, 
             Green = 1, 
             Blue = 2, 
-            White = 3
+            White = 3,
+            /// <summary>
+            /// Keeps the overlay's own gray values (its pin codes) in all three channels; it is
+            /// left out of TogglePinColor.
+            /// </summary>
+            ColorCode = 4
         }
 
         private double _rotationAngle=0;

@@ -27,7 +27,7 @@ namespace HR600DemoAppUEye.Processing
             cam.UEye2Parameter.Subsampling = new Size(1, 1);
              
             cam.UEye2Parameter.Resolution = new Size(1280, 1024);
-            cam.UEye2Parameter.ColorMode = UEyeColorMode.RGB24;
+            cam.UEye2Parameter.ColorMode = UEyeColorMode.Rgb24;
             cam.UEye2Parameter.MirrorUpDown = false;
             cam.UEye2Parameter.MirrorLeftRight = false;
             cam.UEye2Parameter.FlashMode = UEyeFlashMode.Off;
@@ -63,7 +63,7 @@ namespace HR600DemoAppUEye.Processing
             cam.UEye2Parameter.Subsampling = new Size(1, 1);
 
             cam.UEye2Parameter.Resolution = new Size(1280, 1024);
-            cam.UEye2Parameter.ColorMode = UEyeColorMode.RGB24;
+            cam.UEye2Parameter.ColorMode = UEyeColorMode.Rgb24;
             // Only this camera is mirrored vertically.
             cam.UEye2Parameter.MirrorUpDown = true;
             cam.UEye2Parameter.MirrorLeftRight = false;
@@ -99,7 +99,7 @@ namespace HR600DemoAppUEye.Processing
             cam.UEye2Parameter.Subsampling = new Size(1, 1);
 
             cam.UEye2Parameter.Resolution = new Size(960, 686);
-            cam.UEye2Parameter.ColorMode = UEyeColorMode.RGB24;
+            cam.UEye2Parameter.ColorMode = UEyeColorMode.Rgb24;
             cam.UEye2Parameter.MirrorUpDown = false;
             cam.UEye2Parameter.MirrorLeftRight = false;
             cam.UEye2Parameter.FlashMode = UEyeFlashMode.Off;

@@ -7,45 +7,18 @@ using System.Management;
 using System.Threading;
 using System.Windows.Forms;
 using PRIDANEX.Profile;
-using PRIDANEXLanguage;
 using LanreRia;
-using EvdeNo.MotionControl.Tools;
-using PridanexGui.Devices.Motors;
-using PridanexGui.Diagnostics;
 using GarneVo.Basic;
-using PridanexMotorControl.Enums;
-using DorviTro.Algorithm;
-using DorviTro.Algorithm.Calibration;
-using DorviTro.Algorithm.Processing;
-using DorviTro.Algorithm.Visualization;
 using DorviTro.Core;
-using DorviTro.Core.Basic;
 using DorviTro.Core.Diagnostics;
 using DorviTro.Core.Processing;
-using DorviTro.Core.Support;
-using DorviTro.Core.Transition;
 using DorviTro.Devices;
 using DorviTro.Devices.Cameras;
-using DorviTro.Devices.Motion;
-using DorviTro.Devices.Interfaces;
-using DorviTro.Data.Blob;
-using HR600DemoAppUEye.Devices;
 using COM.Interfaces;
-using DorviTro.Device;
-using PRIDANEXMotorControl;
 using RentaNex;
-using PridanexMotorControl.Class;
-using PridanexMotorControl;
-using DorviTro.Device.Motorization;
-using HR600IXBENIA.Devices.Motorization;
-using PridanexGui.DataBinds;
 using System.Drawing.Drawing2D;
 using Pridanex.Base;
 using Pridanex.Voidless.DL;
-using HR600MBI.Definitions;
-using PRIDANEXMotorControl.Class.CircularMotion;
-using PRIDANEX.StateMachine;
-using ExampleProcedure;
 
 namespace HR600DemoAppUEye.Processing
 {
@@ -506,14 +479,14 @@ namespace HR600DemoAppUEye.Processing
                     CurrentState = States.ExampleState;
                     break;
 
-				// Reached for any command Idle does not handle. Running is set to 1 only in
-				// substep 0, while Ending sets it to 2.
+				// Reached for any command Idle does not handle. Running is set to wait only in
+				// substep 0, while Ending sets it to end.
 				default:
 					switch (SubState)
 					{
 						case 0:
 						{
-							args.Running = 1;
+							args.Running = SequencerThreadStates.wait;
 						}
 						break;
 					}
@@ -530,7 +503,7 @@ namespace HR600DemoAppUEye.Processing
 	
 		private void Ending(ActionArgs args)
 		{
-			args.Running = 2;
+			args.Running = SequencerThreadStates.end;
 
             // Handlers are removed before live video stops and the cameras close, so no further
             // OnNextImageReady calls arrive during shutdown.
@@ -640,15 +613,15 @@ namespace HR600DemoAppUEye.Processing
         {
             if (placerData.AutoDip)
             {
-                _inspectionManager.PositioningLog.PositioningType = (uint)PositioningType.DipPositioningFinished;
+                _inspectionManager.PositioningLog.PositioningType = (int)PositioningMode.Dip;
             }
             else if (placerData.AutoPrint)
             {
-                _inspectionManager.PositioningLog.PositioningType = (uint)PositioningType.PrintPositioningFinished;
+                _inspectionManager.PositioningLog.PositioningType = (int)PositioningMode.Print;
             }
             else
             {
-                _inspectionManager.PositioningLog.PositioningType = (uint)PositioningType.PositioningFinished;
+                _inspectionManager.PositioningLog.PositioningType = (int)PositioningMode.Normal;
             }
             
         }
@@ -714,10 +687,10 @@ namespace HR600DemoAppUEye.Processing
             {
                 ProcessState = 0;
                 ProcessNumbers = 0;
-                if (numberDurabilityRepetitions > 0 && ck != null)
+                if (numberDurabilityRepetitions > 0 && valueCallback4 != null)
                 {
                     numberDurabilityRepetitions--;
-                    ck.BeginInvoke(numberDurabilityRepetitions, null, null);
+                    valueCallback4.BeginInvoke(numberDurabilityRepetitions, null, null);
                 }
                 CurrentState = States.Idle;
                 return false;
@@ -785,16 +758,16 @@ namespace HR600DemoAppUEye.Processing
 
                     case States.DurabilityTests:
                         // Each repetition restarts at FindingTargets. It decrements first, then
-                        // calls cl and ck synchronously with the remaining count. At zero the run
+                        // calls valueCallback5 and valueCallback4 synchronously with the remaining count. At zero the run
                         // goes to Idle and shows a message box.
                         if (numberDurabilityRepetitions > 0)
                         {
                             CurrentState = States.FindingTargets;
                             numberDurabilityRepetitions--;
-                            if (cl != null)
-                                cl(numberDurabilityRepetitions);
-                            if (ck != null)
-                                ck(numberDurabilityRepetitions);
+                            if (valueCallback5 != null)
+                                valueCallback5(numberDurabilityRepetitions);
+                            if (valueCallback4 != null)
+                                valueCallback4(numberDurabilityRepetitions);
                         }
                         else
                         {

@@ -24,19 +24,6 @@ namespace HR600DemoAppUEye.Processing
     
     public partial class Engine : Sequencer<Engine.States, Engine.Cmds>
     {
-        /// <summary>
-        /// Decides what OnNextImageReady does with incoming frames: only Normal puts them on the
-        /// display.
-        /// </summary>
-        public enum GrabImageMode
-        {
-            Normal,
-
-            ProcessTop,
-
-            ProcessBottom
-        }
-
         public void ChangeBottomLight(int light)
         {
             // do not switch on/off lights in simulation (slows processing time)
@@ -69,7 +56,7 @@ namespace HR600DemoAppUEye.Processing
                 }
             }
 
-            Trace.Write(TraceTypes.Normal, string.Format("Bottom Light after change: [{0}]", LightsBottom.Value));
+            Trace.Write(TraceTypes.Info, string.Format("Bottom Light after change: [{0}]", LightsBottom.Value));
         }
 
         /// <summary>
@@ -83,7 +70,7 @@ namespace HR600DemoAppUEye.Processing
                 LightsBottom.Value = light;
             }
 
-            Trace.Write(TraceTypes.Normal, string.Format("Bottom Light after change: [{0}]", LightsBottom.Value));
+            Trace.Write(TraceTypes.Info, string.Format("Bottom Light after change: [{0}]", LightsBottom.Value));
         }
 
         public void ChangeRPCLight(int light)
@@ -404,7 +391,7 @@ namespace HR600DemoAppUEye.Processing
         {
             // The delegate is copied to a local before the null check, so a subscriber leaving
             // between check and call cannot cause a null reference.
-            Action<int, int> handler = this.cg;
+            Action<int, int> handler = this.pairValueCallback;
             if (handler != null)
             {
                 handler((int)State, SubState);
@@ -413,7 +400,7 @@ namespace HR600DemoAppUEye.Processing
 
         private void OnViewChanged()
         {
-            Action<int> handler = this.ci;
+            Action<int> handler = this.valueCallback2;
             if (handler != null)
             {
                 handler(_currentView);
@@ -422,7 +409,7 @@ namespace HR600DemoAppUEye.Processing
 
         private void OnGoOnWithProcess()
         {
-            Action<int> handler = this.cj;
+            Action<int> handler = this.valueCallback3;
             if (handler != null)
             {
                 handler(_currentSubStateWhileWaiting);
@@ -738,8 +725,8 @@ namespace HR600DemoAppUEye.Processing
         {
             // Both spans are absolute differences, so start and stop may lie in either order.
             int deltaPixelsTotal = Math.Abs(_inspectionManager.StartYy - _inspectionManager.StopYy);
-            IPosition startPosition = iCOM.GetPosition(EnPositions.ScaleEstimationStart);
-            IPosition goalPosition = iCOM.GetPosition(EnPositions.ScaleEstimationStop);
+            IPosition startPosition = iCOM.GetPosition(EnPositions.CalibrationStartPositionY);
+            IPosition goalPosition = iCOM.GetPosition(EnPositions.CalibrationStopPositionY);
             int deltaMotor = Math.Abs(startPosition.Y - goalPosition.Y);
             // Scales the pixel span per motor step by the shift. For example, 400 pixels over 1000
             // steps with shiftFactor 2 and motor shift 50 gives 400*2*50/1000 = 40. The division

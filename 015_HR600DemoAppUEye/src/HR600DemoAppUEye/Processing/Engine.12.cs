@@ -5,33 +5,20 @@ using COM;
 using GarneVo.Basic;
 using PRIDANEX.Profile;
 using EvdeNo.HRSoftControl;
-using EvdeNo.HRSoftControl.CommunicationComponents;
 using EvdeNo.MotionControl;
-using PridanexDBClient.Data;
 using EvdeNo.MotionControl.Enums;
-using EvdeNo.MotionControl.EventHandling;
 using EvdeNo.MotionControl.Interfaces;
 using HR600Algorithm;
-using HR600MBI;
 using DorviTro.Core.Diagnostics;
-using DorviTro.Core.Exceptions;
 using DorviTro.Core.Processing;
-using HR600DemoAppUEye.Grippers;
 using DorviTro.Devices;
 using DorviTro.Algorithms;
 using DorviTro.Core;
-using DorviTro.Interfaces;
 using DorviTro.Devices.Cameras;
 using OpenCvSharp;
 using System.IO;
 using System.Drawing;
-using HR600DemoAppUEye.Processing.Analysis.Data;
-using HR600DemoAppUEye.Processing.Analysis;
-using HR600DemoAppUEye.Processing.GeneralTypes;
-using HR600DemoAppUEye.Processing.Analysis.Commands;
-using HR600MBI.Device;
 using EvdeNo.SelreVan;
-using HR600DemoAppUEye.Processing.HeatTable;
 
 namespace HR600DemoAppUEye.Processing
 {
@@ -326,8 +313,8 @@ namespace HR600DemoAppUEye.Processing
                     MoveHeatingHead(MinNumberOfFiducialsForCalculation);
                     MovePipette(1);
 
-                    WritePosition(EnPositions.Transfer, State, (PositioningSubStates)SubState, 1, StandardTimeout);
-                    if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.Transfer, 1, StandardTimeout)))
+                    WritePosition(EnPositions.DevicePosition, State, (PositioningSubStates)SubState, 1, StandardTimeout);
+                    if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.DevicePosition, 1, StandardTimeout)))
                     {
                         AbortProcess();
                     }
@@ -592,11 +579,11 @@ namespace HR600DemoAppUEye.Processing
                     // The bottom light is set to the value found for the top camera mark search.
                     ChangeBottomLight(lightValueBottomFindFiducialsTop);
 
-                    IPosition start = iCOM.GetPosition(EnPositions.Transfer);
+                    IPosition start = iCOM.GetPosition(EnPositions.DevicePosition);
                     // The first position is the transfer position with Y offset by twice the scale
                     // estimation motor shift. X and Z are taken from the transfer position.
                     IPosition calPosXAxisNegative = new PositionHR600(start.X, start.Y + 2 * _inspectionManager.ScaleEstimationMotorShift,
-                                                                     start.Z, 0, (byte)(Axis.X | Axis.Y | Axis.Z));
+                                                                     start.Z, 0, (byte)(Position.X_DIRECTION | Position.Y_DIRECTION | Position.Z_DIRECTION));
 
                     WritePosition(calPosXAxisNegative, State, (PositioningSubStates)SubState, 1, StandardTimeout);
                     if (!ErrorHandling.Positioning(iCOM.GoToPosition(calPosXAxisNegative, 1, StandardTimeout)))
@@ -674,14 +661,14 @@ namespace HR600DemoAppUEye.Processing
                     break;
 
                 case TopImageToMotorSubstates.MoveToSecondPosition:
-                    IPosition xAxisPositivePos = iCOM.GetPosition(EnPositions.Transfer);
+                    IPosition xAxisPositivePos = iCOM.GetPosition(EnPositions.DevicePosition);
                     // Only the Y axis is masked, so X and Z stay where the first move left them.
                     // The stage therefore moves by exactly one ScaleEstimationMotorShift in Y (3x
                     // minus 2x). That single shift is what CalculateConversionFactor divides by.
                     // With a transfer Y of 5000 and a shift of 1000, the first position is 7000
                     // and this one is 8000.
                     IPosition calPosXAxisPositive = new PositionHR600(0, xAxisPositivePos.Y + 3 * _inspectionManager.ScaleEstimationMotorShift,
-                                                                    0, 0, (byte)(Axis.Y));
+                                                                    0, 0, Position.Y_DIRECTION);
 
                     WritePosition(calPosXAxisPositive, State, (PositioningSubStates)SubState, 1, StandardTimeout);
                     if (!ErrorHandling.Positioning(iCOM.GoToPosition(calPosXAxisPositive, 1, StandardTimeout)))

@@ -3,8 +3,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using PRIDANEX.SW.Desktop.Framework.Enums;
-using HR600DemoAppUEye.Classes.Enums;
 using PRIDANEX.Profile;
 using System.Threading;
 
@@ -18,16 +16,13 @@ namespace HR600DemoAppUEye.Processing
 
     using COM.Interfaces;
 
-    using PRIDANEX.Profile.DataObjects;
 
-    using EvdeNo.HRSoftControl.AlgorithmExtensions;
     using EvdeNo.MotionControl;
     using EvdeNo.MotionControl.Interfaces;
 
     using GarneVo.Basic;
 
     using HR600Algorithm;
-    using HR600Algorithm.AlgorithmParameters;
 
     using log4net;
 
@@ -125,46 +120,46 @@ namespace HR600DemoAppUEye.Processing
                 #endregion
 
                 case FindTargetsSubStates.WaitAfterDesoldering:
-                    // Waits for positioning only while FindTarget of Flip is in Start and the
+                    // Waits for positioning only while FindTargets of Placement is the actual process and the
                     // first-start flag is 1. Otherwise it proceeds directly.
-                    if (this.Processing[(int)ProcessStates.Flip, (int)ProcessActions.FindTarget] == (int)ProcessPhases.Start &&
-                        (this.FirstStartProcess[(int)ProcessStates.Flip]) == 1)
+                    if (this.Processing[(int)AutomatedProcess.Placement, (int)PlacementSubProcess.FindTargets] == (int)Process.ActivateActualProcess &&
+                        (this.FirstStartProcess[(int)AutomatedProcess.Placement]) == 1)
                     {
                         if (skipPositioning || this.AutoPositioning())
                         {
                             // GoToTargetPosition is recorded as the sub-state while waiting.
                             this.CurrentSubStateWhileWaiting = (int)FindTargetsSubStates.GoToTargetPosition;
-                            this.CurrentSubState = (int)FindTargetsSubStates.DetectTargetsChanged;
+                            this.CurrentSubState = (int)FindTargetsSubStates.GoToTargetPosition;
                         }
                     }
                     else
                     {
-                        this.CurrentSubState = (int)FindTargetsSubStates.DetectTargetsChanged;
+                        this.CurrentSubState = (int)FindTargetsSubStates.GoToTargetPosition;
                     }
                     break;
                 #region Move to Target
 
                 // move to the target and focus the top camera to glass level
                 case FindTargetsSubStates.GoToTargetPosition:
-                    CurrentView = (int)ViewIndexTypes.TopCamera; // set current view to top cam
+                    CurrentView = (int)Views.Live; // set current view to top cam
 
                     // check axis
-                    WritePosition(EnPositions.Target, this.State, (PositioningSubStates)this.SubState);
-                    if (ErrorHandling.Positioning(this.iCOM.GoToFixPosition(EnPositions.Target)) == false)
+                    WritePosition(EnPositions.TargetPosition, this.State, (PositioningSubStates)this.SubState, 0, StandardTimeout);
+                    if (ErrorHandling.Positioning(this.iCOM.GoToFixPosition(EnPositions.TargetPosition, 0, StandardTimeout)) == false)
                     {
                         AbortPositioning();
                     }
 
                     // read position -> Z hight
-                    IPosition position = this.iCOM.GetPosition(EnPositions.actual);
+                    IPosition position = this.iCOM.GetPosition(EnPositions.TargetPosition);
                     // Takes the actual X and Y reached after the fixed Target move.
-                    this._newTargetPos = new Position(position.X, position.Y, 0, 0, (int)MotionProfile.Fast);
+                    this._newTargetPos = new Position(position.X, position.Y, 0, 0, (byte)(Position.X_DIRECTION | Position.Y_DIRECTION));
 
                     // useful for testing, else 0
                     if (this.placerData != null && this.placerData.TargetPosX.CompareTo(0) != 0
                         && this.placerData.TargetPosY.CompareTo(0) != 0)
                     {
-                        this._newTargetPos = new Position(placerData.TargetPosX, placerData.TargetPosY, 0, 0, (int)MotionProfile.Fast);
+                        this._newTargetPos = new Position(placerData.TargetPosX, placerData.TargetPosY, 0, 0, (byte)(Position.X_DIRECTION | Position.Y_DIRECTION));
                     }
 
                     // check axis 
@@ -175,9 +170,9 @@ namespace HR600DemoAppUEye.Processing
                     }
                     
                     // go to final Z- Height mm
-                    var zPosition = new Position(0, 0, this.iCOM.GetPosition(EnPositions.FocusSet).Z, 0, (int)MotionProfile.EasyMove);
-                    WritePosition(zPosition, this.State, (PositioningSubStates)this.SubState);
-                    if (ErrorHandling.Positioning(this.iCOM.GoToPosition(zPosition, 0)) == false)
+                    var zPosition = new Position(0, 0, this.iCOM.GetPosition(EnPositions.DevicePosition).Z, 0, Position.Z_DIRECTION);
+                    WritePosition(zPosition, this.State, (PositioningSubStates)this.SubState, 0, StandardTimeout);
+                    if (ErrorHandling.Positioning(this.iCOM.GoToPosition(zPosition, 0, StandardTimeout)) == false)
                     {
                         AbortPositioning();
                     }
@@ -243,7 +238,7 @@ namespace HR600DemoAppUEye.Processing
                                     }
                                     else
                                     {
-                                        ExceptionHandling.OnCallError((int)FunctionSetPositioningErrorCodes.PositioningGrabTargetImage, (int)ErrorLevels.Positioning, true);
+                                        ExceptionHandling.OnCallError(ImagingError.EmptyCameraImage, ErrorState.Error, true);
                                         // The sweep stops at the first failed grab. Images grabbed
                                         // so far stay in the list.
                                         break;
@@ -281,7 +276,7 @@ namespace HR600DemoAppUEye.Processing
 
                                 if (_inspectionManager.CheckAlgorithmState(_inspectionManager.FindBestBoardContrast) == false)
                                 {
-                                    ExceptionHandling.OnCallError((int)HR600Algorithm.FunctionSetImageAnalysisErrorCodes.CalculateTargetLight, (int)ErrorLevels.Algorithm);
+                                    ExceptionHandling.OnCallError(ImagingError.BoardContrastAlgorithmError, ErrorState.Error, false);
                                     return;
                                 }
 
@@ -310,13 +305,13 @@ namespace HR600DemoAppUEye.Processing
                                 }
                                 else
                                 {
-                                    ExceptionHandling.OnCallError((int)FunctionSetPositioningErrorCodes.PositioningGrabTargetImage, (int)ErrorLevels.Positioning, true);
+                                    ExceptionHandling.OnCallError(ImagingError.EmptyCameraImage, ErrorState.Error, true);
                                     return;
                                 }
                             }
                             else
                             {
-                                ExceptionHandling.OnCallError((int)FunctionSetPositioningErrorCodes.PositioningGrabTargetImage, (int)ErrorLevels.Positioning, true);
+                                ExceptionHandling.OnCallError(ImagingError.EmptyCameraImage, ErrorState.Error, true);
                                 return;
                             }
 
@@ -341,14 +336,14 @@ namespace HR600DemoAppUEye.Processing
 
                             // With a factor of zero or below, all target inputs get the first
                             // target image.
-                            CurrentSubState = (int)FindTargetsSubStates.CalculateTargetPoint;
+                            CurrentSubState = (int)FindTargetsSubStates.Finish;
                         }
                         else // if camera is calibrated, proceed with the next algorithm
                         {
                             // With a positive factor, pin detection gets the best contrast image
                             // instead.
                             _inspectionManager.StatisticalPinDetectionAlgorithm.InputTargetImage = _inspectionManager.FindBestBoardContrast.OutputBestImage;
-                            CurrentSubState = (int)FindTargetsSubStates.StatisticalPinDetection;
+                            CurrentSubState = (int)FindTargetsSubStates.ShiftCamera;
                         }
 
                         // read target position
@@ -357,11 +352,11 @@ namespace HR600DemoAppUEye.Processing
                         // The actual position is read only after this wait following ReadPosition.
                         ThreadUtil.WaitParallel(WaitAfterReadPosition);
                         this._newTargetPos = this.iCOM.GetActualPosition();
-                        this.iCOM.SaveActualPositionAs(EnPositions.actual);
+                        this.iCOM.SaveActualPositionAs(EnPositions.TargetPosition);
 
                         // Moves diagonally by ScaleEstimationOffset each way. From a target at
                         // (5000, 3000) it goes to (5100, 2900), then to (4900, 3100).
-                        var targetScaleEstimationPos = new Position(this._newTargetPos.X + ScaleEstimationOffset, this._newTargetPos.Y - ScaleEstimationOffset, 0, 0, (int)MotionProfile.Fast);
+                        var targetScaleEstimationPos = new Position(this._newTargetPos.X + ScaleEstimationOffset, this._newTargetPos.Y - ScaleEstimationOffset, 0, 0, (byte)(Position.X_DIRECTION | Position.Y_DIRECTION));
                         WritePosition(targetScaleEstimationPos, this.State, (PositioningSubStates)this.SubState, 1, StandardTimeout);
                         if (ErrorHandling.Positioning(this.iCOM.GoToPosition(targetScaleEstimationPos, 1, StandardTimeout)) == false)
                         {
@@ -369,7 +364,7 @@ namespace HR600DemoAppUEye.Processing
                             return;
                         }
 
-                        var backtoStartLocation = new Position(this._newTargetPos.X - ScaleEstimationOffset, this._newTargetPos.Y + ScaleEstimationOffset, 0, 0, (int)MotionProfile.Fast);
+                        var backtoStartLocation = new Position(this._newTargetPos.X - ScaleEstimationOffset, this._newTargetPos.Y + ScaleEstimationOffset, 0, 0, (byte)(Position.X_DIRECTION | Position.Y_DIRECTION));
                         WritePosition(backtoStartLocation, this.State, (PositioningSubStates)this.SubState, 1, StandardTimeout);
                         if (ErrorHandling.Positioning(this.iCOM.GoToPosition(backtoStartLocation, 1, StandardTimeout)) == false)
                         {
@@ -388,7 +383,7 @@ namespace HR600DemoAppUEye.Processing
 
                 case FindTargetsSubStates.ShiftCamera:
                     // go to defined point where using uEye 2 second image is to be made.
-                    var shotPos = new Position(this._newTargetPos.X, this._newTargetPos.Y - _inspectionManager.ScaleEstimationMotorShift, this._newTargetPos.Z, 0, (int)MotionProfile.ManualMove);
+                    var shotPos = new Position(this._newTargetPos.X, this._newTargetPos.Y - _inspectionManager.ScaleEstimationMotorShift, this._newTargetPos.Z, 0, (byte)(Position.X_DIRECTION | Position.Y_DIRECTION | Position.Z_DIRECTION));
                     WritePosition(shotPos, this.State, (PositioningSubStates)this.SubState, 1, StandardTimeout);
                     if (ErrorHandling.Positioning(this.iCOM.GoToPosition(shotPos, 1, StandardTimeout)) == false)
                     {
@@ -417,7 +412,7 @@ namespace HR600DemoAppUEye.Processing
                         }
                         else
                         {
-                            ExceptionHandling.OnCallError((int)FunctionSetPositioningErrorCodes.PositioningGrabTargetImage, (int)ErrorLevels.Positioning, true);
+                            ExceptionHandling.OnCallError(ImagingError.EmptyCameraImage, ErrorState.Error, true);
                             return;
                         }
                     }
@@ -425,7 +420,7 @@ namespace HR600DemoAppUEye.Processing
                     // Fixed file name, overwritten on each run.
                     _targetImage2.SaveImage(_inspectionManager.PositioningResultsPath + "Target\\targetImage2.png");
 
-                    this.CurrentSubState = (int)FindTargetsSubStates.CalculateTargetPoint;
+                    this.CurrentSubState = (int)FindTargetsSubStates.Finish;
                     break;
                 #endregion GrabImage
 
@@ -448,14 +443,14 @@ namespace HR600DemoAppUEye.Processing
 
                     if (this.Automated)
                     {
-                        // Only entry [1, 1] is Start; all others are Init. StateMachineSelector
+                        // Only entry [1, 1] (DetectPins) is ActivateActualProcess; all others are Naught. StateMachineSelector
                         // picks the next state from this matrix.
                         this.Processing = new[,]
                                     {
-                                        { (int)ProcessPhases.Init,  (int)ProcessPhases.Init,  (int)ProcessPhases.Init },
-                                        { (int)ProcessPhases.Init,  (int)ProcessPhases.Start, (int)ProcessPhases.Init },
-                                        { (int)ProcessPhases.Init,  (int)ProcessPhases.Init,  (int)ProcessPhases.Init },
-                                        { (int)ProcessPhases.Init,  (int)ProcessPhases.Init,  (int)ProcessPhases.Init }
+                                        { (int)Process.Naught,  (int)Process.Naught,  (int)Process.Naught },
+                                        { (int)Process.Naught,  (int)Process.ActivateActualProcess, (int)Process.Naught },
+                                        { (int)Process.Naught,  (int)Process.Naught,  (int)Process.Naught },
+                                        { (int)Process.Naught,  (int)Process.Naught,  (int)Process.Naught }
                                     };
                         this.StateMachineSelector();
                     }
@@ -484,7 +479,7 @@ namespace HR600DemoAppUEye.Processing
             // Outside WaitForOkOrRepeat, Repeat has no effect.
             if (this.CurrentSubState == (int)FindTargetsSubStates.WaitForOkOrRepeat)
             {
-                this.CurrentSubState = (int)FindTargetsSubStates.DetectTargetsChanged;
+                this.CurrentSubState = (int)FindTargetsSubStates.GoToTargetPosition;
             }
         }
 
@@ -637,7 +632,7 @@ namespace HR600DemoAppUEye.Processing
 
             if (this._targetImage1 == null || this._targetImage2 == null)
             {
-                ExceptionHandling.OnCallError((int)HR600Algorithm.FunctionSetImageAnalysisErrorCodes.TargetScaleError, (int)ErrorLevels.AlgorithmError);
+                ExceptionHandling.OnCallError(ImagingError.ScaleCouldNotBeEstimated, ErrorState.Error, false);
                 return false;
             }
 
@@ -663,7 +658,7 @@ namespace HR600DemoAppUEye.Processing
 
                 if (_inspectionManager.CheckAlgorithmState(_inspectionManager.CalculateImageShiftAlgorithm3) == false)
                 {
-                    ExceptionHandling.OnCallError((int)HR600Algorithm.FunctionSetImageAnalysisErrorCodes.TargetScaleError, (int)ErrorLevels.AlgorithmError);
+                    ExceptionHandling.OnCallError(ImagingError.ScaleCouldNotBeEstimated, ErrorState.Error, false);
                     return false;
                 }
 
@@ -791,7 +786,7 @@ namespace HR600DemoAppUEye.Processing
                 // They are reported only after all inputs have been set to the unscaled image.
                 if (error)
                 {
-                    ExceptionHandling.OnCallError((int)HR600Algorithm.FunctionSetImageAnalysisErrorCodes.TargetScaleError, (int)ErrorLevels.AlgorithmError);
+                    ExceptionHandling.OnCallError(ImagingError.ScaleCouldNotBeEstimated, ErrorState.Error, false);
                     return false;
                 }
             }

@@ -5,23 +5,13 @@ using GarneVo.Basic;
 using EvdeNo.MotionControl.Enums;
 using EvdeNo.MotionControl.Interfaces;
 using HR600Algorithm;
-using HR600DemoAppUEye.Logic.Entities;
 using DorviTro.Algorithms;
-using DorviTro.Algorithms.Parameters;
-using DorviTro.Algorithms.ThresholdAlgorithms;
 using DorviTro.Core;
-using DorviTro.Core.Exceptions;
 using DorviTro.Core.Processing;
 using DorviTro.Devices.Cameras;
-using DorviTro.Devices.IO;
-using DorviTro.Output;
 using OpenCvSharp;
 using DorviTro.Core.Diagnostics;
-using GarneVo.IO;
-using DorviTro.Algorithms.TemplateMatching.SearchArea;
-using PRIDANEX.GraphicObjects.GraphicObject;
 using EvdeNo.MotionControl;
-using PRIDANEX.Profile.Exceptions;
 
 namespace HR600DemoAppUEye.Processing
 {
@@ -59,15 +49,15 @@ namespace HR600DemoAppUEye.Processing
                     MoveHeatingHead(10);
                     // Start and end motor positions come from the two fiducial positions.
                     // GoToNextPosition builds its rectangle from them.
-                    _inspectionManager.ImageToMotorConversionAlgorithm.MotorStartPositionX = iCOM.GetPosition(EnPositions.Imaging1PositionFiducial1).X;
-                    _inspectionManager.ImageToMotorConversionAlgorithm.MotorStartPositionY = iCOM.GetPosition(EnPositions.Imaging1PositionFiducial1).Y;
-                    _inspectionManager.ImageToMotorConversionAlgorithm.MotorEndPositionX = iCOM.GetPosition(EnPositions.Imaging1PositionFiducial2).X;
-                    _inspectionManager.ImageToMotorConversionAlgorithm.MotorEndPositionY = iCOM.GetPosition(EnPositions.Imaging1PositionFiducial2).Y;
+                    _inspectionManager.ImageToMotorConversionAlgorithm.MotorStartPositionX = iCOM.GetPosition(EnPositions.ImageToMotorCalibrationStart).X;
+                    _inspectionManager.ImageToMotorConversionAlgorithm.MotorStartPositionY = iCOM.GetPosition(EnPositions.ImageToMotorCalibrationStart).Y;
+                    _inspectionManager.ImageToMotorConversionAlgorithm.MotorEndPositionX = iCOM.GetPosition(EnPositions.ImageToMotorCalibrationEnd).X;
+                    _inspectionManager.ImageToMotorConversionAlgorithm.MotorEndPositionY = iCOM.GetPosition(EnPositions.ImageToMotorCalibrationEnd).Y;
 
                     _inspectionManager.ImageToMotorConversionAlgorithm.InitTriangleMeshes();
                     _posNumber = 0;
-                    WritePosition(EnPositions.FixPositionPickerToPickerPositionTransfer, State, (PositioningSubStates)SubState, 0, 15000);
-                    if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.FixPositionPickerToPickerPositionTransfer, 0, 15000)))
+                    WritePosition(EnPositions.PickerDevicePosition, State, (PositioningSubStates)SubState, 0, 15000);
+                    if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.PickerDevicePosition, 0, 15000)))
                     { AbortProcess(); }
                     // Advances by enum value, so every step reached with ++ depends on the order
                     // of the sub-state enum.
@@ -130,7 +120,7 @@ namespace HR600DemoAppUEye.Processing
                 #endregion
                 #region MovePickerDownToGlass
                 case ImageToMotorPositionsSubStates.MovePickerDownToGlass:
-                    var pickerZPosInit = iCOM.GetPosition(EnPositions.FixPositionPickerToPickerPositionTransfer).Z;
+                    var pickerZPosInit = iCOM.GetPosition(EnPositions.PickerDevicePosition).Z;
                     IPosition pos = new EvdeNo.MotionControl.Position(0, 0, pickerZPosInit, 0, 4);
                     WritePosition(pos, State, (PositioningSubStates)SubState, 1, StandardTimeout);
                     if (!ErrorHandling.Positioning(iCOM.GoToPosition(pos, 1, StandardTimeout,ref _pickerSwitchOff)))
@@ -238,7 +228,7 @@ namespace HR600DemoAppUEye.Processing
 
                     // The lifted images are taken at the transfer Z minus liftPickerOffset, so the
                     // saved scale factor and homography belong to that offset.
-                    var pickerZPos = iCOM.GetPosition(EnPositions.FixPositionPickerToPickerPositionTransfer).Z - liftPickerOffset;
+                    var pickerZPos = iCOM.GetPosition(EnPositions.PickerDevicePosition).Z - liftPickerOffset;
                     IPosition pos2 = new EvdeNo.MotionControl.Position(0, 0, pickerZPos, 0, 4);
                     WritePosition(pos2, State, (PositioningSubStates)SubState, 1, StandardTimeout);
                     if (!ErrorHandling.Positioning(iCOM.GoToPosition(pos2, 1, StandardTimeout)))
@@ -298,8 +288,8 @@ namespace HR600DemoAppUEye.Processing
                 #region MoveToTransportPosition
                 case ImageToMotorPositionsSubStates.MoveToTransportPosition:
 
-                    WritePosition(EnPositions.FixPositionPickerToPickerPositionTransfer, State, (PositioningSubStates)SubState, 1, StandardTimeout);
-                    if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.FixPositionPickerToPickerPositionTransfer, 1, StandardTimeout)))
+                    WritePosition(EnPositions.PickerDevicePosition, State, (PositioningSubStates)SubState, 1, StandardTimeout);
+                    if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.PickerDevicePosition, 1, StandardTimeout)))
                     { AbortProcess(); }
 
                     CurrentSubState = (int)ImageToMotorPositionsSubStates.GoToNextPosition;
@@ -358,7 +348,7 @@ namespace HR600DemoAppUEye.Processing
                 #endregion
                 #region MoveToPickerDevicePosition
                 case ImageToMotorPositionsSubStates.MoveToPickerDevicePosition:
-                    var currentPos = iCOM.GetPosition(EnPositions.FixPositionPickerToPickerPositionTransfer);
+                    var currentPos = iCOM.GetPosition(EnPositions.PickerDevicePosition);
                     // Moves X and Y to the transfer position with Z given as 0. The picker is
                     // lowered in a separate step.
                     IPosition pos3 = new EvdeNo.MotionControl.Position(currentPos.X, currentPos.Y, 0, 0, 3);
@@ -371,7 +361,7 @@ namespace HR600DemoAppUEye.Processing
                 #endregion
                 #region MovePickerDownToGlass2
                 case ImageToMotorPositionsSubStates.MovePickerDownToGlass2:
-                    var pickerZPosInit2 = iCOM.GetPosition(EnPositions.FixPositionPickerToPickerPositionTransfer).Z;
+                    var pickerZPosInit2 = iCOM.GetPosition(EnPositions.PickerDevicePosition).Z;
                     IPosition pos4 = new EvdeNo.MotionControl.Position(0, 0, pickerZPosInit2, 0, 4);
                     WritePosition(pos4, State, (PositioningSubStates)SubState, 1, StandardTimeout);
                     if (!ErrorHandling.Positioning(iCOM.GoToPosition(pos4, 1, StandardTimeout,ref _pickerSwitchOff)))
@@ -436,8 +426,8 @@ namespace HR600DemoAppUEye.Processing
                 #region Finish
                 case ImageToMotorPositionsSubStates.Finish:
 
-                    WritePosition(EnPositions.FixPositionPickerToPickerPositionTransfer, State, (PositioningSubStates)SubState, 1, StandardTimeout);
-                    if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.FixPositionPickerToPickerPositionTransfer, 1, StandardTimeout)))
+                    WritePosition(EnPositions.PickerDevicePosition, State, (PositioningSubStates)SubState, 1, StandardTimeout);
+                    if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.PickerDevicePosition, 1, StandardTimeout)))
                     { AbortProcess(); }
 
 
@@ -453,8 +443,8 @@ namespace HR600DemoAppUEye.Processing
                 #region Abort
                 case ImageToMotorPositionsSubStates.Abort:
 
-                    WritePosition(EnPositions.FixPositionPickerToPickerPositionTransfer, State, (PositioningSubStates)SubState, 1, StandardTimeout);
-                    if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.FixPositionPickerToPickerPositionTransfer, 1, StandardTimeout)))
+                    WritePosition(EnPositions.PickerDevicePosition, State, (PositioningSubStates)SubState, 1, StandardTimeout);
+                    if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.PickerDevicePosition, 1, StandardTimeout)))
                     { AbortProcess(); }
 
 
@@ -563,7 +553,7 @@ namespace HR600DemoAppUEye.Processing
 
             // Only the simple model with the bottom centre and kappa is applied to these points.
             // The polynomial coefficients are not used.
-            undistortionAlgorithm.Parameters.DistortionModel = UndistortionAlgorithm.DistortionModelType.SimpleModel;
+            undistortionAlgorithm.Parameters.DistortionModel = UndistortionAlgorithm.DistortionModelType.Kappa;
             undistortionAlgorithm.Parameters.DistortionCenterX = _inspectionManager.UndistortionAlgorithmBottom.Parameters.DistortionCenterX;
             undistortionAlgorithm.Parameters.DistortionCenterY = _inspectionManager.UndistortionAlgorithmBottom.Parameters.DistortionCenterY;
             undistortionAlgorithm.Parameters.Kappa = _inspectionManager.UndistortionAlgorithmBottom.Parameters.Kappa;

@@ -14,15 +14,11 @@ using COM;
 
 using EvdeNo.MotionControl.Interfaces;
 
-using txActive;
 using EvdeNo.MotionControl.Enums;
 using OpenCvSharp;
 using Microsoft.VisualBasic;
-using DorviTro.Hardware.EtherNetIP.Contracts;
-using EvdeNo.HRSoftControl.CameraConfig;
 using EvdeNo.HRSoftControl;
 using System.Xml.Linq;
-using DorviTro.Hardware.EtherNetIP;
 
 
 namespace HR600DemoAppUEye.Processing
@@ -58,12 +54,12 @@ namespace HR600DemoAppUEye.Processing
                     tlsPickerPositionsOnGlass = new CvPoint2D32f[tlsIterationCount, tlsPositionCount];
                     tlsMotorPositions = new PositionHR600[tlsPositionCount];
                     // The four entries are the corners of the rectangle spanned by the XY values
-                    // of POSITION_15 and POSITION_16. They are taken in order around the
+                    // of ImageToMotorCalibrationStart and ImageToMotorCalibrationEnd. They are taken in order around the
                     // rectangle.
-                    tlsMotorPositions[0] = new PositionHR600(iCOM.GetPosition(EnPositions.POSITION_16).X, iCOM.GetPosition(EnPositions.POSITION_15).Y, 0, 0, (byte)AxesIndex.AxesXY);
-                    tlsMotorPositions[1] = new PositionHR600(iCOM.GetPosition(EnPositions.POSITION_16).X, iCOM.GetPosition(EnPositions.POSITION_16).Y, 0, 0, (byte)AxesIndex.AxesXY);
-                    tlsMotorPositions[2] = new PositionHR600(iCOM.GetPosition(EnPositions.POSITION_15).X, iCOM.GetPosition(EnPositions.POSITION_16).Y, 0, 0, (byte)AxesIndex.AxesXY);
-                    tlsMotorPositions[3] = new PositionHR600(iCOM.GetPosition(EnPositions.POSITION_15).X, iCOM.GetPosition(EnPositions.POSITION_15).Y, 0, 0, (byte)AxesIndex.AxesXY);
+                    tlsMotorPositions[0] = new PositionHR600(iCOM.GetPosition(EnPositions.ImageToMotorCalibrationEnd).X, iCOM.GetPosition(EnPositions.ImageToMotorCalibrationStart).Y, 0, 0, (byte)(EvdeNo.MotionControl.Position.X_DIRECTION | EvdeNo.MotionControl.Position.Y_DIRECTION));
+                    tlsMotorPositions[1] = new PositionHR600(iCOM.GetPosition(EnPositions.ImageToMotorCalibrationEnd).X, iCOM.GetPosition(EnPositions.ImageToMotorCalibrationEnd).Y, 0, 0, (byte)(EvdeNo.MotionControl.Position.X_DIRECTION | EvdeNo.MotionControl.Position.Y_DIRECTION));
+                    tlsMotorPositions[2] = new PositionHR600(iCOM.GetPosition(EnPositions.ImageToMotorCalibrationStart).X, iCOM.GetPosition(EnPositions.ImageToMotorCalibrationEnd).Y, 0, 0, (byte)(EvdeNo.MotionControl.Position.X_DIRECTION | EvdeNo.MotionControl.Position.Y_DIRECTION));
+                    tlsMotorPositions[3] = new PositionHR600(iCOM.GetPosition(EnPositions.ImageToMotorCalibrationStart).X, iCOM.GetPosition(EnPositions.ImageToMotorCalibrationStart).Y, 0, 0, (byte)(EvdeNo.MotionControl.Position.X_DIRECTION | EvdeNo.MotionControl.Position.Y_DIRECTION));
 
                     tlsPositionIndex = 0;
                     tlsIterationIndex = 0;
@@ -74,8 +70,8 @@ namespace HR600DemoAppUEye.Processing
                     break;
 
                 case (int)TestLiftScalingSubStates.Reference:
-                    WritePosition(EnPositions.Reference1, State, (PositioningSubStates)SubState, 0, timeout);
-                    if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.Reference1, 0, timeout)))
+                    WritePosition(EnPositions.TestPosition, State, (PositioningSubStates)SubState, 0, timeout);
+                    if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.TestPosition, 0, timeout)))
                     {
                         AbortProcess();
                     }
@@ -91,10 +87,10 @@ namespace HR600DemoAppUEye.Processing
                         return;
                     }
 
-                    // The lowered height is the Z of POSITION_02. Only the Z value is filled in,
+                    // The lowered height is the Z of PickerDevicePosition. Only the Z value is filled in,
                     // and the axis selector is AxZ.
-                    int liftMotorPositionZ = iCOM.GetPosition(EnPositions.POSITION_02).Z;
-                    PositionHR600 positionNoLift = new PositionHR600(0, 0, liftMotorPositionZ, 0, (byte)AxesIndex.AxZ);
+                    int liftMotorPositionZ = iCOM.GetPosition(EnPositions.PickerDevicePosition).Z;
+                    PositionHR600 positionNoLift = new PositionHR600(0, 0, liftMotorPositionZ, 0, EvdeNo.MotionControl.Position.Z_DIRECTION);
                     WritePosition(positionNoLift, State, (PositioningSubStates)SubState, 1, timeout);
                     if (!ErrorHandling.Positioning(iCOM.GoToPosition(positionNoLift, 1, timeout, ref _pickerSwitchOff)))
                     {
@@ -124,7 +120,7 @@ namespace HR600DemoAppUEye.Processing
                     {
                         // The method returns before SubState++, so the sequence does not advance
                         // past a failed grab from here.
-                        ExceptionHandling.OnCallError((int)ErrorCodes.CanNotLoadWafer, (int)ErrorMsgBox.Stop, true);
+                        ExceptionHandling.OnCallError(ImagingError.BottomCameraNotAvailable, ErrorState.Error, true);
                         return;
                     }
                     SubState++;
@@ -133,8 +129,8 @@ namespace HR600DemoAppUEye.Processing
                 case (int)TestLiftScalingSubStates.LiftPicker:
                     // Lifting subtracts the offset from the lowered Z. With Z 5000 and
                     // liftPickerOffset 800 the target is 4200.
-                    int litPosition = iCOM.GetPosition(EnPositions.POSITION_02).Z - liftPickerOffset;
-                    PositionHR600 positionLift = new PositionHR600(0, 0, litPosition, 0, (byte)AxesIndex.AxZ);
+                    int litPosition = iCOM.GetPosition(EnPositions.PickerDevicePosition).Z - liftPickerOffset;
+                    PositionHR600 positionLift = new PositionHR600(0, 0, litPosition, 0, EvdeNo.MotionControl.Position.Z_DIRECTION);
                     // This move uses a 15000 timeout instead of the 25000 constant used by the
                     // other moves.
                     WritePosition(positionLift, State, (PositioningSubStates)SubState, 1, 15000);
@@ -172,14 +168,14 @@ namespace HR600DemoAppUEye.Processing
                         }
                         else
                         {
-                            ExceptionHandling.OnCallError((int)ErrorCodes.CanNotLoadWafer, (int)ErrorMsgBox.Stop, true);
+                            ExceptionHandling.OnCallError(ImagingError.BottomCameraNotAvailable, ErrorState.Error, true);
                             return;
                         }
 
                     }
                     else
                     {
-                        ExceptionHandling.OnCallError((int)ErrorCodes.CanNotLoadWafer, (int)ErrorMsgBox.Stop, true);
+                        ExceptionHandling.OnCallError(ImagingError.BottomCameraNotAvailable, ErrorState.Error, true);
                         return;
                     }
 
@@ -268,12 +264,12 @@ namespace HR600DemoAppUEye.Processing
                     break;
 
                 case (int)TestLiftScalingSubStates.EndProcessing:
-                    // This final move back to Reference1 goes ahead even if it fails, because its
+                    // This final move back to TestPosition goes ahead even if it fails, because its
                     // result is not checked here.
                     SwitchOffBottomLight();
 
-                    WritePosition(EnPositions.Reference1, State, (PositioningSubStates)SubState, 0, timeout);
-                    ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.Reference1, 0, timeout));
+                    WritePosition(EnPositions.TestPosition, State, (PositioningSubStates)SubState, 0, timeout);
+                    ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.TestPosition, 0, timeout));
 
 
                     this.CurrentState = States.Idle;
@@ -314,30 +310,30 @@ namespace HR600DemoAppUEye.Processing
                     imtPickerPositions = new CvPoint2D32f[imtIterationCount, imtPositionCount];
                     // Six entries are filled below, so imtPositionCount has to be 6.
                     imtMotorPositions = new PositionHR600[imtPositionCount];
-                    // POSITION_02 supplies both the XY anchor for the interpolated positions and
+                    // PickerDevicePosition supplies both the XY anchor for the interpolated positions and
                     // the lowered Z used in every grab.
-                    IPosition firstPickerPosition = iCOM.GetPosition(EnPositions.POSITION_02);
-                    IPosition chuckCenterPosition1 = new PositionHR600(iCOM.GetPosition(EnPositions.POSITION_16).X, iCOM.GetPosition(EnPositions.POSITION_15).Y, 0, 0, (byte)AxesIndex.AxesXY);
-                    IPosition chuckCenterPosition2 = new PositionHR600(iCOM.GetPosition(EnPositions.POSITION_15).X, iCOM.GetPosition(EnPositions.POSITION_16).Y, 0, 0, (byte)AxesIndex.AxesXY);
+                    IPosition firstPickerPosition = iCOM.GetPosition(EnPositions.PickerDevicePosition);
+                    IPosition chuckCenterPosition1 = new PositionHR600(iCOM.GetPosition(EnPositions.ImageToMotorCalibrationEnd).X, iCOM.GetPosition(EnPositions.ImageToMotorCalibrationStart).Y, 0, 0, (byte)(EvdeNo.MotionControl.Position.X_DIRECTION | EvdeNo.MotionControl.Position.Y_DIRECTION));
+                    IPosition chuckCenterPosition2 = new PositionHR600(iCOM.GetPosition(EnPositions.ImageToMotorCalibrationStart).X, iCOM.GetPosition(EnPositions.ImageToMotorCalibrationEnd).Y, 0, 0, (byte)(EvdeNo.MotionControl.Position.X_DIRECTION | EvdeNo.MotionControl.Position.Y_DIRECTION));
 
 
-                    // With t = 0.9 the result is 0.9 * POSITION_15 + 0.1 * firstPickerPosition.
+                    // With t = 0.9 the result is 0.9 * ImageToMotorCalibrationStart + 0.1 * firstPickerPosition.
                     // For X values of 1000 and 2000 that gives 900 + 200 = 1100, a point close to
-                    // POSITION_15.
-                    imtMotorPositions[0] = InterpolateXYMotorPositions(iCOM.GetPosition(EnPositions.POSITION_15), firstPickerPosition, 0.9);
-                    imtMotorPositions[1] = InterpolateXYMotorPositions(iCOM.GetPosition(EnPositions.POSITION_16), firstPickerPosition, 0.9);
-                    imtMotorPositions[2] = new PositionHR600(firstPickerPosition.X, firstPickerPosition.Y, 0, 0, (byte)AxesIndex.AxesXY);
+                    // ImageToMotorCalibrationStart.
+                    imtMotorPositions[0] = InterpolateXYMotorPositions(iCOM.GetPosition(EnPositions.ImageToMotorCalibrationStart), firstPickerPosition, 0.9);
+                    imtMotorPositions[1] = InterpolateXYMotorPositions(iCOM.GetPosition(EnPositions.ImageToMotorCalibrationEnd), firstPickerPosition, 0.9);
+                    imtMotorPositions[2] = new PositionHR600(firstPickerPosition.X, firstPickerPosition.Y, 0, 0, (byte)(EvdeNo.MotionControl.Position.X_DIRECTION | EvdeNo.MotionControl.Position.Y_DIRECTION));
 
                     // t = 0.5 gives the midpoint between firstPickerPosition and the corner point.
                     imtMotorPositions[3] = InterpolateXYMotorPositions(firstPickerPosition, chuckCenterPosition1, 0.5);
                     imtMotorPositions[4] = InterpolateXYMotorPositions(firstPickerPosition, chuckCenterPosition2, 0.5);
-                    imtMotorPositions[5] = InterpolateXYMotorPositions(iCOM.GetPosition(EnPositions.POSITION_15), firstPickerPosition, 0.7);
+                    imtMotorPositions[5] = InterpolateXYMotorPositions(iCOM.GetPosition(EnPositions.ImageToMotorCalibrationStart), firstPickerPosition, 0.7);
 
 
-                    // The move to Reference1 happens in Init, so every sequence starts its first
+                    // The move to TestPosition happens in Init, so every sequence starts its first
                     // test move from the same place.
-                    WritePosition(EnPositions.Reference1, State, (PositioningSubStates)SubState, 0, timeout);
-                    if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.Reference1, 0, timeout)))
+                    WritePosition(EnPositions.TestPosition, State, (PositioningSubStates)SubState, 0, timeout);
+                    if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.TestPosition, 0, timeout)))
                     {
                         AbortProcess();
                     }
@@ -359,10 +355,10 @@ namespace HR600DemoAppUEye.Processing
                         return;
                     }
 
-                    // The picker is lowered to the Z of POSITION_02 before each grab, the same
+                    // The picker is lowered to the Z of PickerDevicePosition before each grab, the same
                     // height in every iteration.
-                    int liftMotorPositionZ = iCOM.GetPosition(EnPositions.POSITION_02).Z;
-                    PositionHR600 positionMoveDown = new PositionHR600(0, 0, liftMotorPositionZ, 0, (byte)AxesIndex.AxZ);
+                    int liftMotorPositionZ = iCOM.GetPosition(EnPositions.PickerDevicePosition).Z;
+                    PositionHR600 positionMoveDown = new PositionHR600(0, 0, liftMotorPositionZ, 0, EvdeNo.MotionControl.Position.Z_DIRECTION);
                     WritePosition(positionMoveDown, State, (PositioningSubStates)SubState, 0, timeout);
                     if (!ErrorHandling.Positioning(iCOM.GoToPosition(positionMoveDown, 0, timeout, ref _pickerSwitchOff)))
                     {
@@ -388,7 +384,7 @@ namespace HR600DemoAppUEye.Processing
                     }
                     else
                     {
-                        ExceptionHandling.OnCallError((int)ErrorCodes.CanNotLoadWafer, (int)ErrorMsgBox.Stop, true);
+                        ExceptionHandling.OnCallError(ImagingError.BottomCameraNotAvailable, ErrorState.Error, true);
                         return;
                     }
 
@@ -396,8 +392,8 @@ namespace HR600DemoAppUEye.Processing
 
                 case (int)TestRelativeImageToMotorConversionSubStates.Lift:
                     // The picker is lifted after each grab, before moving to the next position.
-                    int litPosition = iCOM.GetPosition(EnPositions.POSITION_02).Z - liftPickerOffset;
-                    PositionHR600 positionLift = new PositionHR600(0, 0, litPosition, 0, (byte)AxesIndex.AxZ);
+                    int litPosition = iCOM.GetPosition(EnPositions.PickerDevicePosition).Z - liftPickerOffset;
+                    PositionHR600 positionLift = new PositionHR600(0, 0, litPosition, 0, EvdeNo.MotionControl.Position.Z_DIRECTION);
                     WritePosition(positionLift, State, (PositioningSubStates)SubState, 1, timeout);
 
                     if (!ErrorHandling.Positioning(iCOM.GoToPosition(positionLift, 1, timeout)))
@@ -544,8 +540,8 @@ namespace HR600DemoAppUEye.Processing
                 case (int)TestRelativeImageToMotorConversionSubStates.EndProcessing:
                     SwitchOffBottomLight();
 
-                    WritePosition(EnPositions.Reference1, State, (PositioningSubStates)SubState, 0, timeout);
-                    ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.Reference1, 0, timeout));
+                    WritePosition(EnPositions.TestPosition, State, (PositioningSubStates)SubState, 0, timeout);
+                    ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.TestPosition, 0, timeout));
 
                     this.CurrentState = States.Idle;
                     break;
@@ -578,7 +574,7 @@ namespace HR600DemoAppUEye.Processing
             }
 
             // This object is created with the XY axis selector and with Z and Phi set to zero.
-            IPosition resultPosition = new PositionHR600(0, 0, 0, 0, (byte)AxesIndex.AxesXY);
+            IPosition resultPosition = new PositionHR600(0, 0, 0, 0, (byte)(EvdeNo.MotionControl.Position.X_DIRECTION | EvdeNo.MotionControl.Position.Y_DIRECTION));
             double m1 = motorPosition1.X * t + motorPosition2.X * (1 - t);
             double m2 = motorPosition1.Y * t + motorPosition2.Y * (1 - t);
             // Convert.ToInt32 rounds to nearest and sends halves to the even integer, so 1100.5
@@ -746,7 +742,7 @@ namespace HR600DemoAppUEye.Processing
                     IPosition actualPosition = GetActualPosition();
                     // The target is relative to the current Phi and turns in the negative Phi
                     // direction. Only the Phi axis is selected.
-                    IPosition positionPhi = new PositionHR600(0, 0, 0, actualPosition.Phi - motorRotation, (byte)AxesIndex.AxPhi);
+                    IPosition positionPhi = new PositionHR600(0, 0, 0, actualPosition.Phi - motorRotation, EvdeNo.MotionControl.Position.PHI_DIRECTION);
                     WritePosition(positionPhi, State, (PositioningSubStates)SubState, 0, timeout);
                     if (!ErrorHandling.Positioning(iCOM.GoToPosition(positionPhi, 0, timeout)))
                     {

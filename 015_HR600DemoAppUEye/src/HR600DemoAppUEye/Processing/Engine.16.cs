@@ -2,32 +2,25 @@ using System;
 using System.Threading;
 using System.Xml.Serialization;
 using PRIDANEX.Profile;
-using EvdeNo.MotionControl.Activation;
 using EvdeNo.MotionControl.Enums;
 using EvdeNo.MotionControl.Interfaces;
-using HR600DemoAppUEye.Properties;
 using DorviTro.Algorithms;
 using DorviTro.Core.Processing;
 using DorviTro.Devices.Cameras;
 using HR600Algorithm;
-using HR600DemoAppUEye.Helper;
 using Microsoft.SqlServer.Management.Smo;
 using OpenCvSharp;
 using COM.Interfaces;
 using COM;
-using Pridanex.ProfessionalLib.MotionControl.TrinamicMotionProfileViper;
-using Pridanex.ProfessionalLib.Shared;
 using GarneVo.Basic;
 using System.ServiceModel;
 using Pridanex.Base;
 using Pridanex.Voidless.UsbDevice;
 using Pridanex.Voidless.DL;
-using Pridanex.Voidless.BLLib.Messages;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 
 
-using HR600DemoAppUEye.Eventhandler;
 
 
 namespace HR600DemoAppUEye.Processing
@@ -68,7 +61,7 @@ namespace HR600DemoAppUEye.Processing
                     _inspectionManager.FindFiducialTopAlgorithm.Parameters.CreateOutputDisplay = _inspectionManager.ShowTopCalibrationVisualizations;
 
                     // The head keeps its current Z while the other coordinates are set to zero.
-                    int zPos = iCOM.GetPosition(EnPositions.HEAD).Z;
+                    int zPos = iCOM.GetPosition(EnPositions.CalibrationStartPositionX).Z;
                     var gotoPosition = new COM.PositionHR600(0, 0, zPos, 0, 4);
 
                     WritePosition(gotoPosition, State, (PositioningSubStates)SubState, 1, StandardTimeout);
@@ -97,7 +90,7 @@ namespace HR600DemoAppUEye.Processing
                         int yx = _inspectionManager.StopXx;
                         int yy = _inspectionManager.StopXy;
 
-                        _meanderMovement.Controller = new Maeander2Dim(iCOM.GetPosition(EnPositions.HEAD), iCOM.GetPosition(EnPositions.TRACK),
+                        _meanderMovement.Controller = new Maeander2Dim(iCOM.GetPosition(EnPositions.CalibrationStartPositionX), iCOM.GetPosition(EnPositions.CalibrationStopPositionX),
                                                                        numberOfLines, numberOfSamplesPerLine, 1);
 
                         _meanderMovement.Image = new Maeander2Dim(xx, xy, yx, yy, numberOfLines, numberOfSamplesPerLine, 1);
@@ -124,7 +117,7 @@ namespace HR600DemoAppUEye.Processing
                         int yy = _inspectionManager.StopYy;
 
 
-                        _meanderMovement.Controller = new Maeander2Dim(iCOM.GetPosition(EnPositions.HEAD_X), iCOM.GetPosition(EnPositions.HEAD_Y),
+                        _meanderMovement.Controller = new Maeander2Dim(iCOM.GetPosition(EnPositions.CalibrationStartPositionY), iCOM.GetPosition(EnPositions.CalibrationStopPositionY),
                                                                        numberOfLines, numberOfSamplesPerLine, 0);
 
                         _meanderMovement.Image = new Maeander2Dim(xx, xy, yx, yy, numberOfLines, numberOfSamplesPerLine, 0);
@@ -393,7 +386,7 @@ namespace HR600DemoAppUEye.Processing
                     // The display flag is restored whatever value it had at Init.
                     _inspectionManager.FindFiducialTopAlgorithm.Parameters.CreateOutputDisplay = true;
 
-                    if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.PARK_NEST, 0, StandardTimeout)))
+                    if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.ParkingPosition, 0, StandardTimeout)))
                         AbortProcess();
 
 
@@ -486,17 +479,17 @@ namespace HR600DemoAppUEye.Processing
 
                     SwitchCam1ToLiveMode(GrabImageMode.Normal);
 
-                    WritePosition(EnPositions.PARK, State, (PositioningSubStates)SubState, (int)ScalingMode.Normal, 15000);
+                    WritePosition(EnPositions.ParkingPosition, State, (PositioningSubStates)SubState, (int)ScalingMode.Normal, 15000);
 
-                    if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.PARK, (int)ScalingMode.Normal, 15000)))
+                    if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.ParkingPosition, (int)ScalingMode.Normal, 15000)))
                         AbortPositioning();
 
-                    IPosition tmpPosition = iCOM.GetPosition(EnPositions.SUBSTRATE_OFFSET);
+                    IPosition tmpPosition = iCOM.GetPosition(EnPositions.TargetPosition);
 
                     _newTargetPos = new PositionHR600(tmpPosition.X, tmpPosition.Y, 0, 0, 3);
 
                     // The placer target replaces the stored substrate offset only when both
-                    // coordinates are nonzero. If either is zero, the SUBSTRATE_OFFSET position is
+                    // coordinates are nonzero. If either is zero, the TargetPosition position is
                     // used.
                     if (placerData != null && placerData.TargetPosX.CompareTo(0) != 0 &&
                         placerData.TargetPosY.CompareTo(0) != 0)
@@ -509,7 +502,7 @@ namespace HR600DemoAppUEye.Processing
                     if (!ErrorHandling.Positioning(iCOM.GoToPosition(_newTargetPos, (int)ScalingMode.Fast, StandardTimeout)))
                         AbortPositioning();
 
-                    PositionHR600 finalHeadPos = new PositionHR600(0, 0, iCOM.GetPosition(EnPositions.HEAD).Z, 0, 4);
+                    PositionHR600 finalHeadPos = new PositionHR600(0, 0, iCOM.GetPosition(EnPositions.CalibrationStartPositionX).Z, 0, 4);
 
                     WritePosition(finalHeadPos, State, (PositioningSubStates)SubState, (int)ScalingMode.Normal, 15000);
 
@@ -536,12 +529,12 @@ namespace HR600DemoAppUEye.Processing
                         _inspectionManager.VisualizationAlgorithm.ShowCrosshairs = false;
 
                         // GetActualPosition is taken only after this wait. The result is saved as
-                        // SUBSTRATE_OFFSET, which GoToTarget and GoToHeatingPosition read later.
+                        // TargetPosition, which GoToTarget and GoToHeatingPosition read later.
                         iCOM.ReadPosition();
                         ThreadUtil.WaitParallel(TargetScaleEstimationXOffset);
                         _newTargetPos = iCOM.GetActualPosition();
                     
-                        iCOM.SaveActualPositionAs(EnPositions.SUBSTRATE_OFFSET);
+                        iCOM.SaveActualPositionAs(EnPositions.TargetPosition);
 
                         CurrentSubStateWhileWaiting = (int)SolderingSubStates.GoToHeatingPosition;
                         CurrentSubState = (int)SolderingSubStates.InitSoldering;
@@ -552,14 +545,14 @@ namespace HR600DemoAppUEye.Processing
                 case SolderingSubStates.GoToHeatingPosition:
 
                     // The heating position is the stored substrate offset shifted by the
-                    // difference between the OFFSET_SUBSTRATE and OFFSET_TARGET positions.
-                    // Example: 5000 - 4200 = 800 in X, and with SUBSTRATE_OFFSET.X of 12000 the
+                    // difference between the HeatingPosition and CameraPosition positions.
+                    // Example: 5000 - 4200 = 800 in X, and with TargetPosition.X of 12000 the
                     // target X is 12800.
-                    int deltaX = iCOM.GetPosition(EnPositions.OFFSET_SUBSTRATE).X - iCOM.GetPosition(EnPositions.OFFSET_TARGET).X;
-                    int deltaY = iCOM.GetPosition(EnPositions.OFFSET_SUBSTRATE).Y - iCOM.GetPosition(EnPositions.OFFSET_TARGET).Y;
+                    int deltaX = iCOM.GetPosition(EnPositions.HeatingPosition).X - iCOM.GetPosition(EnPositions.CameraPosition).X;
+                    int deltaY = iCOM.GetPosition(EnPositions.HeatingPosition).Y - iCOM.GetPosition(EnPositions.CameraPosition).Y;
 
-                    int tarHeatPosX = deltaX + iCOM.GetPosition(EnPositions.SUBSTRATE_OFFSET).X;
-                    int tarHeatPosY = deltaY + iCOM.GetPosition(EnPositions.SUBSTRATE_OFFSET).Y;
+                    int tarHeatPosX = deltaX + iCOM.GetPosition(EnPositions.TargetPosition).X;
+                    int tarHeatPosY = deltaY + iCOM.GetPosition(EnPositions.TargetPosition).Y;
 
                     PositionHR600 tmpNewTargetPos = new PositionHR600(tarHeatPosX, tarHeatPosY, 0, 0, 3);
 
@@ -579,19 +572,19 @@ namespace HR600DemoAppUEye.Processing
 
                     switch (SolderMode)
                     {
-                        case (int)ModuleView.WorkingIndicator.SolderStart:
-                            ch.BeginInvoke((int)ModuleView.WorkingIndicator.SolderStart, null, null);
+                        case (int)Types.EnSolderMode.Soldering:
+                            valueCallback1.BeginInvoke((int)Types.EnSolderMode.Soldering, null, null);
                             break;
 
-                        case (int)ModuleView.WorkingIndicator.DesolderStart:
-                            ch.BeginInvoke((int)ModuleView.WorkingIndicator.DesolderStart, null, null);
+                        case (int)Types.EnSolderMode.DeSoldering:
+                            valueCallback1.BeginInvoke((int)Types.EnSolderMode.DeSoldering, null, null);
                             break;
                     }
 
                     CurrentView = 0;
 
                     // The camera notification is sent only while the RPC channel is open.
-                    if (camRPCIsOpen) cs.BeginInvoke(null, null);
+                    if (camRPCIsOpen) liveViewer1.BeginInvoke(null, null);
 
                     CurrentSubState = (int)SolderingSubStates.InitSoldering;
                     break;
@@ -663,9 +656,9 @@ namespace HR600DemoAppUEye.Processing
 
                 case SolderingSubStates.SolderStop:
 
-                    // The heating head is moved only when cm() returns false. Parking at PARK_NEST
+                    // The heating head is moved only when isHeadUp() returns false. Parking at ParkingPosition
                     // happens in either case.
-                    if (!cm())
+                    if (!isHeadUp())
                     {
                         SolderingInProgress = false;
 
@@ -674,9 +667,9 @@ namespace HR600DemoAppUEye.Processing
                         MoveHeatingHead((int)ScalingMode.Fast);
                     }
 
-                    WritePosition(EnPositions.PARK_NEST, State, (PositioningSubStates)SubState, (int)ScalingMode.Normal, StandardTimeout);
+                    WritePosition(EnPositions.ParkingPosition, State, (PositioningSubStates)SubState, (int)ScalingMode.Normal, StandardTimeout);
 
-                    if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.PARK_NEST, (int)ScalingMode.Normal, StandardTimeout)))
+                    if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.ParkingPosition, (int)ScalingMode.Normal, StandardTimeout)))
                         AbortPositioning();
 
                     CurrentSubState = (int)SolderingSubStates.Finish;
@@ -684,7 +677,7 @@ namespace HR600DemoAppUEye.Processing
 
                 case SolderingSubStates.DeSolderStop:
 
-                    if (!cm())
+                    if (!isHeadUp())
                     {
                         SolderingInProgress = false;
 
@@ -694,9 +687,9 @@ namespace HR600DemoAppUEye.Processing
                     }
 
                     // The axes reach PARK before the pipette moves and the vacuum is switched off.
-                    WritePosition(EnPositions.PARK, State, (PositioningSubStates)SubState, (int)ScalingMode.Fast, StandardTimeout);
+                    WritePosition(EnPositions.ParkingPosition, State, (PositioningSubStates)SubState, (int)ScalingMode.Fast, StandardTimeout);
 
-                    if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.PARK, (int)ScalingMode.Fast, StandardTimeout)))
+                    if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.ParkingPosition, (int)ScalingMode.Fast, StandardTimeout)))
                         AbortPositioning();
 
                     MotorPipette.Value = -1;
@@ -728,7 +721,7 @@ namespace HR600DemoAppUEye.Processing
                     break;
 
                 case SolderingSubStates.Finish:
-                    if (camRPCIsOpen) ct.BeginInvoke(null, null);
+                    if (camRPCIsOpen) liveViewer2.BeginInvoke(null, null);
 
                     // In automated mode the processing matrix is reloaded before the next sequence
                     // is selected. Only Processing[4, 0] differs from 6. Otherwise the actual
@@ -876,9 +869,9 @@ namespace HR600DemoAppUEye.Processing
 
                 case ReferenceSystemSubStates.InitHeatingHead:
 
-                    WritePosition(EnPositions.PARK_HEAD, State, (PositioningSubStates)SubState, 0, StandardTimeout);
+                    WritePosition(EnPositions.InitHeatingHead, State, (PositioningSubStates)SubState, 0, StandardTimeout);
 
-                    if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.PARK_HEAD, 0, StandardTimeout)))
+                    if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.InitHeatingHead, 0, StandardTimeout)))
                         AbortPositioning();
 
                     // The head is given 1 s after MoveHeatingHead(0). If the status is not
@@ -914,7 +907,7 @@ namespace HR600DemoAppUEye.Processing
         /// </summary>
         private void SwitchToLive()
         {
-            CurrentView = (int)ModuleView.CameraView.Inspection;           //Show InspectionView instead of reflow view
+            CurrentView = (int)Views.Live;           //Show InspectionView instead of reflow view
             SystemIsReferenced = false;
             Cam1.UEye2Parameter.Exposure = exposureFindTarget;
             ThreadUtil.WaitParallel(500);

@@ -5,58 +5,24 @@ using System.Drawing;
 using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
-using DAQFlex;
-using PRIDANEX.GuiEventHandler;
-using PRIDANEX.HRSoftControl;
-using PRIDANEX.Modules.LightService;
-using PRIDANEX.Modules.PCBService.Edit;
 using PRIDANEX.Profile;
-using PRIDANEX.Profile.Edit;
-using PRIDANEX.Shared;
-using HR600DemoAppUEye.Processing.LineCalibrationSM;
-using HR600MBI;
-using HR600MBI.uEyeParam;
 using DorviTro.Algorithms;
-using DorviTro.Algorithms.BaseAlgorithm.Edit;
-using DorviTro.Algorithms.PositioningBaseAlgorithm.HR600;
 using DorviTro.Core.Diagnostics;
 using DorviTro.Core.Processing;
-using PridanexControls.MotionControl.Execution.MovementExecutionData;
-using DorviTro.Core.Exceptions;
-using DorviTro.Core.Testing;
-using DorviTro.Device;
 using DorviTro.Devices.Cameras;
-using DorviTro.Image;
 using OpenCvSharp;
 using Pridanex.Voidless.DL;
 using Pridanex.Voidless.UsbDevice;
 using COM;
-using PridanexControls.MotionControl;
-using Pridanex.Platform.Common.VEModel;
-using Pridanex.Platform.Common.VEModel.Placer;
-using Pridanex.Platform.Infrastructure;
-using Pridanex.Platform.Model.Profiles.PadLayoutProfile;
-using Pridanex.Platform.Model.Profiles.PadLayoutProfile.Enums;
-using Pridanex.Platform.Model.Profiles.PadLayoutProfile.Mechanisms;
 using EvdeNo.Common.Enums;
-using EvdeNo.Common.InspectionData;
-using EvdeNo.PridanexPcbDataControl;
 using EvdeNo.HRSoftControl;
-using EvdeNo.MotionControl.Common;
-using EvdeNo.MotionControl.Common.Geometries;
-using EvdeNo.MotionControl.Common.Positioning;
 using EvdeNo.MotionControl.Enums;
 using EvdeNo.MotionControl.Interfaces;
-using LanreRia.Data.Entity.PadLayoutProfile;
-using LanreRia.Data.Objects;
-using LanreRia.Data.Objects.DefineComponent;
-using LanreRia.Data.Objects.Pcb;
-using LanreRia.Data.Objects.PcbLayout;
 using System.ComponentModel;
 
 namespace HR600DemoAppUEye.Processing
 {
-    public partial class Engine : Sequencer<States, Cmds>
+    public partial class Engine : Sequencer<Engine.States, Engine.Cmds>
     {
 
         /// <summary>
@@ -128,8 +94,8 @@ namespace HR600DemoAppUEye.Processing
                             // grabs a fresh one.
                             _detectPinsBestLightning.Clear();
                         }
-                        WritePosition(EnPositions.FiducialCameraPos, State, (PositioningSubStates)SubState, 1, StandardTimeout);
-                        if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.FiducialCameraPos, 1, StandardTimeout)))
+                        WritePosition(EnPositions.DevicePosition, State, (PositioningSubStates)SubState, 1, StandardTimeout);
+                        if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.DevicePosition, 1, StandardTimeout)))
                         {
                             AbortPositioning();
                         }
@@ -685,7 +651,7 @@ namespace HR600DemoAppUEye.Processing
         /// <summary>
         /// Records one Z height per entry in platePositions. Each pass moves to the dip body
         /// position and then to the plater position, which is limited by the Z of
-        /// PlateStartReverseZPos. With three entries, sub-states 1 to 3 run three times and
+        /// SlowerZSpeed. With three entries, sub-states 1 to 3 run three times and
         /// zPositions holds three values.
         /// </summary>
         private void DeterminPlateOrientation(Sequencer<States, Cmds>.ActionArgs args)
@@ -707,8 +673,8 @@ namespace HR600DemoAppUEye.Processing
                             SubState++;
                             break;
                         case 1:
-                            WritePosition(EnPositions.PlateDipBodyPos, State, (PositioningSubStates)SubState, 0, 15000);
-                            if (ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.PlateDipBodyPos, 0, 15000)))
+                            WritePosition(EnPositions.DippAndPrintPosition, State, (PositioningSubStates)SubState, 0, 15000);
+                            if (ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.DippAndPrintPosition, 0, 15000)))
                             {
                                 SubState++;
                             }
@@ -722,8 +688,8 @@ namespace HR600DemoAppUEye.Processing
                             SubState++;
                             break;
                         case 3:
-                            WritePosition(iCOM.GetPosition(EnPositions.PlaterPos), State, (PositioningSubStates)SubState, 1, 45000);
-                            if (ErrorHandling.Positioning(iCOM.GoToZlimitPosition(iCOM.GetPosition(EnPositions.PlaterPos), 1, 45000, iCOM.GetPosition(EnPositions.PlateStartReverseZPos).Z)))
+                            WritePosition(iCOM.GetPosition(EnPositions.PickerPosition), State, (PositioningSubStates)SubState, 1, 45000);
+                            if (ErrorHandling.Positioning(iCOM.GoToZlimitPosition(iCOM.GetPosition(EnPositions.PickerPosition), 1, 45000, iCOM.GetPosition(EnPositions.SlowerZSpeed).Z)))
                             {
                                 // The Z actually reached is recorded, not the commanded Z.
                                 zPositions.Add(GetActualPosition().Z);

@@ -5,17 +5,8 @@ namespace HR600DemoAppUEye.Processing
     using EvdeNo.MotionControl;
     using EvdeNo.MotionControl.Enums;
     using EvdeNo.MotionControl.Interfaces;
-    using SelreVan;
-    using HR600IXBENIA.Extension;
-    using DorviTro.Algorithm.Sub;
     using DorviTro.Core.Diagnostics;
-    using DorviTro.Core.Extension;
     using DorviTro.Core.Processing;
-    using DorviTro.Core.Util;
-    using DorviTro.Core.Util.Messenger;
-    using DorviTro.Core.Util.Timer;
-    using DorviTro.Core.Wpf.Command;
-    using DorviTro.Voidless.Base;
     using Microsoft.Office.Interop.Excel;
     using OpenCvSharp;
     using System;
@@ -30,8 +21,15 @@ namespace HR600DemoAppUEye.Processing
     using Range = Microsoft.Office.Interop.Excel.Range;
     using Trace = DorviTro.Core.Diagnostics.Trace;
 
-    public partial class Engine : Sequencer<States, Cmds>
+    public partial class Engine : Sequencer<Engine.States, Engine.Cmds>
     {
+        /// <summary>
+        /// Movement modes of the durability test: camera moves run as normal drives, picker moves
+        /// as correction drives (COM.EnPositionMode).
+        /// </summary>
+        private const int TrackCam = (int)COM.EnPositionMode.EnNormal;
+        private const int PickerCam = (int)COM.EnPositionMode.EnCorrectionDrive;
+
         private void DurabilityTests(ActionArgs args)
         {
             // A stop command aborts before any substate work, whatever substate is active.
@@ -47,8 +45,8 @@ namespace HR600DemoAppUEye.Processing
                         CurrentSubState = (int)DurabilitySubStates.SavePositioningPicture;
                     break;
                 case DurabilitySubStates.SavePositioningPicture:
-                    WritePosition(EnPositions.Up3D, State, (PositioningSubStates)SubState, TrackCam);
-                    if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.Up3D, TrackCam, StandardTimeout)))
+                    WritePosition(EnPositions.TargetPosition, State, (PositioningSubStates)SubState, TrackCam, StandardTimeout);
+                    if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.TargetPosition, TrackCam, StandardTimeout)))
                     {
                         AbortProcess();
                         return;
@@ -67,11 +65,11 @@ namespace HR600DemoAppUEye.Processing
                         return;
                     }
 
-                    var desPosDev = iCOM.GetPosition(EnPositions.ComponentMove) as IPosition;
+                    var desPosDev = iCOM.GetPosition(EnPositions.PickerPosition) as IPosition;
                     WritePosition(desPosDev, State, (PositioningSubStates)SubState, PickerCam, 45000);
-                    // The move is bounded by the ComponentMoveZLimit Z and uses a longer 45 s
+                    // The move is bounded by the SlowerZSpeed Z and uses a longer 45 s
                     // timeout than the standard moves.
-                    if (ErrorHandling.Positioning(iCOM.GoToZlimitPosition(desPosDev, PickerCam, this.iCOM.GetPosition(EnPositions.ComponentMoveZLimit).Z, 45000)) == false)
+                    if (ErrorHandling.Positioning(iCOM.GoToZlimitPosition(desPosDev, PickerCam, this.iCOM.GetPosition(EnPositions.SlowerZSpeed).Z, 45000)) == false)
                     {
                         AbortProcess();
                         return;
@@ -84,8 +82,8 @@ namespace HR600DemoAppUEye.Processing
                     CurrentSubState = (int)DurabilitySubStates.InitialSituation;
                     break;
                 case DurabilitySubStates.InitialSituation:
-                    WritePosition(EnPositions.PickerSensor, State, (PositioningSubStates)SubState, TrackCam);
-                    if (ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.PickerSensor, TrackCam, StandardTimeout)) == false)
+                    WritePosition(EnPositions.PickerDevicePosition, State, (PositioningSubStates)SubState, TrackCam, StandardTimeout);
+                    if (ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.PickerDevicePosition, TrackCam, StandardTimeout)) == false)
                     {
                         AbortProcess();
                         return;
@@ -93,8 +91,8 @@ namespace HR600DemoAppUEye.Processing
 
                     // The target combines the picker's X and Y with the glass plate's Z.
                     var destPosition = new Position(0, 0, 0, 0, 0x07);
-                    var pos = iCOM.GetPosition(EnPositions.GlasPlate);
-                    var pos2 = iCOM.GetPosition(EnPositions.Picker);
+                    var pos = iCOM.GetPosition(EnPositions.PickerDevicePosition);
+                    var pos2 = iCOM.GetPosition(EnPositions.PickerPosition);
                     destPosition.X = pos2.X;
                     destPosition.Y = pos2.Y;
                     destPosition.Z = pos.Z;
@@ -106,38 +104,38 @@ namespace HR600DemoAppUEye.Processing
                         return;
                     }
 
-                    // The branch depends on whether cl is set: with it the picker goes to the
+                    // The branch depends on whether valueCallback5 is set: with it the picker goes to the
                     // discharge Z, without it onto the glass plate.
-                    if (cl != null)
+                    if (valueCallback5 != null)
                         CurrentSubState = (int)DurabilitySubStates.PickerDownOnZDischargePosition;
                     else
                         CurrentSubState = (int)DurabilitySubStates.PickerDownOnGlasPlate;
 
                     break;
                 case DurabilitySubStates.PickerDownOnGlasPlate:
-                    var desPos = iCOM.GetPosition(EnPositions.ComponentMove) as IPosition;
+                    var desPos = iCOM.GetPosition(EnPositions.PickerPosition) as IPosition;
                     WritePosition(desPos, State, (PositioningSubStates)SubState, PickerCam, 45000);
-                    if (ErrorHandling.Positioning(iCOM.GoToZlimitPosition(desPos, PickerCam, this.iCOM.GetPosition(EnPositions.ComponentMoveZLimit).Z, 45000)) == false)
+                    if (ErrorHandling.Positioning(iCOM.GoToZlimitPosition(desPos, PickerCam, this.iCOM.GetPosition(EnPositions.SlowerZSpeed).Z, 45000)) == false)
                         AbortProcess();
                     CurrentSubState = (int)DurabilitySubStates.Finish;
                     break;
                 case DurabilitySubStates.PickerDownOnZDischargePosition:
-                    var desPos1 = iCOM.GetPosition(EnPositions.ComponentMove) as IPosition;
+                    var desPos1 = iCOM.GetPosition(EnPositions.PickerPosition) as IPosition;
                     // The computed Z is used only in standard place mode with placer data present;
-                    // otherwise the stored ComponentMove position is used.
-                    if (PlacerData != null && PlacerData.PlaceMode.CompareTo((int)PlaceMode.StandardPlaceMode) == 0)
+                    // otherwise the stored PickerPosition position is used.
+                    if (PlacerData != null && PlacerData.PlaceMode.CompareTo((int)LanreRia.PlaceMode.Contact) == 0)
                     {
                         // For example, picker Z 10000, component height 300, placing height 200,
                         // offset 50 and a PlacerPosZ of 100 steps give 10000 - 300 + 200 - 50 -
                         // 100 = 9750.
-                        var finalZpos = (iCOM.GetPosition(EnPositions.Picker).Z -_componentHeight + componentPlacingHeight - componentPlacingHeightOffset
+                        var finalZpos = (iCOM.GetPosition(EnPositions.PickerPosition).Z -_componentHeight + componentPlacingHeight - componentPlacingHeightOffset
                             // Ausgleich mechanische Toleranz im Tape der 100er Reihe
-                          - iCOM.GetSteps(EnAxis.Z, PlacerData.PlacerPosZ));
-                        Trace.WriteInfo(string.Format("componentHeight: [{0}] componentPlacingHeight:[{1}] componentPlacingHeightOffset:[{2}] PlacerPosZ in steps:[{3}]", _componentHeight, componentPlacingHeight,componentPlacingHeightOffset, iCOM.GetSteps(EnAxis.Z,PlacerData.PlacerPosZ)));
+                          - iCOM.GetSteps((int)COM.EnMotorAdress.EnMotorZ, PlacerData.PlacerPosZ));
+                        Trace.WriteInfo(string.Format("componentHeight: [{0}] componentPlacingHeight:[{1}] componentPlacingHeightOffset:[{2}] PlacerPosZ in steps:[{3}]", _componentHeight, componentPlacingHeight,componentPlacingHeightOffset, iCOM.GetSteps((int)COM.EnMotorAdress.EnMotorZ,PlacerData.PlacerPosZ)));
                         desPos1 = new Position(0, 0, finalZpos, 0, 0x04);
                     }
                     WritePosition(desPos1, State, (PositioningSubStates)SubState, PickerCam, 45000);
-                    if (ErrorHandling.Positioning(iCOM.GoToZlimitPosition(desPos1, PickerCam, this.iCOM.GetPosition(EnPositions.ComponentMoveZLimit).Z, 45000)) == false)
+                    if (ErrorHandling.Positioning(iCOM.GoToZlimitPosition(desPos1, PickerCam, this.iCOM.GetPosition(EnPositions.SlowerZSpeed).Z, 45000)) == false)
                         AbortPositioning();
                     CurrentSubState = (int)DurabilitySubStates.Finish;
                     break;
@@ -147,10 +145,10 @@ namespace HR600DemoAppUEye.Processing
                     PickerVacuumOff();
                     _inspectionManager.SavePositioningResults();
                     _inspectionManager.NextPositioning();
-                    WritePosition(EnPositions.PickerSensor, State, (PositioningSubStates)SubState, TrackCam);
-                    if (ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.PickerSensor, TrackCam, StandardTimeout)) == false)
+                    WritePosition(EnPositions.PickerDevicePosition, State, (PositioningSubStates)SubState, TrackCam, StandardTimeout);
+                    if (ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.PickerDevicePosition, TrackCam, StandardTimeout)) == false)
                         AbortProcess();
-                    CurrentSubState = (int)DurabilitySubStates.Reposition;
+                    CurrentSubState = (int)DurabilitySubStates.PickUpComponent;
                     break;
                 case DurabilitySubStates.Finish:
                     ResetActualState();
@@ -300,11 +298,11 @@ namespace HR600DemoAppUEye.Processing
             // does not expose a process id.
             IntPtr ptr = new IntPtr(theApp.Hwnd);
 
-            Process process = null;
+            System.Diagnostics.Process process = null;
             try
             {
                 GetWindowThreadProcessId(ptr, out lpdwProcessId);
-                process = Process.GetProcessById(lpdwProcessId);
+                process = System.Diagnostics.Process.GetProcessById(lpdwProcessId);
                 if (process != null)
                 {
                     process.Kill();

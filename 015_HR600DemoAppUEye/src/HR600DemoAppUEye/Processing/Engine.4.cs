@@ -2,29 +2,16 @@ using System;
 using System.IO;
 using EvdeNo.MotionControl.Enums;
 using HR600Algorithm;
-using HR600MBI;
 using DorviTro.Core;
 using DorviTro.Core.Diagnostics;
-using DorviTro.Core.Math;
-using DorviTro.Core.Utilities;
-using DorviTro.Device;
 using DorviTro.Devices.Cameras;
-using HR600DemoAppUEye.Knowledge;
-using DorviTro.Devices.TeachPendant;
 using OpenCvSharp;
 using COM.Interfaces;
 using PRIDANEX.Profile;
-using HR600Algorithm.Common;
-using PridanexGui.Event;
 using Point = System.Drawing.Point;
 using System.Windows.Forms;
 using EvdeNo.MotionControl.Interfaces;
-using PRIDANEX.Sql;
-using HR600DemoAppUEye.UI;
-using HR600DemoAppUEye.Data;
-using DorviTro.Core.Common;
 using DorviTro.Algorithms;
-using OpenCvSharp.Extensions;
 
 namespace HR600DemoAppUEye.Processing
 {
@@ -35,9 +22,9 @@ namespace HR600DemoAppUEye.Processing
         /// </summary>
         private void RepeatPositioning()
         {
-            if (CurrentSubState == SubState.DetectComponent_RepeatMatching_Start ||
-                CurrentSubState == SubState.DetectComponent_RepeatMatching_Stop ||
-                CurrentSubState == SubState.DetectComponent_RepeatMatching_Goto)
+            if (CurrentSubState == SubStates.DetectComponent_RepeatMatching_Start ||
+                CurrentSubState == SubStates.DetectComponent_RepeatMatching_Stop ||
+                CurrentSubState == SubStates.DetectComponent_RepeatMatching_Goto)
             {
                 // When the matching mode has changed, the repeat substate falls back to its full
                 // detection counterpart, so matching runs again instead of reusing outputs from
@@ -46,14 +33,14 @@ namespace HR600DemoAppUEye.Processing
                 {
                     switch (CurrentSubState)
                     {
-                        case SubState.DetectComponent_RepeatMatching_Start:
-                            CurrentSubState = SubState.DetectComponent_Start;
+                        case SubStates.DetectComponent_RepeatMatching_Start:
+                            CurrentSubState = SubStates.DetectComponent_Start;
                             break;
-                        case SubState.DetectComponent_RepeatMatching_Stop:
-                            CurrentSubState = SubState.DetectComponent_Stop;
+                        case SubStates.DetectComponent_RepeatMatching_Stop:
+                            CurrentSubState = SubStates.DetectComponent_Stop;
                             break;
-                        case SubState.DetectComponent_RepeatMatching_Goto:
-                            CurrentSubState = SubState.DetectComponent_Goto;
+                        case SubStates.DetectComponent_RepeatMatching_Goto:
+                            CurrentSubState = SubStates.DetectComponent_Goto;
                             break;
                     }
                 }
@@ -89,13 +76,14 @@ namespace HR600DemoAppUEye.Processing
 
         private void CalculateFactorRotationAngleToMotorPhi()
         {
-            int rotMR = ((IMotorConnection) iCOM).GetMotor((int) ECmdMotor.RotZ).Parameter.GetValue(EnMotorParameter.MR); //millirad/10s
-            int vpResulution = ((IMotorConnection) iCOM).GetMotor((int) ECmdMotor.RotZ).Parameter.GetValue(EnMotorParameter.IU); //IU/10s (voidfre und voidless)
+            int rotMR = ((IMotorConnection) iCOM).GetMotor((int) COM.EnMotorAdress.EnMotorPhi).Parameter.GetValue(EnMotorParameter.MicroSteps); // micro steps per full step
+            int vpResulution = ((IMotorConnection) iCOM).GetMotor((int) COM.EnMotorAdress.EnMotorPhi).Parameter.GetValue(EnMotorParameter.DriveStepAngle); // step angle in 1/10 degree
             double vpResToMicroRad = 10.0/(vpResulution);
 
-            // Factor = MR * (10 / IU) * transmission ratio. For example, MR 20, IU 100 and ratio 2
-            // give 20 * 0.1 * 2 = 4 motor steps per unit of rotation. If IU is 0, the double
-            // division gives infinity, and the later Convert.ToInt32 throws OverflowException.
+            // Factor = micro steps * (10 / step angle) * transmission ratio, the motor steps per
+            // degree of rotation. For example, 8 micro steps, a step angle of 18 (1.8 degree) and
+            // ratio 2 give 8 * 10 / 18 * 2 = 8.9. If the step angle is 0, the double division gives
+            // infinity, and the later Convert.ToInt32 throws OverflowException.
             _inspectionManager.FactorRotationAngleToMotorPhi = rotMR*vpResToMicroRad*
                                                                _inspectionManager.RotationTransmissionRatio;
         }
@@ -378,7 +366,7 @@ namespace HR600DemoAppUEye.Processing
                 double backupOverlayTransparency = _inspectionManager.VirtualOverlayAlgorithm.OverlayTransparency;
 
                 _inspectionManager.VirtualOverlayAlgorithm.Parameters.DisplayMode =
-                    VirtualOverlayAlgorithm.DisplayType.BlendImageBoardAndIdealPinOverlay;
+                    VirtualOverlayAlgorithm.DisplayType.PinOverlay;
                 _inspectionManager.VirtualOverlayAlgorithm.OverlayTransparency = 0.3;
                 _inspectionManager.VirtualOverlayAlgorithm.Parameters.ShowComponentBox = false;
 
@@ -487,14 +475,14 @@ namespace HR600DemoAppUEye.Processing
 
             // get virtual overlay image with color codes
             voa.OverlayTransparency = 0.1;
-            voa.Parameters.DisplayMode = VirtualOverlayAlgorithm.DisplayType.OnlyImagePinOverlay;
+            voa.Parameters.DisplayMode = VirtualOverlayAlgorithm.DisplayType.PinOverlay;
             voa.Parameters.PinColor = VirtualOverlayAlgorithm.ColorType.ColorCode;
             voa.Execute();
             var virtualOverlayImage = voa.OutputImageWithTransformedPinOverlay;
 
             // get combination of measured image with virtual overlay
             voa.OverlayTransparency = 0.2;
-            voa.Parameters.DisplayMode = VirtualOverlayAlgorithm.DisplayType.BlendImageBoardAndPinOverlay;
+            voa.Parameters.DisplayMode = VirtualOverlayAlgorithm.DisplayType.RealImage;
             voa.Execute();
             var virtualOverlayRealImage = voa.OutputImageWithTransformedPinOverlay;
 

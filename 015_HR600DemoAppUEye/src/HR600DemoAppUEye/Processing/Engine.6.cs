@@ -6,18 +6,12 @@ using OpenCvSharp;
 using GarneVo.Basic;
 using COM;
 using COM.Interfaces;
-using PRIDANEX.FrameWork;
 using PRIDANEX.Profile;
-using PRIDANEX.Process;
-using PRIDANEX.Profile.EnumParameter;
-using PRIDANEX.FrameWork.Device;
 using EvdeNo.MotionControl.Enums;
 using DorviTro.Core.Diagnostics;
 using DorviTro.Core.Processing;
 using EvdeNo.MotionControl.Interfaces;
 using HR600Algorithm;
-using PRIDANEX.Profile.Altuglasverbinden;
-using GUI.Heartbeat;
 using DorviTro.Devices.Cameras;
 
 namespace HR600DemoAppUEye.Processing
@@ -86,14 +80,14 @@ namespace HR600DemoAppUEye.Processing
                     SwitchCam1ToLiveMode(GrabImageMode.Normal);
 
                     // go to fix position for finding the target
-                    WritePosition(EnPositions.TargetDSL, State, (PositioningSubStates)SubState, 0, 15000);
-                    if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.TargetDSL, 0, 15000)))
+                    WritePosition(EnPositions.TargetPosition, State, (PositioningSubStates)SubState, 0, 15000);
+                    if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.TargetPosition, 0, 15000)))
                     {
                         AbortPositioning();
                     }
 
                     // get real position
-                    var posTemp = iCOM.GetPosition(EnPositions.DSL);
+                    var posTemp = iCOM.GetPosition(EnPositions.TargetPosition);
                     // The manual override applies only when both TargetPosX and TargetPosY are
                     // non-zero. A zero in either keeps the DSL position just read.
                     _newTargetPos = new PositionHR600(posTemp.X, posTemp.Y, 0, 0, 3);
@@ -155,7 +149,7 @@ namespace HR600DemoAppUEye.Processing
                         _newTargetPos = iCOM.GetActualPosition();
 
                         // saving actual positioning as new touchdown
-                        iCOM.SaveActualPositionAs(EnPositions.DSL);
+                        iCOM.SaveActualPositionAs(EnPositions.TargetPosition);
                         // DSL has just been overwritten with the confirmed position.
                         // GoToHeatingPosition adds its offset to this saved value and Inspect
                         // later returns to it, so the save must stay ahead of the step change.
@@ -169,11 +163,11 @@ namespace HR600DemoAppUEye.Processing
                 #region GoToHeatingPosition
                 case DeSolderingSubStates.GoToHeatingPosition:
                     // Calculate the distances from iriscenter to the heating head 
-                    int xDiff = iCOM.GetPosition(EnPositions.HeatingPosition).X - iCOM.GetPosition(EnPositions.CenterOfIris).X;
-                    int yDiff = iCOM.GetPosition(EnPositions.HeatingPosition).Y - iCOM.GetPosition(EnPositions.CenterOfIris).Y;
+                    int xDiff = iCOM.GetPosition(EnPositions.HeatingPosition).X - iCOM.GetPosition(EnPositions.CameraPosition).X;
+                    int yDiff = iCOM.GetPosition(EnPositions.HeatingPosition).Y - iCOM.GetPosition(EnPositions.CameraPosition).Y;
 
-                    int newDSLPositionX = xDiff + iCOM.GetPosition(EnPositions.DSL).X;
-                    int newDSLPositionY = yDiff + iCOM.GetPosition(EnPositions.DSL).Y;
+                    int newDSLPositionX = xDiff + iCOM.GetPosition(EnPositions.TargetPosition).X;
+                    int newDSLPositionY = yDiff + iCOM.GetPosition(EnPositions.TargetPosition).Y;
 
                     PositionHR600 touchDownPos = new PositionHR600(newDSLPositionX, newDSLPositionY, 0, 0, 3);
 
@@ -195,20 +189,20 @@ namespace HR600DemoAppUEye.Processing
                 case DeSolderingSubStates.SolderStart:
                     switch (SolderMode)
                     {
-                        // Only SolderMode 0 and 1 invoke ch. Any other value starts no callback
+                        // Only SolderMode 0 and 1 invoke valueCallback1. Any other value starts no callback
                         // but still moves on to InitSoldering. BeginInvoke returns at once, so
                         // this step does not wait for the callback.
                         case 0: //static mode selected
-                            ch.BeginInvoke(0, null, null);  //call handle, SolderMode Callback
+                            valueCallback1.BeginInvoke(0, null, null);  //call handle, SolderMode Callback
                             break;
                         case 1: //dynamic mode selected
-                            ch.BeginInvoke(1, null, null);
+                            valueCallback1.BeginInvoke(1, null, null);
                             break;
                     }
                     CurrentView = 0;
                     if (camRPCIsOpen)
                     {
-                        cs.BeginInvoke(null, null);
+                        liveViewer1.BeginInvoke(null, null);
                     }
                     CurrentSubState = (int)DeSolderingSubStates.InitSoldering;
                     break;
@@ -235,7 +229,7 @@ namespace HR600DemoAppUEye.Processing
                 #region DeSolder / Solder
                 case DeSolderingSubStates.DeSolder:
                     // Status 3 ends this step and hands over to SolderStop, which lifts to
-                    // UpLiftReleaseCuringForce.
+                    // ParkingPosition.
                     if (Hr600Status == 3)
                     {
                         CurrentSubState = (int)DeSolderingSubStates.SolderStop;
@@ -271,9 +265,9 @@ namespace HR600DemoAppUEye.Processing
                 // the DeSolderingSubStates members therefore changes the values that are stored
                 // and returned by index.
                 case DeSolderingSubStates.SolderStop:
-                    // Both stop steps reset the head only when cm() returns false. The lift to the
+                    // Both stop steps reset the head only when isHeadUp() returns false. The lift to the
                     // fixed position runs either way.
-                    if (!cm())
+                    if (!isHeadUp())
                     {
                         SolderingInProgress = false;
                         this.MotorHead.Value = -1;
@@ -281,8 +275,8 @@ namespace HR600DemoAppUEye.Processing
                     }
 
                     // Move away from the iris. This is a fix position.
-                    WritePosition(EnPositions.UpLiftReleaseCuringForce, State, (PositioningSubStates)SubState, 1, StandardTimeout);
-                    if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.UpLiftReleaseCuringForce, 1, StandardTimeout)))
+                    WritePosition(EnPositions.ParkingPosition, State, (PositioningSubStates)SubState, 1, StandardTimeout);
+                    if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.ParkingPosition, 1, StandardTimeout)))
                     {
                         AbortPositioning();
                     }
@@ -292,7 +286,7 @@ namespace HR600DemoAppUEye.Processing
                     break;
                 
                 case DeSolderingSubStates.DeSolderStop:
-                    if (!cm())
+                    if (!isHeadUp())
                     {
                         SolderingInProgress = false;
                         this.MotorHead.Value = -1;   // Value = -1 -> field invalid; 
@@ -300,8 +294,8 @@ namespace HR600DemoAppUEye.Processing
                     }
                     
                     // Move away from the iris. This is a fix position.
-                    WritePosition(EnPositions.UpLiftCuringForce, State, (PositioningSubStates)SubState, 0, StandardTimeout);
-                    if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.UpLiftCuringForce, 0, StandardTimeout)))
+                    WritePosition(EnPositions.ParkingPosition, State, (PositioningSubStates)SubState, 0, StandardTimeout);
+                    if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.ParkingPosition, 0, StandardTimeout)))
                     {
                         AbortPositioning();
                         return;
@@ -331,11 +325,11 @@ namespace HR600DemoAppUEye.Processing
                 #endregion
                 #region Finish
                 case DeSolderingSubStates.Finish:
-                    // ct is invoked only when camRPCIsOpen, the same condition under which
-                    // SolderStart invoked cs.
+                    // liveViewer2 is invoked only when camRPCIsOpen, the same condition under which
+                    // SolderStart invoked liveViewer1.
                     if (camRPCIsOpen)
                     {
-                        ct.BeginInvoke(null, null);
+                        liveViewer2.BeginInvoke(null, null);
                     } 
                     AutoMode = false;
                     if (Automated)
@@ -463,7 +457,7 @@ namespace HR600DemoAppUEye.Processing
                         }
                         else
                         {
-                            ExceptionHandling.OnCallError((int)(ExceptionHandling.ErrorAlgParam.ErrorGrabImageFailed ), 1, true);
+                            ExceptionHandling.OnCallError(ImagingError.EmptyCameraImage, 1, true);
                             // This break leaves only the for loop. The partial list is still
                             // passed to the algorithm and the step still advances.
                             break;
@@ -524,8 +518,8 @@ namespace HR600DemoAppUEye.Processing
                     SwitchOffTopLight();
                     MovePipette(1);
                     MoveHeatingHead(MinNumberOfFiducialsForCalculation);
-                    WritePosition(EnPositions.TargetDSL, State, (PositioningSubStates)SubState, 0, StandardTimeout);
-                    if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.TargetDSL, 0, StandardTimeout)))
+                    WritePosition(EnPositions.PickerDevicePosition, State, (PositioningSubStates)SubState, 0, StandardTimeout);
+                    if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.PickerDevicePosition, 0, StandardTimeout)))
                     {
                         AbortProcess();
                     }
@@ -533,7 +527,7 @@ namespace HR600DemoAppUEye.Processing
                     break;
                 case 1:         // Move to the nozzle position
                     // move to x,y position
-                    IPosition nozzlePos = iCOM.GetPosition(EnPositions.Nozzle);
+                    IPosition nozzlePos = iCOM.GetPosition(EnPositions.PickerDevicePosition);
                     PositionHR600 XYPos = new PositionHR600(nozzlePos.X, nozzlePos.Y, 0, 0, 3);
                     WritePosition(XYPos, State, (PositioningSubStates)SubState, 1, StandardTimeout);
                     if (!ErrorHandling.Positioning(iCOM.GoToPosition(XYPos, 1, StandardTimeout)))
@@ -542,7 +536,7 @@ namespace HR600DemoAppUEye.Processing
                         return;
                     }
                     // lift to nozzle height 
-                    int newZ = iCOM.GetPosition(EnPositions.Nozzle).Z - liftPickerOffset;
+                    int newZ = iCOM.GetPosition(EnPositions.PickerDevicePosition).Z - liftPickerOffset;
                     // The target Z is the nozzle Z minus liftPickerOffset, for example 8000 - 500
                     // = 7500. The X/Y move finishes first, and a failed X/Y move returns before Z
                     // moves.
@@ -573,7 +567,7 @@ namespace HR600DemoAppUEye.Processing
                         }
                         else
                         {
-                            ExceptionHandling.OnCallError((int)ExceptionHandling.ErrorAlgParam.ErrorGrabRpcImageFailed, 
+                            ExceptionHandling.OnCallError(ImagingError.EmptyCameraImage, 
                                                           1, 
                                                           true);
                             // This break leaves the switch, skipping the forced collection below.
@@ -586,7 +580,7 @@ namespace HR600DemoAppUEye.Processing
                         // Exceptions from the grab or the detection are only traced and reported,
                         // and SubState stays 2.
                         Trace.Write(e);
-                        ExceptionHandling.OnCallError((int)ExceptionHandling.ErrorAlgParam.ErrorFindPickerHole, 1, false);
+                        ExceptionHandling.OnCallError(ImagingError.FindPickerError, 1, false);
                     }
                     // Because this step repeats every tick, a forced collection each pass lets
                     // finalizers release the native memory of grabbed images that are no longer
@@ -641,8 +635,8 @@ namespace HR600DemoAppUEye.Processing
                     break;
 
                 case InspectSubStates.GotoTargetPosition:
-                    WritePosition(EnPositions.DSL, State, (PositioningSubStates)SubState, 0, StandardTimeout);
-                    if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.DSL, 0, StandardTimeout)))
+                    WritePosition(EnPositions.TargetPosition, State, (PositioningSubStates)SubState, 0, StandardTimeout);
+                    if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.TargetPosition, 0, StandardTimeout)))
                     {
                         AbortPositioning();
                     }
@@ -686,7 +680,7 @@ namespace HR600DemoAppUEye.Processing
                     {
                         if (!CheckPositionResult())
                         {
-                            ExceptionHandling.OnCallError((int)(ExceptionHandling.ErrorAlgParam.ErrorGrabImageFailed), 1, false);
+                            ExceptionHandling.OnCallError(ImagingError.EmptyCameraImage, 1, false);
                             CurrentState = States.Idle;
                             break;
                         }
@@ -785,7 +779,7 @@ namespace HR600DemoAppUEye.Processing
                     }
                     else
                     {
-                        ExceptionHandling.OnCallError((int)(ExceptionHandling.ErrorAlgParam.ErrorGrabImageFailed), 1, true);
+                        ExceptionHandling.OnCallError(ImagingError.EmptyCameraImage, 1, true);
                     }
                     break;
                 case 2:

@@ -2,33 +2,15 @@ using System;
 using System.Windows;
 using COM;
 using COM.Interfaces;
-using LanreRia.Interfaces;
-using LanreRia.Profile;
-using LanreRia.Types;
-using EvdeNo.BasicControl.Profile;
 using EvdeNo.MotionControl.Enums;
 using EvdeNo.MotionControl.Interfaces;
-using EvdeNo.MotionControl.Profile;
 using HR600Algorithm;
-using HR600DemoAppUEye.Properties;
-using HR600MBI.Session;
-using HRCore;
-using HRCore.Window;
-using DorviTro.Algorithms.Utilities;
-using DorviTro.Algorithms.Utilities.DistortionCorrection;
-using DorviTro.Core.CoreAdvanced;
-using DorviTro.Core.CoreAdvanced.Globalization;
-using DorviTro.Core.CoreExtensions.Configuration;
 using DorviTro.Core.Diagnostics;
 using DorviTro.Core.Processing;
-using DorviTro.Core.TypesAndInterfaces.Interfaces;
 using DorviTro.Devices.Cameras;
 using OpenCvSharp;
-using OpenCvSharpExtensions;
 using Pridanex.Base;
 using Pridanex.Voidless.DL;
-using Pridanex.Voidless.USB;
-using Pridanex.Voidless.USB.Enum;
 using EvdeNo.HRSoftControl.Interfaces;
 
 namespace HR600DemoAppUEye.Processing
@@ -71,8 +53,8 @@ namespace HR600DemoAppUEye.Processing
 
                             MovePipette(1);
                             MoveHeatingHead(MinNumberOfFiducialsForCalculation);
-                            WritePosition(EnPositions.PickerDevice, State, (Engine.PositioningSubStates)SubState, 0, StandardTimeout);
-                            if (!PRIDANEX.Profile.ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.PickerDevice, 0, StandardTimeout)))
+                            WritePosition(EnPositions.PickerDevicePosition, State, (Engine.PositioningSubStates)SubState, 0, StandardTimeout);
+                            if (!PRIDANEX.Profile.ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.PickerDevicePosition, 0, StandardTimeout)))
                             {
                                 AbortProcess();
                             }
@@ -86,12 +68,12 @@ namespace HR600DemoAppUEye.Processing
 
                             // Start and end motor positions must be set before InitPositionGrids
                             // and BuildMotorPositionsGrid, which run afterwards.
-                            _inspectionManager.ImageToMotorConversionAlgorithm.MotorStartPositionX = iCOM.GetPosition(EnPositions.BottomCameraFovMitte).X;
-                            _inspectionManager.ImageToMotorConversionAlgorithm.MotorStartPositionY = iCOM.GetPosition(EnPositions.BottomCameraFovMitte).Y;
+                            _inspectionManager.ImageToMotorConversionAlgorithm.MotorStartPositionX = iCOM.GetPosition(EnPositions.ImageToMotorCalibrationStart).X;
+                            _inspectionManager.ImageToMotorConversionAlgorithm.MotorStartPositionY = iCOM.GetPosition(EnPositions.ImageToMotorCalibrationStart).Y;
 
 
-                            _inspectionManager.ImageToMotorConversionAlgorithm.MotorEndPositionX = iCOM.GetPosition(EnPositions.BottomCameraFovMitte2).X;
-                            _inspectionManager.ImageToMotorConversionAlgorithm.MotorEndPositionY = iCOM.GetPosition(EnPositions.BottomCameraFovMitte2).Y;
+                            _inspectionManager.ImageToMotorConversionAlgorithm.MotorEndPositionX = iCOM.GetPosition(EnPositions.ImageToMotorCalibrationEnd).X;
+                            _inspectionManager.ImageToMotorConversionAlgorithm.MotorEndPositionY = iCOM.GetPosition(EnPositions.ImageToMotorCalibrationEnd).Y;
                             _inspectionManager.ImageToMotorConversionAlgorithm.InitPositionGrids();
                             _inspectionManager.ImageToMotorConversionAlgorithm.BuildMotorPositionsGrid();
 
@@ -105,7 +87,7 @@ namespace HR600DemoAppUEye.Processing
                             // only.
                             var visionPosition = _inspectionManager.ImageToMotorConversionAlgorithm.GetMotorPosition(gridIndex1, gridIndex2);
 
-                            var coord = new PositionHR600(visionPosition.X, visionPosition.Y, 0, 0, (byte)(PosFlags.isHeaderPosition | PosFlags.isXYPosition));
+                            var coord = new PositionHR600(visionPosition.X, visionPosition.Y, 0, 0, (byte)(EvdeNo.MotionControl.Position.X_DIRECTION | EvdeNo.MotionControl.Position.Y_DIRECTION));
                             WritePosition(coord, State, (Engine.PositioningSubStates)SubState, 0, StandardTimeout);
                             if (!PRIDANEX.Profile.ErrorHandling.Positioning(iCOM.GoToPosition(coord, 1, StandardTimeout)))
                             {
@@ -115,13 +97,13 @@ namespace HR600DemoAppUEye.Processing
                             //
                             // liftPickerOffset Bewegung des Pickers vom Messpunkt bis zum Heizpunkt im Head
                             //
-                            var tempZ = iCOM.GetPosition(EnPositions.Picker).Z - liftPickerOffset;
+                            var tempZ = iCOM.GetPosition(EnPositions.PickerPosition).Z - liftPickerOffset;
 
                             
                             // This move is flagged as a picker position, unlike the XY header
                             // moves. Example: Picker Z 50 with liftPickerOffset 12 gives a target
                             // Z of 38.
-                            var coordNew = new PositionHR600(0, 0, tempZ, 0, (byte)(PosFlags.isPickerPosition));
+                            var coordNew = new PositionHR600(0, 0, tempZ, 0, EvdeNo.MotionControl.Position.Z_DIRECTION);
                             WritePosition(coordNew, State, (Engine.PositioningSubStates)SubState, 1, StandardTimeout);
                             if (!PRIDANEX.Profile.ErrorHandling.Positioning(iCOM.GoToPosition(coordNew, 1, StandardTimeout)))
                             {
@@ -136,7 +118,7 @@ namespace HR600DemoAppUEye.Processing
                             // Flags select an XY header move only, so the picker height set during
                             // initialization is not commanded again for each cell.
                             var position = _inspectionManager.ImageToMotorConversionAlgorithm.GetMotorPosition(gridIndex1, gridIndex2);
-                            var positionCoordinate = new PositionHR600(position.X, position.Y, 0, 0, (byte)(PosFlags.isHeaderPosition | PosFlags.isXYPosition));
+                            var positionCoordinate = new PositionHR600(position.X, position.Y, 0, 0, (byte)(EvdeNo.MotionControl.Position.X_DIRECTION | EvdeNo.MotionControl.Position.Y_DIRECTION));
                             WritePosition(positionCoordinate, State, (Engine.PositioningSubStates)SubState, 0, StandardTimeout);
                             if (!PRIDANEX.Profile.ErrorHandling.Positioning(iCOM.GoToPosition(positionCoordinate, 0, StandardTimeout)))
                             {
@@ -323,7 +305,7 @@ namespace HR600DemoAppUEye.Processing
                             {
                                 // On failure the state goes straight to Idle, skipping Finish. The
                                 // bottom light stays on, the overlay setting is not reset and no
-                                // move to IdleMiddle is made.
+                                // move to ParkingPosition is made.
                                 PRIDANEX.Profile.ExceptionHandling.OnCallError(13501, 1, false);
                                 CurrentState = States.Idle;
                                 return;
@@ -338,10 +320,10 @@ namespace HR600DemoAppUEye.Processing
                             // Restores overlay drawing, which was set from the visualization
                             // setting during initialization.
                             _inspectionManager.FindPickerAlgorithm.SetDrawingOfOverlayImage(true);
-                            WritePosition(EnPositions.IdleMiddle, State, (Engine.PositioningSubStates)SubState, 0, StandardTimeout);
+                            WritePosition(EnPositions.ParkingPosition, State, (Engine.PositioningSubStates)SubState, 0, StandardTimeout);
                             // The positioning result is not checked here, so the state becomes
                             // Idle whether or not the move succeeded.
-                            PRIDANEX.Profile.ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.IdleMiddle, 0, StandardTimeout));
+                            PRIDANEX.Profile.ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.ParkingPosition, 0, StandardTimeout));
 
                             CurrentState = States.Idle;
 

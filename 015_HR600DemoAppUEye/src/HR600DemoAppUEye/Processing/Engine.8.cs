@@ -9,30 +9,19 @@ using DorviTro.Core.Processing;
 using DorviTro.Devices;
 using System.ServiceModel;
 using System.Windows.Forms;
-using Pridanex.Voidless.DeviceLocation;
 using Pridanex.Voidless.UsbDevice;
-using DorviTro.Data.Dataset.Locate;
-using DorviTro.Data.Dataset;
-using PridanexDBClient;
-using GarneVo.UI;
-using DAQFlex;
 using RentaNex;
 using Pridanex.Voidless.DL;
 using System.Globalization;
-using DorviTro.Messaging;
-using DorviTro.Devices.Config;
 using DorviTro.Data;
 using System.Xml.Serialization;
 using GarneVo.Basic;
 using PRIDANEX.Profile;
-using PRIDANEX.Profile.DatabaseAccess;
-using Pridanex.Voidless.ProtectionSystem;
 using HR600DemoAppUEye.Processing;
 using OpenCvSharp;
 using DorviTro.Devices.Cameras;
 using EvdeNo.MotionControl.Interfaces;
 using EvdeNo.MotionControl.Enums;
-using EvdeNo.MotionControl.EventArgs;
 using DorviTro.Algorithms;
 using HR600Algorithm;
 using COM;
@@ -41,7 +30,7 @@ namespace HR600DemoAppUEye.Processing
     /// <summary>
     /// Gets called from DLL to control the main process and to return the achieved results
     /// </summary>
-    public partial class Engine : Sequencer<States, Cmds>
+    public partial class Engine : Sequencer<Engine.States, Engine.Cmds>
     {
         #region StateChanged Event
 
@@ -51,20 +40,20 @@ namespace HR600DemoAppUEye.Processing
         /// </summary>
         public event Action<int, int> CurrentStateChanged
         {
-            add { CombineHandler(ref cg, value); }
-            remove { RemoveHandler(ref cg, value); }
+            add { CombineHandler(ref pairValueCallback, value); }
+            remove { RemoveHandler(ref pairValueCallback, value); }
         }
 
         public event Action<int> SolderingStart
         {
-            add { CombineHandler(ref ch, value); }
-            remove { RemoveHandler(ref ch, value); }
+            add { CombineHandler(ref valueCallback1, value); }
+            remove { RemoveHandler(ref valueCallback1, value); }
         }
 
         public event Action<int> ChangeView
         {
-            add { CombineHandler(ref ci, value); }
-            remove { RemoveHandler(ref ci, value); }
+            add { CombineHandler(ref valueCallback2, value); }
+            remove { RemoveHandler(ref valueCallback2, value); }
         }
 
         /// <summary>
@@ -136,9 +125,9 @@ namespace HR600DemoAppUEye.Processing
 
                         // The target is recorded with WritePosition before the move starts. A
                         // failed move aborts before any camera or light is touched.
-                        WritePosition(EnPositions.HR600Substrat, State, (PositioningSubStates)SubState, 1, StandardTimeout);
+                        WritePosition(EnPositions.DevicePosition, State, (PositioningSubStates)SubState, 1, StandardTimeout);
 
-                        if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.HR600Substrat, 1, StandardTimeout)))
+                        if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.DevicePosition, 1, StandardTimeout)))
                         {
                             AbortProcess();
                             return;
@@ -163,7 +152,7 @@ namespace HR600DemoAppUEye.Processing
 
                         if (!_inspectionManager.CheckAlgorithmState(_inspectionManager.GenerateOverlayTopAlgorithm))
                         {
-                            ExceptionHandling.OnCallError((uint)FunctionReturnCode.CameraCaliRoiGenerateFailed, (int)HR600DemoAppUEye.Modules.HR600, false);
+                            ExceptionHandling.OnCallError(ImagingError.GenerateOverlayTopError, ErrorState.Error, false);
                             CurrentState = States.Idle;
                             return;
                         }
@@ -198,7 +187,7 @@ namespace HR600DemoAppUEye.Processing
                                     testImage = image.Clone();
                                 else
                                 {
-                                    ExceptionHandling.OnCallError((uint)FunctionReturnCode.IplImageNull, (int)HR600DemoAppUEye.Modules.HR600, true);
+                                    ExceptionHandling.OnCallError(ImagingError.TopCameraNotAvailable, ErrorState.Error, true);
                                     return;
                                 }
                             }
@@ -208,7 +197,7 @@ namespace HR600DemoAppUEye.Processing
                         catch (NullReferenceException ex)
                         {
                             Trace.Write(ex);
-                            ExceptionHandling.OnCallError((uint)FunctionReturnCode.IplImageNull, (int)HR600DemoAppUEye.Modules.HR600, false);
+                            ExceptionHandling.OnCallError(ImagingError.TopCameraNotAvailable, ErrorState.Error, false);
                             CurrentState = States.Idle;
                             return;
                         }
@@ -241,7 +230,7 @@ namespace HR600DemoAppUEye.Processing
                                 testImage = image.Clone();
                             else
                             {
-                                ExceptionHandling.OnCallError((uint)FunctionReturnCode.IplImageNull, (int)HR600DemoAppUEye.Modules.HR600, true);
+                                ExceptionHandling.OnCallError(ImagingError.TopCameraNotAvailable, ErrorState.Error, true);
                                 return;
                             }
                         }
@@ -257,7 +246,7 @@ namespace HR600DemoAppUEye.Processing
                         }
                         else
                         {
-                            ExceptionHandling.OnCallError((uint)FunctionReturnCode.BlackholeCalibrateFailed, (int)HR600DemoAppUEye.Modules.HR600, false);
+                            ExceptionHandling.OnCallError(ImagingError.BlackHoleWasNotFound, ErrorState.Error, false);
                             return;
                         }
 
@@ -291,7 +280,7 @@ namespace HR600DemoAppUEye.Processing
                                     testImage = image.Clone();
                                 else
                                 {
-                                    ExceptionHandling.OnCallError((uint)FunctionReturnCode.IplImageNullBottom, (int)HR600DemoAppUEye.Modules.HR600, true);
+                                    ExceptionHandling.OnCallError(ImagingError.BottomCameraNotAvailable, ErrorState.Error, true);
                                     return;
                                 }
                             }
@@ -301,7 +290,7 @@ namespace HR600DemoAppUEye.Processing
                         catch (NullReferenceException ex)
                         {
                             Trace.Write(ex);
-                            ExceptionHandling.OnCallError((uint)FunctionReturnCode.IplImageNullBottom, (int)HR600DemoAppUEye.Modules.HR600, false);
+                            ExceptionHandling.OnCallError(ImagingError.BottomCameraNotAvailable, ErrorState.Error, false);
                             CurrentState = States.Idle;
                             return;
                         }
@@ -320,7 +309,7 @@ namespace HR600DemoAppUEye.Processing
 
                         if (!_inspectionManager.CheckAlgorithmState(_inspectionManager.FindFiducialTopAlgorithm))
                         {
-                            ExceptionHandling.OnCallError((uint)FunctionReturnCode.FindFiducialTopFailed, (int)HR600DemoAppUEye.Modules.HR600, false);
+                            ExceptionHandling.OnCallError(ImagingError.FindFiducialTopError, ErrorState.Error, false);
                             CurrentState = States.Idle;
                             return;
                         }
@@ -344,7 +333,7 @@ namespace HR600DemoAppUEye.Processing
                         _inspectionManager.GenerateOverlayBottomAlgorithm.Execute();
                         if (!_inspectionManager.CheckAlgorithmState(_inspectionManager.GenerateOverlayBottomAlgorithm))
                         {
-                            ExceptionHandling.OnCallError((uint)FunctionReturnCode.UndistortionCaliBottomFailed, (int)HR600DemoAppUEye.Modules.HR600, false);
+                            ExceptionHandling.OnCallError(ImagingError.UndistortionBottomError, ErrorState.Error, false);
                             CurrentState = States.Idle;
                             return;
                         }
@@ -353,7 +342,7 @@ namespace HR600DemoAppUEye.Processing
                         _inspectionManager.FindFiducialBottomAlgorithm.Execute();
                         if (!_inspectionManager.CheckAlgorithmState(_inspectionManager.FindFiducialBottomAlgorithm))
                         {
-                            ExceptionHandling.OnCallError((uint)FunctionReturnCode.FindFiducialBottomFailed, (int)HR600DemoAppUEye.Modules.HR600, false);
+                            ExceptionHandling.OnCallError(ImagingError.FindFiducialBottomError, ErrorState.Error, false);
                             CurrentState = States.Idle;
                             return;
                         }
@@ -376,7 +365,7 @@ namespace HR600DemoAppUEye.Processing
                         // four matched fiducials fail and five pass.
                         if (topImagePoints.Count <= MinNumberOfFiducialsForCalculation || bottomImagePoints.Count <= MinNumberOfFiducialsForCalculation)
                         {
-                            ExceptionHandling.OnCallError((uint)FunctionReturnCode.DidNotFindEnoughFiducials, (int)HR600DemoAppUEye.Modules.HR600, false);
+                            ExceptionHandling.OnCallError(ImagingError.DidNotFindEnoughFiducialsForCalculationOfTransformationMatrix, ErrorState.Error, false);
                             Trace.Write(TraceTypes.Warning, String.Format("DidNotFindEnoughFiducialsForCalculationOfTransformationMatrix"));
                             CurrentState = States.Idle;
                             return;
@@ -392,7 +381,7 @@ namespace HR600DemoAppUEye.Processing
                         // pairing, so changing which model goes with which points means changing
                         // the image steps with it.
                         var undistortion = new HR600Algorithm.UndistortionAlgorithm();
-                        undistortion.Parameters.DistortionModel = UndistortionAlgorithm.DistortionModelType.DivisionModel;
+                        undistortion.Parameters.DistortionModel = UndistortionAlgorithm.DistortionModelType.Kappa;
                         undistortion.Parameters.DistortionCenterX = _inspectionManager.UndistortionAlgorithmBottom.Parameters.DistortionCenterX;
                         undistortion.Parameters.DistortionCenterY = _inspectionManager.UndistortionAlgorithmBottom.Parameters.DistortionCenterY;
                         undistortion.Parameters.Kappa = _inspectionManager.UndistortionAlgorithmBottom.Parameters.Kappa;
@@ -435,7 +424,7 @@ namespace HR600DemoAppUEye.Processing
 
                         if (!_inspectionManager.CheckAlgorithmState(_inspectionManager.CalculateTransformationMatrixAlgorithm))
                         {
-                            ExceptionHandling.OnCallError((uint)FunctionReturnCode.CalculateTransformationMatrixFailed, (int)HR600DemoAppUEye.Modules.HR600, false);
+                            ExceptionHandling.OnCallError(ImagingError.CalculateTransformationMatrixError, ErrorState.Error, false);
                             CurrentState = States.Idle;
                             return;
                         }
@@ -448,7 +437,7 @@ namespace HR600DemoAppUEye.Processing
 
                         if (!_inspectionManager.CheckAlgorithmState(_inspectionManager.UndistortionAlgorithmTop))
                         {
-                            ExceptionHandling.OnCallError((uint)FunctionReturnCode.UndistortionImageFailed, (int)HR600DemoAppUEye.Modules.HR600, false);
+                            ExceptionHandling.OnCallError(ImagingError.UndistortionTopError, ErrorState.Error, false);
                             CurrentState = States.Idle;
                             return;
                         }
@@ -471,7 +460,7 @@ namespace HR600DemoAppUEye.Processing
 
                         if (!_inspectionManager.CheckAlgorithmState(undistortion))
                         {
-                            ExceptionHandling.OnCallError((uint)FunctionReturnCode.UndistortionImageFailed, (int)HR600DemoAppUEye.Modules.HR600, false);
+                            ExceptionHandling.OnCallError(ImagingError.UndistortionBottomError, ErrorState.Error, false);
                             CurrentState = States.Idle;
                             return;
                         }
@@ -515,7 +504,7 @@ namespace HR600DemoAppUEye.Processing
                         }
                         else
                         {
-                            ExceptionHandling.OnCallError((uint)FunctionReturnCode.Unknown, (int)HR600DemoAppUEye.Modules.HR600, false);
+                            ExceptionHandling.OnCallError(ImagingError.UnknownErrorInStateMachineProcess, ErrorState.Error, false);
                             CurrentState = States.Idle;
                             return;
                         }
@@ -541,13 +530,13 @@ namespace HR600DemoAppUEye.Processing
 
                 case CalibrateCamsTogetherSubStates.MovePickerAboveGlas:
                     {
-                        var currPos1 = iCOM.GetPosition(EnPositions.ReferenceCompPre);
-                        var currPos2 = iCOM.GetPosition(EnPositions.ResetPos_Picker);
+                        var currPos1 = iCOM.GetPosition(EnPositions.PickerDevicePosition);
+                        var currPos2 = iCOM.GetPosition(EnPositions.PickerTransportPieceZ);
 
                         // X and Y come from the reference position and Z from the picker's reset
                         // position, so the picker first travels sideways at the reset height. The
                         // descent to the reference Z is a separate step.
-                        var topPos = new PositionHR600(currPos1.X, currPos1.Y, currPos2.Z, (byte)ComponentMask.Picker);
+                        var topPos = new PositionHR600(currPos1.X, currPos1.Y, currPos2.Z, 0, (byte)(EvdeNo.MotionControl.Position.X_DIRECTION | EvdeNo.MotionControl.Position.Y_DIRECTION | EvdeNo.MotionControl.Position.Z_DIRECTION));
 
                         WritePosition(topPos, State, (PositioningSubStates)SubState, 1, StandardTimeout);
 
@@ -562,7 +551,7 @@ namespace HR600DemoAppUEye.Processing
 
                 case CalibrateCamsTogetherSubStates.MovePickerDownToGlas:
                     {
-                        int zPos = iCOM.GetPosition(EnPositions.ReferenceCompPre).Z;
+                        int zPos = iCOM.GetPosition(EnPositions.PickerDevicePosition).Z;
 
                         //Change last Z-Value in Mask (Solder, Substrat, Tip, Picker)
                         var currPos = new PositionHR600(0, 0, zPos, 0, (byte)4);
@@ -598,7 +587,7 @@ namespace HR600DemoAppUEye.Processing
                         }
                         else
                         {
-                            ExceptionHandling.OnCallError((uint)FunctionReturnCode.IplImageNullBottom, (int)HR600DemoAppUEye.Modules.HR600, true);
+                            ExceptionHandling.OnCallError(ImagingError.BottomCameraNotAvailable, ErrorState.Error, true);
                             return;
                         }
 
@@ -606,7 +595,7 @@ namespace HR600DemoAppUEye.Processing
 
                         if (!_inspectionManager.CheckAlgorithmState(_inspectionManager.FindPickerAlgorithm))
                         {
-                            ExceptionHandling.OnCallError((uint)FunctionReturnCode.FindPickerFailed, (int)HR600DemoAppUEye.Modules.HR600, false);
+                            ExceptionHandling.OnCallError(ImagingError.FindPickerError, ErrorState.Error, false);
                             CurrentState = States.Idle;
                             return;
                         }
@@ -620,7 +609,7 @@ namespace HR600DemoAppUEye.Processing
                         // coordinate is accepted and stored.
                         if (pickerPosition.X < 0 && pickerPosition.Y < 0)
                         {
-                            ExceptionHandling.OnCallError((uint)FunctionReturnCode.DidNotFindPicker, (int)HR600DemoAppUEye.Modules.HR600, false);
+                            ExceptionHandling.OnCallError(ImagingError.DetectingPickerFailed, ErrorState.Error, false);
                             // After a failed search the picker is still sent back up before the
                             // sequence goes on.
                             CurrentSubState = (int)CalibrateCamsTogetherSubStates.MovePickerUp;
@@ -642,9 +631,9 @@ namespace HR600DemoAppUEye.Processing
 
                 case CalibrateCamsTogetherSubStates.MovePickerUp:
                     {
-                        WritePosition(EnPositions.ResetPos_Picker, State, (PositioningSubStates)SubState, 0, StandardTimeout);
+                        WritePosition(EnPositions.PickerTransportPieceZ, State, (PositioningSubStates)SubState, 0, StandardTimeout);
 
-                        if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.ResetPos_Picker, 0, StandardTimeout)))
+                        if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.PickerTransportPieceZ, 0, StandardTimeout)))
                         {
                             AbortProcess();
                         }
@@ -674,12 +663,12 @@ namespace HR600DemoAppUEye.Processing
 
                         // jumpToReferenceCamera is a one-shot flag that is cleared after use. When
                         // it is set, the sequence continues in ReferenceSystem at
-                        // StartBottomCamera instead of reaching Finish, so the bottom light is not
+                        // nextSubStateAfterReferenceAxis instead of reaching Finish, so the bottom light is not
                         // switched off here.
                         if(jumpToReferenceCamera)
                         {
                             CurrentState = States.ReferenceSystem;
-                            CurrentSubState = nextSubStateAfterReferenceAxis = (int)ReferenceSystemSubStates.StartBottomCamera;
+                            CurrentSubState = nextSubStateAfterReferenceAxis;
                         }
                         else
                         {

@@ -9,43 +9,26 @@ using System.Threading;
 using System.Windows.Forms;
 using COM;
 using COM.Interfaces;
-using EvdeNo.CameraControl;
 using EvdeNo.Common;
-using EvdeNo.Common.TestEquipment;
 using EvdeNo.MotionControl;
+using EvdeNo.MotionControl.Enums;
+using EvdeNo.MotionControl.Interfaces;
 using EvdeNo.MotionControl.Commands;
-using EvdeNo.PlacerControl;
-using DAQFlex;
-using HR600DemoAppUEye.Dialogs;
-using HR600DemoAppUEye.GUI;
 using HR600DemoAppUEye.Processing.Helper;
-using HR600DemoAppUEye.Properties;
-using DorviTro.Algorithm.Inspection;
-using DorviTro.Algorithm.Misc;
 using DorviTro.Core;
 using DorviTro.Core.Processing;
-using DorviTro.Core.UI;
-using DorviTro.Device.DigitalOutput.MD_IO;
-using DorviTro.Device.HeightMeasurement.TFI2;
 using DorviTro.Devices.Cameras;
-using DorviTro.Devices.Cameras.Helper;
-using DorviTro.Light.MatrixLight.HGM1;
 using Pridanex.Voidless.DL;
 using Pridanex.Voidless.UsbDevice;
 using OpenCvSharp;
 using OpenCvSharp.CPlusPlus;
 using Pridanex.Base;
-using CameraParams = HR600DemoAppUEye.Processing.Helper.CameraParams;
-using TargetData = HR600DemoAppUEye.Processing.Helper.TargetData;
-using DeviceType = Pridanex.Voidless.DL.DeviceType;
 
 using PRIDANEX.Profile;
 
-using HRControl;
 
 using Rectangle = System.Drawing.Rectangle;
 using CvRect = OpenCvSharp.CPlusPlus.Rect;
-using DorviTro.Light.MatrixLight.HGM1.Helper;
 
 #endregion
 
@@ -281,68 +264,68 @@ namespace HR600DemoAppUEye.Processing
 
         public event Action<int> GoOnWithProcess
         {
-            add { cj += value; }
-            remove { cj -= value; }
+            add { valueCallback3 += value; }
+            remove { valueCallback3 -= value; }
         }
 
         public event Action<int> ActualDurabilityTest
         {
-            add { ck += value; }
-            remove { ck -= value; }
+            add { valueCallback4 += value; }
+            remove { valueCallback4 -= value; }
         }
 
         public event Action<int> ActualMFUTest
         {
-            add { cl += value; }
-            remove { cl -= value; }
+            add { valueCallback5 += value; }
+            remove { valueCallback5 -= value; }
         }
 
         public event IsHeadUp OnIsHeadUp
         {
-            add { cm += value; }
-            remove { cm -= value; }
+            add { isHeadUp += value; }
+            remove { isHeadUp -= value; }
         }
 
         public event WriteHeadDown OnWriteHeadDown
         {
-            add { cn += value; }
-            remove { cn -= value; }
+            add { writeHeadDown += value; }
+            remove { writeHeadDown -= value; }
         }
 
         public event Action<int> OnSwitchAirOff
         {
-            add { co += value; }
-            remove { co -= value; }
+            add { valueCallback6 += value; }
+            remove { valueCallback6 -= value; }
         }
 
         public event Action<int> OnProcessState
         {
-            add { cp += value; }
-            remove { cp -= value; }
+            add { valueCallback7 += value; }
+            remove { valueCallback7 -= value; }
         }
 
         public event ProcessingStateChanged OnProcessingStateChanged
         {
-            add { cq += value; }
-            remove { cq -= value; }
+            add { processingStateChanged += value; }
+            remove { processingStateChanged -= value; }
         }
 
         public event ActualProcessingStateChanged OnActualProcessingStateChanged
         {
-            add { cr += value; }
-            remove { cr -= value; }
+            add { actualProcessingStateChanged += value; }
+            remove { actualProcessingStateChanged -= value; }
         }
 
         public event LiveViewer OnLiveViewer
         {
-            add { cs += value; }
-            remove { cs -= value; }
+            add { liveViewer1 += value; }
+            remove { liveViewer1 -= value; }
         }
 
         public event LiveViewer OnLiveViewerClosed
         {
-            add { ct += value; }
-            remove { ct -= value; }
+            add { liveViewer2 += value; }
+            remove { liveViewer2 -= value; }
         }
 
         #endregion events
@@ -374,9 +357,9 @@ namespace HR600DemoAppUEye.Processing
             set
             {
                 _processState = value;
-                if (cp != null)
+                if (valueCallback7 != null)
                 {
-                    cp(_processState);
+                    valueCallback7(_processState);
                 }
             }
         }
@@ -496,6 +479,7 @@ namespace HR600DemoAppUEye.Processing
             set
             {
                 ProfilData.ProfilID = value.ProfilID;
+                ProfilData.ProfilName = value.ProfilName;
                 ProfilData.OrientationResId = value.OrientationResId;
                 ProfilData.DesolderAutomation = value.DesolderAutomation;
                 ProfilData.InspectionAutomation = value.InspectionAutomation;
@@ -531,17 +515,17 @@ namespace HR600DemoAppUEye.Processing
                             if (value[i, j] == 2) //start process
                             {
                                 _processing[i, j] = 1;
-                                if (cq != null)
+                                if (processingStateChanged != null)
                                 {
-                                    cq(_processing);
+                                    processingStateChanged(_processing);
                                 }
                             }
                             if (value[i, j] == 3) // stop process
                             {
                                 _processing[i, j] = 0;
-                                if (cq != null)
+                                if (processingStateChanged != null)
                                 {
-                                    cq(_processing);
+                                    processingStateChanged(_processing);
                                 }
                             }
                             if (value[i, j] == 7) // set actual state invisible
@@ -563,9 +547,9 @@ namespace HR600DemoAppUEye.Processing
                                 // against the updated contents.
                                 _processing = SearchForNextProcessState(_processing);
 
-                                if (cr != null)
+                                if (actualProcessingStateChanged != null)
                                 {
-                                    cr(_processing);
+                                    actualProcessingStateChanged(_processing);
                                 }
                             }
                         }

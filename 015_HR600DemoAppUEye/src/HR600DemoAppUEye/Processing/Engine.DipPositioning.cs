@@ -2,20 +2,13 @@ using System;
 using System.Linq;
 using COM;
 using PRIDANEX.Profile;
-using EvdeNo.Common.Enums.Device;
 using EvdeNo.HRSoftControl.Enums;
 using EvdeNo.MotionControl;
-using EvdeNo.MotionControl.Data.Records;
 using EvdeNo.MotionControl.Enums;
-using EvdeNo.MotionControl.Exceptions;
 using EvdeNo.MotionControl.Interfaces;
-using HR600DemoAppUEye.Configuration;
 using DorviTro.Algorithms;
-using DorviTro.Algorithms.Data;
 using DorviTro.Core.Diagnostics;
 using DorviTro.Core.Processing;
-using DorviTro.Devices.AreaScan;
-using DorviTro.ManagedVision;
 using OpenCvSharp;
 using GarneVo.Basic;
 using System.Diagnostics;
@@ -52,9 +45,9 @@ namespace HR600DemoAppUEye.Processing
                     bool MFUMode = false;
                     InspectionManager.LoadParameter(_inspectionManager.GeneralParametersXml, "diagnosis", "MFUUseMode", ref MFUMode);
 
-                    // The MFU matrices are loaded when cl is set or when MFUUseMode in the
+                    // The MFU matrices are loaded when valueCallback5 is set or when MFUUseMode in the
                     // diagnosis section is true.
-                    if (cl != null || MFUMode)
+                    if (valueCallback5 != null || MFUMode)
                         LoadMFUOptimizationMatrices();
 
                     ResetAutoMode();
@@ -65,8 +58,8 @@ namespace HR600DemoAppUEye.Processing
 
                     MoveHeatingHead(10);
                     MovePipette(1);
-                    WritePosition(EnPositions.DipPositioning, base.State, (PositioningSubStates)base.SubState, 0, StandardTimeout);
-                    if (!Profile.ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.DipPositioning, 0, StandardTimeout)))
+                    WritePosition(EnPositions.DippAndPrintPosition, base.State, (PositioningSubStates)base.SubState, 0, StandardTimeout);
+                    if (!Profile.ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.DippAndPrintPosition, 0, StandardTimeout)))
                     {
                         AbortPositioning();
                         return;
@@ -124,7 +117,7 @@ namespace HR600DemoAppUEye.Processing
                     var xPos = _calculatedPickerAboveComponent.X;
                     var yPos = _calculatedPickerAboveComponent.Y;
 
-                    _pickerAboveComponentPosition = new PositionHR600(xPos, yPos, 0, 0, (byte)PositioningEngineID.Dip);
+                    _pickerAboveComponentPosition = new PositionHR600(xPos, yPos, 0, 0, (byte)(Position.X_DIRECTION | Position.Y_DIRECTION));
                     _inspectionManager.PositioningLog.PickerAboveComponentCenter = _pickerAboveComponentPosition;
 
                     WritePosition(_pickerAboveComponentPosition, base.State, (PositioningSubStates)base.SubState, 1, StandardTimeout);
@@ -136,11 +129,11 @@ namespace HR600DemoAppUEye.Processing
                     break;
 
                 case DipPositioningSubStates.MovePickerDownToComponent:
-                    //Move down until near collision with first component (PlacerZFar)
-                    WritePosition(iCOM.GetPosition(EnPositions.PlacerZFar), base.State, (PositioningSubStates)base.SubState, 1, 45000);
-                    // The descent is bounded by the WaferZFix Z limit and given 45 s.
-                    if (!Profile.ErrorHandling.Positioning(iCOM.GoToZlimitPosition(iCOM.GetPosition(EnPositions.PlacerZFar),
-                        1, iCOM.GetPosition(EnPositions.WaferZFix).Z, 45000)))
+                    //Move down until near collision with first component (PickerPosition)
+                    WritePosition(iCOM.GetPosition(EnPositions.PickerPosition), base.State, (PositioningSubStates)base.SubState, 1, 45000);
+                    // The descent is bounded by the SlowerZSpeed Z limit and given 45 s.
+                    if (!Profile.ErrorHandling.Positioning(iCOM.GoToZlimitPosition(iCOM.GetPosition(EnPositions.PickerPosition),
+                        1, iCOM.GetPosition(EnPositions.SlowerZSpeed).Z, 45000)))
                     {
                         AbortPositioning();
                         return;
@@ -149,15 +142,15 @@ namespace HR600DemoAppUEye.Processing
 
                     // The Z descent stopped where the picker met the component, so the actual Z is
                     // taken here, before the vacuum and lift change it. The placer span
-                    // (PlacerZFar minus Placer0) and liftPickerOffset are subtracted. Example:
-                    // actual 7400, PlacerZFar 8000, Placer0 2000, offset 300 gives 7400 - 6000 -
+                    // (PickerPosition minus PickerDevicePosition) and liftPickerOffset are subtracted. Example:
+                    // actual 7400, PickerPosition 8000, PickerDevicePosition 2000, offset 300 gives 7400 - 6000 -
                     // 300 = 1100. MovBackToGlassPosition later drives Z to this value.
-                    _aboveGlassZ = iCOM.GetActualPosition().Z - (iCOM.GetPosition(EnPositions.PlacerZFar).Z - iCOM.GetPosition(EnPositions.Placer0).Z) - liftPickerOffset;
+                    _aboveGlassZ = iCOM.GetActualPosition().Z - (iCOM.GetPosition(EnPositions.PickerPosition).Z - iCOM.GetPosition(EnPositions.PickerDevicePosition).Z) - liftPickerOffset;
 
-                    // This is the distance the descent fell short of PlacerZFar, e.g. 8000 - 7400
+                    // This is the distance the descent fell short of PickerPosition, e.g. 8000 - 7400
                     // = 600 steps. MovePickerDownToTarget uses it for top placing, so it must be
                     // taken from the same stopped position as _aboveGlassZ.
-                    _componentHeight = iCOM.GetPosition(EnPositions.PlacerZFar).Z - iCOM.GetActualPosition().Z;
+                    _componentHeight = iCOM.GetPosition(EnPositions.PickerPosition).Z - iCOM.GetActualPosition().Z;
 
 
                     CurrentSubState = (int)DipPositioningSubStates.TurnOnVacuum;
@@ -170,8 +163,8 @@ namespace HR600DemoAppUEye.Processing
                     break;
 
                 case DipPositioningSubStates.LiftPickerBeforeMovingToDip:
-                    WritePosition(EnPositions.DipPositioning, base.State, (PositioningSubStates)base.SubState, 0, 15000);
-                    if (!Profile.ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.DipPositioning, 0, 15000)))
+                    WritePosition(EnPositions.DippAndPrintPosition, base.State, (PositioningSubStates)base.SubState, 0, 15000);
+                    if (!Profile.ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.DippAndPrintPosition, 0, 15000)))
                     {
                         AbortPositioning();
                     }
@@ -198,9 +191,9 @@ namespace HR600DemoAppUEye.Processing
                     int motorRotation = ConvertRotationToMotorRotation(-rotationOfFirstComponent);
 
                     int zPosition = iCOM.GetActualPosition().Phi;
-                    // X and Y come from the GlassPositioning position. Z is left at 0 here, and
+                    // X and Y come from the DippAndPrintPosition position. Z is left at 0 here, and
                     // the descent is a separate sub state.
-                    IPosition motorPositionDipPositioning = iCOM.GetPosition(EnPositions.GlassPositioning);
+                    IPosition motorPositionDipPositioning = iCOM.GetPosition(EnPositions.DippAndPrintPosition);
 
                     PositionHR600 target = new PositionHR600(motorPositionDipPositioning.X, motorPositionDipPositioning.Y, 0, zPosition + motorRotation, 11);
                     WritePosition(target, base.State, (PositioningSubStates)base.SubState, 1, StandardTimeout);
@@ -214,13 +207,13 @@ namespace HR600DemoAppUEye.Processing
 
                 case DipPositioningSubStates.MoveDownToDip:
 
-                    int posZofDippingPlate = iCOM.GetPosition(EnPositions.GlassPositioning).Z;
+                    int posZofDippingPlate = iCOM.GetPosition(EnPositions.DippAndPrintPosition).Z;
 
                     // Only Z is commanded. X, Y and Phi are zero under the TransportZ engine ID.
-                    PositionHR600 zTarget = new PositionHR600(0, 0, posZofDippingPlate, 0, (byte)PositioningEngineID.TransportZ);
+                    PositionHR600 zTarget = new PositionHR600(0, 0, posZofDippingPlate, 0, Position.Z_DIRECTION);
 
                     WritePosition(zTarget, base.State, (PositioningSubStates)base.SubState, 1, 45000);
-                    if (!Profile.ErrorHandling.Positioning(iCOM.GoToZlimitPosition(zTarget, 1, iCOM.GetPosition(EnPositions.WaferZFix).Z, 45000)))
+                    if (!Profile.ErrorHandling.Positioning(iCOM.GoToZlimitPosition(zTarget, 1, iCOM.GetPosition(EnPositions.SlowerZSpeed).Z, 45000)))
                     {
                         AbortPositioning();
                     }
@@ -230,12 +223,12 @@ namespace HR600DemoAppUEye.Processing
                 case DipPositioningSubStates.MoveUpFromDip:
 
 
-                    int zTargetPosition = iCOM.GetPosition(EnPositions.DipPositioning).Z;
+                    int zTargetPosition = iCOM.GetPosition(EnPositions.DippAndPrintPosition).Z;
 
-                    PositionHR600 zMoveTarget = new PositionHR600(0, 0, zTargetPosition, 0, (byte)PositioningEngineID.TransportZ);
+                    PositionHR600 zMoveTarget = new PositionHR600(0, 0, zTargetPosition, 0, Position.Z_DIRECTION);
 
                     WritePosition(zMoveTarget, base.State, (PositioningSubStates)base.SubState, 0, StandardTimeout);
-                    if (!Profile.ErrorHandling.Positioning(iCOM.GoToZlimitPosition(zMoveTarget, 0, iCOM.GetPosition(EnPositions.WaferZFix).Z, StandardTimeout)))
+                    if (!Profile.ErrorHandling.Positioning(iCOM.GoToZlimitPosition(zMoveTarget, 0, iCOM.GetPosition(EnPositions.SlowerZSpeed).Z, StandardTimeout)))
                     {
                         AbortPositioning();
                     }
@@ -245,8 +238,8 @@ namespace HR600DemoAppUEye.Processing
 
                 case DipPositioningSubStates.MovBackToGlassPosition:
 
-                    IPosition glassPosition = iCOM.GetPosition(EnPositions.Placer0);
-                    PositionHR600 targetGlassPosition = new PositionHR600(glassPosition.X, glassPosition.Y, 0, 0, (byte)PositioningEngineID.Dip);
+                    IPosition glassPosition = iCOM.GetPosition(EnPositions.PickerDevicePosition);
+                    PositionHR600 targetGlassPosition = new PositionHR600(glassPosition.X, glassPosition.Y, 0, 0, (byte)(Position.X_DIRECTION | Position.Y_DIRECTION));
 
                     WritePosition(targetGlassPosition, base.State, (PositioningSubStates)base.SubState, 1, StandardTimeout);
                     if (!Profile.ErrorHandling.Positioning(iCOM.GoToPosition(targetGlassPosition, 1, StandardTimeout)))
@@ -255,7 +248,7 @@ namespace HR600DemoAppUEye.Processing
                     }
 
                     // The XY move finishes before Z goes to the height recorded at pickup.
-                    PositionHR600 targetGlassPositionZ = new PositionHR600(0, 0, _aboveGlassZ, 0, (byte)PositioningEngineID.TransportZ);
+                    PositionHR600 targetGlassPositionZ = new PositionHR600(0, 0, _aboveGlassZ, 0, Position.Z_DIRECTION);
                     WritePosition(targetGlassPositionZ, base.State, (PositioningSubStates)base.SubState, 1, StandardTimeout);
 
                     if (!Profile.ErrorHandling.Positioning(iCOM.GoToPosition(targetGlassPositionZ, 1, StandardTimeout)))
@@ -357,8 +350,8 @@ namespace HR600DemoAppUEye.Processing
                 case DipPositioningSubStates.LiftPickerForTransport:
 
                     ChangeRPCLight(LightValueRPC);
-                    WritePosition(EnPositions.DipPositioning, base.State, (PositioningSubStates)base.SubState, 0, 15000);
-                    if (!Profile.ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.DipPositioning, 0, 15000)))
+                    WritePosition(EnPositions.DippAndPrintPosition, base.State, (PositioningSubStates)base.SubState, 0, 15000);
+                    if (!Profile.ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.DippAndPrintPosition, 0, 15000)))
                     {
                         AbortPositioning();
                     }
@@ -417,13 +410,13 @@ namespace HR600DemoAppUEye.Processing
                     adjustmentPosition.Phi = actualGlassPosition.Phi - _motorRotationPhi;
 
                     Position targetPosition = new PositionHR600(0, 0, 0, 0, 11);
-                    //get distance of binnenlich und PlacerPlatform
+                    //get distance of binnenlich und PickerDevicePosition
                     
-                    IPosition placerPlatform = iCOM.GetPosition(EnPositions.PlacerPlatform);
-                    IPosition localSearch = iCOM.GetPosition(EnPositions.PlacerLocalSearchPos);
+                    IPosition placerPlatform = iCOM.GetPosition(EnPositions.PickerDevicePosition);
+                    IPosition localSearch = iCOM.GetPosition(EnPositions.CameraPosition);
 
-                    // This moves the result by the offset from PlacerLocalSearchPos to
-                    // PlacerPlatform. Example: adjustment X 100500, platform 50000, local search
+                    // This moves the result by the offset from CameraPosition to
+                    // PickerDevicePosition. Example: adjustment X 100500, platform 50000, local search
                     // 48000 gives 102500.
                     targetPosition.X = adjustmentPosition.X + placerPlatform.X - localSearch.X;
                     targetPosition.Y = adjustmentPosition.Y + placerPlatform.Y - localSearch.Y;
@@ -434,7 +427,7 @@ namespace HR600DemoAppUEye.Processing
                     //correct the offsets from the target position
                     bool MFUModeForTarget = false;
                     // MFUUseMode is read again here, so the correction depends only on this flag.
-                    // Init also loads the matrices when cl is set, but that does not enable this
+                    // Init also loads the matrices when valueCallback5 is set, but that does not enable this
                     // correction.
                     InspectionManager.LoadParameter(_inspectionManager.GeneralParametersXml, "diagnosis", "MFUUseMode", ref MFUModeForTarget);
 
@@ -481,27 +474,27 @@ namespace HR600DemoAppUEye.Processing
                     break;
 
                 case DipPositioningSubStates.MovePickerDownToTarget:
-                    IPosition zPlacingPosition = iCOM.GetPosition(EnPositions.PlacerZFar);
+                    IPosition zPlacingPosition = iCOM.GetPosition(EnPositions.PickerPosition);
                     // Without PlacerData, or in any mode but Top, the picker goes down to
-                    // PlacerZFar.
+                    // PickerPosition.
                     if (PlacerData != null)
                     {
-                        if (PlacerData.PlaceMode.CompareTo((byte)DataManager.PlaceModes.Top) == 0) //top
+                        if (PlacerData.PlaceMode.CompareTo((int)LanreRia.PlaceMode.Contact) == 0) //contact
                         {
                             // For top placing, the component height is added back and the
-                            // configured heights are applied. Example: Placer0 2000, height 600,
+                            // configured heights are applied. Example: PickerDevicePosition 2000, height 600,
                             // placing height 150, offset 20, PlacerPosZ 100 steps gives 2000 - 600
                             // + 150 - 20 - 100 = 1430.
-                            int topZTargetPosition = iCOM.GetPosition(EnPositions.Placer0).Z - _componentHeight + componentPlacingHeight - componentPlacingHeightOffset - iCOM.GetSteps(1, PlacerData.PlacerPosZ);
+                            int topZTargetPosition = iCOM.GetPosition(EnPositions.PickerDevicePosition).Z - _componentHeight + componentPlacingHeight - componentPlacingHeightOffset - iCOM.GetSteps(1, PlacerData.PlacerPosZ);
                             DorviTro.Core.Diagnostics.Trace.WriteInfo(String.Format("componentHeight: [{0}] componentPlacingHeight:[{1}] componentPlacingHeightOffset:[{2}] PlacerPosZ in steps:[{3}]",
                                 _componentHeight, componentPlacingHeight, componentPlacingHeightOffset, iCOM.GetSteps(1, PlacerData.PlacerPosZ) ));
-                            zPlacingPosition = new PositionHR600(0, 0, topZTargetPosition, 0, (byte)PositioningEngineID.TransportZ);
+                            zPlacingPosition = new PositionHR600(0, 0, topZTargetPosition, 0, Position.Z_DIRECTION);
                         }
                     }
 
                     WritePosition(zPlacingPosition, base.State, (PositioningSubStates)base.SubState, 1, 45000);
                     if (!Profile.ErrorHandling.Positioning(iCOM.GoToZlimitPosition(zPlacingPosition,
-                        1, iCOM.GetPosition(EnPositions.WaferZFix).Z, 45000)))
+                        1, iCOM.GetPosition(EnPositions.SlowerZSpeed).Z, 45000)))
                     {
                         AbortPositioning();
                     }
@@ -517,8 +510,8 @@ namespace HR600DemoAppUEye.Processing
                     break;
 
                 case DipPositioningSubStates.MovePickerUp:
-                    WritePosition(EnPositions.DipPositioning, base.State, (PositioningSubStates)base.SubState, 0, 15000);
-                    if (!Profile.ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.DipPositioning, 0, 15000)))
+                    WritePosition(EnPositions.DippAndPrintPosition, base.State, (PositioningSubStates)base.SubState, 0, 15000);
+                    if (!Profile.ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.DippAndPrintPosition, 0, 15000)))
                     {
                         AbortPositioning();
                     }
@@ -544,17 +537,17 @@ namespace HR600DemoAppUEye.Processing
                         // Done. Processing is then reset so that only the first Dip step is
                         // expected, and StateMachineSelector chooses the next state from that
                         // table.
-                        if (Processing[(int)PositioningEngines.Dip, (int)PositioningSteps.MoveToTarget] != (int)PositioningExpectations.Done)
+                        if (Processing[(int)AutomatedProcess.Inspection, (int)InspectionSubProcess.Inspect] != (int)Process.Activated)
                             _inspectionManager.NextPositioning();
 
-                        // The rows are Bond, Flip, Dip and Transport; the three columns are
-                        // indexed by PositioningSteps.
+                        // The rows are the AutomatedProcess values DeSoldering, Placement,
+                        // Inspection and Soldering; the columns are their sub-processes.
                         Processing =
                         new int[4, 3] { 
-                            { (int)PositioningExpectations.No,   (int)PositioningExpectations.No,  (int)PositioningExpectations.No }, //Bond
-                            { (int)PositioningExpectations.No,   (int)PositioningExpectations.No, (int)PositioningExpectations.No }, //Flip
-                            { (int)PositioningExpectations.Yes,  (int)PositioningExpectations.No, (int)PositioningExpectations.No }, //Dip
-                            { (int)PositioningExpectations.No,   (int)PositioningExpectations.No, (int)PositioningExpectations.No }  //Transport
+                            { (int)Process.Naught,   (int)Process.Naught,  (int)Process.Naught }, //DeSoldering
+                            { (int)Process.Naught,   (int)Process.Naught, (int)Process.Naught }, //Placement
+                            { (int)Process.ActivateActualProcess,  (int)Process.Naught, (int)Process.Naught }, //Inspection
+                            { (int)Process.Naught,   (int)Process.Naught, (int)Process.Naught }  //Soldering
                         };
                         StateMachineSelector();
                         UnloadMFUOptimizationParameters();

@@ -1,40 +1,27 @@
 using System;
 using System.Linq;
 using System.Linq.Expressions;
-using HR600DemoAppUEye.ModelData;
 using DorviTro.Core.Processing;
-using HR600DemoAppUEye.ModelData.Enums;
 using PRIDANEX.Profile;
 using EvdeNo.MotionControl.Enums;
 using DorviTro.Core.Diagnostics;
 using DorviTro.Algorithms;
 using EvdeNo.MotionControl;
-using HR600DemoAppUEye.Logging;
 using HR600Algorithm;
 using EvdeNo.MotionControl.Interfaces;
 using System.Drawing;
 using OpenCvSharp;
 using GarneVo.Basic;
-using HR600DemoAppUEye.Calibration;
-using PridanexGuiEventHandling;
-using HR600DemoAppUEye.Machine;
 using DorviTro.Core.Processing;
-using HR600DemoAppUEye.Annotation;
-using PRIDANEX.Profile.Processing;
-using PRIDANEX.Profile.DAProvider;
 using COM.Interfaces;
-using DorviTro.Device.StateMachine;
-using DorviTro.Core.Data;
 using System.IO;
-using PRIDANEX.Core.Basic;
-using PRIDANEX.Profile.XmlConfiguration;
 
 namespace HR600DemoAppUEye.Processing
 {
     /// <summary>
     /// The Processing Engine of the application
     /// </summary>
-    public partial class Engine : Sequencer<States, Cmds>
+    public partial class Engine : Sequencer<Engine.States, Engine.Cmds>
     {
         /// <summary>
         /// One sequencer step of the Positioning state. Each call handles the current substate and
@@ -65,14 +52,14 @@ namespace HR600DemoAppUEye.Processing
             {
                 case PositioningSubStates.Init:
 
-                    // Starts false, so the matrices load only when cl is set or the diagnosis
+                    // Starts false, so the matrices load only when valueCallback5 is set or the diagnosis
                     // parameter turns MFUUseMode on. The Finish automated branch and the default
                     // case unload them again.
                     var MFUUsageMode = false;
                     InspectionManager.LoadParameter(_inspectionManager.GeneralParametersXml, "diagnosis",
                                                     "MFUUseMode", ref MFUUsageMode);
 
-                    if ((cl != null) || (MFUUsageMode == true))
+                    if ((valueCallback5 != null) || (MFUUsageMode == true))
                         LoadMFUOptimizationMatrices();
 
                     // Clears auto mode, the timer flag and the matching mode so nothing from the
@@ -87,8 +74,8 @@ namespace HR600DemoAppUEye.Processing
                     
                     // Every move below is recorded with WritePosition using the same target and
                     // timeout as the move call that follows it.
-                    WritePosition(EnPositions.HEATING_HEAD_DOWN, State, (PositioningSubStates)SubState, 0, StandardTimeout);
-                    if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.HEATING_HEAD_DOWN, 0, StandardTimeout)))
+                    WritePosition(EnPositions.PickerTransportPieceZ, State, (PositioningSubStates)SubState, 0, StandardTimeout);
+                    if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.PickerTransportPieceZ, 0, StandardTimeout)))
                     {
                         AbortPositioning();
                         return;
@@ -244,7 +231,7 @@ namespace HR600DemoAppUEye.Processing
 
                     if (!_inspectionManager.CheckAlgorithmState(_inspectionManager.ImageToMotorConversionAlgorithm))
                     {
-                        ExceptionHandling.OnCallError((int)ErrorCodes.ERR_PROCESSING_FIRST_TRANSFORMATION_SECOND_ROTATION, 1, false);
+                        ExceptionHandling.OnCallError(ImagingError.ImageToMotorConversionFailed, 1, false);
                         AbortPositioning();
                         return;
                     }
@@ -255,7 +242,7 @@ namespace HR600DemoAppUEye.Processing
                     if (_calculatedPickerAboveComponent.X == 0 && _calculatedPickerAboveComponent.Y == 0)
                     {
                         Trace.Write(TraceTypes.Warning, "Image to motor conversion failed. Aborting positioning...");
-                        ExceptionHandling.OnCallError((int)ErrorCodes.ERR_PROCESSING_FIRST_TRANSFORMATION_SECOND_ROTATION, 1, false);
+                        ExceptionHandling.OnCallError(ImagingError.ImageToMotorConversionFailed, 1, false);
                         AbortPositioning();
                         return;
                     }
@@ -266,10 +253,10 @@ namespace HR600DemoAppUEye.Processing
                     var x = _calculatedPickerAboveComponent.X;
                     var y = _calculatedPickerAboveComponent.Y;
                     // The axis mask limits this move to MX and MY. Z and Phi stay at 0 here.
-                    _pickerAboveComponentPosition = new Position(x, y, 0, 0, (byte)MotorAxisConfig.MX_MY);
+                    _pickerAboveComponentPosition = new Position(x, y, 0, 0, (byte)(Position.X_DIRECTION | Position.Y_DIRECTION));
                     _inspectionManager.PositioningLog.PickerAboveComponentCenter = _pickerAboveComponentPosition;
-                    WritePosition(_pickerAboveComponentPosition, State, (PositioningSubStates)SubState, (int)MovementType.Point2Point, 15000);
-                    if (!ErrorHandling.Positioning(iCOM.GoToPosition(_pickerAboveComponentPosition, (int) MovementType.Point2Point, 15000)))
+                    WritePosition(_pickerAboveComponentPosition, State, (PositioningSubStates)SubState, (int)COM.EnPositionMode.EnNormal, 15000);
+                    if (!ErrorHandling.Positioning(iCOM.GoToPosition(_pickerAboveComponentPosition, (int)COM.EnPositionMode.EnNormal, 15000)))
                     {
                         AbortPositioning();
                     }
@@ -279,22 +266,22 @@ namespace HR600DemoAppUEye.Processing
                     break;
 
                 case PositioningSubStates.MovePickerDownToComponent:
-                    WritePosition(iCOM.GetPosition(EnPositions.Max_Z), State, (PositioningSubStates)SubState, (int)MovementType.Point2Point, 45000);
-                    // Lowers toward Max_Z with Table_Top_Z Z as the limit. The heights below are
+                    WritePosition(iCOM.GetPosition(EnPositions.PickerPosition), State, (PositioningSubStates)SubState, (int)COM.EnPositionMode.EnNormal, 45000);
+                    // Lowers toward PickerPosition with SlowerZSpeed Z as the limit. The heights below are
                     // read from wherever the picker actually stopped, so they must follow this
                     // move.
-                    if (!ErrorHandling.Positioning(iCOM.GoToZlimitPosition(iCOM.GetPosition(EnPositions.Max_Z), (int)MovementType.Point2Point, iCOM.GetPosition(EnPositions.Table_Top_Z).Z, 45000)))
+                    if (!ErrorHandling.Positioning(iCOM.GoToZlimitPosition(iCOM.GetPosition(EnPositions.PickerPosition), (int)COM.EnPositionMode.EnNormal, iCOM.GetPosition(EnPositions.SlowerZSpeed).Z, 45000)))
                     {
                         AbortPositioning();
                         return;
                     }
 
-                    // Example: stop Z 48000, Max_Z 50000, CHIP_TO_PICK 45000, liftPickerOffset 500
+                    // Example: stop Z 48000, PickerPosition 50000, PickerDevicePosition 45000, liftPickerOffset 500
                     // gives 48000 - 5000 - 500 = 42500.
-                    _aboveGlassZ = iCOM.GetActualPosition().Z - (iCOM.GetPosition(EnPositions.Max_Z).Z - iCOM.GetPosition(EnPositions.CHIP_TO_PICK).Z) - liftPickerOffset;
-                    // Example: Max_Z 50000 and stop Z 48000 give a component height of 2000 steps,
+                    _aboveGlassZ = iCOM.GetActualPosition().Z - (iCOM.GetPosition(EnPositions.PickerPosition).Z - iCOM.GetPosition(EnPositions.PickerDevicePosition).Z) - liftPickerOffset;
+                    // Example: PickerPosition 50000 and stop Z 48000 give a component height of 2000 steps,
                     // which is used later for the placing heights.
-                    _componentHeight = iCOM.GetPosition(EnPositions.Max_Z).Z - iCOM.GetActualPosition().Z;
+                    _componentHeight = iCOM.GetPosition(EnPositions.PickerPosition).Z - iCOM.GetActualPosition().Z;
 
                     CurrentSubState = (int)PositioningSubStates.TurnOnVacuum;
 
@@ -314,14 +301,14 @@ namespace HR600DemoAppUEye.Processing
                     break;
 
                 case PositioningSubStates.LiftComponentSlightly:
-                    // Z-only move that lifts the held component to the HEATING_HEAD_DOWN height.
-                    var positionAfterLifting = new Position(0, 0, iCOM.GetPosition(EnPositions.HEATING_HEAD_DOWN).Z, 0,
-                                              (byte)MotorAxisConfig.Z);
+                    // Z-only move that lifts the held component to the PickerTransportPieceZ height.
+                    var positionAfterLifting = new Position(0, 0, iCOM.GetPosition(EnPositions.PickerTransportPieceZ).Z, 0,
+                                              Position.Z_DIRECTION);
 
                     WritePosition(positionAfterLifting, State, (PositioningSubStates)SubState,
-                                  (int)MovementType.Point2Point, 45000);
+                                  (int)COM.EnPositionMode.EnNormal, 45000);
                     if (!ErrorHandling.Positioning(iCOM.GoToPosition(positionAfterLifting,
-                                                                     (int)MovementType.Point2Point, 45000)))
+                                                                     (int)COM.EnPositionMode.EnNormal, 45000)))
                     {
                         AbortPositioning();
                     }
@@ -335,7 +322,7 @@ namespace HR600DemoAppUEye.Processing
 
                     if (!_inspectionManager.CheckAlgorithmState(_inspectionManager.MatchTemplateDownscaledAlgorithm))
                     {
-                        ExceptionHandling.OnCallError((int) ErrorCodes.ERR_PROCESSING_FINE_ROTATION, 1, false);
+                        ExceptionHandling.OnCallError(ImagingError.MatchTemplateError, 1, false);
                         AbortPositioning();
                         return;
                     }
@@ -348,24 +335,24 @@ namespace HR600DemoAppUEye.Processing
                     var motorRotation = ConvertRotationToMotorRotation(-rotation);
 
                     var actualPhi = iCOM.GetActualPosition().Phi;
-                    var tablePos = iCOM.GetPosition(EnPositions.CHIP_TO_PICK);
+                    var tablePos = iCOM.GetPosition(EnPositions.PickerDevicePosition);
                     // The axis mask makes this a Phi-only move. The table X and Y are carried
                     // along but not driven.
-                    var precisePresemblerPosition = new Position(tablePos.X, tablePos.Y, 0, actualPhi + motorRotation, (byte)MotorAxisConfig.PHI);
+                    var precisePresemblerPosition = new Position(tablePos.X, tablePos.Y, 0, actualPhi + motorRotation, Position.PHI_DIRECTION);
                     
                     WritePosition(precisePresemblerPosition, State, (PositioningSubStates)SubState,
-                                  (int) MovementType.Point2Point, StandardTimeout);
+                                  (int)COM.EnPositionMode.EnNormal, StandardTimeout);
                     if (!ErrorHandling.Positioning(iCOM.GoToPosition(precisePresemblerPosition,
-                                                                     (int) MovementType.Point2Point, StandardTimeout)))
+                                                                     (int)COM.EnPositionMode.EnNormal, StandardTimeout)))
                     {
                         AbortPositioning();
                     }
 
                     // Lowers the component to the height computed after the first pick-down.
-                    var position = new Position(0, 0, _aboveGlassZ, 0, (byte)MotorAxisConfig.Z);
+                    var position = new Position(0, 0, _aboveGlassZ, 0, Position.Z_DIRECTION);
                     
-                    WritePosition(position, State, (PositioningSubStates)SubState, (int)MovementType.Point2Point, 45000);
-                    if (!ErrorHandling.Positioning(iCOM.GoToPosition(position, (int)MovementType.Point2Point, 45000)))
+                    WritePosition(position, State, (PositioningSubStates)SubState, (int)COM.EnPositionMode.EnNormal, 45000);
+                    if (!ErrorHandling.Positioning(iCOM.GoToPosition(position, (int)COM.EnPositionMode.EnNormal, 45000)))
                     {
                         AbortPositioning();
                     }
@@ -382,13 +369,13 @@ namespace HR600DemoAppUEye.Processing
                     var smallestMotorRotation = ConvertRotationToMotorRotation(-_smallestRotationAngle);
 
                     var actualPhiNew = iCOM.GetActualPosition().Phi;
-                    var tablePos2 = iCOM.GetPosition(EnPositions.CHIP_TO_PICK);
-                    var axisAlignPosition = new Position(tablePos2.X, tablePos2.Y, 0, actualPhiNew + smallestMotorRotation, (byte)MotorAxisConfig.PHI);
+                    var tablePos2 = iCOM.GetPosition(EnPositions.PickerDevicePosition);
+                    var axisAlignPosition = new Position(tablePos2.X, tablePos2.Y, 0, actualPhiNew + smallestMotorRotation, Position.PHI_DIRECTION);
 
                     WritePosition(axisAlignPosition, State, (PositioningSubStates)SubState,
-                                  (int)MovementType.Point2Point, StandardTimeout);
+                                  (int)COM.EnPositionMode.EnNormal, StandardTimeout);
                     if (!ErrorHandling.Positioning(iCOM.GoToPosition(axisAlignPosition,
-                                                                     (int)MovementType.Point2Point, StandardTimeout)))
+                                                                     (int)COM.EnPositionMode.EnNormal, StandardTimeout)))
                     {
                         AbortPositioning();
                     }
@@ -411,8 +398,8 @@ namespace HR600DemoAppUEye.Processing
 
                 case PositioningSubStates.LiftPickerForTransport:
                     ChangeRPCLight(LightValueRPC);
-                        WritePosition(EnPositions.HEATING_HEAD_DOWN, State, (PositioningSubStates)SubState, 0, 15000);
-                        if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.HEATING_HEAD_DOWN, 0, 15000)))
+                        WritePosition(EnPositions.PickerTransportPieceZ, State, (PositioningSubStates)SubState, 0, 15000);
+                        if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.PickerTransportPieceZ, 0, 15000)))
                         {
                             AbortPositioning();
                         }
@@ -423,7 +410,7 @@ namespace HR600DemoAppUEye.Processing
                     // Read before any conversion. Only the difference between two converted image
                     // points is added to it.
                     var actualPosition = iCOM.GetActualPosition();
-                    var motorTargetPosition = new Position(0, 0, 0, 0, (byte)MotorAxisConfig.PHI);
+                    var motorTargetPosition = new Position(0, 0, 0, 0, Position.PHI_DIRECTION);
                     
                     // Compute the theoretical target point
                     // =====================================
@@ -439,7 +426,7 @@ namespace HR600DemoAppUEye.Processing
 
                     if (!_inspectionManager.CheckAlgorithmState(_inspectionManager.ImageToMotorConversionAlgorithm))
                     {
-                        ExceptionHandling.OnCallError((int)ErrorCodes.ERR_PROCESSING_FIRST_TRANSFORMATION_SECOND_ROTATION, 1, false);
+                        ExceptionHandling.OnCallError(ImagingError.ImageToMotorConversionFailed, 1, false);
                         AbortPositioning();
                         return;
                     }
@@ -447,7 +434,7 @@ namespace HR600DemoAppUEye.Processing
                     var PossiblyWrongComponentRotationPick = _inspectionManager.ImageToMotorConversionAlgorithm.OutputMotorPosition;
                     if (PossiblyWrongComponentRotationPick.X == 0 && PossiblyWrongComponentRotationPick.Y == 0)
                     {
-                        ExceptionHandling.OnCallError((int)ErrorCodes.ERR_PROCESSING_FIRST_TRANSFORMATION_SECOND_ROTATION, 1, false);
+                        ExceptionHandling.OnCallError(ImagingError.ImageToMotorConversionFailed, 1, false);
                         AbortPositioning();
                         return;
                     }
@@ -463,7 +450,7 @@ namespace HR600DemoAppUEye.Processing
 
                     if (!_inspectionManager.CheckAlgorithmState(_inspectionManager.ImageToMotorConversionAlgorithm))
                     {
-                        ExceptionHandling.OnCallError((int)ErrorCodes.ERR_PROCESSING_FIRST_TRANSFORMATION_SECOND_ROTATION, 1, false);
+                        ExceptionHandling.OnCallError(ImagingError.ImageToMotorConversionFailed, 1, false);
                         AbortPositioning();
                         return;
                     }
@@ -471,7 +458,7 @@ namespace HR600DemoAppUEye.Processing
                     var TheoreticalTargetPosition = _inspectionManager.ImageToMotorConversionAlgorithm.OutputMotorPosition;
                     if (TheoreticalTargetPosition.X == 0 && TheoreticalTargetPosition.Y == 0)
                     {
-                        ExceptionHandling.OnCallError((int)ErrorCodes.ERR_PROCESSING_FIRST_TRANSFORMATION_SECOND_ROTATION, 1, false);
+                        ExceptionHandling.OnCallError(ImagingError.ImageToMotorConversionFailed, 1, false);
                         AbortPositioning();
                         return;
                     }
@@ -486,9 +473,9 @@ namespace HR600DemoAppUEye.Processing
 
                     // Transform from image coordinates to motor coordinates
                     // =====================================================
-                    var relativeRotationPosition = new Position(0, 0, 0, 0, (byte)MotorAxisConfig.PHI);
-                    var pipetteTablePosition = iCOM.GetPosition(EnPositions.PipetteTableOffset);
-                    var pickerRotationAxisPosition = iCOM.GetPosition(EnPositions.PICKER_ROTATION_AXIS);
+                    var relativeRotationPosition = new Position(0, 0, 0, 0, Position.PHI_DIRECTION);
+                    var pipetteTablePosition = iCOM.GetPosition(EnPositions.CameraPosition);
+                    var pickerRotationAxisPosition = iCOM.GetPosition(EnPositions.PickerDevicePosition);
 
                     // Moves from the pipette table frame to the picker rotation axis. Example:
                     // target 83000, axis 5000, table offset 2000 gives 86000.
@@ -500,9 +487,9 @@ namespace HR600DemoAppUEye.Processing
                     InspectionManager.LoadParameter(_inspectionManager.GeneralParametersXml, "diagnosis",
                                                     "MFUUseMode", ref mfuUsageModeForTarget);
 
-                    // With cl set, the target is written to a file and MFU error correction is
-                    // skipped. Without cl, correction runs only when MFUUseMode is on.
-                    if (cl != null)
+                    // With valueCallback5 set, the target is written to a file and MFU error correction is
+                    // skipped. Without valueCallback5, correction runs only when MFUUseMode is on.
+                    if (valueCallback5 != null)
                     {
                         try
                         {
@@ -554,14 +541,14 @@ namespace HR600DemoAppUEye.Processing
                     lastPickDownPosition.Y = relativeRotationPosition.Y;
                     lastPickDownPosition.Phi = relativeRotationPosition.Phi;
 
-                    WritePosition(relativeRotationPosition, State, (PositioningSubStates)SubState, (int)MovementType.Point2Point, 35000);
-                    if (!ErrorHandling.Positioning(iCOM.GoToPosition(relativeRotationPosition, (int)MovementType.Point2Point, 35000)))
+                    WritePosition(relativeRotationPosition, State, (PositioningSubStates)SubState, (int)COM.EnPositionMode.EnNormal, 35000);
+                    if (!ErrorHandling.Positioning(iCOM.GoToPosition(relativeRotationPosition, (int)COM.EnPositionMode.EnNormal, 35000)))
                     {
                         AbortPositioning();
                     }
 
-                    // With cl set, WaitForMfu pauses 10 s before the picker goes down.
-                    if (cl != null)
+                    // With valueCallback5 set, WaitForMfu pauses 10 s before the picker goes down.
+                    if (valueCallback5 != null)
                         CurrentSubState = (int)PositioningSubStates.WaitForMfu;
                     else
                         CurrentSubState = (int)PositioningSubStates.MovePickerDownToTarget;
@@ -569,21 +556,21 @@ namespace HR600DemoAppUEye.Processing
                     break;
 
                 case PositioningSubStates.MovePickerDownToTarget:
-                    var maxZPos = iCOM.GetPosition(EnPositions.Max_Z);
-                    // In BeforeResoldering mode the limit becomes CHIP_TO_PICK.Z - componentHeight
+                    var maxZPos = iCOM.GetPosition(EnPositions.PickerPosition);
+                    // In Contact place mode the limit becomes PickerDevicePosition.Z - componentHeight
                     // + placing height - offset - PlacerPosZ in steps. Example: 45000 - 2000 + 300
-                    // - 100 - 400 = 42800. Otherwise Max_Z is used.
-                    if ((this.PlacerData != null) && PlacerData.PlaceMode.CompareTo((byte)LiftingPlaceMode.BeforeResoldering) == 0)
+                    // - 100 - 400 = 42800. Otherwise PickerPosition is used.
+                    if ((this.PlacerData != null) && PlacerData.PlaceMode.CompareTo((int)LanreRia.PlaceMode.Contact) == 0)
                     {
-                        var currentHeight = iCOM.GetPosition(EnPositions.CHIP_TO_PICK).Z - _componentHeight + componentPlacingHeight - componentPlacingHeightOffset - iCOM.GetSteps(1, PlacerData.PlacerPosZ);
+                        var currentHeight = iCOM.GetPosition(EnPositions.PickerDevicePosition).Z - _componentHeight + componentPlacingHeight - componentPlacingHeightOffset - iCOM.GetSteps(1, PlacerData.PlacerPosZ);
                         Trace.WriteInfo($"componentHeight: [{_componentHeight}] " +
                             $"componentPlacingHeight:[{componentPlacingHeight}] " +
                             $"componentPlacingHeightOffset:[{componentPlacingHeightOffset}] " +
                             $"PlacerPosZ in steps:[{iCOM.GetSteps(1, PlacerData.PlacerPosZ)}]");
-                        maxZPos = new Position(0, 0, currentHeight, 0, (byte)MotorAxisConfig.Z);
+                        maxZPos = new Position(0, 0, currentHeight, 0, Position.Z_DIRECTION);
                     }
-                    WritePosition(maxZPos, State, (PositioningSubStates)SubState, (int)MovementType.Point2Point, 45000);
-                    if (!ErrorHandling.Positioning(iCOM.GoToZlimitPosition(maxZPos, (int) MovementType.Point2Point, iCOM.GetPosition(EnPositions.Table_Top_Z).Z, 45000) ))
+                    WritePosition(maxZPos, State, (PositioningSubStates)SubState, (int)COM.EnPositionMode.EnNormal, 45000);
+                    if (!ErrorHandling.Positioning(iCOM.GoToZlimitPosition(maxZPos, (int)COM.EnPositionMode.EnNormal, iCOM.GetPosition(EnPositions.SlowerZSpeed).Z, 45000) ))
                     {
                         AbortPositioning();
                     }
@@ -593,17 +580,17 @@ namespace HR600DemoAppUEye.Processing
                     break;
 
                 case PositioningSubStates.PickerDownOnZDischargePosition:
-                    var tempMaxZPos = iCOM.GetPosition(EnPositions.Max_Z);
+                    var tempMaxZPos = iCOM.GetPosition(EnPositions.PickerPosition);
                     // Same form as above, but with a fixed 1000 steps in place of
                     // componentPlacingHeight. Example: 45000 - 2000 - 1000 - 100 - 400 = 41500.
-                    var currentHeightTemp = iCOM.GetPosition(EnPositions.CHIP_TO_PICK).Z - _componentHeight - 1000 - componentPlacingHeightOffset - iCOM.GetSteps(1, PlacerData.PlacerPosZ);
+                    var currentHeightTemp = iCOM.GetPosition(EnPositions.PickerDevicePosition).Z - _componentHeight - 1000 - componentPlacingHeightOffset - iCOM.GetSteps(1, PlacerData.PlacerPosZ);
                     Trace.WriteInfo($"componentHeight: [{_componentHeight}] " +
                         $"componentPlacingHeight:[{componentPlacingHeight}] " +
                         $"componentPlacingHeightOffset:[{componentPlacingHeightOffset}] " +
                         $"PlacerPosZ in steps:[{iCOM.GetSteps(1, PlacerData.PlacerPosZ)}]");
-                    tempMaxZPos = new Position(0, 0, currentHeightTemp, 0, (byte)MotorAxisConfig.Z);
-                    WritePosition(tempMaxZPos, State, (PositioningSubStates)SubState, (int)MovementType.Point2Point, 45000);
-                    if (!ErrorHandling.Positioning(iCOM.GoToZlimitPosition(tempMaxZPos, (int)MovementType.Point2Point, iCOM.GetPosition(EnPositions.Table_Top_Z).Z, 45000)))
+                    tempMaxZPos = new Position(0, 0, currentHeightTemp, 0, Position.Z_DIRECTION);
+                    WritePosition(tempMaxZPos, State, (PositioningSubStates)SubState, (int)COM.EnPositionMode.EnNormal, 45000);
+                    if (!ErrorHandling.Positioning(iCOM.GoToZlimitPosition(tempMaxZPos, (int)COM.EnPositionMode.EnNormal, iCOM.GetPosition(EnPositions.SlowerZSpeed).Z, 45000)))
                     {
                         AbortPositioning();
                     }
@@ -627,10 +614,10 @@ namespace HR600DemoAppUEye.Processing
                 break;
 
                 case PositioningSubStates.MovePickerUp:
-                    // Lifts back to HEATING_HEAD_DOWN, the same height used at Init and before
+                    // Lifts back to PickerTransportPieceZ, the same height used at Init and before
                     // transport.
-                    WritePosition(EnPositions.HEATING_HEAD_DOWN, State, (PositioningSubStates)SubState, 0, 15000);
-                    if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.HEATING_HEAD_DOWN, 0, 15000)))
+                    WritePosition(EnPositions.PickerTransportPieceZ, State, (PositioningSubStates)SubState, 0, 15000);
+                    if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.PickerTransportPieceZ, 0, 15000)))
                     {
                         AbortPositioning();
                     }
@@ -653,17 +640,17 @@ namespace HR600DemoAppUEye.Processing
                     // state. Manual runs move on through JumpToNextPositioningState.
                     if (Automated)
                     {
-                        // The positioning counter advances unless this slot holds the AOI module.
-                        if (this.Processing[(int)SequenceUnitPosIndex.UnitAction, (int)SequenceColorIndex.ModuleIndex] != (int)ModuleType.amtModuleAOI)
+                        // The positioning counter advances unless the inspection is activated.
+                        if (this.Processing[(int)AutomatedProcess.Inspection, (int)InspectionSubProcess.Inspect] != (int)Process.Activated)
                         {
                             _inspectionManager.NextPositioning();
                         }
                     
-                        // All slots become PnP except row 2, column 0, which becomes Debond.
-                        this.Processing = new int[4,3] { { (int)ModuleType.amtModulePnP, (int)ModuleType.amtModulePnP, (int)ModuleType.amtModulePnP },
-                                                         { (int)ModuleType.amtModulePnP, (int)ModuleType.amtModulePnP, (int)ModuleType.amtModulePnP },
-                                                         { (int)ModuleType.amtModuleDebond, (int)ModuleType.amtModulePnP, (int)ModuleType.amtModulePnP },
-                                                         { (int)ModuleType.amtModulePnP, (int)ModuleType.amtModulePnP, (int)ModuleType.amtModulePnP } };
+                        // All slots become Naught except row 2, column 0 (the inspection), which becomes the actual process.
+                        this.Processing = new int[4,3] { { (int)Process.Naught, (int)Process.Naught, (int)Process.Naught },
+                                                         { (int)Process.Naught, (int)Process.Naught, (int)Process.Naught },
+                                                         { (int)Process.ActivateActualProcess, (int)Process.Naught, (int)Process.Naught },
+                                                         { (int)Process.Naught, (int)Process.Naught, (int)Process.Naught } };
                     StateMachineSelector();
 
                     UnloadMFUOptimizationParameters();

@@ -12,39 +12,17 @@ namespace HR600DemoAppUEye.Processing
 	using COM.Interfaces;
 
 	using EvdeNo.Common;
-	using EvdeNo.Common.Controls;
-	using EvdeNo.Common.Exceptions;
-	using EvdeNo.Common.Language;
-	using EvdeNo.Common.Schedule;
-	using EvdeNo.Common.SystemControl;
-	using EvdeNo.Controls;
-	using EvdeNo.PridanexDataControl;
 	using EvdeNo.HRSoftControl;
 	using EvdeNo.MotionControl;
-	using EvdeNo.MotionControl.CoreFramework.Common;
-	using EvdeNo.MotionControl.HardwareControl;
 	using EvdeNo.MotionControl.Interfaces;
-    using EvdeNo.MotionControl.ReferenceControl;
-    using EvdeNo.MotionControl.SystemParameter;
 
 	using Pridanex.Voidless.UsbDevice;
-    using Pridanex.Voidless.UsbDevice.Device2;
 
 	using HR600Algorithm;
-	using HR600DemoAppUEye.Interface;
 	using HR600DemoAppUEye.Processing.Helper;
-	using HR600MBI.Common.Language;
 
-	using Language;
 
-	using DorviTro.Algorithm.Processing;
-	using DorviTro.Camera;
-	using DorviTro.Camera.Helper;
-	using DorviTro.Camera.uEye;
-	using DorviTro.Common.Controls;
-	using DorviTro.Common.Files;
 	using DorviTro.Core.Processing;
-	using DorviTro.Display.OpenGL;
 	using DorviTro.Data;
 
 	using OpenCvSharp;
@@ -56,8 +34,6 @@ namespace HR600DemoAppUEye.Processing
     
     using Microsoft.Office.Interop.Excel;
 
-    using HR600MBI.Common;
-	using HR600MBI.Common.Exceptions;
 
 	[System.Runtime.InteropServices.ClassInterface(System.Runtime.InteropServices.ClassInterfaceType.None)]
 	public partial class Engine : Sequencer<Engine.States, Engine.Cmds>
@@ -225,7 +201,7 @@ namespace HR600DemoAppUEye.Processing
 		/// <summary>
 		/// The initial view is the first camera.
 		/// </summary>
-		private int _currentView = (int)ViewStates.Cam1;
+		private int _currentView = (int)Views.Live;
 
         private int _currentSubStateWhileWaiting;
 		private int _actState;
@@ -411,27 +387,6 @@ namespace HR600DemoAppUEye.Processing
         private int _direction;
 
         #region reference correction calibration
-
-        /// <summary>
-        /// This is a value type. Assigning _calibrationData to a local copies every field, so
-        /// changes made through that copy never reach the stored data unless it is assigned back.
-        /// </summary>
-        struct CalibrationData
-        {
-            public double weightUp;
-            public double weightDown;
-
-            public int posMotorX;
-            public int posMotorY;
-            
-            public int yCenterBox; // center position of component box during calibration ...
-
-            public double deltaX_leftMarker;
-            public double deltaY_leftMarker;
-
-            public double deltaX_rightMarker;
-            public double deltaY_rightMarker;
-        }
 
         CalibrationData _calibrationData;
 

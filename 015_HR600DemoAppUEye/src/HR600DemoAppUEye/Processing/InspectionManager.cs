@@ -5,7 +5,6 @@ using System.IO;
 using EvdeNo.Common.FromBase;
 using HR600Algorithm;
 using DorviTro.Algorithms;
-using DorviTro.Camera;
 using DorviTro.Core.Diagnostics;
 using DorviTro.Core.Parameters;
 using DorviTro.Core.Utils;
@@ -43,7 +42,7 @@ namespace HR600DemoAppUEye.Processing
         /// <summary>
         /// Ends with a backslash, so file and folder names are appended directly.
         /// </summary>
-        private readonly string _iniPath = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\Contoso GmbH\HRControl\";
+        private readonly string _iniPath = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\PRIDANEX GmbH\HRControl\";
 
         #region ParametersXML - handles reading and changing of the parameters
         private readonly PridanexXmlParameterAdapter _generalParametersXml = new PridanexXmlParameterAdapter();
@@ -182,7 +181,7 @@ namespace HR600DemoAppUEye.Processing
             // The matrices are created with their shapes up front. LoadAlgorithmParameters skips
             // null entries, and LoadParameterCvMat takes rows and cols from the current matrix
             // when the calibration file has none.
-            _undistortionAlgorithmTop.Parameters.DistortionModel = UndistortionAlgorithm.DistortionModelType.CvVid_ThirdOrderModelIndividual;
+            _undistortionAlgorithmTop.Parameters.DistortionModel = UndistortionAlgorithm.DistortionModelType.Parametric;
             _undistortionAlgorithmTop.Parameters.IntrinsicMatrix = new CvMat(3, 3, MatrixType.F64C1);
             _undistortionAlgorithmTop.Parameters.DistortionCoeffs = new CvMat(4, 1, MatrixType.F64C1);
             _undistortionAlgorithmTop.Parameters.PolynomialCoefficientsX = new CvMat(6, 1, MatrixType.F64C1);
@@ -194,7 +193,7 @@ namespace HR600DemoAppUEye.Processing
             // The three undistortion instances differ only in distortion model and Name. The model
             // is also stored, by name, in the calibration file, and replaces this default when
             // loaded.
-            _undistortionAlgorithmBottom.Parameters.DistortionModel = UndistortionAlgorithm.DistortionModelType.PolynomialRemap;
+            _undistortionAlgorithmBottom.Parameters.DistortionModel = UndistortionAlgorithm.DistortionModelType.KappaPlusPolynomial;
             _undistortionAlgorithmBottom.Parameters.IntrinsicMatrix = new CvMat(3, 3, MatrixType.F64C1);
             _undistortionAlgorithmBottom.Parameters.DistortionCoeffs = new CvMat(4, 1, MatrixType.F64C1);
             _undistortionAlgorithmBottom.Parameters.PolynomialCoefficientsX = new CvMat(6, 1, MatrixType.F64C1);
@@ -203,7 +202,7 @@ namespace HR600DemoAppUEye.Processing
             _undistortionAlgorithmBottom.Name = "UndistortionAlgorithm for bottom camera";
 
             _undistortionAlgorithmBottomLifted = new UndistortionAlgorithm();
-            _undistortionAlgorithmBottomLifted.Parameters.DistortionModel = UndistortionAlgorithm.DistortionModelType.HomographyModel;
+            _undistortionAlgorithmBottomLifted.Parameters.DistortionModel = UndistortionAlgorithm.DistortionModelType.KappaPlusPolynomialScaled;
             _undistortionAlgorithmBottomLifted.Parameters.IntrinsicMatrix = new CvMat(3, 3, MatrixType.F64C1);
             _undistortionAlgorithmBottomLifted.Parameters.DistortionCoeffs = new CvMat(4, 1, MatrixType.F64C1);
             _undistortionAlgorithmBottomLifted.Parameters.PolynomialCoefficientsX = new CvMat(6, 1, MatrixType.F64C1);
@@ -2240,12 +2239,12 @@ namespace HR600DemoAppUEye.Processing
         }
 
         /// <summary>
-        /// Only AlgorithmResults.Ready counts as success, and every other result is traced as an
+        /// Only AlgorithmResults.Success counts as success, and every other result is traced as an
         /// error.
         /// </summary>
         public bool CheckAlgorithmState(Algorithm algorithm)
         {
-            if (algorithm.Result == AlgorithmResults.Ready)
+            if (algorithm.Result == AlgorithmResults.Success)
             {
                 return true;
             }

@@ -1,4 +1,3 @@
-using Engine;
 using System;
 
 namespace HR600DemoAppUEye.Processing
@@ -21,7 +20,7 @@ namespace HR600DemoAppUEye.Processing
         /// <summary>
         /// Reads members of profil directly, so a null profil throws NullReferenceException.
         /// </summary>
-        public static ProfileMatchingData CreateFromProfile(ProfilDataObj profil)
+        public static ProfileMatchingData CreateFromProfile(Engine.ProfilDataObj profil)
         {
             var result = new ProfileMatchingData(profil.ProfilName, profil.ProfilID);
             return result;

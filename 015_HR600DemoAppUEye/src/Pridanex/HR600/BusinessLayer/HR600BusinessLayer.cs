@@ -136,7 +136,7 @@ namespace Pridanex.HR600.BusinessLayer
 
             // The ShellExecute result is not checked, so a missing file or a missing file
             // association goes unreported.
-            Shell32.ShellExecute(IntPtr.Zero, "open", sDocument, "", "", 5);
+            Shell32.ShellExecute(0, "open", sDocument, "", "", 5);
         }
         #endregion
 

@@ -197,7 +197,6 @@ namespace Pridanex.HR600.BusinessLayer.Base
                         MaxBytesPerRead = _bufferSize,
                         MaxNameTableCharCount = _bufferSize
                     },
-                    ReliableSession = { InactivityTimeout = new TimeSpan(0, _sessionTimeout, 0, 0) },
                     ReceiveTimeout = new TimeSpan(0, 4, 0, 0),
                     OpenTimeout = new TimeSpan(0, 0, 0, 30),
                     SendTimeout = new TimeSpan(0, 0, 0, 30),
@@ -206,6 +205,11 @@ namespace Pridanex.HR600.BusinessLayer.Base
                     MaxReceivedMessageSize = _bufferSize,
                     MaxBufferPoolSize = _bufferSize
                 };
+                // Mono's NetTcpBinding has no ReliableSession object (null): there it stays off.
+                if (tcpBinding.ReliableSession != null)
+                {
+                    tcpBinding.ReliableSession.InactivityTimeout = new TimeSpan(0, _sessionTimeout, 0, 0);
+                }
 
                _serviceHost.AddServiceEndpoint(typeof(IServerCallbacks), tcpBinding, baseAddress);
 

@@ -238,7 +238,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
             catch (Exception ex)
             {
                 _logger.Error(ex.Message, ex);
-                Trace.Write(TraceTypes.Information, string.Format(ex.ToString()));
+                Trace.Write(TraceTypes.Info, string.Format(ex.ToString()));
                 _results = ComStateInitcontrolfail;
                 MessageBox.Show("Could not initialize Control Base");
             }
@@ -278,7 +278,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
                 try
                 {
                     Com.InitComport();
-                    Trace.Write(TraceTypes.Information, string.Format("Function Connect"));
+                    Trace.Write(TraceTypes.Info, string.Format("Function Connect"));
                 }
                 catch (Exception)
                 {
@@ -314,7 +314,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
                     // OnInit is subscribed only in InitControl. Before that, the call throws
                     // NullReferenceException, which the catch turns into ComStateNotconnect.
                     OnInit.BeginInvoke(null, null);
-                    Trace.Write(TraceTypes.Information, string.Format("Function Init"));
+                    Trace.Write(TraceTypes.Info, string.Format("Function Init"));
                 }
                 catch (Exception ex)
                 {
@@ -381,9 +381,9 @@ namespace Pridanex.HR600.BusinessLayer.Base
                     _engine.MovePipette(1);
                     ThreadUtil.WaitParallel(2000);
                 }
-                // Parking travels to PositionReferenceHead. A false result from Positioning stops
+                // Parking travels to ParkingPosition. A false result from Positioning stops
                 // all motors.
-                if (!ErrorHandling.Positioning(Com.OnGoToPosition(EnPositions.PositionReferenceHead, 1, 30000)))
+                if (!ErrorHandling.Positioning(Com.OnGoToPosition(EnPositions.ParkingPosition, 1, 30000)))
                 {
                     Com.MotorStop();
                 }
@@ -405,7 +405,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
                 try
                 {
                     OnInitLimits.BeginInvoke(null, null);
-                    Trace.Write(TraceTypes.Information, string.Format("Function InitLimits"));
+                    Trace.Write(TraceTypes.Info, string.Format("Function InitLimits"));
                 }
                 catch (Exception)
                 {
@@ -448,7 +448,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
                         OnCallSetNewButtonState(GuiCommands.EnableSoldering);
                     }
 
-                    Trace.Write(TraceTypes.Information,
+                    Trace.Write(TraceTypes.Info,
                         string.Format("Function Service mode: [{0}]", setup));
                 }
                 catch (Exception)
@@ -478,7 +478,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
                 {
                     Com.Setup(setup ? (int)EnSetup.EnSetupOn : (int)EnSetup.EnSetupOff);
 
-                    Trace.Write(TraceTypes.Information,
+                    Trace.Write(TraceTypes.Info,
                         string.Format("Function Setup mode: [{0}]", setup));
                 }
                 catch (Exception)
@@ -528,7 +528,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
                         _engine.ExecuteCmd(HR600DemoAppUEye.Processing.Engine.Cmds.ReferenceSystem);
                     }
 
-                    Trace.Write(TraceTypes.Information, string.Format("Function Reference"));
+                    Trace.Write(TraceTypes.Info, string.Format("Function Reference"));
                 }
                 catch (Exception)
                 {
@@ -604,7 +604,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
                         _engine.MovePipette(1);
                         ThreadUtil.WaitParallel(2000);
                     }
-                    if (!ErrorHandling.Positioning(Com.OnGoToPosition(EnPositions.PositionTarget, 1, 30000)))
+                    if (!ErrorHandling.Positioning(Com.OnGoToPosition(EnPositions.TargetPosition, 1, 30000)))
                     {
                         Com.MotorStop();
                     }
@@ -623,7 +623,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
         }
 
         /// <summary>
-        /// Stores the present position as PositionTarget. GoToTarget drives back to that slot.
+        /// Stores the present position as TargetPosition. GoToTarget drives back to that slot.
         /// </summary>
         public int SaveTarget()
         {
@@ -635,8 +635,8 @@ namespace Pridanex.HR600.BusinessLayer.Base
                 }
                 try
                 {
-                    Com.SaveActualPositionAs(EnPositions.PositionTarget);
-                    Trace.Write(TraceTypes.Information, string.Format("Function Save TargetPosition"));
+                    Com.SaveActualPositionAs(EnPositions.TargetPosition);
+                    Trace.Write(TraceTypes.Info, string.Format("Function Save TargetPosition"));
                 }
                 catch (Exception)
                 {
@@ -690,17 +690,17 @@ namespace Pridanex.HR600.BusinessLayer.Base
                             var value = Com.ManualDriveRight(1);
                             // A temporarily disabled X/Y drive raises the Z-axis warning window
                             // instead of an error code.
-                            if (value == EnManualDriveState.MovingXYAxisTemporarilyDisabled)
+                            if (value == EnManualDriveState.EnXYDrivingDisabledBySoftSafetyMode)
                             {
                                 OnMotionControlZAxisWarning();
                             }
                             // Reaching the plate-cover limit stop is reported as error 12005 with
                             // state 1.
-                            if (value == EnManualDriveState.LimitStopPlateCoverReached)
+                            if (value == EnManualDriveState.EnXYDrivingDisabledByEndSwitch)
                             {
                                 ExceptionHandling.OnCallError(12005, 1, false);
                             }
-                            Trace.Write(TraceTypes.Information, string.Format("Function ManualRightStart"));
+                            Trace.Write(TraceTypes.Info, string.Format("Function ManualRightStart"));
                         }
                     }
                     else
@@ -740,7 +740,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
                     if (HeadIsSave && PipetteIsSave)
                     {
                         Com.SequenceSet(1, "+");
-                        Trace.Write(TraceTypes.Information, string.Format("Function SequenceRightStart"));
+                        Trace.Write(TraceTypes.Info, string.Format("Function SequenceRightStart"));
                     }
                     else
                     {
@@ -788,7 +788,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
                     {
                         Com.ManualStop(1);
                     }
-                    Trace.Write(TraceTypes.Information, string.Format("Function ManualRightStop"));
+                    Trace.Write(TraceTypes.Info, string.Format("Function ManualRightStop"));
                 }
                 catch (Exception)
                 {
@@ -813,7 +813,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
                 try
                 {
                     Com.ManualStop(1);
-                    Trace.Write(TraceTypes.Information, string.Format("Function SequenceRightStop"));
+                    Trace.Write(TraceTypes.Info, string.Format("Function SequenceRightStop"));
                 }
                 catch (Exception)
                 {
@@ -866,15 +866,15 @@ namespace Pridanex.HR600.BusinessLayer.Base
                         else
                         {
                             var value = Com.ManualDriveLeft(1);
-                            if (value == EnManualDriveState.MovingXYAxisTemporarilyDisabled)
+                            if (value == EnManualDriveState.EnXYDrivingDisabledBySoftSafetyMode)
                             {
                                 OnMotionControlZAxisWarning();
                             }
-                            if (value == EnManualDriveState.LimitStopPlateCoverReached)
+                            if (value == EnManualDriveState.EnXYDrivingDisabledByEndSwitch)
                             {
                                 ExceptionHandling.OnCallError(12005, 1, false);
                             }
-                            Trace.Write(TraceTypes.Information, string.Format("Function ManualLeftStart"));
+                            Trace.Write(TraceTypes.Info, string.Format("Function ManualLeftStart"));
                         }
                     }
                     else
@@ -915,7 +915,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
                             // direction.
                             OnSequence.BeginInvoke(1, "-", null, null);
                         }
-                        Trace.Write(TraceTypes.Information, string.Format("Function SequenceLeftStart"));
+                        Trace.Write(TraceTypes.Info, string.Format("Function SequenceLeftStart"));
                     }
                     else
                     {
@@ -957,7 +957,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
                     {
                         Com.ManualStop(1);
                     }
-                    Trace.Write(TraceTypes.Information, string.Format("Function ManualLeftStop"));
+                    Trace.Write(TraceTypes.Info, string.Format("Function ManualLeftStop"));
                 }
                 catch (Exception)
                 {
@@ -982,7 +982,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
                 try
                 {
                     Com.ManualStop(1);
-                    Trace.Write(TraceTypes.Information, string.Format("Function SequenceLeftStop"));
+                    Trace.Write(TraceTypes.Info, string.Format("Function SequenceLeftStop"));
                 }
                 catch (Exception)
                 {
@@ -1032,15 +1032,15 @@ namespace Pridanex.HR600.BusinessLayer.Base
                             // Axis 2 is the forward/backward axis. Backwards uses ManualDriveLeft
                             // and Foreward uses ManualDriveRight.
                             var value = Com.ManualDriveLeft(2);
-                            if (value == EnManualDriveState.MovingXYAxisTemporarilyDisabled)
+                            if (value == EnManualDriveState.EnXYDrivingDisabledBySoftSafetyMode)
                             {
                                 OnMotionControlZAxisWarning();
                             }
-                            if (value == EnManualDriveState.LimitStopPlateCoverReached)
+                            if (value == EnManualDriveState.EnXYDrivingDisabledByEndSwitch)
                             {
                                 ExceptionHandling.OnCallError(12005, 1, false);
                             }
-                            Trace.Write(TraceTypes.Information, string.Format("Function BackwardsStart"));
+                            Trace.Write(TraceTypes.Info, string.Format("Function BackwardsStart"));
                         }
                     }
                     else
@@ -1078,7 +1078,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
                         {
                             OnSequence.BeginInvoke(2, "+", null, null);
                         }
-                        Trace.Write(TraceTypes.Information, string.Format("Function SequenceBackwardsStart"));
+                        Trace.Write(TraceTypes.Info, string.Format("Function SequenceBackwardsStart"));
                     }
                     else
                     {
@@ -1116,7 +1116,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
                     {
                         Com.ManualStop(2);
                     }
-                    Trace.Write(TraceTypes.Information, string.Format("Function BackwardsStop"));
+                    Trace.Write(TraceTypes.Info, string.Format("Function BackwardsStop"));
                 }
                 catch (Exception)
                 {
@@ -1141,7 +1141,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
                 try
                 {
                     Com.ManualStop(2);
-                    Trace.Write(TraceTypes.Information, string.Format("Function SequenceBackwardsStop"));
+                    Trace.Write(TraceTypes.Info, string.Format("Function SequenceBackwardsStop"));
                 }
                 catch (Exception)
                 {
@@ -1189,15 +1189,15 @@ namespace Pridanex.HR600.BusinessLayer.Base
                         else
                         {
                             var value = Com.ManualDriveRight(2);
-                            if (value == EnManualDriveState.MovingXYAxisTemporarilyDisabled)
+                            if (value == EnManualDriveState.EnXYDrivingDisabledBySoftSafetyMode)
                             {
                                 OnMotionControlZAxisWarning();
                             }
-                            if (value == EnManualDriveState.LimitStopPlateCoverReached)
+                            if (value == EnManualDriveState.EnXYDrivingDisabledByEndSwitch)
                             {
                                 ExceptionHandling.OnCallError(12005, 1, false);
                             }
-                            Trace.Write(TraceTypes.Information, string.Format("Function ForewardStart"));
+                            Trace.Write(TraceTypes.Info, string.Format("Function ForewardStart"));
                         }
                     }
                     else
@@ -1234,7 +1234,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
                         {
                             OnSequence.BeginInvoke(2, "-", null, null);
                         }
-                        Trace.Write(TraceTypes.Information, string.Format("Function SequenceForewardStart"));
+                        Trace.Write(TraceTypes.Info, string.Format("Function SequenceForewardStart"));
                     }
                     else
                     {
@@ -1271,7 +1271,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
                     {
                         Com.ManualStop(2);
                     }
-                    Trace.Write(TraceTypes.Information, string.Format("Function ForewardStop"));
+                    Trace.Write(TraceTypes.Info, string.Format("Function ForewardStop"));
                 }
                 catch (Exception)
                 {
@@ -1296,7 +1296,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
                 try
                 {
                     Com.ManualStop(2);
-                    Trace.Write(TraceTypes.Information, string.Format("Function SequenceForewardStop"));
+                    Trace.Write(TraceTypes.Info, string.Format("Function SequenceForewardStop"));
                 }
                 catch (Exception)
                 {
@@ -1338,7 +1338,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
                 try
                 {
                     Com.ManualDriveRight(3);
-                    Trace.Write(TraceTypes.Information, string.Format("Function MoveDownStart"));
+                    Trace.Write(TraceTypes.Info, string.Format("Function MoveDownStart"));
                 }
                 catch (Exception)
                 {
@@ -1366,7 +1366,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
                     {
                         OnSequence.BeginInvoke(3, "+", null, null);
                     }
-                    Trace.Write(TraceTypes.Information, string.Format("Function SequenceDownStart"));
+                    Trace.Write(TraceTypes.Info, string.Format("Function SequenceDownStart"));
                 }
                 catch (Exception)
                 {
@@ -1391,7 +1391,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
                 try
                 {
                     Com.ManualStop(3);
-                    Trace.Write(TraceTypes.Information, string.Format("Function MoveDownStop"));
+                    Trace.Write(TraceTypes.Info, string.Format("Function MoveDownStop"));
                 }
                 catch (Exception)
                 {
@@ -1416,7 +1416,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
                 try
                 {
                     Com.ManualStop(3);
-                    Trace.Write(TraceTypes.Information, string.Format("Function SequenceMoveStop"));
+                    Trace.Write(TraceTypes.Info, string.Format("Function SequenceMoveStop"));
                 }
                 catch (Exception)
                 {
@@ -1454,7 +1454,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
                 try
                 {
                     Com.ManualDriveLeft(3);
-                    Trace.Write(TraceTypes.Information, string.Format("Function MoveUpStart"));
+                    Trace.Write(TraceTypes.Info, string.Format("Function MoveUpStart"));
                 }
                 catch (Exception)
                 {
@@ -1482,7 +1482,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
                     {
                         OnSequence.BeginInvoke(3, "-", null, null);
                     }
-                    Trace.Write(TraceTypes.Information, string.Format("Function SequenceUpStart"));
+                    Trace.Write(TraceTypes.Info, string.Format("Function SequenceUpStart"));
                 }
                 catch (Exception)
                 {
@@ -1507,7 +1507,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
                 try
                 {
                     Com.ManualStop(3);
-                    Trace.Write(TraceTypes.Information, string.Format("Function MoveUpStop"));
+                    Trace.Write(TraceTypes.Info, string.Format("Function MoveUpStop"));
                 }
                 catch (Exception)
                 {
@@ -1532,7 +1532,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
                 try
                 {
                     Com.ManualStop(3);
-                    Trace.Write(TraceTypes.Information, string.Format("Function SequenceUpStop"));
+                    Trace.Write(TraceTypes.Info, string.Format("Function SequenceUpStop"));
                 }
                 catch (Exception)
                 {
@@ -1582,7 +1582,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
                     {
                         Com.ManualDriveRight(4);
                     }
-                    Trace.Write(TraceTypes.Information, string.Format("Function TurnRightStart"));
+                    Trace.Write(TraceTypes.Info, string.Format("Function TurnRightStart"));
                 }
                 catch (Exception)
                 {
@@ -1610,7 +1610,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
                     {
                         OnSequence.BeginInvoke(4, "+", null, null);
                     }
-                    Trace.Write(TraceTypes.Information, string.Format("Function SequenceTurnRightStart"));
+                    Trace.Write(TraceTypes.Info, string.Format("Function SequenceTurnRightStart"));
                 }
                 catch (Exception)
                 {
@@ -1642,7 +1642,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
                     {
                         Com.ManualStop(4);
                     }
-                    Trace.Write(TraceTypes.Information, string.Format("Function TurnRightStop"));
+                    Trace.Write(TraceTypes.Info, string.Format("Function TurnRightStop"));
                 }
                 catch (Exception)
                 {
@@ -1667,7 +1667,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
                 try
                 {
                     Com.ManualStop(4);
-                    Trace.Write(TraceTypes.Information, string.Format("Function SequenceTurnRightStop"));
+                    Trace.Write(TraceTypes.Info, string.Format("Function SequenceTurnRightStop"));
                 }
                 catch (Exception)
                 {
@@ -1713,7 +1713,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
                     {
                         Com.ManualDriveLeft(4);
                     }
-                    Trace.Write(TraceTypes.Information, string.Format("Function TurnLeftStart"));
+                    Trace.Write(TraceTypes.Info, string.Format("Function TurnLeftStart"));
                 }
                 catch (Exception)
                 {
@@ -1741,7 +1741,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
                     {
                         OnSequence.BeginInvoke(4, "-", null, null);
                     }
-                    Trace.Write(TraceTypes.Information, string.Format("Function SequenceTurnLeftStart"));
+                    Trace.Write(TraceTypes.Info, string.Format("Function SequenceTurnLeftStart"));
                 }
                 catch (Exception)
                 {
@@ -1773,7 +1773,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
                     {
                         Com.ManualStop(4);
                     }
-                    Trace.Write(TraceTypes.Information, string.Format("Function TurnLeftStop"));
+                    Trace.Write(TraceTypes.Info, string.Format("Function TurnLeftStop"));
                 }
                 catch (Exception)
                 {
@@ -1798,7 +1798,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
                 try
                 {
                     Com.ManualStop(4);
-                    Trace.Write(TraceTypes.Information, string.Format("Function SequenceTurnLeftStop"));
+                    Trace.Write(TraceTypes.Info, string.Format("Function SequenceTurnLeftStop"));
                 }
                 catch (Exception)
                 {
@@ -1836,7 +1836,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
                 try
                 {
                     Com.HeatingToLaser();
-                    Trace.Write(TraceTypes.Information, string.Format("Function HeatingToLaser"));
+                    Trace.Write(TraceTypes.Info, string.Format("Function HeatingToLaser"));
                 }
                 catch (Exception)
                 {
@@ -1861,7 +1861,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
                 try
                 {
                     Com.CameraToLaser();
-                    Trace.Write(TraceTypes.Information, string.Format("Function CameraToLaser"));
+                    Trace.Write(TraceTypes.Info, string.Format("Function CameraToLaser"));
                 }
                 catch (Exception)
                 {
@@ -1890,7 +1890,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
                 }
                 try
                 {
-                    if (Com.MovingXYAxisEnabled() == EnManualDriveState.MovingXYAxisTemporarilyEnabled)
+                    if (Com.MovingXYAxisEnabled() == EnManualDriveState.EnManualDrivingEnabled)
                     {
                         return ComStateExecutionEnabled;
                     }
@@ -1935,7 +1935,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
                         {
                             Com.MotorStop();
                         }
-                        Trace.Write(TraceTypes.Information, string.Format("Function Move absolut to X position: [{0}]", pos));
+                        Trace.Write(TraceTypes.Info, string.Format("Function Move absolut to X position: [{0}]", pos));
                     }
                     else
                     {
@@ -1973,7 +1973,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
                         {
                             Com.MotorStop();
                         }
-                        Trace.Write(TraceTypes.Information, string.Format("Function Move absolut to Y position: [{0}]", pos));
+                        Trace.Write(TraceTypes.Info, string.Format("Function Move absolut to Y position: [{0}]", pos));
                     }
                     else
                     {
@@ -2012,7 +2012,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
                     {
                         Com.MotorStop();
                     }
-                    Trace.Write(TraceTypes.Information, string.Format("Function Move absolut to Z position: [{0}]", pos));
+                    Trace.Write(TraceTypes.Info, string.Format("Function Move absolut to Z position: [{0}]", pos));
                 }
                 catch (Exception)
                 {
@@ -2043,7 +2043,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
                     {
                         Com.MotorStop();
                     }
-                    Trace.Write(TraceTypes.Information, string.Format("Function Move absolut to Phi position: [{0}]", pos));
+                    Trace.Write(TraceTypes.Info, string.Format("Function Move absolut to Phi position: [{0}]", pos));
                 }
                 catch (Exception)
                 {
@@ -2068,7 +2068,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
                 try
                 {
                     Com.HeatingToPicker();
-                    Trace.Write(TraceTypes.Information, string.Format("Function HeatingToPicker"));
+                    Trace.Write(TraceTypes.Info, string.Format("Function HeatingToPicker"));
                 }
                 catch (Exception)
                 {
@@ -2093,7 +2093,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
                 try
                 {
                     Com.HeatingToCamera();
-                    Trace.Write(TraceTypes.Information, string.Format("Function HeatingToCamera"));
+                    Trace.Write(TraceTypes.Info, string.Format("Function HeatingToCamera"));
                 }
                 catch (Exception)
                 {
@@ -2129,7 +2129,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
                         {
                             Com.MotorStop();
                         }
-                        Trace.Write(TraceTypes.Information, string.Format("Function GotoPosition posIndex: [{0}]", posIndex));
+                        Trace.Write(TraceTypes.Info, string.Format("Function GotoPosition posIndex: [{0}]", posIndex));
                     }
                     else
                     {
@@ -2163,7 +2163,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
                 try
                 {
                     Com.SaveActualPositionAs((EnPositions)posIndex);
-                    Trace.Write(TraceTypes.Information, string.Format("Function SavePosition posIndex: [{0}]", posIndex));
+                    Trace.Write(TraceTypes.Info, string.Format("Function SavePosition posIndex: [{0}]", posIndex));
                 }
                 catch (Exception)
                 {
@@ -2202,7 +2202,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
                     position[3] = _actualPosition.Z;
                     position[4] = _actualPosition.Phi;
 
-                    Trace.Write(TraceTypes.Information, string.Format("Function GetPosition"));
+                    Trace.Write(TraceTypes.Info, string.Format("Function GetPosition"));
                 }
                 catch (Exception)
                 {
@@ -2228,33 +2228,35 @@ namespace Pridanex.HR600.BusinessLayer.Base
         {
             List<string> positions = new List<string>
                                           {
-                                              Convert.ToString(EnPositions.PositionReference),
-                                              Convert.ToString(EnPositions.PositionCamera),
-                                              Convert.ToString(EnPositions.PositionTarget),
-                                              Convert.ToString(EnPositions.PositionSnapX),
-                                              Convert.ToString(EnPositions.PositionSnapY),
-                                              Convert.ToString(EnPositions.PositionRotate1),
-                                              Convert.ToString(EnPositions.PositionRotate2),
-                                              Convert.ToString(EnPositions.PositionRotate3),
-                                              Convert.ToString(EnPositions.PositionBackwards),
-                                              Convert.ToString(EnPositions.PositionToLeft),
-                                              Convert.ToString(EnPositions.PositionToRight),
-                                              Convert.ToString(EnPositions.PositionFoward),
-                                              Convert.ToString(EnPositions.PositionWaferEdge),
-                                              Convert.ToString(EnPositions.PositionWaferOnDbPlate),
-                                              Convert.ToString(EnPositions.PositionWaferOnDbPlateAfter),
-                                              Convert.ToString(EnPositions.PositionWaferOnDbPlateFoward),
-                                              Convert.ToString(EnPositions.PositionWaferOnDbPlateBackwards),
-                                              Convert.ToString(EnPositions.PositionWaferOnDbPlateToRight),
-                                              Convert.ToString(EnPositions.PositionWaferOnDbPlateToLeft),
-                                              Convert.ToString(EnPositions.PositionLaser),
-                                              Convert.ToString(EnPositions.PositionPicker),
-                                              Convert.ToString(EnPositions.PositionReferenceHead),
-                                              Convert.ToString(EnPositions.PositionHeatingHead),
-                                              Convert.ToString(EnPositions.PositionPipette),
-                                              Convert.ToString(EnPositions.PositionPark),
-                                              Convert.ToString(EnPositions.PositionService),
-                                              Convert.ToString(EnPositions.PositionCount)
+                                              Convert.ToString(EnPositions.DevicePosition),
+                                              Convert.ToString(EnPositions.TestPosition),
+                                              Convert.ToString(EnPositions.PickerDevicePosition),
+                                              Convert.ToString(EnPositions.CalibrationStartPositionX),
+                                              Convert.ToString(EnPositions.CalibrationStopPositionX),
+                                              Convert.ToString(EnPositions.CalibrationStartPositionY),
+                                              Convert.ToString(EnPositions.CalibrationStopPositionY),
+                                              Convert.ToString(EnPositions.ReferencePosition),
+                                              Convert.ToString(EnPositions.TargetPosition),
+                                              Convert.ToString(EnPositions.LimitXLeft),
+                                              Convert.ToString(EnPositions.LimitXRight),
+                                              Convert.ToString(EnPositions.LimitYLeft),
+                                              Convert.ToString(EnPositions.LimitYRight),
+                                              Convert.ToString(EnPositions.LimitZLeft),
+                                              Convert.ToString(EnPositions.LimitZRight),
+                                              Convert.ToString(EnPositions.ImageToMotorCalibrationStart),
+                                              Convert.ToString(EnPositions.ImageToMotorCalibrationEnd),
+                                              Convert.ToString(EnPositions.PickerTransportPieceZ),
+                                              Convert.ToString(EnPositions.LaserPosition),
+                                              Convert.ToString(EnPositions.HeatingPosition),
+                                              Convert.ToString(EnPositions.CameraPosition),
+                                              Convert.ToString(EnPositions.ClipboardPosition),
+                                              Convert.ToString(EnPositions.ParkingPosition),
+                                              Convert.ToString(EnPositions.DippAndPrintPosition),
+                                              Convert.ToString(EnPositions.PickerPosition),
+                                              Convert.ToString(EnPositions.SwitchOffPosition),
+                                              Convert.ToString(EnPositions.SlowerZSpeed),
+                                              Convert.ToString(EnPositions.ChangePlacementNozzle),
+                                              Convert.ToString(EnPositions.InitHeatingHead)
                                           };
             // The joined string goes to the caller unchanged.
             string list = InterfaceFunctions.GetParameterArray(positions);

@@ -4,16 +4,14 @@ using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using Pridanex.HR600.BusinessLayer.Enums;
 using Pridanex.HR600.BusinessLayer.Interfaces;
 using Pridanex.HR600.BusinessLayer.Wrapper;
 using GarneVo.Basic;
-using Pridanex.HR600.BusinessLayer.Services;
 using Pridanex.HR600.BusinessLayer.Settings;
 using Pridanex.HR600.BusinessLayer.User;
 using LanreRia.DataObjects;
-using EvdeNo.Common.Delegates;
 using EvdeNo.Common.Enums;
-using EvdeNo.Common.Exceptions;
 using EvdeNo.Common.Interfaces;
 using EvdeNo.HRSoftControl.Interfaces;
 using Pridanex.Database.Client;
@@ -241,7 +239,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
         public bool DefinePasswordLogin()
         {
             _logger.Debug("Parameter: ");
-            return ((Pridanex.Database.Client.Base.DBClientBase)PridanexDBClient.Instance).DefinePasswordLogin();
+            return ((Pridanex.Database.Client.Base.DBClientBase)ZaldeTo.Instance).DefinePasswordLogin();
         }
 
         /// <summary>
@@ -252,7 +250,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
         public bool ChangeToPasswordLogin()
         {
             _logger.Debug("Parameter: ");
-            return ((Pridanex.Database.Client.Base.DBClientBase)PridanexDBClient.Instance).ChangeToPasswordLogin();
+            return ((Pridanex.Database.Client.Base.DBClientBase)ZaldeTo.Instance).ChangeToPasswordLogin();
         }
 
         /// <summary>
@@ -262,7 +260,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
         public bool DbAuthorization()
         {
             _logger.Debug("Parameter: ");
-            return ((Pridanex.Database.Client.Base.DBClientBase)PridanexDBClient.Instance).DbAuthorization();
+            return ((Pridanex.Database.Client.Base.DBClientBase)ZaldeTo.Instance).DbAuthorization();
         }
 
         /// <summary>
@@ -1159,7 +1157,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
         {
             _logger.Debug("Parameter: nTransActionId=" + nTransActionId + ", nId=" + nId);
             _dataWrapper.GetProfileById(nId);
-            return ((Pridanex.Database.Client.Base.CBClientProfilManagerBase)PridanexDBClient.Instance).DeleteProfil(nTransActionId, nId);
+            return ((Pridanex.Database.Client.Base.CBClientProfilManagerBase)ZaldeTo.Instance).DeleteProfil(nTransActionId, nId);
         }
 
         /// <summary>
@@ -1857,7 +1855,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
                 //all user
                 foreach (var pridanexUser in _userManager.AllPridanexUsers)
                 {
-                    if (pridanexUser.UserGroup == PridanexUserGroupType.Sysadmin && addTreeUser == false)
+                    if (pridanexUser.UserGroup == PridanexUserGroupType.TreeUser && addTreeUser == false)
                     {
                         continue;
                     }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using GarneVo.Basic;
+using Pridanex.HR600.BusinessLayer.Class;
 using HR600DemoAppUEye.Processing;
 using RentaNex;
 

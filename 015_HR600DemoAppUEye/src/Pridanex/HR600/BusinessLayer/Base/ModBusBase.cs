@@ -2,15 +2,14 @@ using System;
 using System.IO;
 using System.Collections.Generic;
 using System.Linq;
+using Pridanex.HR600.BusinessLayer.Enums;
 using Pridanex.HR600.BusinessLayer.Interfaces;
 using RentaNex;
-using GarneVo.UtilityClass;
 using System.Threading;
 using Pridanex.Modbus.Devices;
 using Pridanex.Modbus.Devices.ComInterface;
 using GarneVo.Basic;
 using DorviTro.Core;
-using DorviTro.Algorithm.Advanced;
 // ReSharper disable NonReadonlyFieldInGetHashCode
 // ReSharper disable CompareOfFloatsByEqualityOperator
 // ReSharper disable RedundantDelegateCreation
@@ -33,7 +32,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
         private System.Timers.Timer _sequenceTimer;
         private ushort _timerCounter;
         
-        private Shared.Basic.MutexQueue _mutex;    // MutexQueue Instanz mit der Kommunikation und Gui Thread kommunizieren
+        private GarneVo.Basic.MutexQueue _mutex;    // MutexQueue Instanz mit der Kommunikation und Gui Thread kommunizieren
         private Thread _usbWorkerThread;
         private HrComThread _workerObject;       // Thread welcher die Messbuffer auswerten soll
 
@@ -254,7 +253,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
         // gibt Mode und Details der I/O Register Abfrage in den Workerthread vor
         private void StartWorkerThread()
         {
-            _mutex = new Shared.Basic.MutexQueue(20);
+            _mutex = new GarneVo.Basic.MutexQueue(20);
             _rwl = new ReaderWriterLock();
 
             _workerObject = new HrComThread(this, _mutex, _rwl);

@@ -431,7 +431,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
                 // throw stay attached. The caller gets ComStateInitprocessfail (7).
                 _logger.Error(ex.Message, ex);
 
-                Trace.Write(TraceTypes.Information, string.Format(ex.ToString()));
+                Trace.Write(TraceTypes.Info, string.Format(ex.ToString()));
                 rc = ComStateInitprocessfail;
                 MessageBox.Show("Could not initialize Processing Base");
 
@@ -465,11 +465,11 @@ namespace Pridanex.HR600.BusinessLayer.Base
         {
             switch (Engine.Cam1.State)
             {
-                case DeviceState.Offline:
+                case DeviceState.OffLine:
                     break;
-                case DeviceState.Initializing:
+                case DeviceState.Initialization:
                     break;
-                case DeviceState.Ready:
+                case DeviceState.Idle:
                     break;
                 case DeviceState.Busy:
                     break;
@@ -483,11 +483,11 @@ namespace Pridanex.HR600.BusinessLayer.Base
         {
             switch (Engine.Cam2.State)
             {
-                case DeviceState.Offline:
+                case DeviceState.OffLine:
                     break;
-                case DeviceState.Initializing:
+                case DeviceState.Initialization:
                     break;
-                case DeviceState.Ready:
+                case DeviceState.Idle:
                     break;
                 case DeviceState.Busy:
                     break;
@@ -592,7 +592,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
                 OnExit.BeginInvoke(null, null);
             }
 
-            Trace.Write(TraceTypes.Information, string.Format("Start Exit Processing"));
+            Trace.Write(TraceTypes.Info, string.Format("Start Exit Processing"));
             OnCallShutDown(1);
             _logger.Debug("Done.");
         }
@@ -610,7 +610,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
             {
                 _logger.Debug("try to ExecuteCmd Stop");
 
-                Trace.Write(TraceTypes.Information, string.Format("Stop State Machine"));
+                Trace.Write(TraceTypes.Info, string.Format("Stop State Machine"));
                 Engine.ExecuteCmd(Engine.Cmds.Stop);
 
                 _logger.Debug("try to SetNewShutDownMessage");
@@ -636,7 +636,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
 
                 _logger.Debug("Try to End State Machine.");
 
-                Trace.Write(TraceTypes.Information, string.Format("End State Machine"));
+                Trace.Write(TraceTypes.Info, string.Format("End State Machine"));
 
                 _logger.Debug("try to ExecuteCmd Stop");
                 // End is sent even when the Stop wait above timed out. The loop below then waits
@@ -665,7 +665,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
               
             }
 
-            Trace.Write(TraceTypes.Information, string.Format("Ready for closing GUI"));
+            Trace.Write(TraceTypes.Info, string.Format("Ready for closing GUI"));
             ThreadUtil.WaitParallel(2000);
 
             SetNewShutDownMessage(GenFunc.GetGlobalText(14005));
@@ -745,7 +745,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
                 try
                 {
                     Engine.ExecuteCmd(Engine.Cmds.Boot);
-                    Trace.Write(TraceTypes.Information, string.Format("Function Boot"));
+                    Trace.Write(TraceTypes.Info, string.Format("Function Boot"));
                 }
                 catch (Exception)
                 {
@@ -806,10 +806,10 @@ namespace Pridanex.HR600.BusinessLayer.Base
                     OnCallSetNewButtonState(GuiCommands.EnableParkingButton);
                     OnCallSetNewButtonState(GuiCommands.DisableTakeOverTargetPositionButton);
                     OnCallSetNewButtonState(GuiCommands.EnableSwitchCameraButton);
-                    Trace.Write(TraceTypes.Information, "Function Stop");
+                    Trace.Write(TraceTypes.Info, "Function Stop");
                     // The machine is always left in top-camera live view after a stop.
                     Engine.ExecuteCmd(Engine.Cmds.LiveTop);
-                    Trace.Write(TraceTypes.Information, "Function LiveTop");
+                    Trace.Write(TraceTypes.Info, "Function LiveTop");
                     // With voidless on, the sweep cycles are zeroed as well.
                     if (VoidlessOn)
                     {
@@ -895,7 +895,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
                                                    {5, 5, 5},
                                                    {5, 5, 5}};
                     }                        
-                    Trace.Write(TraceTypes.Information, string.Format("Setting process state DeSoldering"));
+                    Trace.Write(TraceTypes.Info, string.Format("Setting process state DeSoldering"));
                 }
 
                 catch (Exception)
@@ -964,7 +964,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
                                                    {5, 5, 5},
                                                    {5, 5, 5}};
                     }
-                    Trace.Write(TraceTypes.Information, string.Format("Setting process state TargetImage"));
+                    Trace.Write(TraceTypes.Info, string.Format("Setting process state TargetImage"));
                 }
                 catch (Exception)
                 {
@@ -1035,7 +1035,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
                                                    {5, 5, 5}};
                     }
                     
-                    Trace.Write(TraceTypes.Information, string.Format("Setting process state DetectPins"));
+                    Trace.Write(TraceTypes.Info, string.Format("Setting process state DetectPins"));
                 }
                 catch (Exception)
                 {
@@ -1104,7 +1104,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
                                                    {5, 5, 5},
                                                    {5, 5, 5}};
                     }
-                    Trace.Write(TraceTypes.Information, string.Format("Setting process state Positioning"));
+                    Trace.Write(TraceTypes.Info, string.Format("Setting process state Positioning"));
                 }
                 catch (Exception)
                 {
@@ -1173,7 +1173,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
                                                    {5, 5, 5},
                                                    {5, 5, 5}};
                     }
-                    Trace.Write(TraceTypes.Information, string.Format("Setting process state Inspect"));
+                    Trace.Write(TraceTypes.Info, string.Format("Setting process state Inspect"));
                 }
                 catch (Exception)
                 {
@@ -1241,7 +1241,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
                             {5, 5, 5},
                             {5, 5, 5}};
                     }
-                    Trace.Write(TraceTypes.Information, string.Format("Setting process state Soldering"));
+                    Trace.Write(TraceTypes.Info, string.Format("Setting process state Soldering"));
                 }
 
                 catch (Exception)
@@ -1280,7 +1280,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
                     {
                         StateMessageToGui(PRIDANEX.Profile.GenFunc.GetGlobalText(10022));
                     }
-                    Trace.Write(TraceTypes.Information, string.Format("Starting process state DeSoldering"));
+                    Trace.Write(TraceTypes.Info, string.Format("Starting process state DeSoldering"));
                 }
                 catch (Exception)
                 {
@@ -1317,7 +1317,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
                     {
                         StateMessageToGui(PRIDANEX.Profile.GenFunc.GetGlobalText(10022));
                     }
-                    Trace.Write(TraceTypes.Information, string.Format("Starting at process state TargetImage"));
+                    Trace.Write(TraceTypes.Info, string.Format("Starting at process state TargetImage"));
                 }
                 catch (Exception)
                 {
@@ -1354,7 +1354,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
                     {
                         StateMessageToGui(PRIDANEX.Profile.GenFunc.GetGlobalText(10022));
                     }
-                    Trace.Write(TraceTypes.Information, string.Format("Starting at process state DetectPins"));
+                    Trace.Write(TraceTypes.Info, string.Format("Starting at process state DetectPins"));
                 }
                 catch (Exception)
                 {
@@ -1391,7 +1391,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
                     {
                         StateMessageToGui(PRIDANEX.Profile.GenFunc.GetGlobalText(10022));
                     }
-                    Trace.Write(TraceTypes.Information, string.Format("Starting at process state Positioning"));
+                    Trace.Write(TraceTypes.Info, string.Format("Starting at process state Positioning"));
                 }
                 catch (Exception)
                 {
@@ -1428,7 +1428,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
                     {
                         StateMessageToGui(PRIDANEX.Profile.GenFunc.GetGlobalText(10022));
                     }
-                    Trace.Write(TraceTypes.Information, string.Format("Starting at process state Inspect"));
+                    Trace.Write(TraceTypes.Info, string.Format("Starting at process state Inspect"));
                 }
                 catch (Exception)
                 {
@@ -1465,7 +1465,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
                     {
                         StateMessageToGui(PRIDANEX.Profile.GenFunc.GetGlobalText(10022));
                     }
-                    Trace.Write(TraceTypes.Information, string.Format("Startiong at process state Soldering"));
+                    Trace.Write(TraceTypes.Info, string.Format("Startiong at process state Soldering"));
                 }
                 catch (Exception)
                 {
@@ -1494,7 +1494,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
                     // other calibration and diagnostic commands.
                     Engine.ExecuteCmd(Engine.Cmds.Stop);
                     Engine.ExecuteCmd(Engine.Cmds.TopCameraCalibration);
-                    Trace.Write(TraceTypes.Information, string.Format("Function CalibrateTop"));
+                    Trace.Write(TraceTypes.Info, string.Format("Function CalibrateTop"));
                 }
                 catch (Exception)
                 {
@@ -1521,7 +1521,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
                 {
                     Engine.ExecuteCmd(Engine.Cmds.Stop);
                     Engine.ExecuteCmd(Engine.Cmds.BottomCameraCalibration);
-                    Trace.Write(TraceTypes.Information, string.Format("Function CalibrateBottom"));
+                    Trace.Write(TraceTypes.Info, string.Format("Function CalibrateBottom"));
                 }
                 catch (Exception)
                 {
@@ -1547,7 +1547,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
                 {
                     // Unlike the calibration commands, Save is sent without a Stop first.
                     Engine.ExecuteCmd(Engine.Cmds.Save);
-                    Trace.Write(TraceTypes.Information, string.Format("Function SaveImage"));
+                    Trace.Write(TraceTypes.Info, string.Format("Function SaveImage"));
                 }
                 catch (Exception)
                 {
@@ -1572,10 +1572,10 @@ namespace Pridanex.HR600.BusinessLayer.Base
             {
                 try
                 {
-                    // The current position is stored as ccStopTarget first and then read back, so
+                    // The current position is stored as TargetPosition first and then read back, so
                     // the profile gets the same X and Y the controller saved.
-                    Com.SaveActualPositionAs(EnPositions.ccStopTarget);
-                    IPosition position = Com.GetPosition(EnPositions.ccStopTarget);
+                    Com.SaveActualPositionAs(EnPositions.TargetPosition);
+                    IPosition position = Com.GetPosition(EnPositions.TargetPosition);
                     SetPlacerProfileData(position.X, position.Y);
 
                     // A true result from the update is treated as failure and returned as
@@ -1585,7 +1585,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
                         return DbNotAvailable;
                     }
 
-                    Trace.Write(TraceTypes.Information, string.Format("Function save TargetPosition to profile"));
+                    Trace.Write(TraceTypes.Info, string.Format("Function save TargetPosition to profile"));
                 }
                 catch (Exception)
                 {
@@ -1616,7 +1616,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
                     Com.StopProcessInProgress = false;
                     Engine.ExecuteCmd(Engine.Cmds.Stop);
                     Engine.ExecuteCmd(Engine.Cmds.CalibrateCamsTogether);
-                    Trace.Write(TraceTypes.Information, string.Format("Function CalibrateCamsTogether"));
+                    Trace.Write(TraceTypes.Info, string.Format("Function CalibrateCamsTogether"));
                 }
                 catch (Exception)
                 {
@@ -1643,7 +1643,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
                 {
                     Engine.ExecuteCmd(Engine.Cmds.Stop);
                     Engine.ExecuteCmd(Engine.Cmds.ImageToMotorPositions);
-                    Trace.Write(TraceTypes.Information, string.Format("Function ImageToMotorPositions"));
+                    Trace.Write(TraceTypes.Info, string.Format("Function ImageToMotorPositions"));
                 }
                 catch (Exception)
                 {
@@ -1716,7 +1716,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
                         ExceptionHandling.OnCallError(12006, 1, false);
                     }
 
-                    Trace.Write(TraceTypes.Information, string.Format("Function CompletePositioning mode: [{0}]", mode));
+                    Trace.Write(TraceTypes.Info, string.Format("Function CompletePositioning mode: [{0}]", mode));
                 }
                 catch (Exception)
                 {
@@ -1822,7 +1822,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
                 try
                 {
                     Engine.ExecuteCmd(Engine.Cmds.Repeat);
-                    Trace.Write(TraceTypes.Information, string.Format("Function Repeat"));
+                    Trace.Write(TraceTypes.Info, string.Format("Function Repeat"));
                 }
                 catch (Exception)
                 {
@@ -1852,7 +1852,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
                 {
                     Engine.ExecuteCmd(Engine.Cmds.Stop);
                     Engine.ExecuteCmd(Engine.Cmds.DetermineOptimalLighting);
-                    Trace.Write(TraceTypes.Information, string.Format("Function DetermineOptimalLighting"));
+                    Trace.Write(TraceTypes.Info, string.Format("Function DetermineOptimalLighting"));
                 }
                 catch (Exception)
                 {
@@ -1929,7 +1929,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
                             InspectionManager.Instance.LoadChipCarrierProfile("Unidentified");
                             break;
                     }
-                    Trace.Write(TraceTypes.Information, string.Format("Function LiveTop filter: [{0}]", chipCarrierIndex));
+                    Trace.Write(TraceTypes.Info, string.Format("Function LiveTop filter: [{0}]", chipCarrierIndex));
                 }
 
                 catch (Exception)
@@ -1954,7 +1954,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
             {
                 try
                 {
-                    Trace.Write(TraceTypes.Information, string.Format("Function LiveTop"));
+                    Trace.Write(TraceTypes.Info, string.Format("Function LiveTop"));
                     // Live is set and announced before any camera switches. The top light event
                     // runs on a thread-pool thread while the other cameras go off. The find-target
                     // exposure is applied, then after the 500 ms pause the top light is set
@@ -1997,7 +1997,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
             {
                 try
                 {
-                    Trace.Write(TraceTypes.Information, string.Format("Function LiveBottom"));
+                    Trace.Write(TraceTypes.Info, string.Format("Function LiveBottom"));
                     // Same order as LiveTop, except that the bottom camera keeps its current
                     // exposure and no light value is set directly.
                     Live = CurCams.BotCam;
@@ -2035,7 +2035,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
             {
                 try
                 {
-                    Trace.Write(TraceTypes.Information, string.Format("Function LiveRPC"));
+                    Trace.Write(TraceTypes.Info, string.Format("Function LiveRPC"));
                     // Same order for the RPC camera, which is the only one switched live here.
                     Live = CurCams.RpcCam;
 
@@ -2072,7 +2072,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
             {
                 try
                 {
-                    Trace.Write(TraceTypes.Information, string.Format("Function StopCams"));
+                    Trace.Write(TraceTypes.Info, string.Format("Function StopCams"));
                     if (OnRpcLightChanged != null)
                         OnRpcLightChanged.BeginInvoke(null, null);
 
@@ -2142,7 +2142,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
                 try
                 {
                     InspectionManager.Instance.SaveTopCameraTopLeftCorner(x, y);
-                    Trace.Write(TraceTypes.Information, string.Format("Function SaveTopCameraTopLeftCorner x: [{0}] y: [{1}]", x, y));
+                    Trace.Write(TraceTypes.Info, string.Format("Function SaveTopCameraTopLeftCorner x: [{0}] y: [{1}]", x, y));
                 }
                 catch (Exception)
                 {
@@ -2165,7 +2165,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
                 try
                 {
                     InspectionManager.Instance.SaveTopCameraBottomRightCorner(x, y);
-                    Trace.Write(TraceTypes.Information, string.Format("Function SaveTopCameraBottomRightCorner x: [{0}] y: [{1}]", x, y));
+                    Trace.Write(TraceTypes.Info, string.Format("Function SaveTopCameraBottomRightCorner x: [{0}] y: [{1}]", x, y));
                 }
                 catch (Exception)
                 {
@@ -2188,7 +2188,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
                 try
                 {
                     InspectionManager.Instance.SaveBottomCameraTopLeftCorner(x, y);
-                    Trace.Write(TraceTypes.Information, string.Format("Function SaveBottomCameraTopLeftCorner x: [{0}] y: [{1}]", x, y));
+                    Trace.Write(TraceTypes.Info, string.Format("Function SaveBottomCameraTopLeftCorner x: [{0}] y: [{1}]", x, y));
                 }
                 catch (Exception)
                 {
@@ -2211,7 +2211,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
                 try
                 {
                     InspectionManager.Instance.SaveBottomCameraBottomRightCorner(x, y);
-                    Trace.Write(TraceTypes.Information, string.Format("Function SaveBottomCameraBottomRightCorner x: [{0}] y: [{1}]", x, y));
+                    Trace.Write(TraceTypes.Info, string.Format("Function SaveBottomCameraBottomRightCorner x: [{0}] y: [{1}]", x, y));
                 }
                 catch (Exception)
                 {
@@ -2234,7 +2234,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
                 try
                 {
                     InspectionManager.Instance.SaveTopCalibrationStartX_TopLeftFiducial(x, y);
-                    Trace.Write(TraceTypes.Information, string.Format("Function SaveTopCalibrationStartX_TopLeftFiducial x: [{0}] y: [{1}]", x, y));
+                    Trace.Write(TraceTypes.Info, string.Format("Function SaveTopCalibrationStartX_TopLeftFiducial x: [{0}] y: [{1}]", x, y));
                 }
                 catch (Exception)
                 {
@@ -2257,7 +2257,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
                 try
                 {
                     InspectionManager.Instance.SaveTopCalibrationStopX_TopLeftFiducial(x, y);
-                    Trace.Write(TraceTypes.Information, string.Format("Function SaveTopCalibrationStopX_TopLeftFiducial x: [{0}] y: [{1}]", x, y));
+                    Trace.Write(TraceTypes.Info, string.Format("Function SaveTopCalibrationStopX_TopLeftFiducial x: [{0}] y: [{1}]", x, y));
 
                 }
                 catch (Exception)
@@ -2281,7 +2281,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
                 try
                 {
                     InspectionManager.Instance.SaveTopCalibrationStartY_TopRightFiducial(x, y);
-                    Trace.Write(TraceTypes.Information, string.Format("Function SaveTopCalibrationStartY_TopRightFiducial x: [{0}] y: [{1}]", x, y));
+                    Trace.Write(TraceTypes.Info, string.Format("Function SaveTopCalibrationStartY_TopRightFiducial x: [{0}] y: [{1}]", x, y));
                 }
                 catch (Exception)
                 {
@@ -2304,7 +2304,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
                 try
                 {
                     InspectionManager.Instance.SaveTopCalibrationStopY_TopRightFiducial(x, y);
-                    Trace.Write(TraceTypes.Information, string.Format("Function SaveTopCalibrationStopY_TopRightFiducial x: [{0}] y: [{1}]", x, y));
+                    Trace.Write(TraceTypes.Info, string.Format("Function SaveTopCalibrationStopY_TopRightFiducial x: [{0}] y: [{1}]", x, y));
                 }
                 catch (Exception)
                 {
@@ -2329,7 +2329,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
                     // Converts the slider value to a zoom factor, where each step adds 0.1: 0
                     // gives 1.0, 5 gives 1.5 and 20 gives 3.0.
                     InspectionManager.Instance.SetImageToDisplayZoomFactor((float) (zoomfactor/10.0) + 1f);
-                    Trace.Write(TraceTypes.Information, string.Format("Function SetImageToDisplayZoomFactor factor: [{0}]", zoomfactor));
+                    Trace.Write(TraceTypes.Info, string.Format("Function SetImageToDisplayZoomFactor factor: [{0}]", zoomfactor));
                 }
                 catch (Exception)
                 {
@@ -2351,7 +2351,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
                 try
                 {
                     InspectionManager.Instance.SetImageToDisplayRotation(rotation);
-                    Trace.Write(TraceTypes.Information, string.Format("Function SetImageToDisplayRotation factor: [{0}]", rotation));
+                    Trace.Write(TraceTypes.Info, string.Format("Function SetImageToDisplayRotation factor: [{0}]", rotation));
                 }
                 catch (Exception)
                 {
@@ -2375,7 +2375,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
                 {
                     // The slider value is in tenths: 7 gives 0.7 and 10 gives 1.0.
                     InspectionManager.Instance.VirtualOverlayAlgorithm.OverlayTransparency = (overlay/10.0);
-                    Trace.Write(TraceTypes.Information, string.Format("Function OverlayTransparency factor: [{0}]", overlay));
+                    Trace.Write(TraceTypes.Info, string.Format("Function OverlayTransparency factor: [{0}]", overlay));
                 }
                 catch (Exception)
                 {
@@ -2403,7 +2403,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
                 {
                     // The coordinates are passed unchanged; the corner order is not checked here.
                     Engine.SetAoiCamRPC(topLeftX, topLeftY, bottomRightX, bottomRightY);
-                    Trace.Write(TraceTypes.Information, string.Format("Function SetAoiCamRPC topLeftX: [{0}] topLeftY: [{1}] bottomRightX: [{2}] bottomRightY: [{3}]",  topLeftX, topLeftY, bottomRightX, bottomRightY));
+                    Trace.Write(TraceTypes.Info, string.Format("Function SetAoiCamRPC topLeftX: [{0}] topLeftY: [{1}] bottomRightX: [{2}] bottomRightY: [{3}]",  topLeftX, topLeftY, bottomRightX, bottomRightY));
                 }
                 catch (Exception)
                 {
@@ -2452,7 +2452,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
                 try
                 {
                     Engine.ResetAoiCamRPC();
-                    Trace.Write(TraceTypes.Information, string.Format("Function ResetAoiCamRPC"));
+                    Trace.Write(TraceTypes.Info, string.Format("Function ResetAoiCamRPC"));
                 }
                 catch (Exception)
                 {
@@ -2485,7 +2485,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
                     Engine.ProcessNumbers = 0;
                     Engine.ExecuteCmd(Engine.Cmds.Stop);
                     Engine.ExecuteCmd(Engine.Cmds.Soldering);
-                    Trace.Write(TraceTypes.Information, string.Format("Function StartSoldering"));
+                    Trace.Write(TraceTypes.Info, string.Format("Function StartSoldering"));
                 }
                 catch (Exception)
                 {
@@ -2515,7 +2515,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
                     Engine.ProcessNumbers = 0;
                     Engine.ExecuteCmd(Engine.Cmds.Stop);
                     Engine.ExecuteCmd(Engine.Cmds.DeSoldering);
-                    Trace.Write(TraceTypes.Information, string.Format("Function StartDesoldering"));
+                    Trace.Write(TraceTypes.Info, string.Format("Function StartDesoldering"));
                 }
                 catch (Exception)
                 {
@@ -2553,7 +2553,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
                     // keeps running, unlike with Stop().
                     SendBreakSolderProcess();
                     Engine.ProcessNumbers = 0;
-                    Trace.Write(TraceTypes.Information, "Function Soldering Stop");
+                    Trace.Write(TraceTypes.Info, "Function Soldering Stop");
                     if (VoidlessOn)
                     {
                         Engine._device.SweepCyclesActive = 0;
@@ -2615,8 +2615,8 @@ namespace Pridanex.HR600.BusinessLayer.Base
                     // Rebuilds the matrix from the new flags.
                     SetAutomationData();
 
-                    Trace.Write(TraceTypes.Information, string.Format("ActualizeProfile Positioning: [{0}], [{1}], [{2}], [{3}], [{4}], [{5}]", autoDip, autoPrint, placeMode, placerPosZ, targetPosX, targetPosY));
-                    Trace.Write(TraceTypes.Information, string.Format("ActualizeProfile Automation: [{0}], [{1}], [{2}], [{3}]", desolderAutomation, placeAutomation, inspectionAutomation, solderAutomation));
+                    Trace.Write(TraceTypes.Info, string.Format("ActualizeProfile Positioning: [{0}], [{1}], [{2}], [{3}], [{4}], [{5}]", autoDip, autoPrint, placeMode, placerPosZ, targetPosX, targetPosY));
+                    Trace.Write(TraceTypes.Info, string.Format("ActualizeProfile Automation: [{0}], [{1}], [{2}], [{3}]", desolderAutomation, placeAutomation, inspectionAutomation, solderAutomation));
                 }
                 catch (Exception)
                 {
@@ -2649,7 +2649,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
                     SetPlacerProfileData();
                     SetProfileData();
 
-                    Trace.Write(TraceTypes.Information, string.Format("Function Set ProfileData: [{0}]", _profileId));
+                    Trace.Write(TraceTypes.Info, string.Format("Function Set ProfileData: [{0}]", _profileId));
 
                     if (VoidlessOn)
                     {
@@ -2941,7 +2941,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
                     InvertComponentImage = probj.nInvertComponentImageOperator
                 };
 
-                Trace.Write(TraceTypes.Information, string.Format("SetPlacerProfileData(int x, int y), nAutomation: [{0}]", probj.nAutomation));
+                Trace.Write(TraceTypes.Info, string.Format("SetPlacerProfileData(int x, int y), nAutomation: [{0}]", probj.nAutomation));
             }
             catch (Exception e)
             {
@@ -2967,7 +2967,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
                     PlacerPosZ = z
                 };
 
-                Trace.Write(TraceTypes.Information, string.Format("SetPlacerProfileData(int z), nAutomation: [{0}]", probj.nAutomation));
+                Trace.Write(TraceTypes.Info, string.Format("SetPlacerProfileData(int z), nAutomation: [{0}]", probj.nAutomation));
             }
             catch (Exception e)
             {
@@ -2983,10 +2983,10 @@ namespace Pridanex.HR600.BusinessLayer.Base
         {
             try
             {
-                // Reads ccStopTarget without saving the current position first, unlike
+                // Reads TargetPosition without saving the current position first, unlike
                 // SaveTargetToProfile, and Engine is not checked. Any exception is reported as
                 // XmlReadfail (5), and a true update result as DbNotAvailable (4).
-                IPosition position = Com.GetPosition(EnPositions.ccStopTarget);
+                IPosition position = Com.GetPosition(EnPositions.TargetPosition);
                 SetPlacerProfileData(position.X, position.Y);
 
                 if (UpdateTargetPosition(0, (uint)_profileId, position.X, position.Y))
@@ -3010,8 +3010,8 @@ namespace Pridanex.HR600.BusinessLayer.Base
         {
             try
             {
-                // Only the Z of the stored ccStopTarget position is taken over.
-                IPosition position = Com.GetPosition(EnPositions.ccStopTarget);
+                // Only the Z of the stored TargetPosition position is taken over.
+                IPosition position = Com.GetPosition(EnPositions.TargetPosition);
                 SetPlacerProfileData(position.Z);
 
                 if (UpdatePlacePosition(0, (uint)_profileId, position.Z))
@@ -3038,7 +3038,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
             {
                 try
                 {
-                    Trace.Write(TraceTypes.Information, string.Format("Function SetCrosshairMode: [{0}]", mode));
+                    Trace.Write(TraceTypes.Info, string.Format("Function SetCrosshairMode: [{0}]", mode));
                     // 0 hides the crosshair, 1 shows a plain cross, and 2 a diagonal cross with
                     // circle and rectangle, all at scale 0.9. Any other value changes nothing.
                     if (mode == 1)
@@ -3089,7 +3089,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
             {
                 try
                 {
-                    Trace.Write(TraceTypes.Information, string.Format("Function StartDiagnostics: [{0}]", mode));
+                    Trace.Write(TraceTypes.Info, string.Format("Function StartDiagnostics: [{0}]", mode));
                     // Modes 1, 2, 3, 5 and 8 stop the sequence before their test command. Modes 4
                     // and 9 open the test windows and hook their events. Mode 7 initializes motor
                     // boards 1 to 4 in turn and shows each result in its own message box. Any
@@ -3128,10 +3128,10 @@ namespace Pridanex.HR600.BusinessLayer.Base
                     }
                     if (mode == 7)
                     {
-                        MessageBox.Show(string.Format("Status Motor 1 {0}", Com.InitMotorControlBoard(1) == EnStatus.CcOk ? "Ok" : "Fault"));
-                        MessageBox.Show(string.Format("Status Motor 2 {0}", Com.InitMotorControlBoard(2) == EnStatus.CcOk ? "Ok" : "Fault"));
-                        MessageBox.Show(string.Format("Status Motor 3 {0}", Com.InitMotorControlBoard(3) == EnStatus.CcOk ? "Ok" : "Fault"));
-                        MessageBox.Show(string.Format("Status Motor 4 {0}", Com.InitMotorControlBoard(4) == EnStatus.CcOk ? "Ok" : "Fault"));
+                        MessageBox.Show(string.Format("Status Motor 1 {0}", Com.InitMotorControlBoard(1) == EnStatus.EnStatusOk ? "Ok" : "Fault"));
+                        MessageBox.Show(string.Format("Status Motor 2 {0}", Com.InitMotorControlBoard(2) == EnStatus.EnStatusOk ? "Ok" : "Fault"));
+                        MessageBox.Show(string.Format("Status Motor 3 {0}", Com.InitMotorControlBoard(3) == EnStatus.EnStatusOk ? "Ok" : "Fault"));
+                        MessageBox.Show(string.Format("Status Motor 4 {0}", Com.InitMotorControlBoard(4) == EnStatus.EnStatusOk ? "Ok" : "Fault"));
                     }
                     if (mode == 8)
                     {
@@ -3264,7 +3264,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
                 {
                     // F3 does the same as SaveImage.
                     Engine.ExecuteCmd(Engine.Cmds.Save);
-                    Trace.Write(TraceTypes.Information, string.Format("Function SaveImage"));
+                    Trace.Write(TraceTypes.Info, string.Format("Function SaveImage"));
                 }
                 catch (Exception)
                 {
@@ -3717,7 +3717,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
         {
             // Every peak event sets the flag to true.
             Engine.PeekReached = true;
-            Trace.Write(TraceTypes.Information, string.Format("PeekTemperatur reached: [{0}]", e.PeekTemp));
+            Trace.Write(TraceTypes.Info, string.Format("PeekTemperatur reached: [{0}]", e.PeekTemp));
         }
 
         private void ProcessingBaseLightChangedEvent(object sender, LightChangeEventArgs e)
@@ -3732,14 +3732,14 @@ namespace Pridanex.HR600.BusinessLayer.Base
                 Engine.LightsTop.Handshake = (int) mode;
                 Engine.LightsTop.UpdateFromFW = true;
                 Engine.LightsTop.Value = (int) mode;
-                Trace.Write(TraceTypes.Information, string.Format("state: [{0}] light: [{1}]", mode, light));
+                Trace.Write(TraceTypes.Info, string.Format("state: [{0}] light: [{1}]", mode, light));
             }
             if (light == 2)
             {
                 Engine.LightsBottom.Handshake = (int) mode;
                 Engine.LightsBottom.UpdateFromFW = true;
                 Engine.LightsBottom.Value = (int) mode;
-                Trace.Write(TraceTypes.Information, string.Format("state: [{0}] light: [{1}]", mode, light));
+                Trace.Write(TraceTypes.Info, string.Format("state: [{0}] light: [{1}]", mode, light));
             }
 
 			if (light == 3)
@@ -3747,7 +3747,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
                 Engine.LightsRPC.Handshake = (int) mode;
                 Engine.LightsRPC.UpdateFromFW = true;
                 Engine.LightsRPC.Value = (int) mode;
-                Trace.Write(TraceTypes.Information, string.Format("state: [{0}] light: [{1}]", mode, light));
+                Trace.Write(TraceTypes.Info, string.Format("state: [{0}] light: [{1}]", mode, light));
             }
         }
 
@@ -3760,43 +3760,43 @@ namespace Pridanex.HR600.BusinessLayer.Base
             switch (e.State)
             {
                 case 7:
-                    Trace.Write(TraceTypes.Information, string.Format("HR600 event ModeDesolder: [{0}]", e.State));
+                    Trace.Write(TraceTypes.Info, string.Format("HR600 event ModeDesolder: [{0}]", e.State));
                     break;
                 case 14:
                     Trace.Write(TraceTypes.Warning, string.Format("HR600 event ModeError: [{0}]", e.State));
                     break;
                 case 5:
-                    Trace.Write(TraceTypes.Information, string.Format("HR600 event ModeMotorDown: [{0}]", e.State));
+                    Trace.Write(TraceTypes.Info, string.Format("HR600 event ModeMotorDown: [{0}]", e.State));
                     break;
                 case 10:
-                    Trace.Write(TraceTypes.Information, string.Format("HR600 event ModeMotorUp: [{0}]", e.State));
+                    Trace.Write(TraceTypes.Info, string.Format("HR600 event ModeMotorUp: [{0}]", e.State));
                     break;
                 case 2:
-                    Trace.Write(TraceTypes.Information, string.Format("HR600 event ModeRefheadUp: [{0}]", e.State));
+                    Trace.Write(TraceTypes.Info, string.Format("HR600 event ModeRefheadUp: [{0}]", e.State));
                     break;
                 case 1:
-                    Trace.Write(TraceTypes.Information, string.Format("HR600 event ModeRefpipUp: [{0}]", e.State));
+                    Trace.Write(TraceTypes.Info, string.Format("HR600 event ModeRefpipUp: [{0}]", e.State));
                     break;
                 case 12:
-                    Trace.Write(TraceTypes.Information, string.Format("HR600 event ModeSafety: [{0}]", e.State));
+                    Trace.Write(TraceTypes.Info, string.Format("HR600 event ModeSafety: [{0}]", e.State));
                     break;
                 case 6:
-                    Trace.Write(TraceTypes.Information, string.Format("HR600 event ModeSolder: [{0}]", e.State));
+                    Trace.Write(TraceTypes.Info, string.Format("HR600 event ModeSolder: [{0}]", e.State));
                     break;
                 case 8:
-                    Trace.Write(TraceTypes.Information, string.Format("HR600 event ModeSolderBreak: [{0}]", e.State));
+                    Trace.Write(TraceTypes.Info, string.Format("HR600 event ModeSolderBreak: [{0}]", e.State));
                     break;
                 case 4:
-                    Trace.Write(TraceTypes.Information, string.Format("HR600 event ModeSolderStart: [{0}]", e.State));
+                    Trace.Write(TraceTypes.Info, string.Format("HR600 event ModeSolderStart: [{0}]", e.State));
                     break;
                 case 9:
-                    Trace.Write(TraceTypes.Information, string.Format("HR600 event ModeSolderStop: [{0}]", e.State));
+                    Trace.Write(TraceTypes.Info, string.Format("HR600 event ModeSolderStop: [{0}]", e.State));
                     break;
                 case 13:
-                    Trace.Write(TraceTypes.Information, string.Format("HR600 event ModeStand: [{0}]", e.State));
+                    Trace.Write(TraceTypes.Info, string.Format("HR600 event ModeStand: [{0}]", e.State));
                     break;
                 case 3:
-                    Trace.Write(TraceTypes.Information, string.Format("HR600 event ModeStandby: [{0}]", e.State));
+                    Trace.Write(TraceTypes.Info, string.Format("HR600 event ModeStandby: [{0}]", e.State));
                     break;
             }
         }
@@ -3966,7 +3966,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
             catch (Exception ex)
             {
                     // Errors are traced as Information and never reach the caller.
-                    Trace.Write(TraceTypes.Information, string.Format(ex.ToString()));
+                    Trace.Write(TraceTypes.Info, string.Format(ex.ToString()));
             }
 
         }
@@ -3998,7 +3998,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
                     // Expects exactly one read per write. Reading slot 0 with the writer at 1
                     // leaves both indices at 1. If two images were written first, the writer is at
                     // 2 and the reader at 1, so both are reset to 0.
-                    Trace.Write(TraceTypes.Information, string.Format("Image to Display is not more synchron. _imagewriter: [{0}]  _imgreader: [{1}]", _imagewriter, _imgreader));
+                    Trace.Write(TraceTypes.Info, string.Format("Image to Display is not more synchron. _imagewriter: [{0}]  _imgreader: [{1}]", _imagewriter, _imgreader));
                     _imagewriter = 0;
                     _imgreader = 0;
                 }
@@ -4008,7 +4008,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
             }
             catch (Exception ex)
             {
-                Trace.Write(TraceTypes.Information, string.Format(ex.ToString()));
+                Trace.Write(TraceTypes.Info, string.Format(ex.ToString()));
             }
             return _imgutil.GetHBITMAPFromBitmap(null);
         }
@@ -4036,7 +4036,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
             }
             catch (Exception ex)
             {
-                Trace.Write(TraceTypes.Information, string.Format(ex.ToString()));
+                Trace.Write(TraceTypes.Info, string.Format(ex.ToString()));
             }
             return null;
         }
@@ -4062,7 +4062,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
             }
             catch (Exception ex)
             {
-                Trace.Write(TraceTypes.Information, string.Format(ex.ToString()));
+                Trace.Write(TraceTypes.Info, string.Format(ex.ToString()));
             }
 
             return _imgutil.GetHBITMAPFromBitmap(null);
@@ -4077,7 +4077,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
 
 
             var fileWriter = new TraceFileWriter(
-                TraceTypes.PridanexBaseLibMentalModel,
+                TraceTypes.All,
                 testClassLogPath,
                 "log",
                 1024,
@@ -4393,13 +4393,13 @@ namespace Pridanex.HR600.BusinessLayer.Base
             if (!Engine.VacPicker.Value)
             {
                 SwitchOffVacuum1State(IntPtr.Zero);
-                Trace.Write(TraceTypes.Information, string.Format("Vacuum On"));
+                Trace.Write(TraceTypes.Info, string.Format("Vacuum On"));
                 ReadState();
             }
             if (Engine.VacPicker.Value)
             {
                 SwitchOnVacuum1State(IntPtr.Zero);
-                Trace.Write(TraceTypes.Information, string.Format("Vacuum Off"));
+                Trace.Write(TraceTypes.Info, string.Format("Vacuum Off"));
                 ReadState();
             }
         }

@@ -6,7 +6,6 @@ using EvdeNo.Common.Interfaces;
 using LanreRia.DataObjects;
 using System.Reflection;
 using log4net;
-using Pridanex.HR600.DataLayerClient.BackendService;
 using EvdeNo.HRSoftControl.Interfaces;
 
 #endregion

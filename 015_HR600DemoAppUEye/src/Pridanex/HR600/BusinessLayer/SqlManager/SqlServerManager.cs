@@ -85,7 +85,7 @@ namespace Pridanex.HR600.BusinessLayer.SqlManager
                 availableServerInstances.Add(dataRow["InstanceName"].ToString());
             }
 
-            return availableServerInstances.GetParameterArray();
+            return InterfaceFunctions.GetParameterArray(availableServerInstances);
         }
 
         public string TryDefaultLocalTrustedConnection()
@@ -247,7 +247,7 @@ namespace Pridanex.HR600.BusinessLayer.SqlManager
                 return string.Empty;
             }
 
-            return dbnames.GetParameterArray();
+            return InterfaceFunctions.GetParameterArray(dbnames);
         }
 
         public bool CreateDatabase(string database)

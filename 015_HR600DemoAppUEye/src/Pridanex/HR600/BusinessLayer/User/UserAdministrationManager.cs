@@ -55,103 +55,103 @@ namespace Pridanex.HR600.BusinessLayer.User {
             if (this.CurrentUser == null)
                 return false;
             var ersauser = _dataWrapper.GetUserByAppUserData(this.CurrentUser);
-            return _userManager.CheckPermissionForUser(ersauser, UserPermissionType.UserPermissionChangeProfil);
+            return _userManager.CheckPermissionForUser(ersauser, UserPermissionType.EditProfil);
         }
         public bool HasUserChangeOptionsPermission() {
             if (this.CurrentUser == null)
                 return false;
             var ersauser = _dataWrapper.GetUserByAppUserData(this.CurrentUser);
-            return _userManager.CheckPermissionForUser(ersauser, UserPermissionType.UserPermissionChangeOptions);
+            return _userManager.CheckPermissionForUser(ersauser, UserPermissionType.ChangeOptions);
         }
         public bool HasUserFirmwareUpdatePermission() {
             if (this.CurrentUser == null)
                 return false;
             var ersauser = _dataWrapper.GetUserByAppUserData(this.CurrentUser);
-            return _userManager.CheckPermissionForUser(ersauser, UserPermissionType.UserPermissionFirmwareUpdate);
+            return _userManager.CheckPermissionForUser(ersauser, UserPermissionType.FirmwareUpdate);
         }
         public bool HasUserServiceModePermission() {
             if (this.CurrentUser == null)
                 return false;
             var ersauser = _dataWrapper.GetUserByAppUserData(this.CurrentUser);
-            return _userManager.CheckPermissionForUser(ersauser, UserPermissionType.UserPermissionServiceMode);
+            return _userManager.CheckPermissionForUser(ersauser, UserPermissionType.ServiceMode);
         }
         public bool HasUserAdminUserPermission() {
             if (this.CurrentUser == null)
                 return false;
             var ersauser = _dataWrapper.GetUserByAppUserData(this.CurrentUser);
-            return _userManager.CheckPermissionForUser(ersauser, UserPermissionType.UserPermissionAdminUsers);
+            return _userManager.CheckPermissionForUser(ersauser, UserPermissionType.AdminUser);
         }
         public bool HasUserDatabaseAdminPermission() {
             if (this.CurrentUser == null)
                 return false;
             var ersauser = _dataWrapper.GetUserByAppUserData(this.CurrentUser);
-            return _userManager.CheckPermissionForUser(ersauser, UserPermissionType.UserPermissionDatabaseAdmin);
+            return _userManager.CheckPermissionForUser(ersauser, UserPermissionType.DatabaseAdmin);
         }
         public bool HasUserSetSernumberPermission() {
             if (this.CurrentUser == null)
                 return false;
             var ersauser = _dataWrapper.GetUserByAppUserData(this.CurrentUser);
-            return _userManager.CheckPermissionForUser(ersauser, UserPermissionType.UserPermissionSetSernumber);
+            return _userManager.CheckPermissionForUser(ersauser, UserPermissionType.SetSernumber);
         }
         public bool HasUserSetWorkHoursPermission() {
             if (this.CurrentUser == null)
                 return false;
             var ersauser = _dataWrapper.GetUserByAppUserData(this.CurrentUser);
-            return _userManager.CheckPermissionForUser(ersauser, UserPermissionType.UserPermissionSetWorkhours);
+            return _userManager.CheckPermissionForUser(ersauser, UserPermissionType.SetWorkHours);
         }
         public bool HasUserShowVoltageCurvePermission() {
             if (this.CurrentUser == null)
                 return false;
             var ersauser = _dataWrapper.GetUserByAppUserData(this.CurrentUser);
-            return _userManager.CheckPermissionForUser(ersauser, UserPermissionType.UserPermissionShowVoltageCurve);
+            return _userManager.CheckPermissionForUser(ersauser, UserPermissionType.ShowVoltageCurve);
         }
         public bool HasUserAdminAxisPositionsPermission() {
             if (this.CurrentUser == null)
                 return false;
             var ersauser = _dataWrapper.GetUserByAppUserData(this.CurrentUser);
-            return _userManager.CheckPermissionForUser(ersauser, UserPermissionType.UserPermissionAdminAxisPositions);
+            return _userManager.CheckPermissionForUser(ersauser, UserPermissionType.AdminAxisPositions);
         }
         public bool HasUserAdminPlacerCalibrationPermission() {
             if (this.CurrentUser == null)
                 return false;
             var ersauser = _dataWrapper.GetUserByAppUserData(this.CurrentUser);
-            return _userManager.CheckPermissionForUser(ersauser, UserPermissionType.UserPermissionAdminPlacerCalibration);
+            return _userManager.CheckPermissionForUser(ersauser, UserPermissionType.AdminPlacerCalibration);
         }
         public bool HasUserExtraControlsPermission() {
             if (this.CurrentUser == null)
                 return false;
             var ersauser = _dataWrapper.GetUserByAppUserData(this.CurrentUser);
-            return _userManager.CheckPermissionForUser(ersauser, UserPermissionType.UserPermissionExtraControls);
+            return _userManager.CheckPermissionForUser(ersauser, UserPermissionType.ExtraControls);
         }
         public bool HasUserSaveStatusPositionPermission() {
             if (this.CurrentUser == null)
                 return false;
             var ersauser = _dataWrapper.GetUserByAppUserData(this.CurrentUser);
-            return _userManager.CheckPermissionForUser(ersauser, UserPermissionType.UserPermissionSaveStatusPosition);
+            return _userManager.CheckPermissionForUser(ersauser, UserPermissionType.SaveStatusPosition);
         }
         public bool HasUserShowDiagnosePermission() {
             if (this.CurrentUser == null)
                 return false;
             var ersauser = _dataWrapper.GetUserByAppUserData(this.CurrentUser);
-            return _userManager.CheckPermissionForUser(ersauser, UserPermissionType.UserPermissionShowDiagnose);
+            return _userManager.CheckPermissionForUser(ersauser, UserPermissionType.ShowDiagnose);
         }
         public bool HasUserShowArchivPermission() {
             if (this.CurrentUser == null)
                 return false;
             var ersauser = _dataWrapper.GetUserByAppUserData(this.CurrentUser);
-            return _userManager.CheckPermissionForUser(ersauser, UserPermissionType.UserPermissionShowArchiv);
+            return _userManager.CheckPermissionForUser(ersauser, UserPermissionType.ShowArchiv);
         }
         public bool HasUserCalFunctionPermission() {
             if (this.CurrentUser == null)
                 return false;
             var ersauser = _dataWrapper.GetUserByAppUserData(this.CurrentUser);
-            return _userManager.CheckPermissionForUser(ersauser, UserPermissionType.UserPermissionCalFunction);
+            return _userManager.CheckPermissionForUser(ersauser, UserPermissionType.CalFunction);
         }
         public bool HasUserTECalPermission() {
             if (this.CurrentUser == null)
                 return false;
             var ersauser = _dataWrapper.GetUserByAppUserData(this.CurrentUser);
-            return _userManager.CheckPermissionForUser(ersauser, UserPermissionType.UserPermissionTECal);
+            return _userManager.CheckPermissionForUser(ersauser, UserPermissionType.TemperaturCal);
         }
         
         /// <summary>
@@ -310,7 +310,7 @@ namespace Pridanex.HR600.BusinessLayer.User {
 
             var result = new List<IPridanexUser>();
             result.AddRange(from pridanexUser in _userManager.AllPridanexUsers
-                            where (pridanexUser.Deprecated == false) && (pridanexUser.Blocked == false) && (pridanexUser.UserGroup != PridanexUserGroupType.MainframeNtsProfile)
+                            where (pridanexUser.Deprecated == false) && (pridanexUser.Blocked == false) && (pridanexUser.UserGroup != PridanexUserGroupType.TreeUser)
                             select pridanexUser);
 
             foreach (var pridanexUser in result) {
@@ -470,7 +470,7 @@ namespace Pridanex.HR600.BusinessLayer.User {
                 return false;
             }
             var user = _dataWrapper.GetUserByAppUserData(this.CurrentUser);
-            return (user != null && user.UserGroup == PridanexUserGroupType.Standard);
+            return (user != null && user.UserGroup == PridanexUserGroupType.StandardUser);
         }
         /// <summary>
         /// Returns 0 when nobody has passed a credential check.
@@ -523,7 +523,7 @@ namespace Pridanex.HR600.BusinessLayer.User {
             _logger.Debug("Try to read all users. _userlist.Count=" + _userlist.Count);
             _userlist.Clear();
             foreach (var pridanexUser in _userManager.AllPridanexUsers) {
-                if (pridanexUser.UserGroup != PridanexUserGroupType.MainframeNtsProfile && pridanexUser.UserGroup != PridanexUserGroupType.MainframeFanucProfile) {
+                if (pridanexUser.UserGroup != PridanexUserGroupType.TreeUser && pridanexUser.UserGroup != PridanexUserGroupType.InspectorUser) {
                     var user = _dataWrapper.CreateCommonDataObjectByEvdeNoObject(pridanexUser);
                     if ((user != null) && (!user.bUserDeprecated)) {
                         _userlist.Add(user);

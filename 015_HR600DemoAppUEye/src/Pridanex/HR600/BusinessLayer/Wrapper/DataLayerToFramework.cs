@@ -726,7 +726,7 @@ namespace Pridanex.HR600.BusinessLayer.Wrapper
 
         public List<IPridanexProfileTreeNode> GetProfileTreeNodeByTypeAndObjectId(uint typeId, long objectId)
         {
-            if (typeId != (uint) PridanexProfileTreeNodeType.Profil)
+            if (typeId != (uint) PridanexProfileTreeNodeType.ProfileNode)
             {
                 _logger.Error("No implemation for another type as ProfileNode. typeId=" + typeId);
                 return null;
@@ -1432,7 +1432,7 @@ namespace Pridanex.HR600.BusinessLayer.Wrapper
                 return null;
             }
 
-            if (pridanexProfileTreeNode.NodeType == PridanexProfileTreeNodeType.Profil)
+            if (pridanexProfileTreeNode.NodeType == PridanexProfileTreeNodeType.ProfileNode)
             {
                 return null;
             }
@@ -1700,7 +1700,7 @@ namespace Pridanex.HR600.BusinessLayer.Wrapper
         private PridanexUserGroupType GetUserGroupById(uint id)
         {
             var result = (PridanexUserGroupType)id;
-            if (result == PridanexUserGroupType.Test)
+            if (result == PridanexUserGroupType.Undefined)
             {
                 _logger.Error("PridanexUserGroupType for Id:" + id + " was unknown!");
             }

@@ -1,0 +1,300 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using HR600DemoAppUEye.Processing;
+using OpenCvSharp;
+using Pridanex.HR600.BusinessLayer.Base;
+using Pridanex.HR600.BusinessLayer.Encrypten;
+using Pridanex.HR600.BusinessLayer.Enums;
+using Pridanex.HR600.BusinessLayer.User;
+using Xunit;
+
+namespace HR600.Tests
+{
+    /// <summary>
+    /// The Engine and the InspectionManager keep their files under
+    /// %ProgramData%\PRIDANEX GmbH\HRControl; the calibration folder must exist before the
+    /// singletons are first used. The Engine's Voidless device runs foreground dispatch threads
+    /// that nothing in the program stops; they are stopped here so the test host can end.
+    /// </summary>
+    public sealed class HR600ProgramFixture : IDisposable
+    {
+        public HR600ProgramFixture()
+        {
+            string root = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "PRIDANEX GmbH", "HRControl");
+            Directory.CreateDirectory(Path.Combine(root, "CalibrationData"));
+        }
+
+        public void Dispose()
+        {
+            ((IDisposable)Engine.Instance._device).Dispose();
+        }
+    }
+
+    public class HR600ProgramTests : IClassFixture<HR600ProgramFixture>
+    {
+        private static string[] Fields(string token)
+        {
+            return token.Split('|');
+        }
+
+        private static bool WaitFor(Func<bool> condition)
+        {
+            for (int i = 0; i < 100 && !condition(); i++)
+            {
+                Thread.Sleep(50);
+            }
+            return condition();
+        }
+
+        #region HR600 unit: ModBusBase and its communication thread (simulation)
+
+        [Fact]
+        public void ModBusThreadSwitchesTheSimulatedVacuumOnAndOff()
+        {
+            var modBus = new ModBusBase();
+            modBus.InitModBus("21052005", 1, true);
+            try
+            {
+                Assert.Equal("0", Fields(modBus.GetDeviceStatusRegisterValues())[0]);
+
+                Assert.True(modBus.SwitchOnVacuum0State(IntPtr.Zero));
+                Assert.True(WaitFor(() => Fields(modBus.GetDeviceStatusRegisterValues())[0] == "1"));
+
+                Assert.True(modBus.SwitchOffVacuum0State(IntPtr.Zero));
+                Assert.True(WaitFor(() => Fields(modBus.GetDeviceStatusRegisterValues())[0] == "0"));
+            }
+            finally
+            {
+                modBus.DispatchHRDevice();
+            }
+        }
+
+        [Fact]
+        public void ProfileParametersAndLightsComeBackFromTheirRegisters()
+        {
+            var modBus = new ModBusBase();
+            modBus.InitModBus("21052005", 1, true);
+            try
+            {
+                var parameters = new float[32];
+                parameters[3] = 7;      // profile id
+                parameters[14] = 230;   // liquidus temperature, the peek threshold
+                modBus.WriteDeviceParameter(IntPtr.Zero, parameters);
+                modBus.ReadDeviceParameter(IntPtr.Zero);
+                Assert.True(WaitFor(() => double.Parse(Fields(modBus.GetDeviceParameterValues())[3]) == 7));
+                Assert.Equal(230, double.Parse(Fields(modBus.GetDeviceParameterValues())[14]));
+
+                modBus.WriteLight1Brightness(IntPtr.Zero, new float[] { 50 });
+                modBus.ReadDeviceState(IntPtr.Zero);
+                Assert.True(WaitFor(() => Fields(modBus.GetDeviceStateValues())[5] == "50"));
+            }
+            finally
+            {
+                modBus.DispatchHRDevice();
+            }
+        }
+
+        [Fact]
+        public void CommandsBeforeInitModBusAreAcceptedButNotQueued()
+        {
+            var modBus = new ModBusBase();
+
+            Assert.True(modBus.SwitchOnVacuum0State(IntPtr.Zero));
+            Assert.Equal(0, modBus.GetWriterTimeoutCount());
+        }
+
+        #endregion
+
+        #region Engine
+
+        [Fact]
+        public void ProcessTableStartsStopsAndMarksTheActualProcess()
+        {
+            var engine = Engine.Instance;
+            var reset = new int[5, 3];
+            for (int i = 0; i < 5; i++)
+                for (int j = 0; j < 3; j++)
+                    reset[i, j] = (int)Engine.Process.DeactivateProcess;
+            engine.Processing = reset;
+
+            var started = new List<int[,]>();
+            var actual = new List<int[,]>();
+            ProcessingStateChanged onStarted = table => started.Add((int[,])table.Clone());
+            ActualProcessingStateChanged onActual = table => actual.Add((int[,])table.Clone());
+            engine.OnProcessingStateChanged += onStarted;
+            engine.OnActualProcessingStateChanged += onActual;
+            try
+            {
+                // Activate the positioning of the placement (row Placement, column Positioning).
+                var table = Table(Engine.Process.Naught);
+                table[(int)Engine.AutomatedProcess.Placement, (int)Engine.PlacementSubProcess.Positioning] = (int)Engine.Process.ActivateProcess;
+                engine.Processing = table;
+                Assert.Single(started);
+                Assert.Equal((int)Engine.Process.Activated, engine.Processing[1, 2]);
+
+                // Searching from DetectPins (not active) marks the next active step, Positioning.
+                table = Table(Engine.Process.Naught);
+                table[(int)Engine.AutomatedProcess.Placement, (int)Engine.PlacementSubProcess.DetectPins] = (int)Engine.Process.ActivateActualProcess;
+                engine.Processing = table;
+                Assert.Single(actual);
+                Assert.Equal((int)Engine.Process.ActivateActualProcess, engine.Processing[1, 2]);
+
+                // Naught leaves a cell alone; DeactivateProcess clears it.
+                table = Table(Engine.Process.Naught);
+                engine.Processing = table;
+                Assert.Equal((int)Engine.Process.ActivateActualProcess, engine.Processing[1, 2]);
+                table[1, 2] = (int)Engine.Process.DeactivateProcess;
+                engine.Processing = table;
+                Assert.Equal((int)Engine.Process.Deactivated, engine.Processing[1, 2]);
+                Assert.Equal(2, started.Count);
+            }
+            finally
+            {
+                engine.OnProcessingStateChanged -= onStarted;
+                engine.OnActualProcessingStateChanged -= onActual;
+            }
+        }
+
+        private static int[,] Table(Engine.Process value)
+        {
+            var table = new int[5, 3];
+            for (int i = 0; i < 5; i++)
+                for (int j = 0; j < 3; j++)
+                    table[i, j] = (int)value;
+            return table;
+        }
+
+        /// <summary>
+        /// The InspectionManager and the template manager are internal to the program; they are
+        /// reached the way the Engine reaches them.
+        /// </summary>
+        private static object Get(object target, string name)
+        {
+            var type = target as Type ?? target.GetType();
+            var flags = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
+            return type.GetProperty(name, flags).GetValue(target is Type ? null : target);
+        }
+
+        private static void Set(object target, string name, object value)
+        {
+            target.GetType().GetProperty(name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance).SetValue(target, value);
+        }
+
+        private static object Call(object target, string name, params object[] args)
+        {
+            return target.GetType().GetMethod(name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance).Invoke(target, args);
+        }
+
+        [Fact]
+        public void CameraImageFromAFileIsFittedToTheDisplayWindow()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "hr600-display-" + Guid.NewGuid().ToString("N") + ".png");
+            using (var drawn = new IplImage(640, 512, BitDepth.U8, 3))
+            {
+                drawn.Set(CvScalar.ScalarAll(40));
+                drawn.Rectangle(new CvRect(200, 150, 240, 200), CvScalar.ScalarAll(220), -1);
+                drawn.SaveImage(file);
+            }
+
+            try
+            {
+                var manager = Get(typeof(Engine).Assembly.GetType("HR600DemoAppUEye.Processing.InspectionManager"), "Instance");
+                Call(manager, "SetImageToDisplayWindowDimensions", 320, 256);
+                var image = new IplImage(file);
+                Set(manager, "IplImageToDisplay", image);
+
+                var shown = (IplImage)Get(manager, "IplImageToDisplay");
+                Assert.NotSame(image, shown);
+                Assert.Equal(320, shown.Width);
+                Assert.Equal(256, shown.Height);
+                // The bright box stays in the middle of the fitted image, the border stays dark.
+                Assert.True(shown.Get2D(128, 160).Val0 > 150);
+                Assert.True(shown.Get2D(10, 10).Val0 < 100);
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+
+        [Fact]
+        public void TaughtTemplateDataOfTheActiveProfileDecidesTheTeachInState()
+        {
+            var engine = Engine.Instance;
+            var manager = Get(engine, "MatchingTemplateDataManager");
+            string basePath = Path.Combine(Path.GetTempPath(), "hr600-templates-" + Guid.NewGuid().ToString("N"));
+            Set(manager, "MatchingTemplatesBasePath", basePath);
+            Func<MatchingTemplateDataInformations> state = () => (MatchingTemplateDataInformations)Get(manager, "TemplateDataState");
+
+            engine.ProfiData = new Engine.ProfilDataObj { ProfilID = 12, ProfilName = "Chip" };
+            string inputPath = (string)Get(manager, "InputPath");
+            Assert.Equal(basePath + "/12_Chip/", inputPath);
+            Assert.False(state().IsFlagSet(MatchingTemplateDataInformations.DataReadyForUsage));
+            Assert.Equal(new[] { GuiCommands.RemoveUnchechedTeachIn, GuiCommands.RemoveCheckedTeachIn },
+                         state().RecommendGuiCommands().ToArray());
+
+            // Taught data is recognised by its offset file in the profile's folder.
+            Directory.CreateDirectory(inputPath);
+            File.WriteAllText(Path.Combine(inputPath, HR600Algorithm.MatchWithForeknowledgeAlgorithm.MatchingOffsetParametersFilename), "<xml/>");
+            Call(manager, "RefreshTemplateDataState");
+            Assert.True(state().IsFlagSet(MatchingTemplateDataInformations.DataReadyForUsage));
+
+            Assert.True((bool)Call(manager, "DeleteData"));
+            Assert.False(Directory.Exists(Path.Combine(basePath, "12_Chip")));
+            Assert.False(state().IsFlagSet(MatchingTemplateDataInformations.DataReadyForUsage));
+        }
+
+        #endregion
+
+        #region rules
+
+        [Theory]
+        [InlineData(MatchingTemplateDataInformations.UserCanTeachAndDelete, GuiCommands.ShowCheckedTeachIn)]
+        [InlineData(MatchingTemplateDataInformations.UserCanOnlyDelete, GuiCommands.ShowCheckedTeachInDisabled)]
+        [InlineData(MatchingTemplateDataInformations.UserCanOnlyTeach, GuiCommands.ShowUncheckedTeachIn)]
+        public void EachTeachInStateHasItsButton(MatchingTemplateDataInformations state, GuiCommands expected)
+        {
+            Assert.Equal(new[] { expected }, state.RecommendGuiCommands().ToArray());
+        }
+
+        [Fact]
+        public void TeachInFlagsCombineAndNothingHasNoFlag()
+        {
+            var state = MatchingTemplateDataInformations.Nothing
+                .SetFlag(MatchingTemplateDataInformations.DataCanBeChanged, true)
+                .SetFlag(MatchingTemplateDataInformations.DataReadyForTeaching, true);
+
+            Assert.Equal(MatchingTemplateDataInformations.UserCanOnlyTeach, state);
+            Assert.True(MatchingTemplateDataInformations.UserCanTeachAndDelete.IsFlagSet(MatchingTemplateDataInformations.UserCanOnlyTeach));
+            Assert.False(state.SetFlag(MatchingTemplateDataInformations.DataReadyForTeaching, false).IsFlagSet(MatchingTemplateDataInformations.DataReadyForTeaching));
+            Assert.False(MatchingTemplateDataInformations.Nothing.IsFlagSet(MatchingTemplateDataInformations.Nothing));
+        }
+
+        [Fact]
+        public void UserGroupsGetTheirPermissionsAndUnknownGroupsTheStandardOnes()
+        {
+            uint standard = UserGroups.GetPermissionForUserGroup(0);
+            uint admin = UserGroups.GetPermissionForUserGroup(2);
+
+            Assert.True(UserPermissions.HasUserAdminUserPermission(admin));
+            Assert.False(UserPermissions.HasUserAdminUserPermission(standard));
+            Assert.Equal(standard, UserGroups.GetPermissionForUserGroup(7));
+            Assert.Equal("0|1|2", UserGroups.GetGeneralUserTypesToken());
+        }
+
+        [Fact]
+        public void EncryptedTextDecryptsToTheClearText()
+        {
+            string cipher = EncryptenService.Instance.Encrypt("Admin");
+
+            Assert.NotEqual("Admin", cipher);
+            Assert.Equal("Admin", EncryptenService.Instance.Decrypt(cipher));
+        }
+
+        #endregion
+    }
+}
