@@ -11,10 +11,8 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Input;
 using Pridanex.HRSoft.Framework.Common.Common.Base;
-using Pridanex.HRSoft.Framework.Common.Common.Configuration;
 using Pridanex.HRSoft.Framework.Common.Common.Events;
 using Pridanex.HRSoft.Framework.Common.Common.StateMachine;
-using Pridanex.HRSoft.Framework.Common.Common.Tools;
 using Pridanex.HRSoft.Framework.Common.Interfaces.Enums;
 using Pridanex.HRSoft.Framework.Common.Interfaces.Manager;
 using Pridanex.HRSoft.Framework.Common.Interfaces.Others;
@@ -162,7 +160,7 @@ namespace Pridanex.HRSoft.HR550.Modules.Administration.ViewModel.PixelShift
 
             // Handlers are detached before the abort, so this transition no longer updates the
             // step views of the page being left.
-            _pixelShiftManager.ChangeWorkflowState(PixelShiftActionType.Abort);
+            _pixelShiftManager.ChangeWorkflowState(PixelShiftActionType.CancelPixelShift);
         }
 
         public void OnNavigatedTo(NavigationContext navigationContext)
@@ -220,15 +218,15 @@ namespace Pridanex.HRSoft.HR550.Modules.Administration.ViewModel.PixelShift
             await _motionControlManager.InitMotionControlBoardAsync().ConfigureAwait(true);
 
             await _loadingService.ShowLoadingScreenAsync("InitializeDeviceLoadingMessage",
-                                                         PridanexActionType.Working)
+                                                         PridanexActionType.DeviceAction)
                                  .ConfigureAwait(true);
 
             // Kamera-Box herunterfahren
             if (_systemBoardControlManager.SystemBoardState.VisionBoxPosition !=
-                PridanexVisionBoxPositionType.ParkPosition)
+                PridanexVisionBoxPositionType.InactivePosition)
             {
                 await _loadingService.ShowLoadingScreenAsync("VisionboxSlideInHintText",
-                                                             PridanexActionType.UserInputRequired)
+                                                             PridanexActionType.UserAction)
                                      .ConfigureAwait(true);
                 // The prompt stays shown while this waits, until the box reports its position.
                 await _systemBoardControlManager.WaitForVisionBoxInStandbyPositionAsync()
@@ -236,10 +234,10 @@ namespace Pridanex.HRSoft.HR550.Modules.Administration.ViewModel.PixelShift
             }
 
             // Traktisch in Mittelstellung bringen
-            if (_systemBoardControlManager.SystemBoardState.TrayPosition != PridanexTrayPositionType.TrayCenter)
+            if (_systemBoardControlManager.SystemBoardState.TrayPosition != PridanexTrayPositionType.Center)
             {
                 await _loadingService.ShowLoadingScreenAsync("MoveTrayTableToCenterPosition",
-                                                             PridanexActionType.UserInputRequired)
+                                                             PridanexActionType.UserAction)
                                      .ConfigureAwait(true);
                 // Motors are referenced only after both the box and the tray are in place.
                 await _systemBoardControlManager.WaitForTrayTableInCenterPositionAsync()
@@ -268,7 +266,7 @@ namespace Pridanex.HRSoft.HR550.Modules.Administration.ViewModel.PixelShift
             // The first Next moves the manager from its initial state into the first step. It is
             // sent after the navigation request because the state handlers are attached only in
             // OnNavigatedTo. A transition before that would not reach the step views.
-            _pixelShiftManager.ChangeWorkflowState(PixelShiftActionType.Next);
+            _pixelShiftManager.ChangeWorkflowState(PixelShiftActionType.NextStateAction);
         }
 
         #endregion
@@ -286,12 +284,12 @@ namespace Pridanex.HRSoft.HR550.Modules.Administration.ViewModel.PixelShift
 
         private bool CanExecuteNextCommand()
         {
-            var next = _pixelShiftManager.IsActionAllowed(PixelShiftActionType.Next);
+            var next = _pixelShiftManager.IsActionAllowed(PixelShiftActionType.NextStateAction);
 
             // Querying CanExecute also drives the Next button LED to match, so every
             // RaiseCanExecuteChanged resends the LED state. The task is not awaited, so CanExecute
             // returns without waiting for the hardware.
-            _systemBoardControlManager.ChangeButtonLedStateAsync(PridanexButtonLedType.Next, next)
+            _systemBoardControlManager.ChangeButtonLedStateAsync(PridanexButtonLedType.NextButtonLed, next)
                                       .ConfigureAwait(false);
 
             return next;
@@ -307,7 +305,7 @@ namespace Pridanex.HRSoft.HR550.Modules.Administration.ViewModel.PixelShift
             // Abort is sent while the state handlers are still attached, so the step views follow
             // the transition. If the navigation below raises OnNavigatedFrom, Abort is sent a
             // second time there, after the handlers are detached.
-            _pixelShiftManager.ChangeWorkflowState(PixelShiftActionType.Abort);
+            _pixelShiftManager.ChangeWorkflowState(PixelShiftActionType.CancelPixelShift);
 
             // navigate back to the pixel shift device options view
             if (_regionManager != null)
@@ -326,7 +324,7 @@ namespace Pridanex.HRSoft.HR550.Modules.Administration.ViewModel.PixelShift
 
         private void ExecuteNextCommand()
         {
-            _pixelShiftManager.ChangeWorkflowState(PixelShiftActionType.Next);
+            _pixelShiftManager.ChangeWorkflowState(PixelShiftActionType.NextStateAction);
         }
 
         private void ExecutePreviousCommand(object obj)
@@ -376,33 +374,33 @@ namespace Pridanex.HRSoft.HR550.Modules.Administration.ViewModel.PixelShift
                                  new WorkflowGroupStep(new List<WorkflowStep>
                                                        {
                                                            // Template mittels Laser ausrichten
-                                                           new WorkflowStep(PixelShiftStateType.AlignTemplate1_1,
+                                                           new WorkflowStep(PixelShiftStateType.AlignTemplateState,
                                                                             new AlignTemplate1_1PixelShiftViewModel())
                                                            {
                                                                HintText =
                                                                    _localizationService
                                                                        .GetStringByKey("AlignTemplateByLaserKey"),
-                                                               HintType = WorkflowStepHintType.TipActions
+                                                               HintType = WorkflowStepHintType.Information
                                                            },
                                                            // Template auf Positionier-Position legen
-                                                           new WorkflowStep(PixelShiftStateType.TakeTemplate3_2,
+                                                           new WorkflowStep(PixelShiftStateType.MoveTemplateToFocusPositionState,
                                                                             new TakeTemplate3_2PixelShiftViewModel())
                                                            {
                                                                HintText =
                                                                    _localizationService
                                                                      .GetStringByKey("TemplateToFocusPosKey"),
-                                                               HintType = WorkflowStepHintType.MessageAndAction
+                                                               HintType = WorkflowStepHintType.Information
                                                            },
                                                            // Warten bis Bildaufnahmekamera in Standby Position (nach rechts ausgefahren) ist
                                                            new WorkflowStep(PixelShiftStateType
-                                                                                .WaitForVisionBoxInActivePosition,
+                                                                                .WaitForVisionBoxInActivePositionState,
                                                                             new
                                                                                 WaitForVisionBoxInActivePosition_PixelShiftViewModel())
                                                            {
                                                                HintText =
                                                                    _localizationService
                                                                        .GetStringByKey("VisionboxslideoutHintText"),
-                                                               HintType = WorkflowStepHintType.TipActions
+                                                               HintType = WorkflowStepHintType.Information
                                                            }
                                                        }) {
                                                              Index = 1,
@@ -412,28 +410,28 @@ namespace Pridanex.HRSoft.HR550.Modules.Administration.ViewModel.PixelShift
                                  new WorkflowGroupStep(new List<WorkflowStep>
                                                        {
                                                            new WorkflowStep(PixelShiftStateType
-                                                                                .TakeImages_GreenBlock,
+                                                                                .TakeFirstGreenImageState,
                                                                             takeImagesViewModel)
                                                            {
                                                                HintText =
                                                                    _localizationService.GetStringByKey("TakeImageAndContinueKey"),
-                                                               HintType = WorkflowStepHintType.TipActions
+                                                               HintType = WorkflowStepHintType.Information
                                                            },
-                                                           new WorkflowStep(PixelShiftStateType.ChangeLens_Green,
+                                                           new WorkflowStep(PixelShiftStateType.WaitForOtherOpticState,
                                                                             new
                                                                                 ChangeLens_PixelShiftViewModel(_systemBoardControlManager))
                                                            {
                                                                HintText =
                                                                    _localizationService.GetStringByKey("ChangeOpticKey"),
-                                                               HintType = WorkflowStepHintType.TipActions
+                                                               HintType = WorkflowStepHintType.Information
                                                            },
-                                                           new WorkflowStep(PixelShiftStateType.TakeImages_Green_G1,
+                                                           new WorkflowStep(PixelShiftStateType.TakeSecondGreenImageState,
                                                                             takeImagesViewModel)
                                                            {
                                                                HintText =
                                                                    _localizationService
                                                                        .GetStringByKey("TakeImageAndContinueWithNextKey"),
-                                                               HintType = WorkflowStepHintType.TipActions
+                                                               HintType = WorkflowStepHintType.Information
                                                            }
                                                        }) {
                                                              Index = 2,
@@ -444,58 +442,58 @@ namespace Pridanex.HRSoft.HR550.Modules.Administration.ViewModel.PixelShift
                                                        {
                                                            // Warten bis Bildaufnahmekamera in Ruhepostion (innen) ist
                                                            new WorkflowStep(PixelShiftStateType
-                                                                                .WaitForVisionBoxInParkPosition,
+                                                                                .WaitForVisionBoxInParkPositionState,
                                                                             new
                                                                                 WaitForVisionBoxInParkPosition_PixelShiftViewModel())
                                                            {
                                                                HintText =
                                                                    _localizationService
                                                                        .GetStringByKey("VisionboxSlideInHintText"),
-                                                               HintType = WorkflowStepHintType.TipActions
+                                                               HintType = WorkflowStepHintType.Information
                                                            },
                                                            // Template auf Positionier-Position legen
-                                                           new WorkflowStep(PixelShiftStateType.TakeTemplate3_2,
+                                                           new WorkflowStep(PixelShiftStateType.MoveTemplateToFocusPositionState,
                                                                             new TakeTemplate3_2PixelShiftViewModel())
                                                            {
                                                                HintText =
                                                                    _localizationService
                                                                        .GetStringByKey("TemplateToFocusPosKey"),
-                                                               HintType = WorkflowStepHintType.MessageAndAction
+                                                               HintType = WorkflowStepHintType.Information
                                                            },
                                                            // Warten bis Bildaufnahmekamera in Standby Position (nach rechts ausgefahren) ist
                                                            new WorkflowStep(PixelShiftStateType
-                                                                                .WaitForVisionBoxInActivePosition,
+                                                                                .WaitForVisionBoxInActivePositionState,
                                                                             new
                                                                                 WaitForVisionBoxInActivePosition_PixelShiftViewModel())
                                                            {
                                                                HintText =
                                                                    _localizationService
                                                                        .GetStringByKey("VisionboxslideoutHintText"),
-                                                               HintType = WorkflowStepHintType.TipActions
+                                                               HintType = WorkflowStepHintType.Information
                                                            },
                                                            new WorkflowStep(PixelShiftStateType
-                                                                                .TakeImages_RedBlock,
+                                                                                .TakeFirstRedImageState,
                                                                             takeImagesViewModel)
                                                            {
                                                                HintText =
                                                                    _localizationService.GetStringByKey("TakeImageAndContinueKey"),
-                                                               HintType = WorkflowStepHintType.TipActions
+                                                               HintType = WorkflowStepHintType.Information
                                                            },
-                                                           new WorkflowStep(PixelShiftStateType.ChangeLens_Green,
+                                                           new WorkflowStep(PixelShiftStateType.WaitForOtherOpticState,
                                                                             new
                                                                                 ChangeLens_PixelShiftViewModel(_systemBoardControlManager))
                                                            {
                                                                HintText =
                                                                    _localizationService.GetStringByKey("ChangeOpticKey"),
-                                                               HintType = WorkflowStepHintType.TipActions
+                                                               HintType = WorkflowStepHintType.Information
                                                            },
-                                                           new WorkflowStep(PixelShiftStateType.TakeImages_Red_G1,
+                                                           new WorkflowStep(PixelShiftStateType.TakeSecondRedImageState,
                                                                             takeImagesViewModel)
                                                            {
                                                                HintText =
                                                                    _localizationService
                                                                        .GetStringByKey("TakeImageAndContinueWithNextKey"),
-                                                               HintType = WorkflowStepHintType.TipActions
+                                                               HintType = WorkflowStepHintType.Information
                                                            }
                                                        }) {
                                                              Index = 3,
@@ -505,13 +503,13 @@ namespace Pridanex.HRSoft.HR550.Modules.Administration.ViewModel.PixelShift
                                  new WorkflowGroupStep(new List<WorkflowStep>
                                                        {
                                                            new WorkflowStep(PixelShiftStateType
-                                                                                .ExecutePixelShiftAlgorithm,
+                                                                                .ExecutePixelShiftAlgorithmState,
                                                                             takeImagesViewModel)
                                                            {
                                                                HintText =
                                                                    _localizationService
                                                                        .GetStringByKey("ExecutePixelShiftAlgorithmKey"),
-                                                               HintType = WorkflowStepHintType.MessageAndAction
+                                                               HintType = WorkflowStepHintType.Information
                                                            },
                                                            new WorkflowStep(PixelShiftStateType
                                                                                 .WaitForTrayUnderPipette,
@@ -521,7 +519,7 @@ namespace Pridanex.HRSoft.HR550.Modules.Administration.ViewModel.PixelShift
                                                                HintText =
                                                                    _localizationService
                                                                        .GetStringByKey("Tray_MoveTableUnderPipetteHintText"),
-                                                               HintType = WorkflowStepHintType.TipActions
+                                                               HintType = WorkflowStepHintType.Information
                                                            },
                                                            new WorkflowStep(PixelShiftStateType
                                                                                 .DropTemplateOnTray,
@@ -530,7 +528,7 @@ namespace Pridanex.HRSoft.HR550.Modules.Administration.ViewModel.PixelShift
                                                            {
                                                                HintText =
                                                                    _localizationService.GetStringByKey("PutTemplateOnTrayKey"),
-                                                               HintType = WorkflowStepHintType.MessageAndAction
+                                                               HintType = WorkflowStepHintType.Information
                                                            },
                                                            new WorkflowStep(PixelShiftStateType
                                                                                 .WaitForTrayInCenterPosition,
@@ -540,17 +538,17 @@ namespace Pridanex.HRSoft.HR550.Modules.Administration.ViewModel.PixelShift
                                                                HintText =
                                                                    _localizationService
                                                                        .GetStringByKey("MoveTableToMiddleHintText"),
-                                                               HintType = WorkflowStepHintType.TipActions
+                                                               HintType = WorkflowStepHintType.Information
                                                            },
-                                                           new WorkflowStep(PixelShiftStateType.FinishedSuccessful,
+                                                           new WorkflowStep(PixelShiftStateType.PixelShiftFinishedSuccessfulState,
                                                                             new FinishedSuccessful_PixelShiftViewModel())
                                                            {
                                                                HintText =
                                                                    _localizationService
                                                                        .GetStringByKey("PixelShiftWorkflowFinishedSuccessfulKey"),
-                                                               HintType = WorkflowStepHintType.MessageAndAction
+                                                               HintType = WorkflowStepHintType.Information
                                                            },
-                                                           new WorkflowStep(PixelShiftStateType.Cancelled,
+                                                           new WorkflowStep(PixelShiftStateType.PixelShiftCancelledState,
                                                                             new Cancelled_PixelShiftViewModel())
                                                            {
                                                                HintText =

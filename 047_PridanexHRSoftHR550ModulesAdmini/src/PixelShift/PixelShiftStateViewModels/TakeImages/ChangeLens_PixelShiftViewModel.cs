@@ -55,7 +55,7 @@ namespace Pridanex.HRSoft.HR550.Modules.Administration.ViewModel.PixelShift.Pixe
       }
 
       // With a null manager the lifted comparison is false, so the tele picture is shown.
-      if (_systemBoardControlManager?.SystemBoardState.CameraLens == ObjectLensType.WideAngle)
+      if (_systemBoardControlManager?.SystemBoardState.CameraLens == ObjectLensType.Lens70X70)
       {
         CameraLenseImage = new BitmapImage(new Uri("pack://application:,,,/Pridanex.HRSoft.Framework.UI.Data;component/Resources/PixelShiftImages/ChangeCameraLenseToWide.png"));
       }

@@ -219,25 +219,25 @@ namespace Pridanex.HRSoft.HR550.Modules.Administration.ViewModel.PixelShift.Pixe
 
       switch (pixelShiftImageChangedEventArgs.ImageType)
       {
-        case PixelShiftImageType.GreenTeleObjectiv:
+        case PixelShiftImageType.GreenTele:
         {
           GreenTeleObjectiv = pixelShiftImageChangedEventArgs.Image;
           break;
         }
 
-        case PixelShiftImageType.GreenWideAngleObjectiv:
+        case PixelShiftImageType.GreenWideAngle:
         {
           GreenWideAngleObjectiv = pixelShiftImageChangedEventArgs.Image;
           break;
         }
 
-        case PixelShiftImageType.RedTeleObjectiv:
+        case PixelShiftImageType.RedTele:
         {
           RedTeleObjectiv = pixelShiftImageChangedEventArgs.Image;
           break;
         }
 
-        case PixelShiftImageType.RedWideAngleObjectiv:
+        case PixelShiftImageType.RedWideAngle:
         {
           RedWideAngleObjectiv = pixelShiftImageChangedEventArgs.Image;
           break;

@@ -5,6 +5,7 @@ using System.Windows.Input;
 using Pridanex.HRSoft.Framework.Common.HRSoftControl;
 using Pridanex.HRSoft.Framework.Common.HRSoftControl.Interfaces;
 using Pridanex.HRSoft.Framework.Common.HRSoftControl.StateMachine;
+using Pridanex.HRSoft.Framework.Common.HRSoftControl.StateMachine.TeachInProcessStateMachine;
 using Pridanex.HRSoft.Framework.Common.Interfaces.Enums;
 using Pridanex.HRSoft.Framework.Common.Interfaces.Events;
 using Pridanex.HRSoft.Framework.Common.Interfaces.Services;
@@ -48,10 +49,10 @@ namespace Pridanex.HRSoft.HR550.Modules.Administration.ViewModel.TeachIn.TeachIn
 
         private void ExecuteCancleTeachInCommand()
         {
-            // The workflow state is switched to TEACHINFINISH before the cancellation event is
+            // The workflow state is switched to StopTeachIn before the cancellation event is
             // published.
-            _workflowManager.ChangeWorkflowState(TeachInProcessStateMachine.TeachInActionType.TEACHINFINISH);
-            _eventAggregator.Publish(new TeachInPixelShiftWorkflowCanceledEvent(), PublicationThread.Unspecified);
+            _workflowManager.ChangeWorkflowState(TeachInActionType.StopTeachIn);
+            _eventAggregator.Publish(new TeachInPixelShiftWorkflowCanceledEvent(), PublicationThread.CurrentThread);
         }
     }
 }
