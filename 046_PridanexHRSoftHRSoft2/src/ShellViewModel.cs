@@ -5,7 +5,6 @@ using System.Xml.Serialization;
 using Pridanex.HRSoft.Framework.Common.Common;
 using Pridanex.HRSoft.Framework.Common.Common.Base;
 using Pridanex.HRSoft.Framework.Common.Common.Events;
-using Pridanex.HRSoft.Framework.Common.Common.Notifications;
 using Pridanex.HRSoft.Framework.Common.Interfaces.Enums;
 using Pridanex.HRSoft.Framework.Common.Interfaces.Manager;
 using Pridanex.HRSoft.Framework.Common.Interfaces.Others;

@@ -124,8 +124,9 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
             InitSettingsInfo();
 
             // Listens on any local interface and sends to the board's address from the settings. Both
-            // ends use the same port (default 4711).
-            var con = new UdpConnection(IPAddress.Any, Properties.Settings.Default.MotionControlPort, IPAddress.Parse(Properties.Settings.Default.MotionControlAddress), Properties.Settings.Default.MotionControlPort);
+            // ends use port 4711 by default; the local port has its own setting, since one machine
+            // cannot bind it twice.
+            var con = new UdpConnection(IPAddress.Any, Properties.Settings.Default.MotionControlLocalPort, IPAddress.Parse(Properties.Settings.Default.MotionControlAddress), Properties.Settings.Default.MotionControlPort);
 
             _motionControl = new MotionControlConnection(con);
 

@@ -2,7 +2,8 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Properties
 {
     /// <summary>
     /// Application settings of this assembly (applicationSettings section of the program's configuration): the
-    /// addresses of the system board (TCP) and of the motion controller (UDP).
+    /// addresses of the system board (TCP) and of the motion controller (UDP), and the local UDP port the motion
+    /// controller answers to.
     /// </summary>
     internal sealed class Settings : global::System.Configuration.ApplicationSettingsBase
     {
@@ -39,6 +40,13 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Properties
         public int MotionControlPort
         {
             get { return ((int)(this["MotionControlPort"])); }
+        }
+
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("4711")]
+        public int MotionControlLocalPort
+        {
+            get { return ((int)(this["MotionControlLocalPort"])); }
         }
     }
 }
