@@ -153,23 +153,26 @@ namespace HR600.Tests
         }
 
         [Fact]
-        public void UdpConnectionFailsReadsOnTimeoutAndRefusesWhileOffline()
+        public void UdpConnectionFailsReadsFromAGonePeerAndRefusesWhileOffline()
         {
+            int port;
             using (var peer = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
-            {
-                var connection = new UdpConnection();
-                Assert.Throws<Exception>(() => connection.Write("x"));
+                port = ((IPEndPoint)peer.Client.LocalEndPoint).Port;
 
-                connection.Parameters.DestinationIP = "127.0.0.1";
-                connection.Parameters.DestinationPort = ((IPEndPoint)peer.Client.LocalEndPoint).Port;
-                connection.Parameters.ReadTimeout = 100;
-                connection.Open();
-                connection.Read();
+            var connection = new UdpConnection();
+            Assert.Throws<Exception>(() => connection.Write("x"));
 
-                Assert.Equal(DeviceState.Error, connection.State);
-                Assert.NotEqual(string.Empty, connection.LastErrorMsg);
-                connection.Close();
-            }
+            // The peer is gone: the read fails on the refused port (or at the latest on the read timeout).
+            connection.Parameters.DestinationIP = "127.0.0.1";
+            connection.Parameters.DestinationPort = port;
+            connection.Parameters.ReadTimeout = 100;
+            connection.Open();
+            connection.Write("x");
+            connection.Read();
+
+            Assert.Equal(DeviceState.Error, connection.State);
+            Assert.NotEqual(string.Empty, connection.LastErrorMsg);
+            connection.Close();
         }
     }
 }
