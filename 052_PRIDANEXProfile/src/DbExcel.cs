@@ -1,7 +1,8 @@
 namespace PRIDANEX.Profile
 {
     /// <summary>
-    /// Loads one worksheet of an Excel file through the Jet OLE DB provider into ds, exposed as dt.
+    /// Loads one table of a DataSet XML file, or one worksheet of an Excel file through the Jet OLE DB
+    /// provider, into ds, exposed as dt.
     /// If opening or reading fails, the exception text is shown in a message box and dt keeps its
     /// earlier value, null on first use.
     /// </summary>
@@ -16,8 +17,25 @@ namespace PRIDANEX.Profile
         }
         private void GetDsFromExcel(string sFile, string sTabelle)
         {
-            //You must use the $ after the object you reference in the spreadsheet
             this.ds.Clear();
+            // The text table may ship as DataSet XML, one element per row named after the sheet;
+            // that is read without Jet's Excel driver (Mono has no OleDb). A workbook is read below.
+            try
+            {
+                this.ds.ReadXml(sFile);
+                this.dt = ds.Tables[sTabelle];
+                return;
+            }
+            catch (System.Xml.XmlException)
+            {
+                this.ds.Clear();
+            }
+            catch (System.Exception ex)
+            {
+                System.Windows.Forms.MessageBox.Show(ex.ToString());
+                return;
+            }
+            //You must use the $ after the object you reference in the spreadsheet
             System.Data.OleDb.OleDbConnection myConnection = new System.Data.OleDb.OleDbConnection();
             try
             {

@@ -15,17 +15,27 @@ using Xunit;
 namespace HR600.Tests
 {
     /// <summary>
-    /// The Engine and the InspectionManager keep their files under
-    /// %ProgramData%\PRIDANEX GmbH\HRControl; the calibration folder must exist before the
-    /// singletons are first used. The Engine's Voidless device runs foreground dispatch threads
-    /// that nothing in the program stops; they are stopped here so the test host can end.
+    /// The program reads its files under %ProgramData%\PRIDANEX GmbH\HRControl (Mono:
+    /// /usr/share); they ship beside it in ProgramData and are copied there, as the README's start
+    /// does. The tests do not run the program's exit (ExitProcessing waits over 20 s), so the
+    /// Engine's Voidless device, whose dispatch threads are foreground threads, is stopped here.
     /// </summary>
     public sealed class HR600ProgramFixture : IDisposable
     {
         public HR600ProgramFixture()
         {
-            string root = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "PRIDANEX GmbH", "HRControl");
-            Directory.CreateDirectory(Path.Combine(root, "CalibrationData"));
+            // Mono's WinForms initialises GTK+ 2 for the desktop colours unless the desktop is KDE;
+            // once OpenCV's GTK+ 3 is loaded, that aborts the process.
+            Environment.SetEnvironmentVariable("DESKTOP_SESSION", "KDE");
+            string shipped = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ProgramData");
+            string programData = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
+            foreach (string file in Directory.GetFiles(shipped, "*", SearchOption.AllDirectories))
+            {
+                string target = programData + file.Substring(shipped.Length);
+                Directory.CreateDirectory(Path.GetDirectoryName(target));
+                File.Copy(file, target, true);
+            }
+            Directory.CreateDirectory(Path.Combine(programData, "PRIDANEX GmbH", "HRControl", "CalibrationData"));
         }
 
         public void Dispose()
@@ -41,14 +51,55 @@ namespace HR600.Tests
             return token.Split('|');
         }
 
-        private static bool WaitFor(Func<bool> condition)
+        private static bool WaitFor(Func<bool> condition, int tries = 100)
         {
-            for (int i = 0; i < 100 && !condition(); i++)
+            for (int i = 0; i < tries && !condition(); i++)
             {
                 Thread.Sleep(50);
             }
             return condition();
         }
+
+        #region Program start: the main window joins the business layer and the Engine
+
+        [Fact]
+        public void MainWindowStartsTheSimulatedProgramAndItsButtonRunsAReference()
+        {
+            using (var form = new AIn.MainForm(true, "21052005", 1, "de"))
+            {
+                // OnLoad runs InitControl, InitModBus, InitProcessing and Connect.
+                form.Show();
+                try
+                {
+                    var shown = form.Controls.OfType<System.Windows.Forms.ListBox>().Single().Items;
+                    Assert.Equal(new object[] { "InitControl: 0", "InitProcessing: 0", "Connect: COM1" }, shown.Cast<object>().ToArray());
+                    Assert.True(WaitFor(() => Engine.Instance.State == Engine.States.Idle));
+                    Assert.True(Engine.Instance.ProcessingIsInitialized);
+                    // The text table, read from its shipped file, answers the Idle text.
+                    Assert.Equal("Bereit", PRIDANEX.Profile.GenFunc.GetGlobalText(1207));
+                    Assert.False(Engine.Instance.SystemIsReferenced);
+
+                    // The simulated motors answer a position query with their last set position,
+                    // kept statically for the whole process; at a program start that is 0, the
+                    // reference position. Other tests move them, so they start from 0 here too.
+                    COM.Simulation.SetMotorXValue = COM.Simulation.SetMotorYValue = COM.Simulation.SetMotorZValue = "0";
+
+                    ((System.Windows.Forms.Button)form.Controls.Find("ReferenceSystem", true)[0]).PerformClick();
+
+                    Assert.True(WaitFor(() => Engine.Instance.SystemIsReferenced && Engine.Instance.State == Engine.States.Idle, 600));
+                    // State ComStateOk, then X, Y and Z at the reference position.
+                    Assert.Equal(new[] { 0, 0, 0, 0 }, form.BusinessLayer.GetPosition().Take(4).ToArray());
+                }
+                finally
+                {
+                    form.BusinessLayer.DispatchHRDevice();
+                    // The text table is process-wide; the other tests expect none loaded.
+                    PRIDANEX.Profile.GenFunc.dtLanguage = null;
+                }
+            }
+        }
+
+        #endregion
 
         #region HR600 unit: ModBusBase and its communication thread (simulation)
 

@@ -1,8 +1,8 @@
 namespace AIn
 {
     using System;
+    using System.Configuration;
     using System.Windows.Forms;
-    using HR600DemoAppUEye;
 
     /// <summary>
     /// The Main class of the AIn Application.
@@ -19,6 +19,10 @@ namespace AIn
             // InvalidOperationException.
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
+
+            var settings = ConfigurationManager.AppSettings;
+            Application.Run(new MainForm(bool.Parse(settings["Simulation"]), settings["Hr600MbiSerialNumber"],
+                                         byte.Parse(settings["Hr600MbiReceiver"]), settings["Language"]));
         }
     }
 }

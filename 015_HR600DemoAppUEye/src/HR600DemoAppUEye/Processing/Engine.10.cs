@@ -545,6 +545,9 @@ namespace HR600DemoAppUEye.Processing
 		/// </summary>
 		protected override void Dispose(bool disposing)
 		{
+			// The Voidless device started its dispatch threads (foreground) in the constructor.
+			((IDisposable)_device).Dispose();
+
 			if (State != States.None)
 			{
 				ExecuteCmd(Cmds.End);
@@ -568,15 +571,15 @@ namespace HR600DemoAppUEye.Processing
         /// </summary>
         private void CheckForUEyeDriver()
         {
-            var query = new SelectQuery("Win32_SystemDriver");
-            var searcher = new ManagementObjectSearcher(query);
-
             Trace.WriteInfo("Running uEye driver check");
 
             var isDriverPresent = false;
 
             try
             {
+                var query = new SelectQuery("Win32_SystemDriver");
+                var searcher = new ManagementObjectSearcher(query);
+
                 foreach (var obj in searcher.Get())
                 {
                     var description = obj["Description"];
