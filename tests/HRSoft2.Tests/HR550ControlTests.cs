@@ -1,33 +1,90 @@
+using System;
 using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
 using System.Runtime.Remoting.Messaging;
 using System.Runtime.Remoting.Proxies;
+using System.Threading.Tasks;
+using Microsoft.Practices.Prism.Regions;
 using Microsoft.Practices.Unity;
+using Pridanex.HRSoft.Framework.Common.Common.Events;
+using Pridanex.HRSoft.Framework.Common.Entities;
 using Pridanex.HRSoft.Framework.Common.HRSoftControl.Interfaces;
+using Pridanex.HRSoft.Framework.Common.HRSoftControl.StateMachine;
+using Pridanex.HRSoft.Framework.Common.HRSoftControl.StateMachine.PixelShiftStateMachine;
+using Pridanex.HRSoft.Framework.Common.HRSoftControl.StateMachine.TeachInProcessStateMachine;
+using Pridanex.HRSoft.Framework.Common.Interfaces.Enums;
+using Pridanex.HRSoft.Framework.Common.Interfaces.Events.TemperatureEvents;
 using Pridanex.HRSoft.Framework.Common.Interfaces.Manager;
 using Pridanex.HRSoft.Framework.Common.Interfaces.Others;
 using Pridanex.HRSoft.Framework.Common.Interfaces.Services;
+using Pridanex.HRSoft.Framework.Device.SystemControl.Message.StateEvents;
+using Pridanex.HRSoft.Framework.UI.Localization;
 using Pridanex.HRSoft.HR550.HRSoftControl;
 using Pridanex.HRSoft.HR550.HRSoftControl.Manager;
 using Xunit;
 
 namespace HRSoft2.Tests
 {
-    /// <summary>Tests of 026 (HR550 control): the component manager factory and the temperature filter.</summary>
+    /// <summary>Tests of 026 (HR550 control): component manager factory, temperature filter, workflows on the embedded state machines.</summary>
     public class HR550ControlTests
     {
-        /// <summary>Interface stand-in: getters named in Values answer with them, every other call with null.</summary>
+        // the profiles (PridanexProfileEntity) carry a WPF BitmapSource
+        static HR550ControlTests()
+        {
+            ScreenStandIns.EnsureWpf();
+        }
+
+        /// <summary>
+        /// Interface stand-in that records its calls: members named in Values answer with them; any
+        /// other call answers with a finished task (true for Task&lt;bool&gt;, the device did it) or the
+        /// default value.
+        /// </summary>
         private sealed class Fake<T> : RealProxy
         {
             public readonly Dictionary<string, object> Values = new Dictionary<string, object>();
+            public readonly List<Tuple<string, object[]>> Calls = new List<Tuple<string, object[]>>();
             public Fake() : base(typeof(T)) { }
             public T Object => (T)GetTransparentProxy();
+
+            public object[] LastArgs(string method) => Calls.Last(c => c.Item1 == method).Item2;
 
             public override IMessage Invoke(IMessage msg)
             {
                 var call = (IMethodCallMessage)msg;
-                Values.TryGetValue(call.MethodName, out var value);
+                lock (Calls) Calls.Add(Tuple.Create(call.MethodName, call.Args));
+                if (!Values.TryGetValue(call.MethodName, out var value))
+                {
+                    var type = ((System.Reflection.MethodInfo)call.MethodBase).ReturnType;
+                    if (type == typeof(Task)) value = Task.FromResult(0);
+                    else if (type == typeof(Task<bool>)) value = Task.FromResult(true);
+                    else if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(Task<>))
+                        value = typeof(Task).GetMethod("FromResult").MakeGenericMethod(type.GetGenericArguments()[0])
+                            .Invoke(null, new[] { Default(type.GetGenericArguments()[0]) });
+                    else value = Default(type);
+                }
                 return new ReturnMessage(value, null, 0, call.LogicalCallContext, call);
             }
+
+            private static object Default(Type type) => type.IsValueType && type != typeof(void) ? Activator.CreateInstance(type) : null;
+        }
+
+        private static void WaitUntil(Func<bool> done)
+        {
+            var watch = Stopwatch.StartNew();
+            while (!done() && watch.ElapsedMilliseconds < 5000) Task.Delay(20).Wait();
+            Assert.True(done());
+        }
+
+        /// <summary>System board stand-in: vision box in, tray table in the centre.</summary>
+        private static Fake<IPridanexSystemBoardControlManager> Board()
+        {
+            var state = new Fake<IPridanexSystemBoardState>();
+            state.Values["get_VisionBoxPosition"] = PridanexVisionBoxPositionType.InactivePosition;
+            state.Values["get_TrayPosition"] = PridanexTrayPositionType.Center;
+            var board = new Fake<IPridanexSystemBoardControlManager>();
+            board.Values["get_SystemBoardState"] = state.Object;
+            return board;
         }
 
         // ---------- ComponentManagerFactoryHr550 / ComponentManagerHr550 ----------
@@ -85,6 +142,156 @@ namespace HRSoft2.Tests
 
             filter.Clear();
             Assert.Equal(30f, filter.Filter(30f), 3);
+        }
+
+        // ---------- state machines from the embedded definitions ----------
+
+        [Fact]
+        public void TeachIn_StartsFromItsDefinition_DrivesZeroPointTrayAndTableByItself_StopCancels()
+        {
+            var board = Board();
+            var motion = new Fake<IPridanexMotionControlManager>();
+            motion.Values["GetMotorPositionsAsync"] = Task.FromResult(Tuple.Create(5000, 150000));
+            motion.Values["get_MicroStepsHeatingHeadForOneMillimeter"] = 400.0;
+            using (var manager = new TeachInProcessManagerHR550(board.Object, motion.Object, new Fake<ICalnoMexControlManager>().Object,
+                       new Fake<IPridanexGeneralDataManager>().Object, new Fake<IEventAggregator>().Object))
+            {
+                Assert.True(manager.ChangeWorkflowState(TeachInActionType.StartTeachInProzess));
+                Assert.Equal(TeachInStateType.ZeroPoint_Pipette2RefPosition, manager.CurrentWorkflowState.Name);
+                Assert.Contains(motion.Calls, c => c.Item1 == "MoveToReferencePositionAsync");
+
+                // the user confirms the start position; contact drives, tray, table and vision box waits confirm themselves
+                Assert.True(manager.ChangeWorkflowState(TeachInActionType.NextStep));
+
+                Assert.Equal(TeachInStateType.PlacePlateOnTray, manager.CurrentWorkflowState.Name);
+                Assert.Equal(new object[] { 130000, 150000, 0, 5000, 5000, 0 }, board.LastArgs("SetMotorPositionsAsync"));
+                Assert.Equal(true, board.LastArgs("SetLaserAsync")[0]);
+
+                manager.CancelWorkflow();
+
+                Assert.Equal(TeachInStateType.CancledTeachIn, manager.CurrentWorkflowState.Name);
+                Assert.Equal(false, board.LastArgs("SetLaserAsync")[0]);
+            }
+        }
+
+        [Fact]
+        public void PixelShift_StartsFromItsDefinition_AligningTheTemplateUnderTheLaser()
+        {
+            var board = Board();
+            var manager = new PixelShiftWorkflowManagerHr550(board.Object, new Fake<IPridanexMotionControlManager>().Object,
+                new Fake<ICalnoMexControlManager>().Object, new Fake<IEventAggregator>().Object);
+
+            Assert.Equal(16, manager.WorkflowStates.Count);
+            Assert.True(manager.ChangeWorkflowState(PixelShiftActionType.NextStateAction));
+
+            Assert.Equal(PixelShiftStateType.AlignTemplateState, manager.CurrentWorkflowState.Name);
+            Assert.Equal(true, board.LastArgs("SetLaserAsync")[0]);
+        }
+
+        [Fact]
+        public void Rework_FromItsDefinition_SelectsProfile_OrientsBoard_CancelParksTheMachine()
+        {
+            var board = Board();
+            var motion = new Fake<IPridanexMotionControlManager>();
+            var events = new Fake<IEventAggregator>();
+            var profiles = new Fake<IPridanexProfileManager>();
+            var regions = new Fake<IRegionManager>();
+            regions.Values["get_Regions"] = new Fake<IRegionCollection>().Object;
+            var type = typeof(HRSoftControl550Module).Assembly.GetType("Pridanex.HRSoft.HR550.HRSoftControl.Manager.WorkflowManagerHR550");
+            var manager = (IWorkflowManager)Activator.CreateInstance(type, new Fake<ISolderManager>().Object, motion.Object, board.Object,
+                new Fake<ICalnoMexControlManager>().Object, new Fake<IPridanexSettingManager>().Object, events.Object,
+                new Fake<ILocalizationService>().Object, regions.Object, new Fake<ILoadingService>().Object, profiles.Object,
+                new UnityContainer(), new Fake<IPridanexUserManager>().Object);
+            using (manager)
+            {
+                Assert.True(manager.ChangeWorkflowState(ReworkActionType.Idle));
+                Assert.Equal(ReworkStateType.SelectProfile, manager.CurrentWorkflowState.Name);
+                Assert.Contains(events.Calls, c => c.Item1 == "Publish" && c.Item2[0] is StartProfileSelectorEvent);
+
+                // no profile selected, no start
+                Assert.False(manager.ChangeWorkflowState(ReworkActionType.StartReworkProcess));
+                profiles.Values["get_ActiveProfile"] = new PridanexProfileEntity { ProcessSteps = PridanexProcessSteps.Solder };
+                Assert.True(manager.ChangeWorkflowState(ReworkActionType.StartReworkProcess));
+
+                Assert.Equal(ReworkStateType.OrientBoard, manager.CurrentWorkflowState.Name);
+                Assert.Equal(true, board.LastArgs("SetLaserAsync")[0]);
+                // the vision box is still in, so the board step waits
+                Assert.False(manager.IsActionAllowed(ReworkActionType.NextStep));
+
+                Assert.True(manager.ChangeWorkflowState(ReworkActionType.CancelRework));
+
+                Assert.Equal(ReworkStateType.CancelRework, manager.CurrentWorkflowState.Name);
+                Assert.Contains(motion.Calls, c => c.Item1 == "MoveMotorsToParkPositionAsync");
+                Assert.Equal(false, board.LastArgs("SetLaserAsync")[0]);
+                Assert.Contains(events.Calls, c => c.Item1 == "Publish" && c.Item2[0] is ArchiveDataSaveEvent);
+            }
+        }
+
+        private static ISolderManager SolderManager(Fake<IPridanexSystemBoardControlManager> board, Fake<IPridanexMotionControlManager> motion)
+        {
+            var type = typeof(HRSoftControl550Module).Assembly.GetType("Pridanex.HRSoft.HR550.HRSoftControl.Manager.SolderManagerHr550");
+            return (ISolderManager)Activator.CreateInstance(type, board.Object, motion.Object, new Fake<IEventAggregator>().Object,
+                new Fake<ILocalizationService>().Object, new Fake<IPridanexSettingManager>().Object);
+        }
+
+        [Fact]
+        public void Desolder_RunsFromItsDefinition_PipetteDownAtTemperature_UpAfterCooling()
+        {
+            var board = Board();
+            var motion = new Fake<IPridanexMotionControlManager>();
+            var profile = new PridanexProfileEntity { Sensor = PridanexSensorType.TC1, TempraturePipette = 150, HeaterHeadPosition = PridanexHeaterHeadPositionType.Distance50mm };
+            using (var solder = SolderManager(board, motion))
+            {
+                Assert.True(solder.PrepareForDesolderProcess(profile, true));
+                Assert.True(solder.IsDesolderingInProgress);
+                Assert.Equal(new object[] { profile, true }, board.LastArgs("WriteProfileToSystemBoardAsync"));
+                // a second start is refused while the run goes on
+                Assert.False(solder.PrepareForDesolderProcess(profile, true));
+
+                // once the board has started, the pipette goes down at the profile's temperature
+                WaitUntil(() =>
+                {
+                    ((IEventHandler<TemperatureControlSensorChangedEvent>)solder).HandleEvent(
+                        new TemperatureControlSensorChangedEvent(TemperatureSensorChangedType.Tc, 160, 0, 0, 0));
+                    return motion.Calls.Any(c => c.Item1 == "MovePipetteToContactAsync");
+                });
+                Assert.Equal(35, motion.LastArgs("MovePipetteToPositionAsync")[0]);
+                Assert.Equal(true, board.LastArgs("SetVacuumAsync")[0]);
+
+                // the board's cooling step lifts the component and parks the head: the run is finished
+                var step = new SolderStepStateEventMessage(true);
+                step.GetType().GetProperty("SolderStep").SetValue(step, PridanexSolderStateType.Cooling);
+                var stepCallback = (Action<object>)board.Calls.Last(c => c.Item1 == "RegisterStateEventAsync"
+                                                                      && (Type)c.Item2[0] == typeof(SolderStepStateEventMessage)).Item2[1];
+                stepCallback(step);
+
+                Assert.Contains(motion.Calls, c => c.Item1 == "MovePipetteToAboveTrayPositionAsync");
+                Assert.Contains(motion.Calls, c => c.Item1 == "MoveHeatingHeadToParkPositionAsync");
+                Assert.False(solder.IsDesolderingInProgress);
+            }
+        }
+
+        [Fact]
+        public void Desolder_FailedProfileWrite_EndsTheRun_StopEndsARunningOne()
+        {
+            var board = Board();
+            board.Values["WriteProfileToSystemBoardAsync"] = Task.FromResult(false);
+            var motion = new Fake<IPridanexMotionControlManager>();
+            var profile = new PridanexProfileEntity();
+            using (var solder = SolderManager(board, motion))
+            {
+                Assert.True(solder.PrepareForDesolderProcess(profile, true));
+                Assert.False(solder.IsDesolderingInProgress);
+                Assert.DoesNotContain(motion.Calls, c => c.Item1 == "MovePipetteToPositionAsync");
+
+                board.Values.Remove("WriteProfileToSystemBoardAsync");
+                Assert.True(solder.PrepareForDesolderProcess(profile, true));
+                Assert.True(solder.IsDesolderingInProgress);
+
+                Assert.True(solder.StopDesolder());
+                Assert.False(solder.IsDesolderingInProgress);
+                Assert.Contains(board.Calls, c => c.Item1 == "StopSolderAsync");
+            }
         }
     }
 }

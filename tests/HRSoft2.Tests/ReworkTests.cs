@@ -1,29 +1,43 @@
 using System;
 using System.Collections.Generic;
-using System.Reflection;
-using System.Reflection.Emit;
+using System.Linq;
 using System.Threading.Tasks;
+using Microsoft.Practices.Prism.Regions;
+using Microsoft.Practices.Unity;
 using Pridanex.HRSoft.Framework.Common.Common.Events;
 using Pridanex.HRSoft.Framework.Common.Common.StateMachine;
 using Pridanex.HRSoft.Framework.Common.Entities;
 using Pridanex.HRSoft.Framework.Common.HRSoftControl.Interfaces;
 using Pridanex.HRSoft.Framework.Common.HRSoftControl.StateMachine;
 using Pridanex.HRSoft.Framework.Common.Interfaces.Enums;
+using Pridanex.HRSoft.Framework.Common.Interfaces.Manager;
+using Pridanex.HRSoft.Framework.Common.Interfaces.Others;
+using Pridanex.HRSoft.Framework.Common.Interfaces.Services;
+using Pridanex.HRSoft.Framework.Modules.Rework;
+using Pridanex.HRSoft.Framework.Modules.Rework.Factories;
+using Pridanex.HRSoft.Framework.Modules.Rework.UI.ViewModel;
 using Pridanex.HRSoft.Framework.Modules.Rework.UI.ViewModel.Workflow.WorklowStepViewModels.FinishWork;
+using Pridanex.HRSoft.Framework.Modules.Rework.ViewModel;
+using Pridanex.HRSoft.Framework.UI.Data.Prism.Helper;
+using Pridanex.HRSoft.Framework.UI.Data.Services.ToolbarService;
+using Pridanex.HRSoft.Framework.UI.Localization;
 using Xunit;
 
 namespace HRSoft2.Tests
 {
     /// <summary>
-    /// Part 053 (rework module): the finish and cancel screens route "repeat" by the profile's
-    /// process steps and supply type. Profile entities hold a WPF BitmapSource; where
-    /// PresentationCore cannot be loaded (Mono) an empty type of that name is made at run time.
+    /// Part 053 (rework module): its module registrations, the profile selector's navigation and
+    /// its start of the rework through the managers, and the finish and cancel screens' "repeat".
+    /// Run with the WPF stand-ins of <see cref="ScreenStandIns"/>. Not run under Mono: the entry
+    /// point's ReworkViewModel.OnNavigatedTo (its ShowProfileSelector calls Dispatcher.Invoke(Action),
+    /// which Mono's WindowsBase lacks, so the method does not compile there).
     /// </summary>
     public class ReworkTests
     {
         private sealed class RecordingWorkflowManager : IWorkflowManager
         {
             public readonly List<Enum> Actions = new List<Enum>();
+            public List<string> Log;
 #pragma warning disable 67
             public event EventHandler<WorkflowStateChangedEventArgs> CurrentWorkflowStateChanged;
             public event EventHandler WorkflowActionListChanged;
@@ -32,31 +46,135 @@ namespace HRSoft2.Tests
             public IWorkflowState CurrentWorkflowState => null;
             public IWorkflowState PreviousWorkflowState => null;
             public IList<IWorkflowState> WorkflowStates => new List<IWorkflowState>();
-            public bool ChangeWorkflowState(Enum actionType) { Actions.Add(actionType); return true; }
-            public Task<bool> InitializeWorkflowAsync() => Task.FromResult(true);
+            public bool ChangeWorkflowState(Enum actionType) { Actions.Add(actionType); Log?.Add("IWorkflowManager.ChangeWorkflowState(" + actionType + ")"); return true; }
+            public Task<bool> InitializeWorkflowAsync() { Log?.Add("IWorkflowManager.InitializeWorkflowAsync"); return Task.FromResult(true); }
             public bool IsActionAllowed(Enum actionType) => true;
             public void Dispose() { }
         }
 
-        private static Assembly _presentationCore;
-
         static ReworkTests()
         {
-            AppDomain.CurrentDomain.AssemblyResolve += (sender, args) =>
-            {
-                if (!args.Name.StartsWith("PresentationCore,")) return null;
-                if (_presentationCore == null)
-                {
-                    var assembly = AppDomain.CurrentDomain.DefineDynamicAssembly(new AssemblyName("PresentationCore"), AssemblyBuilderAccess.Run);
-                    assembly.DefineDynamicModule("PresentationCore").DefineType("System.Windows.Media.Imaging.BitmapSource", TypeAttributes.Public).CreateType();
-                    _presentationCore = assembly;
-                }
-                return _presentationCore;
-            };
+            ScreenStandIns.EnsureWpf();
         }
 
         private static PridanexProfileEntity Profile(PridanexProcessSteps steps, SupplyType supply)
             => new PridanexProfileEntity { ProcessSteps = steps, ComponentSupplyType = supply };
+
+        /// <summary>Plain-object stand-ins of the selector's and the workflow's views: same type names, a DataContext.</summary>
+        private class ProfileSelectorView
+        {
+            public object DataContext { get; set; }
+        }
+
+        private class WorkflowView
+        {
+            public object DataContext { get; set; }
+        }
+
+        /// <summary>The machine behind the profile selector; the managers' calls go to Log.</summary>
+        private sealed class Machine
+        {
+            public readonly List<string> Log = new List<string>();
+            public readonly RecordingWorkflowManager Workflow = new RecordingWorkflowManager();
+            public readonly ScreenStandIns.Fake<IToolbarService> Toolbar;
+            public readonly RegionManager Regions = new RegionManager();
+            public readonly ProfileSelectorViewModel Selector;
+
+            public Machine(Tuple<int, int, int, int, int, int> motorPositions)
+            {
+                Workflow.Log = Log;
+                var systemBoard = new ScreenStandIns.Fake<IPridanexSystemBoardControlManager>(Log);
+                systemBoard.Values["SystemBoardState"] = new ScreenStandIns.Fake<IPridanexSystemBoardState>().Object;
+                systemBoard.Values["GetMotorPositionsAsync"] = motorPositions;
+                var motion = new ScreenStandIns.Fake<IPridanexMotionControlManager>(Log);
+                motion.Values["MotionControlState"] = new ScreenStandIns.Fake<IPridanexMotionControlState>().Object;
+                Toolbar = new ScreenStandIns.Fake<IToolbarService>(Log);
+                Selector = new ProfileSelectorViewModel(new ScreenStandIns.Fake<IPridanexProfileManager>(Log).Object,
+                    new ScreenStandIns.Fake<ISolderManager>(Log).Object, new ScreenStandIns.Fake<IPridanexSettingManager>().Object,
+                    new ScreenStandIns.Fake<IPridanexUserManager>().Object, new EventAggregator(),
+                    new ScreenStandIns.Fake<ILocalizationService>().Object, new ScreenStandIns.Fake<IDialogService>(Log).Object, systemBoard.Object, motion.Object,
+                    new ScreenStandIns.Fake<ICalnoMexControlManager>(Log).Object, Toolbar.Object,
+                    new ScreenStandIns.Fake<ILoadingService>(Log).Object, Workflow, Regions, null,
+                    new ScreenStandIns.Fake<IPridanexGeneralDataManager>(Log).Object);
+                Log.Clear();
+            }
+        }
+
+        private static readonly Tuple<int, int, int, int, int, int> TaughtIn = Tuple.Create(1, 2, 3, 4, 5, 6);
+
+        // ---------- module ----------
+
+        [Fact]
+        public void Module_RegistersTheEntryPoint_TheViewsByTheirNames_AndOneStepFactory()
+        {
+            var container = new ScreenStandIns.RecordingContainer();
+            var navigation = new ScreenStandIns.NavigationRecorder();
+
+            new ReworkModule(container, navigation).Initialize();
+
+            var entry = Assert.Single(navigation.Entries);
+            Assert.Equal(("MainRegion", typeof(ReworkViewModel), "ReworkView", "NoPermission"),
+                (entry.Region, entry.ViewModelType, entry.ViewType.Name, entry.Permission));
+            Assert.Equal(new[] { "LoadingView", "ProfileSelectorView", "WorkflowHeaderView", "WorkflowView" },
+                container.NamedViews.Where(v => v.Key == v.Value.Name).Select(v => v.Key).OrderBy(n => n));
+            var factory = Assert.Single(container.Types);
+            Assert.Equal((typeof(IWorkflowStepFactory), typeof(WorkflowStepFactory)), (factory.From, factory.To));
+            Assert.IsType<ContainerControlledLifetimeManager>(factory.Lifetime);
+        }
+
+        // ---------- profile selector ----------
+
+        [Fact]
+        public void SelectorNavigation_AddsTheManualModeItem_AndTheWorkflowViewTakesItAway()
+        {
+            var machine = new Machine(TaughtIn);
+            machine.Regions.Regions.Add(new SingleActiveRegion { Name = "ModuleMainRegion" });
+
+            // As ReworkViewModel shows the selector and ProfileSelectorViewModel the workflow.
+            machine.Regions.SafeRequestNavigate("ModuleMainRegion", "ProfileSelectorView", () => new ProfileSelectorView { DataContext = machine.Selector });
+            var added = (IToolbarItem)machine.Toolbar.Calls.Single(c => c.Method == "AddItem").Args[0];
+            machine.Regions.SafeRequestNavigate("ModuleMainRegion", "WorkflowView", () => new WorkflowView());
+
+            Assert.Equal("ManualModeItem", added.Name);
+            Assert.Equal(new object[] { "ManualModeItem" }, machine.Toolbar.Calls.Single(c => c.Method == "RemoveItem").Args);
+        }
+
+        [Fact]
+        public async Task StartWorkflow_InitialisesTheMachine_WaitsForItsPositions_AndStartsTheRework()
+        {
+            var machine = new Machine(TaughtIn);
+
+            await machine.Selector.StartWorkflowCommand.Execute(Profile(PridanexProcessSteps.Solder | PridanexProcessSteps.Inspection, SupplyType.FromTray));
+
+            Assert.Equal(new[]
+            {
+                "IPridanexSystemBoardControlManager.GetMotorPositionsAsync",
+                "ILoadingService.ShowLoadingScreenAsync",
+                "IWorkflowManager.InitializeWorkflowAsync",
+                "ILoadingService.ShowLoadingScreenAsync",
+                "IPridanexSystemBoardControlManager.WaitForVisionBoxInStandbyPositionAsync",
+                "IPridanexMotionControlManager.ReferenceMotorsAsync",
+                "ILoadingService.ShowLoadingScreenAsync",
+                "IPridanexSystemBoardControlManager.WaitForTrayTableInCenterPositionAsync",
+                "ILoadingService.HideLoadingScreenAsync",
+                "IToolbarService.RemoveItem",
+                "IWorkflowManager.ChangeWorkflowState(StartReworkProcess)",
+            }, machine.Log);
+        }
+
+        [Theory]
+        [InlineData(PridanexProcessSteps.Solder, true)]
+        [InlineData(PridanexProcessSteps.Solder | PridanexProcessSteps.Inspection, false)]
+        public async Task StartWorkflow_WithoutInspectionOrPlacement_OrNotTaughtIn_StartsNothing(PridanexProcessSteps steps, bool taughtIn)
+        {
+            var machine = new Machine(taughtIn ? TaughtIn : Tuple.Create(1, 2, 3, 0, 5, 6));
+
+            await machine.Selector.StartWorkflowCommand.Execute(Profile(steps, SupplyType.FromTray));
+
+            Assert.Empty(machine.Workflow.Actions);
+            Assert.Equal(taughtIn ? new string[0] : new[] { "IPridanexSystemBoardControlManager.GetMotorPositionsAsync", "IDialogService.ShowWarningViewModel" },
+                machine.Log);
+        }
 
         [Theory]
         [InlineData(PridanexProcessSteps.Solder, SupplyType.Pallet, ReworkActionType.StartPlacing)]

@@ -227,7 +227,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
             // type would not satisfy.
             PixelShiftStateType currentState = (PixelShiftStateType) CurrentWorkflowState.Name;
 
-            if ((currentState == PixelShiftStateType.TakeFirstGreenImageState || currentState == PixelShiftStateType.TakeGreenImages))
+            if ((currentState == PixelShiftStateType.TakeFirstGreenImageState || currentState == PixelShiftStateType.TakeSecondGreenImageState))
             {
                 if (_systemBoardControlManager.SystemBoardState.CameraLens == ObjectLensType.Lens25X33)
                 {
@@ -246,12 +246,12 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
                 {
                     CurrentActionFinished = true;
                 }
-                else if (currentState == PixelShiftStateType.TakeGreenImages && GreenTele != null && GreenWideAngle != null)
+                else if (currentState == PixelShiftStateType.TakeSecondGreenImageState && GreenTele != null && GreenWideAngle != null)
                 {
                     CurrentActionFinished = true;
                 }
             }
-            else if ((currentState == PixelShiftStateType.TakeFirstRedImageState || currentState == PixelShiftStateType.TakeRedImages))
+            else if ((currentState == PixelShiftStateType.TakeFirstRedImageState || currentState == PixelShiftStateType.TakeSecondRedImageState))
             {
                 if (_systemBoardControlManager.SystemBoardState.CameraLens == ObjectLensType.Lens25X33)
                 {
@@ -266,7 +266,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
                 {
                     CurrentActionFinished = true;
                 }
-                else if (currentState == PixelShiftStateType.TakeRedImages && RedTele != null && RedWideAngle != null)
+                else if (currentState == PixelShiftStateType.TakeSecondRedImageState && RedTele != null && RedWideAngle != null)
                 {
                     CurrentActionFinished = true;
                 }
@@ -577,7 +577,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
         private void PreviousWasTakeGreenImagesesStateConditionOnCheckCondition(object sender, CheckConditionEventArgs checkConditionEventArgs)
         {
             checkConditionEventArgs.IsTrue = ((PixelShiftStateType) _pixelShiftStateMachine.PreviousWorkflowState.Name) ==
-                                             PixelShiftStateType.TakeGreenImages ||
+                                             PixelShiftStateType.TakeSecondGreenImageState ||
                                              ((PixelShiftStateType) _pixelShiftStateMachine.PreviousWorkflowState.Name) ==
                                              PixelShiftStateType.TakeFirstGreenImageState;
         }
@@ -588,7 +588,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
         private void PreviousWasTakeRedImagesesStateConditionOnCheckCondition(object sender, CheckConditionEventArgs checkConditionEventArgs)
         {
             checkConditionEventArgs.IsTrue = ((PixelShiftStateType) _pixelShiftStateMachine.PreviousWorkflowState.Name) ==
-                                             PixelShiftStateType.TakeRedImages ||
+                                             PixelShiftStateType.TakeSecondRedImageState ||
                                              ((PixelShiftStateType) _pixelShiftStateMachine.PreviousWorkflowState.Name) ==
                                              PixelShiftStateType.TakeFirstRedImageState;
         }
@@ -603,7 +603,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
                 _cancellationTokenSource = new CancellationTokenSource();
                 await _systemBoardControlManager.SetLaserAsync(true).ConfigureAwait(false);
             }
-            else if (toState.Name.Equals(PixelShiftStateType.MoveVisionBoxToTemplatePosition))
+            else if (toState.Name.Equals(PixelShiftStateType.WaitForVisionBoxInActivePositionState))
             {
                 // Cleared first so the finished condition is false for the whole wait, then set
                 // and completed once the vision box is in active position.
@@ -623,7 +623,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
                 // MoveComponentAboveVisionBox entry passes both as false.
                 await _systemBoardControlManager.SetVisionBoxLedAsync(true, false, 100, 100).ConfigureAwait(false);
             }
-            else if (toState.Name.Equals(PixelShiftStateType.MoveVisionBoxToGreenImagesPosition))
+            else if (toState.Name.Equals(PixelShiftStateType.WaitForOtherOpticState))
             {
                 // Finishes when the lens change is reported but does not confirm Complete. The
                 // machine moves on through the finished condition.
@@ -631,12 +631,12 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
                 await _systemBoardControlManager.WaitForObjectLensChangedAsync().ConfigureAwait(false);
                 CurrentActionFinished = true;
             }
-            else if (toState.Name.Equals(PixelShiftStateType.TakeGreenImages))
+            else if (toState.Name.Equals(PixelShiftStateType.TakeSecondGreenImageState))
             {
                 // Only resets the flag. TakeImage sets it once both lenses have a green image.
                 CurrentActionFinished = false;
             }
-            else if (toState.Name.Equals(PixelShiftStateType.MoveComponentAboveVisionBox))
+            else if (toState.Name.Equals(PixelShiftStateType.WaitForVisionBoxInParkPositionState))
             {
                 CurrentActionFinished = false;
                 await _systemBoardControlManager.SetVisionBoxLedAsync(false, false, 100, 100).ConfigureAwait(false);
@@ -670,7 +670,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
                 CurrentActionFinished = false;
                 await _systemBoardControlManager.SetVisionBoxLedAsync(false, true, 100, 100).ConfigureAwait(false);
             }
-            else if (toState.Name.Equals(PixelShiftStateType.TakeRedImages))
+            else if (toState.Name.Equals(PixelShiftStateType.TakeSecondRedImageState))
             {
                 CurrentActionFinished = false;
             }
@@ -746,7 +746,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
                 _pixelShiftCalculationCondition.RecheckCondition();
                 CurrentActionFinished = true;
             }
-            else if (toState.Name.Equals(PixelShiftStateType.MoveTemplateToTrayPosition))
+            else if (toState.Name.Equals(PixelShiftStateType.WaitForTrayUnderPipette))
             {
                 // The recheck before the wait reflects a tray that is already in place. The
                 // recheck after it reflects the position the wait reached.
@@ -778,7 +778,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
 
                 _pixelShiftStateMachine.ConfirmWorkflowAction(PixelShiftActionType.NextStateAction);
             }
-            else if (toState.Name.Equals(PixelShiftStateType.MoveTemplateToOriginalPosition))
+            else if (toState.Name.Equals(PixelShiftStateType.WaitForTrayInCenterPosition))
             {
                 // Same recheck-wait-recheck pattern as the tray-under-pipette state, here for the
                 // centre grip position.

@@ -156,9 +156,9 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
             double heatingHeadPosNull =
                  heatingHeadPosPipette.Item2 - dist;
 
-            // The pipette null is the reference taught in PIPETTE_CONTACTDRIVE, so that state has
-            // to run earlier in the same teach-in. Otherwise _pipetteReferncePosition holds
-            // whatever value it had before.
+            // The pipette null is the reference taught in ZeroPoint_PipetteContactDrive, so that
+            // state has to run earlier in the same teach-in. Otherwise _pipetteReferncePosition
+            // holds whatever value it had before.
             MotionControlManager.SetNullPositions((int)heatingHeadPosNull, _pipetteReferncePosition);
             _pipetteNullPosition = _pipetteReferncePosition;
             _heatingHeadNullPosition = (int)heatingHeadPosNull;
@@ -171,7 +171,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
             TeachInState fromTeachInState,
             WorkflowStateChangedEventArgs e)
         {
-            if (fromTeachInState.Name.Equals(TeachInStateType.LASERPROCESS_ON))
+            if (fromTeachInState.Name.Equals(TeachInStateType.PlacePlateOnTray))
             {
                 await SystemBoardControlManager.SetLaserAsync(false).ConfigureAwait(true);
             }
@@ -461,7 +461,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
             _moveVisionbox2ParkPosFinishedCondition.CheckCondition +=
                 MoveVisionbox2ParkposFinishedConditionOnCheckCondition;
             _isPlatePlacedFinishedCondition =
-                TeachInCondition.GetWorkflowCondition(TeachInConditionType.IS_PLACEPLATEUNDERVISIONBOX2_FINISHED);
+                TeachInCondition.GetWorkflowCondition(TeachInConditionType.PlacePlateOnBoardFinished);
             _isPlatePlacedFinishedCondition.CheckCondition += PlacePlateOnPlateFinishedConditionOnCheckCondition;
 
             _isStartPositionFinishedCondition =
@@ -663,7 +663,8 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
         /// <summary>
         /// Always writes all six positions together. Fields not taught in this run must therefore
         /// already hold the board's values, which GetTeachInValuesFromDeviceAsync loads on
-        /// START_POSITION. The argument order matches the Item1..Item6 order read there.
+        /// ZeroPoint_Pipette2RefPosition. The argument order matches the Item1..Item6 order read
+        /// there.
         /// </summary>
         private async Task UpdateMotorpositionsInSystemBoardControlManagerAsync()
         {
@@ -727,10 +728,10 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
             TeachInState toTeachInState,
             WorkflowStateChangedEventArgs e)
         {
-            // START_POSITION loads the stored positions and replaces the cancellation source, so
-            // an earlier cancellation does not abort this run. It then drives to the reference
-            // position and waits for the vision box standby. No action is confirmed here.
-            if (toTeachInState.Name.Equals(TeachInStateType.START_POSITION))
+            // ZeroPoint_Pipette2RefPosition loads the stored positions and replaces the cancellation
+            // source, so an earlier cancellation does not abort this run. It then drives to the
+            // reference position and waits for the vision box standby. No action is confirmed here.
+            if (toTeachInState.Name.Equals(TeachInStateType.ZeroPoint_Pipette2RefPosition))
             {
                 await GetTeachInValuesFromDeviceAsync().ConfigureAwait(false);
 
@@ -749,7 +750,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
                 _isStartPositionFinishedCondition.RecheckCondition();
             }
             else if (toTeachInState.Name.Equals(
-                TeachInStateType.PIPETTE_CONTACTDRIVE))
+                TeachInStateType.ZeroPoint_PipetteContactDrive))
             {
                 // Each state follows the same pattern. The flag is cleared and its condition
                 // rechecked before the moves, so the condition reads false while the hardware
@@ -772,7 +773,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
                 TeachInStateMachine.ConfirmWorkflowAction(
                     TeachInActionType.TIMER_ELAPSED);
             }
-            else if (toTeachInState.Name.Equals(TeachInStateType.HEATERHEADEXITPOSDRIVE))
+            else if (toTeachInState.Name.Equals(TeachInStateType.ZeroPoint_HeaterHeadBoardContact_ExitposDrive))
             {
                 _heaterHeadExitPosDriveFinished = false;
                 _heaterHeadExitPosDriveFinishedCondition.RecheckCondition();
@@ -790,7 +791,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
 
                 TeachInStateMachine.ConfirmWorkflowAction(TeachInActionType.TIMER_ELAPSED);
             }
-            else if (toTeachInState.Name.Equals(TeachInStateType.SELECT_TRAY))
+            else if (toTeachInState.Name.Equals(TeachInStateType.Tray_MoveTableUnderPipette))
             {
                 _tableUnderPipette = false;
                 _tableUnderPipetteCondition.RecheckCondition();
@@ -806,7 +807,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
 
                 TeachInStateMachine.ConfirmWorkflowAction(TeachInActionType.TIMER_ELAPSED);
             }
-            else if (toTeachInState.Name.Equals(TeachInStateType.PIPETTEEXITPOSDRIVE))
+            else if (toTeachInState.Name.Equals(TeachInStateType.Tray_PipetteContact_ExitPosDrive))
             {
                 _pipetteExitPosDriveFinished = false;
                 _pipetteExitPosDriveFinishedCondition.RecheckCondition();
@@ -826,7 +827,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
                 _pipetteExitPosDriveFinishedCondition.RecheckCondition();
                 TeachInStateMachine.ConfirmWorkflowAction(TeachInActionType.TIMER_ELAPSED);
             }
-            else if (toTeachInState.Name.Equals(TeachInStateType.LASERPROCESS_ON))
+            else if (toTeachInState.Name.Equals(TeachInStateType.PlacePlateOnTray))
             {
                 // No action is confirmed here, so this state lasts until an action arrives from
                 // elsewhere. Leaving it switches the laser off in FromWorkflowStateChangeAsync.
@@ -873,7 +874,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
                 TeachInStateMachine.ConfirmWorkflowAction(TeachInActionType.TIMER_ELAPSED);
 
             }
-            else if (toTeachInState.Name.Equals(TeachInStateType.TABLEMOVINGTO_INCENTER))
+            else if (toTeachInState.Name.Equals(TeachInStateType.VisionBox_Table2Center_VisionBoxOut))
             {
                 _tableInCenter = false;
                 _visionBoxOut = false;
@@ -928,7 +929,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
                 _moveVisionbox2ParkPosFinishedCondition.RecheckCondition();
                 TeachInStateMachine.ConfirmWorkflowAction(TeachInActionType.TIMER_ELAPSED);
             }
-            else if (toTeachInState.Name.Equals(TeachInStateType.PLACE_COMPONENT))
+            else if (toTeachInState.Name.Equals(TeachInStateType.PlacePlateOnBoard))
             {
                 _isPlatePlacedFinished = false;
                 _isPlatePlacedFinishedCondition.RecheckCondition();

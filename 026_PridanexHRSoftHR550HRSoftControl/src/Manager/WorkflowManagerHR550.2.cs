@@ -161,6 +161,22 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager {
                 await ToSolderElementAsync().ConfigureAwait(true);
                 return;
             }
+            if (toReworkState.Name.Equals(ReworkStateType.PreSolderingInspect)) {
+                await PreSolderingInspectAsync().ConfigureAwait(true);
+                return;
+            }
+            if (toReworkState.Name.Equals(ReworkStateType.InspectElement)) {
+                await InspectElementAsync().ConfigureAwait(true);
+                return;
+            }
+            if (toReworkState.Name.Equals(ReworkStateType.FinishRework)) {
+                await FinishReworkAsync(e).ConfigureAwait(true);
+                return;
+            }
+            if (toReworkState.Name.Equals(ReworkStateType.CancelRework)) {
+                await CancelReworkAsync(e).ConfigureAwait(true);
+                return;
+            }
         }
 
         /// <summary>

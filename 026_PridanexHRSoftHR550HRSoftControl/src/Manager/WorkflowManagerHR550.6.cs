@@ -170,12 +170,12 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
                 _cancelWorkflowTokenSource.Token.ThrowIfCancellationRequested();
 
                 // This loop does not observe the cancellation token. It ends only when the vision
-                // box becomes active or the state machine leaves WaitForVisionBox. In the second
+                // box becomes active or the state machine leaves OrientBoard. In the second
                 // case the method returns without setting the flag or confirming Next, and the
                 // debug log below is skipped.
                 while (SystemBoardControlManager.SystemBoardState.VisionBoxPosition != PridanexVisionBoxPositionType.ActivePosition)
                 {
-                    if (!ReworkStateMachine.CurrentWorkflowState.Name.Equals(ReworkStateType.WaitForVisionBox))
+                    if (!ReworkStateMachine.CurrentWorkflowState.Name.Equals(ReworkStateType.OrientBoard))
                         return;
 
                     await Task.Delay(200).ConfigureAwait(false);

@@ -34,11 +34,11 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
             }
             else
             {
-                // Polls every 200 ms. If the workflow leaves ReworkRunning, it returns without
+                // Polls every 200 ms. If the workflow leaves OrientElementFromBoard, it returns without
                 // confirming and the finished flag stays false.
                 while (SystemBoardControlManager.SystemBoardState.VisionBoxPosition != PridanexVisionBoxPositionType.ActivePosition)
                 {
-                    if ((ReworkStateType)ReworkStateMachine.CurrentWorkflowState.Name != ReworkStateType.ReworkRunning)
+                    if ((ReworkStateType)ReworkStateMachine.CurrentWorkflowState.Name != ReworkStateType.OrientElementFromBoard)
                         return;
                     await Task.Delay(TimeSpan.FromMilliseconds(200)).ConfigureAwait(false);
                 }
