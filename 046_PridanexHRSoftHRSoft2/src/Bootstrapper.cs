@@ -4,8 +4,12 @@ using Pridanex.HRSoft.Framework.Common.HRSoftControl;
 using Pridanex.HRSoft.Framework.Common.Interfaces.Manager;
 using Pridanex.HRSoft.Framework.Common.Interfaces.Others;
 using Pridanex.HRSoft.Framework.Common.Interfaces.Services;
+using Pridanex.HRSoft.Framework.Modules.Administration.UI;
 using Pridanex.HRSoft.Framework.Modules.Archive.BL;
+using Pridanex.HRSoft.Framework.Modules.Archive.UI;
 using Pridanex.HRSoft.Framework.Modules.DataAccess.DataAccessLayer;
+using Pridanex.HRSoft.Framework.Modules.ProfileManagement.UI;
+using Pridanex.HRSoft.Framework.Modules.Rework;
 using Pridanex.HRSoft.Framework.Modules.UserManagement.BL;
 using Pridanex.HRSoft.Framework.Modules.UserManagement.UI;
 using Pridanex.HRSoft.Framework.UI.Data.Events;
@@ -16,6 +20,7 @@ using Pridanex.HRSoft.Framework.UI.Data.Services.ResourceService;
 using Pridanex.HRSoft.Framework.UI.Data.Services.ToolbarService;
 using Pridanex.HRSoft.Framework.UI.Localization;
 using Pridanex.HRSoft.HR550.HRSoftControl;
+using Pridanex.HRSoft.HR550.Modules.Administration;
 using Microsoft.Practices.Prism.Modularity;
 using Microsoft.Practices.Prism.UnityExtensions;
 using Microsoft.Practices.Unity;
@@ -39,7 +44,12 @@ namespace Pridanex.HRSoft.HRSoft2
                 .AddModule(typeof(UserManagementBusinessLogicModule))
                 .AddModule(typeof(HRSoftControl550Module))
                 .AddModule(typeof(ArchiveBusinessLogicModule))
-                .AddModule(typeof(UserManagementModule));
+                .AddModule(typeof(UserManagementModule))
+                .AddModule(typeof(ReworkModule))
+                .AddModule(typeof(ProfileManagementModule))
+                .AddModule(typeof(AdministrationHr550Module))
+                .AddModule(typeof(AdministrationModule))
+                .AddModule(typeof(ArchiveModule));
         }
 
         protected override void ConfigureContainer()

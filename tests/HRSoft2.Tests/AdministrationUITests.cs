@@ -1,13 +1,16 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.CodeDom.Compiler;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.Remoting.Messaging;
 using System.Runtime.Remoting.Proxies;
 using System.Runtime.Serialization;
 using System.Threading.Tasks;
 using System.Windows.Input;
+using Microsoft.CSharp;
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.Regions;
 using Microsoft.Practices.Unity;
@@ -18,9 +21,11 @@ using Pridanex.HRSoft.Framework.Common.Interfaces.Events;
 using Pridanex.HRSoft.Framework.Common.Interfaces.Manager;
 using Pridanex.HRSoft.Framework.Common.Interfaces.Others;
 using Pridanex.HRSoft.Framework.Common.Interfaces.Services;
+using Pridanex.HRSoft.Framework.Modules.Administration.UI;
 using Pridanex.HRSoft.Framework.Modules.Administration.UI.Model;
 using Pridanex.HRSoft.Framework.Modules.Administration.UI.ViewModel;
 using Pridanex.HRSoft.Framework.Modules.Administration.UI.ViewModel.Base;
+using Pridanex.HRSoft.Framework.UI.Data.Services.ModuleNavigationService;
 using Pridanex.HRSoft.Framework.UI.Localization;
 using Pridanex.HRSoft.Framework.UI.UI.ViewModel;
 using Xunit;
@@ -30,8 +35,8 @@ using HRSoft2CommonValues = Pridanex.HRSoft.Framework.Common.Common.Others.Setti
 namespace HRSoft2.Tests
 {
     /// <summary>
-    /// The administration options (part 051). The option pages' constructors build their WPF views
-    /// (`new DeviceOptionsView`, `Application.Current`), which don't load under Mono, so the device
+    /// The administration options (part 051). The option pages' constructors read
+    /// `Application.Current`, null outside a WPF program (and in WpfStandIn, below), so the device
     /// options and administration view models are made without their constructors and given the
     /// services the constructor assigns. Not tested here: HRSoftOptionsViewModel,
     /// GraphOptionsViewModel and PridanexGraphViewModel (WPF views and colours), the dispatcher
@@ -39,6 +44,11 @@ namespace HRSoft2.Tests
     /// </summary>
     public class AdministrationUITests
     {
+        static AdministrationUITests()
+        {
+            WpfStandIn.Install();
+        }
+
         // ---------- helpers ----------
 
         private class Texts : ILocalizationService
@@ -77,7 +87,7 @@ namespace HRSoft2.Tests
         }
 
         /// <summary>Any manager or state interface: property values by name, calls recorded, tasks completed.</summary>
-        private class Fake<T> : RealProxy
+        internal class Fake<T> : RealProxy
         {
             public readonly Dictionary<string, object> Values = new Dictionary<string, object>();
             public readonly List<string> Calls = new List<string>();
@@ -128,7 +138,7 @@ namespace HRSoft2.Tests
 
         private class PageView { }
 
-        private static void Set(object target, string name, object value)
+        internal static void Set(object target, string name, object value)
         {
             for (var type = target.GetType(); type != null; type = type.BaseType)
             {
@@ -336,6 +346,26 @@ namespace HRSoft2.Tests
         // ---------- administration page list ----------
 
         [Fact]
+        public void Module_EntryPoint_ShowsTheAdministrationScreenWithItsFirstPage()
+        {
+            var admin = (AdministrationViewModel)FormatterServices.GetUninitializedObject(typeof(AdministrationViewModel));
+            Set(admin, "_regionManager", _regions);
+            var first = new Page("HRSoftOptionDisplayName", new PageView());
+            admin.OptionsCollection = new ObservableCollection<BaseOptionsViewModel> { first, new Page("DeviceOptionDisplayName", new DeviceOptionsPage()) };
+            _container.RegisterInstance(admin);
+            _regions.Regions.Add(new SingleActiveRegion { Name = "MainRegion" });
+            var entryPoints = new EntryPoints(_container, _regions);
+
+            new AdministrationModule(_container, entryPoints).Initialize();
+            var entry = entryPoints.Items.Single();
+            Assert.True(entryPoints.Show(entry).Result);
+
+            Assert.Equal("MainRegion", entry.RegionName);
+            Assert.Same(admin, EntryPoints.DataContext(_regions.Regions["MainRegion"].ActiveViews.Single()));
+            Assert.Same(first.View, _regions.Regions["AdministrationContentRegion"].ActiveViews.Single());
+        }
+
+        [Fact]
         public void Administration_ShowsTheFirstPageOnce_NavigatesToTheSelectedPage_AndRelabelsOnLanguageChange()
         {
             var texts = new Texts();
@@ -359,5 +389,162 @@ namespace HRSoft2.Tests
             admin.HandleEvent(new PridanexApplicationLanguageChangedEvent());
             Assert.Equal("de:DeviceOptionDisplayName", second.OptionModelDisplayName);
         }
+    }
+    /// <summary>
+    /// Stand-in for WPF under Mono, which has none, made at run time when the runtime asks for the
+    /// assembly (on .NET Framework the real one loads): of PresentationFramework the members the
+    /// screens' code calls (UserControl, DataContext, Application.Current as null, LoadComponent,
+    /// CollectionViewSource's default view over a small filtered list), of PresentationCore the
+    /// BitmapSource type that view model fields name.
+    /// </summary>
+    internal static class WpfStandIn
+    {
+        private const string PresentationFramework = @"
+using System; using System.Collections; using System.Collections.Generic; using System.Collections.ObjectModel;
+using System.Collections.Specialized; using System.ComponentModel; using System.Globalization; using System.IO; using System.Linq;
+using System.Runtime.CompilerServices;
+namespace System.Windows
+{
+    public class FrameworkElement { public object DataContext { get; set; } }
+    public class Application
+    {
+        public static Application Current { get { return null; } }
+        public object TryFindResource(object resourceKey) { return null; }
+        public static void LoadComponent(object component, Uri resourceLocator) { }
+    }
+}
+namespace System.Windows.Controls { public class UserControl : FrameworkElement { } }
+namespace System.Windows.Data
+{
+    public static class CollectionViewSource
+    {
+        private static readonly ConditionalWeakTable<object, ICollectionView> Views = new ConditionalWeakTable<object, ICollectionView>();
+        public static ICollectionView GetDefaultView(object source) { return Views.GetValue(source, s => new ListView((IEnumerable)s)); }
+    }
+    internal class ListView : ICollectionView
+    {
+        private readonly IEnumerable _source;
+        private int _position;
+        public ListView(IEnumerable source) { _source = source; _position = Items.Count > 0 ? 0 : -1; SortDescriptions = new SortDescriptionCollection(); GroupDescriptions = new ObservableCollection<GroupDescription>(); }
+        private List<object> Items { get { return _source.Cast<object>().Where(i => Filter == null || Filter(i)).ToList(); } }
+        public Predicate<object> Filter { get; set; }
+        public SortDescriptionCollection SortDescriptions { get; private set; }
+        public ObservableCollection<GroupDescription> GroupDescriptions { get; private set; }
+        public ReadOnlyObservableCollection<object> Groups { get { return null; } }
+        public CultureInfo Culture { get; set; }
+        public bool CanFilter { get { return true; } }
+        public bool CanGroup { get { return false; } }
+        public bool CanSort { get { return true; } }
+        public IEnumerable SourceCollection { get { return _source; } }
+        public bool IsEmpty { get { return Items.Count == 0; } }
+        public object CurrentItem { get { var items = Items; return _position >= 0 && _position < items.Count ? items[_position] : null; } }
+        public int CurrentPosition { get { return _position; } }
+        public bool IsCurrentAfterLast { get { return _position >= Items.Count; } }
+        public bool IsCurrentBeforeFirst { get { return _position < 0; } }
+        public event EventHandler CurrentChanged;
+        public event CurrentChangingEventHandler CurrentChanging;
+        public event NotifyCollectionChangedEventHandler CollectionChanged;
+        public bool Contains(object item) { return Items.Contains(item); }
+        public IDisposable DeferRefresh() { return new StringReader(string.Empty); }
+        public void Refresh() { }
+        public bool MoveCurrentTo(object item) { return MoveCurrentToPosition(Items.IndexOf(item)); }
+        public bool MoveCurrentToFirst() { return MoveCurrentToPosition(0); }
+        public bool MoveCurrentToLast() { return MoveCurrentToPosition(Items.Count - 1); }
+        public bool MoveCurrentToNext() { return MoveCurrentToPosition(_position + 1); }
+        public bool MoveCurrentToPrevious() { return MoveCurrentToPosition(_position - 1); }
+        public bool MoveCurrentToPosition(int position)
+        {
+            if (position != _position) { _position = position; if (CurrentChanged != null) CurrentChanged(this, EventArgs.Empty); }
+            return CurrentItem != null;
+        }
+        public IEnumerator GetEnumerator() { return Items.GetEnumerator(); }
+    }
+}";
+
+        private const string PresentationCore = "namespace System.Windows.Media.Imaging { public class BitmapSource { } }";
+
+        private static readonly Dictionary<string, Assembly> Assemblies = new Dictionary<string, Assembly>();
+
+        /// <summary>
+        /// Compiles the stand-in once for the test run, before any type needs it: compiling while
+        /// the runtime resolves an assembly would wait on the runtime's own loader.
+        /// </summary>
+        public static void Install()
+        {
+            lock (Assemblies)
+            {
+                if (Assemblies.Count > 0) return;
+                Assemblies.Add("PresentationFramework", Compile("PresentationFramework", PresentationFramework));
+                Assemblies.Add("PresentationCore", Compile("PresentationCore", PresentationCore));
+                AppDomain.CurrentDomain.AssemblyResolve += (sender, args) =>
+                    Assemblies.TryGetValue(new AssemblyName(args.Name).Name, out var assembly) ? assembly : null;
+            }
+        }
+
+        private static Assembly Compile(string name, string source)
+        {
+            var folder = Path.Combine(Path.GetTempPath(), "WpfStandIn-" + Guid.NewGuid());
+            Directory.CreateDirectory(folder);
+            try
+            {
+                var parameters = new CompilerParameters(new[] { "System.dll", "System.Core.dll", "WindowsBase.dll" }, Path.Combine(folder, name + ".dll"))
+                {
+                    GenerateInMemory = true
+                };
+                var results = new CSharpCodeProvider().CompileAssemblyFromSource(parameters, source);
+                if (results.Errors.HasErrors) throw new InvalidOperationException(string.Join(Environment.NewLine, results.Errors.Cast<CompilerError>()));
+                return results.CompiledAssembly;
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
+        }
+    }
+
+    /// <summary>
+    /// The module navigation service as the shell's navigation uses it (020's ModuleNavigationService
+    /// needs a WPF collection view and dispatcher): an entry point puts its view, with its view model
+    /// from the container as DataContext, into its region, and Show navigates the region to the
+    /// view's type name.
+    /// </summary>
+    internal class EntryPoints : IModuleNavigationService
+    {
+        private readonly IUnityContainer _container;
+        private readonly IRegionManager _regionManager;
+
+        public EntryPoints(IUnityContainer container, IRegionManager regionManager)
+        {
+            _container = container;
+            _regionManager = regionManager;
+        }
+
+        public List<ModuleNavigationItem> Items { get; } = new List<ModuleNavigationItem>();
+
+        public void NavigateToFirstModule() => Show(Items.First());
+
+        public void RegisterEntryPoint(string displayName, string regionName, string groupname, Type viewModelType, Type viewType, object icon, string permission = "NoPermission")
+        {
+            Items.Add(new ModuleNavigationItem
+            {
+                LocalizationKey = displayName, RegionName = regionName, Group = groupname, ViewModelType = viewModelType,
+                ViewType = viewType, Icon = icon, Permission = permission
+            });
+            _regionManager.RegisterViewWithRegion(regionName, () =>
+            {
+                var view = _container.Resolve(viewType);
+                view.GetType().GetProperty("DataContext").SetValue(view, _container.Resolve(viewModelType));
+                return view;
+            });
+        }
+
+        public NavigationResult Show(ModuleNavigationItem item)
+        {
+            NavigationResult result = null;
+            _regionManager.RequestNavigate(item.RegionName, item.ViewType.Name, r => result = r);
+            return result;
+        }
+
+        public static object DataContext(object view) => view.GetType().GetProperty("DataContext").GetValue(view);
     }
 }

@@ -1,46 +1,33 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
-using System.Reflection.Emit;
 using System.Threading.Tasks;
 using Microsoft.Practices.Prism.Regions;
+using Microsoft.Practices.Unity;
 using Pridanex.HRSoft.Framework.Common.Interfaces.Entities;
 using Pridanex.HRSoft.Framework.Common.Interfaces.Manager;
+using Pridanex.HRSoft.Framework.Common.Interfaces.Services;
+using Pridanex.HRSoft.Framework.Modules.Archive.UI;
 using Pridanex.HRSoft.Framework.Modules.Archive.UI.ViewModel;
 using Pridanex.HRSoft.Framework.UI.Data.Prism.Helper;
+using Pridanex.HRSoft.Framework.UI.Localization;
 using Xunit;
 
 namespace HRSoft2.Tests
 {
     /// <summary>
-    /// The archive UI view models (part 028) where they run without WPF types: the side panel reached
-    /// through the stand-in region manager with a plain-object view, and the list's date range rules.
-    /// (ArchiveViewModel and ArchiveGraphViewModel build WPF views in their constructors, the list's
-    /// accepted dates, OnNavigatedTo and search filter use CollectionViewSource, and an archive entry
-    /// carries a profile entity with a WPF BitmapSource: they don't load under Mono. So the chart, its
-    /// CSV export, the chart side panel and the selection-dependent flags are not run here.)
-    /// The list view model holds fields of the part's WPF view types, so where PresentationFramework
-    /// cannot be loaded an empty UserControl of that name is made at run time (no view is ever built);
-    /// on .NET Framework the real one loads.
+    /// The archive screen (part 028) under WpfStandIn (see AdministrationUITests.cs), which lets its
+    /// plain views and the list's collection view load under Mono: the module's entry point shown in
+    /// the main region, the list queried from the archive manager, the side panel reached through
+    /// the region manager, and the list's date range rules. (ArchiveGraphViewModel builds 009's
+    /// profile view models with WPF colours and charts: the chart, its CSV export and the chart side
+    /// panel are not run here.)
     /// </summary>
     public class ArchiveUITests
     {
-        private static Assembly _presentationFramework;
-
         static ArchiveUITests()
         {
-            AppDomain.CurrentDomain.AssemblyResolve += (sender, args) =>
-            {
-                if (!args.Name.StartsWith("PresentationFramework,")) return null;
-                if (_presentationFramework == null)
-                {
-                    var assembly = AppDomain.CurrentDomain.DefineDynamicAssembly(new AssemblyName("PresentationFramework"), AssemblyBuilderAccess.Run);
-                    assembly.DefineDynamicModule("PresentationFramework").DefineType("System.Windows.Controls.UserControl", TypeAttributes.Public).CreateType();
-                    _presentationFramework = assembly;
-                }
-                return _presentationFramework;
-            };
+            WpfStandIn.Install();
         }
 
         // ---------- helpers ----------
@@ -54,39 +41,83 @@ namespace HRSoft2.Tests
         private class Archives : IPridanexArchiveManager
         {
             public int Queries;
+            public readonly List<Tuple<DateTime, DateTime>> Spans = new List<Tuple<DateTime, DateTime>>();
+            public List<IPridanexArchiveEntity> Entries = new List<IPridanexArchiveEntity>();
             public Task<IEnumerable<IPridanexArchiveEntity>> GetArchiveByTimeSpanAsync(DateTime from, DateTime to)
             {
                 Queries++;
-                return Task.FromResult(Enumerable.Empty<IPridanexArchiveEntity>());
+                Spans.Add(Tuple.Create(from, to));
+                return Task.FromResult<IEnumerable<IPridanexArchiveEntity>>(Entries.ToList());
             }
-            public Task<int> GetCountAsync(DateTime from, DateTime to) { Queries++; return Task.FromResult(0); }
+            public Task<int> GetCountAsync(DateTime from, DateTime to) { Queries++; return Task.FromResult(Entries.Count); }
             public Task<IEnumerable<IPridanexArchiveEntity>> GetAllArchivesAsync() => throw new NotSupportedException();
             public Task InsertAsync(IPridanexProfileEntity profile, Guid userId, string serializedObject) => throw new NotSupportedException();
             public Task RemoveAsync(Guid id) => throw new NotSupportedException();
         }
+
+        private class ArchiveEntry : IPridanexArchiveEntity
+        {
+            public bool HasChanged { get; set; }
+            public Guid ID { get; set; } = Guid.NewGuid();
+            public string BoardName { get; set; }
+            public string ComponentName { get; set; }
+            public DateTime CreationDate { get; set; }
+            public IPridanexProfileEntity Profile { get; set; }
+            public string ProfileName { get; set; }
+            public string Remark { get; set; }
+            public byte[] SerializedDocument => null;
+            public string SerializedProfile { get; set; }
+            public Guid SerializedProfileID { get; set; }
+            public string TrackingID { get; set; }
+            public Guid? UserID { get; set; }
+            public string UserName { get; set; }
+            public object Clone() => throw new NotSupportedException();
+            public object Deserialize(string serialized) => throw new NotSupportedException();
+            public bool IsEqual(IBaseEntity compare) => throw new NotSupportedException();
+            public bool IsValid() => throw new NotSupportedException();
+            public string Serialize() => throw new NotSupportedException();
+        }
+
+        private static IPridanexArchiveEntity Entry() => new ArchiveEntry();
 
         private static ArchiveListViewModel List(Archives archives, IRegionManager regionManager = null)
         {
             return new ArchiveListViewModel(archives, regionManager, null, null, null, null, null, null, null, null);
         }
 
-        // ---------- side panel through region navigation ----------
+        // ---------- the screen through its module ----------
 
         [Fact]
-        public void AdditionalRegion_HandsTheListViewModelToTheSidePanel()
+        public void Module_EntryPoint_ShowsTheListQueriedFromTheArchive_WithItsSidePanel()
         {
-            var regionManager = new RegionManager();
-            regionManager.Regions.Add(new SingleActiveRegion { Name = "ArchiveAdditionalRegion" });
-            var panel = new ArchiveListAdditionalViewModel();
-            var list = List(new Archives(), regionManager);
+            var archives = new Archives { Entries = { Entry(), Entry() } };
+            var container = new UnityContainer();
+            var regions = new RegionManager();
+            foreach (var name in new[] { "MainRegion", "ArchiveMainRegion", "ArchiveAdditionalRegion" })
+                regions.Regions.Add(new SingleActiveRegion { Name = name });
+            container.RegisterInstance<IRegionManager>(regions);
+            container.RegisterInstance<IPridanexArchiveManager>(archives);
+            container.RegisterInstance(new AdministrationUITests.Fake<IEventAggregator>().Object);
+            container.RegisterInstance(new AdministrationUITests.Fake<IPridanexSettingManager>().Object);
+            container.RegisterInstance(new AdministrationUITests.Fake<ISolderManager>().Object);
+            container.RegisterInstance(new AdministrationUITests.Fake<ILocalizationService>().Object);
+            container.RegisterInstance(new AdministrationUITests.Fake<IPridanexSystemBoardControlManager>().Object);
+            container.RegisterInstance(new AdministrationUITests.Fake<IDialogService>().Object);
+            container.RegisterInstance(new AdministrationUITests.Fake<IPridanexProfileManager>().Object);
+            var entryPoints = new EntryPoints(container, regions);
 
-            // As ArchiveListViewModel.OnNavigatedTo navigates, with a plain-object view.
-            regionManager.SafeRequestNavigate("ArchiveAdditionalRegion", "ArchiveListAdditionalView",
-                () => new ArchiveListAdditionalView { DataContext = panel },
-                new NavigationParameters { { "viewModel", list } });
+            new ArchiveModule(container, entryPoints).Initialize();
+            var entry = entryPoints.Items.Single();
+            Assert.Equal("MainRegion", entry.RegionName);
+            Assert.True(entryPoints.Show(entry).Result);
 
+            var listView = regions.Regions["ArchiveMainRegion"].ActiveViews.Single();
+            Assert.Equal("ArchiveListView", listView.GetType().Name);
+            var list = (ArchiveListViewModel)EntryPoints.DataContext(listView);
+            Assert.Equal(archives.Entries, list.ArchiveEntities);
+            Assert.Equal(list.DateToFutureOrToday, archives.Spans.Single().Item2);
+            var panel = (ArchiveListAdditionalViewModel)EntryPoints.DataContext(regions.Regions["ArchiveAdditionalRegion"].ActiveViews.Single());
             Assert.Same(list, panel.ListViewModel);
-            Assert.Single(regionManager.Regions["ArchiveAdditionalRegion"].ActiveViews);
         }
 
         [Fact]
@@ -121,6 +152,21 @@ namespace HRSoft2.Tests
             Assert.Equal(from, list.DateFromPast);
             Assert.Equal(to, list.DateToFutureOrToday);
             Assert.Equal(0, archives.Queries);
+        }
+
+        [Fact]
+        public void DateRange_AnEarlierStart_QueriesTheArchiveUpToTenHoursAfterTheEnd()
+        {
+            var archives = new Archives();
+            var list = List(archives);
+            archives.Entries.Add(Entry());
+            var from = list.DateFromPast.AddDays(-7);
+
+            list.DateFromPast = from;
+
+            Assert.Equal(Tuple.Create(from, list.DateToFutureOrToday.AddHours(10)), archives.Spans.Single());
+            Assert.Equal(archives.Entries, list.ArchiveEntities);
+            Assert.Same(list.ArchiveEntities, list.SortedArchive.SourceCollection);
         }
 
         [Fact]

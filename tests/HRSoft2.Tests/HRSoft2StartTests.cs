@@ -25,8 +25,12 @@ using Pridanex.HRSoft.Framework.Common.Interfaces.Manager;
 using Pridanex.HRSoft.Framework.Common.Interfaces.Others;
 using Pridanex.HRSoft.Framework.Common.Interfaces.Services;
 using Pridanex.HRSoft.Framework.Common.Utils.Conversion.BufferToString;
+using Pridanex.HRSoft.Framework.Modules.Administration.UI;
 using Pridanex.HRSoft.Framework.Modules.Archive.BL;
+using Pridanex.HRSoft.Framework.Modules.Archive.UI;
 using Pridanex.HRSoft.Framework.Modules.DataAccess.DataAccessLayer;
+using Pridanex.HRSoft.Framework.Modules.ProfileManagement.UI;
+using Pridanex.HRSoft.Framework.Modules.Rework;
 using Pridanex.HRSoft.Framework.Modules.UserManagement.BL;
 using Pridanex.HRSoft.Framework.Modules.UserManagement.UI;
 using Pridanex.HRSoft.Framework.UI.Data.Services.ModuleNavigationService;
@@ -35,6 +39,7 @@ using Pridanex.HRSoft.Framework.UI.Data.Services.ToolbarService;
 using Pridanex.HRSoft.Framework.UI.Localization;
 using Pridanex.HRSoft.Framework.UI.UI.ViewModel;
 using Pridanex.HRSoft.HR550.HRSoftControl;
+using Pridanex.HRSoft.HR550.Modules.Administration;
 using Pridanex.HRSoft.HRSoft2;
 using SqlServerStandIn;
 using Xunit;
@@ -47,7 +52,7 @@ namespace HRSoft2.Tests
     /// AppDomain, as for part 048). Mono has no WPF, so no shell is built (ShellViewModel's temperature display holds a
     /// WPF Color), the services whose classes hold WPF types (dialog, module navigation, notification, loading and
     /// resource services, and PridanexSettingManager with its WPF Colors) are replaced by plain doubles after the
-    /// Bootstrapper's registrations, and 038's UserManagementModule is built but not initialised (its Initialize reads
+    /// Bootstrapper's registrations, and the screens' modules (038's UserManagementModule and the rest) are built but not initialised (their Initialize reads
     /// WPF's Application.Current). Where PresentationCore cannot be loaded an empty BitmapSource is made at run time, as
     /// in DataAccessLayerTests. The HR550 module starts the components: its settings point the system board and the
     /// motion controller at 127.0.0.1 ports where nothing answers.
@@ -171,9 +176,15 @@ namespace HRSoft2.Tests
             {
                 var module = (IModule)Container.Resolve(Type.GetType(moduleInfo.ModuleType, true));
                 Modules.Add(module);
-                if (!(module is UserManagementModule)) module.Initialize();
+                if (!ScreenModules.Contains(module.GetType())) module.Initialize();
             }
         }
+
+        /// <summary>The screens' modules: their Initialize builds views (WPF); their own tests show them.</summary>
+        public static readonly Type[] ScreenModules =
+        {
+            typeof(UserManagementModule), typeof(ReworkModule), typeof(ProfileManagementModule), typeof(AdministrationHr550Module), typeof(AdministrationModule), typeof(ArchiveModule)
+        };
 
         private static T Fake<T>() => (T)new FakeProxy(typeof(T)).GetTransparentProxy();
 
@@ -227,7 +238,7 @@ namespace HRSoft2.Tests
         [Fact]
         public void Start_InitialisesTheCatalogue_SoThatTheInjectedServicesAndManagersResolve()
         {
-            Assert.Equal(new[] { typeof(DataAccessLayerModule), typeof(UserManagementBusinessLogicModule), typeof(HRSoftControl550Module), typeof(ArchiveBusinessLogicModule), typeof(UserManagementModule) },
+            Assert.Equal(new[] { typeof(DataAccessLayerModule), typeof(UserManagementBusinessLogicModule), typeof(HRSoftControl550Module), typeof(ArchiveBusinessLogicModule) }.Concat(StartWithoutWpf.ScreenModules),
                 _modules.Select(m => m.GetType()));
 
             // the Bootstrapper's own single instances
