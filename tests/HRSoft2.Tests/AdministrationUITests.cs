@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using System.CodeDom.Compiler;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -10,7 +9,6 @@ using System.Runtime.Remoting.Proxies;
 using System.Runtime.Serialization;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using Microsoft.CSharp;
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.Regions;
 using Microsoft.Practices.Unity;
@@ -390,116 +388,10 @@ namespace HRSoft2.Tests
             Assert.Equal("de:DeviceOptionDisplayName", second.OptionModelDisplayName);
         }
     }
-    /// <summary>
-    /// Stand-in for WPF under Mono, which has none, made at run time when the runtime asks for the
-    /// assembly (on .NET Framework the real one loads): of PresentationFramework the members the
-    /// screens' code calls (UserControl, DataContext, Application.Current as null, LoadComponent,
-    /// CollectionViewSource's default view over a small filtered list), of PresentationCore the
-    /// BitmapSource type that view model fields name.
-    /// </summary>
+    /// <summary>The WPF stand-in of <see cref="ScreenStandIns"/>, made before any screen type loads.</summary>
     internal static class WpfStandIn
     {
-        private const string PresentationFramework = @"
-using System; using System.Collections; using System.Collections.Generic; using System.Collections.ObjectModel;
-using System.Collections.Specialized; using System.ComponentModel; using System.Globalization; using System.IO; using System.Linq;
-using System.Runtime.CompilerServices;
-namespace System.Windows
-{
-    public class FrameworkElement { public object DataContext { get; set; } }
-    public class Application
-    {
-        public static Application Current { get { return null; } }
-        public object TryFindResource(object resourceKey) { return null; }
-        public static void LoadComponent(object component, Uri resourceLocator) { }
-    }
-}
-namespace System.Windows.Controls { public class UserControl : FrameworkElement { } }
-namespace System.Windows.Data
-{
-    public static class CollectionViewSource
-    {
-        private static readonly ConditionalWeakTable<object, ICollectionView> Views = new ConditionalWeakTable<object, ICollectionView>();
-        public static ICollectionView GetDefaultView(object source) { return Views.GetValue(source, s => new ListView((IEnumerable)s)); }
-    }
-    internal class ListView : ICollectionView
-    {
-        private readonly IEnumerable _source;
-        private int _position;
-        public ListView(IEnumerable source) { _source = source; _position = Items.Count > 0 ? 0 : -1; SortDescriptions = new SortDescriptionCollection(); GroupDescriptions = new ObservableCollection<GroupDescription>(); }
-        private List<object> Items { get { return _source.Cast<object>().Where(i => Filter == null || Filter(i)).ToList(); } }
-        public Predicate<object> Filter { get; set; }
-        public SortDescriptionCollection SortDescriptions { get; private set; }
-        public ObservableCollection<GroupDescription> GroupDescriptions { get; private set; }
-        public ReadOnlyObservableCollection<object> Groups { get { return null; } }
-        public CultureInfo Culture { get; set; }
-        public bool CanFilter { get { return true; } }
-        public bool CanGroup { get { return false; } }
-        public bool CanSort { get { return true; } }
-        public IEnumerable SourceCollection { get { return _source; } }
-        public bool IsEmpty { get { return Items.Count == 0; } }
-        public object CurrentItem { get { var items = Items; return _position >= 0 && _position < items.Count ? items[_position] : null; } }
-        public int CurrentPosition { get { return _position; } }
-        public bool IsCurrentAfterLast { get { return _position >= Items.Count; } }
-        public bool IsCurrentBeforeFirst { get { return _position < 0; } }
-        public event EventHandler CurrentChanged;
-        public event CurrentChangingEventHandler CurrentChanging;
-        public event NotifyCollectionChangedEventHandler CollectionChanged;
-        public bool Contains(object item) { return Items.Contains(item); }
-        public IDisposable DeferRefresh() { return new StringReader(string.Empty); }
-        public void Refresh() { }
-        public bool MoveCurrentTo(object item) { return MoveCurrentToPosition(Items.IndexOf(item)); }
-        public bool MoveCurrentToFirst() { return MoveCurrentToPosition(0); }
-        public bool MoveCurrentToLast() { return MoveCurrentToPosition(Items.Count - 1); }
-        public bool MoveCurrentToNext() { return MoveCurrentToPosition(_position + 1); }
-        public bool MoveCurrentToPrevious() { return MoveCurrentToPosition(_position - 1); }
-        public bool MoveCurrentToPosition(int position)
-        {
-            if (position != _position) { _position = position; if (CurrentChanged != null) CurrentChanged(this, EventArgs.Empty); }
-            return CurrentItem != null;
-        }
-        public IEnumerator GetEnumerator() { return Items.GetEnumerator(); }
-    }
-}";
-
-        private const string PresentationCore = "namespace System.Windows.Media.Imaging { public class BitmapSource { } }";
-
-        private static readonly Dictionary<string, Assembly> Assemblies = new Dictionary<string, Assembly>();
-
-        /// <summary>
-        /// Compiles the stand-in once for the test run, before any type needs it: compiling while
-        /// the runtime resolves an assembly would wait on the runtime's own loader.
-        /// </summary>
-        public static void Install()
-        {
-            lock (Assemblies)
-            {
-                if (Assemblies.Count > 0) return;
-                Assemblies.Add("PresentationFramework", Compile("PresentationFramework", PresentationFramework));
-                Assemblies.Add("PresentationCore", Compile("PresentationCore", PresentationCore));
-                AppDomain.CurrentDomain.AssemblyResolve += (sender, args) =>
-                    Assemblies.TryGetValue(new AssemblyName(args.Name).Name, out var assembly) ? assembly : null;
-            }
-        }
-
-        private static Assembly Compile(string name, string source)
-        {
-            var folder = Path.Combine(Path.GetTempPath(), "WpfStandIn-" + Guid.NewGuid());
-            Directory.CreateDirectory(folder);
-            try
-            {
-                var parameters = new CompilerParameters(new[] { "System.dll", "System.Core.dll", "WindowsBase.dll" }, Path.Combine(folder, name + ".dll"))
-                {
-                    GenerateInMemory = true
-                };
-                var results = new CSharpCodeProvider().CompileAssemblyFromSource(parameters, source);
-                if (results.Errors.HasErrors) throw new InvalidOperationException(string.Join(Environment.NewLine, results.Errors.Cast<CompilerError>()));
-                return results.CompiledAssembly;
-            }
-            finally
-            {
-                Directory.Delete(folder, true);
-            }
-        }
+        public static void Install() => ScreenStandIns.EnsureWpf();
     }
 
     /// <summary>
