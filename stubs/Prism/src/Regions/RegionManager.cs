@@ -39,6 +39,9 @@ namespace Microsoft.Practices.Prism.Regions
 
         public IRegionCollection Regions { get; }
 
+        /// <summary>Raised before each region lookup, so that regions named in XAML are added or taken out first.</summary>
+        internal static event EventHandler UpdatingRegions;
+
         /// <summary>Names the region that the element hosts (set in XAML as RegionManager.RegionName).</summary>
         public static void SetRegionName(DependencyObject regionTarget, string regionName)
         {
@@ -127,6 +130,7 @@ namespace Microsoft.Practices.Prism.Regions
             {
                 get
                 {
+                    UpdatingRegions?.Invoke(null, EventArgs.Empty);
                     if (!_regions.TryGetValue(regionName, out var region))
                     {
                         throw new KeyNotFoundException($"The region manager does not contain the {regionName} region.");
@@ -155,6 +159,7 @@ namespace Microsoft.Practices.Prism.Regions
 
             public bool ContainsRegionWithName(string regionName)
             {
+                UpdatingRegions?.Invoke(null, EventArgs.Empty);
                 return _regions.ContainsKey(regionName);
             }
 

@@ -1,4 +1,6 @@
 // Stand-in for Prism 5's region creation from XAML (RegionManager.RegionName, the ContentControl and ItemsControl region adapters).
+using System;
+using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Linq;
 using System.Windows;
@@ -10,8 +12,9 @@ namespace Microsoft.Practices.Prism.Regions
     /// <summary>
     /// Kept apart from <see cref="RegionManager"/> so that regions work without WPF. An element that
     /// names a region gets one (a ContentControl shows the active view, an ItemsControl all views);
-    /// it is added to the region manager of the service locator when the element is loaded, or at
-    /// once for the shell's elements, and taken out again when the element is unloaded.
+    /// it is added to the region manager of the service locator at once for the shell's elements,
+    /// else at the next region lookup while the element is in a window's logical tree, and taken
+    /// out again at a lookup when it no longer is.
     /// </summary>
     internal static class RegionNameAttachment
     {
@@ -20,6 +23,8 @@ namespace Microsoft.Practices.Prism.Regions
 
         private static readonly DependencyProperty RegionProperty = DependencyProperty.RegisterAttached(
             "Region", typeof(IRegion), typeof(RegionNameAttachment), new PropertyMetadata(null));
+
+        private static readonly HashSet<DependencyObject> Elements = new HashSet<DependencyObject>();
 
         internal static void SetRegionName(DependencyObject regionTarget, string regionName)
         {
@@ -47,40 +52,50 @@ namespace Microsoft.Practices.Prism.Regions
 
         private static void OnRegionNameChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            if (d is FrameworkElement element)
+            lock (Elements)
             {
-                element.Loaded -= OnLoaded;
-                element.Loaded += OnLoaded;
-                element.Unloaded -= OnUnloaded;
-                element.Unloaded += OnUnloaded;
-                if (element.IsLoaded)
+                Elements.Add(d);
+            }
+
+            RegionManager.UpdatingRegions -= OnUpdatingRegions;
+            RegionManager.UpdatingRegions += OnUpdatingRegions;
+        }
+
+        /// <summary>Before a region lookup: takes out the regions of elements that left the window's tree, then adds those of elements in it.</summary>
+        private static void OnUpdatingRegions(object sender, EventArgs e)
+        {
+            List<DependencyObject> elements;
+            lock (Elements)
+            {
+                elements = Elements.Where(element => element.CheckAccess()).OrderBy(IsHosted).ToList();
+            }
+
+            var regions = ServiceLocator.Current.GetInstance<IRegionManager>().Regions;
+            foreach (var element in elements)
+            {
+                var region = (IRegion)element.GetValue(RegionProperty);
+                if (IsHosted(element))
                 {
                     Register(element);
+                }
+                else if (region != null && regions.Contains(region))
+                {
+                    regions.Remove(region.Name);
                 }
             }
         }
 
-        private static void OnLoaded(object sender, RoutedEventArgs e)
+        private static bool IsHosted(DependencyObject element)
         {
-            Register((DependencyObject)sender);
-        }
-
-        private static void OnUnloaded(object sender, RoutedEventArgs e)
-        {
-            var element = (DependencyObject)sender;
-            var region = (IRegion)element.GetValue(RegionProperty);
-            var regions = ServiceLocator.Current.GetInstance<IRegionManager>().Regions;
-            if (region != null && regions.ContainsRegionWithName(region.Name) && regions[region.Name] == region)
-            {
-                regions.Remove(region.Name);
-            }
+            var parent = LogicalTreeHelper.GetParent(element);
+            return parent == null ? element is Window : IsHosted(parent);
         }
 
         private static void Register(DependencyObject element)
         {
             var region = (IRegion)element.GetValue(RegionProperty) ?? CreateRegion(element);
             var regions = ServiceLocator.Current.GetInstance<IRegionManager>().Regions;
-            if (!regions.ContainsRegionWithName(region.Name))
+            if (regions.All(r => r.Name != region.Name))
             {
                 regions.Add(region);
             }
