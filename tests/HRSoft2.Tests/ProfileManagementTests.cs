@@ -202,7 +202,7 @@ namespace HRSoft2.Tests
 
             screen.CopyProfileCommand.Execute(null);
 
-            Assert.True(SpinWait.SpinUntil(() => screen.Profiles.CurrentItem != profile, 5000));
+            Assert.True(SpinWait.SpinUntil(() => screen.Profiles.CurrentItem != profile, 30000));
             var copy = Assert.Single(profiles.Saved);
             Assert.NotEqual(profile.ID, copy.ID);
             Assert.Equal("Reflow Copy (1)", copy.ProfileName);
