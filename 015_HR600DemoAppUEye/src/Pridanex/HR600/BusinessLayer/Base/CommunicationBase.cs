@@ -399,10 +399,11 @@ namespace Pridanex.HR600.BusinessLayer.Base
 
             bool started = LaunchViewer(startInfo);
             // Stored so the parameterless CloseLiveViewer, run when the viewer ends its session,
-            // notifies the same window. Sends 1 when a viewer is running or was started, 0
-            // otherwise.
+            // notifies the same window. Sends a given window 1 when a viewer is running or was
+            // started, 0 otherwise.
             _hwndInitiator = hwndInitiator;
-            GuiEventEngine.ViewerMessage(_hwndInitiator, (uint) (started ? 1 : 0));
+            if (_hwndInitiator != IntPtr.Zero)
+                GuiEventEngine.ViewerMessage(_hwndInitiator, (uint) (started ? 1 : 0));
             return started;
         }
 
@@ -436,7 +437,8 @@ namespace Pridanex.HR600.BusinessLayer.Base
             ThreadUtil.WaitParallel(200);
             StopWcfSending();
 
-            GuiEventEngine.ViewerMessage(_hwndInitiator, 0);
+            if (_hwndInitiator != IntPtr.Zero)
+                GuiEventEngine.ViewerMessage(_hwndInitiator, 0);
             _logger.Debug("Done.");
         }
 
@@ -449,7 +451,8 @@ namespace Pridanex.HR600.BusinessLayer.Base
         {
             lock (_writeImageToGui)
             {
-                GuiEventEngine.ViewerMessage(_hwndInitiator, 0);
+                if (_hwndInitiator != IntPtr.Zero)
+                    GuiEventEngine.ViewerMessage(_hwndInitiator, 0);
                 StopWcfSending();
                 RestoreImageFitSize();
             }
