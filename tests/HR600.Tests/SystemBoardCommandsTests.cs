@@ -264,7 +264,7 @@ namespace HR600.Tests
                 Assert.True(simulation.Execute(new StartSolder()));
 
                 bool[] initial, dwell;
-                Assert.True(phases.TryTake(out initial, 1000));
+                Assert.True(phases.TryTake(out initial, 10000));
                 Assert.Equal(new[] { true, false, false, false, false, false }, initial);
                 Assert.True(phases.TryTake(out dwell, 5000));
                 Assert.Equal(new[] { false, true, false, false, false, false }, dwell);

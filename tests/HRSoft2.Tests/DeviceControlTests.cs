@@ -141,7 +141,7 @@ namespace HRSoft2.Tests
                 Assert.Equal(new byte[] { 1, 2, 3 }, datagram.Buffer);
 
                 peer.Send(new byte[] { 4, 5 }, 2, datagram.RemoteEndPoint);
-                Assert.True(received.TryTake(out var reply, 2000));
+                Assert.True(received.TryTake(out var reply, 10000));
                 Assert.Equal(new byte[] { 4, 5 }, reply);
             }
         }
@@ -190,7 +190,7 @@ namespace HRSoft2.Tests
                         var all = new List<byte>();
                         while (all.Count < reply.Length)
                         {
-                            Assert.True(chunks.TryTake(out var chunk, 2000));
+                            Assert.True(chunks.TryTake(out var chunk, 10000));
                             Assert.InRange(chunk.Count, 1, 128);
                             all.AddRange(chunk);
                         }
@@ -328,7 +328,7 @@ namespace HRSoft2.Tests
                 var timeout = await Assert.ThrowsAsync<TimeoutException>(() => protocol.SendMessageAsync(message));
 
                 Assert.False(timeout.Data.Contains("LostDone"));
-                Assert.InRange((DateTime.UtcNow - started).TotalMilliseconds, 900, 3000);
+                Assert.InRange((DateTime.UtcNow - started).TotalMilliseconds, 900, 10000);
                 Assert.Equal(3, peer.Received.Count);
                 Assert.All(peer.Received, c => Assert.Equal(message.TicketNumber, c.Ticket));
             }

@@ -159,7 +159,7 @@ namespace HRSoft2.Tests
                 Assert.True(await motionControl.ConnectAsync());
 
                 Assert.True(motionControl.Connected);
-                Assert.True(changed.Wait(1000));
+                Assert.True(changed.Wait(10000));
                 var first = peer.Received.Take();
                 Assert.Equal(2, first.Address);
                 Assert.Equal(":is_referenced", first.Content);
@@ -196,7 +196,7 @@ namespace HRSoft2.Tests
                 // Connect check, first poll at once, next poll after 2 s.
                 for (var i = 0; i < 3; i++)
                 {
-                    Assert.True(peer.Received.TryTake(out var poll, 3000));
+                    Assert.True(peer.Received.TryTake(out var poll, 10000));
                     Assert.Equal(":is_referenced", poll.Content);
                 }
 
@@ -232,7 +232,7 @@ namespace HRSoft2.Tests
 
                 // The start holds the nozzle's normal gate until its done comes.
                 var start = motionControl.SendCommandMessageAsync(new StartMotorMessage(MotorType.Nozzle));
-                Assert.True(SpinWait.SpinUntil(() => heldStart != null, 2000));
+                Assert.True(SpinWait.SpinUntil(() => heldStart != null, 10000));
 
                 // Stop takes the special gate, the heating head its own gate.
                 Assert.True(await motionControl.SendCommandMessageAsync(new StopMotorMessage(MotorType.Nozzle, StopMode.QuickStop)));

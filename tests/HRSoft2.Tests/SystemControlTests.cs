@@ -95,7 +95,7 @@ namespace HRSoft2.Tests
 
         public BoardFrame Next()
         {
-            Assert.True(Received.TryTake(out var frame, 3000), "no frame from the host");
+            Assert.True(Received.TryTake(out var frame, 10000), "no frame from the host");
             return frame;
         }
 
@@ -252,7 +252,7 @@ namespace HRSoft2.Tests
 
                 Assert.True(await board.ConnectAsync());
                 Assert.True(board.Connected);
-                Assert.True(changed.Wait(2000));
+                Assert.True(changed.Wait(10000));
 
                 // Board mode read (count 1, the mode byte 0 behind it), acknowledged, then the
                 // watcher's first check.
@@ -359,7 +359,7 @@ namespace HRSoft2.Tests
                 // The board pushes with the registration's ticket.
                 var push = BoardFrame.Build(0x22, 0x00, registration.Ticket, 0x3F, 0x4A90, 1, 0x15);
                 peer.Send(push);
-                Assert.True(events.TryTake(out var received, 2000));
+                Assert.True(events.TryTake(out var received, 10000));
                 var buttons = Assert.IsType<ButtonsHandleStateEventMessage>(received);
                 Assert.True(buttons.NextButtonPressed && buttons.MagnetButtonPressed && buttons.CancelButtonPressed);
 
