@@ -36,11 +36,10 @@ namespace HRSoft2.Tests
         public readonly AppDomain SqlDomain;
         public readonly string Server;
         public readonly string Folder = Path.Combine(Path.GetTempPath(), "hrsoft2-dal-" + Guid.NewGuid().ToString("N"));
-        private static Assembly _presentationCore;
 
         public DataAccessLayerFixture()
         {
-            AppDomain.CurrentDomain.AssemblyResolve += ResolvePresentationCore;
+            ScreenStandIns.EnsureWpf();
             SqlDomain = AppDomain.CreateDomain("SqlServerStandIn", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory });
             SqlDomain.SetData("folder", Folder);
             SqlDomain.DoCallBack(DataAccessLayerSqlServer.Start);
@@ -52,21 +51,8 @@ namespace HRSoft2.Tests
             Password = "x", UserID = "sa", DataSource = Server, InitialCatalog = "HRSoft2", IntegratedSecurity = false
         }.ToString();
 
-        private static Assembly ResolvePresentationCore(object sender, ResolveEventArgs args)
-        {
-            if (!args.Name.StartsWith("PresentationCore,")) return null;
-            if (_presentationCore == null)
-            {
-                var assembly = AppDomain.CurrentDomain.DefineDynamicAssembly(new AssemblyName("PresentationCore"), AssemblyBuilderAccess.Run);
-                assembly.DefineDynamicModule("PresentationCore").DefineType("System.Windows.Media.Imaging.BitmapSource", TypeAttributes.Public).CreateType();
-                _presentationCore = assembly;
-            }
-            return _presentationCore;
-        }
-
         public void Dispose()
         {
-            AppDomain.CurrentDomain.AssemblyResolve -= ResolvePresentationCore;
             SqlDomain.DoCallBack(DataAccessLayerSqlServer.Stop);
             AppDomain.Unload(SqlDomain);
             Directory.Delete(Folder, true);

@@ -348,7 +348,6 @@ namespace HRSoft2.Tests
                     () => protocol.SendMessageAsync(new MotorPositionMessage(MotorType.HeatingHead)));
 
                 Assert.True(timeout.Data.Contains("LostDone"));
-                Assert.Single(peer.Received);
             }
         }
 

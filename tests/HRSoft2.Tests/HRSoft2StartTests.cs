@@ -62,11 +62,10 @@ namespace HRSoft2.Tests
         public readonly AppDomain SqlDomain;
         public readonly string Folder = Path.Combine(Path.GetTempPath(), "hrsoft2-start-" + Guid.NewGuid().ToString("N"));
         public readonly StartWithoutWpf Start;
-        private static Assembly _presentationCore;
 
         public HRSoft2StartFixture()
         {
-            AppDomain.CurrentDomain.AssemblyResolve += ResolvePresentationCore;
+            ScreenStandIns.EnsureWpf();
             SqlDomain = AppDomain.CreateDomain("SqlServerStandIn", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory });
             SqlDomain.SetData("folder", Folder);
             SqlDomain.DoCallBack(HRSoft2StartSqlServer.Start);
@@ -96,22 +95,9 @@ namespace HRSoft2.Tests
             Start.Run();
         }
 
-        private static Assembly ResolvePresentationCore(object sender, ResolveEventArgs args)
-        {
-            if (!args.Name.StartsWith("PresentationCore,")) return null;
-            if (_presentationCore == null)
-            {
-                var assembly = AppDomain.CurrentDomain.DefineDynamicAssembly(new AssemblyName("PresentationCore"), AssemblyBuilderAccess.Run);
-                assembly.DefineDynamicModule("PresentationCore").DefineType("System.Windows.Media.Imaging.BitmapSource", TypeAttributes.Public).CreateType();
-                _presentationCore = assembly;
-            }
-            return _presentationCore;
-        }
-
         public void Dispose()
         {
             Start.Container.Dispose();
-            AppDomain.CurrentDomain.AssemblyResolve -= ResolvePresentationCore;
             SqlDomain.DoCallBack(HRSoft2StartSqlServer.Stop);
             AppDomain.Unload(SqlDomain);
             Directory.Delete(Folder, true);
