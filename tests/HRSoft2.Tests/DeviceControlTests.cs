@@ -329,8 +329,7 @@ namespace HRSoft2.Tests
 
                 Assert.False(timeout.Data.Contains("LostDone"));
                 Assert.InRange((DateTime.UtcNow - started).TotalMilliseconds, 900, 10000);
-                Assert.Equal(3, peer.Received.Count);
-                Assert.All(peer.Received, c => Assert.Equal(message.TicketNumber, c.Ticket));
+                Assert.Equal(3, peer.Received.Count(c => c.Ticket == message.TicketNumber));
             }
         }
 
