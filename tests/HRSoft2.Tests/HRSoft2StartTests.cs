@@ -68,7 +68,7 @@ namespace HRSoft2.Tests
             ScreenStandIns.EnsureWpf();
             SqlDomain = AppDomain.CreateDomain("SqlServerStandIn", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory });
             SqlDomain.SetData("folder", Folder);
-            SqlDomain.DoCallBack(HRSoft2StartSqlServer.Start);
+            SqlDomain.DoCallBack(DataAccessLayerSqlServer.Start);
 
             var closed = new TcpListener(IPAddress.Loopback, 0);
             closed.Start();
@@ -98,25 +98,9 @@ namespace HRSoft2.Tests
         public void Dispose()
         {
             Start.Container.Dispose();
-            SqlDomain.DoCallBack(HRSoft2StartSqlServer.Stop);
+            SqlDomain.DoCallBack(DataAccessLayerSqlServer.Stop);
             AppDomain.Unload(SqlDomain);
             Directory.Delete(Folder, true);
-        }
-    }
-
-    public static class HRSoft2StartSqlServer
-    {
-        private static TdsServer _server;
-
-        public static void Start()
-        {
-            _server = TdsServer.Start(0, (string)AppDomain.CurrentDomain.GetData("folder"), false);
-            AppDomain.CurrentDomain.SetData("port", _server.Port);
-        }
-
-        public static void Stop()
-        {
-            _server.Stop();
         }
     }
 
