@@ -491,7 +491,7 @@ namespace LogReport
                 
                 //collect the positioning results directory
 
-                if (SelectedDevice.IsCheckedPositioningResults)
+                if (SelectedDevice.IsCheckedPositioningResults && SelectedDevice.PositionResultsVisibility)
                 {
                     zip.AddDirectory(SelectedDevice.PositioningResultsLocation, "PositioningResults");
                     //file name change
