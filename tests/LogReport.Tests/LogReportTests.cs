@@ -114,10 +114,24 @@ namespace LogReport.Tests
         }
 
         /// <summary>
+        /// Ticks "All" for the selected device, fills the details and a picture and reads the zip the report writes.
         /// The report command first asks IsDirectoryWritsbleService, which reads the folder's Windows ACL: Mono
         /// throws PlatformNotSupportedException there, so the rest of the command (InitInformationManagers,
         /// which collects and zips) is run here directly.
         /// </summary>
+        private ZipFile ReportAll(ShellWindowViewModel vm)
+        {
+            vm.SelectedDevice.IsAllChecked = true;
+            Fill(vm.NecessaryInfo);
+            vm.ZipFileDestinationLocation = Directory.CreateDirectory(Path.Combine(Root, "out")).FullName;
+            WriteFile(Root, "photo.png", "png");
+            vm.PictureLocation = Path.Combine(Root, "photo.png");
+
+            typeof(ShellWindowViewModel).GetMethod("InitInformationManagers", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(vm, null);
+
+            return ZipFile.Read(vm.ZipFileDestinationLocation + "\\HRLogs" + vm.SelectedDevice.DeviceName + "--ACME.zip");
+        }
+
         [Fact]
         public void Report_ZipsTheDeviceFilesPictureCommentsAndSystemInformation()
         {
@@ -127,15 +141,8 @@ namespace LogReport.Tests
             WinDir(@"C:\HRTemp\HRLogsTemp");
             WriteConfig(Device("HR1", @"C:\LR\Logs", @"C:\LR\Params", @"C:\LR\Pos"));
             var vm = StartProgram();
-            vm.SelectedDevice.IsAllChecked = true;
-            Fill(vm.NecessaryInfo);
-            vm.ZipFileDestinationLocation = Directory.CreateDirectory(Path.Combine(Root, "out")).FullName;
-            WriteFile(Root, "photo.png", "png");
-            vm.PictureLocation = Path.Combine(Root, "photo.png");
 
-            typeof(ShellWindowViewModel).GetMethod("InitInformationManagers", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(vm, null);
-
-            using (var zip = ZipFile.Read(vm.ZipFileDestinationLocation + "\\HRLogsHR1--ACME.zip"))
+            using (var zip = ReportAll(vm))
             {
                 Assert.Equal("Laser drifts after warm-up", Read(zip, "Comments.txt"));
                 Assert.Equal("png", Read(zip, "photo.png"));
@@ -144,6 +151,24 @@ namespace LogReport.Tests
                 Assert.Equal("x=1", Read(zip, "PositioningResults/r1.txt"));
                 Assert.StartsWith("Firmware version:  1.2\n", Read(zip, "SystemInformation/SystemInformation.txt"));
                 Assert.Contains("Serial number:  SN42\n", Read(zip, "SystemInformation/SystemInformation.txt"));
+            }
+        }
+
+        /// <summary>An HR550 without a positioning folder has its positioning box hidden, but "All" ticks it.</summary>
+        [Fact]
+        public void Report_DeviceWithoutPositioningFolder_AllZipsItsOtherFiles()
+        {
+            WriteFile(WinDir(@"C:\LR\Logs"), "a.log", "log line");
+            WriteFile(WinDir(@"C:\LR\Params"), "p.ini", "speed=3");
+            WinDir(@"C:\HRTemp\HRLogsTemp");
+            WriteConfig(Device("HR600", @"C:\LR\Logs"), Device("HR550", @"C:\LR\Logs", @"C:\LR\Params"));
+            var vm = StartProgram();
+            vm.SelectedDevice = vm.AvailableDevices[1];
+
+            using (var zip = ReportAll(vm))
+            {
+                Assert.Equal(new[] { "Comments.txt", "photo.png", "LogFiles/a.log", "ParameterFiles/p.ini", "SystemInformation/SystemInformation.txt" },
+                    zip.Entries.Where(e => !e.IsDirectory).Select(e => e.FileName));
             }
         }
 
