@@ -4,6 +4,7 @@ using Pridanex.HRSoft.Framework.Common.Interfaces.Enums;
 using Pridanex.HRSoft.Framework.Modules.ProfileManagement.UI.View;
 using Pridanex.HRSoft.Framework.Modules.ProfileManagement.UI.ViewModel;
 using Pridanex.HRSoft.Framework.UI.Data.Services.ModuleNavigationService;
+using Pridanex.HRSoft.Framework.UI.Data.Services.ResourceService;
 using Pridanex.HRSoft.Framework.UI.Localization;
 using Pridanex.HRSoft.Framework.UI.UI.View;
 using Microsoft.Practices.Prism.Modularity;
@@ -57,6 +58,9 @@ namespace Pridanex.HRSoft.Framework.Modules.ProfileManagement.UI
 
             // The dialogs of the screen show the loading overlay by this name.
             _container.RegisterType(typeof(object), typeof(LoadingView), nameof(LoadingView), new TransientLifetimeManager());
+
+            // The templates of the screen's dialogs (new profile from a template, assign users).
+            _container.TryResolve<IResourceService>()?.AddResourceDictionary(new Uri("pack://application:,,,/Pridanex.HRSoft.Framework.Modules.ProfileManagement.UI;component/Resources/DataTemplates.xaml"));
 
             // Only users with the profile management permission see the screen.
             _moduleNavigationService.RegisterEntryPoint("ProfileManagement_ModuleName", "MainRegion", "Group1", typeof(ManagementViewModel), typeof(ManagementView), Application.Current?.TryFindResource("ProfileIcon"), PridanexPermissionName.ProfileManagement.ToString());
