@@ -112,6 +112,7 @@ namespace SqlServerStandIn
             byte done = inProc ? (byte)0xFF : (byte)0xFD;
             if (Trace) Console.Error.WriteLine("[" + Database + "] " + sql + (prms == null ? "" : " -- " + string.Join(", ", prms.Select(p => p.Key + "=" + p.Value))));
             var statements = SqlTranslator.Split(sql ?? "");
+            bool fmtOnly = _fmtOnly, keyInfo = _keyInfo; // SET options made inside sp_executesql (inProc) end with it, as on SQL Server
             for (int i = 0; i < statements.Count; i++)
             {
                 try
@@ -123,10 +124,12 @@ namespace SqlServerStandIn
                     var err = AsSqlError(e);
                     w.Message(true, err.Number, err.Class, err.Message);
                     w.Done(done, (ushort)(inProc ? 0x03 : 0x02), 0, 0);
+                    if (inProc) { _fmtOnly = fmtOnly; _keyInfo = keyInfo; }
                     return false;
                 }
             }
             if (statements.Count == 0 && !inProc) w.Done(0xFD, 0, 0, 0);
+            if (inProc) { _fmtOnly = fmtOnly; _keyInfo = keyInfo; }
             return true;
         }
 
