@@ -354,7 +354,7 @@ namespace Pridanex.WCF.Lib.Ado.Tabels
 
 		public bool UpdatePrintPosition(SqlTransaction sqlTrans, uint nId, int nPosX, int nPosY)
 		{
-			string statement = "Update " + TableName + " Set C022 = " + Convert.ToString(nPosX) + ", C023 = " + Convert.ToString(nPosY) + "  Where C000 = " + Convert.ToString(nId);
+			string statement = "Update " + TableName + " Set C024 = " + Convert.ToString(nPosX) + ", C025 = " + Convert.ToString(nPosY) + "  Where C000 = " + Convert.ToString(nId);
 
 			try
 			{
