@@ -1079,7 +1079,7 @@ namespace Pridanex.WCF.Lib.Ado.Layer
             }
 
             // Each piece between separators is executed as its own statement.
-            string[] astatements = Regex.Split(stext, "GO");
+            string[] astatements = Regex.Split(stext, @"^\s*GO\s*$", RegexOptions.Multiline | RegexOptions.IgnoreCase);
             if (astatements.Length == 0)
                 return false;
 
