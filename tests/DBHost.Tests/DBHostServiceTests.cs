@@ -153,6 +153,51 @@ namespace DBHost.Tests
         }
 
         [Fact]
+        public void SettingWrittenByCodeReadsBack()
+        {
+            var client = Connect();
+            var code = Guid.NewGuid().ToString("N").Substring(0, 3);
+
+            Assert.True(client.WriteSettingsByCode(0, new SettingsObj { SettingCode = code, Setting0 = "Deutsch", Setting11 = "1" }));
+            Assert.Equal("Deutsch", client.GetSettingsFromCode(0, code).Setting0);
+            Assert.True(client.WriteSettingsByCode(0, new SettingsObj { SettingCode = code, Setting0 = "English", Setting11 = "2" }));
+            var setting = client.GetSettingsFromCode(0, code);
+            Assert.Equal("English", setting.Setting0);
+            Assert.Equal("2", setting.Setting11);
+        }
+
+        [Fact]
+        public void UpdatedPrintPositionReadsBackWithTheProfil()
+        {
+            var client = Connect();
+            var userId = client.AddNewUser(0, new AppUser { sUserName = "bert-" + Guid.NewGuid().ToString("N").Substring(0, 8), sPassword = "geheim", nUserGroup = 1 });
+            Assert.Equal(1, client.GetRootUserNodesCount(userId, false));
+            var userNode = uint.Parse(client.GetUserNodeByIndex(0).Split('|')[0]);
+            var profilId = client.InsertNewProfil(0, new ProfilDataObj { Guid = Guid.NewGuid().ToString(), sProfilName = "QFN 48", nSynchronisation = 3 }, userNode);
+
+            Assert.True(client.UpdatePrintPosition(0, profilId, 120, -35));
+            var profil = client.GetProfilById(0, profilId);
+            Assert.Equal("120", profil.sPrintPosX);
+            Assert.Equal("-35", profil.sPrintPosY);
+            Assert.Equal(3u, profil.nSynchronisation);
+        }
+
+        [Fact]
+        public void ScriptWithGoInsideAValueImports()
+        {
+            var client = Connect();
+            var code = Guid.NewGuid().ToString("N").Substring(0, 3);
+            var script = Path.Combine(_host.SqlData, "import-" + code + ".sql");
+            File.WriteAllText(script, "INSERT INTO T_PRO_Settings (C000, C001, C002) VALUES (9001, '" + code + "', 'GOOD ONE')\r\nGO\r\n" +
+                                      "UPDATE T_PRO_Settings SET C003 = 'ALGOL' WHERE C001 = '" + code + "'\r\n  go \r\n");
+
+            Assert.True(client.StartDataImport(script));
+            var setting = client.GetSettingsFromCode(0, code);
+            Assert.Equal("GOOD ONE", setting.Setting0);
+            Assert.Equal("ALGOL", setting.Setting1);
+        }
+
+        [Fact]
         public void SuspendClosesTheEndpointAndResumeReopensIt()
         {
             Assert.True(Listens());
