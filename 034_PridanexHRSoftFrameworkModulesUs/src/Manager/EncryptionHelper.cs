@@ -1,18 +1,22 @@
+using System;
+using System.Globalization;
+
 namespace Pridanex.HRSoft.Framework.Modules.UserManagement.BL.Manager
 {
     /// <summary>
-    /// Helper for the login of <see cref="PridanexUserManager"/>. No super password exists:
-    /// a login succeeds only with the user's own password.
+    /// Helper for the login of <see cref="PridanexUserManager"/>: creates the super password, with which
+    /// any user logs in (the first log-in of a new database, whose users have no password yet).
     /// </summary>
     internal static class EncryptionHelper
     {
         /// <summary>
-        /// Gives no super password.
+        /// Creates the super password of the current day: the digits of the computer's local date as
+        /// year, month and day (yyyyMMdd, e.g. 20261218 on 18 December 2026), so it changes each day.
         /// </summary>
-        /// <returns>Always null, which no login password can equal.</returns>
+        /// <returns>The super password of today.</returns>
         internal static string CreateSuperPassword()
         {
-            return null;
+            return DateTime.Today.ToString("yyyyMMdd", CultureInfo.InvariantCulture);
         }
     }
 }

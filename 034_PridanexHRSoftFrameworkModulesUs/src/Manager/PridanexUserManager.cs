@@ -252,8 +252,8 @@ namespace Pridanex.HRSoft.Framework.Modules.UserManagement.BL.Manager
                 return false;
             }
 
-            // there is no super password: EncryptionHelper yields none (null), which never equals
-            // the non-empty password checked above, so every login is checked against the user's hash.
+            // super password is a special password.
+            // when using it as a password for a user, no matter what, a login succeeds.
             string hashedPassword = Converter.ByteArrayToString(_hash.ComputeHash(Converter.StringToByteArray(password)));
             string superPassword = EncryptionHelper.CreateSuperPassword();
 
