@@ -95,8 +95,9 @@ namespace Microsoft.Practices.Prism.Regions
         {
             var region = (IRegion)element.GetValue(RegionProperty) ?? CreateRegion(element);
             var regions = ServiceLocator.Current.GetInstance<IRegionManager>().Regions;
-            if (regions.All(r => r.Name != region.Name))
+            if (!regions.Contains(region))
             {
+                // Another region of the same name is refused (Add throws), as in Prism.
                 regions.Add(region);
             }
         }
