@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using System.Runtime.Remoting.Messaging;
 using System.Runtime.Remoting.Proxies;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Microsoft.Practices.Prism.Regions;
 using Microsoft.Practices.Unity;
@@ -23,7 +25,7 @@ namespace HRSoft2.Tests
     /// <summary>
     /// The rework screen's Previous (053's PreviousStep) on 026's WorkflowManagerHR550 and its embedded
     /// definition, with device stand-ins as in HR550ControlTests; and the region "ModuleMainRegion" that
-    /// 053's ReworkView hosts, which the Prism stand-in keeps to one region of that name.
+    /// 053's ReworkView hosts, declared by no other view.
     /// </summary>
     public class ReworkPreviousStepTests
     {
@@ -110,16 +112,16 @@ namespace HRSoft2.Tests
             }
         }
 
+        /// <summary>Prism refuses a second region of one name: each region is declared by one view of the program.</summary>
         [Fact]
-        public void ASecondRegionOfOneName_IsRefused_TheFirstStays()
+        public void EachRegionName_IsDeclaredByOneViewOnly()
         {
-            var regionManager = new RegionManager();
-            var shown = new SingleActiveRegion { Name = "ModuleMainRegion" };
-            regionManager.Regions.Add(shown);
-
-            Assert.Throws<ArgumentException>(() => regionManager.Regions.Add(new SingleActiveRegion { Name = "ModuleMainRegion" }));
-
-            Assert.Same(shown, regionManager.Regions["ModuleMainRegion"]);
+            var root = AppDomain.CurrentDomain.BaseDirectory;
+            while (!File.Exists(Path.Combine(root, "Program.sln"))) root = Path.GetDirectoryName(root.TrimEnd(Path.DirectorySeparatorChar));
+            var declared = Directory.GetDirectories(root, "0*").SelectMany(part => Directory.GetFiles(part, "*.xaml", SearchOption.AllDirectories))
+                .SelectMany(file => Regex.Matches(File.ReadAllText(file), "RegionManager.RegionName=\"(\\w+)\"").Cast<Match>().Select(m => new { m.Groups[1].Value, file }))
+                .GroupBy(region => region.Value).Where(region => region.Count() > 1).Select(region => region.Key + ": " + string.Join(", ", region.Select(r => r.file)));
+            Assert.Empty(declared);
         }
     }
 }
