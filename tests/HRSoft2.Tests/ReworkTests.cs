@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Microsoft.Practices.Prism.Regions;
 using Microsoft.Practices.Unity;
@@ -201,6 +203,18 @@ namespace HRSoft2.Tests
             viewModel.ProfileSelectorCommand.Execute(null);
 
             Assert.Equal(new Enum[] { ReworkActionType.RedoLastStep, ReworkActionType.OpenProfileSelector }, manager.Actions);
+        }
+
+        /// <summary>Prism refuses a second region of one name: each region is declared by one view of the program.</summary>
+        [Fact]
+        public void EachRegionName_IsDeclaredByOneViewOnly()
+        {
+            var root = AppDomain.CurrentDomain.BaseDirectory;
+            while (!File.Exists(Path.Combine(root, "Program.sln"))) root = Path.GetDirectoryName(root.TrimEnd(Path.DirectorySeparatorChar));
+            var declared = Directory.GetDirectories(root, "0*").SelectMany(part => Directory.GetFiles(part, "*.xaml", SearchOption.AllDirectories))
+                .SelectMany(file => Regex.Matches(File.ReadAllText(file), "RegionManager.RegionName=\"(\\w+)\"").Cast<Match>().Select(m => new { m.Groups[1].Value, file }))
+                .GroupBy(region => region.Value).Where(region => region.Count() > 1).Select(region => region.Key + ": " + string.Join(", ", region.Select(r => r.file)));
+            Assert.Empty(declared);
         }
     }
 }
