@@ -5,7 +5,9 @@ using Pridanex.HRSoft.Framework.Common.Interfaces;
 using Pridanex.HRSoft.Framework.Common.Interfaces.Manager;
 using log4net;
 using Microsoft.Practices.Prism.Modularity;
+using Microsoft.Practices.Prism.UnityExtensions;
 using Microsoft.Practices.Unity;
+using Pridanex.HRSoft.Framework.UI.Localization;
 
 namespace Pridanex.HRSoft.Framework.Common.HRSoftControl
 {
@@ -42,6 +44,8 @@ namespace Pridanex.HRSoft.Framework.Common.HRSoftControl
             {
                 Logger.Debug("Registering some necessary managers to the unity container......");
             }
+            // The texts of these managers: the firmware error messages and their dialogs.
+            _container.TryResolve<ILocalizationService>()?.RegisterLocalizationManager(Properties.Resources.ResourceManager);
             // ContainerControlledLifetimeManager keeps one instance per container, so every
             // resolve of these interfaces gets the same object, and the active profile held by the
             // profile manager is shared app-wide.

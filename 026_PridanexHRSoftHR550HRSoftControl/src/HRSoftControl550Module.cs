@@ -65,6 +65,8 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl
 
             // Register resource manager for errorbox strings
             _localizationService.RegisterLocalizationManager(Properties.Resources.ResourceManager);
+            // and for the system status view models of 010, whose templates follow
+            _localizationService.RegisterLocalizationManager(Pridanex.HRSoft.HR550.UI.Properties.Resources.ResourceManager);
 
             // Register resources for the view model xaml
             _resourceService.AddResourceDictionary(new Uri(@"pack://application:,,,/Pridanex.HRSoft.HR550.UI;component/Resources/ViewModelResolution.xaml"));

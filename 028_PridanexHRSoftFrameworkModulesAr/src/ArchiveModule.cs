@@ -1,10 +1,12 @@
 using System;
 using System.Windows;
 using Microsoft.Practices.Prism.Modularity;
+using Microsoft.Practices.Prism.UnityExtensions;
 using Microsoft.Practices.Unity;
 using Pridanex.HRSoft.Framework.Modules.Archive.UI.View;
 using Pridanex.HRSoft.Framework.Modules.Archive.UI.ViewModel;
 using Pridanex.HRSoft.Framework.UI.Data.Services.ModuleNavigationService;
+using Pridanex.HRSoft.Framework.UI.Localization;
 
 namespace Pridanex.HRSoft.Framework.Modules.Archive.UI
 {
@@ -43,6 +45,7 @@ namespace Pridanex.HRSoft.Framework.Modules.Archive.UI
             _container.RegisterType(typeof(object), typeof(ArchiveGraphView), nameof(ArchiveGraphView), new TransientLifetimeManager());
             _container.RegisterType(typeof(object), typeof(ArchiveGraphAdditionalView), nameof(ArchiveGraphAdditionalView), new TransientLifetimeManager());
 
+            _container.TryResolve<ILocalizationService>()?.RegisterLocalizationManager(Properties.Resources.ResourceManager);
             _moduleNavigationService.RegisterEntryPoint("Archive_ModuleName", "MainRegion", "Group1", typeof(ArchiveViewModel), typeof(ArchiveView), Application.Current?.TryFindResource("ArchiveIcon"));
         }
     }

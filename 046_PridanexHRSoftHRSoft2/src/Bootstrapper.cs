@@ -66,6 +66,11 @@ namespace Pridanex.HRSoft.HRSoft2
             Container.RegisterType<INotificationService, NotificationService>(new ContainerControlledLifetimeManager());
             Container.RegisterType<IPridanexSettingManager, PridanexSettingManager>(new ContainerControlledLifetimeManager());
             Container.RegisterType<ICloudService, PridanexFtpService>(new ContainerControlledLifetimeManager());
+
+            // The texts of the services and dialogs the shell and all modules use.
+            var localizationService = Container.Resolve<ILocalizationService>();
+            localizationService.RegisterLocalizationManager(Framework.UI.Data.Properties.Resources.ResourceManager);
+            localizationService.RegisterLocalizationManager(Framework.UI.UI.Properties.Resources.ResourceManager);
         }
 
         protected override DependencyObject CreateShell()

@@ -4,6 +4,7 @@ using Microsoft.Practices.Prism.UnityExtensions;
 using Microsoft.Practices.Unity;
 using Pridanex.HRSoft.Framework.Modules.Administration.UI.ViewModel.Base;
 using Pridanex.HRSoft.Framework.UI.Data.Services.ResourceService;
+using Pridanex.HRSoft.Framework.UI.Localization;
 using Pridanex.HRSoft.HR550.Modules.Administration.View;
 using Pridanex.HRSoft.HR550.Modules.Administration.ViewModel;
 using Pridanex.HRSoft.HR550.Modules.Administration.ViewModel.TeachIn;
@@ -37,6 +38,7 @@ namespace Pridanex.HRSoft.HR550.Modules.Administration
 
             _container.RegisterType(typeof(object), typeof(TeachInWorkflowView), nameof(TeachInWorkflowView), new TransientLifetimeManager());
 
+            _container.TryResolve<ILocalizationService>()?.RegisterLocalizationManager(Properties.Resources.ResourceManager);
             _container.TryResolve<IResourceService>()?.AddResourceDictionary(new Uri("pack://application:,,,/Pridanex.HRSoft.HR550.Modules.Administration;component/Resources/DataTemplates.xaml"));
         }
     }

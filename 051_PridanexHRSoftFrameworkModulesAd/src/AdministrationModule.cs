@@ -1,11 +1,13 @@
 using System;
 using System.Windows;
 using Microsoft.Practices.Prism.Modularity;
+using Microsoft.Practices.Prism.UnityExtensions;
 using Microsoft.Practices.Unity;
 using Pridanex.HRSoft.Framework.Modules.Administration.UI.View;
 using Pridanex.HRSoft.Framework.Modules.Administration.UI.View.OptionsView;
 using Pridanex.HRSoft.Framework.Modules.Administration.UI.ViewModel;
 using Pridanex.HRSoft.Framework.UI.Data.Services.ModuleNavigationService;
+using Pridanex.HRSoft.Framework.UI.Localization;
 
 namespace Pridanex.HRSoft.Framework.Modules.Administration.UI
 {
@@ -43,6 +45,7 @@ namespace Pridanex.HRSoft.Framework.Modules.Administration.UI
             _container.RegisterType(typeof(object), typeof(DeviceOptionsView), nameof(DeviceOptionsView), new TransientLifetimeManager());
             _container.RegisterType(typeof(object), typeof(PixelShiftWorkflowView), nameof(PixelShiftWorkflowView), new TransientLifetimeManager());
 
+            _container.TryResolve<ILocalizationService>()?.RegisterLocalizationManager(Properties.Resources.ResourceManager);
             _moduleNavigationService.RegisterEntryPoint("Administration_ModuleName", "MainRegion", "Group2", typeof(AdministrationViewModel), typeof(AdministrationView), Application.Current?.TryFindResource("AdministrationIcon"));
         }
     }

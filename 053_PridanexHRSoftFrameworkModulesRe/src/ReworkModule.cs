@@ -6,8 +6,10 @@ using Pridanex.HRSoft.Framework.Modules.Rework.View.ProfileSelector;
 using Pridanex.HRSoft.Framework.Modules.Rework.View.Workflow;
 using Pridanex.HRSoft.Framework.Modules.Rework.ViewModel;
 using Pridanex.HRSoft.Framework.UI.Data.Services.ModuleNavigationService;
+using Pridanex.HRSoft.Framework.UI.Localization;
 using Pridanex.HRSoft.Framework.UI.UI.View;
 using Microsoft.Practices.Prism.Modularity;
+using Microsoft.Practices.Prism.UnityExtensions;
 using Microsoft.Practices.Unity;
 
 namespace Pridanex.HRSoft.Framework.Modules.Rework
@@ -59,6 +61,8 @@ namespace Pridanex.HRSoft.Framework.Modules.Rework
             _container.RegisterType(typeof(object), typeof(WorkflowView), nameof(WorkflowView), new TransientLifetimeManager());
             _container.RegisterType(typeof(object), typeof(WorkflowHeaderView), nameof(WorkflowHeaderView), new TransientLifetimeManager());
             _container.RegisterType(typeof(object), typeof(LoadingView), nameof(LoadingView), new TransientLifetimeManager());
+
+            _container.TryResolve<ILocalizationService>()?.RegisterLocalizationManager(Properties.Resources.ResourceManager);
 
             // ReworkView hosts the ModuleMainRegion that ReworkViewModel fills with the profile
             // selector and the workflow.
