@@ -293,10 +293,10 @@ namespace COM
                             // Mode 0 keeps the new transport height at least as high as the base
                             // transport position, and stores it when raised.
                             if (PositionManager.positions[EnPositions.PickerTransportPieceZ].Z <
-                                PositionManager.positions[EnPositions.ParkingPosition].Z)
+                                PositionManager.positions[EnPositions.PositionSubstrateTransport].Z)
                             {
                                 PositionManager.positions[EnPositions.PickerTransportPieceZ].Z =
-                                    PositionManager.positions[EnPositions.ParkingPosition].Z;
+                                    PositionManager.positions[EnPositions.PositionSubstrateTransport].Z;
                                 PositionManager.WritePosition(EnPositions.PickerTransportPieceZ);
                                 returnValue = 3;
                             }
@@ -309,12 +309,12 @@ namespace COM
                     case 1:
                         {
                             if (PositionManager.positions[EnPositions.PickerTransportPieceZ].Z >=
-                                PositionManager.positions[EnPositions.ParkingPosition].Z)
+                                PositionManager.positions[EnPositions.PositionSubstrateTransport].Z)
                             {
                                 // Mode 1 places the transport height 1000 below the waste tray Z.
                                 // For example, a tray Z of 9000 gives 8000.
                                 PositionManager.positions[EnPositions.PickerTransportPieceZ].Z =
-                                    PositionManager.positions[EnPositions.SwitchOffPosition].Z -
+                                    PositionManager.positions[EnPositions.PositionWasteTray].Z -
                                     1000;
                                 PositionManager.WritePosition(EnPositions.PickerTransportPieceZ);
                                 returnValue = 2;
@@ -937,7 +937,7 @@ namespace COM
         {
             try
             {
-                _gotoPositioningResults = EnGoToPosition.EnPosInProgress;
+                _gotoPositioningResults = EnGoToPosition.CheckingPosition;
                 State = EnState.EnDriveAbsolut;
 
 
@@ -1031,7 +1031,7 @@ namespace COM
                             }
                             else
                             {
-                                return EnGoToPosition.EnNotValidPosition;
+                                return EnGoToPosition.PositioningNotAllowed;
                             }
                         }
 
@@ -1047,7 +1047,7 @@ namespace COM
                             }
                             else
                             {
-                                return EnGoToPosition.EnNotValidPosition;
+                                return EnGoToPosition.PositioningNotAllowed;
                             }
                         }
 
@@ -1087,7 +1087,7 @@ namespace COM
                             }
                             else
                             {
-                                return EnGoToPosition.EnNotValidPosition;
+                                return EnGoToPosition.PositioningNotAllowed;
                             }
                         }
 
@@ -1102,7 +1102,7 @@ namespace COM
                             }
                             else
                             {
-                                return EnGoToPosition.EnNotValidPosition;
+                                return EnGoToPosition.PositioningNotAllowed;
                             }
                         }
 
@@ -1131,7 +1131,7 @@ namespace COM
                     if (NoPositionChanges(NextPosition, ActualPosition))
                     {
                         NoChangesRequired(pos);
-                        if ((_gotoPositioningResults == EnGoToPosition.EnPosInProgress) ||
+                        if ((_gotoPositioningResults == EnGoToPosition.CheckingPosition) ||
                             ((int) _gotoPositioningResults == (int) EnCallResults.EnError))
                         {
                             _gotoPositioningResults = EnGoToPosition.EnNoPosChangesRequired;
@@ -1742,7 +1742,7 @@ namespace COM
                         break;
                     }
 
-                    if ((_gotoPositioningResults == EnGoToPosition.EnNotValidPosition) ||
+                    if ((_gotoPositioningResults == EnGoToPosition.PositioningNotAllowed) ||
                         (_gotoPositioningResults == EnGoToPosition.EnNotValidPosition))
                     {
                         break;
@@ -1811,7 +1811,7 @@ namespace COM
                         break;
                     }
 
-                    if ((_gotoPositioningResults == EnGoToPosition.EnNotValidPosition) ||
+                    if ((_gotoPositioningResults == EnGoToPosition.PositioningNotAllowed) ||
                         (_gotoPositioningResults == EnGoToPosition.EnNotValidPosition))
                     {
                         break;
@@ -2483,7 +2483,7 @@ namespace COM
             {
                 // Old firmware also allows X/Y jogging while the time window opened by
                 // MovingXYAxisEnabled is still running.
-                state = ActualPosition.Z <= PositionManager.GetPosition(EnPositions.SwitchOffPosition).Z ||
+                state = ActualPosition.Z <= PositionManager.GetPosition(EnPositions.PositionWasteTray).Z ||
                         ManualDriveState == EnManualDriveState.EnManualDrivingEnabled
                     ? EnManualDriveState.EnManualDrivingEnabled
                     : EnManualDriveState.EnXYDrivingDisabledBySoftSafetyMode;
@@ -2876,7 +2876,7 @@ namespace COM
         {
             // A result still at CheckingPosition keeps the system blocked. Every other result
             // lifts the block.
-            if (_gotoPositioningResults != EnGoToPosition.EnPosInProgress)
+            if (_gotoPositioningResults != EnGoToPosition.CheckingPosition)
             {
                 SystemBlocked = false;
             }

@@ -725,8 +725,8 @@ namespace HR600DemoAppUEye.Processing
         {
             // Both spans are absolute differences, so start and stop may lie in either order.
             int deltaPixelsTotal = Math.Abs(_inspectionManager.StartYy - _inspectionManager.StopYy);
-            IPosition startPosition = iCOM.GetPosition(EnPositions.CalibrationStartPositionY);
-            IPosition goalPosition = iCOM.GetPosition(EnPositions.CalibrationStopPositionY);
+            IPosition startPosition = iCOM.GetPosition(EnPositions.ScaleEstimationStart);
+            IPosition goalPosition = iCOM.GetPosition(EnPositions.ScaleEstimationStop);
             int deltaMotor = Math.Abs(startPosition.Y - goalPosition.Y);
             // Scales the pixel span per motor step by the shift. For example, 400 pixels over 1000
             // steps with shiftFactor 2 and motor shift 50 gives 400*2*50/1000 = 40. The division

@@ -313,8 +313,8 @@ namespace HR600DemoAppUEye.Processing
                     MoveHeatingHead(MinNumberOfFiducialsForCalculation);
                     MovePipette(1);
 
-                    WritePosition(EnPositions.DevicePosition, State, (PositioningSubStates)SubState, 1, StandardTimeout);
-                    if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.DevicePosition, 1, StandardTimeout)))
+                    WritePosition(EnPositions.Transfer, State, (PositioningSubStates)SubState, 1, StandardTimeout);
+                    if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.Transfer, 1, StandardTimeout)))
                     {
                         AbortProcess();
                     }
@@ -579,7 +579,7 @@ namespace HR600DemoAppUEye.Processing
                     // The bottom light is set to the value found for the top camera mark search.
                     ChangeBottomLight(lightValueBottomFindFiducialsTop);
 
-                    IPosition start = iCOM.GetPosition(EnPositions.DevicePosition);
+                    IPosition start = iCOM.GetPosition(EnPositions.Transfer);
                     // The first position is the transfer position with Y offset by twice the scale
                     // estimation motor shift. X and Z are taken from the transfer position.
                     IPosition calPosXAxisNegative = new PositionHR600(start.X, start.Y + 2 * _inspectionManager.ScaleEstimationMotorShift,
@@ -661,7 +661,7 @@ namespace HR600DemoAppUEye.Processing
                     break;
 
                 case TopImageToMotorSubstates.MoveToSecondPosition:
-                    IPosition xAxisPositivePos = iCOM.GetPosition(EnPositions.DevicePosition);
+                    IPosition xAxisPositivePos = iCOM.GetPosition(EnPositions.Transfer);
                     // Only the Y axis is masked, so X and Z stay where the first move left them.
                     // The stage therefore moves by exactly one ScaleEstimationMotorShift in Y (3x
                     // minus 2x). That single shift is what CalculateConversionFactor divides by.

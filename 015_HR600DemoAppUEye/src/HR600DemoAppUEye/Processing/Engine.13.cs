@@ -151,7 +151,7 @@ namespace HR600DemoAppUEye.Processing
                     }
 
                     // read position -> Z hight
-                    IPosition position = this.iCOM.GetPosition(EnPositions.TargetPosition);
+                    IPosition position = this.iCOM.GetPosition(EnPositions.actual);
                     // Takes the actual X and Y reached after the fixed Target move.
                     this._newTargetPos = new Position(position.X, position.Y, 0, 0, (byte)(Position.X_DIRECTION | Position.Y_DIRECTION));
 
@@ -170,7 +170,7 @@ namespace HR600DemoAppUEye.Processing
                     }
                     
                     // go to final Z- Height mm
-                    var zPosition = new Position(0, 0, this.iCOM.GetPosition(EnPositions.DevicePosition).Z, 0, Position.Z_DIRECTION);
+                    var zPosition = new Position(0, 0, this.iCOM.GetPosition(EnPositions.FocusSet).Z, 0, Position.Z_DIRECTION);
                     WritePosition(zPosition, this.State, (PositioningSubStates)this.SubState, 0, StandardTimeout);
                     if (ErrorHandling.Positioning(this.iCOM.GoToPosition(zPosition, 0, StandardTimeout)) == false)
                     {
@@ -352,7 +352,7 @@ namespace HR600DemoAppUEye.Processing
                         // The actual position is read only after this wait following ReadPosition.
                         ThreadUtil.WaitParallel(WaitAfterReadPosition);
                         this._newTargetPos = this.iCOM.GetActualPosition();
-                        this.iCOM.SaveActualPositionAs(EnPositions.TargetPosition);
+                        this.iCOM.SaveActualPositionAs(EnPositions.actual);
 
                         // Moves diagonally by ScaleEstimationOffset each way. From a target at
                         // (5000, 3000) it goes to (5100, 2900), then to (4900, 3100).

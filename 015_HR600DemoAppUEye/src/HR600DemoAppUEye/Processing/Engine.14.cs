@@ -49,15 +49,15 @@ namespace HR600DemoAppUEye.Processing
                     MoveHeatingHead(10);
                     // Start and end motor positions come from the two fiducial positions.
                     // GoToNextPosition builds its rectangle from them.
-                    _inspectionManager.ImageToMotorConversionAlgorithm.MotorStartPositionX = iCOM.GetPosition(EnPositions.ImageToMotorCalibrationStart).X;
-                    _inspectionManager.ImageToMotorConversionAlgorithm.MotorStartPositionY = iCOM.GetPosition(EnPositions.ImageToMotorCalibrationStart).Y;
-                    _inspectionManager.ImageToMotorConversionAlgorithm.MotorEndPositionX = iCOM.GetPosition(EnPositions.ImageToMotorCalibrationEnd).X;
-                    _inspectionManager.ImageToMotorConversionAlgorithm.MotorEndPositionY = iCOM.GetPosition(EnPositions.ImageToMotorCalibrationEnd).Y;
+                    _inspectionManager.ImageToMotorConversionAlgorithm.MotorStartPositionX = iCOM.GetPosition(EnPositions.Imaging1PositionFiducial1).X;
+                    _inspectionManager.ImageToMotorConversionAlgorithm.MotorStartPositionY = iCOM.GetPosition(EnPositions.Imaging1PositionFiducial1).Y;
+                    _inspectionManager.ImageToMotorConversionAlgorithm.MotorEndPositionX = iCOM.GetPosition(EnPositions.Imaging1PositionFiducial2).X;
+                    _inspectionManager.ImageToMotorConversionAlgorithm.MotorEndPositionY = iCOM.GetPosition(EnPositions.Imaging1PositionFiducial2).Y;
 
                     _inspectionManager.ImageToMotorConversionAlgorithm.InitTriangleMeshes();
                     _posNumber = 0;
-                    WritePosition(EnPositions.PickerDevicePosition, State, (PositioningSubStates)SubState, 0, 15000);
-                    if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.PickerDevicePosition, 0, 15000)))
+                    WritePosition(EnPositions.FixPositionPickerToPickerPositionTransfer, State, (PositioningSubStates)SubState, 0, 15000);
+                    if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.FixPositionPickerToPickerPositionTransfer, 0, 15000)))
                     { AbortProcess(); }
                     // Advances by enum value, so every step reached with ++ depends on the order
                     // of the sub-state enum.
@@ -120,7 +120,7 @@ namespace HR600DemoAppUEye.Processing
                 #endregion
                 #region MovePickerDownToGlass
                 case ImageToMotorPositionsSubStates.MovePickerDownToGlass:
-                    var pickerZPosInit = iCOM.GetPosition(EnPositions.PickerDevicePosition).Z;
+                    var pickerZPosInit = iCOM.GetPosition(EnPositions.FixPositionPickerToPickerPositionTransfer).Z;
                     IPosition pos = new EvdeNo.MotionControl.Position(0, 0, pickerZPosInit, 0, 4);
                     WritePosition(pos, State, (PositioningSubStates)SubState, 1, StandardTimeout);
                     if (!ErrorHandling.Positioning(iCOM.GoToPosition(pos, 1, StandardTimeout,ref _pickerSwitchOff)))
@@ -228,7 +228,7 @@ namespace HR600DemoAppUEye.Processing
 
                     // The lifted images are taken at the transfer Z minus liftPickerOffset, so the
                     // saved scale factor and homography belong to that offset.
-                    var pickerZPos = iCOM.GetPosition(EnPositions.PickerDevicePosition).Z - liftPickerOffset;
+                    var pickerZPos = iCOM.GetPosition(EnPositions.FixPositionPickerToPickerPositionTransfer).Z - liftPickerOffset;
                     IPosition pos2 = new EvdeNo.MotionControl.Position(0, 0, pickerZPos, 0, 4);
                     WritePosition(pos2, State, (PositioningSubStates)SubState, 1, StandardTimeout);
                     if (!ErrorHandling.Positioning(iCOM.GoToPosition(pos2, 1, StandardTimeout)))
@@ -288,8 +288,8 @@ namespace HR600DemoAppUEye.Processing
                 #region MoveToTransportPosition
                 case ImageToMotorPositionsSubStates.MoveToTransportPosition:
 
-                    WritePosition(EnPositions.PickerDevicePosition, State, (PositioningSubStates)SubState, 1, StandardTimeout);
-                    if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.PickerDevicePosition, 1, StandardTimeout)))
+                    WritePosition(EnPositions.FixPositionPickerToPickerPositionTransfer, State, (PositioningSubStates)SubState, 1, StandardTimeout);
+                    if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.FixPositionPickerToPickerPositionTransfer, 1, StandardTimeout)))
                     { AbortProcess(); }
 
                     CurrentSubState = (int)ImageToMotorPositionsSubStates.GoToNextPosition;
@@ -348,7 +348,7 @@ namespace HR600DemoAppUEye.Processing
                 #endregion
                 #region MoveToPickerDevicePosition
                 case ImageToMotorPositionsSubStates.MoveToPickerDevicePosition:
-                    var currentPos = iCOM.GetPosition(EnPositions.PickerDevicePosition);
+                    var currentPos = iCOM.GetPosition(EnPositions.FixPositionPickerToPickerPositionTransfer);
                     // Moves X and Y to the transfer position with Z given as 0. The picker is
                     // lowered in a separate step.
                     IPosition pos3 = new EvdeNo.MotionControl.Position(currentPos.X, currentPos.Y, 0, 0, 3);
@@ -361,7 +361,7 @@ namespace HR600DemoAppUEye.Processing
                 #endregion
                 #region MovePickerDownToGlass2
                 case ImageToMotorPositionsSubStates.MovePickerDownToGlass2:
-                    var pickerZPosInit2 = iCOM.GetPosition(EnPositions.PickerDevicePosition).Z;
+                    var pickerZPosInit2 = iCOM.GetPosition(EnPositions.FixPositionPickerToPickerPositionTransfer).Z;
                     IPosition pos4 = new EvdeNo.MotionControl.Position(0, 0, pickerZPosInit2, 0, 4);
                     WritePosition(pos4, State, (PositioningSubStates)SubState, 1, StandardTimeout);
                     if (!ErrorHandling.Positioning(iCOM.GoToPosition(pos4, 1, StandardTimeout,ref _pickerSwitchOff)))
@@ -426,8 +426,8 @@ namespace HR600DemoAppUEye.Processing
                 #region Finish
                 case ImageToMotorPositionsSubStates.Finish:
 
-                    WritePosition(EnPositions.PickerDevicePosition, State, (PositioningSubStates)SubState, 1, StandardTimeout);
-                    if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.PickerDevicePosition, 1, StandardTimeout)))
+                    WritePosition(EnPositions.FixPositionPickerToPickerPositionTransfer, State, (PositioningSubStates)SubState, 1, StandardTimeout);
+                    if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.FixPositionPickerToPickerPositionTransfer, 1, StandardTimeout)))
                     { AbortProcess(); }
 
 
@@ -443,8 +443,8 @@ namespace HR600DemoAppUEye.Processing
                 #region Abort
                 case ImageToMotorPositionsSubStates.Abort:
 
-                    WritePosition(EnPositions.PickerDevicePosition, State, (PositioningSubStates)SubState, 1, StandardTimeout);
-                    if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.PickerDevicePosition, 1, StandardTimeout)))
+                    WritePosition(EnPositions.FixPositionPickerToPickerPositionTransfer, State, (PositioningSubStates)SubState, 1, StandardTimeout);
+                    if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.FixPositionPickerToPickerPositionTransfer, 1, StandardTimeout)))
                     { AbortProcess(); }
 
 

@@ -54,12 +54,12 @@ namespace HR600DemoAppUEye.Processing
                     tlsPickerPositionsOnGlass = new CvPoint2D32f[tlsIterationCount, tlsPositionCount];
                     tlsMotorPositions = new PositionHR600[tlsPositionCount];
                     // The four entries are the corners of the rectangle spanned by the XY values
-                    // of ImageToMotorCalibrationStart and ImageToMotorCalibrationEnd. They are taken in order around the
+                    // of POSITION_15 and POSITION_16. They are taken in order around the
                     // rectangle.
-                    tlsMotorPositions[0] = new PositionHR600(iCOM.GetPosition(EnPositions.ImageToMotorCalibrationEnd).X, iCOM.GetPosition(EnPositions.ImageToMotorCalibrationStart).Y, 0, 0, (byte)(EvdeNo.MotionControl.Position.X_DIRECTION | EvdeNo.MotionControl.Position.Y_DIRECTION));
-                    tlsMotorPositions[1] = new PositionHR600(iCOM.GetPosition(EnPositions.ImageToMotorCalibrationEnd).X, iCOM.GetPosition(EnPositions.ImageToMotorCalibrationEnd).Y, 0, 0, (byte)(EvdeNo.MotionControl.Position.X_DIRECTION | EvdeNo.MotionControl.Position.Y_DIRECTION));
-                    tlsMotorPositions[2] = new PositionHR600(iCOM.GetPosition(EnPositions.ImageToMotorCalibrationStart).X, iCOM.GetPosition(EnPositions.ImageToMotorCalibrationEnd).Y, 0, 0, (byte)(EvdeNo.MotionControl.Position.X_DIRECTION | EvdeNo.MotionControl.Position.Y_DIRECTION));
-                    tlsMotorPositions[3] = new PositionHR600(iCOM.GetPosition(EnPositions.ImageToMotorCalibrationStart).X, iCOM.GetPosition(EnPositions.ImageToMotorCalibrationStart).Y, 0, 0, (byte)(EvdeNo.MotionControl.Position.X_DIRECTION | EvdeNo.MotionControl.Position.Y_DIRECTION));
+                    tlsMotorPositions[0] = new PositionHR600(iCOM.GetPosition(EnPositions.POSITION_16).X, iCOM.GetPosition(EnPositions.POSITION_15).Y, 0, 0, (byte)(EvdeNo.MotionControl.Position.X_DIRECTION | EvdeNo.MotionControl.Position.Y_DIRECTION));
+                    tlsMotorPositions[1] = new PositionHR600(iCOM.GetPosition(EnPositions.POSITION_16).X, iCOM.GetPosition(EnPositions.POSITION_16).Y, 0, 0, (byte)(EvdeNo.MotionControl.Position.X_DIRECTION | EvdeNo.MotionControl.Position.Y_DIRECTION));
+                    tlsMotorPositions[2] = new PositionHR600(iCOM.GetPosition(EnPositions.POSITION_15).X, iCOM.GetPosition(EnPositions.POSITION_16).Y, 0, 0, (byte)(EvdeNo.MotionControl.Position.X_DIRECTION | EvdeNo.MotionControl.Position.Y_DIRECTION));
+                    tlsMotorPositions[3] = new PositionHR600(iCOM.GetPosition(EnPositions.POSITION_15).X, iCOM.GetPosition(EnPositions.POSITION_15).Y, 0, 0, (byte)(EvdeNo.MotionControl.Position.X_DIRECTION | EvdeNo.MotionControl.Position.Y_DIRECTION));
 
                     tlsPositionIndex = 0;
                     tlsIterationIndex = 0;
@@ -70,8 +70,8 @@ namespace HR600DemoAppUEye.Processing
                     break;
 
                 case (int)TestLiftScalingSubStates.Reference:
-                    WritePosition(EnPositions.TestPosition, State, (PositioningSubStates)SubState, 0, timeout);
-                    if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.TestPosition, 0, timeout)))
+                    WritePosition(EnPositions.Reference1, State, (PositioningSubStates)SubState, 0, timeout);
+                    if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.Reference1, 0, timeout)))
                     {
                         AbortProcess();
                     }
@@ -87,9 +87,9 @@ namespace HR600DemoAppUEye.Processing
                         return;
                     }
 
-                    // The lowered height is the Z of PickerDevicePosition. Only the Z value is filled in,
+                    // The lowered height is the Z of POSITION_02. Only the Z value is filled in,
                     // and the axis selector is AxZ.
-                    int liftMotorPositionZ = iCOM.GetPosition(EnPositions.PickerDevicePosition).Z;
+                    int liftMotorPositionZ = iCOM.GetPosition(EnPositions.POSITION_02).Z;
                     PositionHR600 positionNoLift = new PositionHR600(0, 0, liftMotorPositionZ, 0, EvdeNo.MotionControl.Position.Z_DIRECTION);
                     WritePosition(positionNoLift, State, (PositioningSubStates)SubState, 1, timeout);
                     if (!ErrorHandling.Positioning(iCOM.GoToPosition(positionNoLift, 1, timeout, ref _pickerSwitchOff)))
@@ -129,7 +129,7 @@ namespace HR600DemoAppUEye.Processing
                 case (int)TestLiftScalingSubStates.LiftPicker:
                     // Lifting subtracts the offset from the lowered Z. With Z 5000 and
                     // liftPickerOffset 800 the target is 4200.
-                    int litPosition = iCOM.GetPosition(EnPositions.PickerDevicePosition).Z - liftPickerOffset;
+                    int litPosition = iCOM.GetPosition(EnPositions.POSITION_02).Z - liftPickerOffset;
                     PositionHR600 positionLift = new PositionHR600(0, 0, litPosition, 0, EvdeNo.MotionControl.Position.Z_DIRECTION);
                     // This move uses a 15000 timeout instead of the 25000 constant used by the
                     // other moves.
@@ -264,12 +264,12 @@ namespace HR600DemoAppUEye.Processing
                     break;
 
                 case (int)TestLiftScalingSubStates.EndProcessing:
-                    // This final move back to TestPosition goes ahead even if it fails, because its
+                    // This final move back to Reference1 goes ahead even if it fails, because its
                     // result is not checked here.
                     SwitchOffBottomLight();
 
-                    WritePosition(EnPositions.TestPosition, State, (PositioningSubStates)SubState, 0, timeout);
-                    ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.TestPosition, 0, timeout));
+                    WritePosition(EnPositions.Reference1, State, (PositioningSubStates)SubState, 0, timeout);
+                    ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.Reference1, 0, timeout));
 
 
                     this.CurrentState = States.Idle;
@@ -310,30 +310,30 @@ namespace HR600DemoAppUEye.Processing
                     imtPickerPositions = new CvPoint2D32f[imtIterationCount, imtPositionCount];
                     // Six entries are filled below, so imtPositionCount has to be 6.
                     imtMotorPositions = new PositionHR600[imtPositionCount];
-                    // PickerDevicePosition supplies both the XY anchor for the interpolated positions and
+                    // POSITION_02 supplies both the XY anchor for the interpolated positions and
                     // the lowered Z used in every grab.
-                    IPosition firstPickerPosition = iCOM.GetPosition(EnPositions.PickerDevicePosition);
-                    IPosition chuckCenterPosition1 = new PositionHR600(iCOM.GetPosition(EnPositions.ImageToMotorCalibrationEnd).X, iCOM.GetPosition(EnPositions.ImageToMotorCalibrationStart).Y, 0, 0, (byte)(EvdeNo.MotionControl.Position.X_DIRECTION | EvdeNo.MotionControl.Position.Y_DIRECTION));
-                    IPosition chuckCenterPosition2 = new PositionHR600(iCOM.GetPosition(EnPositions.ImageToMotorCalibrationStart).X, iCOM.GetPosition(EnPositions.ImageToMotorCalibrationEnd).Y, 0, 0, (byte)(EvdeNo.MotionControl.Position.X_DIRECTION | EvdeNo.MotionControl.Position.Y_DIRECTION));
+                    IPosition firstPickerPosition = iCOM.GetPosition(EnPositions.POSITION_02);
+                    IPosition chuckCenterPosition1 = new PositionHR600(iCOM.GetPosition(EnPositions.POSITION_16).X, iCOM.GetPosition(EnPositions.POSITION_15).Y, 0, 0, (byte)(EvdeNo.MotionControl.Position.X_DIRECTION | EvdeNo.MotionControl.Position.Y_DIRECTION));
+                    IPosition chuckCenterPosition2 = new PositionHR600(iCOM.GetPosition(EnPositions.POSITION_15).X, iCOM.GetPosition(EnPositions.POSITION_16).Y, 0, 0, (byte)(EvdeNo.MotionControl.Position.X_DIRECTION | EvdeNo.MotionControl.Position.Y_DIRECTION));
 
 
-                    // With t = 0.9 the result is 0.9 * ImageToMotorCalibrationStart + 0.1 * firstPickerPosition.
+                    // With t = 0.9 the result is 0.9 * POSITION_15 + 0.1 * firstPickerPosition.
                     // For X values of 1000 and 2000 that gives 900 + 200 = 1100, a point close to
-                    // ImageToMotorCalibrationStart.
-                    imtMotorPositions[0] = InterpolateXYMotorPositions(iCOM.GetPosition(EnPositions.ImageToMotorCalibrationStart), firstPickerPosition, 0.9);
-                    imtMotorPositions[1] = InterpolateXYMotorPositions(iCOM.GetPosition(EnPositions.ImageToMotorCalibrationEnd), firstPickerPosition, 0.9);
+                    // POSITION_15.
+                    imtMotorPositions[0] = InterpolateXYMotorPositions(iCOM.GetPosition(EnPositions.POSITION_15), firstPickerPosition, 0.9);
+                    imtMotorPositions[1] = InterpolateXYMotorPositions(iCOM.GetPosition(EnPositions.POSITION_16), firstPickerPosition, 0.9);
                     imtMotorPositions[2] = new PositionHR600(firstPickerPosition.X, firstPickerPosition.Y, 0, 0, (byte)(EvdeNo.MotionControl.Position.X_DIRECTION | EvdeNo.MotionControl.Position.Y_DIRECTION));
 
                     // t = 0.5 gives the midpoint between firstPickerPosition and the corner point.
                     imtMotorPositions[3] = InterpolateXYMotorPositions(firstPickerPosition, chuckCenterPosition1, 0.5);
                     imtMotorPositions[4] = InterpolateXYMotorPositions(firstPickerPosition, chuckCenterPosition2, 0.5);
-                    imtMotorPositions[5] = InterpolateXYMotorPositions(iCOM.GetPosition(EnPositions.ImageToMotorCalibrationStart), firstPickerPosition, 0.7);
+                    imtMotorPositions[5] = InterpolateXYMotorPositions(iCOM.GetPosition(EnPositions.POSITION_15), firstPickerPosition, 0.7);
 
 
-                    // The move to TestPosition happens in Init, so every sequence starts its first
+                    // The move to Reference1 happens in Init, so every sequence starts its first
                     // test move from the same place.
-                    WritePosition(EnPositions.TestPosition, State, (PositioningSubStates)SubState, 0, timeout);
-                    if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.TestPosition, 0, timeout)))
+                    WritePosition(EnPositions.Reference1, State, (PositioningSubStates)SubState, 0, timeout);
+                    if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.Reference1, 0, timeout)))
                     {
                         AbortProcess();
                     }
@@ -355,9 +355,9 @@ namespace HR600DemoAppUEye.Processing
                         return;
                     }
 
-                    // The picker is lowered to the Z of PickerDevicePosition before each grab, the same
+                    // The picker is lowered to the Z of POSITION_02 before each grab, the same
                     // height in every iteration.
-                    int liftMotorPositionZ = iCOM.GetPosition(EnPositions.PickerDevicePosition).Z;
+                    int liftMotorPositionZ = iCOM.GetPosition(EnPositions.POSITION_02).Z;
                     PositionHR600 positionMoveDown = new PositionHR600(0, 0, liftMotorPositionZ, 0, EvdeNo.MotionControl.Position.Z_DIRECTION);
                     WritePosition(positionMoveDown, State, (PositioningSubStates)SubState, 0, timeout);
                     if (!ErrorHandling.Positioning(iCOM.GoToPosition(positionMoveDown, 0, timeout, ref _pickerSwitchOff)))
@@ -392,7 +392,7 @@ namespace HR600DemoAppUEye.Processing
 
                 case (int)TestRelativeImageToMotorConversionSubStates.Lift:
                     // The picker is lifted after each grab, before moving to the next position.
-                    int litPosition = iCOM.GetPosition(EnPositions.PickerDevicePosition).Z - liftPickerOffset;
+                    int litPosition = iCOM.GetPosition(EnPositions.POSITION_02).Z - liftPickerOffset;
                     PositionHR600 positionLift = new PositionHR600(0, 0, litPosition, 0, EvdeNo.MotionControl.Position.Z_DIRECTION);
                     WritePosition(positionLift, State, (PositioningSubStates)SubState, 1, timeout);
 
@@ -540,8 +540,8 @@ namespace HR600DemoAppUEye.Processing
                 case (int)TestRelativeImageToMotorConversionSubStates.EndProcessing:
                     SwitchOffBottomLight();
 
-                    WritePosition(EnPositions.TestPosition, State, (PositioningSubStates)SubState, 0, timeout);
-                    ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.TestPosition, 0, timeout));
+                    WritePosition(EnPositions.Reference1, State, (PositioningSubStates)SubState, 0, timeout);
+                    ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.Reference1, 0, timeout));
 
                     this.CurrentState = States.Idle;
                     break;

@@ -61,7 +61,7 @@ namespace HR600DemoAppUEye.Processing
                     _inspectionManager.FindFiducialTopAlgorithm.Parameters.CreateOutputDisplay = _inspectionManager.ShowTopCalibrationVisualizations;
 
                     // The head keeps its current Z while the other coordinates are set to zero.
-                    int zPos = iCOM.GetPosition(EnPositions.CalibrationStartPositionX).Z;
+                    int zPos = iCOM.GetPosition(EnPositions.HEAD).Z;
                     var gotoPosition = new COM.PositionHR600(0, 0, zPos, 0, 4);
 
                     WritePosition(gotoPosition, State, (PositioningSubStates)SubState, 1, StandardTimeout);
@@ -90,7 +90,7 @@ namespace HR600DemoAppUEye.Processing
                         int yx = _inspectionManager.StopXx;
                         int yy = _inspectionManager.StopXy;
 
-                        _meanderMovement.Controller = new Maeander2Dim(iCOM.GetPosition(EnPositions.CalibrationStartPositionX), iCOM.GetPosition(EnPositions.CalibrationStopPositionX),
+                        _meanderMovement.Controller = new Maeander2Dim(iCOM.GetPosition(EnPositions.HEAD), iCOM.GetPosition(EnPositions.TRACK),
                                                                        numberOfLines, numberOfSamplesPerLine, 1);
 
                         _meanderMovement.Image = new Maeander2Dim(xx, xy, yx, yy, numberOfLines, numberOfSamplesPerLine, 1);
@@ -117,7 +117,7 @@ namespace HR600DemoAppUEye.Processing
                         int yy = _inspectionManager.StopYy;
 
 
-                        _meanderMovement.Controller = new Maeander2Dim(iCOM.GetPosition(EnPositions.CalibrationStartPositionY), iCOM.GetPosition(EnPositions.CalibrationStopPositionY),
+                        _meanderMovement.Controller = new Maeander2Dim(iCOM.GetPosition(EnPositions.HEAD_X), iCOM.GetPosition(EnPositions.HEAD_Y),
                                                                        numberOfLines, numberOfSamplesPerLine, 0);
 
                         _meanderMovement.Image = new Maeander2Dim(xx, xy, yx, yy, numberOfLines, numberOfSamplesPerLine, 0);
@@ -386,7 +386,7 @@ namespace HR600DemoAppUEye.Processing
                     // The display flag is restored whatever value it had at Init.
                     _inspectionManager.FindFiducialTopAlgorithm.Parameters.CreateOutputDisplay = true;
 
-                    if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.ParkingPosition, 0, StandardTimeout)))
+                    if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.PARK_NEST, 0, StandardTimeout)))
                         AbortProcess();
 
 
@@ -484,12 +484,12 @@ namespace HR600DemoAppUEye.Processing
                     if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.ParkingPosition, (int)ScalingMode.Normal, 15000)))
                         AbortPositioning();
 
-                    IPosition tmpPosition = iCOM.GetPosition(EnPositions.TargetPosition);
+                    IPosition tmpPosition = iCOM.GetPosition(EnPositions.SUBSTRATE_OFFSET);
 
                     _newTargetPos = new PositionHR600(tmpPosition.X, tmpPosition.Y, 0, 0, 3);
 
                     // The placer target replaces the stored substrate offset only when both
-                    // coordinates are nonzero. If either is zero, the TargetPosition position is
+                    // coordinates are nonzero. If either is zero, the SUBSTRATE_OFFSET position is
                     // used.
                     if (placerData != null && placerData.TargetPosX.CompareTo(0) != 0 &&
                         placerData.TargetPosY.CompareTo(0) != 0)
@@ -502,7 +502,7 @@ namespace HR600DemoAppUEye.Processing
                     if (!ErrorHandling.Positioning(iCOM.GoToPosition(_newTargetPos, (int)ScalingMode.Fast, StandardTimeout)))
                         AbortPositioning();
 
-                    PositionHR600 finalHeadPos = new PositionHR600(0, 0, iCOM.GetPosition(EnPositions.CalibrationStartPositionX).Z, 0, 4);
+                    PositionHR600 finalHeadPos = new PositionHR600(0, 0, iCOM.GetPosition(EnPositions.HEAD).Z, 0, 4);
 
                     WritePosition(finalHeadPos, State, (PositioningSubStates)SubState, (int)ScalingMode.Normal, 15000);
 
@@ -529,12 +529,12 @@ namespace HR600DemoAppUEye.Processing
                         _inspectionManager.VisualizationAlgorithm.ShowCrosshairs = false;
 
                         // GetActualPosition is taken only after this wait. The result is saved as
-                        // TargetPosition, which GoToTarget and GoToHeatingPosition read later.
+                        // SUBSTRATE_OFFSET, which GoToTarget and GoToHeatingPosition read later.
                         iCOM.ReadPosition();
                         ThreadUtil.WaitParallel(TargetScaleEstimationXOffset);
                         _newTargetPos = iCOM.GetActualPosition();
                     
-                        iCOM.SaveActualPositionAs(EnPositions.TargetPosition);
+                        iCOM.SaveActualPositionAs(EnPositions.SUBSTRATE_OFFSET);
 
                         CurrentSubStateWhileWaiting = (int)SolderingSubStates.GoToHeatingPosition;
                         CurrentSubState = (int)SolderingSubStates.InitSoldering;
@@ -545,14 +545,14 @@ namespace HR600DemoAppUEye.Processing
                 case SolderingSubStates.GoToHeatingPosition:
 
                     // The heating position is the stored substrate offset shifted by the
-                    // difference between the HeatingPosition and CameraPosition positions.
-                    // Example: 5000 - 4200 = 800 in X, and with TargetPosition.X of 12000 the
+                    // difference between the OFFSET_SUBSTRATE and OFFSET_TARGET positions.
+                    // Example: 5000 - 4200 = 800 in X, and with SUBSTRATE_OFFSET.X of 12000 the
                     // target X is 12800.
-                    int deltaX = iCOM.GetPosition(EnPositions.HeatingPosition).X - iCOM.GetPosition(EnPositions.CameraPosition).X;
-                    int deltaY = iCOM.GetPosition(EnPositions.HeatingPosition).Y - iCOM.GetPosition(EnPositions.CameraPosition).Y;
+                    int deltaX = iCOM.GetPosition(EnPositions.OFFSET_SUBSTRATE).X - iCOM.GetPosition(EnPositions.OFFSET_TARGET).X;
+                    int deltaY = iCOM.GetPosition(EnPositions.OFFSET_SUBSTRATE).Y - iCOM.GetPosition(EnPositions.OFFSET_TARGET).Y;
 
-                    int tarHeatPosX = deltaX + iCOM.GetPosition(EnPositions.TargetPosition).X;
-                    int tarHeatPosY = deltaY + iCOM.GetPosition(EnPositions.TargetPosition).Y;
+                    int tarHeatPosX = deltaX + iCOM.GetPosition(EnPositions.SUBSTRATE_OFFSET).X;
+                    int tarHeatPosY = deltaY + iCOM.GetPosition(EnPositions.SUBSTRATE_OFFSET).Y;
 
                     PositionHR600 tmpNewTargetPos = new PositionHR600(tarHeatPosX, tarHeatPosY, 0, 0, 3);
 
@@ -656,7 +656,7 @@ namespace HR600DemoAppUEye.Processing
 
                 case SolderingSubStates.SolderStop:
 
-                    // The heating head is moved only when isHeadUp() returns false. Parking at ParkingPosition
+                    // The heating head is moved only when isHeadUp() returns false. Parking at PARK_NEST
                     // happens in either case.
                     if (!isHeadUp())
                     {
@@ -667,9 +667,9 @@ namespace HR600DemoAppUEye.Processing
                         MoveHeatingHead((int)ScalingMode.Fast);
                     }
 
-                    WritePosition(EnPositions.ParkingPosition, State, (PositioningSubStates)SubState, (int)ScalingMode.Normal, StandardTimeout);
+                    WritePosition(EnPositions.PARK_NEST, State, (PositioningSubStates)SubState, (int)ScalingMode.Normal, StandardTimeout);
 
-                    if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.ParkingPosition, (int)ScalingMode.Normal, StandardTimeout)))
+                    if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.PARK_NEST, (int)ScalingMode.Normal, StandardTimeout)))
                         AbortPositioning();
 
                     CurrentSubState = (int)SolderingSubStates.Finish;
@@ -869,9 +869,9 @@ namespace HR600DemoAppUEye.Processing
 
                 case ReferenceSystemSubStates.InitHeatingHead:
 
-                    WritePosition(EnPositions.InitHeatingHead, State, (PositioningSubStates)SubState, 0, StandardTimeout);
+                    WritePosition(EnPositions.PARK_HEAD, State, (PositioningSubStates)SubState, 0, StandardTimeout);
 
-                    if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.InitHeatingHead, 0, StandardTimeout)))
+                    if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.PARK_HEAD, 0, StandardTimeout)))
                         AbortPositioning();
 
                     // The head is given 1 s after MoveHeatingHead(0). If the status is not

@@ -590,27 +590,27 @@ namespace HR600DemoAppUEye.Processing
 					tapPickerPositions = new CvPoint2D32f[tapIterationCount, tapPositionCount];
 
 					tapMotorPositions = new PositionHR600[tapPositionCount];
-					IPosition origin = iCOM.GetPosition(EnPositions.PickerDevicePosition);
-					IPosition pos2 = new PositionHR600(iCOM.GetPosition(EnPositions.ImageToMotorCalibrationStart).X,
-													   iCOM.GetPosition(EnPositions.ImageToMotorCalibrationEnd).Y, 0, 0, 3);
-					IPosition pos3 = new PositionHR600(iCOM.GetPosition(EnPositions.ImageToMotorCalibrationEnd).X,
-													   iCOM.GetPosition(EnPositions.ImageToMotorCalibrationStart).Y, 0, 0, 3);
+					IPosition origin = iCOM.GetPosition(EnPositions.GlassCenter);
+					IPosition pos2 = new PositionHR600(iCOM.GetPosition(EnPositions.Position7).X,
+													   iCOM.GetPosition(EnPositions.Position8).Y, 0, 0, 3);
+					IPosition pos3 = new PositionHR600(iCOM.GetPosition(EnPositions.Position8).X,
+													   iCOM.GetPosition(EnPositions.Position7).Y, 0, 0, 3);
 
 					// Entries 0 to 5 are filled below, so tapPositionCount must be at least six.
-					// pos2 and pos3 take X from one of ImageToMotorCalibrationStart/ImageToMotorCalibrationEnd and Y from the other,
+					// pos2 and pos3 take X from one of Position7/Position8 and Y from the other,
 					// giving the two remaining corners of the rectangle those points span.
-					tapMotorPositions[0] = InterpolateXYMotorPositions(iCOM.GetPosition(EnPositions.ImageToMotorCalibrationEnd), origin, 0.9);
-					tapMotorPositions[1] = InterpolateXYMotorPositions(iCOM.GetPosition(EnPositions.ImageToMotorCalibrationStart), origin, 0.9);
+					tapMotorPositions[0] = InterpolateXYMotorPositions(iCOM.GetPosition(EnPositions.Position8), origin, 0.9);
+					tapMotorPositions[1] = InterpolateXYMotorPositions(iCOM.GetPosition(EnPositions.Position7), origin, 0.9);
 					tapMotorPositions[2] = new PositionHR600(origin.X, origin.Y, 0, 0, 3);
 					tapMotorPositions[3] = InterpolateXYMotorPositions(origin, pos2, 0.5);
 					tapMotorPositions[4] = InterpolateXYMotorPositions(origin, pos3, 0.5);
-					tapMotorPositions[5] = InterpolateXYMotorPositions(iCOM.GetPosition(EnPositions.ImageToMotorCalibrationEnd), origin, 0.7);
+					tapMotorPositions[5] = InterpolateXYMotorPositions(iCOM.GetPosition(EnPositions.Position8), origin, 0.7);
 
 
 					tapDistantPositions = new PositionHR600[tapDistantPositionCount];
-					tapDistantPositions[0] = iCOM.GetPosition(EnPositions.ReferencePosition);
-					tapDistantPositions[1] = iCOM.GetPosition(EnPositions.ParkingPosition);
-					tapDistantPositions[2] = iCOM.GetPosition(EnPositions.ClipboardPosition);
+					tapDistantPositions[0] = iCOM.GetPosition(EnPositions.Position1);
+					tapDistantPositions[1] = iCOM.GetPosition(EnPositions.Position14);
+					tapDistantPositions[2] = iCOM.GetPosition(EnPositions.Position15);
 
 					tapPositionIndex = 0;
 					tapIterationIndex = 0;
@@ -622,11 +622,11 @@ namespace HR600DemoAppUEye.Processing
 					break;
 
 				case 1: // goto position above glass
-					// Every approach to a target passes through the TestPosition first,
+					// Every approach to a target passes through the HeatingbarCleanPosition first,
 					// so each target is reached from the same intermediate point wherever the
 					// previous step ended.
-					WritePosition(EnPositions.TestPosition, State, (PositioningSubStates)SubState, 1, StandardTimeout);
-					if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.TestPosition, 1, StandardTimeout)))
+					WritePosition(EnPositions.HeatingbarCleanPosition, State, (PositioningSubStates)SubState, 1, StandardTimeout);
+					if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.HeatingbarCleanPosition, 1, StandardTimeout)))
 					{
 						AbortProcess();
 						return;
@@ -645,7 +645,7 @@ namespace HR600DemoAppUEye.Processing
 				case 2: // move picker toward glass
 					// Worked example for the Z target: a glass-center Z of 5000 and 200 steps give
 					// 4800.
-					IPosition downPos = new PositionHR600(0, 0, iCOM.GetPosition(EnPositions.PickerDevicePosition).Z - tapStepsToMoveUpFromGlass, 0, 4);
+					IPosition downPos = new PositionHR600(0, 0, iCOM.GetPosition(EnPositions.GlassCenter).Z - tapStepsToMoveUpFromGlass, 0, 4);
 					WritePosition(downPos, State, (PositioningSubStates)SubState, 1, StandardTimeout);
 					if(!ErrorHandling.Positioning(iCOM.GoToPosition(downPos, 1, StandardTimeout))) 
 					{
@@ -674,8 +674,8 @@ namespace HR600DemoAppUEye.Processing
 					break;
 
 				case 4: 
-					WritePosition(EnPositions.TestPosition, State, (PositioningSubStates)SubState, 1, StandardTimeout);
-					if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.TestPosition, 1, StandardTimeout)))
+					WritePosition(EnPositions.HeatingbarCleanPosition, State, (PositioningSubStates)SubState, 1, StandardTimeout);
+					if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.HeatingbarCleanPosition, 1, StandardTimeout)))
 					{
 						AbortProcess();
 						return;
@@ -825,10 +825,10 @@ namespace HR600DemoAppUEye.Processing
 				case 8:
 					SwitchOffBottomLight();
 					
-					WritePosition(EnPositions.TestPosition, State, (PositioningSubStates)SubState, 0, StandardTimeout);
+					WritePosition(EnPositions.HeatingbarCleanPosition, State, (PositioningSubStates)SubState, 0, StandardTimeout);
 					// The result of this last move is not checked. The state goes to Idle whether
 					// or not the head reached the clean position.
-					ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.TestPosition, 0, StandardTimeout));
+					ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.HeatingbarCleanPosition, 0, StandardTimeout));
 					CurrentState = States.Idle;
 					break;
 

@@ -94,8 +94,8 @@ namespace HR600DemoAppUEye.Processing
                             // grabs a fresh one.
                             _detectPinsBestLightning.Clear();
                         }
-                        WritePosition(EnPositions.DevicePosition, State, (PositioningSubStates)SubState, 1, StandardTimeout);
-                        if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.DevicePosition, 1, StandardTimeout)))
+                        WritePosition(EnPositions.FiducialCameraPos, State, (PositioningSubStates)SubState, 1, StandardTimeout);
+                        if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.FiducialCameraPos, 1, StandardTimeout)))
                         {
                             AbortPositioning();
                         }
@@ -651,7 +651,7 @@ namespace HR600DemoAppUEye.Processing
         /// <summary>
         /// Records one Z height per entry in platePositions. Each pass moves to the dip body
         /// position and then to the plater position, which is limited by the Z of
-        /// SlowerZSpeed. With three entries, sub-states 1 to 3 run three times and
+        /// PlateStartReverseZPos. With three entries, sub-states 1 to 3 run three times and
         /// zPositions holds three values.
         /// </summary>
         private void DeterminPlateOrientation(Sequencer<States, Cmds>.ActionArgs args)
@@ -673,8 +673,8 @@ namespace HR600DemoAppUEye.Processing
                             SubState++;
                             break;
                         case 1:
-                            WritePosition(EnPositions.DippAndPrintPosition, State, (PositioningSubStates)SubState, 0, 15000);
-                            if (ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.DippAndPrintPosition, 0, 15000)))
+                            WritePosition(EnPositions.PlateDipBodyPos, State, (PositioningSubStates)SubState, 0, 15000);
+                            if (ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.PlateDipBodyPos, 0, 15000)))
                             {
                                 SubState++;
                             }
@@ -688,8 +688,8 @@ namespace HR600DemoAppUEye.Processing
                             SubState++;
                             break;
                         case 3:
-                            WritePosition(iCOM.GetPosition(EnPositions.PickerPosition), State, (PositioningSubStates)SubState, 1, 45000);
-                            if (ErrorHandling.Positioning(iCOM.GoToZlimitPosition(iCOM.GetPosition(EnPositions.PickerPosition), 1, 45000, iCOM.GetPosition(EnPositions.SlowerZSpeed).Z)))
+                            WritePosition(iCOM.GetPosition(EnPositions.PlaterPos), State, (PositioningSubStates)SubState, 1, 45000);
+                            if (ErrorHandling.Positioning(iCOM.GoToZlimitPosition(iCOM.GetPosition(EnPositions.PlaterPos), 1, 45000, iCOM.GetPosition(EnPositions.PlateStartReverseZPos).Z)))
                             {
                                 // The Z actually reached is recorded, not the commanded Z.
                                 zPositions.Add(GetActualPosition().Z);

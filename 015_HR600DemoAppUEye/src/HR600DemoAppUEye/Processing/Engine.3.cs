@@ -45,8 +45,8 @@ namespace HR600DemoAppUEye.Processing
                         CurrentSubState = (int)DurabilitySubStates.SavePositioningPicture;
                     break;
                 case DurabilitySubStates.SavePositioningPicture:
-                    WritePosition(EnPositions.TargetPosition, State, (PositioningSubStates)SubState, TrackCam, StandardTimeout);
-                    if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.TargetPosition, TrackCam, StandardTimeout)))
+                    WritePosition(EnPositions.Up3D, State, (PositioningSubStates)SubState, TrackCam, StandardTimeout);
+                    if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.Up3D, TrackCam, StandardTimeout)))
                     {
                         AbortProcess();
                         return;
@@ -65,11 +65,11 @@ namespace HR600DemoAppUEye.Processing
                         return;
                     }
 
-                    var desPosDev = iCOM.GetPosition(EnPositions.PickerPosition) as IPosition;
+                    var desPosDev = iCOM.GetPosition(EnPositions.ComponentMove) as IPosition;
                     WritePosition(desPosDev, State, (PositioningSubStates)SubState, PickerCam, 45000);
-                    // The move is bounded by the SlowerZSpeed Z and uses a longer 45 s
+                    // The move is bounded by the ComponentMoveZLimit Z and uses a longer 45 s
                     // timeout than the standard moves.
-                    if (ErrorHandling.Positioning(iCOM.GoToZlimitPosition(desPosDev, PickerCam, this.iCOM.GetPosition(EnPositions.SlowerZSpeed).Z, 45000)) == false)
+                    if (ErrorHandling.Positioning(iCOM.GoToZlimitPosition(desPosDev, PickerCam, this.iCOM.GetPosition(EnPositions.ComponentMoveZLimit).Z, 45000)) == false)
                     {
                         AbortProcess();
                         return;
@@ -82,8 +82,8 @@ namespace HR600DemoAppUEye.Processing
                     CurrentSubState = (int)DurabilitySubStates.InitialSituation;
                     break;
                 case DurabilitySubStates.InitialSituation:
-                    WritePosition(EnPositions.PickerDevicePosition, State, (PositioningSubStates)SubState, TrackCam, StandardTimeout);
-                    if (ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.PickerDevicePosition, TrackCam, StandardTimeout)) == false)
+                    WritePosition(EnPositions.PickerSensor, State, (PositioningSubStates)SubState, TrackCam, StandardTimeout);
+                    if (ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.PickerSensor, TrackCam, StandardTimeout)) == false)
                     {
                         AbortProcess();
                         return;
@@ -91,8 +91,8 @@ namespace HR600DemoAppUEye.Processing
 
                     // The target combines the picker's X and Y with the glass plate's Z.
                     var destPosition = new Position(0, 0, 0, 0, 0x07);
-                    var pos = iCOM.GetPosition(EnPositions.PickerDevicePosition);
-                    var pos2 = iCOM.GetPosition(EnPositions.PickerPosition);
+                    var pos = iCOM.GetPosition(EnPositions.GlasPlate);
+                    var pos2 = iCOM.GetPosition(EnPositions.Picker);
                     destPosition.X = pos2.X;
                     destPosition.Y = pos2.Y;
                     destPosition.Z = pos.Z;
@@ -113,29 +113,29 @@ namespace HR600DemoAppUEye.Processing
 
                     break;
                 case DurabilitySubStates.PickerDownOnGlasPlate:
-                    var desPos = iCOM.GetPosition(EnPositions.PickerPosition) as IPosition;
+                    var desPos = iCOM.GetPosition(EnPositions.ComponentMove) as IPosition;
                     WritePosition(desPos, State, (PositioningSubStates)SubState, PickerCam, 45000);
-                    if (ErrorHandling.Positioning(iCOM.GoToZlimitPosition(desPos, PickerCam, this.iCOM.GetPosition(EnPositions.SlowerZSpeed).Z, 45000)) == false)
+                    if (ErrorHandling.Positioning(iCOM.GoToZlimitPosition(desPos, PickerCam, this.iCOM.GetPosition(EnPositions.ComponentMoveZLimit).Z, 45000)) == false)
                         AbortProcess();
                     CurrentSubState = (int)DurabilitySubStates.Finish;
                     break;
                 case DurabilitySubStates.PickerDownOnZDischargePosition:
-                    var desPos1 = iCOM.GetPosition(EnPositions.PickerPosition) as IPosition;
+                    var desPos1 = iCOM.GetPosition(EnPositions.ComponentMove) as IPosition;
                     // The computed Z is used only in standard place mode with placer data present;
-                    // otherwise the stored PickerPosition position is used.
+                    // otherwise the stored ComponentMove position is used.
                     if (PlacerData != null && PlacerData.PlaceMode.CompareTo((int)LanreRia.PlaceMode.Contact) == 0)
                     {
                         // For example, picker Z 10000, component height 300, placing height 200,
                         // offset 50 and a PlacerPosZ of 100 steps give 10000 - 300 + 200 - 50 -
                         // 100 = 9750.
-                        var finalZpos = (iCOM.GetPosition(EnPositions.PickerPosition).Z -_componentHeight + componentPlacingHeight - componentPlacingHeightOffset
+                        var finalZpos = (iCOM.GetPosition(EnPositions.Picker).Z -_componentHeight + componentPlacingHeight - componentPlacingHeightOffset
                             // Ausgleich mechanische Toleranz im Tape der 100er Reihe
                           - iCOM.GetSteps((int)COM.EnMotorAdress.EnMotorZ, PlacerData.PlacerPosZ));
                         Trace.WriteInfo(string.Format("componentHeight: [{0}] componentPlacingHeight:[{1}] componentPlacingHeightOffset:[{2}] PlacerPosZ in steps:[{3}]", _componentHeight, componentPlacingHeight,componentPlacingHeightOffset, iCOM.GetSteps((int)COM.EnMotorAdress.EnMotorZ,PlacerData.PlacerPosZ)));
                         desPos1 = new Position(0, 0, finalZpos, 0, 0x04);
                     }
                     WritePosition(desPos1, State, (PositioningSubStates)SubState, PickerCam, 45000);
-                    if (ErrorHandling.Positioning(iCOM.GoToZlimitPosition(desPos1, PickerCam, this.iCOM.GetPosition(EnPositions.SlowerZSpeed).Z, 45000)) == false)
+                    if (ErrorHandling.Positioning(iCOM.GoToZlimitPosition(desPos1, PickerCam, this.iCOM.GetPosition(EnPositions.ComponentMoveZLimit).Z, 45000)) == false)
                         AbortPositioning();
                     CurrentSubState = (int)DurabilitySubStates.Finish;
                     break;
@@ -145,8 +145,8 @@ namespace HR600DemoAppUEye.Processing
                     PickerVacuumOff();
                     _inspectionManager.SavePositioningResults();
                     _inspectionManager.NextPositioning();
-                    WritePosition(EnPositions.PickerDevicePosition, State, (PositioningSubStates)SubState, TrackCam, StandardTimeout);
-                    if (ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.PickerDevicePosition, TrackCam, StandardTimeout)) == false)
+                    WritePosition(EnPositions.PickerSensor, State, (PositioningSubStates)SubState, TrackCam, StandardTimeout);
+                    if (ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.PickerSensor, TrackCam, StandardTimeout)) == false)
                         AbortProcess();
                     CurrentSubState = (int)DurabilitySubStates.PickUpComponent;
                     break;

@@ -74,16 +74,16 @@ namespace HR600DemoAppUEye.Processing
                 case PrintPositioningSubStates.MoveToComponentInPrintPosition:
                     {
                         //move Z axis to fix position
-                        WritePosition(EnPositions.PickerTransportPieceZ, State, (PositioningSubStates)SubState, 0, StandardTimeout);
+                        WritePosition(EnPositions.PICKERPLACERSAFETY, State, (PositioningSubStates)SubState, 0, StandardTimeout);
                         // Z goes to the safety position before any X,Y travel.
-                        if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.PickerTransportPieceZ, 0, StandardTimeout)))
+                        if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.PICKERPLACERSAFETY, 0, StandardTimeout)))
                         {
                             AbortPositioning();
                             return;
                         }
 
                         //move in x,y above defined point on glass
-                        PositionHR600 mp = new PositionHR600(iCOM.GetPosition(EnPositions.DippAndPrintPosition).X, iCOM.GetPosition(EnPositions.DippAndPrintPosition).Y, 0, 0, 3);
+                        PositionHR600 mp = new PositionHR600(iCOM.GetPosition(EnPositions.PRINTPOSITION).X, iCOM.GetPosition(EnPositions.PRINTPOSITION).Y, 0, 0, 3);
                         WritePosition(mp, State, (PositioningSubStates)SubState, 1, StandardTimeout);
 
                         if (!ErrorHandling.Positioning(iCOM.GoToPosition(mp, 1, StandardTimeout)))
@@ -93,20 +93,20 @@ namespace HR600DemoAppUEye.Processing
                         }
 
                         //Move until nozzle hits Glass Position
-                        WritePosition(iCOM.GetPosition(EnPositions.PickerPosition), State, (PositioningSubStates)SubState, 1, 45000);
-                        // This Z move stops at the SlowerZSpeed limit. It is given 45 s, longer than
+                        WritePosition(iCOM.GetPosition(EnPositions.PICKERHIGH), State, (PositioningSubStates)SubState, 1, 45000);
+                        // This Z move stops at the LIFTERMIN limit. It is given 45 s, longer than
                         // the standard timeout.
-                        if (!ErrorHandling.Positioning(iCOM.GoToZlimitPosition(iCOM.GetPosition(EnPositions.PickerPosition), 1, iCOM.GetPosition(EnPositions.SlowerZSpeed).Z, 45000)))
+                        if (!ErrorHandling.Positioning(iCOM.GoToZlimitPosition(iCOM.GetPosition(EnPositions.PICKERHIGH), 1, iCOM.GetPosition(EnPositions.LIFTERMIN).Z, 45000)))
                         {
                             AbortPositioning();
                             return;
                         }
                         //calculate the height above glass where the substrate is still to be seen 
-                        _aboveGlassZ = iCOM.GetActualPosition().Z - (iCOM.GetPosition(EnPositions.PickerPosition).Z - iCOM.GetPosition(EnPositions.PickerDevicePosition).Z) - liftPickerOffset;
+                        _aboveGlassZ = iCOM.GetActualPosition().Z - (iCOM.GetPosition(EnPositions.PICKERHIGH).Z - iCOM.GetPosition(EnPositions.GLASSBOTTOMTOP).Z) - liftPickerOffset;
                         // Taken from the same contact Z, before any other move. Example:
-                        // PickerPosition 8000 and contact 5000 give a height of 3000 steps.
+                        // PICKERHIGH 8000 and contact 5000 give a height of 3000 steps.
                         // MovePickerDownToTarget uses this value to place the part.
-                        _componentHeight = iCOM.GetPosition(EnPositions.PickerPosition).Z - iCOM.GetActualPosition().Z;
+                        _componentHeight = iCOM.GetPosition(EnPositions.PICKERHIGH).Z - iCOM.GetActualPosition().Z;
                         CurrentSubState = (int)PrintPositioningSubStates.TurnOnVacuum;
                         break;
                     }
@@ -129,24 +129,24 @@ namespace HR600DemoAppUEye.Processing
                 case PrintPositioningSubStates.MoveAboveGlass:
                     {
                         //lift pick up to the height that the take-up-position is always the same
-                        int zPosition = iCOM.GetPosition(EnPositions.PickerTransportPieceZ).Z;
+                        int zPosition = iCOM.GetPosition(EnPositions.PICKERPLACERSAFETY).Z;
                         PositionHR600 mp1 = new PositionHR600(0, 0, zPosition, 0, 4);
 
                         WritePosition(mp1, State, (PositioningSubStates)SubState, 0, 15000);
-                        // Z goes to safety with SlowerZSpeed as the limit, so the X,Y move below
+                        // Z goes to safety with LIFTERMIN as the limit, so the X,Y move below
                         // always starts from the same height.
-                        if (!ErrorHandling.Positioning(iCOM.GoToZlimitPosition(mp1, 0, iCOM.GetPosition(EnPositions.SlowerZSpeed).Z, 15000)))
+                        if (!ErrorHandling.Positioning(iCOM.GoToZlimitPosition(mp1, 0, iCOM.GetPosition(EnPositions.LIFTERMIN).Z, 15000)))
                         {
                             AbortPositioning();
                             return;
                         }
 
                         //go above glass to position
-                        var tmpMp3 = iCOM.GetPosition(EnPositions.PickerDevicePosition);
+                        var tmpMp3 = iCOM.GetPosition(EnPositions.GLASSBOTTOMTOP);
                         PositionHR600 mp3 = new PositionHR600(tmpMp3.X, tmpMp3.Y, 0, 0, 3);
 
                         WritePosition(mp3, State, (PositioningSubStates)SubState, 1, StandardTimeout);
-                        // X,Y are set over PickerDevicePosition first. Only afterwards does Z go down to
+                        // X,Y are set over GLASSBOTTOMTOP first. Only afterwards does Z go down to
                         // the height computed when the nozzle touched the glass.
                         if (!ErrorHandling.Positioning(iCOM.GoToPosition(mp3, 1, StandardTimeout)))
                         {
@@ -233,8 +233,8 @@ namespace HR600DemoAppUEye.Processing
                         int rotationMotorPhiDelta = ConvertRotationToMotorRotation(-foundMotorRotation);
 
                         int currentPhi = iCOM.GetActualPosition().Phi;
-                        IPosition mp = iCOM.GetPosition(EnPositions.PickerDevicePosition);
-                        // X,Y stay over PickerDevicePosition while Phi becomes absolute: the current Phi
+                        IPosition mp = iCOM.GetPosition(EnPositions.GLASSBOTTOMTOP);
+                        // X,Y stay over GLASSBOTTOMTOP while Phi becomes absolute: the current Phi
                         // plus the delta.
                         PositionHR600 mp3 = new PositionHR600(mp.X, mp.Y, 0, currentPhi + rotationMotorPhiDelta, 11);
 
@@ -250,7 +250,7 @@ namespace HR600DemoAppUEye.Processing
 
                 case PrintPositioningSubStates.DetectPins2:
                     {
-                        IPosition mp = iCOM.GetPosition(EnPositions.PickerDevicePosition);
+                        IPosition mp = iCOM.GetPosition(EnPositions.GLASSBOTTOMTOP);
                         PositionHR600 mp3 = new PositionHR600(mp.X, mp.Y, 0, 0, 3);
 
                         WritePosition(mp3, State, (PositioningSubStates)SubState, 1, StandardTimeout);
@@ -355,8 +355,8 @@ namespace HR600DemoAppUEye.Processing
                         // again.
                         ChangeRPCLight(LightValueRPC);
 
-                        WritePosition(EnPositions.PickerTransportPieceZ, State, (PositioningSubStates)SubState, 0, 15000);
-                        if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.PickerTransportPieceZ, 0, 15000)))
+                        WritePosition(EnPositions.PICKERPLACERSAFETY, State, (PositioningSubStates)SubState, 0, 15000);
+                        if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.PICKERPLACERSAFETY, 0, 15000)))
                         {
                             AbortPositioning();
                         }
@@ -432,10 +432,10 @@ namespace HR600DemoAppUEye.Processing
                         adjustment.Phi = actualPositionMotors.Phi - _motorRotationPhi;
 
                         PositionHR600 target = new PositionHR600(0, 0, 0, 0, 11);
-                        IPosition mpObjective = iCOM.GetPosition(EnPositions.CameraPosition);
-                        IPosition mpCamPosition = iCOM.GetPosition(EnPositions.PickerDevicePosition);
+                        IPosition mpObjective = iCOM.GetPosition(EnPositions.OBJECTIVE);
+                        IPosition mpCamPosition = iCOM.GetPosition(EnPositions.UPCAMBOTTOMPOSITION);
 
-                        // The offset between PickerDevicePosition and CameraPosition is applied.
+                        // The offset between UPCAMBOTTOMPOSITION and OBJECTIVE is applied.
                         // Example: adjustment 10200, camera 50000 and objective 48000 give 12200.
                         target.X = (adjustment.X + mpCamPosition.X) - mpObjective.X;
                         target.Y = (adjustment.Y + mpCamPosition.Y) - mpObjective.Y;
@@ -490,21 +490,21 @@ namespace HR600DemoAppUEye.Processing
 
                 case PrintPositioningSubStates.MovePickerDownToTarget:
                     {
-                        IPosition mp = iCOM.GetPosition(EnPositions.PickerPosition);
+                        IPosition mp = iCOM.GetPosition(EnPositions.PICKERHIGH);
                         // Only in Contact place mode with PlacerData set is the Z computed. Otherwise
-                        // the picker heads for PickerPosition and stops at the SlowerZSpeed limit.
+                        // the picker heads for PICKERHIGH and stops at the LIFTERMIN limit.
                         if (PlacerData != null && PlacerData.PlaceMode.CompareTo((int)LanreRia.PlaceMode.Contact) == 0)
                         {
-                            // Example: PickerDevicePosition Z 6000, component height 3000, placing
+                            // Example: GLASSBOTTOMTOP Z 6000, component height 3000, placing
                             // height 500, offset 100 and PlacerPosZ worth 50 steps give 6000 -
                             // 3000 + 500 - 100 - 50 = 3350.
-                            int newZ = iCOM.GetPosition(EnPositions.PickerDevicePosition).Z - _componentHeight + componentPlacingHeight - componentPlacingHeightOffset - iCOM.GetSteps(1, PlacerData.PlacerPosZ);
+                            int newZ = iCOM.GetPosition(EnPositions.GLASSBOTTOMTOP).Z - _componentHeight + componentPlacingHeight - componentPlacingHeightOffset - iCOM.GetSteps(1, PlacerData.PlacerPosZ);
                             Trace.WriteInfo(string.Format("componentHeight: [{0}] componentPlacingHeight:[{1}] componentPlacingHeightOffset:[{2}] PlacerPosZ in steps:[{3}]", _componentHeight, componentPlacingHeight, componentPlacingHeightOffset, iCOM.GetSteps(1, PlacerData.PlacerPosZ)));
                             mp = new PositionHR600(0, 0, newZ, 0, 4);
                         }
 
                         WritePosition(mp, State, (PositioningSubStates)SubState, 1, 45000);
-                        if (!ErrorHandling.Positioning(iCOM.GoToZlimitPosition(mp, 1, iCOM.GetPosition(EnPositions.SlowerZSpeed).Z, 45000)))
+                        if (!ErrorHandling.Positioning(iCOM.GoToZlimitPosition(mp, 1, iCOM.GetPosition(EnPositions.LIFTERMIN).Z, 45000)))
                         {
                             AbortPositioning();
                         }
@@ -534,8 +534,8 @@ namespace HR600DemoAppUEye.Processing
 
                 case PrintPositioningSubStates.MovePickerUp:
                     {
-                        WritePosition(EnPositions.PickerTransportPieceZ, State, (PositioningSubStates)SubState, 0, 15000);
-                        if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.PickerTransportPieceZ, 0, 15000)))
+                        WritePosition(EnPositions.PICKERPLACERSAFETY, State, (PositioningSubStates)SubState, 0, 15000);
+                        if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.PICKERPLACERSAFETY, 0, 15000)))
                         {
                             AbortPositioning();
                         }

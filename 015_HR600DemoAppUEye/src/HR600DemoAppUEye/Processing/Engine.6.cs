@@ -80,14 +80,14 @@ namespace HR600DemoAppUEye.Processing
                     SwitchCam1ToLiveMode(GrabImageMode.Normal);
 
                     // go to fix position for finding the target
-                    WritePosition(EnPositions.TargetPosition, State, (PositioningSubStates)SubState, 0, 15000);
-                    if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.TargetPosition, 0, 15000)))
+                    WritePosition(EnPositions.TargetDSL, State, (PositioningSubStates)SubState, 0, 15000);
+                    if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.TargetDSL, 0, 15000)))
                     {
                         AbortPositioning();
                     }
 
                     // get real position
-                    var posTemp = iCOM.GetPosition(EnPositions.TargetPosition);
+                    var posTemp = iCOM.GetPosition(EnPositions.DSL);
                     // The manual override applies only when both TargetPosX and TargetPosY are
                     // non-zero. A zero in either keeps the DSL position just read.
                     _newTargetPos = new PositionHR600(posTemp.X, posTemp.Y, 0, 0, 3);
@@ -149,7 +149,7 @@ namespace HR600DemoAppUEye.Processing
                         _newTargetPos = iCOM.GetActualPosition();
 
                         // saving actual positioning as new touchdown
-                        iCOM.SaveActualPositionAs(EnPositions.TargetPosition);
+                        iCOM.SaveActualPositionAs(EnPositions.DSL);
                         // DSL has just been overwritten with the confirmed position.
                         // GoToHeatingPosition adds its offset to this saved value and Inspect
                         // later returns to it, so the save must stay ahead of the step change.
@@ -163,11 +163,11 @@ namespace HR600DemoAppUEye.Processing
                 #region GoToHeatingPosition
                 case DeSolderingSubStates.GoToHeatingPosition:
                     // Calculate the distances from iriscenter to the heating head 
-                    int xDiff = iCOM.GetPosition(EnPositions.HeatingPosition).X - iCOM.GetPosition(EnPositions.CameraPosition).X;
-                    int yDiff = iCOM.GetPosition(EnPositions.HeatingPosition).Y - iCOM.GetPosition(EnPositions.CameraPosition).Y;
+                    int xDiff = iCOM.GetPosition(EnPositions.HeatingPosition).X - iCOM.GetPosition(EnPositions.CenterOfIris).X;
+                    int yDiff = iCOM.GetPosition(EnPositions.HeatingPosition).Y - iCOM.GetPosition(EnPositions.CenterOfIris).Y;
 
-                    int newDSLPositionX = xDiff + iCOM.GetPosition(EnPositions.TargetPosition).X;
-                    int newDSLPositionY = yDiff + iCOM.GetPosition(EnPositions.TargetPosition).Y;
+                    int newDSLPositionX = xDiff + iCOM.GetPosition(EnPositions.DSL).X;
+                    int newDSLPositionY = yDiff + iCOM.GetPosition(EnPositions.DSL).Y;
 
                     PositionHR600 touchDownPos = new PositionHR600(newDSLPositionX, newDSLPositionY, 0, 0, 3);
 
@@ -229,7 +229,7 @@ namespace HR600DemoAppUEye.Processing
                 #region DeSolder / Solder
                 case DeSolderingSubStates.DeSolder:
                     // Status 3 ends this step and hands over to SolderStop, which lifts to
-                    // ParkingPosition.
+                    // UpLiftReleaseCuringForce.
                     if (Hr600Status == 3)
                     {
                         CurrentSubState = (int)DeSolderingSubStates.SolderStop;
@@ -275,8 +275,8 @@ namespace HR600DemoAppUEye.Processing
                     }
 
                     // Move away from the iris. This is a fix position.
-                    WritePosition(EnPositions.ParkingPosition, State, (PositioningSubStates)SubState, 1, StandardTimeout);
-                    if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.ParkingPosition, 1, StandardTimeout)))
+                    WritePosition(EnPositions.UpLiftReleaseCuringForce, State, (PositioningSubStates)SubState, 1, StandardTimeout);
+                    if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.UpLiftReleaseCuringForce, 1, StandardTimeout)))
                     {
                         AbortPositioning();
                     }
@@ -294,8 +294,8 @@ namespace HR600DemoAppUEye.Processing
                     }
                     
                     // Move away from the iris. This is a fix position.
-                    WritePosition(EnPositions.ParkingPosition, State, (PositioningSubStates)SubState, 0, StandardTimeout);
-                    if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.ParkingPosition, 0, StandardTimeout)))
+                    WritePosition(EnPositions.UpLiftCuringForce, State, (PositioningSubStates)SubState, 0, StandardTimeout);
+                    if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.UpLiftCuringForce, 0, StandardTimeout)))
                     {
                         AbortPositioning();
                         return;
@@ -518,8 +518,8 @@ namespace HR600DemoAppUEye.Processing
                     SwitchOffTopLight();
                     MovePipette(1);
                     MoveHeatingHead(MinNumberOfFiducialsForCalculation);
-                    WritePosition(EnPositions.PickerDevicePosition, State, (PositioningSubStates)SubState, 0, StandardTimeout);
-                    if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.PickerDevicePosition, 0, StandardTimeout)))
+                    WritePosition(EnPositions.TargetDSL, State, (PositioningSubStates)SubState, 0, StandardTimeout);
+                    if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.TargetDSL, 0, StandardTimeout)))
                     {
                         AbortProcess();
                     }
@@ -527,7 +527,7 @@ namespace HR600DemoAppUEye.Processing
                     break;
                 case 1:         // Move to the nozzle position
                     // move to x,y position
-                    IPosition nozzlePos = iCOM.GetPosition(EnPositions.PickerDevicePosition);
+                    IPosition nozzlePos = iCOM.GetPosition(EnPositions.Nozzle);
                     PositionHR600 XYPos = new PositionHR600(nozzlePos.X, nozzlePos.Y, 0, 0, 3);
                     WritePosition(XYPos, State, (PositioningSubStates)SubState, 1, StandardTimeout);
                     if (!ErrorHandling.Positioning(iCOM.GoToPosition(XYPos, 1, StandardTimeout)))
@@ -536,7 +536,7 @@ namespace HR600DemoAppUEye.Processing
                         return;
                     }
                     // lift to nozzle height 
-                    int newZ = iCOM.GetPosition(EnPositions.PickerDevicePosition).Z - liftPickerOffset;
+                    int newZ = iCOM.GetPosition(EnPositions.Nozzle).Z - liftPickerOffset;
                     // The target Z is the nozzle Z minus liftPickerOffset, for example 8000 - 500
                     // = 7500. The X/Y move finishes first, and a failed X/Y move returns before Z
                     // moves.
@@ -635,8 +635,8 @@ namespace HR600DemoAppUEye.Processing
                     break;
 
                 case InspectSubStates.GotoTargetPosition:
-                    WritePosition(EnPositions.TargetPosition, State, (PositioningSubStates)SubState, 0, StandardTimeout);
-                    if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.TargetPosition, 0, StandardTimeout)))
+                    WritePosition(EnPositions.DSL, State, (PositioningSubStates)SubState, 0, StandardTimeout);
+                    if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.DSL, 0, StandardTimeout)))
                     {
                         AbortPositioning();
                     }

@@ -68,12 +68,12 @@ namespace HR600DemoAppUEye.Processing
 
                             // Start and end motor positions must be set before InitPositionGrids
                             // and BuildMotorPositionsGrid, which run afterwards.
-                            _inspectionManager.ImageToMotorConversionAlgorithm.MotorStartPositionX = iCOM.GetPosition(EnPositions.ImageToMotorCalibrationStart).X;
-                            _inspectionManager.ImageToMotorConversionAlgorithm.MotorStartPositionY = iCOM.GetPosition(EnPositions.ImageToMotorCalibrationStart).Y;
+                            _inspectionManager.ImageToMotorConversionAlgorithm.MotorStartPositionX = iCOM.GetPosition(EnPositions.BottomCameraFovMitte).X;
+                            _inspectionManager.ImageToMotorConversionAlgorithm.MotorStartPositionY = iCOM.GetPosition(EnPositions.BottomCameraFovMitte).Y;
 
 
-                            _inspectionManager.ImageToMotorConversionAlgorithm.MotorEndPositionX = iCOM.GetPosition(EnPositions.ImageToMotorCalibrationEnd).X;
-                            _inspectionManager.ImageToMotorConversionAlgorithm.MotorEndPositionY = iCOM.GetPosition(EnPositions.ImageToMotorCalibrationEnd).Y;
+                            _inspectionManager.ImageToMotorConversionAlgorithm.MotorEndPositionX = iCOM.GetPosition(EnPositions.BottomCameraFovMitte2).X;
+                            _inspectionManager.ImageToMotorConversionAlgorithm.MotorEndPositionY = iCOM.GetPosition(EnPositions.BottomCameraFovMitte2).Y;
                             _inspectionManager.ImageToMotorConversionAlgorithm.InitPositionGrids();
                             _inspectionManager.ImageToMotorConversionAlgorithm.BuildMotorPositionsGrid();
 
@@ -97,7 +97,7 @@ namespace HR600DemoAppUEye.Processing
                             //
                             // liftPickerOffset Bewegung des Pickers vom Messpunkt bis zum Heizpunkt im Head
                             //
-                            var tempZ = iCOM.GetPosition(EnPositions.PickerPosition).Z - liftPickerOffset;
+                            var tempZ = iCOM.GetPosition(EnPositions.Picker).Z - liftPickerOffset;
 
                             
                             // This move is flagged as a picker position, unlike the XY header
@@ -305,7 +305,7 @@ namespace HR600DemoAppUEye.Processing
                             {
                                 // On failure the state goes straight to Idle, skipping Finish. The
                                 // bottom light stays on, the overlay setting is not reset and no
-                                // move to ParkingPosition is made.
+                                // move to IdleMiddle is made.
                                 PRIDANEX.Profile.ExceptionHandling.OnCallError(13501, 1, false);
                                 CurrentState = States.Idle;
                                 return;
@@ -320,10 +320,10 @@ namespace HR600DemoAppUEye.Processing
                             // Restores overlay drawing, which was set from the visualization
                             // setting during initialization.
                             _inspectionManager.FindPickerAlgorithm.SetDrawingOfOverlayImage(true);
-                            WritePosition(EnPositions.ParkingPosition, State, (Engine.PositioningSubStates)SubState, 0, StandardTimeout);
+                            WritePosition(EnPositions.IdleMiddle, State, (Engine.PositioningSubStates)SubState, 0, StandardTimeout);
                             // The positioning result is not checked here, so the state becomes
                             // Idle whether or not the move succeeded.
-                            PRIDANEX.Profile.ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.ParkingPosition, 0, StandardTimeout));
+                            PRIDANEX.Profile.ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.IdleMiddle, 0, StandardTimeout));
 
                             CurrentState = States.Idle;
 

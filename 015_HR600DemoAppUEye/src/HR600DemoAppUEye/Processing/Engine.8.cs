@@ -125,9 +125,9 @@ namespace HR600DemoAppUEye.Processing
 
                         // The target is recorded with WritePosition before the move starts. A
                         // failed move aborts before any camera or light is touched.
-                        WritePosition(EnPositions.DevicePosition, State, (PositioningSubStates)SubState, 1, StandardTimeout);
+                        WritePosition(EnPositions.HR600Substrat, State, (PositioningSubStates)SubState, 1, StandardTimeout);
 
-                        if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.DevicePosition, 1, StandardTimeout)))
+                        if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.HR600Substrat, 1, StandardTimeout)))
                         {
                             AbortProcess();
                             return;
@@ -530,8 +530,8 @@ namespace HR600DemoAppUEye.Processing
 
                 case CalibrateCamsTogetherSubStates.MovePickerAboveGlas:
                     {
-                        var currPos1 = iCOM.GetPosition(EnPositions.PickerDevicePosition);
-                        var currPos2 = iCOM.GetPosition(EnPositions.PickerTransportPieceZ);
+                        var currPos1 = iCOM.GetPosition(EnPositions.ReferenceCompPre);
+                        var currPos2 = iCOM.GetPosition(EnPositions.ResetPos_Picker);
 
                         // X and Y come from the reference position and Z from the picker's reset
                         // position, so the picker first travels sideways at the reset height. The
@@ -551,7 +551,7 @@ namespace HR600DemoAppUEye.Processing
 
                 case CalibrateCamsTogetherSubStates.MovePickerDownToGlas:
                     {
-                        int zPos = iCOM.GetPosition(EnPositions.PickerDevicePosition).Z;
+                        int zPos = iCOM.GetPosition(EnPositions.ReferenceCompPre).Z;
 
                         //Change last Z-Value in Mask (Solder, Substrat, Tip, Picker)
                         var currPos = new PositionHR600(0, 0, zPos, 0, (byte)4);
@@ -631,9 +631,9 @@ namespace HR600DemoAppUEye.Processing
 
                 case CalibrateCamsTogetherSubStates.MovePickerUp:
                     {
-                        WritePosition(EnPositions.PickerTransportPieceZ, State, (PositioningSubStates)SubState, 0, StandardTimeout);
+                        WritePosition(EnPositions.ResetPos_Picker, State, (PositioningSubStates)SubState, 0, StandardTimeout);
 
-                        if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.PickerTransportPieceZ, 0, StandardTimeout)))
+                        if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.ResetPos_Picker, 0, StandardTimeout)))
                         {
                             AbortProcess();
                         }

@@ -129,11 +129,11 @@ namespace HR600DemoAppUEye.Processing
                     break;
 
                 case DipPositioningSubStates.MovePickerDownToComponent:
-                    //Move down until near collision with first component (PickerPosition)
-                    WritePosition(iCOM.GetPosition(EnPositions.PickerPosition), base.State, (PositioningSubStates)base.SubState, 1, 45000);
-                    // The descent is bounded by the SlowerZSpeed Z limit and given 45 s.
-                    if (!Profile.ErrorHandling.Positioning(iCOM.GoToZlimitPosition(iCOM.GetPosition(EnPositions.PickerPosition),
-                        1, iCOM.GetPosition(EnPositions.SlowerZSpeed).Z, 45000)))
+                    //Move down until near collision with first component (PlacerZFar)
+                    WritePosition(iCOM.GetPosition(EnPositions.PlacerZFar), base.State, (PositioningSubStates)base.SubState, 1, 45000);
+                    // The descent is bounded by the WaferZFix Z limit and given 45 s.
+                    if (!Profile.ErrorHandling.Positioning(iCOM.GoToZlimitPosition(iCOM.GetPosition(EnPositions.PlacerZFar),
+                        1, iCOM.GetPosition(EnPositions.WaferZFix).Z, 45000)))
                     {
                         AbortPositioning();
                         return;
@@ -142,15 +142,15 @@ namespace HR600DemoAppUEye.Processing
 
                     // The Z descent stopped where the picker met the component, so the actual Z is
                     // taken here, before the vacuum and lift change it. The placer span
-                    // (PickerPosition minus PickerDevicePosition) and liftPickerOffset are subtracted. Example:
-                    // actual 7400, PickerPosition 8000, PickerDevicePosition 2000, offset 300 gives 7400 - 6000 -
+                    // (PlacerZFar minus Placer0) and liftPickerOffset are subtracted. Example:
+                    // actual 7400, PlacerZFar 8000, Placer0 2000, offset 300 gives 7400 - 6000 -
                     // 300 = 1100. MovBackToGlassPosition later drives Z to this value.
-                    _aboveGlassZ = iCOM.GetActualPosition().Z - (iCOM.GetPosition(EnPositions.PickerPosition).Z - iCOM.GetPosition(EnPositions.PickerDevicePosition).Z) - liftPickerOffset;
+                    _aboveGlassZ = iCOM.GetActualPosition().Z - (iCOM.GetPosition(EnPositions.PlacerZFar).Z - iCOM.GetPosition(EnPositions.Placer0).Z) - liftPickerOffset;
 
-                    // This is the distance the descent fell short of PickerPosition, e.g. 8000 - 7400
+                    // This is the distance the descent fell short of PlacerZFar, e.g. 8000 - 7400
                     // = 600 steps. MovePickerDownToTarget uses it for top placing, so it must be
                     // taken from the same stopped position as _aboveGlassZ.
-                    _componentHeight = iCOM.GetPosition(EnPositions.PickerPosition).Z - iCOM.GetActualPosition().Z;
+                    _componentHeight = iCOM.GetPosition(EnPositions.PlacerZFar).Z - iCOM.GetActualPosition().Z;
 
 
                     CurrentSubState = (int)DipPositioningSubStates.TurnOnVacuum;
@@ -191,9 +191,9 @@ namespace HR600DemoAppUEye.Processing
                     int motorRotation = ConvertRotationToMotorRotation(-rotationOfFirstComponent);
 
                     int zPosition = iCOM.GetActualPosition().Phi;
-                    // X and Y come from the DippAndPrintPosition position. Z is left at 0 here, and
+                    // X and Y come from the GlassPositioning position. Z is left at 0 here, and
                     // the descent is a separate sub state.
-                    IPosition motorPositionDipPositioning = iCOM.GetPosition(EnPositions.DippAndPrintPosition);
+                    IPosition motorPositionDipPositioning = iCOM.GetPosition(EnPositions.GlassPositioning);
 
                     PositionHR600 target = new PositionHR600(motorPositionDipPositioning.X, motorPositionDipPositioning.Y, 0, zPosition + motorRotation, 11);
                     WritePosition(target, base.State, (PositioningSubStates)base.SubState, 1, StandardTimeout);
@@ -207,13 +207,13 @@ namespace HR600DemoAppUEye.Processing
 
                 case DipPositioningSubStates.MoveDownToDip:
 
-                    int posZofDippingPlate = iCOM.GetPosition(EnPositions.DippAndPrintPosition).Z;
+                    int posZofDippingPlate = iCOM.GetPosition(EnPositions.GlassPositioning).Z;
 
                     // Only Z is commanded. X, Y and Phi are zero under the TransportZ engine ID.
                     PositionHR600 zTarget = new PositionHR600(0, 0, posZofDippingPlate, 0, Position.Z_DIRECTION);
 
                     WritePosition(zTarget, base.State, (PositioningSubStates)base.SubState, 1, 45000);
-                    if (!Profile.ErrorHandling.Positioning(iCOM.GoToZlimitPosition(zTarget, 1, iCOM.GetPosition(EnPositions.SlowerZSpeed).Z, 45000)))
+                    if (!Profile.ErrorHandling.Positioning(iCOM.GoToZlimitPosition(zTarget, 1, iCOM.GetPosition(EnPositions.WaferZFix).Z, 45000)))
                     {
                         AbortPositioning();
                     }
@@ -228,7 +228,7 @@ namespace HR600DemoAppUEye.Processing
                     PositionHR600 zMoveTarget = new PositionHR600(0, 0, zTargetPosition, 0, Position.Z_DIRECTION);
 
                     WritePosition(zMoveTarget, base.State, (PositioningSubStates)base.SubState, 0, StandardTimeout);
-                    if (!Profile.ErrorHandling.Positioning(iCOM.GoToZlimitPosition(zMoveTarget, 0, iCOM.GetPosition(EnPositions.SlowerZSpeed).Z, StandardTimeout)))
+                    if (!Profile.ErrorHandling.Positioning(iCOM.GoToZlimitPosition(zMoveTarget, 0, iCOM.GetPosition(EnPositions.WaferZFix).Z, StandardTimeout)))
                     {
                         AbortPositioning();
                     }
@@ -238,7 +238,7 @@ namespace HR600DemoAppUEye.Processing
 
                 case DipPositioningSubStates.MovBackToGlassPosition:
 
-                    IPosition glassPosition = iCOM.GetPosition(EnPositions.PickerDevicePosition);
+                    IPosition glassPosition = iCOM.GetPosition(EnPositions.Placer0);
                     PositionHR600 targetGlassPosition = new PositionHR600(glassPosition.X, glassPosition.Y, 0, 0, (byte)(Position.X_DIRECTION | Position.Y_DIRECTION));
 
                     WritePosition(targetGlassPosition, base.State, (PositioningSubStates)base.SubState, 1, StandardTimeout);
@@ -410,13 +410,13 @@ namespace HR600DemoAppUEye.Processing
                     adjustmentPosition.Phi = actualGlassPosition.Phi - _motorRotationPhi;
 
                     Position targetPosition = new PositionHR600(0, 0, 0, 0, 11);
-                    //get distance of binnenlich und PickerDevicePosition
+                    //get distance of binnenlich und PlacerPlatform
                     
-                    IPosition placerPlatform = iCOM.GetPosition(EnPositions.PickerDevicePosition);
-                    IPosition localSearch = iCOM.GetPosition(EnPositions.CameraPosition);
+                    IPosition placerPlatform = iCOM.GetPosition(EnPositions.PlacerPlatform);
+                    IPosition localSearch = iCOM.GetPosition(EnPositions.PlacerLocalSearchPos);
 
-                    // This moves the result by the offset from CameraPosition to
-                    // PickerDevicePosition. Example: adjustment X 100500, platform 50000, local search
+                    // This moves the result by the offset from PlacerLocalSearchPos to
+                    // PlacerPlatform. Example: adjustment X 100500, platform 50000, local search
                     // 48000 gives 102500.
                     targetPosition.X = adjustmentPosition.X + placerPlatform.X - localSearch.X;
                     targetPosition.Y = adjustmentPosition.Y + placerPlatform.Y - localSearch.Y;
@@ -474,18 +474,18 @@ namespace HR600DemoAppUEye.Processing
                     break;
 
                 case DipPositioningSubStates.MovePickerDownToTarget:
-                    IPosition zPlacingPosition = iCOM.GetPosition(EnPositions.PickerPosition);
+                    IPosition zPlacingPosition = iCOM.GetPosition(EnPositions.PlacerZFar);
                     // Without PlacerData, or in any mode but Top, the picker goes down to
-                    // PickerPosition.
+                    // PlacerZFar.
                     if (PlacerData != null)
                     {
                         if (PlacerData.PlaceMode.CompareTo((int)LanreRia.PlaceMode.Contact) == 0) //contact
                         {
                             // For top placing, the component height is added back and the
-                            // configured heights are applied. Example: PickerDevicePosition 2000, height 600,
+                            // configured heights are applied. Example: Placer0 2000, height 600,
                             // placing height 150, offset 20, PlacerPosZ 100 steps gives 2000 - 600
                             // + 150 - 20 - 100 = 1430.
-                            int topZTargetPosition = iCOM.GetPosition(EnPositions.PickerDevicePosition).Z - _componentHeight + componentPlacingHeight - componentPlacingHeightOffset - iCOM.GetSteps(1, PlacerData.PlacerPosZ);
+                            int topZTargetPosition = iCOM.GetPosition(EnPositions.Placer0).Z - _componentHeight + componentPlacingHeight - componentPlacingHeightOffset - iCOM.GetSteps(1, PlacerData.PlacerPosZ);
                             DorviTro.Core.Diagnostics.Trace.WriteInfo(String.Format("componentHeight: [{0}] componentPlacingHeight:[{1}] componentPlacingHeightOffset:[{2}] PlacerPosZ in steps:[{3}]",
                                 _componentHeight, componentPlacingHeight, componentPlacingHeightOffset, iCOM.GetSteps(1, PlacerData.PlacerPosZ) ));
                             zPlacingPosition = new PositionHR600(0, 0, topZTargetPosition, 0, Position.Z_DIRECTION);
@@ -494,7 +494,7 @@ namespace HR600DemoAppUEye.Processing
 
                     WritePosition(zPlacingPosition, base.State, (PositioningSubStates)base.SubState, 1, 45000);
                     if (!Profile.ErrorHandling.Positioning(iCOM.GoToZlimitPosition(zPlacingPosition,
-                        1, iCOM.GetPosition(EnPositions.SlowerZSpeed).Z, 45000)))
+                        1, iCOM.GetPosition(EnPositions.WaferZFix).Z, 45000)))
                     {
                         AbortPositioning();
                     }

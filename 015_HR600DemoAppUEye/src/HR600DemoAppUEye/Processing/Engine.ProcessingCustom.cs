@@ -74,8 +74,8 @@ namespace HR600DemoAppUEye.Processing
                     
                     // Every move below is recorded with WritePosition using the same target and
                     // timeout as the move call that follows it.
-                    WritePosition(EnPositions.PickerTransportPieceZ, State, (PositioningSubStates)SubState, 0, StandardTimeout);
-                    if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.PickerTransportPieceZ, 0, StandardTimeout)))
+                    WritePosition(EnPositions.HEATING_HEAD_DOWN, State, (PositioningSubStates)SubState, 0, StandardTimeout);
+                    if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.HEATING_HEAD_DOWN, 0, StandardTimeout)))
                     {
                         AbortPositioning();
                         return;
@@ -266,22 +266,22 @@ namespace HR600DemoAppUEye.Processing
                     break;
 
                 case PositioningSubStates.MovePickerDownToComponent:
-                    WritePosition(iCOM.GetPosition(EnPositions.PickerPosition), State, (PositioningSubStates)SubState, (int)COM.EnPositionMode.EnNormal, 45000);
-                    // Lowers toward PickerPosition with SlowerZSpeed Z as the limit. The heights below are
+                    WritePosition(iCOM.GetPosition(EnPositions.Max_Z), State, (PositioningSubStates)SubState, (int)COM.EnPositionMode.EnNormal, 45000);
+                    // Lowers toward Max_Z with Table_Top_Z Z as the limit. The heights below are
                     // read from wherever the picker actually stopped, so they must follow this
                     // move.
-                    if (!ErrorHandling.Positioning(iCOM.GoToZlimitPosition(iCOM.GetPosition(EnPositions.PickerPosition), (int)COM.EnPositionMode.EnNormal, iCOM.GetPosition(EnPositions.SlowerZSpeed).Z, 45000)))
+                    if (!ErrorHandling.Positioning(iCOM.GoToZlimitPosition(iCOM.GetPosition(EnPositions.Max_Z), (int)COM.EnPositionMode.EnNormal, iCOM.GetPosition(EnPositions.Table_Top_Z).Z, 45000)))
                     {
                         AbortPositioning();
                         return;
                     }
 
-                    // Example: stop Z 48000, PickerPosition 50000, PickerDevicePosition 45000, liftPickerOffset 500
+                    // Example: stop Z 48000, Max_Z 50000, CHIP_TO_PICK 45000, liftPickerOffset 500
                     // gives 48000 - 5000 - 500 = 42500.
-                    _aboveGlassZ = iCOM.GetActualPosition().Z - (iCOM.GetPosition(EnPositions.PickerPosition).Z - iCOM.GetPosition(EnPositions.PickerDevicePosition).Z) - liftPickerOffset;
-                    // Example: PickerPosition 50000 and stop Z 48000 give a component height of 2000 steps,
+                    _aboveGlassZ = iCOM.GetActualPosition().Z - (iCOM.GetPosition(EnPositions.Max_Z).Z - iCOM.GetPosition(EnPositions.CHIP_TO_PICK).Z) - liftPickerOffset;
+                    // Example: Max_Z 50000 and stop Z 48000 give a component height of 2000 steps,
                     // which is used later for the placing heights.
-                    _componentHeight = iCOM.GetPosition(EnPositions.PickerPosition).Z - iCOM.GetActualPosition().Z;
+                    _componentHeight = iCOM.GetPosition(EnPositions.Max_Z).Z - iCOM.GetActualPosition().Z;
 
                     CurrentSubState = (int)PositioningSubStates.TurnOnVacuum;
 
@@ -301,8 +301,8 @@ namespace HR600DemoAppUEye.Processing
                     break;
 
                 case PositioningSubStates.LiftComponentSlightly:
-                    // Z-only move that lifts the held component to the PickerTransportPieceZ height.
-                    var positionAfterLifting = new Position(0, 0, iCOM.GetPosition(EnPositions.PickerTransportPieceZ).Z, 0,
+                    // Z-only move that lifts the held component to the HEATING_HEAD_DOWN height.
+                    var positionAfterLifting = new Position(0, 0, iCOM.GetPosition(EnPositions.HEATING_HEAD_DOWN).Z, 0,
                                               Position.Z_DIRECTION);
 
                     WritePosition(positionAfterLifting, State, (PositioningSubStates)SubState,
@@ -335,7 +335,7 @@ namespace HR600DemoAppUEye.Processing
                     var motorRotation = ConvertRotationToMotorRotation(-rotation);
 
                     var actualPhi = iCOM.GetActualPosition().Phi;
-                    var tablePos = iCOM.GetPosition(EnPositions.PickerDevicePosition);
+                    var tablePos = iCOM.GetPosition(EnPositions.CHIP_TO_PICK);
                     // The axis mask makes this a Phi-only move. The table X and Y are carried
                     // along but not driven.
                     var precisePresemblerPosition = new Position(tablePos.X, tablePos.Y, 0, actualPhi + motorRotation, Position.PHI_DIRECTION);
@@ -369,7 +369,7 @@ namespace HR600DemoAppUEye.Processing
                     var smallestMotorRotation = ConvertRotationToMotorRotation(-_smallestRotationAngle);
 
                     var actualPhiNew = iCOM.GetActualPosition().Phi;
-                    var tablePos2 = iCOM.GetPosition(EnPositions.PickerDevicePosition);
+                    var tablePos2 = iCOM.GetPosition(EnPositions.CHIP_TO_PICK);
                     var axisAlignPosition = new Position(tablePos2.X, tablePos2.Y, 0, actualPhiNew + smallestMotorRotation, Position.PHI_DIRECTION);
 
                     WritePosition(axisAlignPosition, State, (PositioningSubStates)SubState,
@@ -398,8 +398,8 @@ namespace HR600DemoAppUEye.Processing
 
                 case PositioningSubStates.LiftPickerForTransport:
                     ChangeRPCLight(LightValueRPC);
-                        WritePosition(EnPositions.PickerTransportPieceZ, State, (PositioningSubStates)SubState, 0, 15000);
-                        if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.PickerTransportPieceZ, 0, 15000)))
+                        WritePosition(EnPositions.HEATING_HEAD_DOWN, State, (PositioningSubStates)SubState, 0, 15000);
+                        if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.HEATING_HEAD_DOWN, 0, 15000)))
                         {
                             AbortPositioning();
                         }
@@ -474,8 +474,8 @@ namespace HR600DemoAppUEye.Processing
                     // Transform from image coordinates to motor coordinates
                     // =====================================================
                     var relativeRotationPosition = new Position(0, 0, 0, 0, Position.PHI_DIRECTION);
-                    var pipetteTablePosition = iCOM.GetPosition(EnPositions.CameraPosition);
-                    var pickerRotationAxisPosition = iCOM.GetPosition(EnPositions.PickerDevicePosition);
+                    var pipetteTablePosition = iCOM.GetPosition(EnPositions.PipetteTableOffset);
+                    var pickerRotationAxisPosition = iCOM.GetPosition(EnPositions.PICKER_ROTATION_AXIS);
 
                     // Moves from the pipette table frame to the picker rotation axis. Example:
                     // target 83000, axis 5000, table offset 2000 gives 86000.
@@ -556,13 +556,13 @@ namespace HR600DemoAppUEye.Processing
                     break;
 
                 case PositioningSubStates.MovePickerDownToTarget:
-                    var maxZPos = iCOM.GetPosition(EnPositions.PickerPosition);
-                    // In Contact place mode the limit becomes PickerDevicePosition.Z - componentHeight
+                    var maxZPos = iCOM.GetPosition(EnPositions.Max_Z);
+                    // In Contact place mode the limit becomes CHIP_TO_PICK.Z - componentHeight
                     // + placing height - offset - PlacerPosZ in steps. Example: 45000 - 2000 + 300
-                    // - 100 - 400 = 42800. Otherwise PickerPosition is used.
+                    // - 100 - 400 = 42800. Otherwise Max_Z is used.
                     if ((this.PlacerData != null) && PlacerData.PlaceMode.CompareTo((int)LanreRia.PlaceMode.Contact) == 0)
                     {
-                        var currentHeight = iCOM.GetPosition(EnPositions.PickerDevicePosition).Z - _componentHeight + componentPlacingHeight - componentPlacingHeightOffset - iCOM.GetSteps(1, PlacerData.PlacerPosZ);
+                        var currentHeight = iCOM.GetPosition(EnPositions.CHIP_TO_PICK).Z - _componentHeight + componentPlacingHeight - componentPlacingHeightOffset - iCOM.GetSteps(1, PlacerData.PlacerPosZ);
                         Trace.WriteInfo($"componentHeight: [{_componentHeight}] " +
                             $"componentPlacingHeight:[{componentPlacingHeight}] " +
                             $"componentPlacingHeightOffset:[{componentPlacingHeightOffset}] " +
@@ -570,7 +570,7 @@ namespace HR600DemoAppUEye.Processing
                         maxZPos = new Position(0, 0, currentHeight, 0, Position.Z_DIRECTION);
                     }
                     WritePosition(maxZPos, State, (PositioningSubStates)SubState, (int)COM.EnPositionMode.EnNormal, 45000);
-                    if (!ErrorHandling.Positioning(iCOM.GoToZlimitPosition(maxZPos, (int)COM.EnPositionMode.EnNormal, iCOM.GetPosition(EnPositions.SlowerZSpeed).Z, 45000) ))
+                    if (!ErrorHandling.Positioning(iCOM.GoToZlimitPosition(maxZPos, (int)COM.EnPositionMode.EnNormal, iCOM.GetPosition(EnPositions.Table_Top_Z).Z, 45000) ))
                     {
                         AbortPositioning();
                     }
@@ -580,17 +580,17 @@ namespace HR600DemoAppUEye.Processing
                     break;
 
                 case PositioningSubStates.PickerDownOnZDischargePosition:
-                    var tempMaxZPos = iCOM.GetPosition(EnPositions.PickerPosition);
+                    var tempMaxZPos = iCOM.GetPosition(EnPositions.Max_Z);
                     // Same form as above, but with a fixed 1000 steps in place of
                     // componentPlacingHeight. Example: 45000 - 2000 - 1000 - 100 - 400 = 41500.
-                    var currentHeightTemp = iCOM.GetPosition(EnPositions.PickerDevicePosition).Z - _componentHeight - 1000 - componentPlacingHeightOffset - iCOM.GetSteps(1, PlacerData.PlacerPosZ);
+                    var currentHeightTemp = iCOM.GetPosition(EnPositions.CHIP_TO_PICK).Z - _componentHeight - 1000 - componentPlacingHeightOffset - iCOM.GetSteps(1, PlacerData.PlacerPosZ);
                     Trace.WriteInfo($"componentHeight: [{_componentHeight}] " +
                         $"componentPlacingHeight:[{componentPlacingHeight}] " +
                         $"componentPlacingHeightOffset:[{componentPlacingHeightOffset}] " +
                         $"PlacerPosZ in steps:[{iCOM.GetSteps(1, PlacerData.PlacerPosZ)}]");
                     tempMaxZPos = new Position(0, 0, currentHeightTemp, 0, Position.Z_DIRECTION);
                     WritePosition(tempMaxZPos, State, (PositioningSubStates)SubState, (int)COM.EnPositionMode.EnNormal, 45000);
-                    if (!ErrorHandling.Positioning(iCOM.GoToZlimitPosition(tempMaxZPos, (int)COM.EnPositionMode.EnNormal, iCOM.GetPosition(EnPositions.SlowerZSpeed).Z, 45000)))
+                    if (!ErrorHandling.Positioning(iCOM.GoToZlimitPosition(tempMaxZPos, (int)COM.EnPositionMode.EnNormal, iCOM.GetPosition(EnPositions.Table_Top_Z).Z, 45000)))
                     {
                         AbortPositioning();
                     }
@@ -614,10 +614,10 @@ namespace HR600DemoAppUEye.Processing
                 break;
 
                 case PositioningSubStates.MovePickerUp:
-                    // Lifts back to PickerTransportPieceZ, the same height used at Init and before
+                    // Lifts back to HEATING_HEAD_DOWN, the same height used at Init and before
                     // transport.
-                    WritePosition(EnPositions.PickerTransportPieceZ, State, (PositioningSubStates)SubState, 0, 15000);
-                    if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.PickerTransportPieceZ, 0, 15000)))
+                    WritePosition(EnPositions.HEATING_HEAD_DOWN, State, (PositioningSubStates)SubState, 0, 15000);
+                    if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.HEATING_HEAD_DOWN, 0, 15000)))
                     {
                         AbortPositioning();
                     }

@@ -381,9 +381,9 @@ namespace Pridanex.HR600.BusinessLayer.Base
                     _engine.MovePipette(1);
                     ThreadUtil.WaitParallel(2000);
                 }
-                // Parking travels to ParkingPosition. A false result from Positioning stops
+                // Parking travels to PositionReferenceHead. A false result from Positioning stops
                 // all motors.
-                if (!ErrorHandling.Positioning(Com.OnGoToPosition(EnPositions.ParkingPosition, 1, 30000)))
+                if (!ErrorHandling.Positioning(Com.OnGoToPosition(EnPositions.PositionReferenceHead, 1, 30000)))
                 {
                     Com.MotorStop();
                 }
@@ -604,7 +604,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
                         _engine.MovePipette(1);
                         ThreadUtil.WaitParallel(2000);
                     }
-                    if (!ErrorHandling.Positioning(Com.OnGoToPosition(EnPositions.TargetPosition, 1, 30000)))
+                    if (!ErrorHandling.Positioning(Com.OnGoToPosition(EnPositions.PositionTarget, 1, 30000)))
                     {
                         Com.MotorStop();
                     }
@@ -623,7 +623,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
         }
 
         /// <summary>
-        /// Stores the present position as TargetPosition. GoToTarget drives back to that slot.
+        /// Stores the present position as PositionTarget. GoToTarget drives back to that slot.
         /// </summary>
         public int SaveTarget()
         {
@@ -635,7 +635,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
                 }
                 try
                 {
-                    Com.SaveActualPositionAs(EnPositions.TargetPosition);
+                    Com.SaveActualPositionAs(EnPositions.PositionTarget);
                     Trace.Write(TraceTypes.Info, string.Format("Function Save TargetPosition"));
                 }
                 catch (Exception)
@@ -2228,35 +2228,35 @@ namespace Pridanex.HR600.BusinessLayer.Base
         {
             List<string> positions = new List<string>
                                           {
-                                              Convert.ToString(EnPositions.DevicePosition),
-                                              Convert.ToString(EnPositions.TestPosition),
-                                              Convert.ToString(EnPositions.PickerDevicePosition),
-                                              Convert.ToString(EnPositions.CalibrationStartPositionX),
-                                              Convert.ToString(EnPositions.CalibrationStopPositionX),
-                                              Convert.ToString(EnPositions.CalibrationStartPositionY),
-                                              Convert.ToString(EnPositions.CalibrationStopPositionY),
-                                              Convert.ToString(EnPositions.ReferencePosition),
-                                              Convert.ToString(EnPositions.TargetPosition),
-                                              Convert.ToString(EnPositions.LimitXLeft),
-                                              Convert.ToString(EnPositions.LimitXRight),
-                                              Convert.ToString(EnPositions.LimitYLeft),
-                                              Convert.ToString(EnPositions.LimitYRight),
-                                              Convert.ToString(EnPositions.LimitZLeft),
-                                              Convert.ToString(EnPositions.LimitZRight),
-                                              Convert.ToString(EnPositions.ImageToMotorCalibrationStart),
-                                              Convert.ToString(EnPositions.ImageToMotorCalibrationEnd),
-                                              Convert.ToString(EnPositions.PickerTransportPieceZ),
-                                              Convert.ToString(EnPositions.LaserPosition),
-                                              Convert.ToString(EnPositions.HeatingPosition),
-                                              Convert.ToString(EnPositions.CameraPosition),
-                                              Convert.ToString(EnPositions.ClipboardPosition),
-                                              Convert.ToString(EnPositions.ParkingPosition),
-                                              Convert.ToString(EnPositions.DippAndPrintPosition),
-                                              Convert.ToString(EnPositions.PickerPosition),
-                                              Convert.ToString(EnPositions.SwitchOffPosition),
+                                              Convert.ToString(EnPositions.PositionReference),
+                                              Convert.ToString(EnPositions.PositionCamera),
+                                              Convert.ToString(EnPositions.PositionTarget),
+                                              Convert.ToString(EnPositions.PositionSnapX),
+                                              Convert.ToString(EnPositions.PositionSnapY),
+                                              Convert.ToString(EnPositions.PositionRotate1),
+                                              Convert.ToString(EnPositions.PositionRotate2),
+                                              Convert.ToString(EnPositions.PositionRotate3),
+                                              Convert.ToString(EnPositions.PositionBackwards),
+                                              Convert.ToString(EnPositions.PositionToLeft),
+                                              Convert.ToString(EnPositions.PositionToRight),
+                                              Convert.ToString(EnPositions.PositionFoward),
+                                              Convert.ToString(EnPositions.PositionWaferEdge),
+                                              Convert.ToString(EnPositions.PositionWaferOnDbPlate),
+                                              Convert.ToString(EnPositions.PositionWaferOnDbPlateAfter),
+                                              Convert.ToString(EnPositions.PositionWaferOnDbPlateFoward),
+                                              Convert.ToString(EnPositions.PositionWaferOnDbPlateBackwards),
+                                              Convert.ToString(EnPositions.PositionWaferOnDbPlateToRight),
+                                              Convert.ToString(EnPositions.PositionWaferOnDbPlateToLeft),
+                                              Convert.ToString(EnPositions.PositionLaser),
+                                              Convert.ToString(EnPositions.PositionPicker),
+                                              Convert.ToString(EnPositions.PositionReferenceHead),
+                                              Convert.ToString(EnPositions.PositionHeatingHead),
+                                              Convert.ToString(EnPositions.PositionPipette),
+                                              Convert.ToString(EnPositions.PositionPark),
+                                              Convert.ToString(EnPositions.PositionService),
                                               Convert.ToString(EnPositions.SlowerZSpeed),
                                               Convert.ToString(EnPositions.ChangePlacementNozzle),
-                                              Convert.ToString(EnPositions.InitHeatingHead)
+                                              Convert.ToString(EnPositions.PositionCount)
                                           };
             // The joined string goes to the caller unchanged.
             string list = InterfaceFunctions.GetParameterArray(positions);

@@ -1572,10 +1572,10 @@ namespace Pridanex.HR600.BusinessLayer.Base
             {
                 try
                 {
-                    // The current position is stored as TargetPosition first and then read back, so
+                    // The current position is stored as ccStopTarget first and then read back, so
                     // the profile gets the same X and Y the controller saved.
-                    Com.SaveActualPositionAs(EnPositions.TargetPosition);
-                    IPosition position = Com.GetPosition(EnPositions.TargetPosition);
+                    Com.SaveActualPositionAs(EnPositions.ccStopTarget);
+                    IPosition position = Com.GetPosition(EnPositions.ccStopTarget);
                     SetPlacerProfileData(position.X, position.Y);
 
                     // A true result from the update is treated as failure and returned as
@@ -2983,10 +2983,10 @@ namespace Pridanex.HR600.BusinessLayer.Base
         {
             try
             {
-                // Reads TargetPosition without saving the current position first, unlike
+                // Reads ccStopTarget without saving the current position first, unlike
                 // SaveTargetToProfile, and Engine is not checked. Any exception is reported as
                 // XmlReadfail (5), and a true update result as DbNotAvailable (4).
-                IPosition position = Com.GetPosition(EnPositions.TargetPosition);
+                IPosition position = Com.GetPosition(EnPositions.ccStopTarget);
                 SetPlacerProfileData(position.X, position.Y);
 
                 if (UpdateTargetPosition(0, (uint)_profileId, position.X, position.Y))
@@ -3010,8 +3010,8 @@ namespace Pridanex.HR600.BusinessLayer.Base
         {
             try
             {
-                // Only the Z of the stored TargetPosition position is taken over.
-                IPosition position = Com.GetPosition(EnPositions.TargetPosition);
+                // Only the Z of the stored ccStopTarget position is taken over.
+                IPosition position = Com.GetPosition(EnPositions.ccStopTarget);
                 SetPlacerProfileData(position.Z);
 
                 if (UpdatePlacePosition(0, (uint)_profileId, position.Z))
