@@ -74,6 +74,8 @@ namespace Pridanex.HRSoft.Framework.Device.MotionControl.Enums
         ERR_MOVE_STOPPED_RELEASE_IO = 0x914,
         ERR_MOVE_NOT_REFERENCED = 0x920,
         ERR_MOVE_NOT_RELEASED = 0x921,
-        ERR_MOVE_LS_BOTH_ACTIVE = 0x922
+        ERR_MOVE_LS_BOTH_ACTIVE = 0x922,
+        MotorSettingsNotReady = 0x923,
+        LimitSwitchAlreadyActive = 0x924
     }
 }

@@ -865,7 +865,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
                 // The board ends the slow contact move with MotorSettingsNotReady, and this method
                 // counts that as contact reached. Any other error type returns false. The finally
                 // block still runs and leaves the force sensor re-enabled.
-                if ((PironexErrorType)exception.ErrorType != PironexErrorType.ERR_MOVE_STOPPED_RELEASE_IO)
+                if ((PironexErrorType)exception.ErrorType != PironexErrorType.MotorSettingsNotReady)
                 {
                     return false;
                 }
@@ -984,13 +984,13 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
                 catch (MotionControlException exception)
                 {
                     // Both error types are counted as having reached the component.
-                    if ((PironexErrorType)exception.ErrorType == PironexErrorType.ERR_MOVE_STOPPED_RELEASE_IO ||
+                    if ((PironexErrorType)exception.ErrorType == PironexErrorType.MotorSettingsNotReady ||
                         (PironexErrorType)exception.ErrorType == PironexErrorType.ERR_MOVE_NOT_RELEASED)
                     {
                         return true;
                     }
                     if ((PironexErrorType)exception.ErrorType == PironexErrorType.ERR_MOVE_STOPPED_BY_LS ||
-                        (PironexErrorType)exception.ErrorType == PironexErrorType.ERR_MOVE_STOPPED_BY_LS)
+                        (PironexErrorType)exception.ErrorType == PironexErrorType.LimitSwitchAlreadyActive)
                     {
                         return false;
                     }
@@ -1107,7 +1107,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
                     // The far target below is not meant to be reached. The board stops the slow
                     // move on contact and reports it as MotorSettingsNotReady, which is treated as
                     // success here.
-                    case PironexErrorType.ERR_MOVE_STOPPED_RELEASE_IO:
+                    case PironexErrorType.MotorSettingsNotReady:
                         {
                             if (Logger.IsDebugEnabled)
                             {
@@ -1183,7 +1183,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
                 {
                     // Same contact handling as MovePipetteToContactAsync. Normal max speed is
                     // restored, then the sensor goes off, is set hard, and comes back on.
-                    case PironexErrorType.ERR_MOVE_STOPPED_RELEASE_IO:
+                    case PironexErrorType.MotorSettingsNotReady:
                         {
                             if (Logger.IsDebugEnabled)
                             {
@@ -2120,7 +2120,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
                 {
                     // Both error types let the operator retry the start. Each confirmation starts
                     // the motor again with no limit.
-                    case PironexErrorType.ERR_MOVE_STOPPED_RELEASE_IO:
+                    case PironexErrorType.MotorSettingsNotReady:
                     case PironexErrorType.ERR_MOVE_NOT_RELEASED:
                         {
                             if (
@@ -2132,6 +2132,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
                             return false;
                         }
                     // A limit switch ends the move with false and no dialog.
+                    case PironexErrorType.LimitSwitchAlreadyActive:
                     case PironexErrorType.ERR_MOVE_STOPPED_BY_LS:
                         {
                             return false;
