@@ -123,12 +123,29 @@ namespace HR600.Tests
             Assert.Equal(-268125, com.GetPosition(EnPositions.LaserPosition).X);
             Assert.Equal("19431", Xml(Specific).GetValue("PickerTransportPieceZ", "MotorZ"));
 
-            // Mode 0: transport Z already at least the parking Z, nothing changes.
+            // Mode 0: transport Z already at least the substrate transport Z, nothing changes.
             Assert.Equal(4, com.AdaptTransportPosition(0));
-            // Mode 1: transport Z goes 1000 below the switch-off Z and is stored.
+            // Mode 1: transport Z goes 1000 below the waste tray Z and is stored.
+            com.ActualPosition.Z = 81777;
+            com.SaveActualPositionAs(EnPositions.PositionWasteTray);
             Assert.Equal(2, com.AdaptTransportPosition(1));
             Assert.Equal("80777", Xml(Specific).GetValue("PickerTransportPieceZ", "MotorZ"));
             Assert.Equal(-1, com.AdaptTransportPosition(7));
+        }
+
+        [Fact]
+        public void FormerlyMergedPositionsAreStoredAndReadUnderTheirOwnNames()
+        {
+            var com = StartSimulatedCom();
+            com.ActualPosition.Z = 1000;
+            com.SaveActualPositionAs(EnPositions.PARK_NEST);
+            com.ActualPosition.Z = 2000;
+            com.SaveActualPositionAs(EnPositions.ParkingPosition);
+
+            Assert.Equal(1000, com.GetPosition(EnPositions.PARK_NEST).Z);
+            Assert.Equal(2000, com.GetPosition(EnPositions.ParkingPosition).Z);
+            Assert.Equal("1000", Xml(Specific).GetValue("PARK_NEST", "MotorZ"));
+            Assert.Equal("2000", Xml(Specific).GetValue("ParkingPosition", "MotorZ"));
         }
 
         [Fact]
