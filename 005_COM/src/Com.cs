@@ -598,7 +598,7 @@ namespace COM
 
         public double MoveRelative(int motoradress, int value)
         {
-            State = EnState.EnDriveRelative;
+            State = EnState.IdleWithLimitSwitchesApproached;
             // The driving time of a relative move is computed here, but no watchdog is started.
             CalculatedDrivingTime = CalculateDrivingTime(0, EnCalcMode.EnSetToValue, motoradress);
 
@@ -622,12 +622,12 @@ namespace COM
                 CalculatedDrivingTime = CalculateDrivingTime(MotorPhi.MoveRelative(value),
                      EnCalcMode.EnAddTime, motoradress);
             }
-            return CalculateDrivingTime(0, EnCalcMode.EnStartTimeOut, motoradress);
+            return CalculateDrivingTime(0, EnCalcMode.EnWriteNumberOfWrittenCycles, motoradress);
         }
 
         public void SequenceSet(int motoradress, string direction)
         {
-            State = EnState.EnDriveRelative;
+            State = EnState.IdleWithLimitSwitchesApproached;
             if (motoradress == 1)
             {
                 MotorX.Sequence(direction);
@@ -665,7 +665,7 @@ namespace COM
                 else
                 {
                     // GoToFixPosition runs asynchronously, and this call returns
-                    // PositioningStarted without waiting for the result.
+                    // EnDelegateOk without waiting for the result.
                     OnGotoFixPosition.BeginInvoke(pos, mode, timeout, null, null);
                     _gotoPositioningResults = EnGoToPosition.EnDelegateOk;
                 }
@@ -955,7 +955,7 @@ namespace COM
                     {
                         // A positive offset means the axis moves toward smaller values. Only then,
                         // and only in area-corrected mode, is the target shifted by the motor's
-                        // SafetyInterval.
+                        // StepsOverrun.
                         _offsetX = ActualPosition.X - pos.X;
                         if ((_offsetX > 0) &&
                             (mode == (int)EnPositionMode.EnCorrectionDrive))
@@ -1127,7 +1127,7 @@ namespace COM
 
                     // Nothing would move, so the handshake is set at once. The waiting loop in
                     // GoToPosition then ends immediately, and the result becomes
-                    // PositioningNotRequired.
+                    // EnNoPosChangesRequired.
                     if (NoPositionChanges(NextPosition, ActualPosition))
                     {
                         NoChangesRequired(pos);
@@ -1340,7 +1340,7 @@ namespace COM
 
         public void InfoVersion()
         {
-            State = EnState.EnVersion;
+            State = EnState.DisableXYOffset;
             MotorX.GetVersion();
         }
 
@@ -1408,7 +1408,7 @@ namespace COM
             MotorY.InitLimits(_posYLeft.Y, _posYRight.Y);
             MotorZ.InitLimits(_posZLeft.Z, _posZRight.Z);
 
-            // After a 3 s wait, Motor8 lifts the block regardless of how setting the limits went.
+            // After a 3 s wait, InitLimitsDone lifts the block regardless of how setting the limits went.
             ThreadUtil.WaitParallel(3000);
 
             InitDone((int)EnFunctionCommand.InitLimitsDone);
@@ -1423,7 +1423,7 @@ namespace COM
             // this call.
             LoadJavaParameter();
 
-            // SystemBlocked stays set until Phi reports start/stop OK, which leads to Motor6.
+            // SystemBlocked stays set until Phi reports start/stop OK, which leads to InitMotor4End.
             InitDone((int)EnFunctionCommand.JavaUpdateMotor);
 
             if (MotorX != null)
@@ -1451,7 +1451,7 @@ namespace COM
 
             ThreadUtil.WaitParallel(3000);
 
-            // Motor2 only shows the X-done message.
+            // InitMotor1Start only shows the X-done message.
             InitDone((int)EnFunctionCommand.InitMotor1Start);
 
 
@@ -1467,9 +1467,9 @@ namespace COM
         }
         public EnManualDriveState MovingXYAxisEnabled()
         {
-            // This returns Save at once. After MovingXYAxisOffset ms (30000 by default) a
-            // background task turns the state to MovingXYAxisProhibited, which closes the jog
-            // window for old firmware.
+            // This returns EnManualDrivingEnabled at once. After MovingXYAxisOffset ms (30000 by
+            // default) a background task turns the state to EnXYDrivingDisabledBySoftSafetyMode,
+            // which closes the jog window for old firmware.
             ManualDriveState = EnManualDriveState.EnManualDrivingEnabled;
 
             var task = Task<string>.Factory.StartNew(callDuration =>
@@ -1490,7 +1490,7 @@ namespace COM
 
         public void InitComport()
         {
-            State = EnState.EnConnect;
+            State = EnState.Idle;
             _allComPorts = SearchComport();
             if (!SimulationMode)
             {
@@ -2128,7 +2128,7 @@ namespace COM
                     break;
                 default:
                     {
-                        if (State != EnState.EnConnect)
+                        if (State != EnState.Idle)
                         {
                             Trace.Write(TraceTypes.Info, string.Format("JavaError: " + error));
                             ExceptionHandling.OnCallError((int)ControlError.CommonJavaError, (int)ErrorState.Error, true);
@@ -2344,7 +2344,7 @@ namespace COM
                             ActualPositionChanged(EnMotor.EnMotorPhi, value);
                             break;
                         // Each axis reporting start/stop OK triggers the next message. Phi
-                        // reporting OK leads to Motor6, which lifts the block and signals that
+                        // reporting OK leads to InitMotor4End, which lifts the block and signals that
                         // init is done.
                         case EnMotorFunction.EnStartStop:
                             if (value == (int)EnCallResults.EnOk)
@@ -2572,7 +2572,7 @@ namespace COM
         }
         private int ZDirection(IPosition targetPosition)
         {
-            // Each move is classified against the transport height `NewPosSubstrateTransport.Z`.
+            // Each move is classified against the transport height `PickerTransportPieceZ.Z`.
             // Start: the target is below it and the axis is above it. Stop: the axis is above it
             // otherwise. Up: the axis is below both the transport height and the target. Down:
             // every other case. The order of the tests decides ties.
@@ -2645,7 +2645,7 @@ namespace COM
                 case (int)EnFunctionCommand.InitMotor3End:
                     ErrorHandling.OnCallMessageToGui(GenFunc.GetGlobalText((int)GlobalTextValues.InitMotorPhiDone));
                     break;
-                // Motor6 and Motor8 are the only steps that lift SystemBlocked and raise the
+                // InitMotor4End and InitLimitsDone are the only steps that lift SystemBlocked and raise the
                 // init-done event.
                 case (int)EnFunctionCommand.InitMotor4End:
                     ErrorHandling.OnCallMessageToGui(GenFunc.GetGlobalText((int)GlobalTextValues.InitAllSystemsDone));
@@ -2739,7 +2739,7 @@ namespace COM
         public void PositionIsReached(IPosition pos)
         {
             // Setting the handshake ends the waiting loop in GoToPosition, and the result is
-            // marked PositioningOk.
+            // marked EnPosReachedByAcknowledge.
             _parsedPos.Handshake = pos;
             _gotoPositioningResults = EnGoToPosition.EnPosReachedByAcknowledge;
 

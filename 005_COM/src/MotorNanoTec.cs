@@ -217,7 +217,7 @@ namespace COM
         public EnGoToPosition CheckMotorState(int value)
         {
             // Values 1 and 2 mean ready and are tested first. A state with both a ready bit and
-            // bit 2 therefore reports ControlReady. Any other value leaves timers and flags
+            // bit 2 therefore reports EnPosReachedByAcknowledge. Any other value leaves timers and flags
             // untouched and returns Undefined.
             if ((value & 1) == 1 || (value & 2) == 2)
             {

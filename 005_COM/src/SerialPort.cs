@@ -621,7 +621,7 @@ namespace COM
                                 // handling. In Error, the raw reply is stored as InfoVersion.
                                 switch (_com.EnState)
                                 {
-                                    case EnState.EnConnect:
+                                    case EnState.Idle:
                                         rcvCommand.Substring(1, 1);
                                         _com.OnScanDataIsReceived(rcvCommand);
                                         break;
@@ -797,7 +797,7 @@ namespace COM
                                     SerialPortDataReceived(this, null);
                                     // In Idle state the wait gives up at the first pass, after
                                     // about 1 s, without a resend.
-                                    if (_com.State == EnState.EnConnect)
+                                    if (_com.State == EnState.Idle)
                                         break;
 
                                     if (count > Maxrepetitions)

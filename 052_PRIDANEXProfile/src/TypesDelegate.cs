@@ -24,7 +24,10 @@ namespace PRIDANEX.Profile
             EnDriveAbsolut = 7,
             EnCalibrate = 8,
             EnDriveRelative = 9,
-            EnCorrectionMode = 10
+            EnCorrectionMode = 10,
+            Idle = 11,
+            DisableXYOffset = 12,
+            IdleWithLimitSwitchesApproached = 13
         }
 
 
@@ -33,7 +36,8 @@ namespace PRIDANEX.Profile
             EnUndefined = -1,
             EnSetToValue = 0,
             EnAddTime = 1,
-            EnStartTimeOut = 2
+            EnStartTimeOut = 2,
+            EnWriteNumberOfWrittenCycles = 3
         }
 
         /// <summary>
