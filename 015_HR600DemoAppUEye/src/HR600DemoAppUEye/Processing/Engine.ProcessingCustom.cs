@@ -557,10 +557,10 @@ namespace HR600DemoAppUEye.Processing
 
                 case PositioningSubStates.MovePickerDownToTarget:
                     var maxZPos = iCOM.GetPosition(EnPositions.Max_Z);
-                    // In Contact place mode the limit becomes CHIP_TO_PICK.Z - componentHeight
+                    // In BeforeResoldering mode the limit becomes CHIP_TO_PICK.Z - componentHeight
                     // + placing height - offset - PlacerPosZ in steps. Example: 45000 - 2000 + 300
                     // - 100 - 400 = 42800. Otherwise Max_Z is used.
-                    if ((this.PlacerData != null) && PlacerData.PlaceMode.CompareTo((int)LanreRia.PlaceMode.Contact) == 0)
+                    if ((this.PlacerData != null) && PlacerData.PlaceMode.CompareTo((byte)LiftingPlaceMode.BeforeResoldering) == 0)
                     {
                         var currentHeight = iCOM.GetPosition(EnPositions.CHIP_TO_PICK).Z - _componentHeight + componentPlacingHeight - componentPlacingHeightOffset - iCOM.GetSteps(1, PlacerData.PlacerPosZ);
                         Trace.WriteInfo($"componentHeight: [{_componentHeight}] " +
