@@ -120,7 +120,7 @@ namespace HR600DemoAppUEye.Processing
                     {
                         // The method returns before SubState++, so the sequence does not advance
                         // past a failed grab from here.
-                        ExceptionHandling.OnCallError(ImagingError.BottomCameraNotAvailable, ErrorState.Error, true);
+                        ExceptionHandling.OnCallError((int)ErrorCodes.CanNotLoadWafer, ErrorState.Error, true);
                         return;
                     }
                     SubState++;
@@ -168,14 +168,14 @@ namespace HR600DemoAppUEye.Processing
                         }
                         else
                         {
-                            ExceptionHandling.OnCallError(ImagingError.BottomCameraNotAvailable, ErrorState.Error, true);
+                            ExceptionHandling.OnCallError((int)ErrorCodes.CanNotLoadWafer, ErrorState.Error, true);
                             return;
                         }
 
                     }
                     else
                     {
-                        ExceptionHandling.OnCallError(ImagingError.BottomCameraNotAvailable, ErrorState.Error, true);
+                        ExceptionHandling.OnCallError((int)ErrorCodes.CanNotLoadWafer, ErrorState.Error, true);
                         return;
                     }
 
@@ -384,7 +384,7 @@ namespace HR600DemoAppUEye.Processing
                     }
                     else
                     {
-                        ExceptionHandling.OnCallError(ImagingError.BottomCameraNotAvailable, ErrorState.Error, true);
+                        ExceptionHandling.OnCallError((int)ErrorCodes.CanNotLoadWafer, ErrorState.Error, true);
                         return;
                     }
 

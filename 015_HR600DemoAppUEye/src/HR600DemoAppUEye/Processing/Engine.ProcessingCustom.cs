@@ -231,7 +231,7 @@ namespace HR600DemoAppUEye.Processing
 
                     if (!_inspectionManager.CheckAlgorithmState(_inspectionManager.ImageToMotorConversionAlgorithm))
                     {
-                        ExceptionHandling.OnCallError(ImagingError.ImageToMotorConversionFailed, 1, false);
+                        ExceptionHandling.OnCallError((int)ErrorCodes.ERR_PROCESSING_FIRST_TRANSFORMATION_SECOND_ROTATION, 1, false);
                         AbortPositioning();
                         return;
                     }
@@ -242,7 +242,7 @@ namespace HR600DemoAppUEye.Processing
                     if (_calculatedPickerAboveComponent.X == 0 && _calculatedPickerAboveComponent.Y == 0)
                     {
                         Trace.Write(TraceTypes.Warning, "Image to motor conversion failed. Aborting positioning...");
-                        ExceptionHandling.OnCallError(ImagingError.ImageToMotorConversionFailed, 1, false);
+                        ExceptionHandling.OnCallError((int)ErrorCodes.ERR_PROCESSING_FIRST_TRANSFORMATION_SECOND_ROTATION, 1, false);
                         AbortPositioning();
                         return;
                     }
@@ -322,7 +322,7 @@ namespace HR600DemoAppUEye.Processing
 
                     if (!_inspectionManager.CheckAlgorithmState(_inspectionManager.MatchTemplateDownscaledAlgorithm))
                     {
-                        ExceptionHandling.OnCallError(ImagingError.MatchTemplateError, 1, false);
+                        ExceptionHandling.OnCallError((int) ErrorCodes.ERR_PROCESSING_FINE_ROTATION, 1, false);
                         AbortPositioning();
                         return;
                     }
@@ -426,7 +426,7 @@ namespace HR600DemoAppUEye.Processing
 
                     if (!_inspectionManager.CheckAlgorithmState(_inspectionManager.ImageToMotorConversionAlgorithm))
                     {
-                        ExceptionHandling.OnCallError(ImagingError.ImageToMotorConversionFailed, 1, false);
+                        ExceptionHandling.OnCallError((int)ErrorCodes.ERR_PROCESSING_FIRST_TRANSFORMATION_SECOND_ROTATION, 1, false);
                         AbortPositioning();
                         return;
                     }
@@ -434,7 +434,7 @@ namespace HR600DemoAppUEye.Processing
                     var PossiblyWrongComponentRotationPick = _inspectionManager.ImageToMotorConversionAlgorithm.OutputMotorPosition;
                     if (PossiblyWrongComponentRotationPick.X == 0 && PossiblyWrongComponentRotationPick.Y == 0)
                     {
-                        ExceptionHandling.OnCallError(ImagingError.ImageToMotorConversionFailed, 1, false);
+                        ExceptionHandling.OnCallError((int)ErrorCodes.ERR_PROCESSING_FIRST_TRANSFORMATION_SECOND_ROTATION, 1, false);
                         AbortPositioning();
                         return;
                     }
@@ -450,7 +450,7 @@ namespace HR600DemoAppUEye.Processing
 
                     if (!_inspectionManager.CheckAlgorithmState(_inspectionManager.ImageToMotorConversionAlgorithm))
                     {
-                        ExceptionHandling.OnCallError(ImagingError.ImageToMotorConversionFailed, 1, false);
+                        ExceptionHandling.OnCallError((int)ErrorCodes.ERR_PROCESSING_FIRST_TRANSFORMATION_SECOND_ROTATION, 1, false);
                         AbortPositioning();
                         return;
                     }
@@ -458,7 +458,7 @@ namespace HR600DemoAppUEye.Processing
                     var TheoreticalTargetPosition = _inspectionManager.ImageToMotorConversionAlgorithm.OutputMotorPosition;
                     if (TheoreticalTargetPosition.X == 0 && TheoreticalTargetPosition.Y == 0)
                     {
-                        ExceptionHandling.OnCallError(ImagingError.ImageToMotorConversionFailed, 1, false);
+                        ExceptionHandling.OnCallError((int)ErrorCodes.ERR_PROCESSING_FIRST_TRANSFORMATION_SECOND_ROTATION, 1, false);
                         AbortPositioning();
                         return;
                     }
