@@ -437,7 +437,7 @@ namespace HR600DemoAppUEye.Processing
 
                         if (!_inspectionManager.CheckAlgorithmState(_inspectionManager.UndistortionAlgorithmTop))
                         {
-                            ExceptionHandling.OnCallError(ImagingError.UndistortionTopError, ErrorState.Error, false);
+                            ExceptionHandling.OnCallError((int)FunctionReturnCode.UndistortionImageFailed, ErrorState.Error, false);
                             CurrentState = States.Idle;
                             return;
                         }
@@ -460,7 +460,7 @@ namespace HR600DemoAppUEye.Processing
 
                         if (!_inspectionManager.CheckAlgorithmState(undistortion))
                         {
-                            ExceptionHandling.OnCallError(ImagingError.UndistortionBottomError, ErrorState.Error, false);
+                            ExceptionHandling.OnCallError((int)FunctionReturnCode.UndistortionImageFailed, ErrorState.Error, false);
                             CurrentState = States.Idle;
                             return;
                         }
