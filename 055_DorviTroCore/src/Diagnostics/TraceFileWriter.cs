@@ -53,10 +53,19 @@ namespace DorviTro.Core.Diagnostics
                     writer = new StreamWriter(FileName(0), true);
                 }
 
-                writer.WriteLine(traceRecord.ToString());
-                if (autoFlush)
+                try
                 {
-                    writer.Flush();
+                    writer.WriteLine(traceRecord.ToString());
+                    if (autoFlush)
+                    {
+                        writer.Flush();
+                    }
+                }
+                catch (ObjectDisposedException)
+                {
+                    // At the process end the file may be closed (finalized) before the last
+                    // records come, e.g. from the cameras' finalizers; those are dropped.
+                    return;
                 }
 
                 if (writer.BaseStream.Length >= maxFileSize)

@@ -1578,9 +1578,8 @@ namespace Pridanex.HR600.BusinessLayer.Base
                     IPosition position = Com.GetPosition(EnPositions.TargetPosition);
                     SetPlacerProfileData(position.X, position.Y);
 
-                    // A true result from the update is treated as failure and returned as
-                    // DbNotAvailable (4).
-                    if (UpdateTargetPosition(0, (uint)_profileId, position.X, position.Y))
+                    // A failed update is returned as DbNotAvailable (4).
+                    if (!UpdateTargetPosition(0, (uint)_profileId, position.X, position.Y))
                     {
                         return DbNotAvailable;
                     }
@@ -2985,11 +2984,11 @@ namespace Pridanex.HR600.BusinessLayer.Base
             {
                 // Reads TargetPosition without saving the current position first, unlike
                 // SaveTargetToProfile, and Engine is not checked. Any exception is reported as
-                // XmlReadfail (5), and a true update result as DbNotAvailable (4).
+                // XmlReadfail (5), and a failed update as DbNotAvailable (4).
                 IPosition position = Com.GetPosition(EnPositions.TargetPosition);
                 SetPlacerProfileData(position.X, position.Y);
 
-                if (UpdateTargetPosition(0, (uint)_profileId, position.X, position.Y))
+                if (!UpdateTargetPosition(0, (uint)_profileId, position.X, position.Y))
                 {
                     return DbNotAvailable;
                 }
