@@ -2,14 +2,17 @@ namespace AIn
 {
     using System;
     using System.Drawing;
+    using System.Linq;
     using System.Windows.Forms;
     using Pridanex.HR600.BusinessLayer;
     using Pridanex.HR600.BusinessLayer.Enums;
+    using Pridanex.HR600.BusinessLayer.Wrapper;
 
     /// <summary>
     /// Main window of the HR600 program. It creates the business layer, hands it the window
-    /// handle, runs the init calls and shows what the GuiEventEngine messages (WM_USER+100…401)
-    /// carry. The buttons are the commands GuiCommands names.
+    /// handle, logs the user in, runs the init calls and shows what the GuiEventEngine messages
+    /// (WM_USER+100…401) carry. The buttons are the commands GuiCommands names and the business
+    /// layer's commands without values; the profile box selects the profile the sequences use.
     /// </summary>
     public class MainForm : Form
     {
@@ -20,10 +23,12 @@ namespace AIn
         private readonly string _serialNumber;
         private readonly byte _receiver;
         private readonly string _language;
+        private bool _loggedIn;
 
         private readonly ListBox _messages = new ListBox { Dock = DockStyle.Fill, IntegralHeight = false };
         private readonly PictureBox _image = new PictureBox { Dock = DockStyle.Right, Width = 768, SizeMode = PictureBoxSizeMode.Zoom };
-        private readonly FlowLayoutPanel _buttons = new FlowLayoutPanel { Dock = DockStyle.Top, Height = 132 };
+        private readonly FlowLayoutPanel _buttons = new FlowLayoutPanel { Dock = DockStyle.Top, Height = 200 };
+        private readonly ComboBox _profiles = new ComboBox { Name = "Profile", Width = 200, DropDownStyle = ComboBoxStyle.DropDownList, DisplayMember = "Value", ValueMember = "Key" };
         private readonly StatusStrip _status = new StatusStrip();
         private readonly ToolStripStatusLabel _state = new ToolStripStatusLabel();
         private readonly ToolStripStatusLabel _positions = new ToolStripStatusLabel();
@@ -80,6 +85,32 @@ namespace AIn
             AddMoveButton("MoveBackward", _businessLayer.BackwardsStart, _businessLayer.BackwardsStop);
             AddMoveButton("MoveTurnLeft", _businessLayer.TurnLeftStart, _businessLayer.TurnLeftStop);
             AddMoveButton("MoveTurnRight", _businessLayer.TurnRightStart, _businessLayer.TurnRightStop);
+
+            // Calibration, camera and function buttons
+            AddButton("CalibrateTop", () => _businessLayer.CalibrateTop());
+            AddButton("CalibrateBottom", () => _businessLayer.CalibrateBottom());
+            AddButton("CalibrateCamsTogether", () => _businessLayer.CalibrateCamsTogether());
+            AddButton("ImageToMotorPositions", () => _businessLayer.ImageToMotorPositions());
+            AddButton("DetermineOptimalLighting", () => _businessLayer.DetermineOptimalLighting());
+            AddButton("LiveTop", () => _businessLayer.LiveTop());
+            AddButton("LiveBottom", () => _businessLayer.LiveBottom());
+            AddButton("LiveRpc", () => _businessLayer.LiveRpc());
+            AddButton("StopCams", () => _businessLayer.StopCams());
+            AddButton("SaveImage", () => _businessLayer.SaveImage());
+            AddButton("SaveTargetToProfile", () => _businessLayer.SaveTargetToProfile());
+            AddButton("OpenLiveViewer", () => _businessLayer.OpenLiveViewer(Environment.OSVersion.Platform == PlatformID.Win32NT ? Handle : IntPtr.Zero));
+            // StartDiagnostics' modes: 4 the Diagnostic form, 9 the MFU form, 7 the motor boards, the others tests.
+            foreach (int mode in new[] { 1, 2, 3, 4, 5, 7, 8, 9 }) AddButton("StartDiagnostics" + mode, () => _businessLayer.StartDiagnostics(mode));
+            AddButton("StartF1Function", () => _businessLayer.StartF1Function());
+            AddButton("StartF2Function", () => _businessLayer.StartF2Function());
+            AddButton("StartF3Function", () => _businessLayer.StartF3Function());
+            AddButton("StartF4Function", () => _businessLayer.StartF4Function());
+            AddButton("StartF5Function", () => _businessLayer.StartF5Function());
+            AddButton("StartF6Function", () => _businessLayer.StartF6Function());
+            AddButton("StartF7Function", () => _businessLayer.StartF7Function());
+            AddButton("StartF8Function", () => _businessLayer.StartF8Function());
+            _profiles.SelectionChangeCommitted += (sender, e) => SelectProfile((uint)(long)_profiles.SelectedValue);
+            _buttons.Controls.Add(_profiles);
         }
 
         public HR600BusinessLayer BusinessLayer
@@ -117,10 +148,45 @@ namespace AIn
                 _businessLayer.SetImageReceiver(Handle);
             }
 
+            // The process commands refuse a session without a user; InitProcessing reads the
+            // user once. The default users (Admin first) are created when missing.
+            _businessLayer.InitializeDefaultUser();
+            using (var logIn = new LogInForm((name, password) => _businessLayer.GetUserByCredentials(name, password) && _businessLayer.LogInUser()))
+            {
+                if (logIn.ShowDialog(this) != DialogResult.OK)
+                {
+                    BeginInvoke(new Action(Close));
+                    return;
+                }
+            }
+            _loggedIn = true;
+            Text += " - " + _businessLayer.GetCurrentUserName();
+
             ShowMessage("InitControl: " + _businessLayer.InitControl(_simulation));
             _businessLayer.InitModBus(_serialNumber, _receiver, _simulation);
             ShowMessage("InitProcessing: " + _businessLayer.InitProcessing(_language));
             ShowMessage("Connect: " + _businessLayer.Connect());
+
+            var dataLayer = DataLayerToFramework.Instance;
+            _profiles.DataSource = dataLayer.ProfileManager.AllProfiles.Select(profile => new System.Collections.Generic.KeyValuePair<long, string>(dataLayer.GetId(profile), profile.Name)).ToList();
+            _profiles.SelectedIndex = -1;
+        }
+
+        /// <summary>
+        /// As a host does on a profile choice: the profile's placer data and automation go to
+        /// ActualizeProfile, then SetProfileId loads the profile by its id.
+        /// </summary>
+        private void SelectProfile(uint profileId)
+        {
+            var placer = _businessLayer.GetPositionBySolderId(0, profileId);
+            var profile = _businessLayer.GetProfileBasicsById(0, profileId);
+            if (placer != null && profile != null)
+            {
+                ShowMessage("ActualizeProfile: " + _businessLayer.ActualizeProfile(placer.nAutomation == 2, placer.nAutomation == 1, placer.nPlaceMode, placer.nPlacerPosZ,
+                    placer.nTargetPosX, placer.nTargetPosY, profile.HasDesolderAutomation(), profile.HasPlaceAutomation(), profile.HasInspectionAutomation(),
+                    profile.HasSolderAutomation(), placer.nInvertTargetImageOperator, placer.nInvertComponentImageOperator));
+            }
+            ShowMessage("SetProfileId: " + _businessLayer.SetProfileId((int)profileId));
         }
 
         /// <summary>
@@ -129,8 +195,12 @@ namespace AIn
         /// </summary>
         protected override void OnFormClosing(FormClosingEventArgs e)
         {
-            _businessLayer.ExitProcessing();
-            _businessLayer.DispatchHRDevice();
+            // After a cancelled log-in nothing was started.
+            if (_loggedIn)
+            {
+                _businessLayer.ExitProcessing();
+                _businessLayer.DispatchHRDevice();
+            }
             base.OnFormClosing(e);
         }
 

@@ -83,7 +83,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
             _logger.Debug("Try to init ProfileManager.");
             _profileManager.Init();
 
-            // This only reads and logs the connection string; no connection object is kept.
+            // Logs the connection string and connects 029's client to the DB host service.
             CreateAndConnectDbClient();
             _lastSearchType = 0;
             _solderNodes = new List<LanreRia.DataObjects.TreeNode>();
@@ -113,6 +113,16 @@ namespace Pridanex.HR600.BusinessLayer.Base
             // connect to db
             var defaultconnection = _dataWrapper.GetDatabaseConnection();
             _logger.Debug("DefaultConnection=" + defaultconnection);
+
+            // The client endpoint of the program's config leads to the DB host service (004). A
+            // host that does not answer is reported by CreateConnectionAutomatic and leaves the
+            // channel faulted, so the calls through ZaldeTo return their fallbacks. A process
+            // whose config names no client endpoint does not try.
+            var clients = System.Configuration.ConfigurationManager.GetSection("system.serviceModel/client") as System.ServiceModel.Configuration.ClientSection;
+            if (clients != null && clients.Endpoints.Count > 0)
+            {
+                ZaldeTo.Instance.CreateConnectionAutomatic();
+            }
         }
 
         /// <summary>
