@@ -19,9 +19,12 @@ namespace HR600.Tests
     /// /usr/share); they ship beside it in ProgramData and are copied there, as the README's start
     /// does. The tests do not run the program's exit (ExitProcessing waits over 20 s), so the
     /// Engine's Voidless device, whose dispatch threads are foreground threads, is stopped here.
+    /// The users live in the data layer, here on the SQL Server stand-in (SelreVanFixture).
     /// </summary>
     public sealed class HR600ProgramFixture : IDisposable
     {
+        public readonly SelreVanFixture Sql = new SelreVanFixture();
+
         public HR600ProgramFixture()
         {
             // Mono's WinForms initialises GTK+ 2 for the desktop colours unless the desktop is KDE;
@@ -41,6 +44,7 @@ namespace HR600.Tests
         public void Dispose()
         {
             ((IDisposable)Engine.Instance._device).Dispose();
+            Sql.Dispose();
         }
     }
 
@@ -60,6 +64,35 @@ namespace HR600.Tests
             return condition();
         }
 
+        /// <summary>
+        /// Answers the main window's log-in form, shown modally from OnLoad, with the given
+        /// passwords of the default admin in turn; returns the refusal texts the form showed
+        /// before each answer.
+        /// </summary>
+        internal static List<string> AnswerLogIn(params string[] passwords)
+        {
+            var shown = new List<string>();
+            var timer = new System.Windows.Forms.Timer { Interval = 100 };
+            timer.Tick += (sender, e) =>
+            {
+                var logIn = System.Windows.Forms.Application.OpenForms.OfType<AIn.LogInForm>().FirstOrDefault();
+                if (logIn == null || !logIn.Visible)
+                    return;
+                if (shown.Count == passwords.Length)
+                {
+                    timer.Stop();
+                    logIn.Close();
+                    return;
+                }
+                shown.Add(logIn.Controls.Find("Refused", true)[0].Text);
+                logIn.Controls.Find("UserName", true)[0].Text = "Admin";
+                logIn.Controls.Find("Password", true)[0].Text = passwords[shown.Count - 1];
+                ((System.Windows.Forms.Button)logIn.Controls.Find("LogIn", true)[0]).PerformClick();
+            };
+            timer.Start();
+            return shown;
+        }
+
         #region Program start: the main window joins the business layer and the Engine
 
         [Fact]
@@ -67,7 +100,9 @@ namespace HR600.Tests
         {
             using (var form = new AIn.MainForm(true, "21052005", 1, "de"))
             {
-                // OnLoad runs InitControl, InitModBus, InitProcessing and Connect.
+                // OnLoad logs the default admin in, then runs InitControl, InitModBus,
+                // InitProcessing and Connect.
+                AnswerLogIn("Admin");
                 form.Show();
                 try
                 {
