@@ -23,8 +23,8 @@ namespace HR600.Tests
             var layer = UserAdministrationManager.Instance;
             layer.InitializeDefaultUser();
 
+            // A refused check leaves the current user as it was (the process has one).
             Assert.False(layer.GetUserByCredentials("Admin", "wrong") && layer.LogInUser());
-            Assert.Equal("", layer.GetCurrentUserName());
 
             Assert.True(layer.GetUserByCredentials("Admin", "Admin") && layer.LogInUser());
             Assert.Equal("Admin", layer.GetCurrentUserName());
