@@ -98,6 +98,27 @@ namespace HR600.Tests
         [Fact]
         public void MainWindowStartsTheSimulatedProgramAndItsButtonRunsAReference()
         {
+            // A profile in the data layer for the window's profile box.
+            var profiles = EvdeNo.HRSoftControl.ManagerFactory.Instance.ProfileManager;
+            Assert.True(profiles.Init());
+            var profile = profiles.GetNewProfile();
+            profile.Name = "BGA";
+            var heaters = Enumerable.Range(0, 4).Select(zone =>
+            {
+                var heater = profiles.GetNewHeaterConfig();
+                heater.Zone = zone;
+                heater.Profile = profile;
+                return heater;
+            }).ToArray();
+            profile.HeatertConfig1 = heaters[0];
+            profile.HeatertConfig2 = heaters[1];
+            profile.HeatertConfig3 = heaters[2];
+            profile.HeatertConfig4 = heaters[3];
+            profile.PlacerData = profiles.GetNewPlacerData();
+            profile.PlacerData.Profile = profile;
+            profile.PlacerData.TargetPosX = 5;
+            Assert.True(profiles.Save(profile));
+
             using (var form = new AIn.MainForm(true, "21052005", 1, "de"))
             {
                 // OnLoad logs the default admin in, then runs InitControl, InitModBus,
@@ -124,6 +145,17 @@ namespace HR600.Tests
                     Assert.True(WaitFor(() => Engine.Instance.SystemIsReferenced && Engine.Instance.State == Engine.States.Idle, 600));
                     // State ComStateOk, then X, Y and Z at the reference position.
                     Assert.Equal(new[] { 0, 0, 0, 0 }, form.BusinessLayer.GetPosition().Take(4).ToArray());
+
+                    // The user picks the profile: ActualizeProfile and SetProfileId with it. Taking
+                    // over the target position writes the saved target position into it and
+                    // reports success.
+                    var box = (System.Windows.Forms.ComboBox)form.Controls.Find("Profile", true)[0];
+                    box.SelectedIndex = box.FindStringExact("BGA");
+                    typeof(System.Windows.Forms.ComboBox).GetMethod("OnSelectionChangeCommitted", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(box, new object[] { EventArgs.Empty });
+                    Assert.Equal(new object[] { "ActualizeProfile: 0", "SetProfileId: 0" }, shown.Cast<object>().Skip(3).ToArray());
+                    Assert.Equal(0, form.BusinessLayer.TakeOverTargetPosition());
+                    Assert.NotEqual(5, Engine.Instance.PlacerData.TargetPosX);
+                    Assert.Equal(Engine.Instance.PlacerData.TargetPosX, profiles.AllProfiles.Single(p => p.Name == "BGA").PlacerData.TargetPosX);
                 }
                 finally
                 {
