@@ -149,7 +149,7 @@ namespace AIn
             }
 
             // The process commands refuse a session without a user; InitProcessing reads the
-            // user once. The default users (Admin first) are created when missing.
+            // user once. The default users (inspector, admin, tree user) are created when missing.
             _businessLayer.InitializeDefaultUser();
             using (var logIn = new LogInForm((name, password) => _businessLayer.GetUserByCredentials(name, password) && _businessLayer.LogInUser()))
             {
