@@ -195,11 +195,16 @@ namespace AIn
         /// </summary>
         protected override void OnFormClosing(FormClosingEventArgs e)
         {
-            // After a cancelled log-in nothing was started.
             if (_loggedIn)
             {
                 _businessLayer.ExitProcessing();
                 _businessLayer.DispatchHRDevice();
+            }
+            else
+            {
+                // Without a log-in only the Engine was created (by the business layer); its
+                // Voidless device's dispatch threads would keep the process.
+                HR600DemoAppUEye.Processing.Engine.Instance.Dispose();
             }
             base.OnFormClosing(e);
         }
