@@ -9,6 +9,7 @@ namespace Pridanex.Modbus.Devices.Simulation
     using Timer = System.Timers.Timer;
 
     using Pridanex.Modbus.Devices.ComInterface;
+    using Pridanex.Modbus.Devices.Constants;
     using Pridanex.Modbus.Devices.Helper;
     using Pridanex.Usb.Protocol.Modbus.Basic;
     using RentaNex;
@@ -591,7 +592,14 @@ namespace Pridanex.Modbus.Devices.Simulation
             Monitor.Enter(sender);
             try
             {
-
+                // A started process reports its process mode for one tick, as the unit does after
+                // the start code, and ends in standby on the next.
+                if (_deviceMode == VirtualHr600Constants.MODE_SOLDER || _deviceMode == VirtualHr600Constants.MODE_DESOLDER)
+                    _deviceMode = VirtualHr600Constants.MODE_STANDBY;
+                if (_deviceMode == VirtualHr600Constants.MODE_START_SOLDER)
+                    _deviceMode = VirtualHr600Constants.MODE_SOLDER;
+                if (_deviceMode == VirtualHr600Constants.MODE_START_DESOLDER)
+                    _deviceMode = VirtualHr600Constants.MODE_DESOLDER;
             }
             finally
             {

@@ -458,13 +458,13 @@ namespace HR600DemoAppUEye.Processing
                     break;
 
                 // The substate to resume after waiting is stored apart from the current substate
-                // before InitSoldering is entered.
+                // before SolderStart, which sends the start, is entered.
                 case SolderingSubStates.WaitToStartSoldering:
 
                     if (OKReceived || AutoPositioning())
                     {
                         CurrentSubStateWhileWaiting = (int)SolderingSubStates.SolderStart;
-                        CurrentSubState = (int)SolderingSubStates.InitSoldering;
+                        CurrentSubState = (int)SolderingSubStates.SolderStart;
                     }
 
                     ThreadUtil.WaitParallel(100);

@@ -210,11 +210,16 @@ namespace HR600DemoAppUEye.Processing
                 #endregion
                 #region InitSoldering
                 case DeSolderingSubStates.InitSoldering:
-                    // Only status 6 or 8 leaves this step. Any other status keeps it polling every
-                    // 100 ms, with no timeout here.
+                    // Only status 6, 7 or 8 leaves this step. Any other status keeps it polling
+                    // every 100 ms, with no timeout here.
                     if (Hr600Status == 6)
                     {
                         CurrentSubState = (int)DeSolderingSubStates.DeSolder;
+                        SolderingInProgress = true;
+                    }
+                    if (Hr600Status == 7)
+                    {
+                        CurrentSubState = (int)DeSolderingSubStates.Solder;
                         SolderingInProgress = true;
                     }
                     if (Hr600Status == 8)
