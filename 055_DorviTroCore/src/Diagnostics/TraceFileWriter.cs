@@ -50,7 +50,9 @@ namespace DorviTro.Core.Diagnostics
                 {
                     Directory.CreateDirectory(directory);
                     fileBaseName = Path.Combine(directory, traceRecord.Application);
-                    writer = new StreamWriter(FileName(0), true);
+                    // Each HR600 business layer of a process adds its own writer for the same
+                    // file, so the file is opened for shared writing.
+                    writer = new StreamWriter(new FileStream(FileName(0), FileMode.Append, FileAccess.Write, FileShare.ReadWrite));
                 }
 
                 writer.WriteLine(traceRecord.ToString());
