@@ -1,55 +1,83 @@
 using System;
+using System.IO;
 using System.Threading;
+using EvdeNo.SelreVan;
 using HR600DemoAppUEye.Processing;
 using Pridanex.HR600.BusinessLayer;
 using Pridanex.HR600.BusinessLayer.User;
+using SqlServerStandIn;
 using Xunit;
 
 namespace HR600.Tests
 {
     /// <summary>
-    /// The simulated program as its window starts it, with the default admin logged in through the
-    /// business layer (the sequences refuse an empty user) on the SQL Server stand-in of the
-    /// HRSoftControl collection, and the axes referenced.
+    /// The simulated program as its window starts it, in an AppDomain of its own: the Engine, the
+    /// text table, the data layer and the handlers a business layer hangs on the Engine are
+    /// process-wide, and the window's test expects them untouched. The domain runs the SQL Server
+    /// stand-in with a fresh database, and the default admin logs in through the business layer
+    /// (the sequences refuse an empty user) before the init calls.
     /// </summary>
     public sealed class HR600SequenceFixture : IDisposable
     {
-        private readonly HR600ProgramFixture _program = new HR600ProgramFixture();
-        public readonly HR600BusinessLayer BusinessLayer = new HR600BusinessLayer();
+        public readonly AppDomain Domain;
+        private readonly string _folder = Path.Combine(Path.GetTempPath(), "hr600-sequences-" + Guid.NewGuid().ToString("N"));
 
         public HR600SequenceFixture()
         {
-            BusinessLayer.InitializeDefaultUser();
-            Assert.True(BusinessLayer.GetUserByCredentials(UserGroups.AdminName, UserGroups.AdminPassword));
-            Assert.True(BusinessLayer.LogInUser());
-            BusinessLayer.InitControl(true);
-            BusinessLayer.InitModBus("21052005", 1, true);
-            BusinessLayer.InitProcessing("de");
-            BusinessLayer.Connect();
-            Assert.True(HR600SequenceTests.WaitFor(() => Engine.Instance.State == Engine.States.Idle, 10));
-            COM.Simulation.SetMotorXValue = COM.Simulation.SetMotorYValue = COM.Simulation.SetMotorZValue = "0";
-            BusinessLayer.Reference(0);
-            Assert.True(HR600SequenceTests.WaitFor(() => Engine.Instance.SystemIsReferenced && Engine.Instance.State == Engine.States.Idle, 30));
+            Domain = AppDomain.CreateDomain("HR600Sequences", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory });
+            Domain.SetData("folder", _folder);
+            Domain.DoCallBack(HR600SequenceProgram.Start);
+            Assert.True((bool)Domain.GetData("started"));
         }
 
         public void Dispose()
         {
-            BusinessLayer.DispatchHRDevice();
-            _program.Dispose();
+            Domain.DoCallBack(HR600SequenceProgram.Stop);
+            AppDomain.Unload(Domain);
+            Directory.Delete(_folder, true);
         }
     }
 
-    [Collection("HRSoftControl")]
-    public class HR600SequenceTests : IClassFixture<HR600SequenceFixture>
+    /// <summary>
+    /// Runs inside the fixture's domain; results go back through the domain's data.
+    /// </summary>
+    public static class HR600SequenceProgram
     {
-        private readonly HR600BusinessLayer _businessLayer;
+        private static HR600ProgramFixture _program;
+        private static TdsServer _server;
+        private static HR600BusinessLayer _businessLayer;
 
-        public HR600SequenceTests(HR600SequenceFixture fixture)
+        public static void Start()
         {
-            _businessLayer = fixture.BusinessLayer;
+            _program = new HR600ProgramFixture();
+            string folder = (string)AppDomain.CurrentDomain.GetData("folder");
+            _server = TdsServer.Start(0, folder, false);
+            string server = "127.0.0.1," + _server.Port;
+            SqlDataManager.CreateNewSqlDatabase(SqlDataManager.CreateConnectionString(server, "master", "sa", "pw", false), folder, "PridanexHrData");
+            SqlDataManager.SaveConnectionString(SqlDataManager.CreateConnectionString(server, "PridanexHrData", "sa", "pw", false));
+
+            _businessLayer = new HR600BusinessLayer();
+            _businessLayer.InitializeDefaultUser();
+            bool loggedIn = _businessLayer.GetUserByCredentials(UserGroups.AdminName, UserGroups.AdminPassword) && _businessLayer.LogInUser();
+            _businessLayer.InitControl(true);
+            _businessLayer.InitModBus("21052005", 1, true);
+            _businessLayer.InitProcessing("de");
+            _businessLayer.Connect();
+            bool idle = WaitFor(() => Engine.Instance.State == Engine.States.Idle);
+            // The sequences move the axes, which are referenced first.
+            _businessLayer.Reference(0);
+            AppDomain.CurrentDomain.SetData("started", loggedIn && idle &&
+                WaitFor(() => Engine.Instance.SystemIsReferenced && Engine.Instance.State == Engine.States.Idle, 30));
         }
 
-        internal static bool WaitFor(Func<bool> condition, int seconds)
+        public static void Stop()
+        {
+            _businessLayer.DispatchHRDevice();
+            _program.Dispose();
+            _server.Stop();
+        }
+
+        private static bool WaitFor(Func<bool> condition, int seconds = 10)
         {
             for (int i = 0; i < seconds * 20 && !condition(); i++)
             {
@@ -59,10 +87,10 @@ namespace HR600.Tests
         }
 
         /// <summary>
-        /// Starts a sequence and waits until the Engine has passed the sequence's last sub-state
-        /// and is back in Idle.
+        /// Starts a sequence and records whether the Engine passed the sequence's last sub-state
+        /// and came back to Idle within 30 s.
         /// </summary>
-        private static bool RunsToItsEnd(Engine.States state, int lastSubState, Action start)
+        private static void RunToItsEnd(Engine.States state, int lastSubState, Action start)
         {
             var engine = Engine.Instance;
             bool ended = false;
@@ -71,7 +99,7 @@ namespace HR600.Tests
             try
             {
                 start();
-                return WaitFor(() => ended && engine.State == Engine.States.Idle, 30);
+                AppDomain.CurrentDomain.SetData("ended", WaitFor(() => ended && engine.State == Engine.States.Idle, 30));
             }
             finally
             {
@@ -79,41 +107,72 @@ namespace HR600.Tests
             }
         }
 
-        [Fact]
-        public void DesolderingEndsWhenTheUnitReportsTheDesolderModeAndThenStandby()
+        public static void Desoldering()
         {
-            Assert.True(RunsToItsEnd(Engine.States.DeSoldering, (int)Engine.DeSolderingSubStates.Finish,
-                () => _businessLayer.StartDesoldering()));
+            RunToItsEnd(Engine.States.DeSoldering, (int)Engine.DeSolderingSubStates.Finish, () => _businessLayer.StartDesoldering());
         }
 
-        [Fact]
-        public void SingleShotSolderingSendsTheStartAndEnds()
+        public static void SingleShotSoldering()
         {
-            Assert.True(RunsToItsEnd(Engine.States.Soldering, (int)Engine.SolderingSubStates.Finish, () =>
+            RunToItsEnd(Engine.States.Soldering, (int)Engine.SolderingSubStates.Finish, () =>
             {
                 _businessLayer.StartSoldering();
-                Assert.True(WaitFor(() => Engine.Instance.SubState == (int)Engine.SolderingSubStates.WaitToStartSoldering, 10));
+                WaitFor(() => Engine.Instance.SubState == (int)Engine.SolderingSubStates.WaitToStartSoldering);
                 // SingleStep confirms the start.
                 _businessLayer.CompletePositioning(0, false);
-            }));
+            });
         }
 
-        [Fact]
-        public void InspectAloneRunsFromItsStartEntry()
+        public static void InspectAlone()
         {
             try
             {
-                Assert.True(RunsToItsEnd(Engine.States.Inspect, (int)Engine.InspectSubStates.Finish, () =>
+                RunToItsEnd(Engine.States.Inspect, (int)Engine.InspectSubStates.Finish, () =>
                 {
                     _businessLayer.StartAtInspect();
                     _businessLayer.CompletePositioning(1, true);
-                }));
+                });
             }
             finally
             {
                 // The entry toggles: a second call takes Inspect out of the process again.
                 _businessLayer.StartAtInspect();
             }
+        }
+    }
+
+    public class HR600SequenceTests : IClassFixture<HR600SequenceFixture>
+    {
+        private readonly AppDomain _domain;
+
+        public HR600SequenceTests(HR600SequenceFixture fixture)
+        {
+            _domain = fixture.Domain;
+        }
+
+        private bool Ends(CrossAppDomainDelegate sequence)
+        {
+            _domain.SetData("ended", false);
+            _domain.DoCallBack(sequence);
+            return (bool)_domain.GetData("ended");
+        }
+
+        [Fact]
+        public void DesolderingEndsWhenTheUnitReportsTheDesolderModeAndThenStandby()
+        {
+            Assert.True(Ends(HR600SequenceProgram.Desoldering));
+        }
+
+        [Fact]
+        public void SingleShotSoldering_SingleStepSendsTheStartAndTheSequenceEnds()
+        {
+            Assert.True(Ends(HR600SequenceProgram.SingleShotSoldering));
+        }
+
+        [Fact]
+        public void InspectAloneRunsFromItsStartEntry()
+        {
+            Assert.True(Ends(HR600SequenceProgram.InspectAlone));
         }
     }
 }
