@@ -1,0 +1,178 @@
+using System;
+using System.IO;
+using System.Threading;
+using EvdeNo.SelreVan;
+using HR600DemoAppUEye.Processing;
+using Pridanex.HR600.BusinessLayer;
+using Pridanex.HR600.BusinessLayer.User;
+using SqlServerStandIn;
+using Xunit;
+
+namespace HR600.Tests
+{
+    /// <summary>
+    /// The simulated program as its window starts it, in an AppDomain of its own: the Engine, the
+    /// text table, the data layer and the handlers a business layer hangs on the Engine are
+    /// process-wide, and the window's test expects them untouched. The domain runs the SQL Server
+    /// stand-in with a fresh database, and the default admin logs in through the business layer
+    /// (the sequences refuse an empty user) before the init calls.
+    /// </summary>
+    public sealed class HR600SequenceFixture : IDisposable
+    {
+        public readonly AppDomain Domain;
+        private readonly string _folder = Path.Combine(Path.GetTempPath(), "hr600-sequences-" + Guid.NewGuid().ToString("N"));
+
+        public HR600SequenceFixture()
+        {
+            Domain = AppDomain.CreateDomain("HR600Sequences", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory });
+            Domain.SetData("folder", _folder);
+            Domain.DoCallBack(HR600SequenceProgram.Start);
+            Assert.True((bool)Domain.GetData("started"));
+        }
+
+        public void Dispose()
+        {
+            Domain.DoCallBack(HR600SequenceProgram.Stop);
+            AppDomain.Unload(Domain);
+            Directory.Delete(_folder, true);
+        }
+    }
+
+    /// <summary>
+    /// Runs inside the fixture's domain; results go back through the domain's data.
+    /// </summary>
+    public static class HR600SequenceProgram
+    {
+        private static HR600ProgramFixture _program;
+        private static TdsServer _server;
+        private static HR600BusinessLayer _businessLayer;
+
+        public static void Start()
+        {
+            _program = new HR600ProgramFixture();
+            string folder = (string)AppDomain.CurrentDomain.GetData("folder");
+            _server = TdsServer.Start(0, folder, false);
+            string server = "127.0.0.1," + _server.Port;
+            SqlDataManager.CreateNewSqlDatabase(SqlDataManager.CreateConnectionString(server, "master", "sa", "pw", false), folder, "PridanexHrData");
+            SqlDataManager.SaveConnectionString(SqlDataManager.CreateConnectionString(server, "PridanexHrData", "sa", "pw", false));
+
+            _businessLayer = new HR600BusinessLayer();
+            _businessLayer.InitializeDefaultUser();
+            bool loggedIn = _businessLayer.GetUserByCredentials(UserGroups.AdminName, UserGroups.AdminPassword) && _businessLayer.LogInUser();
+            _businessLayer.InitControl(true);
+            _businessLayer.InitModBus("21052005", 1, true);
+            _businessLayer.InitProcessing("de");
+            _businessLayer.Connect();
+            bool idle = WaitFor(() => Engine.Instance.State == Engine.States.Idle);
+            // The sequences move the axes, which are referenced first.
+            _businessLayer.Reference(0);
+            AppDomain.CurrentDomain.SetData("started", loggedIn && idle &&
+                WaitFor(() => Engine.Instance.SystemIsReferenced && Engine.Instance.State == Engine.States.Idle, 30));
+        }
+
+        public static void Stop()
+        {
+            _businessLayer.DispatchHRDevice();
+            _program.Dispose();
+            _server.Stop();
+        }
+
+        private static bool WaitFor(Func<bool> condition, int seconds = 10)
+        {
+            for (int i = 0; i < seconds * 20 && !condition(); i++)
+            {
+                Thread.Sleep(50);
+            }
+            return condition();
+        }
+
+        /// <summary>
+        /// Starts a sequence and records whether the Engine passed the sequence's last sub-state
+        /// and came back to Idle within 30 s.
+        /// </summary>
+        private static void RunToItsEnd(Engine.States state, int lastSubState, Action start)
+        {
+            var engine = Engine.Instance;
+            bool ended = false;
+            EventHandler onSubState = (sender, e) => ended |= engine.State == state && engine.SubState == lastSubState;
+            engine.SubStateChanged += onSubState;
+            try
+            {
+                start();
+                AppDomain.CurrentDomain.SetData("ended", WaitFor(() => ended && engine.State == Engine.States.Idle, 30));
+            }
+            finally
+            {
+                engine.SubStateChanged -= onSubState;
+            }
+        }
+
+        public static void Desoldering()
+        {
+            RunToItsEnd(Engine.States.DeSoldering, (int)Engine.DeSolderingSubStates.Finish, () => _businessLayer.StartDesoldering());
+        }
+
+        public static void SingleShotSoldering()
+        {
+            RunToItsEnd(Engine.States.Soldering, (int)Engine.SolderingSubStates.Finish, () =>
+            {
+                _businessLayer.StartSoldering();
+                WaitFor(() => Engine.Instance.SubState == (int)Engine.SolderingSubStates.WaitToStartSoldering);
+                // SingleStep confirms the start.
+                _businessLayer.CompletePositioning(0, false);
+            });
+        }
+
+        public static void InspectAlone()
+        {
+            try
+            {
+                RunToItsEnd(Engine.States.Inspect, (int)Engine.InspectSubStates.Finish, () =>
+                {
+                    _businessLayer.StartAtInspect();
+                    _businessLayer.CompletePositioning(1, true);
+                });
+            }
+            finally
+            {
+                // The entry toggles: a second call takes Inspect out of the process again.
+                _businessLayer.StartAtInspect();
+            }
+        }
+    }
+
+    public class HR600SequenceTests : IClassFixture<HR600SequenceFixture>
+    {
+        private readonly AppDomain _domain;
+
+        public HR600SequenceTests(HR600SequenceFixture fixture)
+        {
+            _domain = fixture.Domain;
+        }
+
+        private bool Ends(CrossAppDomainDelegate sequence)
+        {
+            _domain.SetData("ended", false);
+            _domain.DoCallBack(sequence);
+            return (bool)_domain.GetData("ended");
+        }
+
+        [Fact]
+        public void DesolderingEndsWhenTheUnitReportsTheDesolderModeAndThenStandby()
+        {
+            Assert.True(Ends(HR600SequenceProgram.Desoldering));
+        }
+
+        [Fact]
+        public void SingleShotSoldering_SingleStepSendsTheStartAndTheSequenceEnds()
+        {
+            Assert.True(Ends(HR600SequenceProgram.SingleShotSoldering));
+        }
+
+        [Fact]
+        public void InspectAloneRunsFromItsStartEntry()
+        {
+            Assert.True(Ends(HR600SequenceProgram.InspectAlone));
+        }
+    }
+}
