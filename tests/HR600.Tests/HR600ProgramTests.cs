@@ -27,6 +27,12 @@ namespace HR600.Tests
 
         public HR600ProgramFixture()
         {
+            CopyProgramData();
+        }
+
+        /// <summary>The program's shipped ProgramData into %ProgramData%, as the README's start copies it.</summary>
+        public static void CopyProgramData()
+        {
             // Mono's WinForms initialises GTK+ 2 for the desktop colours unless the desktop is KDE;
             // once OpenCV's GTK+ 3 is loaded, that aborts the process.
             Environment.SetEnvironmentVariable("DESKTOP_SESSION", "KDE");

@@ -1,8 +1,11 @@
 using System;
+using System.IO;
 using System.Threading;
+using EvdeNo.SelreVan;
 using HR600DemoAppUEye.Processing;
 using Pridanex.HR600.BusinessLayer;
 using Pridanex.HR600.BusinessLayer.User;
+using SqlServerStandIn;
 using Xunit;
 
 namespace HR600.Tests
@@ -11,24 +14,27 @@ namespace HR600.Tests
     /// The simulated program as its window starts it, in an AppDomain of its own: the Engine, the
     /// text table, the data layer and the handlers a business layer hangs on the Engine are
     /// process-wide, and the window's test expects them untouched. The domain runs the SQL Server
-    /// stand-in with a fresh database (the program's fixture), and the default admin logs in through the business layer
+    /// stand-in with a fresh database, and the default admin logs in through the business layer
     /// (the sequences refuse an empty user) before the init calls.
     /// </summary>
     public sealed class HR600SequenceFixture : IDisposable
     {
         public readonly AppDomain Domain;
+        private readonly string _folder = Path.Combine(Path.GetTempPath(), "hr600-sequences-" + Guid.NewGuid().ToString("N"));
 
         public HR600SequenceFixture()
         {
             Domain = AppDomain.CreateDomain("HR600Sequences", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory });
+            Domain.SetData("folder", _folder);
             Domain.DoCallBack(HR600SequenceProgram.Start);
             Assert.True((bool)Domain.GetData("started"));
         }
 
         public void Dispose()
         {
+            // The domain is not unloaded: Mono crashed the test host now and then after unloading it
+            // with the program's threads in it.
             Domain.DoCallBack(HR600SequenceProgram.Stop);
-            AppDomain.Unload(Domain);
         }
     }
 
@@ -37,13 +43,17 @@ namespace HR600.Tests
     /// </summary>
     public static class HR600SequenceProgram
     {
-        private static HR600ProgramFixture _program;
+        private static TdsServer _server;
         private static HR600BusinessLayer _businessLayer;
 
         public static void Start()
         {
-            // the program's fixture runs the SQL Server stand-in with a fresh database
-            _program = new HR600ProgramFixture();
+            HR600ProgramFixture.CopyProgramData();
+            string folder = (string)AppDomain.CurrentDomain.GetData("folder");
+            _server = TdsServer.Start(0, folder, false);
+            string server = "127.0.0.1," + _server.Port;
+            SqlDataManager.CreateNewSqlDatabase(SqlDataManager.CreateConnectionString(server, "master", "sa", "pw", false), folder, "PridanexHrData");
+            SqlDataManager.SaveConnectionString(SqlDataManager.CreateConnectionString(server, "PridanexHrData", "sa", "pw", false));
 
             _businessLayer = new HR600BusinessLayer();
             _businessLayer.InitializeDefaultUser();
@@ -62,7 +72,8 @@ namespace HR600.Tests
         public static void Stop()
         {
             _businessLayer.DispatchHRDevice();
-            _program.Dispose();
+            ((IDisposable)Engine.Instance._device).Dispose();
+            _server.Stop();
         }
 
         private static bool WaitFor(Func<bool> condition, int seconds = 10)

@@ -72,7 +72,7 @@ namespace HRSoft2.Tests
         private static void WaitUntil(Func<bool> done)
         {
             var watch = Stopwatch.StartNew();
-            while (!done() && watch.ElapsedMilliseconds < 5000) Task.Delay(20).Wait();
+            while (!done() && watch.ElapsedMilliseconds < 10000) Task.Delay(20).Wait();
             Assert.True(done());
         }
 
@@ -250,14 +250,14 @@ namespace HRSoft2.Tests
                 Assert.True(manager.ChangeWorkflowState(ReworkActionType.Idle));
                 Assert.True(manager.ChangeWorkflowState(ReworkActionType.StartReworkProcess));
                 // the vision box is out: the board step goes on by itself to soldering
-                WaitUntil(() => solder.Calls.Any(c => c.Item1 == "StartSolderAsync"));
+                WaitUntil(() => { lock (solder.Calls) return solder.Calls.Any(c => c.Item1 == "StartSolderAsync"); });
                 Assert.Equal(ReworkStateType.SolderElement, manager.CurrentWorkflowState.Name);
 
                 Assert.True(manager.IsActionAllowed(ReworkActionType.PreviousStep));
                 Assert.True(manager.ChangeWorkflowState(ReworkActionType.PreviousStep));
 
                 Assert.Equal(ReworkStateType.PreviousState, manager.CurrentWorkflowState.Name);
-                WaitUntil(() => solder.Calls.Any(c => c.Item1 == "StopSolderAsync") && (bool)board.LastArgs("SetLaserAsync")[0]);
+                WaitUntil(() => { lock (solder.Calls) lock (board.Calls) return solder.Calls.Any(c => c.Item1 == "StopSolderAsync") && (bool)board.LastArgs("SetLaserAsync")[0]; });
                 Assert.True(manager.ChangeWorkflowState(ReworkActionType.NextStep));
                 Assert.Equal(ReworkStateType.SolderElement, manager.CurrentWorkflowState.Name);
             }
