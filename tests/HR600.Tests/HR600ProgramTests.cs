@@ -107,21 +107,7 @@ namespace HR600.Tests
             // A profile in the data layer for the window's profile box.
             var profiles = EvdeNo.HRSoftControl.ManagerFactory.Instance.ProfileManager;
             Assert.True(profiles.Init());
-            var profile = profiles.GetNewProfile();
-            profile.Name = "BGA";
-            var heaters = Enumerable.Range(0, 4).Select(zone =>
-            {
-                var heater = profiles.GetNewHeaterConfig();
-                heater.Zone = zone;
-                heater.Profile = profile;
-                return heater;
-            }).ToArray();
-            profile.HeatertConfig1 = heaters[0];
-            profile.HeatertConfig2 = heaters[1];
-            profile.HeatertConfig3 = heaters[2];
-            profile.HeatertConfig4 = heaters[3];
-            profile.PlacerData = profiles.GetNewPlacerData();
-            profile.PlacerData.Profile = profile;
+            var profile = HRSoftControlTests.NewProfile("BGA", "B1", "C1");
             profile.PlacerData.TargetPosX = 5;
             Assert.True(profiles.Save(profile));
 

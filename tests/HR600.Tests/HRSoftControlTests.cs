@@ -104,9 +104,10 @@ namespace HR600.Tests
             return user;
         }
 
-        private IPridanexProfile NewProfile(string name, string board, string component)
+        /// <summary>A new profile with its four heater configurations and placer data, as the data layer stores one.</summary>
+        internal static IPridanexProfile NewProfile(string name, string board, string component)
         {
-            var profile = _factory.ProfileManager.GetNewProfile();
+            var profile = ManagerFactory.Instance.ProfileManager.GetNewProfile();
             profile.Name = name;
             profile.BoardName = board;
             profile.Component = component;
@@ -114,7 +115,7 @@ namespace HR600.Tests
             profile.Temp1 = 150;
             var heaters = Enumerable.Range(0, 4).Select(zone =>
             {
-                var heater = _factory.ProfileManager.GetNewHeaterConfig();
+                var heater = ManagerFactory.Instance.ProfileManager.GetNewHeaterConfig();
                 heater.Zone = zone;
                 heater.Profile = profile;
                 return heater;
@@ -123,7 +124,7 @@ namespace HR600.Tests
             profile.HeatertConfig2 = heaters[1];
             profile.HeatertConfig3 = heaters[2];
             profile.HeatertConfig4 = heaters[3];
-            profile.PlacerData = _factory.ProfileManager.GetNewPlacerData();
+            profile.PlacerData = ManagerFactory.Instance.ProfileManager.GetNewPlacerData();
             profile.PlacerData.Profile = profile;
             return profile;
         }
