@@ -657,13 +657,13 @@ namespace HR600DemoAppUEye.Processing
             }
             if ((TensOfActualState * MinNumberOfFiducialsForCalculation + OnesOfActualState == 11) && Processing[1, 1] == 1 && ProcessState != 2)
             {
-                CurrentState = placerData.AutoPrint ? States.PrintPositioning : States.Positioning;
+                CurrentState = placerData.AutoPrint ? States.PrintPositioning : States.DetectingPins;
                 ProcessNumbers = ProcessNumbers + 1;
                 return true;
             }
             if ((TensOfActualState * MinNumberOfFiducialsForCalculation + OnesOfActualState == 12) && Processing[1, 2] == 1 && ProcessState != 2)
             {
-                CurrentState = placerData.AutoDip ? States.DipPositioning : States.DetectingPins;
+                CurrentState = placerData.AutoDip ? States.DipPositioning : States.Positioning;
                 ProcessNumbers = ProcessNumbers + 1;
                 return true;
             }
