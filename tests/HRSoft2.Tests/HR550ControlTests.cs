@@ -254,10 +254,13 @@ namespace HRSoft2.Tests
                 Assert.Equal(ReworkStateType.SolderElement, manager.CurrentWorkflowState.Name);
 
                 Assert.True(manager.IsActionAllowed(ReworkActionType.PreviousStep));
+                int before;
+                lock (board.Calls) before = board.Calls.Count;
                 Assert.True(manager.ChangeWorkflowState(ReworkActionType.PreviousStep));
 
                 Assert.Equal(ReworkStateType.PreviousState, manager.CurrentWorkflowState.Name);
-                WaitUntil(() => { lock (solder.Calls) lock (board.Calls) return solder.Calls.Any(c => c.Item1 == "StopSolderAsync") && (bool)board.LastArgs("SetLaserAsync")[0]; });
+                // the board step switches the laser on again (the solder step's own calls may still come in between)
+                WaitUntil(() => { lock (solder.Calls) lock (board.Calls) return solder.Calls.Any(c => c.Item1 == "StopSolderAsync") && board.Calls.Skip(before).Any(c => c.Item1 == "SetLaserAsync" && (bool)c.Item2[0]); });
                 Assert.True(manager.ChangeWorkflowState(ReworkActionType.NextStep));
                 Assert.Equal(ReworkStateType.SolderElement, manager.CurrentWorkflowState.Name);
             }
