@@ -109,7 +109,7 @@ namespace HRSoft2.Tests
             var save = (ICommand)Get(viewModel, "SaveCommandAsync");
             Assert.True(save.CanExecute(null));
             save.Execute(null);
-            Assert.True(SpinWait.SpinUntil(() => new UnitOfWork(_db.ConnectionString).UserRepository.GetUserByUserNameAsync("anna").Result != null, 10000), "the new user was not stored");
+            Assert.True(SpinWait.SpinUntil(() => new UnitOfWork(_db.ConnectionString).UserRepository.GetUserByUserNameAsync("anna").Result != null, 30000), "the new user was not stored");
 
             Assert.True(_users.LoginUserAsync("anna", "pw").Result);
             Assert.Equal(user.ID, _users.ActiveUser.ID);

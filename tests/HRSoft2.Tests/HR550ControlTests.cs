@@ -227,6 +227,45 @@ namespace HRSoft2.Tests
             }
         }
 
+        /// <summary>Previous (053's PreviousStep) from the solder step stops the soldering and goes back to the board.</summary>
+        [Fact]
+        public void Previous_FromTheSolderStep_StopsSoldering_AndReturnsToTheBoard_WhereNextGoesOnAgain()
+        {
+            var state = new Fake<IPridanexSystemBoardState>();
+            state.Values["get_VisionBoxPosition"] = PridanexVisionBoxPositionType.ActivePosition;
+            var board = new Fake<IPridanexSystemBoardControlManager>();
+            board.Values["get_SystemBoardState"] = state.Object;
+            var solder = new Fake<ISolderManager>();
+            var profiles = new Fake<IPridanexProfileManager>();
+            profiles.Values["get_ActiveProfile"] = new PridanexProfileEntity { ProcessSteps = PridanexProcessSteps.Solder };
+            var regions = new Fake<IRegionManager>();
+            regions.Values["get_Regions"] = new Fake<IRegionCollection>().Object;
+            var type = typeof(HRSoftControl550Module).Assembly.GetType("Pridanex.HRSoft.HR550.HRSoftControl.Manager.WorkflowManagerHR550");
+            var manager = (IWorkflowManager)Activator.CreateInstance(type, solder.Object, new Fake<IPridanexMotionControlManager>().Object, board.Object,
+                new Fake<ICalnoMexControlManager>().Object, new Fake<IPridanexSettingManager>().Object, new Fake<IEventAggregator>().Object,
+                new Fake<ILocalizationService>().Object, regions.Object, new Fake<ILoadingService>().Object, profiles.Object,
+                new UnityContainer(), new Fake<IPridanexUserManager>().Object);
+            using (manager)
+            {
+                Assert.True(manager.ChangeWorkflowState(ReworkActionType.Idle));
+                Assert.True(manager.ChangeWorkflowState(ReworkActionType.StartReworkProcess));
+                // the vision box is out: the board step goes on by itself to soldering
+                WaitUntil(() => { lock (solder.Calls) return solder.Calls.Any(c => c.Item1 == "StartSolderAsync"); });
+                Assert.Equal(ReworkStateType.SolderElement, manager.CurrentWorkflowState.Name);
+
+                Assert.True(manager.IsActionAllowed(ReworkActionType.PreviousStep));
+                int before;
+                lock (board.Calls) before = board.Calls.Count;
+                Assert.True(manager.ChangeWorkflowState(ReworkActionType.PreviousStep));
+
+                Assert.Equal(ReworkStateType.PreviousState, manager.CurrentWorkflowState.Name);
+                // the board step switches the laser on again (the solder step's own calls may still come in between)
+                WaitUntil(() => { lock (solder.Calls) lock (board.Calls) return solder.Calls.Any(c => c.Item1 == "StopSolderAsync") && board.Calls.Skip(before).Any(c => c.Item1 == "SetLaserAsync" && (bool)c.Item2[0]); });
+                Assert.True(manager.ChangeWorkflowState(ReworkActionType.NextStep));
+                Assert.Equal(ReworkStateType.SolderElement, manager.CurrentWorkflowState.Name);
+            }
+        }
+
         private static ISolderManager SolderManager(Fake<IPridanexSystemBoardControlManager> board, Fake<IPridanexMotionControlManager> motion)
         {
             var type = typeof(HRSoftControl550Module).Assembly.GetType("Pridanex.HRSoft.HR550.HRSoftControl.Manager.SolderManagerHr550");

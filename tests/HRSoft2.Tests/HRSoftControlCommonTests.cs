@@ -411,16 +411,18 @@ namespace HRSoft2.Tests
         [Fact]
         public void WorkflowManager_ChangesStateByAllowedActions_OfItsDefinition()
         {
+            // states the program's definition doesn't name: the rework states are one registry per process,
+            // so a state both define takes the actions of whichever definition is loaded first
             const string definition = @"<StateMachineDefinitions><StateMachine>
-                <State name='SelectProfile'>
-                  <Action name='StartReworkProcess' nextState='OrientBoard'><Condition name='ProfileSelected'/></Action>
-                  <Action name='CancelRework' nextState='cancelRework'/>
+                <State name='CheckReworkReady'>
+                  <Action name='StartReworkProcess' nextState='WaitForVisionBox'><Condition name='ProfileSelected'/></Action>
+                  <Action name='CancelRework' nextState='handleReworkStatus'/>
                 </State>
-                <State name='OrientBoard'><Action name='CancelRework' nextState='CancelRework'/></State>
-                <State name='CancelRework'/>
+                <State name='WaitForVisionBox'><Action name='CancelRework' nextState='HandleReworkStatus'/></State>
+                <State name='HandleReworkStatus'/>
               </StateMachine></StateMachineDefinitions>";
             var manager = new TestWorkflowManager(_board.Object, null, null, null, null);
-            manager.Load(definition, ReworkStateType.SelectProfile);
+            manager.Load(definition, ReworkStateType.CheckReworkReady);
             var changes = new List<Enum>();
             manager.CurrentWorkflowStateChanged += (s, e) => changes.Add(e.ToState.Name);
 
@@ -432,9 +434,9 @@ namespace HRSoft2.Tests
             Assert.True(manager.IsActionAllowed(ReworkActionType.StartReworkProcess));
 
             Assert.True(manager.ChangeWorkflowState(ReworkActionType.StartReworkProcess));
-            Assert.Equal(ReworkStateType.OrientBoard, manager.CurrentWorkflowState.Name);
+            Assert.Equal(ReworkStateType.WaitForVisionBox, manager.CurrentWorkflowState.Name);
             Assert.Equal(ReworkActionType.CancelRework, Assert.Single(manager.AllowedActions).Name);
-            Assert.Equal(new Enum[] { ReworkStateType.OrientBoard }, changes);
+            Assert.Equal(new Enum[] { ReworkStateType.WaitForVisionBox }, changes);
         }
 
         [Fact]

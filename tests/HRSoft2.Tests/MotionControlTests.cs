@@ -164,6 +164,10 @@ namespace HRSoft2.Tests
                 Assert.Equal(2, first.Address);
                 Assert.Equal(":is_referenced", first.Content);
 
+                // the connection monitor's first check (its answer would set Connected again after an
+                // earlier Disconnect); the next one comes 2 s later
+                Assert.True(peer.Received.TryTake(out _, 10000));
+                await Task.Delay(500);
                 motionControl.Disconnect();
                 Assert.False(motionControl.Connected);
             }
