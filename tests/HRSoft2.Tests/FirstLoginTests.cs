@@ -2,7 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using System.Threading;
+using System.Diagnostics;
+using System.Threading.Tasks;
 using System.Windows.Input;
 using Microsoft.Practices.Prism.Regions;
 using Microsoft.Practices.Unity;
@@ -85,11 +86,11 @@ namespace HRSoft2.Tests
         private static void Set(object target, string name, object value) => target.GetType().GetProperty(name).SetValue(target, value);
 
         [Fact]
-        public void Admin_LogsInWithTheDaysSuperPassword_AndCreatesAUserWhoLogsInWithHisOwn()
+        public async Task Admin_LogsInWithTheDaysSuperPassword_AndCreatesAUserWhoLogsInWithHisOwn()
         {
-            Assert.False(_users.LoginUserAsync("Admin", SuperPassword(DateTime.Today.AddDays(-1))).Result);
+            Assert.False(await _users.LoginUserAsync("Admin", SuperPassword(DateTime.Today.AddDays(-1))));
             Assert.Null(_users.ActiveUser);
-            Assert.True(_users.LoginUserAsync("Admin", SuperPassword(DateTime.Today)).Result);
+            Assert.True(await _users.LoginUserAsync("Admin", SuperPassword(DateTime.Today)));
             Assert.Equal("Admin", _users.ActiveUser.UserName);
 
             // the users screen as 038's module registers it
@@ -99,19 +100,27 @@ namespace HRSoft2.Tests
             ((INavigationAware)viewModel).OnNavigatedTo(null);
             ((ICommand)Get(viewModel, "NewUserCommand")).Execute(null);
             var user = (IPridanexUserEntity)Get(viewModel, "User");
-            Assert.Null(_users.GetUserAsync(user.ID).Result);
+            Assert.Null(await _users.GetUserAsync(user.ID));
             Set(viewModel, "UserName", "anna");
             Set(user, "FirstName", "Anna");
             Set(user, "LastName", "Muster");
-            Set(viewModel, "SelectedRole", _container.Resolve<IPridanexRoleManager>().GetRoleAsync("DefaultUser").Result);
+            Set(viewModel, "SelectedRole", await _container.Resolve<IPridanexRoleManager>().GetRoleAsync("DefaultUser"));
             Set(viewModel, "Password", "pw");
             Set(viewModel, "RepeatPassword", "pw");
             var save = (ICommand)Get(viewModel, "SaveCommandAsync");
             Assert.True(save.CanExecute(null));
+            // made before the save: each UnitOfWork creates the data layer's mappings anew, which a save
+            // running beside it can't take (the program makes one)
+            var database = new UnitOfWork(_db.ConnectionString);
             save.Execute(null);
-            Assert.True(SpinWait.SpinUntil(() => new UnitOfWork(_db.ConnectionString).UserRepository.GetUserByUserNameAsync("anna").Result != null, 30000), "the new user was not stored");
+            // the save, like the log-ins, goes on on this test's synchronization context (ConfigureAwait(true)),
+            // as on the UI thread, so the test awaits instead of holding it
+            var stored = Stopwatch.StartNew();
+            while (await database.UserRepository.GetUserByUserNameAsync("anna") == null && stored.ElapsedMilliseconds < 10000)
+                await Task.Delay(50);
+            Assert.True(stored.ElapsedMilliseconds < 10000, "the new user was not stored");
 
-            Assert.True(_users.LoginUserAsync("anna", "pw").Result);
+            Assert.True(await _users.LoginUserAsync("anna", "pw"));
             Assert.Equal(user.ID, _users.ActiveUser.ID);
         }
     }
