@@ -249,7 +249,7 @@ namespace HRSoft2.Tests
             {
                 Assert.True(manager.ChangeWorkflowState(ReworkActionType.Idle));
                 Assert.True(manager.ChangeWorkflowState(ReworkActionType.StartReworkProcess));
-                // the vision box is out: the board step goes on by itself to soldering
+                // the vision box is in its active position: the board step goes on by itself to soldering
                 WaitUntil(() => { lock (solder.Calls) return solder.Calls.Any(c => c.Item1 == "StartSolderAsync"); });
                 Assert.Equal(ReworkStateType.SolderElement, manager.CurrentWorkflowState.Name);
 
