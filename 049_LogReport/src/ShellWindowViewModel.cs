@@ -491,7 +491,7 @@ namespace LogReport
                 
                 //collect the positioning results directory
 
-                if (SelectedDevice.IsCheckedPositioningResults && SelectedDevice.PositionResultsVisibility)
+                if (SelectedDevice.IsCheckedPositioningResults && SelectedDevice.PositionResultsVisibility && Directory.Exists(SelectedDevice.PositioningResultsLocation))
                 {
                     zip.AddDirectory(SelectedDevice.PositioningResultsLocation, "PositioningResults");
                     //file name change
