@@ -172,6 +172,26 @@ namespace LogReport.Tests
             }
         }
 
+        /// <summary>
+        /// An HR600 whose configured positioning folder is absent (024's sample configuration on a machine without
+        /// HRControl\PositioningResults): "All" ticks positioning results, and the zip is still written with the other files.
+        /// </summary>
+        [Fact]
+        public void Report_PositioningFolderConfiguredButAbsent_AllZipsItsOtherFiles()
+        {
+            WriteFile(WinDir(@"C:\LR\Logs"), "a.log", "log line");
+            WriteFile(WinDir(@"C:\LR\Params"), "p.ini", "speed=3");
+            WinDir(@"C:\HRTemp\HRLogsTemp");
+            WriteConfig(Device("HR600", @"C:\LR\Logs", @"C:\LR\Params", @"C:\LR\Pos"));
+            var vm = StartProgram();
+
+            using (var zip = ReportAll(vm))
+            {
+                Assert.Equal(new[] { "Comments.txt", "photo.png", "LogFiles/a.log", "ParameterFiles/p.ini", "SystemInformation/SystemInformation.txt" },
+                    zip.Entries.Where(e => !e.IsDirectory).Select(e => e.FileName));
+            }
+        }
+
         [Fact]
         public void ReportCommand_CanExecuteOnlyWhenEveryDetailIsFilled()
         {
