@@ -360,7 +360,7 @@ namespace HR600DemoAppUEye.Processing
 
                         if(simulation)
                         {
-                            _inspectionManager.FindFiducialTopAlgorithm.InputImage = new IplImage(simulationPath + @"FiducialsTop");
+                            _inspectionManager.FindFiducialTopAlgorithm.InputImage = new IplImage(simulationPath + @"FiducialsTop.png");
                         }
                         else
                         {
