@@ -2254,8 +2254,6 @@ namespace Pridanex.HR600.BusinessLayer.Base
                                               Convert.ToString(EnPositions.PositionPipette),
                                               Convert.ToString(EnPositions.PositionPark),
                                               Convert.ToString(EnPositions.PositionService),
-                                              Convert.ToString(EnPositions.SlowerZSpeed),
-                                              Convert.ToString(EnPositions.ChangePlacementNozzle),
                                               Convert.ToString(EnPositions.PositionCount)
                                           };
             // The joined string goes to the caller unchanged.
