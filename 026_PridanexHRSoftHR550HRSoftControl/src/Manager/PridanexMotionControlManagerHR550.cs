@@ -1562,7 +1562,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
                 if ((PironexErrorType)exception.ErrorType == PironexErrorType.ERR_MOVE_LS_MAX_DIST)
                 {
                     _dialogService.ShowWarningViewModel("MotionControlErrorKey",
-                        "MotioncontrolReferenceFailedUnknownReasonMessage");
+                        "MotionControlReferenceFailedUnknownReasonMessage");
                     return false;
                 }
                 throw;
