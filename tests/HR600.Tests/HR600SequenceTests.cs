@@ -122,6 +122,11 @@ namespace HR600.Tests
             });
         }
 
+        public static void Lighting()
+        {
+            RunToItsEnd(Engine.States.DetermineOptimalLighting, (int)Engine.DetermineOptimalLightingSubStates.Finish, () => _businessLayer.DetermineOptimalLighting());
+        }
+
         public static void InspectAlone()
         {
             try
@@ -166,6 +171,12 @@ namespace HR600.Tests
         public void SingleShotSoldering_SingleStepSendsTheStartAndTheSequenceEnds()
         {
             Assert.True(Ends(HR600SequenceProgram.SingleShotSoldering));
+        }
+
+        [Fact]
+        public void DetermineOptimalLighting_InSimulationReadsBothDrawnFiducialImagesAndEnds()
+        {
+            Assert.True(Ends(HR600SequenceProgram.Lighting));
         }
 
         [Fact]
