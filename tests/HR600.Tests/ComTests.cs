@@ -109,6 +109,26 @@ namespace HR600.Tests
         }
 
         [Fact]
+        public void ATaughtRestoredPositionIsDrivenTo()
+        {
+            // The shipped settings file, which the program finds in %ProgramData% and hands to
+            // InitSystem as here.
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ProgramData", "PRIDANEX GmbH", "HRControl", "SpecificControlSettings"),
+                Path.Combine(_dir, Specific), true);
+            var com = StartSimulatedCom();
+            Assert.Equal(EnGoToPosition.EnPosReachedByAcknowledge, com.GoToPosition(new Position(-1000, 2000, 3000, 0, 7), 0, 10000));
+            // Taught at the moved position, as SavePosition does.
+            com.SaveActualPositionAs(EnPositions.PARK_NEST);
+            Assert.Equal(EnGoToPosition.EnPosReachedByAcknowledge, com.GoToPosition(new Position(-5000, 6000, 1000, 0, 7), 0, 10000));
+
+            // The end of the calibrations and of soldering drives it so.
+            Assert.True(ErrorHandling.Positioning(com.GoToFixPosition(EnPositions.PARK_NEST, 0, 10000)));
+            Assert.Equal(-1000, com.GetActualPosition().X);
+            Assert.Equal(2000, com.GetActualPosition().Y);
+            Assert.Equal(3000, com.GetActualPosition().Z);
+        }
+
+        [Fact]
         public void PositionsOutsideTheLimitsAreRefused()
         {
             var com = StartSimulatedCom();
