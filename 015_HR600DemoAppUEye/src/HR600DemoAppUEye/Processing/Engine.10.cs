@@ -701,8 +701,9 @@ namespace HR600DemoAppUEye.Processing
         }
 
         /// <summary>
-        /// Fixed order used when Automated is false: Idle, FindingTargets, Positioning or
-        /// PrintPositioning, Inspect, then DurabilityTests or Prepare. Soldering finishes the run.
+        /// Fixed order used when Automated is false: Idle, FindingTargets, PrintPositioning or
+        /// DetectingPins, then DipPositioning or Positioning, Inspect, then DurabilityTests or
+        /// Prepare. Soldering finishes the run.
         /// Any state not listed aborts. If CompletePositioningInProgress is false, this only resets
         /// ProcessNumbers and returns to Idle.
         /// </summary>
@@ -723,14 +724,12 @@ namespace HR600DemoAppUEye.Processing
 
                     case States.FindingTargets:
                         ProcessNumbers = ProcessNumbers + 1;
-                        CurrentState = placerData.AutoPrint ? States.PrintPositioning : States.Positioning;
+                        CurrentState = placerData.AutoPrint ? States.PrintPositioning : States.DetectingPins;
                         break;
 
                     case States.DetectingPins:
                         ProcessNumbers = ProcessNumbers + 1;
-                        // Without AutoDip the target is DetectingPins, which is the current state,
-                        // so the state stays the same.
-                        CurrentState = placerData.AutoDip ? States.DipPositioning : States.DetectingPins;
+                        CurrentState = placerData.AutoDip ? States.DipPositioning : States.Positioning;
                         break;
 
                     case States.Positioning:
