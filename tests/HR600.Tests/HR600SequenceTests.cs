@@ -127,6 +127,34 @@ namespace HR600.Tests
             RunToItsEnd(Engine.States.DetermineOptimalLighting, (int)Engine.DetermineOptimalLightingSubStates.Finish, () => _businessLayer.DetermineOptimalLighting());
         }
 
+        public static void SingleStep()
+        {
+            var engine = Engine.Instance;
+            string states = "";
+            EventHandler onState = (sender, e) => states += engine.State + ",";
+            engine.StateChanged += onState;
+            try
+            {
+                // SingleStep takes JumpToNextPositioningState's fixed order while no Start has
+                // switched Automated on (InspectAlone's does).
+                engine.Automated = false;
+                // The first SingleStep starts the run, each further one confirms the waiting step.
+                for (int i = 0; i < 300 && !states.Contains(",Positioning,"); i++)
+                {
+                    _businessLayer.CompletePositioning(0, false);
+                    Thread.Sleep(100);
+                }
+                // The Engine's Stop, as the business layer's leaves it in LiveTop.
+                engine.ExecuteCmd(Engine.Cmds.Stop);
+                WaitFor(() => engine.State == Engine.States.Idle);
+                AppDomain.CurrentDomain.SetData("states", states);
+            }
+            finally
+            {
+                engine.StateChanged -= onState;
+            }
+        }
+
         public static void InspectAlone()
         {
             try
@@ -183,6 +211,13 @@ namespace HR600.Tests
         public void InspectAloneRunsFromItsStartEntry()
         {
             Assert.True(Ends(HR600SequenceProgram.InspectAlone));
+        }
+
+        [Fact]
+        public void SingleStepDetectsThePinsBeforePositioning()
+        {
+            _domain.DoCallBack(HR600SequenceProgram.SingleStep);
+            Assert.StartsWith("FindingTargets,DetectingPins,Positioning,", (string)_domain.GetData("states"));
         }
     }
 }
