@@ -437,8 +437,8 @@ namespace HR600DemoAppUEye.Processing
                     break;
 
                 // ProcessNumbers 0 and 1 are tested first, so the Processing[2, 0] test is reached
-                // only for values other than 0 and 1. Values above 1 always go to InitSoldering.
-                // Negative values go to InitSoldering only when Processing[2, 0] is Slow,
+                // only for values other than 0 and 1. Values above 1 always go to SolderStart.
+                // Negative values go to SolderStart only when Processing[2, 0] is Slow,
                 // otherwise to GoToTarget. Processing needs at least three rows here.
                 case SolderingSubStates.SelectProcessingMode:
                     //Single-Shot
@@ -449,7 +449,7 @@ namespace HR600DemoAppUEye.Processing
                         CurrentSubState = (int)SolderingSubStates.SolderStart;
                     //Cont.Single- / Cont. 1-Pin-Place
                     else if (ProcessNumbers > 1 || Processing[2, 0] == (int)ScalingMode.Slow)
-                        CurrentSubState = (int)SolderingSubStates.InitSoldering;
+                        CurrentSubState = (int)SolderingSubStates.SolderStart;
                     //Cont.Fastmode
                     else
                         CurrentSubState = (int)SolderingSubStates.GoToTarget;
@@ -537,7 +537,7 @@ namespace HR600DemoAppUEye.Processing
                         iCOM.SaveActualPositionAs(EnPositions.SUBSTRATE_OFFSET);
 
                         CurrentSubStateWhileWaiting = (int)SolderingSubStates.GoToHeatingPosition;
-                        CurrentSubState = (int)SolderingSubStates.InitSoldering;
+                        CurrentSubState = (int)SolderingSubStates.GoToHeatingPosition;
                     }
                     Thread.Sleep(_waitForOkSleepTime);
                     break;
