@@ -724,15 +724,16 @@ namespace HR600DemoAppUEye.Processing
                     if (camRPCIsOpen) liveViewer2.BeginInvoke(null, null);
 
                     // In automated mode the processing matrix is reloaded before the next sequence
-                    // is selected. Only Processing[4, 0] differs from 6. Otherwise the actual
-                    // state is reset and the engine goes idle.
+                    // is selected. Only Processing[4, 0] differs from 6: its 4 searches the step
+                    // after soldering, as the other steps' Finish do, and with none the run ends.
+                    // Otherwise the actual state is reset and the engine goes idle.
                     if (Automated)
                     {
                         Processing = new[,] {{6, 6, 6},
                                              {6, 6, 6},
                                              {6, 6, 6},
                                              {6, 6, 6},
-                                             {(int)ScalingMode.Fast, 6, 6}};
+                                             {4, 6, 6}};
                         StateMachineSelector();
                     }
                     else
