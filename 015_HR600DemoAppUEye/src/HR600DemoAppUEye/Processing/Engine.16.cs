@@ -437,8 +437,8 @@ namespace HR600DemoAppUEye.Processing
                     break;
 
                 // ProcessNumbers 0 and 1 are tested first, so the Processing[2, 0] test is reached
-                // only for values other than 0 and 1. Values above 1 always go to InitSoldering.
-                // Negative values go to InitSoldering only when Processing[2, 0] is Slow,
+                // only for values other than 0 and 1. Values above 1 always go to SolderStart.
+                // Negative values go to SolderStart only when Processing[2, 0] is Slow,
                 // otherwise to GoToTarget. Processing needs at least three rows here.
                 case SolderingSubStates.SelectProcessingMode:
                     //Single-Shot
@@ -449,7 +449,7 @@ namespace HR600DemoAppUEye.Processing
                         CurrentSubState = (int)SolderingSubStates.SolderStart;
                     //Cont.Single- / Cont. 1-Pin-Place
                     else if (ProcessNumbers > 1 || Processing[2, 0] == (int)ScalingMode.Slow)
-                        CurrentSubState = (int)SolderingSubStates.InitSoldering;
+                        CurrentSubState = (int)SolderingSubStates.SolderStart;
                     //Cont.Fastmode
                     else
                         CurrentSubState = (int)SolderingSubStates.GoToTarget;
@@ -537,7 +537,7 @@ namespace HR600DemoAppUEye.Processing
                         iCOM.SaveActualPositionAs(EnPositions.SUBSTRATE_OFFSET);
 
                         CurrentSubStateWhileWaiting = (int)SolderingSubStates.GoToHeatingPosition;
-                        CurrentSubState = (int)SolderingSubStates.InitSoldering;
+                        CurrentSubState = (int)SolderingSubStates.GoToHeatingPosition;
                     }
                     Thread.Sleep(_waitForOkSleepTime);
                     break;
@@ -724,15 +724,16 @@ namespace HR600DemoAppUEye.Processing
                     if (camRPCIsOpen) liveViewer2.BeginInvoke(null, null);
 
                     // In automated mode the processing matrix is reloaded before the next sequence
-                    // is selected. Only Processing[4, 0] differs from 6. Otherwise the actual
-                    // state is reset and the engine goes idle.
+                    // is selected. Only Processing[4, 0] differs from 6: its 4 searches the step
+                    // after soldering, as the other steps' Finish do, and with none the run ends.
+                    // Otherwise the actual state is reset and the engine goes idle.
                     if (Automated)
                     {
                         Processing = new[,] {{6, 6, 6},
                                              {6, 6, 6},
                                              {6, 6, 6},
                                              {6, 6, 6},
-                                             {(int)ScalingMode.Fast, 6, 6}};
+                                             {4, 6, 6}};
                         StateMachineSelector();
                     }
                     else
