@@ -122,6 +122,28 @@ namespace HR600.Tests
             });
         }
 
+        /// <summary>
+        /// Inspect and soldering in the process matrix, the run started at Inspect: soldering comes
+        /// second in the chain (ProcessNumbers 2), which goes on to the unit's start.
+        /// </summary>
+        public static void ChainedSoldering()
+        {
+            _businessLayer.StartAtInspect();
+            _businessLayer.StartingAtSoldering();
+            // Sets the run's start at Inspect, whichever start an earlier run left.
+            _businessLayer.Inspect();
+            try
+            {
+                RunToItsEnd(Engine.States.Soldering, (int)Engine.SolderingSubStates.Finish, () => _businessLayer.CompletePositioning(1, true));
+            }
+            finally
+            {
+                // The entries toggle: second calls take both out of the process again.
+                _businessLayer.StartingAtSoldering();
+                _businessLayer.StartAtInspect();
+            }
+        }
+
         public static void Lighting()
         {
             RunToItsEnd(Engine.States.DetermineOptimalLighting, (int)Engine.DetermineOptimalLightingSubStates.Finish, () => _businessLayer.DetermineOptimalLighting());
@@ -199,6 +221,12 @@ namespace HR600.Tests
         public void SingleShotSoldering_SingleStepSendsTheStartAndTheSequenceEnds()
         {
             Assert.True(Ends(HR600SequenceProgram.SingleShotSoldering));
+        }
+
+        [Fact]
+        public void ChainedSoldering_StartSendsTheStartAndTheRunEndsInIdle()
+        {
+            Assert.True(Ends(HR600SequenceProgram.ChainedSoldering));
         }
 
         [Fact]
