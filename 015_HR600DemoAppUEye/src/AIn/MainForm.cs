@@ -12,7 +12,8 @@ namespace AIn
     /// Main window of the HR600 program. It creates the business layer, hands it the window
     /// handle, logs the user in, runs the init calls and shows what the GuiEventEngine messages
     /// (WM_USER+100…401) carry. The buttons are the commands GuiCommands names and the business
-    /// layer's commands without values; the profile box selects the profile the sequences use.
+    /// layer's commands without values; the profile box selects the profile the sequences use, the
+    /// position box the EnPositions name that SavePosition and GotoPosition take.
     /// </summary>
     public class MainForm : Form
     {
@@ -29,6 +30,7 @@ namespace AIn
         private readonly PictureBox _image = new PictureBox { Dock = DockStyle.Right, Width = 768, SizeMode = PictureBoxSizeMode.Zoom };
         private readonly FlowLayoutPanel _buttons = new FlowLayoutPanel { Dock = DockStyle.Top, Height = 200 };
         private readonly ComboBox _profiles = new ComboBox { Name = "Profile", Width = 200, DropDownStyle = ComboBoxStyle.DropDownList, DisplayMember = "Value", ValueMember = "Key" };
+        private readonly ComboBox _positionNames = new ComboBox { Name = "Position", Width = 200, DropDownStyle = ComboBoxStyle.DropDownList, DataSource = Enum.GetValues(typeof(EvdeNo.MotionControl.Enums.EnPositions)) };
         private readonly StatusStrip _status = new StatusStrip();
         private readonly ToolStripStatusLabel _state = new ToolStripStatusLabel();
         private readonly ToolStripStatusLabel _positions = new ToolStripStatusLabel();
@@ -85,6 +87,10 @@ namespace AIn
             AddMoveButton("MoveBackward", _businessLayer.BackwardsStart, _businessLayer.BackwardsStop);
             AddMoveButton("MoveTurnLeft", _businessLayer.TurnLeftStart, _businessLayer.TurnLeftStop);
             AddMoveButton("MoveTurnRight", _businessLayer.TurnRightStart, _businessLayer.TurnRightStop);
+            // Teaching: jog there, pick the name, SavePosition; both take the numeric EnPositions value.
+            _buttons.Controls.Add(_positionNames);
+            AddButton("SavePosition", () => ShowMessage("SavePosition: " + _businessLayer.SavePosition((int)_positionNames.SelectedValue)));
+            AddButton("GotoPosition", () => ShowMessage("GotoPosition: " + _businessLayer.GotoPosition((int)_positionNames.SelectedValue)));
 
             // Calibration, camera and function buttons
             AddButton("CalibrateTop", () => _businessLayer.CalibrateTop());
