@@ -148,6 +148,15 @@ namespace HR600.Tests
                     Assert.Equal(0, form.BusinessLayer.TakeOverTargetPosition());
                     Assert.NotEqual(5, Engine.Instance.PlacerData.TargetPosX);
                     Assert.Equal(Engine.Instance.PlacerData.TargetPosX, profiles.AllProfiles.Single(p => p.Name == "BGA").PlacerData.TargetPosX);
+
+                    // Teaching: the axes jogged to Y 107333, the user picks the name in the
+                    // position box and clicks SavePosition, which stores the position under it.
+                    form.BusinessLayer.Com.ActualPosition.Y = 107333;
+                    var positionBox = (System.Windows.Forms.ComboBox)form.Controls.Find("Position", true)[0];
+                    positionBox.SelectedItem = EvdeNo.MotionControl.Enums.EnPositions.ScaleEstimationStop;
+                    ((System.Windows.Forms.Button)form.Controls.Find("SavePosition", true)[0]).PerformClick();
+                    Assert.Equal("SavePosition: 0", shown.Cast<object>().Last());
+                    Assert.Equal(107333, form.BusinessLayer.Com.GetPosition(EvdeNo.MotionControl.Enums.EnPositions.ScaleEstimationStop).Y);
                 }
                 finally
                 {
