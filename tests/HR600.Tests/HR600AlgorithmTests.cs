@@ -457,6 +457,23 @@ namespace HR600.Tests
         }
 
         [Fact]
+        public void UndistortionRemapsWithTheParametricModel()
+        {
+            // Focal length 100, centre (16, 12), k1 0.1: OpenCV fills the maps, the centre stays.
+            var undistortion = new UndistortionAlgorithm();
+            undistortion.SetImageDimensions(32, 24);
+            undistortion.Parameters.DistortionModel = UndistortionAlgorithm.DistortionModelType.Parametric;
+            undistortion.Parameters.IntrinsicMatrix = new CvMat(3, 3, MatrixType.F64C1, new double[] { 100, 0, 16, 0, 100, 12, 0, 0, 1 });
+            undistortion.Parameters.DistortionCoeffs = new CvMat(1, 4, MatrixType.F64C1, new double[] { 0.1, 0, 0, 0 });
+            var image = Gray(32, 24, 50);
+            undistortion.InputDistortedImage = image;
+            undistortion.Execute();
+
+            Assert.Equal(50, Px(undistortion.OutputUndistortedImage, 16, 12));
+            Assert.Equal(32, undistortion.OutputUndistortedImage.Width);
+        }
+
+        [Fact]
         public void UndistortionKappaRules()
         {
             // Kappa 0 is the identity: a copy of the input comes out.

@@ -312,7 +312,7 @@ namespace OpenCvSharp
         /// <summary>Maps for Remap that undo the lens distortion (same camera matrix before and after).</summary>
         public static void InitUndistortMap(CvMat intrinsicMatrix, CvMat distortionCoeffs, CvArr mapx, CvArr mapy)
         {
-            Cv4.Cv2.InitUndistortRectifyMap(intrinsicMatrix.Arr, distortionCoeffs.Arr, null, intrinsicMatrix.Arr, mapx.Arr.Size(),
+            Cv4.Cv2.InitUndistortRectifyMap(intrinsicMatrix.Arr, distortionCoeffs.Arr, new Cv4.Mat(), intrinsicMatrix.Arr, mapx.Arr.Size(),
                 mapx.Arr.Type(), mapx.Arr, mapy.Arr);
         }
 
