@@ -1,6 +1,9 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Threading;
+using System.Windows.Forms;
+using EvdeNo.MotionControl.Enums;
 using EvdeNo.SelreVan;
 using HR600DemoAppUEye.Processing;
 using Pridanex.HR600.BusinessLayer;
@@ -177,6 +180,61 @@ namespace HR600.Tests
             }
         }
 
+        private static void Teach(EnPositions position, int x, int y)
+        {
+            _businessLayer.MoveAbsoluteX(x);
+            _businessLayer.MoveAbsoluteY(y);
+            _businessLayer.SavePosition((int)position);
+        }
+
+        /// <summary>
+        /// Teaches what the top camera's image-to-motor calibration needs (the scale estimation's
+        /// 107333 steps in Y, as the fiducial images are drawn, and the corners at the conversion
+        /// algorithm's own start and end positions), runs it through the top camera's factor and
+        /// records whether it wrote both triangle files under Simulation\ImageToMotor as shipped.
+        /// </summary>
+        public static void ImageToMotorPositions()
+        {
+            Teach(EnPositions.ScaleEstimationStart, 0, 0);
+            Teach(EnPositions.ScaleEstimationStop, 0, 107333);
+            Teach(EnPositions.Imaging1PositionFiducial1, -2984, 152032);
+            Teach(EnPositions.Imaging1PositionFiducial2, 15604, 228275);
+            string folder = Path.Combine("PRIDANEX GmbH", "HRControl", "Simulation", "ImageToMotor");
+            string written = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), folder);
+            string shipped = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ProgramData", folder);
+            string[] files = { "trianglesMotor.txt", "trianglesImage.txt" };
+            foreach (string file in files.Where(f => File.Exists(Path.Combine(written, f))))
+            {
+                File.Delete(Path.Combine(written, file));
+            }
+            RunToItsEnd(Engine.States.DetermineTopImageToMotorFactor, (int)Engine.TopImageToMotorSubstates.Finish, () => _businessLayer.ImageToMotorPositions());
+            AppDomain.CurrentDomain.SetData("written", files.All(f => File.Exists(Path.Combine(written, f)) &&
+                File.ReadAllText(Path.Combine(written, f)) == File.ReadAllText(Path.Combine(shipped, f))));
+        }
+
+        /// <summary>
+        /// Records StartDiagnostics(9)'s result and whether the MFU window shows.
+        /// </summary>
+        public static void MfuWindow()
+        {
+            AppDomain.CurrentDomain.SetData("result", _businessLayer.StartDiagnostics(9));
+            AppDomain.CurrentDomain.SetData("shown", Application.OpenForms.OfType<Pridanex.HR600.BusinessLayer.MFU.MFU>().Any(form => form.Visible));
+            _businessLayer.DetachMfuEventListener();
+        }
+
+        /// <summary>
+        /// Calibrates the cameras together from the simulation's images and records whether the
+        /// Engine reached the top camera's live view, the calibration's last step (on the way it
+        /// undistorts the top image with the top camera's undistortion), then stops it.
+        /// </summary>
+        public static void CalibrateCamsTogether()
+        {
+            _businessLayer.CalibrateCamsTogether();
+            AppDomain.CurrentDomain.SetData("ended", WaitFor(() => Engine.Instance.State == Engine.States.LiveTop, 30));
+            Engine.Instance.ExecuteCmd(Engine.Cmds.Stop);
+            WaitFor(() => Engine.Instance.State == Engine.States.Idle);
+        }
+
         public static void InspectAlone()
         {
             try
@@ -239,6 +297,28 @@ namespace HR600.Tests
         public void InspectAloneRunsFromItsStartEntry()
         {
             Assert.True(Ends(HR600SequenceProgram.InspectAlone));
+        }
+
+        [Fact]
+        public void ImageToMotorPositionsWritesTheShippedTriangleFiles()
+        {
+            _domain.SetData("written", false);
+            Assert.True(Ends(HR600SequenceProgram.ImageToMotorPositions));
+            Assert.True((bool)_domain.GetData("written"));
+        }
+
+        [Fact]
+        public void StartDiagnostics9OpensTheMfuWindow()
+        {
+            _domain.DoCallBack(HR600SequenceProgram.MfuWindow);
+            Assert.Equal(0, (int)_domain.GetData("result"));
+            Assert.True((bool)_domain.GetData("shown"));
+        }
+
+        [Fact]
+        public void CalibrateCamsTogetherRunsToTheTopCamerasLiveViewWithoutCalibrateTop()
+        {
+            Assert.True(Ends(HR600SequenceProgram.CalibrateCamsTogether));
         }
 
         [Fact]
