@@ -27,6 +27,10 @@ namespace HR600.Tests
 
         public HR600SequenceFixture()
         {
+            // The simulated motors' acknowledgements and watchdogs each hold a pool thread in
+            // Thread.Sleep for the driving time; with two cores' worth of pool threads they queue
+            // behind each other and a sequence runs past its 30 s.
+            ThreadPool.SetMinThreads(64, 64);
             Domain = AppDomain.CreateDomain("HR600Sequences", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory });
             Domain.SetData("folder", _folder);
             Domain.DoCallBack(HR600SequenceProgram.Start);
