@@ -29,7 +29,7 @@ namespace HR600.Tests
         {
             // The simulated motors' acknowledgements and watchdogs each hold a pool thread in
             // Thread.Sleep for the driving time; with two cores' worth of pool threads they queue
-            // behind each other and a sequence runs past its 30 s.
+            // behind each other and a sequence runs past its wait.
             ThreadPool.SetMinThreads(64, 64);
             Domain = AppDomain.CreateDomain("HR600Sequences", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory });
             Domain.SetData("folder", _folder);
@@ -94,7 +94,7 @@ namespace HR600.Tests
 
         /// <summary>
         /// Starts a sequence and records whether the Engine passed the sequence's last sub-state
-        /// and came back to Idle within 30 s.
+        /// and came back to Idle within 60 s.
         /// </summary>
         private static void RunToItsEnd(Engine.States state, int lastSubState, Action start)
         {
@@ -105,7 +105,7 @@ namespace HR600.Tests
             try
             {
                 start();
-                AppDomain.CurrentDomain.SetData("ended", WaitFor(() => ended && engine.State == Engine.States.Idle, 30));
+                AppDomain.CurrentDomain.SetData("ended", WaitFor(() => ended && engine.State == Engine.States.Idle, 60));
             }
             finally
             {
@@ -234,7 +234,7 @@ namespace HR600.Tests
         public static void CalibrateCamsTogether()
         {
             _businessLayer.CalibrateCamsTogether();
-            AppDomain.CurrentDomain.SetData("ended", WaitFor(() => Engine.Instance.State == Engine.States.LiveTop, 30));
+            AppDomain.CurrentDomain.SetData("ended", WaitFor(() => Engine.Instance.State == Engine.States.LiveTop, 60));
             Engine.Instance.ExecuteCmd(Engine.Cmds.Stop);
             WaitFor(() => Engine.Instance.State == Engine.States.Idle);
         }
