@@ -217,12 +217,31 @@ namespace HR600.Tests
         }
 
         /// <summary>
-        /// Records StartDiagnostics(9)'s result and whether the MFU window shows.
+        /// Calls StartDiagnostics(9) from a running message loop, as the main window's button does,
+        /// so that the MFU window loads there with the %ProgramData% folder "PRIDANEX GmbH" present;
+        /// records its result, whether the window shows and whether the loop still runs after it
+        /// (Mono ends the loop on an exception from a window's OnLoad, and the program with it).
         /// </summary>
         public static void MfuWindow()
         {
-            AppDomain.CurrentDomain.SetData("result", _businessLayer.StartDiagnostics(9));
-            AppDomain.CurrentDomain.SetData("shown", Application.OpenForms.OfType<Pridanex.HR600.BusinessLayer.MFU.MFU>().Any(form => form.Visible));
+            AppDomain.CurrentDomain.SetData("running", false);
+            using (var window = new Form())
+            using (var timer = new System.Windows.Forms.Timer { Interval = 200 })
+            {
+                timer.Tick += (sender, e) =>
+                {
+                    timer.Stop();
+                    AppDomain.CurrentDomain.SetData("running", true);
+                    window.Close();
+                };
+                window.Shown += (sender, e) =>
+                {
+                    AppDomain.CurrentDomain.SetData("result", _businessLayer.StartDiagnostics(9));
+                    AppDomain.CurrentDomain.SetData("shown", Application.OpenForms.OfType<Pridanex.HR600.BusinessLayer.MFU.MFU>().Any(form => form.Visible));
+                    timer.Start();
+                };
+                Application.Run(window);
+            }
             _businessLayer.DetachMfuEventListener();
         }
 
@@ -317,6 +336,7 @@ namespace HR600.Tests
             _domain.DoCallBack(HR600SequenceProgram.MfuWindow);
             Assert.Equal(0, (int)_domain.GetData("result"));
             Assert.True((bool)_domain.GetData("shown"));
+            Assert.True((bool)_domain.GetData("running"));
         }
 
         [Fact]

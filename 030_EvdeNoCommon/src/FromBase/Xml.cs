@@ -138,12 +138,25 @@ namespace EvdeNo.Common.FromBase
       return GetChildNames(GetRoot(LoadDocument()), SectionTag);
     }
 
+    /// <summary>
+    /// Opens the file as Save writes it (File.Exists can miss it where Mono maps the folder's case), or null when it is not there.
+    /// </summary>
     private XmlDocument LoadDocument()
     {
-      if (!File.Exists(Name))
-        return null;
       var document = new XmlDocument();
-      document.Load(Name);
+      try
+      {
+        using (FileStream stream = File.OpenRead(Name))
+          document.Load(stream);
+      }
+      catch (FileNotFoundException)
+      {
+        return null;
+      }
+      catch (DirectoryNotFoundException)
+      {
+        return null;
+      }
       return document;
     }
 
