@@ -139,7 +139,8 @@ namespace EvdeNo.Common.FromBase
     }
 
     /// <summary>
-    /// Opens the file as Save writes it (File.Exists can miss it where Mono maps the folder's case), or null when it is not there.
+    /// Opens the file as Save writes it (File.Exists can miss it where Mono maps the folder's
+    /// case); null when it is not there.
     /// </summary>
     private XmlDocument LoadDocument()
     {
