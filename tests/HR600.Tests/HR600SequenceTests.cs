@@ -246,6 +246,67 @@ namespace HR600.Tests
         }
 
         /// <summary>
+        /// Opens the MFU window with StartDiagnostics(9) in a running message loop, with the folder
+        /// its fixed paths "C:/ProgramData/PRIDANEX GmbH/..." name under Mono (in the current
+        /// folder), the target positions and an empty workbook there; sets the DAQ's three inputs,
+        /// three samples a sampling, serial number, user and position, then starts two samplings as
+        /// the durability run does (OnMFUReady) and records the status each ended with, the
+        /// Average rows of AllMeasurement.csv and the lines of the position's sheet (5 + 1).
+        /// </summary>
+        public static void MfuSampling()
+        {
+            const string folder = "C:/ProgramData/PRIDANEX GmbH";
+            Directory.CreateDirectory(folder);
+            try
+            {
+                File.WriteAllLines(folder + "/MFUTargetPositions.txt", new[] { "1", "2", "3", "4", "5" });
+                File.WriteAllText(folder + "/MFU1.xlsx", "");
+                var device = MeasurementComputing.DAQFlex.DaqDeviceManager.CreateDevice("USB-DAQ");
+                device.SendMessage("AI{0}:VALUE=0.4");
+                device.SendMessage("AI{1}:VALUE=0.2");
+                device.SendMessage("AI{2}:VALUE=0.1");
+                string statuses = "";
+                using (var window = new Form())
+                {
+                    window.Shown += (sender, e) =>
+                    {
+                        _businessLayer.StartDiagnostics(9);
+                        var mfu = Application.OpenForms.OfType<Pridanex.HR600.BusinessLayer.MFU.MFU>().Single();
+                        new EvdeNo.Common.FromBase.PridanexXmlParameter
+                        {
+                            Name = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + "\\\\Pridanex GmbH\\InitMFU"
+                        }.SetValue("General", "Samples", 3);
+                        mfu.Controls["SNrTextBox"].Text = "SN-7";
+                        mfu.Controls["userBox"].Text = "Admin";
+                        ((ComboBox)mfu.Controls["cbPosition"]).SelectedIndex = 1;
+                        // Sampling runs on the window's timer thread; its status "" or an error ends it.
+                        Control status = mfu.Controls["Statuslbl"];
+                        status.TextChanged += (label, changed) => statuses += status.Text == "" || status.Text.StartsWith("Error") ? status.Text + "|" : "";
+                        for (int i = 1; i <= 2; i++)
+                        {
+                            mfu.OnMFUReady(0);
+                            WaitFor(() =>
+                            {
+                                Application.DoEvents();
+                                return statuses.Count(c => c == '|') == i;
+                            }, 20);
+                        }
+                        window.Close();
+                    };
+                    Application.Run(window);
+                }
+                _businessLayer.DetachMfuEventListener();
+                AppDomain.CurrentDomain.SetData("statuses", statuses);
+                AppDomain.CurrentDomain.SetData("averages", File.ReadAllLines(folder + "/ AllMeasurement.csv").Where(l => l.StartsWith("Average;")).ToArray());
+                AppDomain.CurrentDomain.SetData("sheet", File.ReadAllLines(folder + "/MFU1.6.csv"));
+            }
+            finally
+            {
+                Directory.Delete("C:", true);
+            }
+        }
+
+        /// <summary>
         /// Calibrates the cameras together from the simulation's images and records whether the
         /// Engine reached the top camera's live view, the calibration's last step (on the way it
         /// undistorts the top image with the top camera's undistortion), then stops it.
@@ -337,6 +398,20 @@ namespace HR600.Tests
             Assert.Equal(0, (int)_domain.GetData("result"));
             Assert.True((bool)_domain.GetData("shown"));
             Assert.True((bool)_domain.GetData("running"));
+        }
+
+        [Fact]
+        public void MfuSamplingsOfTheDurabilityRunWriteTheirRowsAndAverageOnlyTheirOwnSamples()
+        {
+            _domain.DoCallBack(HR600SequenceProgram.MfuSampling);
+            Assert.Equal("||", (string)_domain.GetData("statuses"));
+            var averages = (string[])_domain.GetData("averages");
+            Assert.Equal(2, averages.Length);
+            // Channel 0's average is the first value: three samples of 0.4 V.
+            Assert.Equal(0.4, double.Parse(averages[0].Split(';')[1]), 9);
+            Assert.Equal(averages[0], averages[1]);
+            var sheet = (string[])_domain.GetData("sheet");
+            Assert.Equal(2, sheet.Count(row => row.Contains(",SN-7,Admin,1,discharged,")));
         }
 
         [Fact]

@@ -878,21 +878,21 @@ namespace Pridanex.HR600.BusinessLayer.MFU
             finally
             {
                 // This pause precedes the COM release, and the release runs on both success and
-                // failure.
+                // failure. Objects that are no COM objects have nothing to release.
                 Thread.Sleep(1000);
-                if (this._excelApplication != null)
+                if (this._excelApplication != null && Marshal.IsComObject(this._excelApplication))
                 {
                     Marshal.FinalReleaseComObject(this._excelApplication);
                 }
 
                 this._excelApplication = null;
-                if (this._excelWorkbook != null)
+                if (this._excelWorkbook != null && Marshal.IsComObject(this._excelWorkbook))
                 {
                     Marshal.FinalReleaseComObject(this._excelWorkbook);
                 }
 
                 this._excelWorkbook = null;
-                if (this._excelWorksheet != null)
+                if (this._excelWorksheet != null && Marshal.IsComObject(this._excelWorksheet))
                 {
                     Marshal.FinalReleaseComObject(this._excelWorksheet);
                 }
