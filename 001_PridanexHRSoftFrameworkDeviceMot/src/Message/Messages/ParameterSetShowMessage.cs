@@ -71,7 +71,8 @@ namespace Pridanex.HRSoft.Framework.Device.MotionControl.Message.Messages
         }
 
         /// <summary>
-        /// Takes the first run of digits in a field, so "x12y" gives 12. An empty field, or one
+        /// Takes the first run of digits in a field, with a directly preceding minus sign, so "x12y"
+        /// gives 12 and "x-12y" gives -12. An empty field, or one
         /// without digits, gives 0. More digits than an int holds make Convert throw.
         /// </summary>
         private int GetValue(string stringValue)
@@ -79,7 +80,7 @@ namespace Pridanex.HRSoft.Framework.Device.MotionControl.Message.Messages
             if (string.IsNullOrWhiteSpace(stringValue))
                 return 0;
 
-            var match = Regex.Match(stringValue, "[0-9]{1,}");
+            var match = Regex.Match(stringValue, "-?[0-9]{1,}");
             return match.Success ? Convert.ToInt32(match.Value) : 0;
         }
     }
