@@ -29,6 +29,10 @@ namespace Pridanex.HRSoft.Framework.Device.MotionControl.Message.Messages
                 // A reset sends ":state=0".
                 Content = string.Format("{0}=0", CommandType);
             }
+            else
+            {
+                Content = CommandType;
+            }
         }
 
         /// <summary>
