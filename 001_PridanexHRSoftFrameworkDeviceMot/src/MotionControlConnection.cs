@@ -118,7 +118,11 @@ namespace Pridanex.HRSoft.Framework.Device.MotionControl
 
                 // Handlers run asynchronously on the thread pool, and the setter returns without
                 // waiting for them.
-                ConnectedChanged?.BeginInvoke(this, EventArgs.Empty, null, null);
+                var handler = ConnectedChanged;
+                if (handler != null)
+                {
+                    Task.Run(() => handler(this, EventArgs.Empty));
+                }
             }
         }
 

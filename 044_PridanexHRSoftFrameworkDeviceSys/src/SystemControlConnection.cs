@@ -102,9 +102,13 @@ namespace Pridanex.HRSoft.Framework.Device.SystemControl
                 }
 
                 _connected = value;
-                // BeginInvoke runs the handlers on a thread pool thread, so the connect and
-                // watcher paths do not wait for subscribers.
-                ConnectedChanged?.BeginInvoke(this, EventArgs.Empty, null, null);
+                // The handlers run on a thread pool thread, so the connect and watcher paths do not
+                // wait for subscribers.
+                var handler = ConnectedChanged;
+                if (handler != null)
+                {
+                    Task.Run(() => handler(this, EventArgs.Empty));
+                }
             }
         }
 
