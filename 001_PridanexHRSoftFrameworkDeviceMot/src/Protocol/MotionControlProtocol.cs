@@ -193,7 +193,7 @@ namespace Pridanex.HRSoft.Framework.Device.MotionControl.Protocol
             if (errorMessage.IsErrorAssignedToMessage)
             {
                 WaitForDoneMessage doneMessage;
-                if (this.WaitForDoneMessages.TryGetValue(errorMessage.TicketNumber, out doneMessage))
+                if (this.WaitForDoneMessages.TryRemove(errorMessage.TicketNumber, out doneMessage))
                 {
                     doneMessage.StopTimer();
 
