@@ -546,7 +546,17 @@ namespace Pridanex.HRSoft.Framework.Common.HRSoftControl
             Updates();
 
             // All shown entries are saved, active ones included.
-            await SaveErrorsAsync(ErrorsToShow.ToList()).ConfigureAwait(false);
+            try
+            {
+                await SaveErrorsAsync(ErrorsToShow.ToList()).ConfigureAwait(false);
+            }
+            catch (Exception exp)
+            {
+                if (Logger.IsWarnEnabled)
+                {
+                    Logger.Warn($"Exception occurs in PridanexErrorManager.", exp);
+                }
+            }
         }
 
         /// <summary>
