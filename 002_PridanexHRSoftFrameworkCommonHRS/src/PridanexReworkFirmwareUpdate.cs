@@ -460,7 +460,7 @@ namespace Pridanex.HRSoft.Framework.Common.HRSoftControl
 					return flashBlockApiStruct;
 				}
 			}
-			catch(Exception ex) when (ex is ArgumentException || ex is OverflowException || ex is IndexOutOfRangeException)
+			catch(Exception ex) when (ex is ArgumentException || ex is OverflowException || ex is IndexOutOfRangeException || ex is FormatException)
 			{
 				throw new InvalidDataException(ex.Message, ex);
 			}
@@ -485,10 +485,10 @@ namespace Pridanex.HRSoft.Framework.Common.HRSoftControl
 				updateIdent.Password = new byte[16];
 				updateHeader = updateIdent;
 
-				Buffer.BlockCopy(decodedBuffer, 7, updateHeader.Password, 0, 16);
+				Buffer.BlockCopy(decodedBuffer, 8, updateHeader.Password, 0, 16);
 				updateHeader.Address = new byte[16];
-				Buffer.BlockCopy(decodedBuffer, 23, updateHeader.Address, 0, 16);
-				updateHeader.MoreSector = decodedBuffer[39];
+				Buffer.BlockCopy(decodedBuffer, 24, updateHeader.Address, 0, 16);
+				updateHeader.MoreSector = decodedBuffer[40];
 				updateHeader.SoftwareVersion = BitConverter.ToUInt32(decodedBuffer, 41);
 				updateHeader.HardwareVersion = BitConverter.ToUInt16(decodedBuffer, 45);
 				updateHeader.OffsetFirmware = BitConverter.ToUInt16(decodedBuffer, 47);
