@@ -125,7 +125,7 @@ namespace Pridanex.HRSoft.Framework.Common.HRSoftControl
         /// <inheritdoc/>
         public void HandleEvent(PridanexActiveUserChangedEvent tempEvent)
         {
-            PropertyChanged?.BeginInvoke(this, null, null, null); 
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(string.Empty)); 
         }
         #endregion
 
