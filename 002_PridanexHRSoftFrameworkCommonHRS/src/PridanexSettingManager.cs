@@ -1083,8 +1083,8 @@ namespace Pridanex.HRSoft.Framework.Common.HRSoftControl
         }
         /// <summary>
         /// The file is loaded into an XmlDocument first, so malformed XML fails here with
-        /// XmlException, the case InitSetting turns into the reset prompt. A well-formed file that
-        /// doesn't fit Settings fails in Deserialize with InvalidOperationException instead.
+        /// XmlException. A well-formed file that doesn't fit Settings fails in Deserialize with
+        /// InvalidOperationException. InitSetting turns both into the reset prompt.
         /// </summary>
         private Settings GetSettings(string filePath)
         {
@@ -1133,7 +1133,7 @@ namespace Pridanex.HRSoft.Framework.Common.HRSoftControl
                     CopyValues(defaultSettings, _settings);
                     Write2File(tempfilePath);
                 }
-                catch (XmlException e)
+                catch (Exception e) when (e is XmlException || e is InvalidOperationException)
                 {
                     // Without a dialog service nothing is prompted or written; the unreadable file
                     // stays and no settings are loaded.
