@@ -192,7 +192,7 @@ namespace Pridanex.HRSoft.Framework.Common.HRSoftControl
 
                 await _systemBoardControlManager.ResetDeviceAsync(targetBoard).ConfigureAwait(false);
 
-                await Task.Delay(2000, cancellationToken).ConfigureAwait(false);
+                await Task.Delay(2000).ConfigureAwait(false);
 
                 await _systemBoardControlManager.InitSystemControlBoardAsync().ConfigureAwait(false);
 
@@ -560,7 +560,7 @@ namespace Pridanex.HRSoft.Framework.Common.HRSoftControl
 
                     if ((ret & 0xFFFF) == 0xFFFE)
                     {
-                        await Task.Delay(500, cancellationToken).ConfigureAwait(false);
+                        await Task.Delay(500).ConfigureAwait(false);
 
                         ret = 0x0000;
                     }
@@ -585,7 +585,7 @@ namespace Pridanex.HRSoft.Framework.Common.HRSoftControl
                 }
 
                 return true;
-            }, cancellationToken).ConfigureAwait(false);
+            }).ConfigureAwait(false);
 
             return result;
         }
