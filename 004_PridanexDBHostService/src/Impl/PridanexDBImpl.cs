@@ -34,14 +34,19 @@ namespace Pridanex.DBHost.Service.Impl
                 // If the tcp_base_address setting is missing or malformed, this throws before any
                 // host is created; the general catch below logs it.
                 Uri baseAddressUri1 = new Uri(baseAddress1);
+                if (_serviceHost != null && (_serviceHost.State == CommunicationState.Closed || _serviceHost.State == CommunicationState.Faulted))
+                {
+                    _serviceHost.Abort();
+                    _serviceHost = null;
+                }
                 if (_serviceHost == null)
                 {
                     //創建service host
                     _serviceHost = new ServiceHost(typeof(PridanexWCFLib), new[] { baseAddressUri1 });
                 }
                 // Only a host still in Created state is opened, so repeated calls do nothing. A
-                // host that is Closed or Faulted is kept in _serviceHost and is not recreated, so
-                // it stays in that state.
+                // host that is Closed or Faulted is discarded above and recreated, so it can be
+                // opened again.
                 if (_serviceHost.State == CommunicationState.Created)
                 {
                     //開啟服務
