@@ -66,6 +66,10 @@ namespace Pridanex.DBHost.Service.Provider
 			finally
 			{
 				// The host is cleared even when Close throws, so the next start builds a new one.
+				if (_serviceHost != null && _serviceHost.State != WCF::CommunicationState.Closed)
+				{
+					_serviceHost.Abort();
+				}
 				_serviceHost = null;
 			}
 		}
