@@ -715,11 +715,12 @@ namespace COM
             this.Execute(EnMotorCommand.Sequence, 15);
             this.Execute(EnMotorCommand.WriteDrivingSet, 14);
 
-            // Sets 5 and 15 send no Sequence of their own; the last one sent before them is 15.
+            // Sets 5 and 15 end both chains with Sequence 0.
             // The products 64 × SingleStep and 40 × Repetition are unchecked int arithmetic and
             // wrap on overflow.
             this.Execute(EnMotorCommand.SetPosition, 64 * this.MotorParameter.GetValue(EnMotorParameter.SingleStep));
             this.Execute(EnMotorCommand.Repetition, 40 * this.MotorParameter.GetValue(EnMotorParameter.Repetition));
+            this.Execute(EnMotorCommand.Sequence, 0);
             this.Execute(EnMotorCommand.Direction, 0);
             this.Execute(EnMotorCommand.WriteDrivingSet, 5);
             this.Execute(EnMotorCommand.Direction, 1);
@@ -820,7 +821,6 @@ namespace COM
             // Positive values drive with direction 0, zero and negative values with direction 1,
             // and only the magnitude goes to SetPosition. Math.Abs throws OverflowException for
             // int.MinValue after the direction has already been sent.
-            this.Execute(EnMotorCommand.Direction, value > 0 ? 0 : 1);
             if (this.Mode.CurrentMode != States.EnPositioningMode)
             {
                 this.PollingTimer.Interval = 500;
@@ -830,6 +830,7 @@ namespace COM
                 this.Mode.CurrentMode = States.EnPositioningMode;
             }
 
+            this.Execute(EnMotorCommand.Direction, value > 0 ? 0 : 1);
             this.Execute(EnMotorCommand.MotorModus, 1);
             this.Execute(EnMotorCommand.SetPosition, Math.Abs(value));
             this.Execute(EnMotorCommand.Start);
@@ -1301,6 +1302,8 @@ namespace COM
             // MoveAbsolute passes ActualPosition minus the target.
             try
             {
+                value = Math.Abs(value);
+
                 // Rampe beschleunigen                                 
                 int tDeltaFrequency = this.ActualSpeed - this.motorParameter.GetValue(EnMotorParameter.DefaultMinFrequency);
                 // Example: DefaultAccelerateRamp 100 gives 3000 / 10 - 11.7 = 288.3.
@@ -1329,8 +1332,8 @@ namespace COM
                 // doDistance
                 double doDistance = value - tDistanceWithRamps;
 
-                // When value is below the combined ramp distance, which includes every negative
-                // value and 0, no cruise time is counted. tBreakRpm / (tDistance2 / tDistance1)
+                // When value is below the combined ramp distance, which includes 0, no cruise
+                // time is counted. tBreakRpm / (tDistance2 / tDistance1)
                 // equals tAccelerateRpm because both distances share the same factor, so each ramp
                 // time is scaled by value / tDistanceWithRamps. Example: value 1 with 3.33 gives
                 // about 2.775 / 3.33 ≈ 0.833 per ramp.

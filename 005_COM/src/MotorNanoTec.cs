@@ -517,6 +517,7 @@ namespace COM
             Execute(EnMotorCommand.Repetition, 40 * Parameter.GetValue(EnMotorParameter.Repetition));
 
             // settings for the stop switch
+            Execute(EnMotorCommand.Sequence, 0);
             Execute(EnMotorCommand.Direction, 0);
             Execute(EnMotorCommand.WriteDrivingSet, 5);
             Execute(EnMotorCommand.Direction, 1);
@@ -601,9 +602,6 @@ namespace COM
             ReleaseLimits();
             MotorProperties.MotorState.InUse = true;
 
-            // A value of 0 counts as Left.
-            Execute(EnMotorCommand.Direction, value > 0 ? (int)EnMoveDirection.Right : (int)EnMoveDirection.Left);         
-
             if (Mode.CurrentMode != States.EnPositioningMode)
             {
                 PollingTimer.Interval = 500;
@@ -611,6 +609,9 @@ namespace COM
                 Execute(EnMotorCommand.SendStatus, _controlByAutoStatusAcknowledge ? (int)AutoStatusAcknowledge.AutoAcknowledgeControlWords : (int)AutoStatusAcknowledge.AutoAcknowledgeControlWords_0);
                 Mode.CurrentMode = States.EnPositioningMode;
             }
+
+            // A value of 0 counts as Left.
+            Execute(EnMotorCommand.Direction, value > 0 ? (int)EnMoveDirection.Right : (int)EnMoveDirection.Left);         
 
             Execute(EnMotorCommand.MotorModus, (int)MotorModus.DriveRelative);
             // The direction was already sent, so only the magnitude goes here. Math.Abs throws
