@@ -153,7 +153,7 @@ namespace COM
             _x = x;
             _y = y;
             _z = z;
-            _validDirections = (XDirection | YDirection);
+            _validDirections = (XDirection | YDirection | ZDirection);
         }
 
         /// <summary>
