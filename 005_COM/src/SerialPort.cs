@@ -89,6 +89,7 @@ namespace COM
 
         //Allgemein
         private readonly object writeLock;
+        private readonly object receiveLock = new object();
         private readonly System.IO.Ports.SerialPort serialPort;
         private bool _requestToSentSwitchOffCommando;
 
@@ -262,8 +263,10 @@ namespace COM
 
                         // Kept in a field so the outer catch can log the reply that was being
                         // handled.
+                        RcvEnqueueMutex.WaitOne();
                         rcvCommand = (string)RcvEntryAcknowledgeQueue.Dequeue();
                         var pmc = (ParsedMotorCommand)RcvEntryPmcQueue.Dequeue();
+                        RcvEnqueueMutex.ReleaseMutex();
 
                         //Searching for special motor commands coming from hr600
                         if (pmc != null)
@@ -742,7 +745,9 @@ namespace COM
                     {
                         SendDequeueMutex.WaitOne();
 
+                        SendEnqueueMutex.WaitOne();
                         var command = (char[])SendEntryCommandQueue.Dequeue();
+                        SendEnqueueMutex.ReleaseMutex();
 
                         Trace.Write(TraceTypes.Info, string.Format("RS232 WriteHandshaked: [{0}] Time:[{1}]", new string(command), stopwatch.ElapsedMilliseconds));
                         var timeToWaitForCommand = new Stopwatch();
@@ -843,6 +848,7 @@ namespace COM
         /// </summary>
         private void SerialPortDataReceived(object sender, SerialDataReceivedEventArgs e)
         {
+            lock (receiveLock)
             try
             {
                 try
@@ -905,6 +911,10 @@ namespace COM
 
             try
             {
+                // Drops everything up to and including the first '\r' of receivedData, which is
+                // what advances the caller's loop. It runs before parsing, so a line that does not
+                // parse is dropped as well.
+                receivedData = receivedData.Substring(receivedData.IndexOf('\r') + 1);
                 pmc = ParsedMotorCommand.ParseMotorCommand(command);
                 lock (QueueLocker)
                 {
@@ -919,9 +929,6 @@ namespace COM
                     }
                 }
                 
-                // Drops everything up to and including the first '\r' of receivedData, which is
-                // what advances the caller's loop. It runs only after parsing succeeded.
-                receivedData = receivedData.Substring(receivedData.IndexOf('\r') + 1);
                 // Hands the reply to RcvPortEntryQueue on a thread-pool thread and returns before
                 // it is processed.
                 DlgRcvEntry.BeginInvoke(command, pmc, null, null);
