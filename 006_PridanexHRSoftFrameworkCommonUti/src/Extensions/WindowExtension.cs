@@ -7,9 +7,9 @@ namespace Pridanex.HRSoft.Framework.Common.Utils.Extensions
     {
         public static bool IsShown(this Window win)
         {
-            // Windows match by Name, not by reference. Application.Current must be set, or this
+            // Windows match by Name, not by reference, unless the window is unnamed. Application.Current must be set, or this
             // throws.
-            return Application.Current.Windows.OfType<Window>().Any(x => x.Name == win.Name);
+            return Application.Current.Windows.OfType<Window>().Any(x => string.IsNullOrEmpty(win.Name) ? x == win : x.Name == win.Name);
         }
     }
 }
