@@ -31,7 +31,8 @@ namespace Pridanex.HRSoft.Framework.Common.Utils
                 var bitmapEncoder = new BmpBitmapEncoder();
                 bitmapEncoder.Frames.Add(BitmapFrame.Create(bitmapsource));
                 bitmapEncoder.Save(outStream);
-                bitmap = new System.Drawing.Bitmap(outStream);
+                // GDI+ reads from the stream for the bitmap's whole life, so it gets its own copy that stays open.
+                bitmap = new System.Drawing.Bitmap(new MemoryStream(outStream.ToArray()));
             }
 
             return bitmap;
@@ -117,13 +118,15 @@ namespace Pridanex.HRSoft.Framework.Common.Utils
                 return null;
             }
 
-            // Only an InvalidOperationException from re-initialising this copy becomes null; other
+            // Only an InvalidOperationException from initialising the thumbnail becomes null; other
             // exceptions propagate.
-            var bitmapSource = image.CloneCurrentValue();
+            var bitmapSource = new BitmapImage();
 
             try
             {
                 bitmapSource.BeginInit();
+                bitmapSource.CacheOption = BitmapCacheOption.OnLoad;
+                bitmapSource.StreamSource = new MemoryStream(SerializeImage(image));
                 // With both sizes set, the aspect ratio is not kept, e.g. a 400x200 image decodes
                 // to exactly 100x100.
                 bitmapSource.DecodePixelWidth = width;
