@@ -83,7 +83,7 @@ namespace Pridanex.HRSoft.Framework.Common.Utils
                 // adding D wraps to slot 0, giving [D,B,C] with CurrentIndex 0.
                 if (Count < MaxCount)
                 {
-                    _innerList.Add(item);
+                    _innerList.Insert(CurrentIndex + 1, item);
                     CurrentIndex++;
                 }
                 else
