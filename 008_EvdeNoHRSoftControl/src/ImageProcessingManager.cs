@@ -42,11 +42,14 @@ namespace EvdeNo.HRSoftControl {
                 _initialized = _componentManager.Init();
             }
             // The error subscription is made on every successful call, including calls made after
-            // initialisation has already succeeded.
+            // initialisation has already succeeded; any earlier subscription is removed first.
             if (_initialized) {
+                _componentManager.ImageProcessingController.ErrorOccurred -=
+                    Controller_ErrorOccurred;
                 _componentManager.ImageProcessingController.ErrorOccurred +=
                     Controller_ErrorOccurred;
             }
+            Initialized = _initialized;
             return _initialized;
         }
 
