@@ -494,7 +494,6 @@ namespace EvdeNo.HRSoftControl
                 data = new MemoryStream();
                 croppedImageScaled.Save(data, ImageFormat.Jpeg);
                 data.Position = 0;
-                data.Close();
             }
             catch (Exception exception)
             {
