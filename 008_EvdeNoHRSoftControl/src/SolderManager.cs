@@ -300,7 +300,8 @@ namespace EvdeNo.HRSoftControl
 			if (!_initialized)
 			{
 				// The component manager is initialized only once. After a success, later calls
-				// skip straight to starting the connection and subscribing.
+				// skip straight to starting the connection and subscribing; an earlier
+				// subscription is removed first.
 				_initialized = _componentManager.Init();
 			}
 			if (_initialized)
@@ -309,6 +310,7 @@ namespace EvdeNo.HRSoftControl
 				_commandSetAnalogSensorInfoState = SetAnalogSensorInfoState.Instance;
 				if (_commandSetAnalogSensorInfoState != null)
 				{
+					_commandSetAnalogSensorInfoState.NewValueReached -= CommandAnalogSensorInfoStateNewValueReached;
 					_commandSetAnalogSensorInfoState.NewValueReached += CommandAnalogSensorInfoStateNewValueReached;
 				}
 				else
@@ -319,6 +321,7 @@ namespace EvdeNo.HRSoftControl
 				_commandSetTemperatureInfoState = SetTemperatureInfoState.Instance;
 				if (_commandSetTemperatureInfoState != null)
 				{
+					_commandSetTemperatureInfoState.NewValueReached -= _commandSetTemperatureInfoState_NewValueReached;
 					_commandSetTemperatureInfoState.NewValueReached += _commandSetTemperatureInfoState_NewValueReached;
 				}
 				else
@@ -329,6 +332,7 @@ namespace EvdeNo.HRSoftControl
 				_commandSetSolderInfoState = SetSolderInfoState.Instance;
 				if (_commandSetSolderInfoState != null)
 				{
+					_commandSetSolderInfoState.NewValueReached -= _commandSetSolderInfoState_NewValueReached;
 					_commandSetSolderInfoState.NewValueReached += _commandSetSolderInfoState_NewValueReached;
 				}
 				else
@@ -348,7 +352,10 @@ namespace EvdeNo.HRSoftControl
 		{
 			// Both bounds are inclusive. With startTime 2 and stopTime 5, points at X = 2.0 and X
 			// = 5.0 are both returned.
-			return _actualMeasurements.Where(item => item.X >= startTime && item.X <= stopTime).ToList();
+			lock (_actualMeasurements)
+			{
+				return _actualMeasurements.Where(item => item.X >= startTime && item.X <= stopTime).ToList();
+			}
 		}
 
 
@@ -574,8 +581,14 @@ namespace EvdeNo.HRSoftControl
 			}
 
 			// Drops the previous run, so the measurement lists hold only the current process.
-			_actualMeasurements.Clear();
-			_analogValues.Clear();
+			lock (_actualMeasurements)
+			{
+				_actualMeasurements.Clear();
+			}
+			lock (_analogValues)
+			{
+				_analogValues.Clear();
+			}
 
 			var res = SetProfileDataAndHeaterConfig(_actualProfile, true);
 			if (res)
@@ -868,11 +881,17 @@ namespace EvdeNo.HRSoftControl
 			if (timeStamp > 0)
 				_desolderTime = timeStamp;
 
-			_actualMeasurements.Add(new Vector(_desolderTime, _actaulTemperature));
+			lock (_actualMeasurements)
+			{
+				_actualMeasurements.Add(new Vector(_desolderTime, _actaulTemperature));
+			}
 			// Every channel of one message shares the same time value, so each row of
 			// _analogValues lines up on X.
 			var vectorList = analogValues.Select(t => new Vector(_desolderTime, t)).ToList();
-			_analogValues.Add(vectorList);
+			lock (_analogValues)
+			{
+				_analogValues.Add(vectorList);
+			}
 			OnNewMeasurementData();
 		}
 
