@@ -1095,6 +1095,15 @@ namespace Pridanex.HRSoft.Framework.Modules.ProfileManagement.UI.ViewModel
                 }
             }
 
+            // no chart items available, so there is no heating zone list to show
+            if (list == null)
+            {
+                HeatingZoneList = null;
+                IsHeaterConfigTabEnabled = false;
+                IsCopyAllVisible = false;
+                return;
+            }
+
             // set list
             HeatingZoneList = new ObservableCollection<ITargetTemperatureChartItem>( list );
             // Read only after HeatingZoneList is assigned, because the getter returns false while
