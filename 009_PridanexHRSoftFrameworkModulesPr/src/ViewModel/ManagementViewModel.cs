@@ -211,7 +211,7 @@ namespace Pridanex.HRSoft.Framework.Modules.ProfileManagement.UI.ViewModel
             base.OnNavigatedTo(navigationContext);
         }
 
-        protected override void SelectedProfileChanged(object sender, EventArgs e)
+        protected override async void SelectedProfileChanged(object sender, EventArgs e)
         {
             HandleEvent(null);
 
@@ -228,7 +228,7 @@ namespace Pridanex.HRSoft.Framework.Modules.ProfileManagement.UI.ViewModel
                 if(DialogService.ShowConfirmationViewModel("Profileunsavedchanges", "ProfileUnsavedChangesMessage", "SaveChangesButtonKey",
                     "DiscardChangesButtonKey"))
                 {
-                    SaveProfileAsync(SelectedProfile);
+                    await SaveProfileAsync(SelectedProfile).ConfigureAwait(true);
                     // Clearing the search text lifts the filter, so the saved profile can be made
                     // current again in the view.
                     ProfileSearchText = string.Empty;
@@ -295,7 +295,8 @@ namespace Pridanex.HRSoft.Framework.Modules.ProfileManagement.UI.ViewModel
             DialogService?.ShowModalStandardWindowViewModel(viewModel, "AssignUserToProfile");
 
             //Changed assigned users.
-            var newPofiles = await ProfileManager.GetAllProfilesOfUserAsync(_userManager.ActiveUser.ID).ConfigureAwait(false);
+            var newPofiles = (await ProfileManager.GetAllProfilesOfUserAsync(_userManager.ActiveUser.ID).ConfigureAwait(false))
+                .Where(p => p.ProfileType == ProfileType.Profile).ToList();
             // Only additions are applied: a profile is added when the counts differ and its ID is
             // not yet present. Nothing is removed here.
             if(ProfileEntities.Count != newPofiles.Count)
@@ -332,10 +333,10 @@ namespace Pridanex.HRSoft.Framework.Modules.ProfileManagement.UI.ViewModel
             var copyNumber = 0;
             foreach(var p in ProfileEntities)
             {
-                // Substring(0, Length - 4) drops the last four characters of the clone's name, so
-                // the name must be at least four characters long or this throws. The shortened
-                // name is matched as a substring of every existing name.
-                if(p.ProfileName.Contains(clone.ProfileName.Substring(0, clone.ProfileName.Length - 4))
+                // Substring drops the last four characters of the clone's name, or all of them for
+                // shorter names. The shortened name is matched as a substring of every existing
+                // name.
+                if(p.ProfileName.Contains(clone.ProfileName.Substring(0, System.Math.Max(0, clone.ProfileName.Length - 4)))
                    && regex.IsMatch(p.ProfileName))
                 {
                     // Split('(', ')')[1] is the text between the first '(' and the next ')', e.g.
@@ -364,9 +365,11 @@ namespace Pridanex.HRSoft.Framework.Modules.ProfileManagement.UI.ViewModel
                                         _localizationService.GetStringByKey("RoundBracketOpen") + copyNumber +
                                         _localizationService.GetStringByKey("RoundBracketClose");
                 // Replaces only the trailing "word (n)" part, e.g. with a highest number of 3,
-                // "Reflow Copy (1)" becomes "Reflow Copy (4)". If the name has no such ending, it
-                // is left unchanged.
-                clone.ProfileName = regex.Replace(clone.ProfileName, replacementString);
+                // "Reflow Copy (1)" becomes "Reflow Copy (4)". If the name has no such ending, the
+                // suffix is appended.
+                clone.ProfileName = regex.IsMatch(clone.ProfileName)
+                    ? regex.Replace(clone.ProfileName, replacementString)
+                    : clone.ProfileName + " " + replacementString;
             }
 
             //Save cloned profile
