@@ -157,7 +157,7 @@ namespace Pridanex.HRSoft.Framework.Modules.ProfileManagement.UI.ViewModel
             var series7Template = ProfileTemplateList.FirstOrDefault(p => p.ProfileName == "SnPb basic – bended twice");
             orderedTemplates.Add(series7Template);
 
-            var series8Template = ProfileTemplateList.FirstOrDefault(p => p.ProfileName == "LF basic- soak zone");
+            var series8Template = ProfileTemplateList.FirstOrDefault(p => p.ProfileName == "SnPb basic – soak zone");
             orderedTemplates.Add(series8Template);
 
             // The same list instance is refilled rather than replaced through the setter, so no
