@@ -923,9 +923,9 @@ namespace Pridanex.HRSoft.HR550.UI.ViewModel.SystemStatus
             }
             else
             {
-                this.FumeExtractionActiveViewModel.IconName = "FumeConnectedIcon";
+                this.FumeExtractionActiveViewModel.IconName = "FumeDisonnectedIcon";
                 this.FumeExtractionActiveViewModel.StateEnabled = false;
-                this.FumeExtractionActiveViewModel.StateKey = "ConnectedKey";
+                this.FumeExtractionActiveViewModel.StateKey = "NotConnectedKey";
                 this.FumeExtractionActiveViewModel.State = this._localizationService.GetStringByKey(this.FumeExtractionActiveViewModel.StateKey);
             }
         }
