@@ -164,7 +164,7 @@ namespace Pridanex.HRSoft.Framework.Modules.LogReport.BL.Manager
                             // One read per hundredth of the stream, so each loop reports roughly
                             // one more percent; 5,000,000 bytes give 50,000-byte chunks and about
                             // 100 reports.
-                            var chunkSize = storeStream.Length/100;
+                            var chunkSize = System.Math.Max(1L, storeStream.Length/100);
                             var buffer = new byte[chunkSize];
                             long totalSentBytes = 0;
                             int readedBytes;
