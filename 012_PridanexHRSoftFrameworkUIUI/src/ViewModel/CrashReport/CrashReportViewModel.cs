@@ -275,8 +275,8 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel.CrashReport
                 Task<Dictionary<string, List<string>>> taskCollectInfos = this._logReportManager.CollectInformationsWithOutInputToZipAsync(collectProgress, this._cancellationTokenSource.Token);
                 Task<bool> taskCheckConnection = this._logReportManager.CheckFtpServerConnectionAsync();
                 
-                // Task.WhenAll rethrows the first failure. Only OperationCanceledException, which
-                // includes TaskCanceledException, is caught below. Because of
+                // Task.WhenAll rethrows the first failure. OperationCanceledException, which
+                // includes TaskCanceledException, closes the dialog; other failures are logged. Because of
                 // ConfigureAwait(false), the rest may run off the UI thread, which is why
                 // RaiseCanExecuteChange marshals to the dispatcher.
                 await Task.WhenAll(new List<Task> { taskCollectInfos, taskCheckConnection }.ToArray()).ConfigureAwait(false);
@@ -295,8 +295,15 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel.CrashReport
                 // counts as neither send nor save.
                 this.CloseWindow = true;
             }
+            catch (Exception ex)
+            {
+                if (this._logger.IsErrorEnabled)
+                {
+                    this._logger.Error($"Collecting crash report information failed!", ex);
+                }
+            }
 
-            // Runs after both success and cancellation. Progress is forced to 100 either way.
+            // Runs after success, cancellation and failure. Progress is forced to 100 either way.
             this.IsIndeterminate = false;
             this.Progress = 100;
             this._isActionInProgress = false;
@@ -318,10 +325,16 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel.CrashReport
             this._isActionInProgress = true;
             this.RaiseCanExecuteChange();
             // With ConfigureAwait(true), the code after the await resumes on the caller's context.
-            this.ZipFileStream = await this._logReportManager.AddUserInformationAndZipAsync(this._collectedInformations, uploadProgress, this._cancellationTokenSource.Token)
-                                    .ConfigureAwait(true);
-            this._isActionInProgress = false;
-            this.RaiseCanExecuteChange();
+            try
+            {
+                this.ZipFileStream = await this._logReportManager.AddUserInformationAndZipAsync(this._collectedInformations, uploadProgress, this._cancellationTokenSource.Token)
+                                        .ConfigureAwait(true);
+            }
+            finally
+            {
+                this._isActionInProgress = false;
+                this.RaiseCanExecuteChange();
+            }
         }
 
         /// <summary>
@@ -353,7 +366,16 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel.CrashReport
         /// <returns></returns>
         private async Task ExecuteSaveCommandAsync()
         {
-            await this.CreateStreamAsync().ConfigureAwait(false);
+            try
+            {
+                await this.CreateStreamAsync().ConfigureAwait(false);
+            }
+            catch (OperationCanceledException)
+            {
+                this.Action = null;
+                this.CloseWindow = true;
+                return;
+            }
             // Action false means save locally, and true means send. The caller reads Action after
             // the window closes.
             this.Action = false;
@@ -366,7 +388,16 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel.CrashReport
         /// <returns></returns>
         private async Task ExecuteSendCommandAsync()
         {
-            await this.CreateStreamAsync().ConfigureAwait(false);
+            try
+            {
+                await this.CreateStreamAsync().ConfigureAwait(false);
+            }
+            catch (OperationCanceledException)
+            {
+                this.Action = null;
+                this.CloseWindow = true;
+                return;
+            }
 
             this.Action = true;
             this.CloseWindow = true;
