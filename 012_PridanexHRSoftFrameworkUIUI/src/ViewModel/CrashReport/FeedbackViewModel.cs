@@ -153,6 +153,7 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel.CrashReport
         /// <returns></returns>
         private async Task CreateTempFilesAsync()
         {
+            Directory.CreateDirectory(Path);
             // The report text is whatever the entity's ToString returns. Blank text, or text that
             // converts to no bytes, leaves no new file written.
             string stringFeedBackReport = this.FeedbackEntity.ToString();
@@ -167,8 +168,7 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel.CrashReport
                 return;
             }
 
-            // FileMode.Create overwrites an existing file. FileStream throws
-            // DirectoryNotFoundException if the folder does not exist.
+            // FileMode.Create overwrites an existing file; the folder is created above.
             using (FileStream fs = new FileStream(FeedbackReportPath, FileMode.Create))
             {
                 await fs.WriteAsync(feedBackByte, 0, feedBackByte.Length).ConfigureAwait(false);
@@ -232,8 +232,7 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel.CrashReport
                 this._isActionInProgress = true;
                 await CreateTempFilesAsync().ConfigureAwait(true);
                 Stream zipStream = this.CreateZip();
-                // File.Delete does not throw when the file is missing, but it does throw when the
-                // folder is missing.
+                // File.Delete does not throw when the file is missing.
                 File.Delete(System.IO.Path.Combine(Path, ScreenshotFileName));
                 File.Delete(FeedbackReportPath);
                 File.Delete(System.IO.Path.Combine(Path, ZipFileName));
@@ -263,6 +262,10 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel.CrashReport
             catch (TaskCanceledException)
             {
                 // Do nothing because the raise is called after the dispatcher is shutdown.
+            }
+            finally
+            {
+                this._isActionInProgress = false;
             }
         }
 
