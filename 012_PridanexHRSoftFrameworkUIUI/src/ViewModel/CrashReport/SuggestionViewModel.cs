@@ -27,8 +27,8 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel.CrashReport
 		#region Fields
 
 		/// <summary>
-		/// Scratch folder for the screenshot and text file; nothing here creates it, so it must
-		/// already exist.
+		/// Scratch folder for the screenshot and text file; it is created before the files are
+		/// written if it does not exist.
 		/// </summary>
 		private const string Path = @"C:\Temp";
 
@@ -162,13 +162,15 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel.CrashReport
 
 		private async Task CheckCloudConnectionAsync()
 		{
-			var connectionEstablished = await _cloudService.CheckServerConnectionAsync().ConfigureAwait(false);
+			var connectionEstablished = await _cloudService.CheckServerConnectionAsync().ConfigureAwait(true);
 			_hasConnectionToFtpServer = connectionEstablished;
 			((DelegateCommand)SendCommand).RaiseCanExecuteChanged();
 		}
 
 		private async Task CreateTempFilesAsync()
 		{
+			Directory.CreateDirectory(Path);
+
 			if (IncludeScreenshot)
 			{
 				await ImageHelper.SaveImageAsync(Screenshot, Path, ScreenshotFileName).ConfigureAwait(true);
@@ -268,6 +270,10 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel.CrashReport
 			}
 			catch (TaskCanceledException)
 			{
+			}
+			finally
+			{
+				_isActionInProgress = false;
 			}
 		}
 
