@@ -273,6 +273,9 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel
         {
             ChangeLoadingState(true);
 
+            try
+            {
+
             await Task.Run(() =>
             {
                 // Each assignment below goes through a property setter, and the name fields also
@@ -294,8 +297,11 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel
                     SelectedDatabaseServer = DatabaseServer.FirstOrDefault();
                 }
             });
-
-            ChangeLoadingState(false);
+            }
+            finally
+            {
+                ChangeLoadingState(false);
+            }
         }
 
         private async Task SaveAsync()
