@@ -140,14 +140,14 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel.ProfileViewModel
         }
 
         /// <summary>
-        /// Without a profile this returns the last assigned value. With a profile it is true only
-        /// for DROP placer mode, and the result is written back into _isDrop.
+        /// Without a profile or placer position this returns the last assigned value. Otherwise it
+        /// is true only for DROP placer mode, and the result is written back into _isDrop.
         /// </summary>
         public bool IsDrop
         {
             get
             {
-                if (Profile == null)
+                if (Profile?.PlacerPosition == null)
                     return _isDrop;
 
                 if (Profile.PlacerPosition.PlacerMode == PridanexPlacerModeType.Drop)
