@@ -526,11 +526,11 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel.ProfileViewModel
 				if (tempCtrlSensorGraph != null)
 				{
 					tempCtrlSensorGraph.Show = value.Show;
-					if (Profile.Profile.Sensor == PridanexSensorType.TC1)
+					if (Profile?.Profile?.Sensor == PridanexSensorType.TC1)
 					{
 						// This is the same +2 rule as in InitActualGraphs, so the control sensor
-						// keeps its heavier line after the user changes its thickness. It needs
-						// Profile.Profile to be set.
+						// keeps its heavier line after the user changes its thickness. Without
+						// Profile.Profile the setting's thickness applies.
 						tempCtrlSensorGraph.Thickness = value.Thickness + 2;
 					}
 					else
@@ -556,7 +556,7 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel.ProfileViewModel
 				if (tempCtrlSensorGraph != null)
 				{
 					tempCtrlSensorGraph.Show = value.Show;
-					if (Profile.Profile.Sensor == PridanexSensorType.TC2)
+					if (Profile?.Profile?.Sensor == PridanexSensorType.TC2)
 					{
 						tempCtrlSensorGraph.Thickness = value.Thickness + 2;
 					}
@@ -579,7 +579,8 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel.ProfileViewModel
 				var tempCtrlSensorGraph = ActualGraphs.FirstOrDefault(g => g.ChartType == PridanexChartType.TC3);
 				if (tempCtrlSensorGraph != null)
 				{
-					if (Profile.Profile.Sensor == PridanexSensorType.TC3)
+					tempCtrlSensorGraph.Show = value.Show;
+					if (Profile?.Profile?.Sensor == PridanexSensorType.TC3)
 					{
 						tempCtrlSensorGraph.Thickness = value.Thickness + 2;
 					}
@@ -602,8 +603,9 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel.ProfileViewModel
 
 				if (tempCtrlSensorGraph != null)
 				{
+					tempCtrlSensorGraph.Show = value.Show;
 
-					if (Profile.Profile.Sensor == PridanexSensorType.IRS)
+					if (Profile?.Profile?.Sensor == PridanexSensorType.IRS)
 					{
 						tempCtrlSensorGraph.Thickness = value.Thickness + 2;
 					}
@@ -1045,12 +1047,14 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel.ProfileViewModel
 
 		private void DeactivateLiveMode()
 		{
-			// Leaving live mode hides every graph and empties it.
+			// Leaving live mode hides every graph and empties it, then removes the graphs so that
+			// the next activation builds them again from the settings.
 			_actualGraphs.ForEach(graph =>
 			{
 				graph.ActualPoints.Clear();
 				graph.Show = false;
 			});
+			_actualGraphs.Clear();
 
 			CurrentStateIndicator = null;
 			_isIndicatorInitialized = false;
@@ -1068,6 +1072,10 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel.ProfileViewModel
 			{
 				if (disposing)
 				{
+					_processSectionTimer.Stop();
+					_processSectionTimer.Dispose();
+					_chartTaskCancellationTokenSource.Cancel();
+					_chartTaskCancellationTokenSource.Dispose();
 					_uiTaskFactory = null;
 					_solderManager.SolderStateChanged -= SolderStateChangedEventHandler;
 					_solderManager.SolderTimeStampChanged -= SolderManagerOnSolderTimeStampChanged;
@@ -1094,8 +1102,8 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel.ProfileViewModel
 		private void InitActualGraphs()
 		{
 			// A full set is 14 graphs: 4 control sensors and 10 satellite or output charts. Any
-			// count of 11 or more counts as already built, so reactivating live mode reuses the
-			// existing list.
+			// count of 11 or more counts as already built, so an existing list is not built a
+			// second time.
 			if (ActualGraphs != null && ActualGraphs.Count >= 11)
 			{
 				return;
