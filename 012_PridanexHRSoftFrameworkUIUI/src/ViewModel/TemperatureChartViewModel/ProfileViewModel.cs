@@ -264,6 +264,11 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel.TemperatureChartViewModel
         {
             // Only the two curve labels are refreshed; the liquidus marker labels keep the text
             // read at construction.
+            if (DesolderTargetGraph == null || SolderTargetGraph == null)
+            {
+                return;
+            }
+
             DesolderTargetGraph.Label = _localizationService?.GetStringByKey("DesolderLabel");
             SolderTargetGraph.Label = _localizationService?.GetStringByKey("SolderLabel");
         }
@@ -609,6 +614,7 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel.TemperatureChartViewModel
                     desolderTimeZone.TimeZone.TimeZoneType == PridanexTimeZoneType.Desoldering ||
                     desolderTimeZone.TimeZone.TimeZoneType == PridanexTimeZoneType.CoolDownPhaseDesoldering)
                 {
+                    desolderTimeZone.PropertyChanged -= DesolderChanged;
                     desolderTimeZone.PropertyChanged += DesolderChanged;
                 }
             }
@@ -628,6 +634,7 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel.TemperatureChartViewModel
                     solderTimeZone.TimeZone.TimeZoneType == PridanexTimeZoneType.Soldering ||
                     solderTimeZone.TimeZone.TimeZoneType == PridanexTimeZoneType.CoolDownPhaseSoldering)
                 {
+                    solderTimeZone.PropertyChanged -= SolderChanged;
                     solderTimeZone.PropertyChanged += SolderChanged;
                 }
             }
