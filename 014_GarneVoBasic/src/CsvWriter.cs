@@ -88,7 +88,7 @@ namespace GarneVo.Basic {
       }
       string result = line.ToString();
       if (result.EndsWith(Delimiter)) {
-        result = result.TrimEnd(Delimiter.ToCharArray());
+        result = result.Substring(0, result.Length - Delimiter.Length);
       }
       return result;
     }
@@ -103,7 +103,7 @@ namespace GarneVo.Basic {
     private void SaveFile() {
       // Append
       var writer = new StreamWriter(Outfile, true);
-      for (var lineNumber = 0; lineNumber < WriteLinesToFile; lineNumber++) {
+      for (var lineNumber = 0; lineNumber < Cache.Count; lineNumber++) {
         writer.WriteLine(Cache[lineNumber]);
       }
       writer.Close();
