@@ -151,7 +151,7 @@ namespace GarneVo.Basic {
       CopyFolder(sourceFolder, targetFolder, bCleanSourceFolders);
       foreach (var subfolder in Directory.GetDirectories(sourceFolder)) {
         string newTargetFolder = subfolder.Replace(sourceFolder, targetFolder);
-        CopyFolder(subfolder, newTargetFolder, bCleanSourceFolders);
+        CopyFolderAndSubfolder(subfolder, newTargetFolder, bCleanSourceFolders);
       }
     }
 
