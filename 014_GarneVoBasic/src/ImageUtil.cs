@@ -81,6 +81,10 @@ namespace GarneVo.Basic
 			// ScaleBitmap returns the loaded bitmap itself when either size is zero or negative,
 			// or when scaling fails.
 			var newBitmap = ScaleBitmap(origin, nWidth, nHeight, System.Drawing.Drawing2D.InterpolationMode.HighQualityBicubic);
+			if (newBitmap != origin)
+			{
+				origin.Dispose();
+			}
 			return newBitmap;
 		}
 
@@ -98,6 +102,7 @@ namespace GarneVo.Basic
 			if (bmp != null)
 			{
 				HBitmap = bmp.GetHbitmap();
+				bmp.Dispose();
 			}
 			return HBitmap;
 		}
@@ -116,6 +121,7 @@ namespace GarneVo.Basic
 			if (bmp != null)
 			{
 				HBitmap = bmp.GetHbitmap();
+				bmp.Dispose();
 			}
 			return HBitmap;
 		}
@@ -362,12 +368,20 @@ namespace GarneVo.Basic
 			{
 				//Load if file
 				var sourceBitmap = new Bitmap(sSourceFilename);
+				var format = sourceBitmap.RawFormat;
 
 				//Scale the bitmap
 				var scaledBitmap = ImageUtil.ScaleBitmap(sourceBitmap, dbScaleFactor, interpolationMode);
+				if (scaledBitmap != sourceBitmap)
+				{
+					sourceBitmap.Dispose();
+				}
 
 				//return
-				scaledBitmap.Save(sDestFilename, sourceBitmap.RawFormat);
+				using (scaledBitmap)
+				{
+					scaledBitmap.Save(sDestFilename, format);
+				}
 			}
 			catch (Exception)
 			{
@@ -706,8 +720,8 @@ namespace GarneVo.Basic
 				throw new ArgumentNullException("bitmap");
 			}
 
-			// RotateNoneFlipNone leaves the pixels unchanged.
-			bitmap.RotateFlip(RotateFlipType.RotateNoneFlipNone);
+			// Rotate180FlipNone turns the image half a turn.
+			bitmap.RotateFlip(RotateFlipType.Rotate180FlipNone);
 
 			return bitmap;
 		}
