@@ -85,13 +85,21 @@ namespace GarneVo.Basic
 			var bRetVal = true;
 			try
 			{
-				// The slot wait happens while the mutex is held, so on a full queue Remove and
-				// Reset also wait. The total wait can reach twice nTimeout.
-				if ((_mutex.WaitOne(nTimeout)) && (_sem.WaitOne(nTimeout, true)))
+				// The slot wait happens before the mutex is taken, so on a full queue Remove and
+				// Reset can still run. The total wait can reach twice nTimeout.
+				if (_sem.WaitOne(nTimeout, true))
 				{
-					lock (_queue.SyncRoot)
+					if (_mutex.WaitOne(nTimeout))
 					{
-						_queue.Enqueue(pElement);
+						lock (_queue.SyncRoot)
+						{
+							_queue.Enqueue(pElement);
+						}
+					}
+					else
+					{
+						_sem.Release(1);
+						bRetVal = false;
 					}
 				}
 				else
