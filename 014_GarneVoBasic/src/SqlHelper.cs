@@ -756,9 +756,9 @@ namespace GarneVo.Basic
             // Values are joined unquoted, so this suits numeric keys. For example, keys 3, 7 and
             // 12 give "3,7,12,".
             string sWhereClause = dtExport.Rows.Cast<DataRow>().Aggregate("", (current, dr) => current + (dr[sFilterField].ToString() + ","));
-            // Removes the trailing comma, giving "3,7,12". An empty dtExport gives a length of -1
-            // here, and Substring throws.
-            sWhereClause = sWhereClause.Substring(0, sWhereClause.Length - 1);
+            // Removes the trailing comma, giving "3,7,12". An empty dtExport gives "NULL", which
+            // matches no row.
+            sWhereClause = sWhereClause.Length > 0 ? sWhereClause.Substring(0, sWhereClause.Length - 1) : "NULL";
 
             // The IN list always filters on C000, whatever column sFilterField named for reading
             // the values.
