@@ -64,7 +64,7 @@ namespace GarneVo.Basic
         {
             var server = GetServer(servername, login, password, trustedConnection);
 
-            var d = new Database(server, database);
+            var d = server.Databases[database];
 
             d.Shrink(20, ShrinkMethod.Default);
         }
@@ -73,7 +73,7 @@ namespace GarneVo.Basic
         {
             var server = GetServer(servername, login, password, trustedConnection);
 
-            var d = new Database(server, database);
+            var d = server.Databases[database];
 
             d.Shrink(20, ShrinkMethod.TruncateOnly);
         }
@@ -82,7 +82,7 @@ namespace GarneVo.Basic
         {
             var server = GetServer(servername, login, password, trustedConnection);
 
-            var d = new Database(server, database);
+            var d = server.Databases[database];
                 d.Shrink(20, ShrinkMethod.NoTruncate);
         }
 
@@ -100,7 +100,7 @@ namespace GarneVo.Basic
         {
             var server = GetServer(servername, login, password, trustedConnection);
 
-            var d = new Database(server, database);
+            var d = server.Databases[database];
             return d.ActiveConnections;
         }
 
@@ -269,39 +269,39 @@ namespace GarneVo.Basic
 
         public double GetDatabaseSpaceUsage(string database)
         {
-            var d = new Database(_server, database);
+            var d = _server.Databases[database];
             return d.DataSpaceUsage;
         }
 
         public double GetDatabaseFileSize(string database)
         {
-            var d = new Database(_server, database);
+            var d = _server.Databases[database];
             return d.Size;
         }
 
         public DateTime GetLastBackupDate(string database)
         {
-            var d = new Database(_server, database);
+            var d = _server.Databases[database];
             return d.LastBackupDate;
         }
 
         public void ShrinkDatabaseDefault(string database)
         {
-            var d = new Database(_server, database);
+            var d = _server.Databases[database];
 
             d.Shrink(20, ShrinkMethod.Default);
         }
 
         public void ShrinkDatabaseTruncate(string database)
         {
-            var d = new Database(_server, database);
+            var d = _server.Databases[database];
 
             d.Shrink(20, ShrinkMethod.TruncateOnly);
         }
 
         public void ShrinkDatabaseNoTruncate(string database)
         {
-            var d = new Database(_server, database);
+            var d = _server.Databases[database];
 
             d.Shrink(20, ShrinkMethod.NoTruncate);
         }
@@ -313,7 +313,7 @@ namespace GarneVo.Basic
         /// <returns>Anzahl der offenen Connections</returns>
         public int GetActiveDatabaseConnections(string database)
         {
-            var d = new Database(_server, database);
+            var d = _server.Databases[database];
             return d.ActiveConnections;
         }
 
