@@ -372,7 +372,7 @@ namespace HR600DemoAppUEye.Processing
                             else
                             {
                                 ExceptionHandling.OnCallError(13617, 1, true);
-                                break;
+                                return;
                             }
                         }
                         
@@ -382,7 +382,7 @@ namespace HR600DemoAppUEye.Processing
                         {
                             ExceptionHandling.OnCallError(13603, 1, false);
                             CurrentState = States.Idle;
-                            break;
+                            return;
                         }
                         _inspectionManager.IplImageToDisplay = _inspectionManager.FindFiducialTopAlgorithm.OutputDisplayImage;
 
@@ -394,6 +394,12 @@ namespace HR600DemoAppUEye.Processing
                     // The chosen index is converted back to a light value and saved as a
                     // calibration parameter.
                     int optimalLightingIndex = DetermineOptimalLightingIndex(ref fiducialCounts);
+                    if (optimalLightingIndex < 0)
+                    {
+                        Trace.Write(TraceTypes.Error, "No fiducials found at any top light value");
+                        CurrentState = States.Idle;
+                        return;
+                    }
                     int optimalLightingValue = startValue + optimalLightingIndex;
                     lightValueBottomFindFiducialsTop = optimalLightingValue;
                     Trace.WriteInfo("Optimal top light value: " + optimalLightingValue.ToString());
@@ -445,7 +451,7 @@ namespace HR600DemoAppUEye.Processing
                             else
                             {
                                 ExceptionHandling.OnCallError(13618, 1, true);
-                                break;
+                                return;
                             }
                         }
 
@@ -455,7 +461,7 @@ namespace HR600DemoAppUEye.Processing
                         {
                             ExceptionHandling.OnCallError(13606, 1, false);
                             CurrentState = States.Idle;
-                            break;
+                            return;
                         }
                         _inspectionManager.IplImageToDisplay = _inspectionManager.FindFiducialBottomAlgorithm.OutputDisplayImage;
 
@@ -465,6 +471,12 @@ namespace HR600DemoAppUEye.Processing
                     }
 
                     int optimalLightingIndexBottom = DetermineOptimalLightingIndex(ref fiducialCountsBottom);
+                    if (optimalLightingIndexBottom < 0)
+                    {
+                        Trace.Write(TraceTypes.Error, "No fiducials found at any bottom light value");
+                        CurrentState = States.Idle;
+                        return;
+                    }
                     int optimalLightingValueBottom = startIntensityValue + optimalLightingIndexBottom;
                     lightValueBottomFindFiducialsBottom = optimalLightingValueBottom;
                     Trace.WriteInfo("Optimal bottom light value: " + optimalLightingValueBottom.ToString());
