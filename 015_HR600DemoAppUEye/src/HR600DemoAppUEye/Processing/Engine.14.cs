@@ -403,7 +403,7 @@ namespace HR600DemoAppUEye.Processing
                     _inspectionManager.IplImageToDisplay = _inspectionManager.FindPickerAlgorithm.OutputOverlayImage;
 
 
-                    if (pickerFoundPosition.X < 0 && pickerFoundPosition.Y < 0)
+                    if (pickerFoundPosition.X < 0 || pickerFoundPosition.Y < 0)
                     {
                         ExceptionHandling.OnCallError(13005, 1, false);
                         CurrentSubState = (int)ImageToMotorPositionsSubStates.Abort;

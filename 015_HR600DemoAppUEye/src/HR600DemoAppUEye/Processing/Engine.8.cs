@@ -604,10 +604,9 @@ namespace HR600DemoAppUEye.Processing
 
                         _inspectionManager.IplImageToDisplay = _inspectionManager.FindPickerAlgorithm.OutputOverlayImage;
 
-                        // Only the case where both coordinates are negative counts as not found,
-                        // matching the (-1, -1) start value. A result with just one negative
-                        // coordinate is accepted and stored.
-                        if (pickerPosition.X < 0 && pickerPosition.Y < 0)
+                        // A negative coordinate counts as not found, matching the (-1, -1) start
+                        // value.
+                        if (pickerPosition.X < 0 || pickerPosition.Y < 0)
                         {
                             ExceptionHandling.OnCallError(ImagingError.DetectingPickerFailed, ErrorState.Error, false);
                             // After a failed search the picker is still sent back up before the
