@@ -1783,7 +1783,7 @@ namespace HR600DemoAppUEye.Processing
             {
                 if (_statisticalPinDetectionAlgorithm.ComponentParameters.ParameterDictionary.ContainsKey(key))
                 {
-                    Type type = _statisticalPinDetectionAlgorithm.ComponentParameters.ParameterDictionary[key].GetType();
+                    Type type = _statisticalPinDetectionAlgorithm.ComponentParameters.ParameterDictionary[key] != null ? _statisticalPinDetectionAlgorithm.ComponentParameters.ParameterDictionary[key].GetType() : null;
                     if (_statisticalPinDetectionAlgorithm.ComponentParameters.ParameterDictionary[key] != null)
                     {
                         if (type == typeof(double))
