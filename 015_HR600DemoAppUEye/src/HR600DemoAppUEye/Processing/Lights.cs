@@ -4,7 +4,8 @@ namespace HR600DemoAppUEye.Processing
 {
     /// <summary>
     /// Light output level. User sets are clamped to the shared MinLightValue..MaxLightValue range,
-    /// and OutputChanged is raised only when the stored value really changes.
+    /// and OutputChanged is raised only when the stored value really changes by a set that did not
+    /// come from the firmware.
     /// </summary>
     public class Lights
     {
@@ -32,6 +33,7 @@ namespace HR600DemoAppUEye.Processing
                     value = _minLightValue;
                 }
 
+                // Firmware updates are stored below without raising the event.
                 if (this.value != value && updateFromFW == false)
                 {
                     this.value = value;
@@ -40,6 +42,7 @@ namespace HR600DemoAppUEye.Processing
 
                 // The firmware flag covers a single assignment only.
                 updateFromFW = false;
+                this.value = value;
             }
         }
 
@@ -67,7 +70,8 @@ namespace HR600DemoAppUEye.Processing
             if (OutputChanged != null)
             {
                 // Handlers run asynchronously on a thread-pool thread.
-                OutputChanged.BeginInvoke(this, null, null, null);
+                foreach (EventHandler handler in OutputChanged.GetInvocationList())
+                    handler.BeginInvoke(this, null, null, null);
             }
         }
 
