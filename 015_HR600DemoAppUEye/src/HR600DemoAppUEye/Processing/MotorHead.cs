@@ -57,11 +57,15 @@ namespace HR600DemoAppUEye.Processing
 
         private void OnMotorHeadChanged()
         {
-            if (MotorHeadChanged != null)
+            EventHandler handler = MotorHeadChanged;
+            if (handler != null)
             {
                 // BeginInvoke runs the handlers on a thread-pool thread, so they must not touch
                 // GUI controls directly.
-                MotorHeadChanged.BeginInvoke(this, null, null, null);
+                foreach (EventHandler h in handler.GetInvocationList())
+                {
+                    h.BeginInvoke(this, null, null, null);
+                }
             }
         }
     }
