@@ -58,7 +58,8 @@ namespace HR600DemoAppUEye.Processing
             if (MotorPipetteChanged != null)
             {
                 // Handlers run asynchronously on a thread-pool thread, not on the caller's thread.
-                MotorPipetteChanged.BeginInvoke(this, null, null, null);
+                foreach (EventHandler handler in MotorPipetteChanged.GetInvocationList())
+                    handler.BeginInvoke(this, null, null, null);
             }
         }
     }
