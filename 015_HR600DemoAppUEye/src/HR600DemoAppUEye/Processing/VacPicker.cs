@@ -58,7 +58,8 @@ namespace HR600DemoAppUEye.Processing
             if (VacPickerChanged != null)
             {
                 // Handlers run asynchronously on a thread-pool thread.
-                VacPickerChanged.BeginInvoke(this, null, null, null);
+                foreach (EventHandler handler in VacPickerChanged.GetInvocationList())
+                    handler.BeginInvoke(this, null, null, null);
             }
         }
     }
