@@ -58,7 +58,8 @@ namespace HR600DemoAppUEye.Processing
             if (VacPipetteChanged != null)
             {
                 // Handlers run asynchronously on a thread-pool thread.
-                VacPipetteChanged.BeginInvoke(this, null, null, null);
+                foreach (EventHandler handler in VacPipetteChanged.GetInvocationList())
+                    handler.BeginInvoke(this, null, null, null);
             }
         }        
     }
