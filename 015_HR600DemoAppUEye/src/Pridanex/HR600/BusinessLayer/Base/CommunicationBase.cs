@@ -377,9 +377,9 @@ namespace Pridanex.HR600.BusinessLayer.Base
 
             // The host is opened before the viewer starts, so the viewer has an endpoint to
             // connect to.
-            if (!_isServiceRunning)
+            if (!_isServiceRunning && !LaunchWcfService())
             {
-                LaunchWcfService();
+                return false;
             }
 
             string viewerFilePath = GetLiveViewerFilePath();
@@ -418,7 +418,10 @@ namespace Pridanex.HR600.BusinessLayer.Base
         }
         private void OnCallLiveViewerClosed()
         {
-            _serverobj.CloseLiveViewer();
+            if (_serverobj != null)
+            {
+                _serverobj.CloseLiveViewer();
+            }
         }
         
         /// <summary>
