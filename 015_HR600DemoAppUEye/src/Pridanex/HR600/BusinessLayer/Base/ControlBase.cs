@@ -1073,7 +1073,6 @@ namespace Pridanex.HR600.BusinessLayer.Base
                     ExceptionHandling.OnCallError(12002, 0, false);
                     if (HeadIsSave && PipetteIsSave)
                     {
-                        Com.SequenceSet(2, "+");
                         if (OnSequence != null)
                         {
                             OnSequence.BeginInvoke(2, "+", null, null);
