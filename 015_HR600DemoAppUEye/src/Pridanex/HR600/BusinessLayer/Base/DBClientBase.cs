@@ -441,6 +441,11 @@ namespace Pridanex.HR600.BusinessLayer.Base
             {
                 // Only the content and file name are replaced. The stored description is kept.
                 IPridanexDocument pridanexDocument = _profileManager.CreateNewPridanexDocument(document.Description, sDocPath, true);
+                if (pridanexDocument == null)
+                {
+                    _logger.Error("Couldn't create document from " + sDocPath);
+                    return false;
+                }
                 document.Document = pridanexDocument.Document;
                 document.DocName = pridanexDocument.DocName;
                 var result = _profileManager.Save(document);
@@ -465,6 +470,11 @@ namespace Pridanex.HR600.BusinessLayer.Base
             if (document != null)
             {
                 IPridanexDocument pridanexDocument = _profileManager.CreateNewPridanexDocument(document.Description, sImagePath, false);
+                if (pridanexDocument == null)
+                {
+                    _logger.Error("Couldn't create image from " + sImagePath);
+                    return false;
+                }
                 document.Document = pridanexDocument.Document;
                 document.DocName = pridanexDocument.DocName;
                 var result = _profileManager.Save(document);
@@ -615,11 +625,11 @@ namespace Pridanex.HR600.BusinessLayer.Base
             var document = _dataWrapper.GetDocumentById(nId);
             if (document != null)
             {
-                sFile = Path.Combine(sPath, document.DocName);
+                sFile = Path.Combine(sPath, Path.GetFileName(document.DocName));
                 FileStream fs = null;
                 try
                 {
-                    fs = new FileStream(sFile, FileMode.OpenOrCreate,
+                    fs = new FileStream(sFile, FileMode.Create,
                         FileAccess.Write);
                     // The content must be a MemoryStream. Any other stream type throws, the
                     // exception is logged, and the file is still handed to the shell because sFile
@@ -1774,6 +1784,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
                 _logger.Error("Couldn't clone existing PridanexProfileTreeNode=" + existingTreeNode);
                 return 0;
             }
+            clone.Parent = newParentTreeNode;
             if (!_profileManager.Save(clone))
             {
                 _logger.Error("Couldn't save new cloned PridanexProfileTreeNode=" + clone);
