@@ -20,9 +20,11 @@ namespace Pridanex.HR600.BusinessLayer.Base
         {
             if (InvokeRequired)
             {
-                if (ActualDurationNumber != null) 
-                    ActualDurationNumber.BeginInvoke(number, null, null);
+                BeginInvoke(new Action<int>(SetActualDurationNumber), number);
+                return;
             }
+            if (ActualDurationNumber != null) 
+                ActualDurationNumber(number);
         }
 
         private void StartButtonClick(object sender, EventArgs e)
@@ -66,8 +68,10 @@ namespace Pridanex.HR600.BusinessLayer.Base
         {
             if (actualNoDurationTextBox.InvokeRequired)
             {
-                actualNoDurationTextBox.Text = obj.ToString(CultureInfo.InvariantCulture);
+                actualNoDurationTextBox.BeginInvoke(new Action<int>(OnActualDurationNumber), obj);
+                return;
             }
+            actualNoDurationTextBox.Text = obj.ToString(CultureInfo.InvariantCulture);
         }
     }
 }
