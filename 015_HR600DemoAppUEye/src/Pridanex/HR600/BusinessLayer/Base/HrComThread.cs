@@ -154,7 +154,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
                                             }
                                             break;
                                         case HR600BusinessLayerConfig.THREAD_ACTION_WRITE_DEVICE_MODUS:
-                                            if (_hr600.TheDevice.WriteDeviceModus(thread.Values) == true)
+                                            if (_hr600.TheDevice.WriteDeviceModus(thread.Values) == false)
                                             {
                                                 resend = true;
                                             }
@@ -305,7 +305,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
                                             _hr600.TheDevice.ReadEvents();
                                             break;
                                         case HR600BusinessLayerConfig.THREAD_ACTION_WRITE_CAL_VALUE:
-                                            if (_hr600.TheDevice.SetCalibrationValue(thread.Values) == true)
+                                            if (_hr600.TheDevice.SetCalibrationValue(thread.Values) == false)
                                             {
                                                 resend = true;
                                             }
