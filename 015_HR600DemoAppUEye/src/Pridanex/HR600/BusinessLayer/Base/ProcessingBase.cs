@@ -536,9 +536,8 @@ namespace Pridanex.HR600.BusinessLayer.Base
 
         private void OnMfuDurabilityTest(int durationCounter)
         {
-            // The count reaches the MFU window only while InvokeRequired is true. If the event is
-            // raised on the window's own thread, the count is dropped.
-            if (_mfu != null && _mfu.InvokeRequired)
+            // The MFU window hands the count on to its own thread when needed.
+            if (_mfu != null)
             {
                 _mfu.SetActualDurationNumber(durationCounter);
             }
@@ -1217,10 +1216,10 @@ namespace Pridanex.HR600.BusinessLayer.Base
 
                                 if (SolderStartProcess == 1)
                                 {
-                                    Engine.Processing = new[,]{{4, 5, 5},
+                                    Engine.Processing = new[,]{{5, 5, 5},
                                                                {5, 5, 5},
                                                                {5, 5, 5},
-                                                               {5, 5, 5}};
+                                                               {4, 5, 5}};
                                 }
                                 break;
                         }
@@ -2602,6 +2601,11 @@ namespace Pridanex.HR600.BusinessLayer.Base
                     Engine.PlacerData.PlacerPosZ = placerPosZ;
                     Engine.PlacerData.TargetPosX = targetPosX;
                     Engine.PlacerData.TargetPosY = targetPosY;
+                    Engine.PlacerData.InvertTargetImage = invertTargetImage;
+                    Engine.PlacerData.InvertComponentImage = invertComponentImage;
+                    // Assigned back through the setter, which hands the invert flags on to the
+                    // inspection algorithms.
+                    Engine.PlacerData = Engine.PlacerData;
 
                     Engine.ProfiData = new Engine.ProfilDataObj
                     {
@@ -2953,8 +2957,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
         {
             try
             {
-                // Replaces only Z. This new object gets no invert flags, so they take
-                // PlacerDataObj's defaults.
+                // Replaces only Z. The invert flags are taken from the profile.
                 var probj = GetPositionBySolderId(0, (uint)_profileId);
                 Engine.PlacerData = new Engine.PlacerDataObj
                 {
@@ -2963,7 +2966,9 @@ namespace Pridanex.HR600.BusinessLayer.Base
                     TargetPosX = probj.nTargetPosX,
                     TargetPosY = probj.nTargetPosY,
                     PlaceMode = probj.nPlaceMode,
-                    PlacerPosZ = z
+                    PlacerPosZ = z,
+                    InvertTargetImage = probj.nInvertTargetImageOperator,
+                    InvertComponentImage = probj.nInvertComponentImageOperator
                 };
 
                 Trace.Write(TraceTypes.Info, string.Format("SetPlacerProfileData(int z), nAutomation: [{0}]", probj.nAutomation));
@@ -3927,7 +3932,9 @@ namespace Pridanex.HR600.BusinessLayer.Base
                 {
                     if (NewLiveViewerImageEvent != null)
                     {
-                        var imgPic = new Bitmap(InspectionManager.Instance.IplImageToDisplay.ToBitmap());
+                        Bitmap imgPic;
+                        using (var tmpPic = InspectionManager.Instance.IplImageToDisplay.ToBitmap())
+                            imgPic = new Bitmap(tmpPic);
                         var e = new NewLiveViewerImageEventArgs(imgPic);
 
                         NewLiveViewerImageEvent.Invoke(this, e);
@@ -3943,8 +3950,11 @@ namespace Pridanex.HR600.BusinessLayer.Base
                         lock (_imgBuffer)
                         {
                             // create a copy of the bitmap in the IplImage.
-                            var imgPic1 = new Bitmap(InspectionManager.Instance.IplImageToDisplay.ToBitmap());
+                            Bitmap imgPic1;
+                            using (var tmpPic1 = InspectionManager.Instance.IplImageToDisplay.ToBitmap())
+                                imgPic1 = new Bitmap(tmpPic1);
 
+                            _imgBuffer[_imagewriter]?.Dispose();
                             _imgBuffer[_imagewriter] = imgPic1;
 
                             // After slot 5 is written the index wraps to 0, so the oldest image is
