@@ -1,5 +1,6 @@
     using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -328,8 +329,8 @@ namespace Pridanex.HR600.BusinessLayer
 
         /// <summary>
         /// Saves the pending archive once. IsSaved blocks a second save of the same recording, and
-        /// that call returns false. The temp profile CSV is deleted after the save call whether or
-        /// not it succeeded. On failure _archiv stays unsaved.
+        /// that call returns false. The temp profile CSV is deleted only after a successful save.
+        /// On failure _archiv stays unsaved.
         /// </summary>
         public bool DoArchivate()
         {
@@ -350,9 +351,9 @@ namespace Pridanex.HR600.BusinessLayer
             if (result)
             {
                 _archiv.IsSaved = true;
+                FileUtil.DeleteFile(_archiv.ProfilCsvFile);
             }
 
-            FileUtil.DeleteFile(_archiv.ProfilCsvFile);
             return result;
         }
 
@@ -474,7 +475,7 @@ namespace Pridanex.HR600.BusinessLayer
                 Directory.CreateDirectory(tempPath);
             }
 
-            var csvFilePath = Path.Combine(tempPath, csvDoc.DocName);
+            var csvFilePath = Path.Combine(tempPath, Path.GetFileName(csvDoc.DocName));
 
             // Document must be a MemoryStream at runtime, or the cast throws. ToArray copies the
             // whole buffer whatever the stream's Position, so no rewind is needed. A null document
@@ -639,7 +640,7 @@ namespace Pridanex.HR600.BusinessLayer
 
         public bool HasUserServiceModePermission()
         {
-            return UserAdministrationManager.Instance.HasUserFirmwareUpdatePermission();
+            return UserAdministrationManager.Instance.HasUserServiceModePermission();
         }
 
         public bool HasUserAdminUserPermission()
@@ -1288,19 +1289,19 @@ namespace Pridanex.HR600.BusinessLayer
                         break;
                     case 1:
                         sParameter = parameterList[index].Replace(",", ".");
-                        calObj.OffsetTe1 = Convert.ToDouble(sParameter);
+                        calObj.OffsetTe1 = Convert.ToDouble(sParameter, CultureInfo.InvariantCulture);
                         break;
                     case 2:
                         sParameter = parameterList[index].Replace(",", ".");
-                        calObj.GainTe1 = Convert.ToDouble(sParameter);
+                        calObj.GainTe1 = Convert.ToDouble(sParameter, CultureInfo.InvariantCulture);
                         break;
                     case 3:
                         sParameter = parameterList[index].Replace(",", ".");
-                        calObj.OffsetTe2 = Convert.ToDouble(sParameter);
+                        calObj.OffsetTe2 = Convert.ToDouble(sParameter, CultureInfo.InvariantCulture);
                         break;
                     case 4:
                         sParameter = parameterList[index].Replace(",", ".");
-                        calObj.GainTe2 = Convert.ToDouble(sParameter);
+                        calObj.GainTe2 = Convert.ToDouble(sParameter, CultureInfo.InvariantCulture);
                         break;
                 }
             }
