@@ -396,6 +396,7 @@ namespace Pridanex.HR600.BusinessLayer.MFU
             this._timerTick = int.Parse(this._initMfu.GetValue("General", "TimerTick").ToString());
             this._aInTimer = new System.Timers.Timer
                              {
+                                 SynchronizingObject = this,
                                  Interval =
                                      this._timerTick > 0 ? this._timerTick : 100 
                              };
@@ -623,6 +624,12 @@ namespace Pridanex.HR600.BusinessLayer.MFU
         /// <param name="number">mfu cycle</param>
         public void SetActualDurationNumber(int number)
         {
+            if (this.actualNoDurationTextBox.InvokeRequired)
+            {
+                this.actualNoDurationTextBox.BeginInvoke(new Action<int>(this.SetActualDurationNumber), number);
+                return;
+            }
+
             this.actualNoDurationTextBox.Text = number.ToString(CultureInfo.InvariantCulture);
         }
 
@@ -705,9 +712,11 @@ namespace Pridanex.HR600.BusinessLayer.MFU
         {
             // Empty text, or text not starting with a digit, clears the box and keeps the previous
             // duration number.
-            if (this.SamplestextBox.Text.Length > 0 && char.IsDigit(this.SamplestextBox.Text.ToCharArray()[0]))
+            int durationNumber;
+            if (this.SamplestextBox.Text.Length > 0 && char.IsDigit(this.SamplestextBox.Text.ToCharArray()[0])
+                && int.TryParse(this.SamplestextBox.Text, out durationNumber))
             {
-                this._numberDurationSet = int.Parse(this.SamplestextBox.Text);
+                this._numberDurationSet = durationNumber;
             }
             else
             {
@@ -720,6 +729,12 @@ namespace Pridanex.HR600.BusinessLayer.MFU
         /// </summary>
         private void CancelButtonClick(object sender, EventArgs e)
         {
+            if (this._aInTimer != null)
+            {
+                this._aInTimer.Stop();
+            }
+
+            this.ResetRun();
             try
             {
                 if (this._device != null)
@@ -794,6 +809,12 @@ namespace Pridanex.HR600.BusinessLayer.MFU
         private void OnStartButton()
         {
             _logger.Info("***********Start Event **********");
+            if (this._aInTimer == null)
+            {
+                this.Statuslbl.Text = "Offline";
+                return;
+            }
+
             if (this._device == null)
             {
                 // Each completed run releases the device, so it is recreated here.
@@ -872,6 +893,7 @@ namespace Pridanex.HR600.BusinessLayer.MFU
                 catch (Exception exp)
                 {
                     _logger.Error(exp.Message, exp);
+                    this.CloseExcel();
                     MessageBox.Show("Kann Excell Datei nicht Öffnen");
                 }
             }
@@ -898,6 +920,36 @@ namespace Pridanex.HR600.BusinessLayer.MFU
                 }
 
                 this._excelWorksheet = null;
+            }
+        }
+
+        /// <summary>
+        ///     Closes the workbook without saving and quits Ms.Excel.
+        /// </summary>
+        private void CloseExcel()
+        {
+            try
+            {
+                if (this._excelWorkbook != null)
+                {
+                    this._excelWorkbook.Close(false, Missing.Value, Missing.Value);
+                }
+            }
+            catch (Exception ex)
+            {
+                _logger.Error(ex.Message, ex);
+            }
+
+            try
+            {
+                if (this._excelApplication != null)
+                {
+                    this._excelApplication.Quit();
+                }
+            }
+            catch (Exception ex)
+            {
+                _logger.Error(ex.Message, ex);
             }
         }
 
@@ -1051,8 +1103,8 @@ namespace Pridanex.HR600.BusinessLayer.MFU
 
                     this.WriteToMfuExcell(this._phiDeg, this._tx, this._ty, this._serialNr, this._user, this._selectPos, GetIcState());
 
-                    // Sums and counter are cleared only after a completed run, so the next run
-                    // averages fresh samples only.
+                    // Sums and counter are cleared after a completed run or a failed tick, so the
+                    // next run averages fresh samples only.
                     this.Statuslbl.Text = "";
                     this._summe1 = 0;
                     this._summe2 = 0;
@@ -1074,7 +1126,19 @@ namespace Pridanex.HR600.BusinessLayer.MFU
             {
                 this.Statuslbl.Text = "Error measurement ";
                 this._erroMeasurement = true;
+                this.ResetRun();
             }
+        }
+
+        private void ResetRun()
+        {
+            this._summe1 = 0;
+            this._summe2 = 0;
+            this._summe3 = 0;
+            this._summeCh0 = 0;
+            this._summeCh1 = 0;
+            this._summeCh2 = 0;
+            this._loopCounter = 0;
         }
 
         private void OpenFileB_Click(object sender, EventArgs e)
@@ -1086,6 +1150,11 @@ namespace Pridanex.HR600.BusinessLayer.MFU
 
         private void MFU_FormClosing(object sender, FormClosingEventArgs e)
         {
+            if (this._aInTimer != null)
+            {
+                this._aInTimer.Stop();
+            }
+
             try
             {
                 // The device is held from load until a run completes, so closing during a run
