@@ -92,9 +92,9 @@ namespace Pridanex.HR600.BusinessLayer.SqlManager
         {
             LoggerService.Instance.LogMethodEnter(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType,
                                                        System.Reflection.MethodBase.GetCurrentMethod().Name);
-            // When enumeration lists any source, only localhost\SQLEXPRESS is tried. The listed
-            // entries themselves are not examined on this path.
-            if (GetSqlServerSources() != 0)
+            // When enumeration lists no source, only localhost\SQLEXPRESS is tried. Otherwise the
+            // listed entries on this machine are tried.
+            if (GetSqlServerSources() == 0)
             {
                 //检查远程localhost\SQLEXPRESS才可以
                 if (TryTrustedConnection("localhost\\SQLEXPRESS"))
@@ -168,10 +168,10 @@ namespace Pridanex.HR600.BusinessLayer.SqlManager
                 {
                     ServerLoginMode mode = _serveradmin.GetServerLoginMode();
                     string error;
-                    // Only Normal or Mixed login mode lets the probe go on; any other mode returns
+                    // Only Integrated or Mixed login mode lets the probe go on; any other mode returns
                     // false. A server that cannot be reached throws here and is caught below as
                     // false.
-                    if (mode != ServerLoginMode.Normal && mode != ServerLoginMode.Mixed)
+                    if (mode != ServerLoginMode.Integrated && mode != ServerLoginMode.Mixed)
                     {
                         error = string.Format("No trusted connection available on instance {0}", host);
                         LoggerService.Instance.LogMessage(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType,
