@@ -221,7 +221,7 @@ namespace Pridanex.HR600.BusinessLayer.Wrapper
                     _logger.Debug("Try to update to Version 3");
 
                     // Update ProfilTemplate Table
-                    bResult = bResult && sqlDataManager.ExecuteSqlCommand("ALTER table T_PRO_ProfilTemplate add C026 varchar(20)", true);
+                    bResult = bResult && sqlDataManager.ExecuteSqlCommand("IF COL_LENGTH('T_PRO_ProfilTemplate', 'C026') IS NULL ALTER table T_PRO_ProfilTemplate add C026 varchar(20)", true);
 
                     _logger.Debug("Update to Version 3 = " + bResult);
                 }
@@ -281,10 +281,9 @@ namespace Pridanex.HR600.BusinessLayer.Wrapper
 
                     // Neue spalten ähnlich wie verstärtrte Ansteuerung
                     bResult = bResult && sqlDataManager.ExecuteSqlCommand("ALTER table T_PRO_Profil add C026 bigint, C027 bigint, C028 bigint", true);
-                    bResult = bResult && sqlDataManager.ExecuteSqlCommand("ALTER table T_PRO_ProfilTemplate add C026 bigint, C027 bigint, C028 bigint", true);
-
                     // Die Spalte musste verschoben werden. Hier wird sie nach C100 wieder umbenannt
                     bResult = bResult && sqlDataManager.ExecuteSqlCommand("exec sys.sp_rename 'T_PRO_ProfilTemplate.C026', 'C100', 'COLUMN'", true);
+                    bResult = bResult && sqlDataManager.ExecuteSqlCommand("ALTER table T_PRO_ProfilTemplate add C026 bigint, C027 bigint, C028 bigint", true);
 
                     // Neue Spalte für digitale BusyTime Abfrage
                     bResult = bResult && sqlDataManager.ExecuteSqlCommand("ALTER table T_PRO_ProfilTemplate add C010 bigint", true);
@@ -406,7 +405,7 @@ namespace Pridanex.HR600.BusinessLayer.Wrapper
                 return false;
             }
 
-            var sqlStatements = Regex.Split(fileContent, "GO");
+            var sqlStatements = Regex.Split(fileContent, @"^\s*GO\s*$", RegexOptions.Multiline);
             if (sqlStatements.Length == 0)
             {
                 return false;
@@ -1959,7 +1958,7 @@ namespace Pridanex.HR600.BusinessLayer.Wrapper
                 {
                     Directory.CreateDirectory(folder);
                 }
-                var tempFilePathAndName = Path.Combine(folder, profilDocument.DocName);
+                var tempFilePathAndName = Path.Combine(folder, Path.GetFileName(profilDocument.DocName));
                 var docbytes = profilDocument.Document != null ? ((MemoryStream)profilDocument.Document).ToArray() : new byte[0];
                 FileStream wrileStream = null;
                 try
@@ -1999,7 +1998,7 @@ namespace Pridanex.HR600.BusinessLayer.Wrapper
                 {
                     Directory.CreateDirectory(folder);
                 }
-                var tempFilePathAndName = Path.Combine(folder, profilDocument.DocName);
+                var tempFilePathAndName = Path.Combine(folder, Path.GetFileName(profilDocument.DocName));
                 var docbytes = profilDocument.Document != null ? ((MemoryStream) profilDocument.Document).ToArray() : new byte[0];
                 FileStream wrileStream = null;
                 try
