@@ -87,11 +87,12 @@ namespace EvdeNo.SystemBoardControl.Commands
             protected set
             {
                 base.IsRunning = value;
-                // Subscribes each time IsRunning is set to true while info is on. The InfoOn
-                // setter is the only place that unsubscribes.
+                // Subscribes when IsRunning is set to true while info is on. The handler is
+                // removed first, so it is never held more than once.
                 if (Connection != null && _infoOn && IsRunning)
                 {
                     _logger.Debug("Add delegate.");
+                    Connection.DataReceived -= PridanexComponentConnection_DataReceived;
                     Connection.DataReceived += PridanexComponentConnection_DataReceived;
                 }
             }

@@ -75,6 +75,7 @@ namespace EvdeNo.SystemBoardControl.Commands
 				if (Connection != null && _infoOn && IsRunning)
 				{
 					_logger.Debug("Add delegate.");
+					Connection.DataReceived -= PridanexComponentConnection_DataReceived;
 					Connection.DataReceived += new EventHandler<EvdeNo.Common.Events.DataTransmissionEventArgs>(PridanexComponentConnection_DataReceived);
 				}
 			}
