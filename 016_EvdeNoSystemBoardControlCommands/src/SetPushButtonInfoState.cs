@@ -88,10 +88,11 @@ namespace EvdeNo.SystemBoardControl.Commands
             protected set
             {
                 base.IsRunning = value;
-                // Subscribes each time IsRunning is set to true while info is on.
+                // Subscribes when IsRunning is set to true while info is on, at most once.
                 if (Connection != null && _infoOn && IsRunning)
                 {
                     _logger.Debug("Add delegate.");
+                    Connection.DataReceived -= PridanexComponentConnection_DataReceived;
                     Connection.DataReceived += PridanexComponentConnection_DataReceived;
                 }
             }
