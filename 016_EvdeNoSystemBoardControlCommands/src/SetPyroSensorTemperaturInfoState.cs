@@ -77,6 +77,7 @@ namespace EvdeNo.SystemBoardControl.Commands {
                 if (this.Connection != null) {
                     if (this._infoOn == true && value == true) {
                         _logger.Debug("Add delegate.");
+                        this.Connection.DataReceived -= PridanexComponentConnection_DataReceived;
                         this.Connection.DataReceived += PridanexComponentConnection_DataReceived;
                     }
                 }
