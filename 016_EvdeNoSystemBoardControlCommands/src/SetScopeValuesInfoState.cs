@@ -82,10 +82,11 @@ namespace EvdeNo.SystemBoardControl.Commands
             protected set
             {
                 base.IsRunning = value;
-                // Subscribes each time IsRunning is set to true while info is on.
+                // Keeps a single subscription whenever IsRunning is set to true while info is on.
                 if (Connection != null && _infoOn && IsRunning)
                 {
                     _logger.Debug("Add delegate.");
+                    Connection.DataReceived -= PridanexComponentConnection_DataReceived;
                     Connection.DataReceived += PridanexComponentConnection_DataReceived;
                 }
             }
@@ -161,6 +162,7 @@ namespace EvdeNo.SystemBoardControl.Commands
                     // and a shorter payload clears both lists.
                     if (protocol.Data != null && protocol.Data.Length >= 8 * 4)
                     {
+                        _sensorValues.Clear();
                         for (var i = 0; i < 8 * 4; i += 4)
                         {
                             // Floats at byte offsets 0, 4, ... 28 are appended to SensorValues in
