@@ -71,6 +71,7 @@ namespace EvdeNo.SystemBoardControl.Commands {
                 if (this.Connection != null) {
                     if (this._infoOn == true && value == true) {
                         _logger.Debug("Add delegate.");
+                        this.Connection.DataReceived -= PridanexComponentConnection_DataReceived;
                         this.Connection.DataReceived += PridanexComponentConnection_DataReceived;
                     }
                 }
@@ -131,8 +132,9 @@ namespace EvdeNo.SystemBoardControl.Commands {
                     // Only the first 32 bytes are read, as eight 4-byte floats at offsets 0, 4,
                     // ..., 28, in host byte order.
                     if (protocol.Data != null && protocol.Data.Length >= 32) {
-                        // Each matching packet appends eight more values. The list is emptied only
-                        // when a payload shorter than 32 bytes arrives.
+                        // Each matching packet replaces the list with its eight values. A payload
+                        // shorter than 32 bytes empties it.
+                        _sensorValues.Clear();
                         for (int i = 0; i < 32; i += 4) {
                             _sensorValues.Add(System.BitConverter.ToSingle(protocol.Data, i));
                         }
