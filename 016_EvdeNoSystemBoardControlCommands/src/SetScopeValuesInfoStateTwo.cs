@@ -104,6 +104,7 @@ namespace EvdeNo.SystemBoardControl.Commands
 				if (Connection != null && _infoOn && IsRunning)
 				{
 					_logger.Debug("Add delegate.");
+					Connection.DataReceived -= PridanexComponentConnection_DataReceived;
 					Connection.DataReceived += new EventHandler<EvdeNo.Common.Events.DataTransmissionEventArgs>(PridanexComponentConnection_DataReceived);
 				}
 			}
@@ -150,6 +151,7 @@ namespace EvdeNo.SystemBoardControl.Commands
 					// byte order at offsets 0, 4, ..., 28. Extra bytes are ignored.
 					if (protocol.Data != null && protocol.Data.Length >= 8 * 4)
 					{
+						_sensorValues.Clear();
 						for (var i = 0; i < 8 * 4; i += 4)
 						{
 							var val = BitConverter.ToSingle(protocol.Data, i);
