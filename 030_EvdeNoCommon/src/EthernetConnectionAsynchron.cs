@@ -297,6 +297,8 @@ namespace EvdeNo.Common
             try
             {
                 var count = _clientSocket.EndReceive(ar);
+                // Zero bytes means the peer closed its side, so receiving is not re-armed.
+                if (count == 0) return;
                 // Copies out of _byteData before the next BeginReceive reuses that buffer.
                 var messageBytes = new byte[count];
                 for (var i = 0; i < count; i++)
@@ -567,7 +569,8 @@ namespace EvdeNo.Common
             try
             {
                 var count = _clientSocketConnectedToListener.EndReceive(ar);
-                // A zero count means the peer closed its side; nothing is delivered.
+                // A zero count means the peer closed its side; nothing is delivered and receiving
+                // is not re-armed.
                 if (count > 0)
                 {
                     var messageBytes = new byte[count];
@@ -589,9 +592,9 @@ namespace EvdeNo.Common
                         _logger.Debug("Try to fire event.");
                         OnDataReceived(messageBytes);
                     }
+                    _clientSocketConnectedToListener.BeginReceive(_byteDataForListener, 0, _byteDataForListener.Length,
+                                                                  SocketFlags.None, OnReceiveDataForListener, null);
                 }
-                _clientSocketConnectedToListener.BeginReceive(_byteDataForListener, 0, _byteDataForListener.Length,
-                                                              SocketFlags.None, OnReceiveDataForListener, null);
             }
             catch (SocketException ex)
             {

@@ -288,6 +288,7 @@ namespace Pridanex.HRSoft.Framework.Device.DeviceControl.Connection
         /// <param name="ar"><see cref="IAsyncResult"/> which represents the status of the asynch operation</param>
         private void TcpDataReceived(IAsyncResult ar)
         {
+            var remoteClosed = false;
             try
             {
                 if (_tcpClient?.Client == null) return;
@@ -298,7 +299,11 @@ namespace Pridanex.HRSoft.Framework.Device.DeviceControl.Connection
 
                 // Zero bytes means the remote side closed the stream, so no event is raised for
                 // it.
-                if (dataLength == 0) return;
+                if (dataLength == 0)
+                {
+                    remoteClosed = true;
+                    return;
+                }
 
                 // Only the received part of the 128-byte buffer is copied. For example, a 40-byte
                 // read gives a 40-item list, not 128 items.
@@ -334,7 +339,7 @@ namespace Pridanex.HRSoft.Framework.Device.DeviceControl.Connection
             finally
             {
                 // continue receiving datagrams
-                BeginReceive();
+                if (!remoteClosed) BeginReceive();
             }
         }
     }
