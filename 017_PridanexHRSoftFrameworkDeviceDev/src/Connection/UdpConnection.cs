@@ -104,6 +104,8 @@ namespace Pridanex.HRSoft.Framework.Device.DeviceControl.Connection
 
                 _udpClient?.Close();
                 _udpClient = null;
+
+                return Task.FromResult(false);
             }
 
             return Task.FromResult(true);

@@ -142,8 +142,10 @@ namespace DorviTro.Devices.Communication
                 {
                     // Receive puts one datagram at the start of data; a datagram larger than the
                     // buffer throws and ends in Error.
-                    udpClient.Client.Receive(data);
-                    RaiseDataReadWrite(ReadWriteEventArgs.Direction.Read, address, data, null);
+                    int count = udpClient.Client.Receive(data);
+                    byte[] received = new byte[count];
+                    Array.Copy(data, received, count);
+                    RaiseDataReadWrite(ReadWriteEventArgs.Direction.Read, address, received, null);
                     State = DeviceState.Idle;
                 }
                 catch (Exception exp)
