@@ -24,7 +24,13 @@ namespace Pridanex.HRSoft.Framework.Device.DeviceControl.Protocol
             {
                 try
                 {
-                    _alreadyStopped = false;
+                    lock (_syncRoot)
+                    {
+                        if (_alreadyStopped)
+                        {
+                            return;
+                        }
+                    }
                     TimeoutExpiredEvent?.Invoke(this, EventArgs.Empty);
                 }
                 catch (Exception ex)
