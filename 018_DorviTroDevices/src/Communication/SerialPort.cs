@@ -128,8 +128,10 @@ namespace DorviTro.Devices.Communication
             {
                 // Reads at most Parameters.ReadBufferSize bytes into data from index 0, so the
                 // caller's buffer must be at least that long.
-                serialPort.Read(data, 0, Parameters.ReadBufferSize);
-                RaiseDataReadWrite(ReadWriteEventArgs.Direction.Read, address, data, null);
+                int count = serialPort.Read(data, 0, Parameters.ReadBufferSize);
+                byte[] received = new byte[count];
+                Array.Copy(data, received, count);
+                RaiseDataReadWrite(ReadWriteEventArgs.Direction.Read, address, received, null);
                 State = DeviceState.Idle;
             }
             catch (Exception exp)
