@@ -172,6 +172,8 @@ namespace DorviTro.Devices.Communication
             // datagram gives a 4096-character string with the default size.
             byte[] message = new byte[Parameters.ReadBufferSize];
             Read(adress, message);
+            if (State == DeviceState.Error)
+                return string.Empty;
 
             string messageString=asciiEncoder.GetString(message);
             RaiseDataReadWrite(ReadWriteEventArgs.Direction.Read, adress, message, messageString);
