@@ -135,8 +135,8 @@ namespace Pridanex.HRSoft.Framework.UI.Data.Services.DialogService
 
 		/// <summary>
 		/// Empty or whitespace button keys fall back to "YesButton" and "CancelButton". Result is
-		/// read straight after the call, so a dialog queued before login has not been shown when
-		/// Result is returned.
+		/// read straight after the call, so before login the dialog is shown at once rather than
+		/// queued.
 		/// </summary>
 		public bool ShowConfirmationViewModel(string titleKey, string messageKey, string confirmButtonTextKey = "", string cancelButtonTextKey = "")
 		{
@@ -151,7 +151,27 @@ namespace Pridanex.HRSoft.Framework.UI.Data.Services.DialogService
 			var newConfirmationViewModel =
 				new ConfirmationViewModel(_localizationService.GetStringByKey(messageKey), confirmButtonText,
 					cancelButtonText);
-			ShowModalStandardWindowViewModel(newConfirmationViewModel, titleKey);
+			if (_isUserLoggedIn)
+			{
+				ShowModalStandardWindowViewModel(newConfirmationViewModel, titleKey);
+			}
+			else
+			{
+				// A confirmation needs its answer now, so it is shown at once rather than queued.
+				Func<object, bool?> func = ShowModalStandardWindow;
+				try
+				{
+					Application.Current?.Dispatcher?.Invoke(func, DispatcherPriority.Send,
+						new StandardWindowViewModel(newConfirmationViewModel, _localizationService, _eventAggregator)
+						{
+							TitleKey = titleKey,
+							Title = _localizationService.GetStringByKey(titleKey)
+						});
+				}
+				catch (TaskCanceledException)
+				{
+				}
+			}
 
 			return newConfirmationViewModel.Result;
 		}
