@@ -383,6 +383,12 @@ namespace Pridanex.Voidless.DL
 
             PridanexXmlRecipeParameter = new PridanexXmlParameter(RecipeCommandsFileName + recipeName);
 
+            // Delete all section in Profile
+            foreach (string section in PridanexXmlRecipeParameter.GetSectionNames() ?? new string[0])
+            {
+                PridanexXmlRecipeParameter.RemoveSection(section);
+            }
+
             foreach (SingleParameter parameter in recipeCommands._listOfCommands)
             {
                 PridanexXmlRecipeParameter.SetValue(parameter._name, "Command", parameter._command);
