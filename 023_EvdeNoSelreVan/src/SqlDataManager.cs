@@ -875,10 +875,9 @@ namespace EvdeNo.SelreVan
                 _logger.Debug("Call rekursiv for child nodes. Count=" + sqlPridanexProfileTreeNode.ChildNodes.Count);
                 foreach (var childNode in sqlPridanexProfileTreeNode.ChildNodes)
                 {
-                    if (!Equals(sqlPridanexProfileTreeNode, childNode.Parent))
-                    {
-                        childNode.Parent = sqlPridanexProfileTreeNode;
-                    }
+                    // Set again even when it is the same node: a copied child took its parent's
+                    // tree node id before the parent was saved.
+                    childNode.Parent = sqlPridanexProfileTreeNode;
                     result = result && SaveData(childNode);
                 }
                 _logger.Debug("Rekursion done. result=" + result);
@@ -1736,8 +1735,8 @@ namespace EvdeNo.SelreVan
                             reader.Close();
                         }
                         using (
-                            var cmd = DbFactory.GetNewCommand("CREATE SEQUENCE '" + sequenceName +
-                                                              "' AS bigint START WITH " + maxId + " INCREMENT BY 1", conn
+                            var cmd = DbFactory.GetNewCommand("CREATE SEQUENCE " + QuoteIdentifier(sequenceName) +
+                                                              " AS bigint START WITH " + maxId + " INCREMENT BY 1", conn
                                               ))
                         {
                             _logger.Debug("Try to execute Sql-Command " + cmd.CommandText);
@@ -1747,7 +1746,7 @@ namespace EvdeNo.SelreVan
 
                     conn.Close();
                     _logger.Debug("Connection closed.");
-                    _useDbSequenceByTable = true;
+                    _useDbSequenceByTable = false;
                 }
             }
             catch (Exception ex)
@@ -2158,7 +2157,7 @@ namespace EvdeNo.SelreVan
                     else
                     {
                         _logger.Warn("No correct Profile was found. PridanexPlacerData.Profile was from type: " +
-                                     sqlPridanexPlacerData.Profile.GetType());
+                                     (sqlPridanexPlacerData.Profile != null ? sqlPridanexPlacerData.Profile.GetType().ToString() : "null"));
                         using (var cmd = DbFactory.GetNewCommand(SqlPridanexPlacerData._getNextSequenceIdStatement, conn))
                         {
                             _logger.Debug("Try to execute sqlCommand '" + cmd.CommandText + "'");
