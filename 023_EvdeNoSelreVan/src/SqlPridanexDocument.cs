@@ -166,7 +166,7 @@ namespace EvdeNo.SelreVan
             command.Parameters.Add(new SqlParameter("Guid", Guid));
             command.Parameters.Add(new SqlParameter("DocTypeId", (int)DocType));
             command.Parameters.Add(new SqlParameter("DocName", DocName));
-            command.Parameters.Add(new SqlParameter("Description", Description));
+            command.Parameters.Add(new SqlParameter("Description", (object)Description ?? DBNull.Value));
             command.Parameters.Add(new SqlParameter("TimeStamp", SqlDbType.DateTime) { Value = TimeStamp });
             // Assumes Document is a MemoryStream. ToArray copies the whole buffer whatever the
             // stream's Position.
