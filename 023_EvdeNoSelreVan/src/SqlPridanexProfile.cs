@@ -35,10 +35,10 @@ namespace EvdeNo.SelreVan
         internal static readonly string _sequenceName = "ProfileIdSeq";
 
         internal const string UPDATE_PROFILE_CALIBRATION_RANGE =
-            "UPDATE "+TABLE_NAME+" Set C004 = 100000 Where C004 < 120000 or C004 > 98000";
+            "UPDATE "+TABLE_NAME+" Set C004 = 100000 Where C004 > 120000 or C004 < 98000";
 
         internal const string UPDATE_PROFILE_TEMPLATE_CALIBRATION_RANGE =
-            "UPDATE " + TABLE_NAME + " Set C004 = 100000 Where C004 < 120000 or C004 > 98000";
+            "UPDATE " + TABLE_TEMPLATE_NAME + " Set C004 = 100000 Where C004 > 120000 or C004 < 98000";
 
         internal const string TABLE_NAME = "T_PRO_Profil";
         internal const string INDEX_COLUMN_NAME = "C000";
