@@ -65,13 +65,19 @@ namespace EvdeNo.SelreVan
             Name = Convert.ToString(reader["Name"]);
             Password = Convert.ToString(reader["Password"]);
             Description = Convert.ToString(reader["Description"]);
-            int userGroupId = Convert.ToInt32(reader["UserGroupId"]);
+            int userGroupId = reader["UserGroupId"] is DBNull ? (int)PridanexUserGroupType.Undefined : Convert.ToInt32(reader["UserGroupId"]);
             UserGroup = (Enum.IsDefined(typeof(PridanexUserGroupType), userGroupId) ? (PridanexUserGroupType)userGroupId : PridanexUserGroupType.Undefined);
             DateCreate = Convert.ToDateTime(reader["DateCreate"]);
             AppName = Convert.ToString(reader["AppName"]);
             Blocked = Convert.ToBoolean(reader["Blocked"]);
-            LogginCount = Convert.ToUInt32(reader["LogginCount"]);
-            DateLastLock = Convert.ToDateTime(reader["DateLastLock"]);
+            if (!(reader["LogginCount"] is DBNull))
+            {
+                LogginCount = Convert.ToUInt32(reader["LogginCount"]);
+            }
+            if (!(reader["DateLastLock"] is DBNull))
+            {
+                DateLastLock = Convert.ToDateTime(reader["DateLastLock"]);
+            }
             LoggedIn = Convert.ToBoolean(reader["LoggedIn"]);
             ShowDocs = Convert.ToBoolean(reader["ShowDocs"]);
             Deprecated = Convert.ToBoolean(reader["Deprecated"]);
@@ -100,12 +106,12 @@ namespace EvdeNo.SelreVan
         public void SetAllCommandParameter(IDbCommand command)
         {
             command.Parameters.Add(new SqlParameter("Id", Id));
-            command.Parameters.Add(new SqlParameter("Name", Name));
-            command.Parameters.Add(new SqlParameter("Password", Password));
-            command.Parameters.Add(new SqlParameter("Description", Description));
+            command.Parameters.Add(new SqlParameter("Name", (object)Name ?? DBNull.Value));
+            command.Parameters.Add(new SqlParameter("Password", (object)Password ?? DBNull.Value));
+            command.Parameters.Add(new SqlParameter("Description", (object)Description ?? DBNull.Value));
             command.Parameters.Add(new SqlParameter("UserGroupId", (int)UserGroup));
             command.Parameters.Add(new SqlParameter("DateCreate", SqlDbType.DateTime) { Value = DateCreate });
-            command.Parameters.Add(new SqlParameter("AppName", AppName));
+            command.Parameters.Add(new SqlParameter("AppName", (object)AppName ?? DBNull.Value));
             command.Parameters.Add(new SqlParameter("Blocked", Blocked));
             command.Parameters.Add(new SqlParameter("LogginCount", LogginCount));
             command.Parameters.Add(new SqlParameter("DateLastLock", SqlDbType.DateTime) { Value = DateLastLock });
@@ -200,7 +206,7 @@ namespace EvdeNo.SelreVan
                     connection.Open();
                     using (IDbCommand command = SqlDataManager.DbFactory.GetNewCommand(SELECT_STATEMENT + WHERE_NAME_LIKE_STATEMENT + "@UserName", connection))
                     {
-                        command.Parameters.Add(new SqlParameter("UserName", (object)userName ?? DBNull.Value));
+                        command.Parameters.Add(new SqlParameter("UserName", userName == null ? (object)DBNull.Value : userName.Replace("[", "[[]").Replace("%", "[%]").Replace("_", "[_]")));
                         var reader = command.ExecuteReader();
                         if (reader.Read())
                         {
