@@ -171,11 +171,11 @@ namespace ConfigurationManagerModel.Classes
                     // of the instance.
                     try
                     {
-                        deviceInformation.AppendLine(property.Name + ":  " + mo.Properties[property.Name].Value);
+                        var value = mo.Properties[property.Name].Value;
 
-                        if (property.Value != null)
+                        if (value != null)
                         {
-                            deviceInformation.AppendLine(String.Format("{0}: {1}{2}", property.Name, property.Value, Environment.NewLine));
+                            deviceInformation.AppendLine(String.Format("{0}: {1}{2}", property.Name, value, Environment.NewLine));
                         }
                         else
                         {
