@@ -328,7 +328,7 @@ namespace Pridanex.HRSoft.Framework.Modules.DataAccess.DataAccessLayer.Repositor
 
                     IQueryable<DbEntity> dbData = _dbContext.ErrorLogs
                         .Where(e => e.DeviceID == deviceId)
-                        .OrderBy(e => e.IsActive)
+                        .OrderBy(e => !e.IsActive)
                         .ThenByDescending(e => e.ErrorOccuredTime)
                         .Take(number);
 
