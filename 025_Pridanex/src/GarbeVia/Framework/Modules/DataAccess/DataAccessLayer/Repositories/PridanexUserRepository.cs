@@ -82,6 +82,7 @@ namespace Pridanex.HRSoft.Framework.Modules.DataAccess.DataAccessLayer.Repositor
         /// <returns>An <see cref="Task{TResult}"/> object for awaiting the operation. The result will be the <see cref="IEnumerable{T}"/> of <see cref="IPridanexUserEntity"/>.</returns>
         public async Task<IEnumerable<IPridanexUserEntity>> GetAllUsersAsync()
         {
+            List<IPridanexUserEntity> userEntities;
             try
             {
                 // The guard skips the log call when debug logging is off.
@@ -101,21 +102,21 @@ namespace Pridanex.HRSoft.Framework.Modules.DataAccess.DataAccessLayer.Repositor
 
                 // Each stored user goes through MapDbUser2UserEntity, which throws on a null
                 // element.
-                List<IPridanexUserEntity> userEntities = users.ConvertAll(MapDbUser2UserEntity);
-
-                userEntities.ForEach(async u =>
-                {
-                    u.Profiles = new List<IPridanexProfileEntity>(await ProfileRepository.GetAllProfilesOfUserAsync(u.ID)
-                                                                       .ConfigureAwait(false));
-                    u.HasChanged = false;
-                });
-
-                return userEntities;
+                userEntities = users.ConvertAll(MapDbUser2UserEntity);
             }
             finally
             {
                 _semaphore.Release();
             }
+
+            foreach (IPridanexUserEntity u in userEntities)
+            {
+                u.Profiles = new List<IPridanexProfileEntity>(await ProfileRepository.GetAllProfilesOfUserAsync(u.ID)
+                                                                   .ConfigureAwait(false));
+                u.HasChanged = false;
+            }
+
+            return userEntities;
         }
 
         /// <summary>
