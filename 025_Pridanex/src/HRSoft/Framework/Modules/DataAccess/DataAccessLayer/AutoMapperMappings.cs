@@ -320,7 +320,7 @@ namespace Pridanex.HRSoft.Framework.Modules.DataAccess.DataAccessLayer
                 .ForMember(d => d.ObjectLensType, o => o.MapFrom(src => src.ObjectLens))
                 .ForMember(d => d.PipetteType, o => o.MapFrom(src => src.Pipette))
                 .AfterMap((c, s) => { })
-                .As<Common.Entities.PridanexProfileEntity>();
+                .ConstructUsing((ResolutionContext c) => new Profile { });
             Mapper.CreateMap<Profile, IPridanexProfileEntity>()
                 .ConstructUsing(c => new PridanexProfileEntity(c.ProfileID))
                 .ForMember(d => d.HasChanged, o => o.Ignore())
