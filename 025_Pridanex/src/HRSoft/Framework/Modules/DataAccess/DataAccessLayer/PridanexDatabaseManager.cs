@@ -152,14 +152,16 @@ namespace Pridanex.HRSoft.Framework.Modules.DataAccess.DataAccessLayer
             if (Logger.IsDebugEnabled)
                 Logger.Debug("Getting all available databaseServerInstances");
 
-            // Each readable row becomes "ServerName\InstanceName". Rows whose columns cannot be
+            // Each readable row becomes "ServerName\InstanceName", or just "ServerName" for a
+            // default instance with no instance name. Rows whose columns cannot be
             // read are skipped. The list may be empty when no instance answers the network browse.
             foreach (DataRow server in SqlDataSourceEnumerator.Instance.GetDataSources().Rows)
                 try
                 {
-                    availableInstances.Add(
-                        server["ServerName"] +
-                        "\\" + server["InstanceName"]);
+                    var instanceName = server["InstanceName"].ToString();
+                    availableInstances.Add(string.IsNullOrEmpty(instanceName)
+                        ? server["ServerName"].ToString()
+                        : server["ServerName"] + "\\" + instanceName);
                 }
                 catch (Exception ex) when (
                     ex is DeletedRowInaccessibleException ||
