@@ -162,11 +162,19 @@ namespace Pridanex.HRSoft.Framework.Modules.DataAccess.DataAccessLayer.Repositor
         /// <param name="from">Start date to search</param>
         /// <param name="to">End date to search</param>
         /// <returns>Amount of archives in the time span</returns>
-        public Task<Int32> GetArchiveCountAsync(DateTime from, DateTime to)
+        public async Task<Int32> GetArchiveCountAsync(DateTime from, DateTime to)
         {
             if (Logger.IsDebugEnabled)
                 Logger.Debug("Getting the Count of all Archive entries within the timespan from: '" + from + "' to: '" + to + "'");
-            return Task.Run(() => _dbContext.Archives.Count(x => x.CreationDate >= from && x.CreationDate <= to));
+            await _semaphore.WaitAsync().ConfigureAwait(false);
+            try
+            {
+                return await Task.Run(() => _dbContext.Archives.Count(x => x.CreationDate >= from && x.CreationDate <= to)).ConfigureAwait(false);
+            }
+            finally
+            {
+                _semaphore.Release();
+            }
         } 
 
         /// <summary>
@@ -258,6 +266,8 @@ namespace Pridanex.HRSoft.Framework.Modules.DataAccess.DataAccessLayer.Repositor
             {
                 // FindAsync returns null when no archive has this ID.
                 var dbItem = await _dbContext.Archives.FindAsync(id).ConfigureAwait(false);
+                if (dbItem == null)
+                    return;
                 await Task.Run(() => _dbContext.Archives.Remove(dbItem)).ConfigureAwait(false);
             }
             finally
