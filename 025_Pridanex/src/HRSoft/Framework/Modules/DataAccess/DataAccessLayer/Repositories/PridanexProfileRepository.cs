@@ -317,7 +317,15 @@ namespace Pridanex.HRSoft.Framework.Modules.DataAccess.DataAccessLayer.Repositor
             // SaveAsync.
             if (profile != null)
             {
-                _dbContext.Profiles.Remove(profile);
+                await _semaphore.WaitAsync().ConfigureAwait(false);
+                try
+                {
+                    _dbContext.Profiles.Remove(profile);
+                }
+                finally
+                {
+                    _semaphore.Release();
+                }
             }
         }
 
@@ -837,6 +845,12 @@ namespace Pridanex.HRSoft.Framework.Modules.DataAccess.DataAccessLayer.Repositor
                                 {
                                     mappedHeaterConfig = newDbHeaterConfig;
                                 }
+                            }
+
+                            var stagedHeaterConfig = _dbContext.HeaterConfigs.Local.FirstOrDefault(h => h.HeaterConfigID == timeZone.HeaterConfig.ID);
+                            if (stagedHeaterConfig != null)
+                            {
+                                mappedHeaterConfig = stagedHeaterConfig;
                             }
                             
                             _dbContext.HeaterConfigs.Add(mappedHeaterConfig);
