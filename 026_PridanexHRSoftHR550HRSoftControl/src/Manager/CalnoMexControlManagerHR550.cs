@@ -480,6 +480,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
                                         FlipHorizontal = _visionBoxSettings.Common.Flip.Horizontal
                                     }
                                 };
+            _adapterVisionBox.ProcessedImageAvailable += ImageAvailable;
         }
 
         private async Task Initialize()
@@ -502,7 +503,10 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
                 {
                     Logger.Error("Error during initialization of image processing control manager", ex);
                 }
-                await VisionBoxAdapter.PridanexCam.StopAcquisition().ConfigureAwait(continueOnCapturedContext: false);
+                if (VisionBoxAdapter != null)
+                {
+                    await VisionBoxAdapter.PridanexCam.StopAcquisition().ConfigureAwait(continueOnCapturedContext: false);
+                }
                 InitAdapterParameter();
                 await VisionBoxAdapter.PridanexCam.StartAcquisition().ConfigureAwait(continueOnCapturedContext: false);
             }
@@ -540,6 +544,9 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
 
         private void SetComparatorModeParameters()
         {
+            // ResetImagingSettings detaches the forwarding, so it is attached again here.
+            _adapterVisionBox.ProcessedImageAvailable -= ImageAvailable;
+            _adapterVisionBox.ProcessedImageAvailable += ImageAvailable;
             // The overlap display is switched on before the camera values are written, and it is
             // not restored if a later write throws.
             _adapterVisionBox.ComparatorAlgorithm.ShowOverlap = true;
@@ -566,6 +573,8 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
         /// </summary>
         private void SetLiveModeParameters()
         {
+            _adapterVisionBox.ProcessedImageAvailable -= ImageAvailable;
+            _adapterVisionBox.ProcessedImageAvailable += ImageAvailable;
             _adapterVisionBox.ComparatorAlgorithm.ShowOverlap = false;
             _adapterVisionBox.PridanexCam.WhiteBalanceGreen = _visionBoxSettings.LiveMode.Common.WhiteBalance.Green;
             _adapterVisionBox.PridanexCam.AutoWhiteBalance = _visionBoxSettings.LiveMode.Common.WhiteBalance.Auto;
