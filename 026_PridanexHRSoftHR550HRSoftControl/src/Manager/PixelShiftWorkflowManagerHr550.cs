@@ -628,7 +628,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
                 // Finishes when the lens change is reported but does not confirm Complete. The
                 // machine moves on through the finished condition.
                 CurrentActionFinished = false;
-                await _systemBoardControlManager.WaitForObjectLensChangedAsync().ConfigureAwait(false);
+                await _systemBoardControlManager.WaitForObjectLensChangedAsync(_cancellationTokenSource.Token).ConfigureAwait(false);
                 CurrentActionFinished = true;
             }
             else if (toState.Name.Equals(PixelShiftStateType.TakeSecondGreenImageState))
@@ -816,7 +816,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
 
         private async Task WaitForVisionBoxInParkPositionAsync()
         {
-			await _systemBoardControlManager.WaitForVisionBoxInStandbyPositionAsync().ConfigureAwait(false);
+			await _systemBoardControlManager.WaitForVisionBoxInStandbyPositionAsync(_cancellationTokenSource.Token).ConfigureAwait(false);
         }
     }
 }

@@ -744,7 +744,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
                 await MotionControlManager.MoveToReferencePositionAsync().ConfigureAwait(false);
 
                 CancellationTokenSource.Token.ThrowIfCancellationRequested();
-                await SystemBoardControlManager.WaitForVisionBoxInStandbyPositionAsync().ConfigureAwait(false);
+                await SystemBoardControlManager.WaitForVisionBoxInStandbyPositionAsync(CancellationTokenSource.Token).ConfigureAwait(false);
 
                 _isStartPositionFinished = true;
                 _isStartPositionFinishedCondition.RecheckCondition();
