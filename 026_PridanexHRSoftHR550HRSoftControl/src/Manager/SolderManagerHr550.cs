@@ -363,7 +363,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
 
         /// <summary>
         /// Each workflow state runs its step here and then confirms ExecuteDesolder on success or
-        /// AbortForError on failure. Only OperationCanceledException is caught. After a cancel, the
+        /// AbortForError on failure. OperationCanceledException and InvalidDataException are caught. After a cancel, the
         /// catch confirms ExecuteDesolder, and because state stays false, AbortForError is
         /// confirmed as well.
         /// </summary>
@@ -428,6 +428,14 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
                     }
                     DesolderStateMachine.ConfirmWorkflowAction(DesolderActionType.ExecuteDesolder);
                 }
+                catch (InvalidDataException ex)
+                {
+                    if (Logger.IsWarnEnabled)
+                    {
+                        Logger.Warn("InvalidDataException occurs in DesolderStateMachineActualWorkflowStateChanged.",
+                            ex);
+                    }
+                }
 
                 if (Logger.IsDebugEnabled)
                 {
@@ -489,8 +497,8 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
         }
 
         /// <summary>
-        /// Throws InvalidDataException without a profile, and the state handler does not catch
-        /// that. Returns false only when the profile write fails.
+        /// Throws InvalidDataException without a profile, and the state handler catches that and
+        /// confirms AbortForError. Returns false only when the profile write fails.
         /// </summary>
         private async Task<bool> PreparingForDesolderAsync()
         {
