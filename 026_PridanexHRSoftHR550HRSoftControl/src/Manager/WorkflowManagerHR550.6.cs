@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Threading;
@@ -15,6 +16,8 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
 {
     internal partial class WorkflowManagerHR550 : WorkflowManager, IEventHandler<PridanexSettingChangedEvent>
     {
+        private PropertyChangedEventHandler _dipTrayPositionChangedHandler;
+
         #region Steps
 
         #region ToDipElement
@@ -34,7 +37,8 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
             // center". A return to the position captured at entry sets "not in center". Any other
             // position clears both flags, so neither condition holds until the tray is back in one
             // of those two places.
-            SystemBoardControlManager.SystemBoardState.PropertyChanged += (sender, args) =>
+            SystemBoardControlManager.SystemBoardState.PropertyChanged -= _dipTrayPositionChangedHandler;
+            _dipTrayPositionChangedHandler = (sender, args) =>
             {
                 if (!args.PropertyName.Equals(nameof(SystemBoardControlManager.SystemBoardState.TrayPosition)))
                     return;
@@ -47,6 +51,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
                 _trayIsInCenterByDipCondition.RecheckCondition();
                 _trayIsNotInCenterByDipCondition.RecheckCondition();
             };
+            SystemBoardControlManager.SystemBoardState.PropertyChanged += _dipTrayPositionChangedHandler;
 
             _dipElementFinished = false;
             _dipElementFinishedCondition.RecheckCondition();
