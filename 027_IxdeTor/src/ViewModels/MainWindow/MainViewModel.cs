@@ -151,7 +151,7 @@ namespace IxdeTor.ViewModels.MainWindow
     private BitmapFrame GetBitmap(string file)
     {
       // Only the first frame of the file is used.
-      var decoder = BitmapDecoder.Create(new Uri(file), BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.None);
+      var decoder = BitmapDecoder.Create(new Uri(file), BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.OnLoad);
       return decoder.Frames[0];
     }
 
