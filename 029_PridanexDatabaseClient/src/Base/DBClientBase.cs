@@ -58,9 +58,18 @@ namespace Pridanex.Database.Client.Base
 
         ~DBClientBase()
         {
-            // Runs on the finalizer thread when the object is collected; exceptions from closing
-            // are caught inside CloseConnection.
-            CloseConnection();
+            // Runs on the finalizer thread when the object is collected; the channel is aborted
+            // without blocking and without user interface, and exceptions are caught here.
+            try
+            {
+                if (MyHost != null)
+                {
+                    ((IChannel)MyHost).Abort();
+                }
+            }
+            catch (Exception)
+            {
+            }
         }
 
         #endregion Konstruktor und Destruktor
