@@ -168,6 +168,9 @@ namespace EvdeNo.Common.Commands
             // Ends the run even after a timeout. If the reply already ended it, nothing changes
             // and Finished is not raised again.
             IsRunning = false;
+            if (Connection != null)
+                lock (Connection)
+                    Connection.DataReceived -= PridanexComponentConnectionDataReceived;
             _logger.Debug("Done! result=" + result + ", WasSuccesful=" + WasSuccesful);
             return result && WasSuccesful;
         }
