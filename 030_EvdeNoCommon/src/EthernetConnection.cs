@@ -427,12 +427,12 @@ namespace EvdeNo.Common
                     var nr = 0;
                     // Polls up to 1000 times with a 1 ms sleep, so the wait lasts about one second
                     // or more before the start is treated as failed.
-                    while (!_listenerThread.IsAlive && nr < 1000)
+                    while (!_ethernetListenerData.IsRunning && nr < 1000)
                     {
                         nr++;
                         Thread.Sleep(1);
                     }
-                    if (!_listenerThread.IsAlive)
+                    if (!_ethernetListenerData.IsRunning)
                     {
                         _logger.Warn("Listener-Thread could not started correctly. Close all connections.");
                         OnErrorOccurred(ConnectionErrorType.ListenerThreadCouldNotStarted);

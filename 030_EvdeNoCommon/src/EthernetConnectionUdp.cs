@@ -191,6 +191,7 @@ namespace EvdeNo.Common
                 if (this.WaitForConfirm)
                 {
                     List<byte> receivedBytes = new List<byte>();
+                    IPEndPoint remoteEndPoint = new IPEndPoint(IPAddress.Any, 0);
 
                     while (receivedBytes.Count < confirmBytes.Length)
                     {
@@ -200,7 +201,7 @@ namespace EvdeNo.Common
                         // timeout restarts for every datagram, so the whole wait can be longer
                         // than 2000 ms.
                         this._udpClient.Client.ReceiveTimeout = MAX_TIMEOUT_TO_WAIT_FOR_CONFIRM;
-                        byte[] newMessageBytes = this._udpClient.Receive(ref _udpEndPoint);
+                        byte[] newMessageBytes = this._udpClient.Receive(ref remoteEndPoint);
                         this.OnDataReceived(newMessageBytes);
                         if (_logger.IsInfoEnabled)
                         {
@@ -209,7 +210,7 @@ namespace EvdeNo.Common
 
                         receivedBytes.AddRange(newMessageBytes);
 
-                        if (newMessageBytes.Length >= confirmBytes.Length)
+                        if (receivedBytes.Count >= confirmBytes.Length)
                         {
                             Boolean confirmOk = true;
 
@@ -287,16 +288,25 @@ namespace EvdeNo.Common
             {
                 if (this._udpClient == null)
                 {
-                    // Reset to any address and port 0 before each new client. Receive overwrites
-                    // it with the sender of every datagram.
+                    // Reset to any address and port 0 before each new client. Each Receive call
+                    // uses its own endpoint for the sender.
                     _udpEndPoint = new IPEndPoint(IPAddress.Any, 0);
 
                     _logger.Debug("Try to connect to " + address + ":" + port);
-                    this._udpClient = new UdpClient();
+                    UdpClient udpClient = new UdpClient();
                     // Connect on UDP sends nothing. It fixes the default remote, so Send(bytes,
                     // length) needs no endpoint and Receive only gets datagrams from that peer. A
                     // name that cannot be resolved throws here and ends in the catch below.
-                    this._udpClient.Connect(address, port);
+                    try
+                    {
+                        udpClient.Connect(address, port);
+                    }
+                    catch
+                    {
+                        udpClient.Close();
+                        throw;
+                    }
+                    this._udpClient = udpClient;
                     _logger.Debug("Client connected.");
                     this.OnClientConnected();
                 }
@@ -416,16 +426,16 @@ namespace EvdeNo.Common
 
                     int timeout = 0;
                     // Polls in 1 ms sleeps for at most 1000 rounds, so roughly one second or more
-                    // given sleep granularity, until the new thread reports alive.
-                    while ((!this._listenerThread.IsAlive) && (timeout < 1000))
+                    // given sleep granularity, until the listener reports running.
+                    while ((!this._ethernetUdpListenerData.IsRunning) && (timeout < 1000))
                     {
                         //timeout needed because otherwise maybe the thread wasn't already ready to interupt
                         timeout++;
                         Thread.Sleep(1);
                     }
-                    // If the thread never became alive, everything is stopped and _listenerStarted
-                    // stays false, so false is returned.
-                    if (!this._listenerThread.IsAlive)
+                    // If the listener never started running, everything is stopped and
+                    // _listenerStarted stays false, so false is returned.
+                    if (!this._ethernetUdpListenerData.IsRunning)
                     {
                         _logger.Warn("Listener-Thread could not started correctly. Close all connections.");
                         this.OnErrorOccurred(ConnectionErrorType.ListenerThreadCouldNotStarted);
@@ -476,9 +486,10 @@ namespace EvdeNo.Common
                         _logger.Debug("Wait for data to read.");
                         List<byte> receivedBytes = new List<byte>();
                         // This call blocks until a datagram arrives, or until Stop closes the
-                        // socket or the thread is interrupted. It overwrites _udpEndPoint with the
+                        // socket or the thread is interrupted. It fills senderEndPoint with the
                         // sender, which the reply below connects to.
-                        byte[] receivedData = listenerData.UdpListenerServer.Receive(ref _udpEndPoint); //blocking call
+                        IPEndPoint senderEndPoint = new IPEndPoint(IPAddress.Any, 0);
+                        byte[] receivedData = listenerData.UdpListenerServer.Receive(ref senderEndPoint); //blocking call
 
                         if (_logger.IsInfoEnabled)
                         {
@@ -502,7 +513,7 @@ namespace EvdeNo.Common
                                 // connected UDP socket only accepts datagrams from it.
                                 if (!listenerData.UdpListenerServer.Client.Connected)
                                 {
-                                    listenerData.UdpListenerServer.Connect(_udpEndPoint);
+                                    listenerData.UdpListenerServer.Connect(senderEndPoint);
                                 }
                                 listenerData.UdpListenerServer.Send(e.ConfirmBytes, e.ConfirmBytes.Length);
                                 this.OnDataSended(e.ConfirmBytes);
@@ -635,7 +646,7 @@ namespace EvdeNo.Common
         private sealed class EthernetUdpListenerData : IDisposable
         {
 
-            private static IPEndPoint _udpListenerEndPoint;
+            private IPEndPoint _udpListenerEndPoint;
 
             private UdpClient _client;
             private UdpClient _udpListenerServer;
@@ -696,6 +707,8 @@ namespace EvdeNo.Common
             {
                 if (disposing)
                 {
+                    this.Stop();
+
                     if (this._client != null)
                     {
                         try
