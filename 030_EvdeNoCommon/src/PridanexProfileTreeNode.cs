@@ -50,8 +50,8 @@ namespace EvdeNo.Common
     #region IPridanexProfileTreeNode
     #region IComparable
     /// <summary>
-    /// Orders by node type descending, then by name. Null or unrelated objects and nodes with
-    /// missing data make this node sort first.
+    /// Orders by node type descending, then by name. Null or unrelated objects make this node sort
+    /// first; among nodes of one type, the node missing data sorts first.
     /// </summary>
     public int CompareTo(object obj)
     {
@@ -67,7 +67,7 @@ namespace EvdeNo.Common
         var myData = Data as IPridanexProfile;
         var otherData = other.Data as IPridanexProfile;
         if (myData == null || otherData == null)
-          return -1;
+          return (myData == null ? 0 : 1) - (otherData == null ? 0 : 1);
         // Ordinal comparison is case-sensitive, so "Z" sorts before "a".
         return String.Compare(myData.Name, otherData.Name, StringComparison.Ordinal);
       }
@@ -76,7 +76,7 @@ namespace EvdeNo.Common
         var myData = Data as string;
         var otherData = other.Data as string;
         if (myData == null || otherData == null)
-          return -1;
+          return (myData == null ? 0 : 1) - (otherData == null ? 0 : 1);
         return String.Compare(myData, otherData, StringComparison.Ordinal);
       }
       if (NodeType == PridanexProfileTreeNodeType.UserNameNode)
@@ -84,7 +84,7 @@ namespace EvdeNo.Common
         var myData = Data as string;
         var otherData = other.Data as string;
         if (myData == null || otherData == null)
-          return -1;
+          return (myData == null ? 0 : 1) - (otherData == null ? 0 : 1);
         return String.Compare(myData, otherData, StringComparison.Ordinal);
       }
 
@@ -118,6 +118,7 @@ namespace EvdeNo.Common
       {
         var newChild = child.Clone(dataManager);
         newChild.Parent = newImpl;
+        newImpl.ChildNodes.Add(newChild);
       }
       return newImpl;
     }
