@@ -73,12 +73,19 @@ namespace Pridanex.HRSoft.Framework.Modules.Archive.BL.Manager
 
 		public async void HandleEvent(ArchiveDataSaveEvent @event)
 		{
+			try
+			{
 			if (_userManager.ActiveUser != null)
             {
 				// The profile is set before Serialize so the stored document carries it.
 				_archiveData.ProfileToSerialize = _profileManager.ActiveProfile;
 
 			    await InsertAsync(_profileManager.ActiveProfile, _userManager.ActiveUser.ID, _archiveData.Serialize()).ConfigureAwait(false);
+			}
+			}
+			catch (Exception ex)
+			{
+				System.Diagnostics.Trace.TraceError(ex.ToString());
 			}
 
 			// This reset runs even when no user is active, so the next run starts with empty
