@@ -643,7 +643,8 @@ namespace Pridanex.Usb.Protocol.Modbus.MotBus
 
                 uint kc;
                 // Up to 6 sends. Setting kc to FwuptTries ends the loop once the single reply byte
-                // equals 10. After 6 failed tries the next page is sent anyway.
+                // equals 10. After 6 failed tries the update is aborted.
+                bool bPageAcknowledged = false;
                 for (kc = 0; kc < FwuptTries; kc++)
                 {
                     uint uiReadback = ReadFromComport(FwuptBaudrate, btCachePage, FwuptFrameLength, 1, false);
@@ -652,9 +653,17 @@ namespace Pridanex.Usb.Protocol.Modbus.MotBus
                         uint uiCha = RetByte(0);// testequality to see if its bootloader
                         if (uiCha == FwuptReplyNoerror)
                         {
+                            bPageAcknowledged = true;
                             kc = FwuptTries;
                         }
                     }
+                }
+                if (!bPageAcknowledged)
+                {
+                    Close();
+                    SetBaudrate(uiOldBaudrate);
+                    _closeCom = bMBclose;
+                    return false;
                 }
 
                 if (hwndSendTo != IntPtr.Zero)
