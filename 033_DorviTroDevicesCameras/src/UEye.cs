@@ -716,7 +716,11 @@ namespace DorviTro.Devices.Cameras
                 {
                     // tidy up
                     this.uEyeWrapper.ClearSequence();
-                    for (int i = 0; i < this.data.Length; i++) this.data[i] = null;
+                    for (int i = 0; i < this.data.Length; i++)
+                    {
+                        if (this.data[i] != null) this.uEyeWrapper.FreeImageMemory(this.data[i]);
+                        this.data[i] = null;
+                    }
                 }
 
                 // request new memory
@@ -738,6 +742,7 @@ namespace DorviTro.Devices.Cameras
                         {
                             // give mem back
                             this.uEyeWrapper.FreeImageMemory(this.data[i]);
+                            this.data[i] = null;
                             Trace.WriteInfo("AllocateMemorey() : Allocation for local buffer array failed");
                             break;
                         }
