@@ -693,6 +693,7 @@ namespace DorviTro.Devices.Cameras
 		{
 			bool updated = false;
 			Exception error = null;
+			bool wasLive = false;
 
 			// The camera port has no device setting and is always reported as applied.
 			if (String.Compare(parameterName, Params.CameraPort) == 0)
@@ -713,8 +714,9 @@ namespace DorviTro.Devices.Cameras
 
 			try
 			{
-				// Acquisition is stopped for every change and resumed at the end only if the
-				// wrapper still reports live.
+				// Acquisition is stopped for every change and resumed at the end, after any
+				// reallocation, only if it was live before the change.
+				wasLive = this.uEyeWrapper.IsLive;
 				this.uEyeWrapper.LiveStop();
 
 				if (String.Compare(parameterName, Params.ColorMode) == 0)
@@ -850,11 +852,6 @@ namespace DorviTro.Devices.Cameras
 				{
 					Trace.WriteInfo(String.Format("ERROR setting {0} to {1}", parameterName, value));
 				}
-
-				if (this.uEyeWrapper.IsLive)
-				{
-					this.uEyeWrapper.LiveStart(true);
-				}
 			}
 			catch (Exception e)
 			{
@@ -877,6 +874,11 @@ namespace DorviTro.Devices.Cameras
 				// The request is cleared only after allocation, so each layout change allocates
 				// once.
 				this.requestAllocation.Needed = false;
+			}
+
+			if (wasLive)
+			{
+				this.uEyeWrapper.LiveStart(true);
 			}
 
 			return updated;
