@@ -519,9 +519,9 @@ namespace DorviTro.Devices.Cameras
         {
             get
             {
-                // Compared by equality, not by a bit test, so this is true only when the query
-                // returns exactly this flag.
-                return (uEyeWrapper.is_SetRopEffect(camera, uEyeWrapper.IS_GET_ROP_EFFECT, 0, 0) == uEyeWrapper.IS_SET_ROP_MIRROR_UPDOWN);
+                // Tested as a bit flag, so this is true whenever the query result contains this
+                // flag.
+                return ((uEyeWrapper.is_SetRopEffect(camera, uEyeWrapper.IS_GET_ROP_EFFECT, 0, 0) & uEyeWrapper.IS_SET_ROP_MIRROR_UPDOWN) == uEyeWrapper.IS_SET_ROP_MIRROR_UPDOWN);
             }
             set
             {
@@ -535,9 +535,9 @@ namespace DorviTro.Devices.Cameras
         {
             get
             {
-                // Compared by equality, not by a bit test, so this is true only when the query
-                // returns exactly this flag.
-                return (uEyeWrapper.is_SetRopEffect(camera, uEyeWrapper.IS_GET_ROP_EFFECT, 0, 0) == uEyeWrapper.IS_SET_ROP_MIRROR_LEFTRIGHT);
+                // Tested as a bit flag, so this is true whenever the query result contains this
+                // flag.
+                return ((uEyeWrapper.is_SetRopEffect(camera, uEyeWrapper.IS_GET_ROP_EFFECT, 0, 0) & uEyeWrapper.IS_SET_ROP_MIRROR_LEFTRIGHT) == uEyeWrapper.IS_SET_ROP_MIRROR_LEFTRIGHT);
             }
             set
             {
