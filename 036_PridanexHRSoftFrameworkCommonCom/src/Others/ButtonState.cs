@@ -9,13 +9,14 @@ namespace Pridanex.HRSoft.Framework.Common.Common.Others
         {
             OldValue = oldValue;
             IsActive = isActive;
+            HasChanged = oldValue != isActive;
         }
 
         #region Public Properties
 
-        private bool HasChanged { get; }
-        private bool IsActive { get; }
-        private bool OldValue { get; }
+        public bool HasChanged { get; }
+        public bool IsActive { get; }
+        public bool OldValue { get; }
 
         #endregion Public Properties
     }
