@@ -31,11 +31,16 @@ namespace DorviTro.Devices.Cameras
                 cam.LockEnter();
             }
 
-            e.Accepted = SetParameterInCamera(e.ParameterName, e.ObjectParameter);
-
-            if (cam != null)
+            try
             {
-                cam.LockExit();
+                e.Accepted = SetParameterInCamera(e.ParameterName, e.ObjectParameter);
+            }
+            finally
+            {
+                if (cam != null)
+                {
+                    cam.LockExit();
+                }
             }
         }
 
@@ -70,7 +75,7 @@ namespace DorviTro.Devices.Cameras
             object oldValue = this[parameterName];
 
             //trigger a parameter change otherwise
-            if (!oldValue.Equals(newValue))
+            if (!object.Equals(oldValue, newValue))
             {
                 this.Parameters[parameterName] = newValue;
                 EventParameterArg eve = new EventParameterArg(parameterName, newValue);
