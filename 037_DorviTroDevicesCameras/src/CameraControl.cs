@@ -110,6 +110,10 @@ namespace DorviTro.Devices.Cameras
             // last image.
             if ((camera != null) && (camera.Live) && (!showLiveImage))
             {
+                if (AutoDisposeImage)
+                {
+                    image.Dispose();
+                }
                 return;
             }
 
