@@ -484,6 +484,14 @@ namespace Pridanex.HRSoft.Framework.Modules.UserManagement.UI.ViewModel
 			{
 				Users[index] = _user;
 			}
+
+			RepeatPassword = _user?.Password;
+			OnPropertyChanged(nameof(User));
+			OnPropertyChanged(nameof(UserName));
+			OnPropertyChanged(nameof(SelectedGenderType));
+			OnPropertyChanged(nameof(Password));
+			OnPropertyChanged(nameof(RepeatPassword));
+			OnPropertyChanged(nameof(SelectedRole));
 		}
 
 		[SuppressMessage("ReSharper", "ExplicitCallerInfoArgument", Justification = "Is ok, because OnPropertyChanged notification is for other property")]
@@ -532,11 +540,13 @@ namespace Pridanex.HRSoft.Framework.Modules.UserManagement.UI.ViewModel
 
 		private async Task ExecuteSaveCommandAsync()
 		{
-			User.Password = GetPasswordToPersist(_user.Password);
+			var passwordToPersist = GetPasswordToPersist(_user.Password);
 
 			if (!User.IsValid()) return;
 
 			if (!await CheckLastAdministratorAsync(User).ConfigureAwait(true)) return;
+
+			User.Password = passwordToPersist;
 
 			try
 			{
@@ -680,8 +690,19 @@ namespace Pridanex.HRSoft.Framework.Modules.UserManagement.UI.ViewModel
 			{
 				if (_dialogService.ShowConfirmationViewModel("UserHasUnsavedChangesTitleKey", "UserHasUnsavedChangesMessageKey", "Save", "Discard"))
 				{
-					_userManager.SaveAsync(User);
-					_originalUser = User.Clone() as IPridanexUserEntity;
+					var passwordToPersist = GetPasswordToPersist(User.Password);
+					if (CheckLastAdministratorAsync(User).Result)
+					{
+						User.Password = passwordToPersist;
+						if (_userManager.SaveAsync(User).Result)
+						{
+							_originalUser = User.Clone() as IPridanexUserEntity;
+						}
+						else
+						{
+							_dialogService.ShowWarningViewModel("UnableToPersistUserTitleKey", "UnableToPersistUserMessageKey");
+						}
+					}
 				}
 				else
 				{
