@@ -75,7 +75,7 @@ namespace HR600Algorithm
 
         public static IplImage RotateImage(IplImage image, float angle)
         {
-            CvPoint2D32f center = new CvPoint2D32f(image.Size.Height / 2d, image.Size.Width / 2d);
+            CvPoint2D32f center = new CvPoint2D32f(image.Size.Width / 2d, image.Size.Height / 2d);
             // The angle is in degrees, with positive values turning counterclockwise as displayed,
             // at scale 1.
             CvMat affineMatrix = Cv.GetRotationMatrix2D(center, angle, 1);
@@ -993,7 +993,7 @@ namespace HR600Algorithm
 
             // yIntercept holds the position along the line in steps of linePoint2 minus
             // linePoint1; 0 gives linePoint1 and 1 gives linePoint2.
-            float yIntercept = (slope * (linePoint1.X - p.X) - linePoint1.Y + p.Y) / (py - slope * px);
+            float yIntercept = ((p.X - linePoint1.X) * px + (p.Y - linePoint1.Y) * py) / (px * px + py * py);
 
             float x = linePoint1.X + yIntercept * px;
             float y = linePoint1.Y + yIntercept * py;
@@ -1264,6 +1264,7 @@ namespace HR600Algorithm
 
                     if (d < dist1)
                     {
+                        dist2 = dist1;
                         dist1 = d;
                     }
                     else if (d < dist2)
@@ -1279,6 +1280,7 @@ namespace HR600Algorithm
 
                     if (d < dist1)
                     {
+                        dist2 = dist1;
                         dist1 = d;
                     }
                     else if (d < dist2)
