@@ -235,6 +235,11 @@ namespace HR600Algorithm
             // Only the returned array is used.
             Cv.GoodFeaturesToTrack(grayscaleImage, eigImage, tempImage, out corners, ref cornerCount, 0.01, minDistance, maskImage);
 
+            eigImage.Dispose();
+            tempImage.Dispose();
+            maskImage.Dispose();
+            grayscaleImage.Dispose();
+
             return corners;
         }
 
