@@ -221,14 +221,14 @@ namespace HR600Algorithm
             int width_ = size, height_ = size;
             if (x + width_ >= OriginalComponentImage.Width)
             {
-                // Example: a 640-wide image with x = 0 and size 700 gives a width of 630, whatever
-                // x is.
-                width_ = OriginalComponentImage.Width - 10;
+                // Example: a 640-wide image with x = 0 and size 700 gives a width of 640, the room
+                // left from x.
+                width_ = OriginalComponentImage.Width - x;
             }
 
             if (y + height_ >= OriginalComponentImage.Height)
             {
-                height_ = OriginalComponentImage.Height - 10;
+                height_ = OriginalComponentImage.Height - y;
             }
 
             return new CvRect(x, y, width_, height_);
