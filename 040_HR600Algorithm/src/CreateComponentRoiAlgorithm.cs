@@ -212,7 +212,7 @@ namespace HR600Algorithm
         #endregion ParameterNames
 
         private CvPoint _fiducialRoiTopLeft = new CvPoint(0, 0);
-        private CvPoint _fiducialRoiBottomRight = new CvPoint(1023, 1279);
+        private CvPoint _fiducialRoiBottomRight = new CvPoint(1279, 1023);
 
         private CvRect _fiducialRect;
         private ComponentHoleRelation _componentHoleRelation = ComponentHoleRelation.Unknown;
@@ -975,6 +975,7 @@ namespace HR600Algorithm
         {
 
             IplImage maskedImg = new IplImage(img.Size, img.Depth, img.NChannels);
+            maskedImg.SetZero();
             img.Copy(maskedImg, mask);
 
             IplImage thresholdImg = new IplImage(img.Size, BitDepth.U8, 1);
@@ -983,9 +984,11 @@ namespace HR600Algorithm
             grayImg.Threshold(thresholdImg, 180, 255, ThresholdType.BinaryInv);
 
             IplImage result = new IplImage(img.Size, img.Depth, img.NChannels);
+            result.SetZero();
             maskedImg.Copy(result, thresholdImg);
 
             IplImage resultMask = new IplImage(img.Size, BitDepth.U8, 1);
+            resultMask.SetZero();
             thresholdImg.Copy(resultMask, mask);
             IplImage roiErosion = new IplImage(img.Size, BitDepth.U8, 1);
             // One erosion with the default 3 x 3 element and the absolute difference leave a ring
