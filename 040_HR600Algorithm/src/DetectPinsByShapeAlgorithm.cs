@@ -283,8 +283,8 @@ namespace HR600Algorithm
 
             List<DetectPinsByShapeAlgorithm.PinModel> candidateList =
                 CalculateCircleHoughTransform(outputImageSmoothed);
-            // When nothing is found, the result image is the unmarked copy.
-            if (candidateList.Count == 0)
+            // When fewer than two are found, the result image is the unmarked copy.
+            if (candidateList.Count < 2)
             {
                 OutputResultImage = inputImage;
                 throw new AlgorithmAbortedException("Keine Pins gefunden! (Falscher Filter?)");
@@ -306,16 +306,18 @@ namespace HR600Algorithm
             {
                 radiusEstimate = BaseFunctions.Median(candidateList.Where(item => item.Radius < radiusMedian).Select(item => item.Radius).ToList());
             }
-            // These writes stay in Parameters after the run, so the next execution's first Hough
-            // pass starts with this MinRadius. MinCenterDistance is reset at the start of every
-            // run, MinRadius is not.
+            // MinRadius is restored right after the second Hough pass, so the next execution's
+            // first pass starts with the configured value. MinCenterDistance is reset at the start
+            // of every run.
+            int configuredMinRadius = Parameters.MinRadius;
             Parameters.MinRadius = (int)Math.Floor(radiusEstimate);
 
             // Mit den veraendernden Radius wird der Hough-Transform wieder ausgefuehrt
             List<DetectPinsByShapeAlgorithm.PinModel> firstCandidateList = candidateList;
             candidateList =
                 CalculateCircleHoughTransform(outputImageSmoothed);
-            if (candidateList.Count == 0)
+            Parameters.MinRadius = configuredMinRadius;
+            if (candidateList.Count < 2)
             {
                 PrintCircles(firstCandidateList, inputImage, CvColor.Red, -1, 2);
                 OutputResultImage = inputImage;
@@ -841,13 +843,15 @@ namespace HR600Algorithm
             List<PinModel> optimalMatrix = new List<PinModel>();
             double minDistance = double.MaxValue;
 
-            // Tries one fewer up to two more pitches on each axis, 16 grids in all. Each grid
+            // Tries one fewer up to two more pitches on each axis, up to 16 grids. Each grid
             // spans exactly min to max, so the spacing is the extent divided by the count.
             for (int i = -1; i < 3; i++)
                 for (int j = -1; j < 3; j++)
                 {
                     var variationPinsX = pinsX + i;
                     var variationPinsY = pinsY + j;
+                    if (variationPinsX < 1 || variationPinsY < 1)
+                        continue;
 
                     float delta_x = (maxX - minX) / (variationPinsX);
                     float delta_y = (maxY - minY) / (variationPinsY);
