@@ -214,6 +214,9 @@ namespace HR600Algorithm
             {
                 data[i] = hist.QueryValue1D(i);
             }
+            hist.Dispose();
+            inverseMask.Dispose();
+            imageGrey.Dispose();
 
             // Zero iterations leaves the raw histogram; each pass uses SmoothingNeighbors.
             for (int p = 0; p < parameters.SmoothingIterations; p++)
