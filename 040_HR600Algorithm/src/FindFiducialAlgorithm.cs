@@ -132,6 +132,8 @@ namespace HR600Algorithm
 
         private IplImage[] tempImage = new IplImage[0];
 
+        private int scratchIndex;
+
         public FindFiducialAlgorithm()
         {
         }
@@ -585,6 +587,7 @@ namespace HR600Algorithm
                         foreach (CannyParameters parameter in this.parameters.CannyParameters)
                         {
                             CvPoint2D32f? center;
+                            scratchIndex = imageCount;
                             AlgorithmResult tempResult = CannyAlgorithm(tempImage[imageCount], parameter, out center);
                             // AlgorithmResult values are ordered by how far a candidate got
                             // through the checks, so taking the larger value keeps the furthest
@@ -601,6 +604,7 @@ namespace HR600Algorithm
                         foreach (ThresholdParameters parameter in this.parameters.ThresholdParameters)
                         {
                             CvPoint2D32f? center;
+                            scratchIndex = imageCount;
                             AlgorithmResult tempResult = ThresholdAlgorithm(tempImage[imageCount], parameter, out center);
                             algorithmResult2 = (algorithmResult2 < tempResult) ? tempResult : algorithmResult2;
                             if (center != null)
@@ -720,6 +724,7 @@ namespace HR600Algorithm
             imgResize = (newWidth * (1 / (double)channel.ROI.Width) + newHeight * (1 / (double)channel.ROI.Height)) / 2;
 
             bool imagesFlowed = ResizeImage(channel, ref tempImage, newWidth, newHeight, parameters.Smoothing);
+            this.tempImage[scratchIndex] = tempImage;
 
 
             if (imagesFlowed)
@@ -761,6 +766,7 @@ namespace HR600Algorithm
             imgResize = (newWidth * (1 / (double)channel.ROI.Width) + newHeight * (1 / (double)channel.ROI.Height)) / 2;
 
             bool imagesFlowed = ResizeImage(channel, ref tempImage, newWidth, newHeight, parameters.Smoothing);
+            this.tempImage[scratchIndex] = tempImage;
 
             if (imagesFlowed)
             {
@@ -782,7 +788,7 @@ namespace HR600Algorithm
 
             if (center != null)
             {
-                center = ((CvPoint2D32f)center) * (float)(1.0 / imgResize) - new CvPoint2D32f(offset, offset);
+                center = ((CvPoint2D32f)center) * (float)(1.0 / imgResize) + new CvPoint2D32f(offset, offset);
             }
             return retval;
         }
