@@ -225,6 +225,7 @@ namespace HR600Algorithm
             // Has the same size, depth and channel count as the masked gray image, and receives
             // the united pin region drawn at 255.
             debugOverlayImage = new IplImage(sourceImage.Size, sourceImage.Depth, sourceImage.NChannels);
+            debugOverlayImage.SetZero();
             unitedRegion.Draw(debugOverlayImage, 255);
             // Drawn over a copy of the original input. Colors are in OpenCV BGR order, so the
             // contour is red and the box is green.
