@@ -222,6 +222,7 @@ namespace HR600Algorithm
 		private IplImage ExtendTemplate(IplImage template, int x, int y, int width, int height)
 		{
 			IplImage templateImage = new IplImage(width, height, template.Depth, template.NChannels);
+			templateImage.Zero();
 			// The template must lie fully inside width x height at (x, y), since the copy needs
 			// the ROI and the source to be the same size.
 			CvRect templateRoi = new CvRect(x, y, template.Width, template.Height);
