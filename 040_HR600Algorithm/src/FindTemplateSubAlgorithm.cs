@@ -346,9 +346,14 @@ namespace HR600Algorithm
             {
                roi.Height = translationImage.Height - roi.Y - 1;
             }
-            translationImage.SetROI(roi);
-            rotatedTemplate.Copy(translationImage);
-            translationImage.ResetROI();
+            if (roi.Width > 0 && roi.Height > 0)
+            {
+               translationImage.SetROI(roi);
+               rotatedTemplate.SetROI(new CvRect(0, 0, roi.Width, roi.Height));
+               rotatedTemplate.Copy(translationImage);
+               rotatedTemplate.ResetROI();
+               translationImage.ResetROI();
+            }
 
             var translatedTemplateRoi = OcvRegionSharp.Treshold(translationImage, 20, 255);
 
