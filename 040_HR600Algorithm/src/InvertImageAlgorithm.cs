@@ -108,6 +108,7 @@ namespace HR600Algorithm
 
             // Create the masked image
             IplImage masked_image = new IplImage(image.Size, image.Depth, image.NChannels);
+            masked_image.Set(new CvScalar(0, 0, 0));
             
             // Only pixels where the mask is non-zero are copied, so the mask must match the image
             // size and be a single-channel 8-bit image.
