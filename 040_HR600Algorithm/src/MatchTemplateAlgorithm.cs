@@ -211,7 +211,8 @@ namespace HR600Algorithm
         {
             foreach (var tmp in AllResultImages)
             {
-                tmp.Dispose();
+                if (tmp != null)
+                    tmp.Dispose();
             }
         }
 
@@ -258,7 +259,11 @@ namespace HR600Algorithm
             // ROI.
             if ((!_parameters.CreateRoiFromComponentBox) && (TargetRoi.Left > 0 || TargetRoi.Top > 0))
             {
-                PaintBorderAroundRoiBlack();
+                // An unset (empty) BlackRoi would paint the whole target black.
+                if (BlackRoi.Width > 0 && BlackRoi.Height > 0)
+                {
+                    PaintBorderAroundRoiBlack();
+                }
                 if (BlackenEverythingButRoi == true)
                 {
                     // Everything outside BlackRoi is black now, so the whole image is searched.
@@ -446,7 +451,7 @@ namespace HR600Algorithm
             IplImage[] rotatedTemplates, resultImages;
             if (numberOfRotations == 1)
             {
-                rotationTemp = 0;
+                rotationTemp = _parameters.StartRotation;
             }
             else
             {
@@ -512,7 +517,7 @@ namespace HR600Algorithm
 
                 for (int i = 0; i < values.Length; i++)
                 {
-                    if (values[i] < value)
+                    if (values[i] >= 0 && values[i] < value)
                     {
                         value = values[i];
                         index = i;
