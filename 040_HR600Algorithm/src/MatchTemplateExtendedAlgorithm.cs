@@ -533,11 +533,11 @@ namespace HR600Algorithm
             float deltaY = templateCenterY - InputComponentOBB.Center.Y;
             for (int i = 0; i < imageCount; ++i)
             {
-                // Image i belongs to the coarse sweep angle -RotationToleranceRough + i *
-                // RotationStepRough. With the defaults, i = 0 gives -45, i = 45 gives 0 and i = 90
-                // gives +45. This relies on the matcher producing one result image per step in
+                // Image i belongs to the coarse sweep angle StartRotation - RotationToleranceRough
+                // + i * RotationStepRough. With the defaults, i = 0 gives -45, i = 45 gives 0 and
+                // i = 90 gives +45. This relies on the matcher producing one result image per step in
                 // that order.
-                float rotation = -_parameters.RotationToleranceRough + i * _parameters.RotationStepRough;
+                float rotation = _startRotation - _parameters.RotationToleranceRough + i * _parameters.RotationStepRough;
                 for (int j = 0; j < _parameters.NumberOfBestLocationsPerImage; ++j)
                 {
                     double bestValue = bestValues[i][j];
@@ -563,8 +563,8 @@ namespace HR600Algorithm
             int resizedHeight = InputTargetImage.Height / _parameters.ReductionDivisor;
             targetImageResized = new IplImage(resizedWidth, resizedHeight, InputTargetImage.Depth,
                                               InputTargetImage.NChannels);
-            componentImageResized = new IplImage(resizedWidth, resizedHeight, InputTargetImage.Depth,
-                                                 InputTargetImage.NChannels);
+            componentImageResized = new IplImage(resizedWidth, resizedHeight, InputComponentImage.Depth,
+                                                 InputComponentImage.NChannels);
             InputTargetImage.Resize(targetImageResized);
             InputComponentImage.Resize(componentImageResized);
         }
@@ -783,7 +783,7 @@ namespace HR600Algorithm
                     float rotation;
                     double correlation;
                     bool recheckSucceeded = TemplateMatchingWithFullResolution(
-                        rotatedTemplates[i], -_parameters.RotationToleranceRough + i*_parameters.RotationStepRough, bestLocations[i][j],
+                        rotatedTemplates[i], _startRotation - _parameters.RotationToleranceRough + i*_parameters.RotationStepRough, bestLocations[i][j],
                         out translationX, out translationY, out rotation, out correlation);
 
                     if (recheckSucceeded)
