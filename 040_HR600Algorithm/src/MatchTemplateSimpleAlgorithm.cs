@@ -442,7 +442,10 @@ namespace HR600Algorithm
                 int numberOfImages = allResultImages.Length;
                 for (int i = 0; i < numberOfImages; ++i)
                 {
-                    allResultImages[i].Dispose();
+                    if (allResultImages[i] != null)
+                    {
+                        allResultImages[i].Dispose();
+                    }
                 }
             }
 
@@ -726,12 +729,12 @@ namespace HR600Algorithm
 
                 // set start rotation depending on the number of rotation tolerance steps
                 float startRotation;
-                // With a single angle, the template is rotated by 0 whatever StartRotation is, and
-                // the offset computed below is also 0.
+                // With a single angle, the template is rotated by StartRotation alone, and the
+                // offset computed below is 0.
                 if (numberOfRotations == 1)
                 {
                     // find exact angle without error on n*90 degrees
-                    startRotation = 0;
+                    startRotation = parameters.StartRotation;
                 }
                 else
                 {
@@ -813,7 +816,7 @@ namespace HR600Algorithm
                     bestMatchValue = double.MaxValue;
                     for (int i = 0; i < numberOfRotations; ++i)
                     {
-                        if (bestCorrelationValues[i] < bestMatchValue)
+                        if (bestCorrelationLocations[i].X >= 0 && bestCorrelationValues[i] < bestMatchValue)
                         {
                             bestMatchValue = bestCorrelationValues[i];
                             bestMatchIndex = i;
@@ -824,14 +827,14 @@ namespace HR600Algorithm
                 {
                     // find maximum
                     bestMatchIndex = -1;
-                    // After the shift above, every successful value is at least 0, and the
-                    // comparison below is strict. So failed slots (-1) never win, ties keep the
+                    // Failed slots sit at location (-1, -1) and are skipped, and the
+                    // comparison below is strict. So failed slots never win, ties keep the
                     // lowest angle, and if every slot failed the index stays -1 and the range
                     // check returns false.
-                    bestMatchValue = -1;
+                    bestMatchValue = double.MinValue;
                     for (int i = 0; i < numberOfRotations; ++i)
                     {
-                        if (bestCorrelationValues[i] > bestMatchValue)
+                        if (bestCorrelationLocations[i].X >= 0 && bestCorrelationValues[i] > bestMatchValue)
                         {
                             bestMatchValue = bestCorrelationValues[i];
                             bestMatchIndex = i;
@@ -1153,11 +1156,13 @@ namespace HR600Algorithm
                 if (dummy1 < 0 || maxValue < 0)
                 {
                     // Shifts the whole result so its minimum becomes 0: min -0.4 and max 0.9
-                    // become 0 and 1.3. Locations do not move, but the value reported for this
-                    // angle is now measured from this angle's own minimum.
+                    // become 0 and 1.3. Locations do not move, and the values reported are
+                    // taken back to the unshifted scale so angles stay comparable.
                     double absoluteMinus = -Math.Min(dummy1, maxValue);
                     resultImage.AddS(new CvScalar(absoluteMinus), resultImage);
                     resultImage.MinMaxLoc(out dummy1, out maxValue, out dummy2, out maxLocation);
+                    dummy1 -= absoluteMinus;
+                    maxValue -= absoluteMinus;
                 }
 
                 if (matchingMethod == MatchTemplateMethod.SqDiffNormed || matchingMethod == MatchTemplateMethod.SqDiff)
