@@ -283,7 +283,10 @@ namespace HR600Algorithm
 
             // With fullAffine false, OpenCV fits a similarity transform, so the scale is the same
             // along both axes.
-            Cv.EstimateRigidTransform(from, to, matrix, false);
+            if (!Cv.EstimateRigidTransform(from, to, matrix, false))
+            {
+                throw new InvalidOperationException("The transformation between component pins and target pins could not be estimated.");
+            }
 
             return matrix;
         }
