@@ -157,7 +157,7 @@ namespace HR600Algorithm
             double divider = parameters.SymmetryWeight + parameters.EndPositionsWeight + parameters.NumbersWeight 
                 + parameters.CorrelationWeight;
 
-            OutputResult = BaseFunctions.Mean(terms.ToArray()) / divider;
+            OutputResult = BaseFunctions.Mean(terms.ToArray()) * terms.Count / divider;
         }
 
 
