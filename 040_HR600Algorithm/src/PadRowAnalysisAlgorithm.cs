@@ -507,6 +507,7 @@ namespace HR600Algorithm
 
                     if (actDist < minDist1)
                     {
+                        minDist2 = minDist1;
                         minDist1 = actDist;
                     }
                     else if (actDist < minDist2)
@@ -521,6 +522,7 @@ namespace HR600Algorithm
 
                     if (actDist < minDist1)
                     {
+                        minDist2 = minDist1;
                         minDist1 = actDist;
                     }
                     else if (actDist < minDist2)
