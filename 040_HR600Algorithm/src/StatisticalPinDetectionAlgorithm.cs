@@ -291,6 +291,7 @@ namespace HR600Algorithm
             IplImage grayImageMask = BaseFunctions.ConvertToGrayImage(InputMask);
             CvSize imageSize = new CvSize(grayImage.Size.Width, grayImage.Size.Height);
             IplImage imgComponent = new IplImage(imageSize, BitDepth.U8, 1);
+            imgComponent.SetZero();
             // Only pixels under a nonzero mask are copied into imgComponent.
             grayImage.Copy(imgComponent, grayImageMask);
             IplImage preparedInputImage = new IplImage(imageSize, BitDepth.U8, 1);
@@ -649,7 +650,8 @@ namespace HR600Algorithm
             if (_parameters.CopyPinAreasFromRealImage)
             {
                 originalPins2 = new IplImage(drawnPinsFilled.Size, BitDepth.U8, 3);
-                InputImage.Copy(originalPins2, originalPins);
+                originalPins2.SetZero();
+                InputImage.Copy(originalPins2, BaseFunctions.ConvertToGrayImage(originalPins));
                 OutputOverlay = originalPins2;
             }
             else
@@ -922,6 +924,7 @@ namespace HR600Algorithm
 
             var threshold = new IplImage(image.Size, image.Depth, image.NChannels);
             var gradientImage = new IplImage(image.Size, image.Depth, image.NChannels);
+            gradientImage.SetZero();
 
             IplImage grad_x;
             IplImage abs_grad_x;
@@ -1001,7 +1004,7 @@ namespace HR600Algorithm
             var maxVal = floatRanges[0][1];
             var numberBins = histogram.Bins.GetDimSize(0);
             var minDistanceOfMaxima = GetMinDistanceOfMaxima(contourFeature);
-            var maximaIdx = GetHistogramMaxima(histogram, 2, minDistanceOfMaxima, 0, numberBins - 1);
+            var maximaIdx = GetHistogramMaxima(histogram, 2, minDistanceOfMaxima, 0, numberBins);
             // GetHistogramMaxima returns peaks in order of height, not position, so the sort makes
             // index 1 the peak on the right.
             maximaIdx.Sort();
