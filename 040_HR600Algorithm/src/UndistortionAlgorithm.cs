@@ -150,13 +150,13 @@ namespace HR600Algorithm
         }
         
 		/// <summary>
-		/// Does not flag a parameter change, so maps built earlier keep their old size until a
-		/// parameter setter runs.
+		/// Flags a parameter change, so the maps are rebuilt at the new size on the next Execute.
 		/// </summary>
 		public void SetImageDimensions(int width, int height)
 		{
 			imageWidth = width;
 			imageHeight = height;
+			parameters.ParametersHaveChanged = true;
 		}
 
         public IplImage InputDistortedImage
@@ -608,12 +608,12 @@ namespace HR600Algorithm
             CvMat scaleMapY;
             CreateScaleMaps(scalar, imageCenterX, imageCenterY, out scaleMapX, out scaleMapY);
 
-            // Copies are taken because the products are written back into the live maps.
+            // Copies are taken because the sums are written back into the live maps.
             CvMat undistortionMapXScaled = undistortionMapX.Clone();
             CvMat undistortionMapYScaled = undistortionMapY.Clone();
 
-            undistortionMapXScaled.Mul(scaleMapX, undistortionMapX);
-            undistortionMapYScaled.Mul(scaleMapY, undistortionMapY);
+            undistortionMapXScaled.Add(scaleMapX, undistortionMapX);
+            undistortionMapYScaled.Add(scaleMapY, undistortionMapY);
         }
 
         #region Private Methods
