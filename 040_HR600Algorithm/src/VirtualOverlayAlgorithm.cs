@@ -419,7 +419,7 @@ namespace HR600Algorithm
                 // Cloned so later changes to the input image do not reach the overlay until the
                 // inputs are marked changed again.
                 _pinOverlay=targetOverlay.Clone();
-               _targetWithOverlay = CreatePrototyp(_pinOverlay);
+               _targetWithOverlay = CreatePrototyp(_pinOverlay, 3);
                 _coloredPinOverlay = CreatePrototyp(_pinOverlay, 3); // this must be a colored overlay type because the target image ist colored
                 // Must exist before CreateGrayImage, which throws on a null target. It is
                 // single-channel with the overlay's size.
