@@ -502,6 +502,16 @@ namespace HR600Algorithm
             IplImage scaledImage = Scale(rotatedImage);
             IplImage flippedImage = Flip(scaledImage);
 
+            if (!object.ReferenceEquals(rotatedImage, zoomedImage) && !object.ReferenceEquals(rotatedImage, scaledImage))
+            {
+                rotatedImage.Dispose();
+            }
+
+            if (!object.ReferenceEquals(zoomedImage, image) && !object.ReferenceEquals(zoomedImage, scaledImage))
+            {
+                zoomedImage.Dispose();
+            }
+
             return flippedImage;
         }
 
@@ -798,14 +808,24 @@ namespace HR600Algorithm
         #region VisualizationAlgorithm ImageViewer Interface Methods
 
         /// <summary>
-        /// Undoes the display steps in reverse order: window scaling, then rotation, then zoom. The
+        /// Undoes the display steps in reverse order: mirroring, window scaling, then rotation, then zoom. The
         /// result is clamped to the image.
         /// </summary>
         public CvPoint ReverseTransformPointToOriginalImageSpace(int x, int y)
         {
             CvPoint2D32f point = new CvPoint2D32f(x, y);
 
-            // First, convert the window form point, given in [0, windowWidth - 1] and [0, windowHeight - 1] to [0, imageWidth - 1] and [0, imageHeight - 1]
+            if (mirrorLeftRight)
+            {
+                point.X = windowWidth - 1 - point.X;
+            }
+
+            if (mirrorTopDown)
+            {
+                point.Y = windowHeight - 1 - point.Y;
+            }
+
+            // First, convert the window form point, given in [0, windowWidth - 1] and [0, windowHeight - 1] to [0, imageWidth - 1] and [0, imageHeight - 1] (swapped for quarter turns)
             CvPoint2D32f scalePoint = ReverseScalePoint(point);
 
             // Next, take the [0, imageWidth - 1] and [0, imageHeight - 1] point to the original image space through the function of the angle.
@@ -853,8 +873,9 @@ namespace HR600Algorithm
         {
             // For a 1000x800 fitted window and a 1280x1024 image, a click at (500, 400) maps to
             // (640, 512).
-            float scaledX = (point.X / windowWidth) * imageWidth;
-            float scaledY = (point.Y / windowHeight) * imageHeight;
+            bool quarterTurn = (rotation == RotationType.RotateRight90) || (rotation == RotationType.RotateLeft90);
+            float scaledX = (point.X / windowWidth) * (quarterTurn ? imageHeight : imageWidth);
+            float scaledY = (point.Y / windowHeight) * (quarterTurn ? imageWidth : imageHeight);
 
             CvPoint2D32f scaledPoint = new CvPoint2D32f(scaledX, scaledY);
 
@@ -868,14 +889,14 @@ namespace HR600Algorithm
             switch (rotation)
             {
                 case RotationType.RotateRight90:
-                    float tempX2 = imageWidth - 1 - point.X;
+                    float tempX2 = imageHeight - 1 - point.X;
 
                     rotatedPoint.X = point.Y;
                     rotatedPoint.Y = tempX2;
 
                     break;
                 case RotationType.RotateLeft90:
-                    float tempY2 = imageHeight - 1 - point.Y;
+                    float tempY2 = imageWidth - 1 - point.Y;
 
                     rotatedPoint.X = tempY2;
                     rotatedPoint.Y = point.X;
