@@ -55,6 +55,9 @@ namespace Pridanex.WCF.Lib.Ado.Layer
                 newTrans = true;
             }
 
+            uint nNewId = 0;
+            try
+            {
             Stream strm = null;
             var sImageFilename = string.Empty;
             if(!string.IsNullOrEmpty(data.ImageFileName))
@@ -64,7 +67,6 @@ namespace Pridanex.WCF.Lib.Ado.Layer
                 sImageFilename = finfo.Name;
             }
 
-            uint nNewId = 0;
             var sqlTrans = GetTransactionFromDictionary(nTransActionId);
             if (sqlTrans != null)
             {
@@ -87,6 +89,15 @@ namespace Pridanex.WCF.Lib.Ado.Layer
                 }
 
                 nNewId = InsertNewArchivEntry(sqlTrans, data);
+            }
+            }
+            catch
+            {
+                if (newTrans)
+                {
+                    RollbackAndCloseTransactionId(nTransActionId);
+                }
+                throw;
             }
 
             // if transaction was no t provided by parameter commit and clean completly
