@@ -234,7 +234,7 @@ namespace Pridanex.WCF.Lib.Ado.Layer
                     RollbackAndCloseTransactionId(nTransActionId);
             }
 
-            return nNewProfilId;
+            return bRet ? nNewProfilId : 0;
         }
 
         /// <summary>
