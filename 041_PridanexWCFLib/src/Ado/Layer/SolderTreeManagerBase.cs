@@ -758,12 +758,12 @@ namespace Pridanex.WCF.Lib.Ado.Layer
             }
 
             // Copies the branch depth first. When a child cannot be cloned, its remaining siblings
-            // are skipped, and this level still returns the id of its own new node.
+            // are skipped, and this level returns 0 so the caller rolls back.
             foreach (var child in childs)
             {
                 if (CloneTreeNodesToParent(sqlTrans, child, followers, newNode.TreeNodeId) == 0)
                 {
-                    return (newNode.TreeNodeId);
+                    return 0;
                 }
             }
 
@@ -1430,7 +1430,7 @@ namespace Pridanex.WCF.Lib.Ado.Layer
                 // The user's root node is found by type 1 and the user id, and the whole branch
                 // below it is searched for solder profil nodes at any depth.
                 userNode.TreeNodeId = GetTreeNodeId(sqlTrans, userNode.TreeNodeType, userNode.ObjectId);
-                var followingIds = GetNodeFollowerProfilTreeIds(sqlTrans, userNode);
+                var followingIds = userNode.TreeNodeId > 0 ? GetNodeFollowerProfilTreeIds(sqlTrans, userNode) : new List<uint>();
                 if (followingIds.Count > 0)
                 {
                     var idFilter = GetFilterTokenFromList(followingIds);
@@ -1484,10 +1484,10 @@ namespace Pridanex.WCF.Lib.Ado.Layer
             }
             catch (Exception e)
             {
-                // On any database error this returns null instead of an empty list. Callers read
-                // Count on the result directly.
+                // On any database error the exception is logged and passed on to the caller.
+                // Callers read Count on the result directly.
                 LoggerService.Instance.LogException(MethodBase.GetCurrentMethod().DeclaringType, MethodBase.GetCurrentMethod().Name, e);
-                return null;
+                throw;
             }
             finally
             {
@@ -1674,7 +1674,7 @@ namespace Pridanex.WCF.Lib.Ado.Layer
                 var cmd = "SELECT T_PRO_ProfilTree.C001, T_PRO_TreeNodes.C000 as C100, T_PRO_TreeNodes.C001 AS C101, T_PRO_TreeNodes.C002 AS C102 ";
                 cmd += "FROM T_PRO_ProfilTree INNER JOIN T_PRO_TreeNodes ON T_PRO_ProfilTree.C002 = T_PRO_TreeNodes.C000 ";
                 // Only direct children of the container (parent equals its node id) are returned,
-                // not profiles in nested containers. Returns null on error.
+                // not profiles in nested containers. Errors are logged and passed on to the caller.
                 cmd += "WHERE T_PRO_ProfilTree.C001 = " + containerNode.TreeNodeId + " and T_PRO_TreeNodes.C001 = " + Convert.ToString(2);
 
 				var command = new SqlCommand(cmd, sqlTrans.Connection, sqlTrans);
@@ -1696,7 +1696,7 @@ namespace Pridanex.WCF.Lib.Ado.Layer
 			{
 				LoggerService.Instance.LogException(MethodBase.GetCurrentMethod().DeclaringType,
 												MethodBase.GetCurrentMethod().Name, e);
-				return null;
+				throw;
 			}
 			finally
 			{
