@@ -199,7 +199,7 @@ namespace Pridanex.WCF.Lib.Ado.Tabels
                 DataTable recordTable = new DataTable(TableName);
                 da.Fill(recordTable);
                 DataRow rw = recordTable.Rows[0];
-                string filename = Convert.ToString(rw["C002"]);
+                string filename = Path.GetFileName(Convert.ToString(rw["C002"]));
                 byte[] imageData = (byte[])rw["C005"];
                 int nLength = imageData.Length;
                 
