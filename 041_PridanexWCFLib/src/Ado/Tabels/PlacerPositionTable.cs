@@ -220,7 +220,10 @@ namespace Pridanex.WCF.Lib.Ado.Tabels
 
             try
             {
-                this.ExecuteDatabaseStatement(sqlTrans, sql);
+                if (!this.ExecuteDatabaseStatement(sqlTrans, sql))
+                {
+                    return false;
+                }
             }
             catch (Exception ex)
             {
@@ -239,7 +242,10 @@ namespace Pridanex.WCF.Lib.Ado.Tabels
 
             try
             {
-                this.ExecuteDatabaseStatement(sqlTrans, sql);
+                if (!this.ExecuteDatabaseStatement(sqlTrans, sql))
+                {
+                    return false;
+                }
             }
             catch (Exception ex)
             {
