@@ -258,7 +258,7 @@ namespace Pridanex.WCF.Lib.Ado.Tabels
 
             try
             {
-                this.ExecuteDatabaseStatement(sqlTrans, sql);
+                if (!this.ExecuteDatabaseStatement(sqlTrans, sql)) return false;
             }
             catch (Exception ex)
             {

@@ -78,7 +78,10 @@ namespace Pridanex.WCF.Lib.Ado.Tabels
             var sql = "DELETE From " + TableName + @" Where C000 = " + Convert.ToString(nId);
             try
             {
-                ExecuteDatabaseStatement(sqlTrans, sql);
+                if (!ExecuteDatabaseStatement(sqlTrans, sql))
+                {
+                    return false;
+                }
             }
             catch (Exception ex)
             {

@@ -41,7 +41,7 @@ namespace Pridanex.WCF.Lib.Ado.Tabels
 					statement += "0";
 				statement += ")";
 
-				this.ExecuteDatabaseStatement(sqlTrans, statement);
+				if (!this.ExecuteDatabaseStatement(sqlTrans, statement)) return false;
 			}
 			catch (Exception exc)
 			{
@@ -81,7 +81,7 @@ namespace Pridanex.WCF.Lib.Ado.Tabels
 
 			try
 			{
-				this.ExecuteDatabaseStatement(sqlTrans, statement);
+				if (!this.ExecuteDatabaseStatement(sqlTrans, statement)) return false;
 			}
 			catch (Exception exc)
 			{
@@ -106,7 +106,7 @@ namespace Pridanex.WCF.Lib.Ado.Tabels
 			{
 				string statement = "DELETE From " + TableName + " Where C000 in (" + ToIdList(ids) + ")";
 
-				this.ExecuteDatabaseStatement(sqlTrans, statement);
+				if (!this.ExecuteDatabaseStatement(sqlTrans, statement)) return false;
 			}
 			catch (Exception exc)
 			{
@@ -124,7 +124,7 @@ namespace Pridanex.WCF.Lib.Ado.Tabels
 				string idList = ToIdList(ids);
 				string statement = "DELETE From " + TableName + " Where C001 in (" + idList + ") or C002 in (" + idList + ")";
 
-				this.ExecuteDatabaseStatement(sqlTrans, statement);
+				if (!this.ExecuteDatabaseStatement(sqlTrans, statement)) return false;
 			}
 			catch (Exception exc)
 			{

@@ -322,7 +322,7 @@ namespace Pridanex.WCF.Lib.Ado.Tabels
 
 			try
 			{
-				this.ExecuteDatabaseStatement(sqlTrans, statement);
+				if (!this.ExecuteDatabaseStatement(sqlTrans, statement)) return false;
 			}
 			catch (Exception exc)
 			{
@@ -340,7 +340,7 @@ namespace Pridanex.WCF.Lib.Ado.Tabels
 
 			try
 			{
-				this.ExecuteDatabaseStatement(sqlTrans, statement);
+				if (!this.ExecuteDatabaseStatement(sqlTrans, statement)) return false;
 			}
 			catch (Exception exc)
 			{
@@ -358,7 +358,7 @@ namespace Pridanex.WCF.Lib.Ado.Tabels
 
 			try
 			{
-				this.ExecuteDatabaseStatement(sqlTrans, statement);
+				if (!this.ExecuteDatabaseStatement(sqlTrans, statement)) return false;
 			}
 			catch (Exception exc)
 			{
@@ -376,7 +376,7 @@ namespace Pridanex.WCF.Lib.Ado.Tabels
 
 			try
 			{
-				this.ExecuteDatabaseStatement(sqlTrans, statement);
+				if (!this.ExecuteDatabaseStatement(sqlTrans, statement)) return false;
 			}
 			catch (Exception exc)
 			{

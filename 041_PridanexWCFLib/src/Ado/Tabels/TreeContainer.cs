@@ -98,7 +98,7 @@ namespace Pridanex.WCF.Lib.Ado.Tabels
                             " Where C000 in (" + ids + ")";
             try
             {
-                ExecuteDatabaseStatement(sqlTrans, sqlStr);
+                if (!ExecuteDatabaseStatement(sqlTrans, sqlStr)) return false;
             }
             catch (Exception ex)
             {

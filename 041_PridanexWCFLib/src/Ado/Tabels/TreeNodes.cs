@@ -36,7 +36,7 @@ namespace Pridanex.WCF.Lib.Ado.Tabels
                 sqlStr += Convert.ToString(nId) + ",";
                 sqlStr += Convert.ToString(type) + ",";
                 sqlStr += Convert.ToString(objectId) + ")";
-                ExecuteDatabaseStatement(sqlTrans, sqlStr);
+                if (!ExecuteDatabaseStatement(sqlTrans, sqlStr)) return 0;
             }
             catch (Exception ex)
             {
@@ -124,7 +124,7 @@ namespace Pridanex.WCF.Lib.Ado.Tabels
                             " Where C000 in (" + ids + ")";
             try
             {
-                ExecuteDatabaseStatement(sqlTrans, sqlStr);
+                if (!ExecuteDatabaseStatement(sqlTrans, sqlStr)) return false;
             }
             catch (Exception ex)
             {

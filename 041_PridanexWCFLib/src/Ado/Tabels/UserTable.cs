@@ -240,7 +240,7 @@ namespace Pridanex.WCF.Lib.Ado.Tabels
                 sqlstatement += " C009 = GETDATE(), ";
                 sqlstatement += " C010 = 1 ";
                 sqlstatement += " Where C000 = " + Convert.ToString(id);
-                ExecuteDatabaseStatement(sqlTrans, sqlstatement);
+                if (!ExecuteDatabaseStatement(sqlTrans, sqlstatement)) return false;
             }
             catch (Exception ex)
             {
@@ -257,7 +257,7 @@ namespace Pridanex.WCF.Lib.Ado.Tabels
                 string sqlstatement = "Update " + TableName;
                 sqlstatement += " Set C010 = 0 ";
                 sqlstatement += " Where C000 = " + Convert.ToString(id);
-                ExecuteDatabaseStatement(sqlTrans, sqlstatement);
+                if (!ExecuteDatabaseStatement(sqlTrans, sqlstatement)) return false;
             }
             catch (Exception ex)
             {
@@ -334,7 +334,7 @@ namespace Pridanex.WCF.Lib.Ado.Tabels
                 string sqlstatement = "Update " + TableName;
                 sqlstatement += " Set C012 = 1 ";
                 sqlstatement += " Where C000 = " + Convert.ToString(id);
-                ExecuteDatabaseStatement(sqlTrans, sqlstatement);
+                if (!ExecuteDatabaseStatement(sqlTrans, sqlstatement)) return false;
             }
             catch (Exception ex)
             {
@@ -351,7 +351,7 @@ namespace Pridanex.WCF.Lib.Ado.Tabels
                 string sqlstatement = "Update " + TableName;
                 sqlstatement += " Set C012 = 0 ";
                 sqlstatement += " Where C000 = " + Convert.ToString(id);
-                ExecuteDatabaseStatement(sqlTrans, sqlstatement);
+                if (!ExecuteDatabaseStatement(sqlTrans, sqlstatement)) return false;
             }
             catch (Exception ex)
             {
