@@ -117,6 +117,7 @@ namespace EvdeNo.SelreVan
                     var memoryStream1 = new MemoryStream(docSettingByteStream) { Position = 0 };
                     memoryStream1.Flush();
                     var binaryFormatter1 = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
+                    binaryFormatter1.Binder = new DocSettingsBinder();
                     docSettings = (PridanexDocumentSettings)binaryFormatter1.Deserialize(memoryStream1);
                 }
                 catch (Exception ex)
@@ -135,6 +136,7 @@ namespace EvdeNo.SelreVan
                         var memoryStream1 = new MemoryStream(docSettingByteStream) { Position = 0 };
                         memoryStream1.Flush();
                         var binaryFormatter1 = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
+                        binaryFormatter1.Binder = new DocSettingsBinder();
                         // ReSharper disable BCE0013
                         var old = (DocSettings)binaryFormatter1.Deserialize(memoryStream1);
                         // ReSharper restore BCE0013
@@ -222,7 +224,7 @@ namespace EvdeNo.SelreVan
                 new SqlParameter("TimeSpan", TimeSpan));
             command.Parameters.Add(
                 new SqlParameter("TrackingCode", TrackingCode ?? string.Empty));
-            command.Parameters.Add(new SqlParameter("Description", Description));
+            command.Parameters.Add(new SqlParameter("Description", (object)Description ?? DBNull.Value));
             command.Parameters.Add(new SqlParameter("ArchivDate", SqlDbType.DateTime)
             {
                 Value = ArchivDate
@@ -253,6 +255,22 @@ namespace EvdeNo.SelreVan
         public void SetMaxIdPlusOne(IDataReader reader)
         {
             Id = (reader[0] != null) ? reader.GetInt64(0) + 1 : 1;
+        }
+
+        /// <summary>
+        /// Lets the formatter build only the document settings types and the plain values they hold.
+        /// </summary>
+        private sealed class DocSettingsBinder : System.Runtime.Serialization.SerializationBinder
+        {
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                var type = Type.GetType(typeName + ", " + assemblyName);
+                if (type == null || !(type.Assembly == typeof(PridanexDocumentSettings).Assembly || type.IsPrimitive || type == typeof(string)))
+                {
+                    throw new System.Runtime.Serialization.SerializationException("Type not allowed: " + typeName);
+                }
+                return type;
+            }
         }
     }
 }

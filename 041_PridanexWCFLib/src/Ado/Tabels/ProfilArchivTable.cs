@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.IO;
 using System.Data;
@@ -186,6 +187,7 @@ namespace Pridanex.WCF.Lib.Ado.Tabels
                         streamIn.Flush();
                         // Erzeutgen des Formatters
                         BinaryFormatter docSer = new BinaryFormatter();
+                        docSer.Binder = new DocSettingsBinder();
                         _logger.Debug("Try to deserialize DocSettings. setobj.Length" + docSetArr.Length);
                         // Deserialisieren des Objektes
                         archiveObj.DocSetting = (DocSettings)docSer.Deserialize(streamIn);
@@ -208,6 +210,39 @@ namespace Pridanex.WCF.Lib.Ado.Tabels
             return archiveObj;
         }
         
+        internal sealed class DocSettingsBinder : SerializationBinder
+        {
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                Type type = Type.GetType(typeName + ", " + assemblyName);
+                if (type == null || !IsAllowed(type))
+                {
+                    throw new SerializationException("Type not allowed: " + typeName);
+                }
+                return type;
+            }
+
+            private static bool IsAllowed(Type type)
+            {
+                if (type.IsArray)
+                {
+                    return IsAllowed(type.GetElementType());
+                }
+                if (type.Assembly == typeof(DocSettings).Assembly || type.IsPrimitive || type.IsEnum
+                    || type == typeof(string) || type == typeof(decimal) || type == typeof(DateTime)
+                    || type == typeof(TimeSpan) || type == typeof(Guid))
+                {
+                    return true;
+                }
+                if (type.IsGenericType && type.Assembly == typeof(object).Assembly
+                    && (type.Namespace == "System.Collections.Generic" || type.GetGenericTypeDefinition() == typeof(Nullable<>)))
+                {
+                    return type.GetGenericArguments().All(IsAllowed);
+                }
+                return false;
+            }
+        }
+
         private string GetDefaultArchivQueryString()
         {
             string sqlStatement = "SELECT T_PRO_TrackingArchiv.C000, T_PRO_TrackingArchiv.C001, T_PRO_TrackingArchiv.C002, T_PRO_TrackingArchiv.C003, T_PRO_TrackingArchiv.C004, T_PRO_TrackingArchiv.C005, T_PRO_TrackingArchiv.C006, T_PRO_TrackingArchiv.C008, ";

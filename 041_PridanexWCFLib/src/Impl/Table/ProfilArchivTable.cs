@@ -174,6 +174,7 @@ namespace Pridanex.WCF.Lib.Impl.Table
             var memStream = new MemoryStream(byteArray) { Position = 0 };
             memStream.Flush();
             var bf = new BinaryFormatter();
+            bf.Binder = new Pridanex.WCF.Lib.Ado.Tabels.ProfilArchivTable.DocSettingsBinder();
             archiv.DocSetting = (DocSettings)bf.Deserialize(memStream);
           }
         }
