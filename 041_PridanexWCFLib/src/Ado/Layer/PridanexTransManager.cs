@@ -62,7 +62,7 @@ namespace Pridanex.WCF.Lib.Ado.Layer
 
         foreach (SqlTransaction trans in transList)
         {
-          if (trans != null && trans.Connection.State == ConnectionState.Open)
+          if (trans != null && trans.Connection != null && trans.Connection.State == ConnectionState.Open)
             RollbackAndCloseTransaction(trans);
         }
       }

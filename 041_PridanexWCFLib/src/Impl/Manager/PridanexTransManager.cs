@@ -55,7 +55,7 @@ namespace Pridanex.WCF.Lib.Impl.Manager
                 {
                     // Null entries are skipped, and only transactions whose connection is still
                     // open are rolled back.
-                    if ((sqlTrans != null) && (sqlTrans.Connection.State == ConnectionState.Open))
+                    if ((sqlTrans != null) && (sqlTrans.Connection != null) && (sqlTrans.Connection.State == ConnectionState.Open))
                     {
                         RollbackAndCloseTransaction(sqlTrans);
                     }
