@@ -186,7 +186,7 @@ namespace Pridanex.WCF.Lib.Impl.Table
         var maxindex = byteArray.GetUpperBound(0);
         
         // open new file to hold image
-        var tmpFile = Path.Combine(sOutputPath, filename);
+        var tmpFile = Path.Combine(sOutputPath, Path.GetFileName(filename));
         fileWriter = new FileStream(tmpFile, FileMode.Create, FileAccess.Write);
         fileWriter.Write(byteArray, 0, maxindex + 1);
 
