@@ -165,7 +165,7 @@ namespace Pridanex.WCF.Lib.Impl.Table
             string sSql = string.Format("Select * From {0} Where C009 = (Select Max(C009) From {0})", TableName);
             var user = GetUserBySqlStatement(sqlTrans, sSql);
 
-            if (user.bUserDeprecated || user.bUserBlocked)
+            if (user == null || user.bUserDeprecated || user.bUserBlocked)
             {
                 return null;
             }
