@@ -56,6 +56,8 @@ namespace SqlServerStandIn
             _conn.CreateFunction("sysdatetime", () => SqlValues.FormatDate(DateTime.Now));
             _conn.CreateFunction("getutcdate", () => SqlValues.FormatDate(DateTime.UtcNow));
             _conn.CreateFunction("newid", () => SqlValues.FormatGuid(Guid.NewGuid()));
+            // SQLite's own LIKE takes [ literally; SQL Server reads [_] as a literal _.
+            _conn.CreateFunction("like", (string pattern, string value) => SqlValues.Like(pattern, value));
             _conn.CreateFunction("datepart", (string part, string date) => SqlValues.DatePart(part, date));
             _conn.CreateFunction("charindex", (string find, string text) => text == null || find == null ? (long?)null : text.IndexOf(find, StringComparison.OrdinalIgnoreCase) + 1);
             _conn.CreateFunction("serverproperty", (string name) => ServerProperty(name));

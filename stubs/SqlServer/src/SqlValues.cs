@@ -24,6 +24,29 @@ namespace SqlServerStandIn
 
         public static string FormatGuid(Guid g) { return g.ToString("D").ToUpperInvariant(); }
 
+        /// <summary>value LIKE pattern as SQL Server matches it: % and _ as wildcards, [...] and [^...] as one character of a set, case-insensitive.</summary>
+        public static long? Like(string pattern, string value)
+        {
+            if (pattern == null || value == null) return null;
+            var rx = new StringBuilder("^");
+            for (int i = 0; i < pattern.Length; i++)
+            {
+                char c = pattern[i];
+                int close = c == '[' ? pattern.IndexOf(']', i + 2) : -1;
+                if (c == '%') rx.Append(".*");
+                else if (c == '_') rx.Append('.');
+                else if (close > 0)
+                {
+                    string set = pattern.Substring(i + 1, close - i - 1);
+                    bool not = set.StartsWith("^");
+                    rx.Append(not ? "[^" : "[").Append(Regex.Escape(not ? set.Substring(1) : set)).Append(']');
+                    i = close;
+                }
+                else rx.Append(Regex.Escape(c.ToString()));
+            }
+            return Regex.IsMatch(value, rx.Append('$').ToString(), RegexOptions.IgnoreCase | RegexOptions.Singleline) ? 1 : 0;
+        }
+
         public static long? DatePart(string part, string date)
         {
             DateTime d;
