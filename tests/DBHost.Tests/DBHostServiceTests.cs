@@ -158,6 +158,28 @@ namespace DBHost.Tests
         }
 
         [Fact]
+        public void ProfilThatCannotBeHungIntoTheTreeIsNotReportedAsStored()
+        {
+            var client = Connect();
+            var profilId = client.InsertNewProfil(0, new ProfilDataObj { Guid = Guid.NewGuid().ToString(), sProfilName = "SOIC 8" }, 0);
+            Assert.Equal(0u, profilId);
+        }
+
+        [Fact]
+        public void UserWithoutTreeNodeSeesNoOtherUsersProfils()
+        {
+            var client = Connect();
+            var userId = client.AddNewUser(0, new AppUser { sUserName = "carl-" + Guid.NewGuid().ToString("N").Substring(0, 8), sPassword = "geheim", nUserGroup = 1 });
+            Assert.Equal(1, client.GetRootUserNodesCount(userId, false));
+            var userNode = uint.Parse(client.GetUserNodeByIndex(0).Split('|')[0]);
+            var profilId = client.InsertNewProfil(0, new ProfilDataObj { Guid = Guid.NewGuid().ToString(), sProfilName = "TSSOP 20" }, userNode);
+            Assert.NotEqual(0u, profilId);
+            Assert.Contains(profilId.ToString(), client.GetUserSolderProfilFilter(userId).Split(','));
+
+            Assert.Equal("0", client.GetUserSolderProfilFilter(999999u));
+        }
+
+        [Fact]
         public void SettingWrittenByCodeReadsBack()
         {
             var client = Connect();

@@ -218,6 +218,11 @@ namespace HR600.Tests
             motor.ReleaseLimits();
             motor.ManualDriveRight();
             Assert.Equal(new[] { "#1y1\r", "#1d1\r", "#1p5\r", "#1A\r" }, sent);
+
+            // A first relative move loads driving set 1 before it sends its direction.
+            var first = new List<string>();
+            Motor(first).MoveRelative(-30);
+            Assert.Equal(new[] { "#1y1\r", "#1J0\r", "#1d1\r", "#1p1\r", "#1s30\r", "#1A\r" }, first);
         }
 
         [Fact]

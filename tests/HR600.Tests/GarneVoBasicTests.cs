@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Security.Cryptography;
+using System.Threading;
 using GarneVo.Basic;
 using Xunit;
 
@@ -36,6 +37,23 @@ namespace HR600.Tests
         }
 
         [Fact]
+        public void CsvWriterKeepsLinesAfterAWriteAndTrailingEmptyFields()
+        {
+            var file = Path.GetTempFileName();
+            File.Delete(file);
+            var writer = new CsvWriter(file);
+            writer.Write("header", "");
+            for (var i = 0; i < 10; i++)
+            {
+                writer.WriteLine(i, "x", "");
+            }
+            var lines = File.ReadAllLines(file);
+            Assert.Equal(11, lines.Length);
+            Assert.Equal("header;", lines[0]);
+            Assert.Equal("9;x;", lines[10]);
+        }
+
+        [Fact]
         public void MutexQueueKeepsOrderAndRefusesWhenFull()
         {
             var queue = new MutexQueue(2);
@@ -48,6 +66,25 @@ namespace HR600.Tests
             Assert.True(queue.Reset(100));
             Assert.False(queue.HasValues());
             Assert.False(queue.Remove(ref element, 100));
+        }
+
+        [Fact]
+        public void MutexQueueAppendOnAFullQueueLetsAnotherThreadRemove()
+        {
+            var queue = new MutexQueue(1);
+            Assert.True(queue.Append(new MutexQueue.ThreadElement { Action = 1 }, 100));
+            var appended = false;
+            var producer = new Thread(() => appended = queue.Append(new MutexQueue.ThreadElement { Action = 2 }, 2000));
+            producer.Start();
+            Thread.Sleep(200);
+
+            var element = new MutexQueue.ThreadElement();
+            Assert.True(queue.Remove(ref element, 100));
+            Assert.Equal(1, element.Action);
+            producer.Join();
+            Assert.True(appended);
+            Assert.True(queue.Remove(ref element, 100));
+            Assert.Equal(2, element.Action);
         }
 
         [Fact]

@@ -673,6 +673,26 @@ namespace HR600.Tests
         }
 
         [Fact]
+        public void CreateCompTemplateClipsTheWindowAtTheImageEdge()
+        {
+            var dir = TempDir();
+            var create = new CreateCompTemplateAlgorithm();
+            var image = Gray(200, 200, 10);
+            create.InputSavePath = dir;
+            create.InputComponentImage = image;
+            create.OriginalComponentImage = image.Clone();
+            create.InputBox = new CvBox2D(new CvPoint2D32f(180, 180), new CvSize2D32f(40, 30), 0);
+            create.InputLightIdx = 1;
+            create.Execute();
+
+            // The 60 px window starts at (150, 150); only 50 px are left to each edge.
+            Assert.Equal(AlgorithmResults.Success, create.Result);
+            Assert.Equal(50, create.OutputComponentTemplate.Width);
+            var stored = LoadTemplateParameters(dir, "componentTemplate.xml");
+            Assert.Equal(new[] { 150, 150, 50, 50 }, new[] { stored.X, stored.Y, stored.Width, stored.Height });
+        }
+
+        [Fact]
         public void CreateTargetTemplateLimitsGrowthAndClipsToTheImage()
         {
             var dir = TempDir();
@@ -949,6 +969,23 @@ namespace HR600.Tests
             validation.InputPadNumbers = new[] { 5, 5, 5 };
             validation.Execute();
             Assert.Equal(0.0, validation.OutputResult);
+        }
+
+        [Fact]
+        public void MatchingValidationGivesOneForFullyAgreeingPads()
+        {
+            var start = new[] { new CvPoint2D32f(71, 54), new CvPoint2D32f(145, 71), new CvPoint2D32f(127, 145), new CvPoint2D32f(54, 127) };
+            var end = new[] { new CvPoint2D32f(127, 54), new CvPoint2D32f(145, 127), new CvPoint2D32f(71, 145), new CvPoint2D32f(54, 71) };
+            var validation = new MatchingValidationAlgorithm
+            {
+                InputPinStartPositions = start, InputPinEndPositions = end, InputPinNumbers = new[] { 5, 5, 5, 5 }, InputPinDistances = new[] { 14.0, 14, 14, 14 },
+                InputPadStartPositions = start, InputPadEndPositions = end, InputPadNumbers = new[] { 5, 5, 5, 5 }, InputPadDistances = new[] { 14.0, 14, 14, 14 },
+                InputCorrelation = 1.0
+            };
+            validation.Execute();
+
+            // Symmetry, end positions, numbers and correlation are all 1, each with weight 1.
+            Assert.Equal(1.0, validation.OutputResult, 3);
         }
 
         [Fact]

@@ -126,6 +126,11 @@ namespace HR600.Tests
             Assert.True(_data.SaveData(loaded));
             Assert.Equal("changed", _data.GetUserByName("anna").Description);
 
+            // A _ in the name is no wildcard: "anna_1" is found, not the earlier "annax1".
+            Assert.True(_data.SaveData(NewUser("annax1")));
+            Assert.True(_data.SaveData(NewUser("anna_1")));
+            Assert.Equal("anna_1", _data.GetUserByName("anna_1").Name);
+
             Assert.True(_data.Delete(loaded));
             Assert.Null(_data.GetUserByName("anna"));
         }
@@ -185,6 +190,13 @@ namespace HR600.Tests
             var savedLeaf = nodes.Single(n => ((ISqlPridanexProfileTreeNode)n).Id == ((ISqlPridanexProfileTreeNode)leaf).Id);
             Assert.Equal(profile.Guid, ((IPridanexProfile)savedLeaf.Data).Guid);
             Assert.Equal(((ISqlPridanexProfileTreeNode)folder).Id, ((ISqlPridanexProfileTreeNode)savedLeaf.Parent).Id);
+
+            // A copied folder is saved with a copy of its child under the copy.
+            var copy = folder.Clone(_data);
+            Assert.True(_data.SaveData(copy));
+            var copiedLeaf = _data.AllPridanexProfileTreeNodes.Single(n => n.Parent != null && ((ISqlPridanexProfileTreeNode)n.Parent).Id == ((ISqlPridanexProfileTreeNode)copy).Id);
+            Assert.Equal(profile.Guid, ((IPridanexProfile)copiedLeaf.Data).Guid);
+            Assert.True(_data.Delete(copy));
 
             Assert.True(_data.Delete(folder));
             Assert.DoesNotContain(_data.AllPridanexProfileTreeNodes, n => ((ISqlPridanexProfileTreeNode)n).Id == ((ISqlPridanexProfileTreeNode)leaf).Id);

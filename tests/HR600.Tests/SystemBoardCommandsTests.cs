@@ -238,6 +238,43 @@ namespace HR600.Tests
         }
 
         [Fact]
+        public void AnalogSensorInfoState_ExecutedTwiceWhileOn_RaisesOneEventPerInfoPackage()
+        {
+            var board = _fixture.Board;
+            var info = SetAnalogSensorInfoState.Instance;
+            var values = new BlockingCollection<float[]>();
+            EventHandler handler = (s, e) => values.Add(info.SensorValues.ToArray());
+            info.NewValueReached += handler;
+            try
+            {
+                info.TimeOutSeconds = 15;
+                info.InfoOn = true;
+                board.Answer = r => new[] { SystemBoardPeer.Reply(r, 0x3F, new byte[0], r.TicketNumber) };
+                Assert.True(_fixture.Controller.Execute(info));
+
+                board.Answer = r => new[]
+                {
+                    SystemBoardPeer.Reply(r, 0x3F, new byte[0], r.TicketNumber),
+                    SystemBoardPeer.Reply(r, 0x2F, Words(4771, 4531, 4371, 1234), r.TicketNumber)
+                };
+                Assert.True(_fixture.Controller.Execute(info));
+                // Both switch-on requests reached the board.
+                Assert.NotNull(board.Next(f => f.Length > 9 && f[10] == 0x3F));
+                Assert.NotNull(board.Next(f => f.Length > 9 && f[10] == 0x3F));
+
+                float[] first, second;
+                Assert.True(values.TryTake(out first, 10000));
+                Assert.Equal(new[] { 25f, 10f, 0f, 1234f }, first);
+                Assert.False(values.TryTake(out second, 1000));
+            }
+            finally
+            {
+                info.InfoOn = false;
+                info.NewValueReached -= handler;
+            }
+        }
+
+        [Fact]
         public void Simulation_StartSolder_NeedsProfileThenStepsPhasesWithEvents()
         {
             // a simulation no profile has been sent to yet (the singleton keeps the one 008's solder

@@ -131,7 +131,8 @@ namespace HR600.Tests
             var bus = new ModBus2Ftdi("21052005");
             const string good = ":020000021000EC\n:100000000102030405060708090A0B0C0D0E0F1068\n:020000022000DC\n:00000001FF\n";
             const string tooLong = ":020000021000EC\n:1100000001020304050607080900A0B0C0D0E0F10FF68\n:020000022000DC\n:00000001FF\n";
-            Assert.True(bus.StartFirmwareUpdate(IntPtr.Zero, good, 1));
+            // No device answers the bootloader, so no page is acknowledged and the update fails.
+            Assert.False(bus.StartFirmwareUpdate(IntPtr.Zero, good, 1));
             Assert.False(bus.StartFirmwareUpdate(IntPtr.Zero, tooLong, 1));
         }
 

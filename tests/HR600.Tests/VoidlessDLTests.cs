@@ -91,6 +91,20 @@ namespace HR600.Tests
         }
 
         [Fact]
+        public void SaveRecipeData_AgainWithoutAParameter_DropsItFromTheFile()
+        {
+            var recipe = Recipe(Param("Heat", "Si152:OUTP:HEAT:TEMP", "5"), Param("Vacuum", "Si152:OUTP:VAC:STAT", "ON"));
+            _dl.SaveRecipeData(ref recipe, "R1");
+            recipe._listOfCommands.RemoveAt(1);
+
+            _dl.SaveRecipeData(ref recipe, "R1");
+
+            var loaded = new Commands();
+            _dl.LoadRecipeCommands(ref loaded, "R1");
+            Assert.Equal(new[] { "Heat" }, loaded._listOfCommands.Select(p => p._name));
+        }
+
+        [Fact]
         public void DeleteRecipeData_DeletesTheLoadedRecipe_AndFailsWhenItIsGone()
         {
             var recipe = Recipe(Param("Heat", "Si152:OUTP:HEAT:TEMP", "5"));

@@ -142,6 +142,7 @@ namespace HRSoft2.Tests
             Assert.Equal(PositioningMode.Absolute, parameterSet.PositioningMode);
             Assert.Equal(5000u, parameterSet.MaxSpeed);
             Assert.True(parameterSet.DirectionOfRotationClockwise);
+            Assert.Equal(-100, parameterSet.TargetPosition);
         }
 
         // ---- MotionControlConnection

@@ -210,6 +210,21 @@ namespace HRSoft2.Tests
             Assert.Equal(new[] { profile, copy }, screen.Profiles.Cast<IPridanexProfileEntity>());
         }
 
+        [Fact]
+        public void Copy_OfAProfileThatAlreadyHasACopy_GetsTheNextNumber()
+        {
+            var profile = new PridanexProfileEntity { ProfileName = "Reflow", ProfileType = ProfileType.Profile, HeaterHeadPosition = PridanexHeaterHeadPositionType.Distance30mm };
+            var firstCopy = new PridanexProfileEntity { ProfileName = "Reflow Copy (1)", ProfileType = ProfileType.Profile, HeaterHeadPosition = PridanexHeaterHeadPositionType.Distance30mm };
+            var profiles = new ProfileManager { Profiles = new List<IPridanexProfileEntity> { profile, firstCopy } };
+            var screen = (ManagementViewModel)Container(profiles, new EventAggregator(), new Texts()).Resolve(typeof(ManagementViewModel), null);
+            Assert.Same(profile, screen.SelectedProfile);
+
+            screen.CopyProfileCommand.Execute(null);
+
+            Assert.True(SpinWait.SpinUntil(() => profiles.Saved.Count == 1, 30000));
+            Assert.Equal("Reflow Copy (2)", profiles.Saved[0].ProfileName);
+        }
+
         // ---------- profile base: time zone selection while navigated to ----------
 
         [Fact]
@@ -277,6 +292,20 @@ namespace HRSoft2.Tests
             vm.AbortCommand.Execute(null);
             Assert.True(vm.CloseWindow);
             Assert.Null(vm.NewProfile);
+        }
+
+        [Fact]
+        public void Templates_ListTheSnPbSoakZoneTemplateInTheLastSlot()
+        {
+            var lfSoakZone = new PridanexProfileEntity { ProfileName = "LF basic- soak zone", ProfileType = ProfileType.Template };
+            var snPbSoakZone = new PridanexProfileEntity { ProfileName = "SnPb basic \u2013 soak zone", ProfileType = ProfileType.Template };
+            var profiles = new ProfileManager { Profiles = new List<IPridanexProfileEntity> { lfSoakZone, snPbSoakZone } };
+
+            var vm = new ShowProfileTemplatesViewModel(profiles, null);
+
+            Assert.Equal(8, vm.ProfileTemplateList.Count);
+            Assert.Same(lfSoakZone, vm.ProfileTemplateList[3]);
+            Assert.Same(snPbSoakZone, vm.ProfileTemplateList[7]);
         }
     }
 
