@@ -38,10 +38,8 @@ namespace DBHost.Tests
 
         public void Dispose()
         {
-            // The client's channel is closed while the service still listens: otherwise 029's
-            // finalizer closes it against the stopped service, now and then fails and shows a
-            // message box on the finalizer thread, which no one closes, and xunit's unload of the
-            // test domain waits for ever.
+            // The client's channel is closed while the service still listens, as a client does
+            // before its host goes away.
             ZaldeTo.Instance.CloseConnection();
             Domain.DoCallBack(ServiceInDomain.Stop);
             Domain.DoCallBack(SqlInDomain.Stop);
