@@ -366,20 +366,9 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel.CrashReport
         /// <returns></returns>
         private async Task ExecuteSaveCommandAsync()
         {
-            try
-            {
-                await this.CreateStreamAsync().ConfigureAwait(false);
-            }
-            catch (OperationCanceledException)
-            {
-                this.Action = null;
-                this.CloseWindow = true;
-                return;
-            }
             // Action false means save locally, and true means send. The caller reads Action after
             // the window closes.
-            this.Action = false;
-            this.CloseWindow = true;
+            await this.CreateStreamAndCloseAsync(false).ConfigureAwait(false);
         }
 
         /// <summary>
@@ -388,18 +377,25 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel.CrashReport
         /// <returns></returns>
         private async Task ExecuteSendCommandAsync()
         {
+            await this.CreateStreamAndCloseAsync(true).ConfigureAwait(false);
+        }
+
+        /// <summary>
+        ///     Creates the stream and closes the window with the given action; a cancelled stream
+        ///     closes it with no action.
+        /// </summary>
+        private async Task CreateStreamAndCloseAsync(bool action)
+        {
             try
             {
                 await this.CreateStreamAsync().ConfigureAwait(false);
+                this.Action = action;
             }
             catch (OperationCanceledException)
             {
                 this.Action = null;
-                this.CloseWindow = true;
-                return;
             }
 
-            this.Action = true;
             this.CloseWindow = true;
         }
 

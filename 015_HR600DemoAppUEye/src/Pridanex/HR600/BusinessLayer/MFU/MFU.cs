@@ -1106,13 +1106,7 @@ namespace Pridanex.HR600.BusinessLayer.MFU
                     // Sums and counter are cleared after a completed run or a failed tick, so the
                     // next run averages fresh samples only.
                     this.Statuslbl.Text = "";
-                    this._summe1 = 0;
-                    this._summe2 = 0;
-                    this._summe3 = 0;
-                    this._summeCh0 = 0;
-                    this._summeCh1 = 0;
-                    this._summeCh2 = 0;
-                    this._loopCounter = 0;
+                    this.ResetRun();
                 }
                 else
                 {
