@@ -115,7 +115,10 @@ namespace Pridanex.HRSoft.Framework.Device.CalnoMex.Algorithms
 
                 _intrinsicCamMat.Dispose();
                 _distorsionCamMat.Dispose();
-                return undistortedImage.ToBitmap();
+                Bitmap result = undistortedImage.ToBitmap();
+                comparedImage.Dispose();
+                undistortedImage.Dispose();
+                return result;
             }
             return null;
         }
@@ -213,7 +216,7 @@ namespace Pridanex.HRSoft.Framework.Device.CalnoMex.Algorithms
                     }
                 }
             }
-            if (!usedHandleFile && !detetected)
+            if (!usedHandleFile)
             {
                 ellipse.Size = _segmentedImage.Size;
                 ellipse.Center.X = _segmentedImage.Width / 2;
@@ -290,14 +293,14 @@ namespace Pridanex.HRSoft.Framework.Device.CalnoMex.Algorithms
         private void GenerateROIGrid()
         {
             // The step is the span divided by the gap count, which needs at least two marks. For
-            // example, a start X of 100, an end X of 500 and NumberOfFiducialsInCol of 5 give a
+            // example, a start X of 100, an end X of 500 and NumberOfFiducialsInRow of 5 give a
             // step of 100.
             _fiducialStepWidth = Math.Abs(PatternEndPoint.X - PatternStartPoint.X);
-            _fiducialStepWidth /= NumberOfFiducialsInCol - 1;
+            _fiducialStepWidth /= NumberOfFiducialsInRow - 1;
 
             _fiducialStepHeight = Math.Abs(PatternStartPoint.Y - PatternEndPoint.Y);
 
-            _fiducialStepHeight /= NumberOfFiducialsInRow - 1;
+            _fiducialStepHeight /= NumberOfFiducialsInCol - 1;
 
             for (int row = 0; row < NumberOfFiducialsInCol; row++)
             {
