@@ -50,17 +50,17 @@ namespace Pridanex.HRSoft.Framework.Device.CalnoMex.Algorithms
         public PixelShiftAlgorithm(IPixelShiftAlgorithm pixelShiftAlgorithm)
         {
             GreenThreshold = pixelShiftAlgorithm.GreenThreshold;
-            InputRedImage = pixelShiftAlgorithm.InputRedImage;
-            InputGreenImage = pixelShiftAlgorithm.InputGreenImage;
+            InputRedImage = pixelShiftAlgorithm.InputRedImage == null ? null : CloneBitmap(pixelShiftAlgorithm.InputRedImage);
+            InputGreenImage = pixelShiftAlgorithm.InputGreenImage == null ? null : CloneBitmap(pixelShiftAlgorithm.InputGreenImage);
             AlgStatus = pixelShiftAlgorithm.AlgStatus;
-            OutputGreenImage = pixelShiftAlgorithm.OutputGreenImage;
-            OutputRedImage = pixelShiftAlgorithm.OutputRedImage;
+            OutputGreenImage = pixelShiftAlgorithm.OutputGreenImage == null ? null : CloneBitmap(pixelShiftAlgorithm.OutputGreenImage);
+            OutputRedImage = pixelShiftAlgorithm.OutputRedImage == null ? null : CloneBitmap(pixelShiftAlgorithm.OutputRedImage);
             PixelOffsetX = pixelShiftAlgorithm.PixelOffsetX;
             PixelOffsetY = pixelShiftAlgorithm.PixelOffsetY;
             RedThreshold = pixelShiftAlgorithm.RedThreshold;
             SelectedOptic = pixelShiftAlgorithm.SelectedOptic;
-            ThresholdGreenImage = pixelShiftAlgorithm.ThresholdGreenImage;
-            ThresholdRedImage = pixelShiftAlgorithm.ThresholdRedImage;
+            ThresholdGreenImage = pixelShiftAlgorithm.ThresholdGreenImage == null ? null : CloneBitmap(pixelShiftAlgorithm.ThresholdGreenImage);
+            ThresholdRedImage = pixelShiftAlgorithm.ThresholdRedImage == null ? null : CloneBitmap(pixelShiftAlgorithm.ThresholdRedImage);
         }
         #endregion Constructors
 
@@ -377,6 +377,7 @@ namespace Pridanex.HRSoft.Framework.Device.CalnoMex.Algorithms
                 inputImage.CvtColor(imgGrayLevel, ColorConversion.BgrToGray);
 
                 imgCanny = new IplImage(inputImage.Size, inputImage.Depth, 1);
+                imgCanny.SetZero();
                 imgGrayLevel.SetROI(rectROI);
                 imgCanny.SetROI(rectROI);
                 imgGrayLevel.Copy(imgCanny);
@@ -391,6 +392,7 @@ namespace Pridanex.HRSoft.Framework.Device.CalnoMex.Algorithms
                 down.PyrUp(imgCanny);
 
                 imgCanny.SetROI(rectROI);
+                thresholdImage.SetZero();
                 thresholdImage.SetROI(rectROI);
                 // Otsu picks the threshold inside the ROI.
                 imgCanny.Threshold(thresholdImage, 0, 255, ThresholdType.Otsu);
