@@ -67,6 +67,7 @@ namespace Pridanex.HRSoft.Framework.Device.CalnoMex.Algorithms
         private IplImage _outputImageTop;
         #endregion
         private double ransacReprojThreshold;
+        private bool _searchPinDetectionRects;
         #endregion
 
         #region Properties
@@ -273,6 +274,7 @@ namespace Pridanex.HRSoft.Framework.Device.CalnoMex.Algorithms
             CvRect rect;
             CvBox2D ellipse;
 
+            _searchPinDetectionRects = false;
             // If no mark passes the width test, the centre of the whole image is stored for this
             // motor position.
             DetectFiducialFromPipette(processImage, motorPosType, out fiducialPoint, out fiducialRadius, out rect,
@@ -301,6 +303,7 @@ namespace Pridanex.HRSoft.Framework.Device.CalnoMex.Algorithms
             CvRect rect;
             CvBox2D ellipse;
 
+            _searchPinDetectionRects = true;
             DetectFiducialFromPipette(processImage, motorPosType, out fiducialPoint, out fiducialRadius, out rect,
                 out ellipse, 30);
             _imagePtsBottomPinDetection.Add(ellipse.Center);
@@ -504,26 +507,27 @@ namespace Pridanex.HRSoft.Framework.Device.CalnoMex.Algorithms
             // grayImage matches processImage in size but has one channel, so only the ROI area
             // gets valid content.
             var grayImage = new IplImage(processImage.Size, BitDepth.U8, 1);
+            grayImage.SetZero();
             var testROIRect = new CvRect();
             if (motorPosType == MotorPositionsOnGlasType.TopRight)
             {
-                testROIRect = _bottomGlasTopRightRect;
+                testROIRect = _searchPinDetectionRects ? _bottomPinDetectionTopRightRect : _bottomGlasTopRightRect;
             }
             else if (motorPosType == MotorPositionsOnGlasType.TopLeft)
             {
-                testROIRect = _bottomGlasTopLeftRect;
+                testROIRect = _searchPinDetectionRects ? _bottomPinDetectionTopLeftRect : _bottomGlasTopLeftRect;
             }
             else if (motorPosType == MotorPositionsOnGlasType.Center)
             {
-                testROIRect = _bottomGlasCenterRect;
+                testROIRect = _searchPinDetectionRects ? _bottomPinDetectionCenterRect : _bottomGlasCenterRect;
             }
             else if (motorPosType == MotorPositionsOnGlasType.BottomRight)
             {
-                testROIRect = _bottomGlasBottomRightRect;
+                testROIRect = _searchPinDetectionRects ? _bottomPinDetectionBottomRightRect : _bottomGlasBottomRightRect;
             }
             else if (motorPosType == MotorPositionsOnGlasType.BottomLeft)
             {
-                testROIRect = _bottomGlasBottomLeftRect;
+                testROIRect = _searchPinDetectionRects ? _bottomPinDetectionBottomLeftRect : _bottomGlasBottomLeftRect;
             }
             // Both images share the ROI, so conversion and copy touch only the search rectangle.
             grayImage.SetROI(testROIRect);
@@ -702,8 +706,8 @@ namespace Pridanex.HRSoft.Framework.Device.CalnoMex.Algorithms
             double ix = pt.X;
             double iy = pt.Y;
             var p = 1 / ((double)hMat[2 * 3 + 0] * ix + (double)hMat[2 * 3 + 1] * iy + (double)hMat[2 * 3 + 2]);
-            transformedPt.X = (int)(((double)hMat[0 * 3 + 0] * ix + (double)hMat[0 * 3 + 1] * iy + (double)hMat[0 * 3 + 2]) * p);
-            transformedPt.Y = (int)(((double)hMat[1 * 3 + 0] * ix + (double)hMat[1 * 3 + 1] * iy + (double)hMat[1 * 3 + 2]) * p);
+            transformedPt.X = (float)(((double)hMat[0 * 3 + 0] * ix + (double)hMat[0 * 3 + 1] * iy + (double)hMat[0 * 3 + 2]) * p);
+            transformedPt.Y = (float)(((double)hMat[1 * 3 + 0] * ix + (double)hMat[1 * 3 + 1] * iy + (double)hMat[1 * 3 + 2]) * p);
         }
         private void PrepareBottomGlasSearchROIsInformation()
         {
