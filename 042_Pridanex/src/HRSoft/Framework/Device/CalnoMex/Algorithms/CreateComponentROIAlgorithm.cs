@@ -95,6 +95,7 @@ namespace Pridanex.HRSoft.Framework.Device.CalnoMex.Algorithms
 
         //Dispose unused resources
         if(imgOutPutDemoGray != null) imgOutPutDemoGray.Dispose();
+        if(processImage != null) processImage.Dispose();
       }
     }
 
@@ -237,6 +238,7 @@ namespace Pridanex.HRSoft.Framework.Device.CalnoMex.Algorithms
       // 255 minus each pixel swaps the Otsu result, so dark areas become white foreground for
       // FindContours.
       whiteImage.Sub(image, invertedImage);
+      whiteImage.Dispose();
 
       return invertedImage;
     }
