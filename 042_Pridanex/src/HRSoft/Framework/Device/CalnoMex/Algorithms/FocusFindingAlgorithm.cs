@@ -101,6 +101,8 @@ namespace Pridanex.HRSoft.Framework.Device.CalnoMex.Algorithms
                 _inputRedImage = BitmapConverter.ToIplImage(InputRedImage);
                 _inputImageReduced = Cv.CreateImage(_inputRedImage.Size, _inputRedImage.Depth,
                    _inputRedImage.NChannels);
+                // Only the window is copied in below, so the rest is cleared first.
+                _inputImageReduced.SetZero();
                
                
                 _inputRedImage.SetROI(roiRect);
@@ -158,13 +160,13 @@ namespace Pridanex.HRSoft.Framework.Device.CalnoMex.Algorithms
                 // neighbouring corners are used instead.
                 if (Math.Abs(Convert.ToInt32(box[1].Y - box[0].Y)) != 0)
                 {
-                    roiRect2.Width = Math.Abs(Convert.ToInt32(box[1].Y) - Convert.ToInt32(box[0].Y));
-                    roiRect2.Height = Math.Abs(Convert.ToInt32(box[3].X) - Convert.ToInt32(box[0].X));
+                    roiRect2.Height = Math.Abs(Convert.ToInt32(box[1].Y) - Convert.ToInt32(box[0].Y));
+                    roiRect2.Width = Math.Abs(Convert.ToInt32(box[3].X) - Convert.ToInt32(box[0].X));
                 }
                 else
                 {
-                    roiRect2.Width = Math.Abs(Convert.ToInt32(box[2].Y) - Convert.ToInt32(box[1].Y));
-                    roiRect2.Height = Math.Abs(Convert.ToInt32(box[0].X) - Convert.ToInt32(box[1].X));
+                    roiRect2.Height = Math.Abs(Convert.ToInt32(box[2].Y) - Convert.ToInt32(box[1].Y));
+                    roiRect2.Width = Math.Abs(Convert.ToInt32(box[0].X) - Convert.ToInt32(box[1].X));
                 }
                 // The rectangle is centred on the box. Integer halving means a centre X of 400
                 // with width 201 gives X = 300.
@@ -174,9 +176,16 @@ namespace Pridanex.HRSoft.Framework.Device.CalnoMex.Algorithms
                 // The red channel is split again from the unmodified window because the mask above
                 // has overwritten the first copy.
                 _inputImageReduced.Split(null, null, _imageReducedComponentROI, null);
-                _imageReducedComponentROI.SetROI(roiRect2);
-                FocusValue = CalculateFocusValue(_imageReducedComponentROI);
-                _imageReducedComponentROI.ResetROI();
+                if (roiRect2.Width > 0 && roiRect2.Height > 0)
+                {
+                    _imageReducedComponentROI.SetROI(roiRect2);
+                    FocusValue = CalculateFocusValue(_imageReducedComponentROI);
+                    _imageReducedComponentROI.ResetROI();
+                }
+                else
+                {
+                    FocusValue = 0;
+                }
                 _inputRedImageReduced.DrawRect(roiRect2, new CvScalar(255, 255, 255));
                 _inputRedImageReduced.Resize(_redImageReducedComponentROIResized);
 
@@ -391,6 +400,8 @@ namespace Pridanex.HRSoft.Framework.Device.CalnoMex.Algorithms
            
             CvSeq<CvPoint> testContours;
             int countCapsulesContour = img.FindContours(Capsulestorage, out testContours, CvContour.SizeOf, ContourRetrieval.CComp);
+            if (testContours != null)
+            {
             testContours = Cv.ApproxPoly(testContours, CvContour.SizeOf, Capsulestorage, ApproxPolyMethod.DP, 3, true);
           
                 Cv.DrawContours(img, testContours, CvColor.White, CvColor.Green, 2, 3, LineType.AntiAlias);
@@ -400,6 +411,7 @@ namespace Pridanex.HRSoft.Framework.Device.CalnoMex.Algorithms
             CvRect capsuleBBX = Cv.BoundingRect(testContours);            
             //Draw a white rectangle around the whole blob to make sure it encapsulate
             Cv.Rectangle(img, capsuleBBX, new CvScalar(255, 255, 255));
+            }
             maxBox = new CvBox2D(new CvPoint2D32f(0, 0), new CvSize2D32f(0, 0), 0);
             CvBox2D[] maxBoxes = new CvBox2D[4];
             float[] maxVals = new float[4];
