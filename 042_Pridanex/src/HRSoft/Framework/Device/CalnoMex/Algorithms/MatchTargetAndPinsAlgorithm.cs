@@ -170,6 +170,7 @@ namespace Pridanex.HRSoft.Framework.Device.CalnoMex.Algorithms
                         i++;
                         lineWidth = c.BoundingRect().Width;
                     }
+                    Array.Resize(ref closePoints, i);
 
                     if (closePoints.Length > 1)
                     {
@@ -387,8 +388,8 @@ namespace Pridanex.HRSoft.Framework.Device.CalnoMex.Algorithms
                 var dminValue = -Math.Min(dMinVal, matchValue);
                 resultImage.AddS(new CvScalar(dminValue), resultImage);
 
-                // Find min and max of the template match
-                resultImage.MinMaxLoc(out dMinVal, out matchValue, out dLocMin, out matchLocation);
+                // Find the locations of min and max of the template match; the unshifted values are kept
+                resultImage.MinMaxLoc(out _, out _, out dLocMin, out matchLocation);
             }
 
             // For SqDiff and SqDiffNormed the minimum correlation value is the correct best match
@@ -522,8 +523,8 @@ namespace Pridanex.HRSoft.Framework.Device.CalnoMex.Algorithms
                    targetImageHeight, matchRotations[i], fSubRegionGrowValue);
                if (rotatedTemplates[i] == null)
                {
-                   // This is marked with -1 so the selection loop never prefers it over a
-                   // successful match.
+                   // This is marked with -1, and its result image stays null, so the selection
+                   // loop never picks it.
                    matchValues[i] = -1;
                    matchLocations[i] = new CvPoint(-1, -1);
                    return;
@@ -577,11 +578,14 @@ namespace Pridanex.HRSoft.Framework.Device.CalnoMex.Algorithms
             double iMaxValue = -1;
             var iIndex = 0;
             var iIterRot = iStartRotation;
+            // Square-difference scores are best when lowest.
+            var lowerIsBetter = MatchMethod == MatchMethodType.SqDiff || MatchMethod == MatchMethodType.SqDiffNormed;
             while (iIndex < matchValues.Length)
             {
                 // The strict comparison keeps the first of equal scores, which is the lowest
                 // rotation.
-                if (matchValues[iIndex] > iMaxValue)
+                if (resultImages[iIndex] != null && (iMaxIndex < 0 ||
+                    (lowerIsBetter ? matchValues[iIndex] < iMaxValue : matchValues[iIndex] > iMaxValue)))
                 {
                     iMaxValue = matchValues[iIndex];
                     iMaxIndex = iIndex;
@@ -589,6 +593,16 @@ namespace Pridanex.HRSoft.Framework.Device.CalnoMex.Algorithms
 
                 iIndex++;
                 iIterRot++;
+            }
+
+            if (iMaxIndex < 0)
+            {
+                // No rotation matched, so the unrotated template is kept with no rotation or offset.
+                bestTemplate = rotatedTemplates[-iStartRotation]?.Clone();
+                rotation = bestRotationOffset;
+                translationX = bestLocation.X;
+                translationY = bestLocation.Y;
+                return;
             }
 
             bestLocation = matchLocations[iMaxIndex];
