@@ -161,10 +161,10 @@ namespace Pridanex.HRSoft.Framework.Device.CalnoMex.Algorithms
                 var avgWidth = (float)sumWidth / ContourFound;
                 var avgHeight = (float)sumHeight / ContourFound;
 
-                // The test counts all contours, not the points kept below. The hull of the
-                // centroids is drawn as a closed outline on a blank image. With three contours or
-                // fewer, the image itself is searched instead.
-                if (closePoints.Length > 3)
+                // The test counts the points kept below. The hull of the centroids is drawn as a
+                // closed outline on a blank image. With three points or fewer, the image itself is
+                // searched instead.
+                if (closePoints.Count(p => p.X > 0 && p.Y > 0) > 3)
                 {
                     var points = new List<CvPoint>();
                     foreach (var closePoint in closePoints)
@@ -232,8 +232,9 @@ namespace Pridanex.HRSoft.Framework.Device.CalnoMex.Algorithms
                             var componentROI = ComponentROI;
                             // The ComponentROI part is copied into a new image of the same depth
                             // and channels, and InputImage's ROI is reset right after.
-                            ComponentSearchROIImage = new IplImage(componentROI.Size, InputImage.Depth, InputImage.NChannels);
-                            InputImage.SetROI(ComponentROI);
+                            InputImage.SetROI(componentROI);
+                            ComponentROI = InputImage.GetROI();
+                            ComponentSearchROIImage = new IplImage(ComponentROI.Size, InputImage.Depth, InputImage.NChannels);
                             Cv.Copy(InputImage, ComponentSearchROIImage);
                             InputImage.ResetROI();
 
