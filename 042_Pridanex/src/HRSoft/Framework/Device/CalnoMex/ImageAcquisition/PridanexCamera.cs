@@ -381,13 +381,23 @@ namespace Pridanex.HRSoft.Framework.Device.CalnoMex.ImageAcquisition
                         case CameraTriggerType.Continuous:
                             // StartImageAcquisitionTask already writes the new mode, so
                             // SetProperty below finds it equal and raises no change notification
-                            // for Continuous.
+                            // for Continuous. Idle has stopped the loop, so it starts again from
+                            // there as from SingleGrabMode.
+                            if (_runMode == CameraTriggerType.Idle)
+                            {
+                                _runMode = CameraTriggerType.SingleGrabMode;
+                            }
+
                             StartImageAcquisitionTask();
                             break;
 
                         case CameraTriggerType.SingleGrabMode:
                             // This sets the mode to Idle first, and SetProperty then moves it to
                             // SingleGrabMode with a notification.
+                            StopImageAcquisitionTask();
+                            break;
+
+                        case CameraTriggerType.Idle:
                             StopImageAcquisitionTask();
                             break;
                     }
@@ -592,8 +602,9 @@ namespace Pridanex.HRSoft.Framework.Device.CalnoMex.ImageAcquisition
 
         public async Task StartAcquisition()
         {
-            // Connects are serialized. The semaphore is released only in the finally inside
-            // Task.Run, so a second caller waits until this connect attempt has fully finished.
+            // Connects are serialized. The semaphore is released in the finally inside Task.Run,
+            // or at once if the teardown below throws, so a second caller waits until this
+            // connect attempt has fully finished.
             await _startImageAquisitionSemaphore.WaitAsync().ConfigureAwait(false);
 
             // A connected camera is torn down first, so VideoFormat, DeviceFrameRate and the flip
@@ -601,7 +612,15 @@ namespace Pridanex.HRSoft.Framework.Device.CalnoMex.ImageAcquisition
             // connect.
             if (CameraConnected)
             {
-                Disconnect();
+                try
+                {
+                    Disconnect();
+                }
+                catch
+                {
+                    _startImageAquisitionSemaphore.Release();
+                    throw;
+                }
             }
 
             await Task.Run(() =>
@@ -791,9 +810,19 @@ namespace Pridanex.HRSoft.Framework.Device.CalnoMex.ImageAcquisition
         /// </summary>
         private async void DeviceConnectionLost(object sender, ICImagingControl.DeviceLostEventArgs e)
         {
-            Disconnect();
-            Thread.Sleep(1000);
-            await StartAcquisition().ConfigureAwait(false);
+            try
+            {
+                Disconnect();
+                await Task.Delay(1000).ConfigureAwait(false);
+                await StartAcquisition().ConfigureAwait(false);
+            }
+            catch (Exception ex)
+            {
+                if (Logger.IsErrorEnabled)
+                {
+                    Logger.Error(ex);
+                }
+            }
         }
 
         private void Disconnect()
@@ -906,8 +935,7 @@ namespace Pridanex.HRSoft.Framework.Device.CalnoMex.ImageAcquisition
                         Logger.Debug($"Retry camera connection '{CameraName}'", icEx);
                     }
 
-                    InitCamera();
-                    return false;
+                    return InitCamera();
                 }
 
                 if (icEx.ErrorCode == ICException.ErrorCodes.DEVICE_NOT_AVAILABLE)
