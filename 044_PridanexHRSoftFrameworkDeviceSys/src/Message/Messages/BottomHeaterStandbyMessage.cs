@@ -59,8 +59,11 @@ namespace Pridanex.HRSoft.Framework.Device.SystemControl.Message.Messages
             if (PayloadLength == 0)
                 return;
             var index = 0;
-            // Any nonzero first byte gives true; further bytes of a longer reply are ignored.
-            StandbyOn = BitConverter.ToBoolean(Payload.ToArray(), index);
+            // Any nonzero byte gives true; the second byte, when present, is the active state.
+            var payload = Payload.ToArray();
+            StandbyOn = BitConverter.ToBoolean(payload, index++);
+            if (payload.Length > index)
+                StandbyActive = BitConverter.ToBoolean(payload, index);
         }
 
         protected override void SerializePayload()
