@@ -57,10 +57,21 @@ namespace Pridanex.HRSoft.Framework.Device.SystemControl.Message.Messages
         protected override void Deserailize(byte[] data)
         {
             base.Deserailize(data);
-            // The payload must hold at least four bytes, or BitConverter throws. The serial is the
+            // A missing payload or one under four bytes leaves Serial null. The serial is the
             // decimal text of the signed value, so 39 30 00 00 gives "12345" and a negative value
             // gets a minus sign.
-            this.Serial = BitConverter.ToInt32(this.Payload.ToArray(), 0).ToString();
+            if (this.Payload == null)
+            {
+                return;
+            }
+
+            byte[] payload = this.Payload.ToArray();
+            if (payload.Length < 4)
+            {
+                return;
+            }
+
+            this.Serial = BitConverter.ToInt32(payload, 0).ToString();
         }
 
         #endregion
