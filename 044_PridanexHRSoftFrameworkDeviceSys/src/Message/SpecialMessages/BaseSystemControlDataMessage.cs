@@ -68,7 +68,7 @@ namespace Pridanex.HRSoft.Framework.Device.SystemControl.Message.SpecialMessages
 		{
 			get
 			{
-				if (_payload == null || _payload.Count == 0)
+				if ((_payload == null || _payload.Count == 0) && _body == null)
 				{
 					Serialize();
 				}
