@@ -67,6 +67,7 @@ namespace Pridanex.HRSoft.Framework.Device.SystemControl.Protocol
 		{
 			// Only one thread drains the buffer at a time. A caller that finds it busy returns at
 			// once, and the running loop re-checks the buffer after each frame.
+			Interlocked.Exchange(ref _handleMessagesPending, 1);
 			if (!_handleMessageSemaphor.Wait(0))
 			{
 				return;
@@ -74,6 +75,7 @@ namespace Pridanex.HRSoft.Framework.Device.SystemControl.Protocol
 
 			try
 			{
+				Interlocked.Exchange(ref _handleMessagesPending, 0);
 				bool hasUnprocessedData;
 				lock (UnprocessedData)
 				{
@@ -92,7 +94,7 @@ namespace Pridanex.HRSoft.Framework.Device.SystemControl.Protocol
 					// wait for the next receive.
 					if (message == null)
 					{
-						return;
+						break;
 					}
 
 					// handle each received message in its own thread to avoid deadlock
@@ -117,10 +119,16 @@ namespace Pridanex.HRSoft.Framework.Device.SystemControl.Protocol
 			{
 				_handleMessageSemaphor.Release();
 			}
+
+			if (Volatile.Read(ref _handleMessagesPending) == 1)
+			{
+				HandleMessages();
+			}
 		}
 
 		private static readonly log4net.ILog Logger = log4net.LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
 		private readonly SemaphoreSlim _handleMessageSemaphor = new SemaphoreSlim(1, 1);
+		private int _handleMessagesPending;
 		/// <summary>
 		/// The arguments equal ConfirmMessage.MessageLength and
 		/// BaseSystemControlMessage.CheckSumLength.
@@ -169,6 +177,7 @@ namespace Pridanex.HRSoft.Framework.Device.SystemControl.Protocol
 				}
 
 				waitForDoneMessage.Exception = exception;
+				waitForDoneMessage.DoneReceived.Set();
 			}
 		}
 
