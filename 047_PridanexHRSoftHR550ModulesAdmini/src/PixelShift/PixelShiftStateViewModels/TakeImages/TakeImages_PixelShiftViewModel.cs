@@ -108,7 +108,11 @@ namespace Pridanex.HRSoft.HR550.Modules.Administration.ViewModel.PixelShift.Pixe
     public bool PixelShiftValuesCalculated
     {
       get => _pixelShiftValuesCalculated;
-      set => SetProperty(ref _pixelShiftValuesCalculated, value);
+      set
+      {
+        SetProperty(ref _pixelShiftValuesCalculated, value);
+        (_takeImageCommand as DelegateCommand)?.RaiseCanExecuteChanged();
+      }
     }
 
     public BitmapSource RedTeleObjectiv
