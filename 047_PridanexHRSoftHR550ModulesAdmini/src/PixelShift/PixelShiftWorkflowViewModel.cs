@@ -597,10 +597,14 @@ namespace Pridanex.HRSoft.HR550.Modules.Administration.ViewModel.PixelShift
 
             if (oldPixelShiftState != null)
             {
-                // The old group is the first group whose steps contain the old state name. Its
-                // selected step view model is told it is being left before the new group is
-                // chosen.
-                oldPixelShiftGroup = GroupSteps?.FirstOrDefault(group => group.Steps.Any(step
+                // The old group is the current group if it contains the old state name, otherwise
+                // the first group whose steps contain it. Its selected step view model is told it
+                // is being left before the new group is chosen.
+                var currentGroup = CurrentGroupStep;
+                oldPixelShiftGroup = currentGroup != null &&
+                                     currentGroup.Steps.Any(step => step.WorkflowStateType.Equals(oldPixelShiftState.Name))
+                                         ? currentGroup
+                                         : GroupSteps?.FirstOrDefault(group => group.Steps.Any(step
                                                                                              => step
                                                                                                 .WorkflowStateType
                                                                                                 .Equals(oldPixelShiftState
@@ -705,8 +709,13 @@ namespace Pridanex.HRSoft.HR550.Modules.Administration.ViewModel.PixelShift
                 return;
             }
 
-            // The from group is the first group containing the state, as in NavigateToState.
-            var pixelShiftGroupFrom = GroupSteps.FirstOrDefault(group => group.Steps.Any(step
+            // The from group is the current group if it contains the state, otherwise the first
+            // group containing it, as in NavigateToState.
+            var currentGroup = CurrentGroupStep;
+            var pixelShiftGroupFrom = currentGroup != null &&
+                                      currentGroup.Steps.Any(step => step.WorkflowStateType.Equals(fromState.Name))
+                                          ? currentGroup
+                                          : GroupSteps.FirstOrDefault(group => group.Steps.Any(step
                                                                  => step
                                                                     .WorkflowStateType
                                                                     .Equals(fromState
