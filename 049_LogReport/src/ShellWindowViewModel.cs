@@ -214,6 +214,10 @@ namespace LogReport
             {
                 System.Windows.Forms.MessageBox.Show(string.Format("Error:{0}", ex.Message));
             }
+            finally
+            {
+                BusyIndicatorVisibility = false;
+            }
         }
         #endregion
 
@@ -227,8 +231,8 @@ namespace LogReport
         private string _systemInforFileName = @"SystemInformation.txt";
         private string _commentsFileName = "Comments.txt";
         /// <summary>
-        /// Paths collected by InitInformationManagers for ZipAllFiles; cleared after each
-        /// successful save.
+        /// Paths collected by InitInformationManagers for ZipAllFiles; cleared before each collection
+        /// and after each successful save.
         /// </summary>
         private readonly List<string> _allLogFileNameList = new List<string>();
         private readonly List<string> _allParameterFileNameList = new List<string>();
@@ -399,6 +403,8 @@ namespace LogReport
         private void InitInformationManagers()
         {
 
+            _allLogFileNameList.Clear();
+            _allParameterFileNameList.Clear();
             // Must run first: ZipAllFiles reads the comments file path it records.
             WriteComments2File();
             var logDataManager= _container.Resolve<LogDataManager>(); 
