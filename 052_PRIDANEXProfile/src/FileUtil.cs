@@ -12,8 +12,8 @@ namespace PRIDANEX.Profile
         {
             int i = 0;
             // At most 3000 lines fit. A longer file runs past the last slot and is reported like a
-            // read failure. Unfilled slots stay null, and the partly filled array is still
-            // returned.
+            // read failure. Unfilled slots stay null; on a read failure the standard value is
+            // returned instead.
             string[] temp = new string[3000];
 
             try
@@ -34,6 +34,7 @@ namespace PRIDANEX.Profile
                 // stopProcess is false, so the error is recorded and reported but no abort is
                 // raised.
                 ExceptionHandling.OnCallError(ControlError.JavaFileError, ErrorState.Error, false);
+                return standardValue;
             }
 
             return temp;

@@ -90,8 +90,9 @@ namespace HR600.Tests
             ErrorHandling.OnAbortProcess += onAbort;
             try
             {
-                var lines = FileUtil.ReadFile(Path.Combine(_dir, "none.txt"), null);
-                Assert.Null(lines[0]);
+                var standard = new[] { "standard" };
+                var lines = FileUtil.ReadFile(Path.Combine(_dir, "none.txt"), standard);
+                Assert.Same(standard, lines);
                 Assert.Equal(ControlError.JavaFileError, ExceptionHandling.LastError);
                 Assert.False(aborted);
             }
