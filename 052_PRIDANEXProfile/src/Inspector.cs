@@ -169,9 +169,18 @@ namespace PRIDANEX.Profile
         {
           try
           {
-            // Whatever GetValue returns, null included, is passed through unchanged. Only an
-            // exception, including a failed cast of a non-string value, falls back to the default.
-            return (string)xml.GetValue(section, entry);
+            // A missing entry (null) falls back to the default, as does an exception,
+            // including a failed cast of a non-string value.
+            string value = (string)xml.GetValue(section, entry);
+            if (value == null)
+            {
+              xml.SetValue(section, entry, standardValue);
+
+              WriteParameterErrorMessage(section, entry);
+
+              return standardValue;
+            }
+            return value;
           }
           catch (Exception)
           {
@@ -217,8 +226,17 @@ namespace PRIDANEX.Profile
         {
             try
             {
-                // Same pass-through rule as the XML string overload.
-                return (string)ini.GetValue(section, entry);
+                // Same rule as the XML string overload.
+                string value = (string)ini.GetValue(section, entry);
+                if (value == null)
+                {
+                    ini.SetValue(section, entry, standardValue);
+
+                    WriteParameterErrorMessage(section, entry);
+
+                    return standardValue;
+                }
+                return value;
             }
             catch (Exception)
             {

@@ -62,8 +62,8 @@ namespace HR600.Tests
             Assert.Equal(7, current);
             Assert.Equal("7", xml.GetValue("Motor1", "current"));
             Assert.Equal("4", xml.GetValue("Motors", "count"));
-            // A missing string entry is passed through as null, not replaced by the default.
-            Assert.Null(name);
+            // A missing string entry gets the default, as the other types do.
+            Assert.Equal("default", name);
         }
 
         [Fact]
