@@ -183,7 +183,7 @@ namespace Pridanex.HRSoft.Framework.Modules.Rework.ViewModel.Workflow
             {
                 if (_stopCommand == null)
                 {
-                    _stopCommand = DelegateCommand.FromAsyncHandler(ExecuteStopAsync, CanExecute);
+                    _stopCommand = DelegateCommand.FromAsyncHandler(ExecuteStopAsync, () => _motionControlManager.MotionControlState.Connected && _motionControlManager.MotionControlState.IsMotionControlInitialized);
                 }
                 return _stopCommand;
             }
@@ -217,8 +217,8 @@ namespace Pridanex.HRSoft.Framework.Modules.Rework.ViewModel.Workflow
         }
 
         /// <summary>
-        /// One predicate is shared by every fixed height, park and stop, so all of them enable and
-        /// disable together.
+        /// One predicate is shared by every fixed height and park, so all of them enable and
+        /// disable together. Stop only needs a connected and initialized machine.
         /// </summary>
         private bool CanExecute()
         {

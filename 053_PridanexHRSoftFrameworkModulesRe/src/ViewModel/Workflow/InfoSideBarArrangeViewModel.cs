@@ -193,8 +193,9 @@ namespace Pridanex.HRSoft.Framework.Modules.Rework.ViewModel.Workflow
         }
 
         /// <summary>
-        /// Runs again on every language change. It replaces the whole collection and creates new
-        /// flyout view models, so bindings to old items or the old collection stop updating.
+        /// Runs again on every language change. It replaces the whole collection and its items, so
+        /// bindings to old items or the old collection stop updating. The flyout view models hold
+        /// no texts and stay subscribed to the long-lived states, so the first ones are kept.
         /// </summary>
         private void CreateSidebarItems()
         {
@@ -259,7 +260,7 @@ namespace Pridanex.HRSoft.Framework.Modules.Rework.ViewModel.Workflow
             _heatingHeadMotorActionsFlyoutItem = new FlyoutInfoSidebarItem
             {
                 IsEnabled = _motionControlManager.MotionControlState.Connected,
-                FlyoutContent = new FlyoutHeatingHeadPositionsViewModel(_motionControlManager),
+                FlyoutContent = _heatingHeadMotorActionsFlyoutItem?.FlyoutContent ?? new FlyoutHeatingHeadPositionsViewModel(_motionControlManager),
                 Icon = Application.Current.TryFindResource(@"HeatingHeadMovementIcon"),
                 ToolTip = _localizationService.GetStringByKey(@"HeatingHeadMovementToolTipKey"),
                 ToolTipDescription = _localizationService.GetStringByKey(@"HeatingHeadToolTipDescriptionKey")
@@ -268,7 +269,7 @@ namespace Pridanex.HRSoft.Framework.Modules.Rework.ViewModel.Workflow
             _visionBoxLightFlyoutItem = new FlyoutInfoSidebarItem
             {
                 IsEnabled = _systemBoardControlManager.SystemBoardState.Connected,
-                FlyoutContent = new FlyoutVisionBoxViewModel(_systemBoardControlManager),
+                FlyoutContent = _visionBoxLightFlyoutItem?.FlyoutContent ?? new FlyoutVisionBoxViewModel(_systemBoardControlManager),
                 Icon = Application.Current.TryFindResource(@"VisionBoxIcon"),
                 ToolTip = _localizationService.GetStringByKey(@"VisionBoxLightingToolTipKey"),
                 ToolTipDescription = _localizationService.GetStringByKey(@"VisionBoxLightingToolTipDescriptionKey")
@@ -277,7 +278,7 @@ namespace Pridanex.HRSoft.Framework.Modules.Rework.ViewModel.Workflow
             _pipetteMotorActionsFlyoutItem = new FlyoutInfoSidebarItem
             {
                 IsEnabled = _motionControlManager.MotionControlState.Connected,
-                FlyoutContent = new FlyoutMotionControlViewModel(_motionControlManager, _eventAggregator),
+                FlyoutContent = _pipetteMotorActionsFlyoutItem?.FlyoutContent ?? new FlyoutMotionControlViewModel(_motionControlManager, _eventAggregator),
                 Icon = Application.Current.TryFindResource(@"PipetteIcon"),
                 ToolTip = _localizationService.GetStringByKey(@"MotorMovementToolTipKey"),
                 ToolTipDescription = _localizationService.GetStringByKey(@"MotorMovementToolTipDescriptionKey")
