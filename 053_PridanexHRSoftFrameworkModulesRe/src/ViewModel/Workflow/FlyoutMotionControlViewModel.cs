@@ -16,7 +16,7 @@ namespace Pridanex.HRSoft.Framework.Modules.Rework.ViewModel.Workflow
 {
     /// <summary>
     /// Motion flyout: homing, heating-head and pipette jogging, move to contact and stop all. Every
-    /// command except homing needs a connected, initialized and referenced machine.
+    /// command except homing and stop needs a connected, initialized and referenced machine.
     /// </summary>
     internal class FlyoutMotionControlViewModel : BaseViewModel
     {
@@ -199,12 +199,12 @@ namespace Pridanex.HRSoft.Framework.Modules.Rework.ViewModel.Workflow
         }
 
         /// <summary>
-        /// This uses the same predicate as the jog commands, so Stop is disabled until the motors
-        /// are referenced.
+        /// Stop only needs a connected and initialized machine, so it is also available while the
+        /// motors are being referenced.
         /// </summary>
         public ICommand StopMotorCommand
         {
-            get { return _stopMotorCommand ?? (_stopMotorCommand = DelegateCommand.FromAsyncHandler(ExecuteStopMotorAsync, CanExecute)); }
+            get { return _stopMotorCommand ?? (_stopMotorCommand = DelegateCommand.FromAsyncHandler(ExecuteStopMotorAsync, () => _motionControlManager.MotionControlState.Connected && _motionControlManager.MotionControlState.IsMotionControlInitialized)); }
         }
 
 
