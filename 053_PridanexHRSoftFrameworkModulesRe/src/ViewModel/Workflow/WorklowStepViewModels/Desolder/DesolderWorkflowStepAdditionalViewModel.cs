@@ -220,9 +220,9 @@ namespace Pridanex.HRSoft.Framework.Modules.Rework.ViewModel.Workflow.WorklowSte
 
             SaveExposure2File();
 
-            // ConfigureAwait(false) means the rest of this method may run off the UI thread, which
-            // is why the window close below checks dispatcher access.
-            await _pridanexRpcImageProcessing.StopAcquisition().ConfigureAwait(false);
+            // The rest of this method resumes on the calling context; the window close below
+            // still checks dispatcher access.
+            await _pridanexRpcImageProcessing.StopAcquisition();
 
             _systemBoardControlManager.SystemBoardState.PropertyChanged -= SystemBoardStateChangedEventHandler;
             _pridanexRpcImageProcessing.ImageAvailable -= OnRpcCameraImageAvailable;
@@ -410,6 +410,7 @@ namespace Pridanex.HRSoft.Framework.Modules.Rework.ViewModel.Workflow.WorklowSte
         private void SaveExposure2File()
         {
             // Writes into the camera settings object loaded in InitRpcCameraInfo and saves it.
+            if (rpcCameraSetting?.Common == null) return;
             rpcCameraSetting.Common.Exposure = Exposure;
             _settingManager.SaveSetting(SettingsKeys.RpcCamera, rpcCameraSetting, true);
 
