@@ -249,19 +249,22 @@ namespace Pridanex.HRSoft.Framework.Modules.Rework.ViewModel.Workflow.WorklowSte
             // thread, so the close is marshalled to the application dispatcher. A
             // TaskCanceledException raised while the dispatcher shuts down is ignored. The close
             // only hides the window (see WinOnClosing).
-            if (_win != null && _win.Visibility == Visibility.Visible)
+            if (_win != null)
             {
                 if (!_win.Dispatcher.CheckAccess())
                 {
                     try
                     {
-                        Application.Current?.Dispatcher?.Invoke(() => _win.Close());
+                        Application.Current?.Dispatcher?.Invoke(() =>
+                        {
+                            if (_win.Visibility == Visibility.Visible) _win.Close();
+                        });
                     }
                     catch (TaskCanceledException)
                     {
                     }
                 }
-                else
+                else if (_win.Visibility == Visibility.Visible)
                 {
                     _win.Close();
                 }
