@@ -45,6 +45,7 @@ namespace Pridanex.HRSoft.Framework.Modules.Rework.ViewModel.Workflow.WorklowSte
         private static readonly ILog Logger = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
         private bool _disposed;
         private SplitOpticViewerMode _viewerMode;
+        private volatile int _navigationVersion;
 
         #endregion
 
@@ -153,6 +154,7 @@ namespace Pridanex.HRSoft.Framework.Modules.Rework.ViewModel.Workflow.WorklowSte
         public override void OnNavigatedFrom(NavigationContext navigationContext)
         {
             base.OnNavigatedFrom(navigationContext);
+            _navigationVersion++;
             // The additional view model leaves with a null context, before the event and image
             // handlers are detached.
             AdditionalViewModel.OnNavigatedFrom(null);
@@ -182,6 +184,7 @@ namespace Pridanex.HRSoft.Framework.Modules.Rework.ViewModel.Workflow.WorklowSte
         public override async void OnNavigatedTo(NavigationContext navigationContext)
         {
             base.OnNavigatedTo(navigationContext);
+            var navigationVersion = ++_navigationVersion;
 
             // Subscribed before the frame-rate await, so mode changes published during the camera
             // restart are still handled.
@@ -195,6 +198,12 @@ namespace Pridanex.HRSoft.Framework.Modules.Rework.ViewModel.Workflow.WorklowSte
             // Because of ConfigureAwait(false), the steps after this await run without the UI
             // context.
             await SetFrameRate(visionBoxSetting.LiveMode.Common.FrameRate.MultiCam).ConfigureAwait(false);
+
+            // Navigation may have left this step while the camera restarted.
+            if (navigationVersion != _navigationVersion)
+            {
+                return;
+            }
 
             // Live view starts with algorithms off; OnSelectionCompleted turns them on once
             // regions are drawn.
