@@ -544,6 +544,14 @@ namespace Pridanex.HRSoft.Framework.UI.Utils.Behaviors
         protected override void OnDetaching()
         {
             base.OnDetaching();
+            this.AssociatedObject.Loaded -= this.Init;
+
+            if (!this.internalIsLoaded)
+            {
+                return;
+            }
+
+            this.internalIsLoaded = false;
 
             // Puts back the Width and Height captured in Init. NaN there means Auto, so an element
             // that had no explicit size goes back to sizing itself.
