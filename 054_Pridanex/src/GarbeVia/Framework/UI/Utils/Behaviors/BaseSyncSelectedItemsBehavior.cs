@@ -305,6 +305,11 @@ namespace Pridanex.HRSoft.Framework.UI.Utils.Behaviors
 
                 dynamic listBox = this.AssociatedObject;
 
+                if (e.Action == NotifyCollectionChangedAction.Reset)
+                {
+                    this.ResetSelection();
+                }
+
                 // OldItems is null for an Add and NewItems is null for a Remove, so each list is
                 // checked separately.
                 if (e.OldItems != null)
