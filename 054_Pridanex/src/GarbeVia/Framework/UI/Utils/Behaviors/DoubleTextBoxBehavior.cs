@@ -81,11 +81,11 @@ namespace Pridanex.HRSoft.Framework.UI.Utils.Behaviors
             if (!(sender is TextBox textBox))
                 return;
 
-            // Focus stays in the box unless the text is one digit, optionally after minus signs,
-            // or such a digit followed by '.' or ',' and up to two digits. For example, -3, 3.14
-            // and 3,5 pass, while 12 and 3.145 do not. Setting Handled cancels the focus change.
-            Regex doubleRegex = new Regex(@"^-*\d{1}[,\.]{1}\d{0,2}$", RegexOptions.ExplicitCapture);
-            Regex intRegex = new Regex(@"^-*\d{1}$");
+            // Focus stays in the box unless the text is one or more digits, optionally after minus signs,
+            // or such digits followed by '.' or ',' and up to two digits. For example, -3, 12, 3.14
+            // and 3,5 pass, while 3.145 does not. Setting Handled cancels the focus change.
+            Regex doubleRegex = new Regex(@"^-*\d+[,\.]{1}\d{0,2}$", RegexOptions.ExplicitCapture);
+            Regex intRegex = new Regex(@"^-*\d+$");
             var doubleMatch = doubleRegex.Match(textBox.Text);
             var intMatch = intRegex.Match(textBox.Text);
 
