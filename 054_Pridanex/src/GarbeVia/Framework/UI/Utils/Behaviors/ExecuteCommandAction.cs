@@ -34,9 +34,10 @@ namespace Pridanex.HRSoft.Framework.UI.Utils.Behaviors
                 object dataContext = this.AssociatedObject.DataContext;
                 if (dataContext != null)
                 {
-                    // Command must name a public instance property of the data context's runtime
-                    // type. A value that is not an ICommand gives null, and nothing runs.
-                    var command = dataContext.GetType().GetProperty(this.Command).GetValue(dataContext, null) as ICommand;
+                    // Command names a public instance property of the data context's runtime type.
+                    // A missing property or a value that is not an ICommand gives null, and nothing
+                    // runs.
+                    var command = dataContext.GetType().GetProperty(this.Command)?.GetValue(dataContext, null) as ICommand;
                     if (command != null)
                     {
                         // CanExecute is honoured before executing.
