@@ -191,12 +191,17 @@ namespace Pridanex.HRSoft.Framework.UI.Utils.Attached
                 // Captured before the button takes focus so that focus can be handed back to it.
                 var f = Keyboard.FocusedElement;
                 button.Focus();
-                f.Focus();
+                if (f != null)
+                {
+                    f.Focus();
+                }
             }
-
-            // This runs for default and non-default buttons alike, so the button ends up focused
-            // if it can take focus. Otherwise Focus() returns false and changes nothing.
-            button.Focus();
+            else
+            {
+                // This runs for non-default buttons, so the button ends up focused
+                // if it can take focus. Otherwise Focus() returns false and changes nothing.
+                button.Focus();
+            }
         }
 
         /// <summary>
