@@ -434,11 +434,11 @@ namespace Pridanex.HRSoft.Framework.UI.Utils.Attached
                 return;
             }
 
-            // The candidate is the current text with the typed input appended at the end, e.g.
-            // "12" plus "3" is tested as "123". Regex.IsMatch succeeds on a match anywhere, so
+            // The candidate is the current text with the selection replaced by the typed input at
+            // the caret, e.g. "12" plus "3" typed at the end is tested as "123". Regex.IsMatch succeeds on a match anywhere, so
             // only a pattern anchored with ^ and $ limits the whole text; with ^\d*$ the letter
             // "a" after "12" is rejected.
-            var text = tb.Text + e.Text;
+            var text = tb.Text.Remove(tb.SelectionStart, tb.SelectionLength).Insert(tb.SelectionStart, e.Text);
             var regex = GetValidateRegex(tb);
             if (!Regex.IsMatch(text, regex))
             {
