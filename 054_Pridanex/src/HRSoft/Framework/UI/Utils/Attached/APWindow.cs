@@ -336,9 +336,11 @@ namespace Pridanex.HRSoft.Framework.UI.Utils.Attached
             self.Dispatcher.BeginInvoke(
                 new Action(() =>
                 {
-                    // The window's first visual child is taken as the content root. If it is not a
-                    // FrameworkElement, the window is left as set above.
-                    var grid = VisualTreeHelper.GetChild(self, 0) as FrameworkElement;
+                    // The window's first visual child is taken as the content root. If there is none
+                    // or it is not a FrameworkElement, the window is left as set above.
+                    var grid = VisualTreeHelper.GetChildrenCount(self) > 0
+                        ? VisualTreeHelper.GetChild(self, 0) as FrameworkElement
+                        : null;
                     if (grid == null)
                     {
                         return;
