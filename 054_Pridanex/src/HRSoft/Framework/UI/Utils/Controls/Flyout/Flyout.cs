@@ -221,7 +221,7 @@ namespace Pridanex.HRSoft.Framework.UI.Utils.Controls.Flyout
 
 		/// <summary>
 		/// This list is shared by every Flyout in the process. It holds only flyouts opened with
-		/// IsContextMenu set, and each one removes itself when its close delay ends.
+		/// IsContextMenu set, and each one removes itself when its close delay ends or when it is unloaded.
 		/// </summary>
 		private static readonly List<Flyout> OpenedFlyoutsAsContextMenu = new List<Flyout>();
 
@@ -755,6 +755,9 @@ namespace Pridanex.HRSoft.Framework.UI.Utils.Controls.Flyout
 			// shown again at the end, so the item is never seen at a half-computed spot.
 			Action a = () =>
 				{
+					if( currentFlyoutAdorner == null || currentFlyoutItem == null || currentPlacementTarget == null || currentHostElement == null )
+						return;
+
 					currentFlyoutAdorner.ContentPresenter.Opacity = 0;
 
 					var pos = currentPlacementTarget.TranslatePoint( new Point( 0, 0 ), currentHostElement );
@@ -1040,6 +1043,7 @@ namespace Pridanex.HRSoft.Framework.UI.Utils.Controls.Flyout
 		{
 			isLoaded = false;
 			isOpenInternal = false;
+			OpenedFlyoutsAsContextMenu.Remove( this );
 			CleanFlyoutObjects();
 
 			isLoadedAferUnloadedAndIsOpen = IsOpen;
