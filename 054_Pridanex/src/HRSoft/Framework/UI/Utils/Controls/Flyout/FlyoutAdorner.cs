@@ -97,7 +97,7 @@ namespace Pridanex.HRSoft.Framework.UI.Utils.Controls.Flyout
             {
                 VerticalAlignment = VerticalAlignment.Stretch,
                 HorizontalAlignment = HorizontalAlignment.Stretch,
-                Background = Brushes.Red
+                Background = new SolidColorBrush(Colors.Transparent)
             };
 
             this.contentPresenter = new ContentPresenter
