@@ -66,10 +66,10 @@ namespace Pridanex.HRSoft.Framework.UI.Utils.Controls.HeaterConfigurationControl
 
         public HeaterConfigurationControl()
         {
-            // A class-level binding lets any instance handle these commands when they bubble up
-            // from elements in its template, without a CommandBindings entry per instance.
-            CommandManager.RegisterClassCommandBinding(typeof(HeaterConfigurationControl), new CommandBinding(IncreaseValueCommand, OnIncreaseValueCommand, CanExcuteIncreaseValueCommand));
-            CommandManager.RegisterClassCommandBinding(typeof(HeaterConfigurationControl), new CommandBinding(DecreaseValueCommand, OnDecreaseValueCommand, CanExcuteDecreaseValueCommand));
+            // A binding per instance lets each instance handle these commands when they bubble up
+            // from elements in its template, checking its own values.
+            CommandBindings.Add(new CommandBinding(IncreaseValueCommand, OnIncreaseValueCommand, CanExcuteIncreaseValueCommand));
+            CommandBindings.Add(new CommandBinding(DecreaseValueCommand, OnDecreaseValueCommand, CanExcuteDecreaseValueCommand));
         }
 
         #endregion Constructors
