@@ -197,6 +197,7 @@ namespace Pridanex.HRSoft.Framework.UI.Utils.Controls.OverFlowTabControl {
 
             // This is the same test as Items.Count > NormalTabItemNumber. For example, with 2 and
             // five items, the items at indexes 2, 3 and 4 go to the overflow list.
+            OverflowItemSource.Clear();
             if (Items.Count >= NormalTabItemNumber + 1) {
                 for (var i = NormalTabItemNumber; i < Items.Count; i++) {
                     OverflowItemSource.Add(Items[i]);
