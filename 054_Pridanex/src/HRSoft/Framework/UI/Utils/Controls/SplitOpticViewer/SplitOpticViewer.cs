@@ -126,6 +126,12 @@ namespace Pridanex.HRSoft.Framework.UI.Utils.Controls.SplitOpticViewer
 
         private Canvas imageContainer;
 
+        /// <summary>
+        /// Set by the first Loaded. A later Loaded only attaches the handlers again, so placed
+        /// rectangles, zoom and pan survive an unload and reload.
+        /// </summary>
+        private bool initializedOnLoad;
+
         private double imageOffsetX;
 
         private double imageOffsetY;
@@ -753,10 +759,21 @@ namespace Pridanex.HRSoft.Framework.UI.Utils.Controls.SplitOpticViewer
 
         private void OnLoaded(object sender, RoutedEventArgs e)
         {
-            // Each of these handlers removes itself, so it runs only once per instance.
-            this.Loaded -= this.OnLoaded;
-
+            // Handlers are attached on every load and detached again on unload.
             this.AttachHandlers();
+            if (this.initializedOnLoad)
+            {
+                // The resize helper detached on unload comes back while only the first rectangle
+                // is placed.
+                if (this.placementHelper != null && this.placementHelper.Rectangles.Count == 1)
+                {
+                    this.resizeHelper.Attach(this.placementHelper.Rectangles[0]);
+                }
+
+                return;
+            }
+
+            this.initializedOnLoad = true;
             this.Init();
         }
 
@@ -790,8 +807,6 @@ namespace Pridanex.HRSoft.Framework.UI.Utils.Controls.SplitOpticViewer
 
         private void OnUnloaded(object sender, RoutedEventArgs e)
         {
-            this.Unloaded -= this.OnUnloaded;
-
             this.DetachHandlers();
         }
 
@@ -805,6 +820,7 @@ namespace Pridanex.HRSoft.Framework.UI.Utils.Controls.SplitOpticViewer
             this.placementHelper.Reset();
             this.resizeHelper.Detach();
             this.rectCenterImagePoints.Clear();
+            this.tmpRectList.Clear();
             // A slider value of 1 means the image exactly fits the control. The reset then clears
             // the pan as well.
             this.slider.Value = 1;
