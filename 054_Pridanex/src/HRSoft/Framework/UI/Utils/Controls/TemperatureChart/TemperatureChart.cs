@@ -156,6 +156,8 @@ namespace Pridanex.HRSoft.Framework.UI.Utils.Controls.TemperatureChart
             // Makes the control take its template from the theme style keyed by TemperatureChart.
             // That template supplies the PART_ elements.
             DefaultStyleKeyProperty.OverrideMetadata(typeof(TemperatureChart), new FrameworkPropertyMetadata(typeof(TemperatureChart)));
+            // Registered once per type; the static handler takes the chart from the sender.
+            CommandManager.RegisterClassCommandBinding(typeof(TemperatureChart), new CommandBinding(SelectBorderItemCommand, OnSelectBorderItemCommand));
         }
 
         /// <summary>
@@ -165,7 +167,6 @@ namespace Pridanex.HRSoft.Framework.UI.Utils.Controls.TemperatureChart
         {
             Unloaded += OnUnload;
             Loaded += OnLoaded;
-            CommandManager.RegisterClassCommandBinding(typeof(TemperatureChart), new CommandBinding(SelectBorderItemCommand, OnSelectBorderItemCommand));
         }
 
 
@@ -731,6 +732,7 @@ namespace Pridanex.HRSoft.Framework.UI.Utils.Controls.TemperatureChart
         {
             if (this.partDesolderPointsCanvas != null)
             {
+                this.RemoveItemListeners(this.partDesolderPointsCanvas.Children, this.OnDesolderPointItemPositionChanged);
                 this.partDesolderPointsCanvas.Children.Clear();
             }
             if (this.partDesolderLine != null)
@@ -739,6 +741,7 @@ namespace Pridanex.HRSoft.Framework.UI.Utils.Controls.TemperatureChart
             }
             if (this.partDesolderBordersCanvas != null)
             {
+                this.RemoveItemListeners(this.partDesolderBordersCanvas.Children, this.OnDesolderPointItemPositionChanged);
                 this.partDesolderBordersCanvas.Children.Clear();
             }
         }
@@ -747,6 +750,7 @@ namespace Pridanex.HRSoft.Framework.UI.Utils.Controls.TemperatureChart
         {
             if (this.partSolderPointsCanvas != null)
             {
+                this.RemoveItemListeners(this.partSolderPointsCanvas.Children, this.OnSolderPointItemPositionChanged);
                 this.partSolderPointsCanvas.Children.Clear();
             }
             if (this.partSolderLine != null)
@@ -755,6 +759,7 @@ namespace Pridanex.HRSoft.Framework.UI.Utils.Controls.TemperatureChart
             }
             if (this.partSolderBordersCanvas != null)
             {
+                this.RemoveItemListeners(this.partSolderBordersCanvas.Children, this.OnSolderPointItemPositionChanged);
                 this.partSolderBordersCanvas.Children.Clear();
             }
         }
@@ -795,8 +800,8 @@ namespace Pridanex.HRSoft.Framework.UI.Utils.Controls.TemperatureChart
 
         /// <summary>
         /// isExtraPoint is true for the tliquid and tpipette points and false for target points.
-        /// Every point item gets drag handlers and an IsEditing listener. None of these are removed
-        /// when the item leaves the canvas.
+        /// Every point item gets drag handlers and an IsEditing listener. The value-changed
+        /// listeners are removed when Clear empties the canvas.
         /// </summary>
         protected TemperaturePointItem CreateTemperaturePointItem(
             ITargetTemperatureChartItem item,
@@ -1282,8 +1287,8 @@ namespace Pridanex.HRSoft.Framework.UI.Utils.Controls.TemperatureChart
                 return;
             }
 
-            // Value-changed listeners stay attached after Clear removes an item from the canvas,
-            // so a detached item can still fire. The Contains check skips it. For an item that is
+            // Clear removes value-changed listeners, and the Contains check skips any item that is
+            // not a child of the canvas. For an item that is
             // present, its Children index equals its polyline index, because Init adds both in
             // step and Clear empties both. Extra points have no position listeners and never reach
             // here.
@@ -1378,6 +1383,27 @@ namespace Pridanex.HRSoft.Framework.UI.Utils.Controls.TemperatureChart
         private void OnUnload(object sender, RoutedEventArgs e)
         {
             this.DettachHandlers();
+        }
+
+        private void RemoveItemListeners(UIElementCollection children, EventHandler positionChanged)
+        {
+            foreach (UIElement child in children)
+            {
+                if (child is TemperaturePointItem)
+                {
+                    DependencyPropertyDescriptor.FromProperty(TemperaturePointItem.IsEditingProperty, typeof(TemperaturePointItem))
+                        .RemoveValueChanged(child, OnPointIsEditingChanged);
+                    DependencyPropertyDescriptor.FromProperty(Canvas.LeftProperty, typeof(TemperaturePointItem))
+                        .RemoveValueChanged(child, positionChanged);
+                    DependencyPropertyDescriptor.FromProperty(Canvas.BottomProperty, typeof(TemperaturePointItem))
+                        .RemoveValueChanged(child, positionChanged);
+                }
+                else if (child is TemperatureBorderItem)
+                {
+                    DependencyPropertyDescriptor.FromProperty(TemperaturePointItem.IsEditingProperty, typeof(TemperaturePointItem))
+                        .RemoveValueChanged(child, OnBorderIsEditingChanged);
+                }
+            }
         }
 
         private bool UpdateBorderItemEditingState(bool editing, 
