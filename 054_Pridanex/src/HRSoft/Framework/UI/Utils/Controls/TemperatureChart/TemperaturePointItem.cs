@@ -114,7 +114,7 @@ namespace Pridanex.HRSoft.Framework.UI.Utils.Controls.TemperatureChart
         /// </summary>
         public TemperaturePointItem()
         {
-            // Each of these handlers unsubscribes itself, so each runs only once per instance.
+            // These handlers run on every load and unload of the instance.
             Loaded += OnLoad;
             Unloaded += OnUnload;
         }
@@ -267,7 +267,7 @@ namespace Pridanex.HRSoft.Framework.UI.Utils.Controls.TemperatureChart
 
         /// <summary>
         /// Only the point's mouse handlers are subscribed here. The text box handlers are wired in
-        /// AttachHandlers on the first load.
+        /// AttachHandlers on each load.
         /// </summary>
         public override void OnApplyTemplate()
         {
@@ -370,6 +370,8 @@ namespace Pridanex.HRSoft.Framework.UI.Utils.Controls.TemperatureChart
                 return;
             }
 
+            partPoint.MouseLeftButtonDown -= DragItem;
+            partPoint.MouseLeftButtonUp -= DropItem;
             partPoint.MouseLeftButtonDown += DragItem;
             partPoint.MouseLeftButtonUp += DropItem;
 
@@ -398,11 +400,10 @@ namespace Pridanex.HRSoft.Framework.UI.Utils.Controls.TemperatureChart
         }
 
         /// <summary>
-        /// Because this handler removes itself, the handlers are attached only on the first load.
+        /// The handlers are attached on each load.
         /// </summary>
         private void OnLoad(object sender, RoutedEventArgs e)
         {
-            Loaded -= OnLoad;
             AttachHandlers();
         }
 
@@ -433,11 +434,10 @@ namespace Pridanex.HRSoft.Framework.UI.Utils.Controls.TemperatureChart
         }
 
         /// <summary>
-        /// Because this handler removes itself, the handlers are detached only on the first unload.
+        /// The handlers are detached on each unload.
         /// </summary>
         private void OnUnload(object sender, RoutedEventArgs e)
         {
-            Unloaded -= OnUnload;
             DettachHandlers();
         }
     }
