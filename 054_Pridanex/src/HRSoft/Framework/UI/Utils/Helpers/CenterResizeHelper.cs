@@ -153,10 +153,10 @@ namespace Pridanex.HRSoft.Framework.UI.Utils.Helpers
 
             if (anchor == Anchor.BottomRight || anchor == Anchor.BottomLeft || anchor == Anchor.TopLeft || anchor == Anchor.TopRight)
             {
-                // For corners the comparison is on the signed, doubled deltas. When deltaX is
-                // larger, the width follows the new height. Otherwise the height follows the new
+                // For corners the comparison is on the magnitudes of the doubled deltas. When deltaY
+                // is larger, the width follows the new height. Otherwise the height follows the new
                 // width.
-                if (deltaX > deltaY)
+                if (Math.Abs(deltaX) < Math.Abs(deltaY))
                 {
                     size.X = size.Y * AspectRatio;
                 }
