@@ -46,12 +46,12 @@ namespace Pridanex.HRSoft.Framework.UI.Utils.Helpers
             // top becomes 680.
             if (sizes.Item2 + sizes.Item3 / 2 > SystemParameters.VirtualScreenHeight)
             {
-                top = SystemParameters.VirtualScreenHeight - sizes.Item3;
+                top = SystemParameters.VirtualScreenHeight - height;
             }
 
             if (sizes.Item1 + sizes.Item4 / 2 > SystemParameters.VirtualScreenWidth)
             {
-                left = SystemParameters.VirtualScreenWidth - sizes.Item4;
+                left = SystemParameters.VirtualScreenWidth - width;
             }
 
             if (sizes.Item2 < 0)
