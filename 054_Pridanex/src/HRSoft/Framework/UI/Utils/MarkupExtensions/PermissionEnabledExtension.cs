@@ -93,6 +93,11 @@ namespace Pridanex.HRSoft.Framework.UI.Utils.MarkupExtensions
             {
                 return this;
             }
+            // Each further target gets its own extension, so every element keeps being updated.
+            if (_targetObject != null)
+            {
+                return new PermissionEnabledExtension(PermissionName).ProvideValue(serviceProvider);
+            }
             _targetObject = new WeakReference(targetProvider.TargetObject);
             _targetProperty = new WeakReference(targetProvider.TargetProperty);
 
