@@ -88,6 +88,12 @@ namespace Pridanex.HRSoft.Framework.UI.Utils.MarkupExtensions
             {
                 return this;
             }
+            // This instance already tracks a live element, so a further templated element gets
+            // its own tracker.
+            if (_targetObject != null && _targetObject.Target != null)
+            {
+                return new PermissionVisibilityExtension { PermissionName = PermissionName }.ProvideValue(serviceProvider);
+            }
             _targetObject = new WeakReference(targetProvider.TargetObject);
             _targetProperty = new WeakReference(targetProvider.TargetProperty);
 
