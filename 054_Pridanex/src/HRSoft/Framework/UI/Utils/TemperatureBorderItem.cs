@@ -76,8 +76,8 @@ namespace Pridanex.HRSoft.Framework.UI.Utils
         /// </summary>
         public TemperatureBorderItem()
         {
-            // Each handler unsubscribes itself, so the text box events are attached at most once
-            // and detached at most once per instance.
+            // Both handlers stay subscribed, so the text box events are attached on every load
+            // and detached on every unload.
             Loaded += OnLoad;
             Unloaded += OnUnload;
         }
@@ -206,9 +206,9 @@ namespace Pridanex.HRSoft.Framework.UI.Utils
 
         private void OnLoad(object sender, RoutedEventArgs e)
         {
-            // Removing the handler first keeps a repeated Loaded from subscribing the text box
+            // Detaching first keeps a repeated Loaded from subscribing the text box
             // events twice.
-            Loaded -= OnLoad;
+            DettachHandlers();
             AttachHandlers();
         }
 
@@ -267,7 +267,6 @@ namespace Pridanex.HRSoft.Framework.UI.Utils
         /// <param name="e">The <see cref="RoutedEventArgs" /> instance containing the event data.</param>
         private void OnUnload(object sender, RoutedEventArgs e)
         {
-            Unloaded -= OnUnload;
             DettachHandlers();
         }
 
