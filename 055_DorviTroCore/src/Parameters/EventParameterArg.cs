@@ -68,8 +68,13 @@ namespace DorviTro.Core.Parameters
 
             this.objectParam = newParam;
 
+            if (newParam == null)
+            {
+                return;
+            }
+
             // Only exact runtime types are matched: long, ushort, string or any other type fills
-            // only ObjectParameter. A null newParam throws NullReferenceException here.
+            // only ObjectParameter. A null newParam fills only ObjectParameter.
             if (typeof(double) == newParam.GetType())
             {
                 this.doubleParam = (double)newParam;
