@@ -327,9 +327,9 @@ namespace DorviTro.Core.Processing
                     {
                         _logger.Error(e.Message, e);
                         Diagnostics.Trace.Write(e);
-                        // Failures in OnNewCommand or StateChanged handlers are rethrown and end
+                        // Failures in OnNewCommand or StateChanged handlers are logged and end
                         // the sequencer thread.
-                        throw;
+                        return;
                     }
 
                     try
