@@ -14,7 +14,7 @@ namespace DorviTro.Core.Utils
 
         private Type baseType;
         private Type instanceType;
-        private object instance;
+        private volatile object instance;
         private XmlNode node;
         private object locker = new object();
 
@@ -89,20 +89,21 @@ namespace DorviTro.Core.Utils
                             // A public static Instance property takes precedence over
                             // construction, so a singleton is shared and is loaded with this node
                             // too.
+                            object created;
                             PropertyInfo p = instanceType.GetProperty("Instance", BindingFlags.Static | BindingFlags.Public | BindingFlags.GetProperty);
                             if (p != null)
                             {
-                                instance = p.GetValue(null, null);
+                                created = p.GetValue(null, null);
                             }
                             else
                             {
                                 ConstructorInfo c = instanceType.GetConstructor(Type.EmptyTypes);
                                 // Requires a public parameterless constructor; otherwise
                                 // GetConstructor returns null and this throws.
-                                instance = c.Invoke(null);
+                                created = c.Invoke(null);
                             }
 
-                            IConfigurable configInstance = instance as IConfigurable;
+                            IConfigurable configInstance = created as IConfigurable;
                             if (configInstance != null)
                             {
                                 // Runs inside the lock, so other readers wait until loading is
@@ -110,6 +111,8 @@ namespace DorviTro.Core.Utils
                                 // the next access.
                                 configInstance.Load(node);
                             }
+
+                            instance = created;
                         }
                     }
                 }
