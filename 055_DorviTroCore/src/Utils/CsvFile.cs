@@ -65,7 +65,7 @@ namespace DorviTro.Core.Utils
 						}
 						string[] line0 = file.ReadLine();
 
-						if (file.EndOfFileReading == true)
+						if (line0 == null || file.EndOfFileReading == true)
 						{
 							break;
 						}
@@ -260,6 +260,11 @@ namespace DorviTro.Core.Utils
 				//gibt die Zeile(n) bis zum ersten Vorkommen von '\r', '\n', or "\r\n",
 				String line = this.textReader.ReadLine();
 
+				if (line == null)
+				{
+					return null;
+				}
+
 				var items = new List<string>();
 
 				int quoteFreeStart = 0;
@@ -279,6 +284,7 @@ namespace DorviTro.Core.Utils
 							//this means, there is no more delimiter or quote in the line
 							if (quoteFreeStart >= line.Length)
 							{
+								items.Add(string.Empty);
 								break;
 							}
 							if (line[line.Length - 1] == this.delimiter)
@@ -445,10 +451,18 @@ namespace DorviTro.Core.Utils
 			{
 				if (this.file.EndOfFileReading == true)
 				{
+					//rewind, so that the file can be enumerated again
+					this.file.textReader.Close();
+					this.file.textReader = null;
 					return false;
 				}
 				
 				this.currentLine = this.file.ReadLine();
+
+				if (this.currentLine == null)
+				{
+					return false;
+				}
 
 
 				return true;
