@@ -55,9 +55,15 @@ namespace DorviTro.Core.Utils
 						Thread.Sleep(this.SleepTime);
 					}
 
-					actionToBeInvoked.Invoke();
-					backgroundWorker = null;
-					actionToBeInvoked = null;
+					try
+					{
+						actionToBeInvoked.Invoke();
+					}
+					finally
+					{
+						backgroundWorker = null;
+						actionToBeInvoked = null;
+					}
 				};
                 //Analog to (using) the thread.Start method
 				backgroundWorker.RunWorkerAsync();
