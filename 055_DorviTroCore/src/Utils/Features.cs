@@ -113,6 +113,7 @@ namespace DorviTro.Core.Utils
             {
                 // Raised before the assignment, so a handler that throws, as FeaturesCollection
                 // does on a duplicate name, leaves the old name in place.
+                ChangedValue = value;
                 OnChanging("Name");
                 name = value;
                 OnChanged("Name");
@@ -283,11 +284,10 @@ namespace DorviTro.Core.Utils
         public void ClearValues()
         {
             // Values are cleared through each feature so the null assignments are still forwarded;
-            // handlers come off only afterwards, and the features stay in the collection.
+            // the features stay in the collection with their handlers.
             foreach (Feature f in this)
             {
                 this[f.Name].Value = null;
-                RemoveEvents(f);
             }
             // A null feature with an empty property name marks a change to the whole collection.
             OnChanged(new EventFeaturesCollectionChanged(null, EventFeaturesCollectionChanged.EReason.Set));
@@ -334,7 +334,7 @@ namespace DorviTro.Core.Utils
             {
                 string newName = (string)(sender as Feature).ChangedValue;
                 string oldName = (sender as Feature).Name;
-                if (this.Contains(newName))
+                if (newName != oldName && this.Contains(newName))
                 {
                     throw new Exception(string.Format("The object with the same name \"{0}\" olready exists.", newName));
                 }
@@ -419,6 +419,10 @@ namespace DorviTro.Core.Utils
         /// <returns>Collection of feature names.</returns>
         public System.Collections.Generic.ICollection<string> GetNames()
         {
+            if (this.Dictionary == null)
+            {
+                return new List<string>();
+            }
             return this.Dictionary.Keys;
         }
 
