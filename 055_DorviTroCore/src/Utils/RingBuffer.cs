@@ -56,7 +56,14 @@ namespace DorviTro.Core.Utils
             {
                 if (list.Capacity != value)
                 {
+                    var items = ToArray();
+                    list.Clear();
                     list.Capacity = value;
+                    for (int i = Math.Max(0, items.Length - value); i < items.Length; i++)
+                    {
+                        list.Add(items[i]);
+                    }
+                    position = 0;
                     OnCapacityChanged();
                 }
             }
