@@ -231,7 +231,7 @@ namespace DorviTro.Core.Windows.Forms
 					correct = (pd.PropertyType == typeof(string));
 					break;
 				case Command.CommandPropertyKey.Image:
-					correct = (pd.PropertyType.IsSubclassOf(typeof(System.Drawing.Image)));
+					correct = (pd.PropertyType == typeof(System.Drawing.Image) || pd.PropertyType.IsSubclassOf(typeof(System.Drawing.Image)));
 					break;
 				case Command.CommandPropertyKey.Checked:
 				case Command.CommandPropertyKey.Enabled:
