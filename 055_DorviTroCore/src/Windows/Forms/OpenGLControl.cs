@@ -188,12 +188,23 @@ namespace DorviTro.Core.Windows.Forms
         return null;
       }
 
+      // Draw the current scene so the back buffer holds a defined image to read.
+      this.RenderFrame();
+
       Rectangle rc = new Rectangle(0, 0, viewport[2], viewport[3]);
       Bitmap bm = new Bitmap(rc.Width, rc.Height, pf);
       BitmapData bd = bm.LockBits(rc, ImageLockMode.ReadWrite, pf);
-      // BGR matches the in-memory byte order of Format24bppRgb. GL returns rows bottom-up, so
+      // BGR matches the in-memory byte order of Format24bppRgb and BGRA that of the 32-bit
+      // formats. GL returns rows bottom-up, so
       // Rotate180FlipX, which equals a vertical flip, puts the top row first.
-      gl.glReadPixels(0, 0, rc.Width, rc.Height, 0x80E0 /* GL_BGR */, gl.GL_UNSIGNED_BYTE, bd.Scan0);
+      if (Image.GetPixelFormatSize(pf) == 32)
+      {
+        gl.glReadPixels(0, 0, rc.Width, rc.Height, 0x80E1 /* GL_BGRA */, gl.GL_UNSIGNED_BYTE, bd.Scan0);
+      }
+      else
+      {
+        gl.glReadPixels(0, 0, rc.Width, rc.Height, 0x80E0 /* GL_BGR */, gl.GL_UNSIGNED_BYTE, bd.Scan0);
+      }
       bm.UnlockBits(bd);
       bm.RotateFlip(RotateFlipType.Rotate180FlipX);
 
@@ -366,6 +377,19 @@ namespace DorviTro.Core.Windows.Forms
     {
       this.ActivateContext();
 
+      this.RenderFrame();
+
+      // Swap while the context is still current.
+      this.SwapBuffers();
+
+      this.DeactivateContext();
+
+      base.OnPaint(e);
+    }
+
+    /// <summary>Draws the scene into the back buffer of the current context.</summary>
+    private void RenderFrame()
+    {
       Color clrBackground = this.BackColor;
 
       gl.glClearColor(clrBackground.R / 255f, this.BackColor.G / 255f, this.BackColor.B / 255f, this.BackColor.A / 255f);
@@ -389,13 +413,6 @@ namespace DorviTro.Core.Windows.Forms
       gl.glColor3ub(clrForground.R, this.ForeColor.G, this.ForeColor.B);
 
       this.DrawScene();
-
-      // Swap while the context is still current.
-      this.SwapBuffers();
-
-      this.DeactivateContext();
-
-      base.OnPaint(e);
     }
 
     protected override void OnMouseDown(MouseEventArgs e)
@@ -450,6 +467,9 @@ namespace DorviTro.Core.Windows.Forms
           m_dTransY -= dShiftDX / 40.0f;
           m_dTransX += dShiftDY / 40.0f;
         }
+
+        // Panning and zooming leave no rotation step for the timer.
+        dShiftDX = dShiftDY = 0;
       }
       else
       {
