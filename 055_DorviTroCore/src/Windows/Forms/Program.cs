@@ -52,6 +52,8 @@ namespace DorviTro.Core.Windows.Forms
 
     private void Application_ThreadException(object sender, ThreadExceptionEventArgs e)
     {
+      Trace.Write(e.Exception);
+      MessageBox.Show(e.Exception.ToString(), "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
     }
 
     private void CurrentDomain_UnhandledException(object sender, UnhandledExceptionEventArgs e)
