@@ -561,6 +561,7 @@ namespace DorviTro.Core.Windows.Forms
             // the fitted factor as the starting point, so zooming continues from what is on
             // screen.
             this.zoomFactor *= 1.1f;
+            this.CheckZoom();
             if (Zoom != ZoomType.Custom)
             {
                 Zoom = ZoomType.Custom;
@@ -578,6 +579,7 @@ namespace DorviTro.Core.Windows.Forms
             // Dividing by the same 1.1 reverses a ZoomIn step, apart from pixel truncation and the
             // 3-pixel floor.
             this.zoomFactor /= 1.1f;
+            this.CheckZoom();
             if (Zoom != ZoomType.Custom)
             {
                 Zoom = ZoomType.Custom;
