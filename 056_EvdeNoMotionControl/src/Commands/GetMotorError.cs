@@ -78,8 +78,8 @@ namespace EvdeNo.MotionControl.Commands
 
         public override IPridanexCommand Clone()
         {
-            // Index is not copied, so the clone requests index 0 until it is set.
-            GetMotorError command = new GetMotorError { MotorNumber = this.MotorNumber, Error = this.Error };
+            // Index is copied, so the clone requests the same entry.
+            GetMotorError command = new GetMotorError { MotorNumber = this.MotorNumber, Index = this.Index, Error = this.Error };
             this.SetBaseProperiesForThatClone(command);
             return command;
         }
