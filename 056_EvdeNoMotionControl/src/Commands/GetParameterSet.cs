@@ -79,8 +79,8 @@ namespace EvdeNo.MotionControl.Commands
 
         public override IPridanexCommand Clone()
         {
-            // Index and ParameterSet are not copied, so the clone asks for index 0.
-            GetParameterSet command = new GetParameterSet { MotorNumber = this.MotorNumber };
+            // ParameterSet is not copied.
+            GetParameterSet command = new GetParameterSet { MotorNumber = this.MotorNumber, Index = this.Index };
             this.SetBaseProperiesForThatClone(command);
             return command;
         }
