@@ -56,9 +56,9 @@ namespace EvdeNo.MotionControl
         {
             if (OnDataReceived != null)
             {
-                // BeginInvoke allows only one subscriber. With several handlers attached it throws
-                // ArgumentException.
-                OnDataReceived.BeginInvoke(strErg, null, null);
+                // BeginInvoke allows only one subscriber, so each handler is started on its own.
+                foreach (Interfaces.DataReceived handler in OnDataReceived.GetInvocationList())
+                    handler.BeginInvoke(strErg, null, null);
             }
         }
 
@@ -106,7 +106,8 @@ namespace EvdeNo.MotionControl
             if (OnInitDone != null)
             {
                 // The same single-subscriber rule as for OnDataReceived applies here.
-                OnInitDone.BeginInvoke(null, null);
+                foreach (Interfaces.FunctionDone handler in OnInitDone.GetInvocationList())
+                    handler.BeginInvoke(null, null);
             }
         }
 
@@ -134,7 +135,8 @@ namespace EvdeNo.MotionControl
         {
             if (OnDataReceived != null)
             {
-                OnDataReceived.BeginInvoke(message, null, null);
+                foreach (Interfaces.DataReceived handler in OnDataReceived.GetInvocationList())
+                    handler.BeginInvoke(message, null, null);
             }
         }
     }
