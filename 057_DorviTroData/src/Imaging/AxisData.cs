@@ -90,7 +90,7 @@ namespace DorviTro.Data.Imaging
                     break;
                 case EAxisDataType.DateTime:
                     format = "yyyy.MM.dd\r\nHH:mm:ss";
-                    break;
+                    return new System.DateTime((long)val).ToString(format);
             }
 
             return val.ToString(format);
@@ -230,7 +230,22 @@ namespace DorviTro.Data.Imaging
                         // Elements are copied in row-major order into the double array. For other
                         // element types the array stays zero-filled and the type stays Unknown,
                         // but it is still stored along with its length.
-                        Array.Copy(arr, destArr, arr.Length);
+                        if (val is decimal[] || val is decimal[,])
+                        {
+                            long k = 0;
+                            foreach (decimal d in arr)
+                            {
+                                if (arr.Rank == 1)
+                                    destArr.SetValue((double)d, k);
+                                else
+                                    destArr.SetValue((double)d, k / maxLength, k % maxLength);
+                                k++;
+                            }
+                        }
+                        else
+                        {
+                            Array.Copy(arr, destArr, arr.Length);
+                        }
                     }
                 }
 
@@ -351,6 +366,7 @@ namespace DorviTro.Data.Imaging
                 // event carries no item.
                 this[f.Name].Value = null;
             }
+            UpdateBounds();
             OnChanged(new FeaturesCollection.EventFeaturesCollectionChanged(
                 null, FeaturesCollection.EventFeaturesCollectionChanged.EReason.Set));
         }
