@@ -51,6 +51,9 @@ namespace DorviTro.Data.Imaging
 		// This variable is used to tell if method Dispose has been called previously.
 		private bool disposed;
 
+		// Native allocation size reported to the GC, removed again on dispose.
+		private long memoryPressure;
+
 		private string imageName = string.Empty;
 
 		/// <summary>
@@ -233,9 +236,9 @@ namespace DorviTro.Data.Imaging
 		unsafe public IntPtr ChannelData(int channel)
 		{
 			CheckDisposed();
-			// The offset is BytesPerChannel*Width*Height*channel bytes from Data. Channel 0
-			// returns Data itself, and channel 2 of a 100x50 image is 10000 bytes further on.
-			return new IntPtr((void*) ((IntPtr) Data + BytesPerChannel*Size.Width*Size.Height*channel));
+			// Channels are interleaved, so the offset is BytesPerChannel*channel bytes from Data.
+			// Channel 0 returns Data itself, and channel 2 starts 2 bytes further on.
+			return new IntPtr((void*) ((IntPtr) Data + BytesPerChannel*channel));
 		}
 
 		/// <summary>
@@ -358,7 +361,8 @@ namespace DorviTro.Data.Imaging
 			imageType = image.imageType;
 			// Reports the native allocation to the GC so that collection is scheduled with its
 			// size taken into account.
-			GC.AddMemoryPressure(iplImage.ImageSize);
+			memoryPressure = iplImage.ImageSize;
+			GC.AddMemoryPressure(memoryPressure);
 			if (cloneImageData)
 			{
 				// The ROI is reset first so that the whole source is copied. As a side effect, any
@@ -461,21 +465,24 @@ namespace DorviTro.Data.Imaging
 							var imgRect = new Rectangle(new Point(), Size);
 							var bmpData = bitmap.LockBits(imgRect, ImageLockMode.WriteOnly, bitmap.PixelFormat);
 
-							if (bmpData.Stride == Length)
+							if (Channels == 1 && bmpData.Stride == Length)
 							{
 								Api.CopyMemory(bmpData.Scan0, Data, Length);
 							}
 							else
 							{
-								// Copies row by row, Width bytes per row, and advances each
-								// pointer by its own stride so that padding on either side is
-								// skipped.
-								var srcPtr = (byte*) Data.ToPointer();
+								// Copies row by row, taking the chosen channel of each pixel,
+								// and advances each pointer by its own stride so that padding
+								// on either side is skipped.
+								var srcPtr = (byte*) channelData.ToPointer();
 								var dstPtr = (byte*) bmpData.Scan0.ToPointer();
-								int srcStep = WidthStep, dstStep = bmpData.Stride;
+								int srcStep = WidthStep, dstStep = bmpData.Stride, pixStep = Channels, width = Width;
 								for (var y = 0; y < Height; y++)
 								{
-									Api.CopyMemory(dstPtr, srcPtr, Width);
+									for (var x = 0; x < width; x++)
+									{
+										dstPtr[x] = srcPtr[x*pixStep];
+									}
 									srcPtr += srcStep;
 									dstPtr += dstStep;
 								}
@@ -593,6 +600,11 @@ namespace DorviTro.Data.Imaging
 					iplImage = null;
 				}
 			}
+			if (memoryPressure > 0)
+			{
+				GC.RemoveMemoryPressure(memoryPressure);
+				memoryPressure = 0;
+			}
 			disposed = true;
 		}
 
@@ -667,11 +679,11 @@ namespace DorviTro.Data.Imaging
 			var tmpImage = new Image(dstImgSize, 8, 1);
 			// Pre-fills with 0x7F so that pixels the resize does not write are mid-gray. For types
 			// other than byte, this gray image is what is returned.
-			for (var i = 0; i < dstImgSize.Width*dstImgSize.Height; i++)
+			for (var i = 0; i < tmpImage.Length; i++)
 			{
 				((byte*) tmpImage.Data.ToPointer())[i] = 0x7F;
 			}
-			switch (ImageType.ToString())
+			switch (PixelTypeName())
 			{
 				case ImageTypes.ByteImage:
 					var srcImgSize = new ipp.IppiSize(Width, Height);
@@ -679,10 +691,10 @@ namespace DorviTro.Data.Imaging
 					// image gives 0.5.
 					var hScale = (double) srcRoi.Width/Width;
 					var vScale = (double) srcRoi.Height/Height;
-					var xDstRoi = new ipp.IppiRect((int) (-srcRoi.X/hScale), (int) (-srcRoi.Y/hScale), (int) (srcRoi.Width/hScale), (int) (srcRoi.Height/vScale));
+					var xDstRoi = new ipp.IppiRect((int) (-srcRoi.X/hScale), (int) (-srcRoi.Y/vScale), (int) (srcRoi.Width/hScale), (int) (srcRoi.Height/vScale));
 					ipp.ip.ippiResize_8u_C1R(
-						(byte*) Data.ToPointer(), srcImgSize, Width, xDstRoi,
-						(byte*) tmpImage.Data.ToPointer(), tmpImage.Width, new ipp.IppiSize(tmpImage.Width, tmpImage.Height),
+						(byte*) Data.ToPointer(), srcImgSize, WidthStep, xDstRoi,
+						(byte*) tmpImage.Data.ToPointer(), tmpImage.WidthStep, new ipp.IppiSize(tmpImage.Width, tmpImage.Height),
 						hScale, vScale,
 						(int) ipp.IppInterType.ippLinear);
 					break;
@@ -778,7 +790,7 @@ namespace DorviTro.Data.Imaging
 		unsafe public Image To8Bits(int min, int max, int channel)
 		{
 			CheckDisposed();
-			var dest = new Image(Width, Height, 8, channel);
+			var dest = new Image(Width, Height, 8, 1);
 			// outlev holds input levels and intlev the output values, and the two lists always
 			// grow in pairs. For min 20 and max 200 they become levels [0,20,200,255] and values
 			// [0,0,255,255]. Inputs at or below 20 go to 0, at or above 200 go to 255, and 110
@@ -794,7 +806,7 @@ namespace DorviTro.Data.Imaging
 				intlev.Add(0);
 			}
 			intlev.Add(255);
-			switch (ImageType.ToString())
+			switch (PixelTypeName())
 			{
 				case ImageTypes.ByteImage:
 					if (max < 255)
@@ -807,7 +819,7 @@ namespace DorviTro.Data.Imaging
 					var intLevA = intlev.ToArray();
 					fixed (int* outMap = &outLevA[0], intMap = &intLevA[0])
 					{
-						ipp.ip.ippiLUT_Linear_8u_C1R((byte*) Data.ToPointer(), Width, (byte*) dest.Data.ToPointer(), dest.Width, new ipp.IppiSize(dest.Width, dest.Height), intMap, outMap, intLevA.Length);
+						ipp.ip.ippiLUT_Linear_8u_C1R((byte*) Data.ToPointer(), WidthStep, (byte*) dest.Data.ToPointer(), dest.WidthStep, new ipp.IppiSize(dest.Width, dest.Height), intMap, outMap, intLevA.Length);
 					}
 					break;
 				case ImageTypes.UInt16Image:
@@ -819,7 +831,7 @@ namespace DorviTro.Data.Imaging
 					outlev.Add(UInt16.MaxValue);
 					var outLevB = outlev.ToArray();
 					var intLevB = intlev.ToArray();
-					var stepW = Width*2;
+					var stepW = WidthStep;
 					var imgSize = new ipp.IppiSize(dest.Width, dest.Height);
 					// tmp receives the stretched 16-bit result, which is then converted down into
 					// dest.
@@ -828,7 +840,7 @@ namespace DorviTro.Data.Imaging
 						fixed (int* outMap = &outLevB[0], intMap = &intLevB[0])
 						{
 							ipp.ip.ippiLUT_Linear_16u_C1R((UInt16*) Data.ToPointer(), stepW, (UInt16*) tmp.Data.ToPointer(), stepW, imgSize, intMap, outMap, intLevB.Length);
-							ipp.ip.ippiConvert_16u8u_C1R((UInt16*) tmp.Data.ToPointer(), stepW, (byte*) dest.Data.ToPointer(), dest.Width, imgSize);
+							ipp.ip.ippiConvert_16u8u_C1R((UInt16*) tmp.Data.ToPointer(), stepW, (byte*) dest.Data.ToPointer(), dest.WidthStep, imgSize);
 						}
 
 						// Keeps tmp reachable until the native calls using its raw pointer have
@@ -839,6 +851,23 @@ namespace DorviTro.Data.Imaging
 			}
 
 			return dest;
+		}
+
+		private string PixelTypeName()
+		{
+			if (ImageType != null)
+			{
+				return ImageType.ToString();
+			}
+			if (iplImage.Depth == BitDepth.U8)
+			{
+				return ImageTypes.ByteImage;
+			}
+			if (iplImage.Depth == BitDepth.U16)
+			{
+				return ImageTypes.UInt16Image;
+			}
+			return string.Empty;
 		}
 
 		private Type CheckImageType(Type imageType)
