@@ -47,7 +47,6 @@ namespace DorviTro.Data.Imaging
 
 			// This instance allocated the block, so it frees the block on Dispose.
 			FreeDataOnDispose = true;
-			GC.SuppressFinalize(this);
 		}
 
 
