@@ -153,7 +153,10 @@ namespace DorviTro.Data.Imaging
                 if (f.Value != null && f.Value is System.Drawing.Image)
                     g.DrawImage(f.Value as System.Drawing.Image, r);
                 else if (f.Value != null && f.Value is DorviTro.Data.Imaging.Image)
-                    g.DrawImage((f.Value as DorviTro.Data.Imaging.Image).ToBitmap(), r);
+                {
+                    using (System.Drawing.Image bmp = (f.Value as DorviTro.Data.Imaging.Image).ToBitmap())
+                        g.DrawImage(bmp, r);
+                }
             }
             );
         }
