@@ -142,7 +142,7 @@ namespace DorviTro.Data.Imaging
 		public Bitmap ToBitmap()
 		{
 			if (size.IsEmpty) {
-				return new Bitmap(0, 0, PixelFormat.Format32bppArgb);
+				return new Bitmap(1, 1, PixelFormat.Format32bppArgb);
 			}
 			Bitmap im = new Bitmap (size.Width, size.Height, PixelFormat.Format32bppArgb);
 
