@@ -324,7 +324,8 @@ namespace DorviTro.Data.Imaging
         /// <returns>Если оверлей выделен, то - true, иначе - false</returns>
         public bool SelectOverlay(Point point, bool selectAll)
         {
-            bool result = null != OverlaysHittest(point, true, false, selectAll);
+            bool result = null != OverlaysHittest(point, false, true, selectAll);
+            OverlaysHittest(point, true, false, selectAll);
 
             return result;
         }
@@ -357,11 +358,12 @@ namespace DorviTro.Data.Imaging
                     Rectangle oRect = Rectangle.Round(
                         new RectangleF(overlay.Location, overlay.Size));
 
-                    result = shape.ShapeRegion.IsVisible(rect);
+                    bool visible = shape.ShapeRegion.IsVisible(rect);
+                    result |= visible;
                     // Read as (Selected && selectAll) ? true : result. A previously selected
                     // overlay is kept when selectAll is set; otherwise its flag becomes whether
                     // the rectangle touches its filled region at all.
-                    overlay.Selected = overlay.Selected && selectAll == true ? true : result;
+                    overlay.Selected = overlay.Selected && selectAll == true ? true : visible;
                 }
             }
             
