@@ -158,7 +158,7 @@ namespace DorviTro.Data.Imaging
             // DataLength.
             dataAxisValues.Add(data);
             UpdateNames();
-            // ReculcPoints clears pointsToPlot first, so only this feature's points remain.
+            // ReculcPoints replaces this feature's points and keeps those of other features.
             ReculcPoints(data.Name);
         }
 
@@ -243,8 +243,7 @@ namespace DorviTro.Data.Imaging
                     pointsToPlot.Clear();
                     foreach (AxisData d in dataAxisValues)
                     {
-                        // Each call clears pointsToPlot, so only the points of the last axis
-                        // remain.
+                        // Each call adds the points of one axis to pointsToPlot.
                         ReculcPoints(d.Name);
                     }
                 }
@@ -298,7 +297,7 @@ namespace DorviTro.Data.Imaging
         /// </summary>
         public override void ClearData()
         {
-            // pointsToPlot is left as it is.
+            pointsToPlot.Clear();
             dataAxisNames = new AxisData(string.Empty);
             dataAxisValues.Clear();
         }
@@ -335,6 +334,7 @@ namespace DorviTro.Data.Imaging
         {
             // An unknown name is ignored without an exception.
             dataAxisValues.Remove(name);
+            pointsToPlot.Remove(name);
             UpdateNames();
         }
 
@@ -423,7 +423,7 @@ namespace DorviTro.Data.Imaging
         protected virtual void ReculcPoints(string featureName)
         {
             Array pointsProjection = null;
-            pointsToPlot.Clear();
+            pointsToPlot.Remove(featureName);
             if (dataAxisValues.Contains(featureName))
             {
                 AxisData axisData = dataAxisValues[featureName];
@@ -442,7 +442,7 @@ namespace DorviTro.Data.Imaging
                     pointsProjection = new PointF[arr.GetLength(0)][];
                 }
 
-                for (long i = 0; i < arr.GetLength(0); i++)
+                for (long i = 0; i < (arr.Rank == 1 ? maxLength : arr.GetLength(0)); i++)
                 {
                     // x comes from FromData, which gives NaN when the names axis holds DateTime
                     // data.
