@@ -144,7 +144,7 @@ namespace DorviTro.Data.Imaging
                 // Slot width in document units between neighbouring x positions. 5% of each slot
                 // is left at either side, and 90% is shared by the series. Example: width 10 with
                 // 11 points and 2 series gives slot 1, bar 0.45, offsets 0.05 and 0.5.
-                float diffx = this.DocumentRectangle.Width / (cntx - 1);
+                float diffx = cntx > 1 ? this.DocumentRectangle.Width / (cntx - 1) : 1f;
                 float dlt = (diffx * 0.9f) / cnt;
                 foreach (KeyValuePair<string, Array> pair in pointsToPlot)
                 {
