@@ -26,7 +26,10 @@ namespace DorviTro.Data.Imaging.Renderer {
 
         /// <param name="pointF">The coordinates</param>
         public void RenderOverlay(List<System.Drawing.PointF> pointF) {
-            // Every call adds a new overlay, and earlier overlays stay in Overlays.
+            // Every call replaces the overlay added by the previous call.
+            if(polyOverlay != null) {
+                Overlays.Remove(polyOverlay);
+            }
             polygon = new Polygon(pointF.ToArray());
             polyOverlay = new PolygonOverlay(polygon);
             Overlays.Add(polyOverlay);
