@@ -67,10 +67,10 @@ namespace DorviTro.Data.Imaging.Renderer {
 
         private void DrawImage(PaintEventArgs e) {
             if (image != null) {
-                Bitmap img = image.ToBitmap();
                 // The image is shifted by the scroll position and stretched to the view bounds, so
                 // zoom is carried entirely by ViewBounds.
-                e.Graphics.DrawImage(img, -view.ScrollBarPosition.X, -view.ScrollBarPosition.Y, view.ViewBounds.Width, view.ViewBounds.Height);
+                using (Bitmap img = image.ToBitmap())
+                    e.Graphics.DrawImage(img, -view.ScrollBarPosition.X, -view.ScrollBarPosition.Y, view.ViewBounds.Width, view.ViewBounds.Height);
             }
         }
 
@@ -169,6 +169,9 @@ namespace DorviTro.Data.Imaging.Renderer {
         public override void Unbind(IComponent component) {
             base.Unbind(component);
             UnBindToolStripOverlay(component as ToolStripOverlay);
+            RendererStatusLabel rendererStatusLabel = component as RendererStatusLabel;
+            if(rendererStatusLabel != null)
+                this.StatusInfoChanged -= rendererStatusLabel.Preform;
         }
 
         /// <summary>
