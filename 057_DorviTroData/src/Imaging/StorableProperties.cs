@@ -68,7 +68,7 @@ namespace DorviTro.Data.Imaging {
             for(int i = 0; i < propertiesInfo.Length; i++) {
                 bool skip = IsXmlIgnore(propertiesInfo[i]);
                 if(!skip) {
-                    var alias = GetXmlNode(propertiesInfo[i]);
+                    var alias = GetKeyForItem(propertiesInfo[i]);
                     alliases.Add(propertiesInfo[i].Name, alias);
                     this.Add(propertiesInfo[i]);
                 }
@@ -93,8 +93,7 @@ namespace DorviTro.Data.Imaging {
                 object v = null;
                 var alias = alliases.ContainsKey(p.Name) ? alliases[p.Name] : p.Name;
                 // The property's current value goes along with the alias. Load reads under the
-                // alias and Save writes under GetKeyForItem, and the two agree unless an
-                // XmlElement gives an empty name.
+                // alias and Save writes under GetKeyForItem, and the two agree.
                 v = node.GetValue<object>(alias, p.GetValue(propertiesHolder, null));
                 p.SetValue(propertiesHolder, v,null);
             }
