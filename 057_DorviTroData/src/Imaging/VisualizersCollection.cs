@@ -84,6 +84,10 @@ namespace DorviTro.Data.Imaging {
         }
 
         protected override void ClearItems() {
+            foreach(IBaseVisualizer c in this) {
+                c.PropertyChanged -= new PropertyChangedEventHandler(item_PropertyChanged);
+                c.PropertyChanging -= new PropertyChangingEventHandler(item_PropertyChanging);
+            }
             base.ClearItems();
             // An empty property name reports that the whole collection changed.
             OnChanged(string.Empty);
@@ -110,7 +114,10 @@ namespace DorviTro.Data.Imaging {
 
         protected override void SetItem(int index, IBaseVisualizer item) {
             // As with insert, the base call runs first so a failed replace raises nothing.
+            IBaseVisualizer old = this[index];
             base.SetItem(index, item);
+            old.PropertyChanged -= new PropertyChangedEventHandler(item_PropertyChanged);
+            old.PropertyChanging -= new PropertyChangingEventHandler(item_PropertyChanging);
             OnChanged(item.Name);
             item.PropertyChanged += new PropertyChangedEventHandler(item_PropertyChanged);
             item.PropertyChanging += new PropertyChangingEventHandler(item_PropertyChanging);
