@@ -651,6 +651,9 @@ namespace Pridanex.HRSoft.Framework.Common.Entities
 
             // Remove the requested time zone ID in collection.
             this._timeZones.RemoveAt(removeIndex);
+
+            // Changed data availability status.
+            this.HasChanged = true;
         }
 
         /// <summary>
