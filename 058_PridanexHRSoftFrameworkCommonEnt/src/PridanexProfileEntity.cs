@@ -839,6 +839,7 @@ namespace Pridanex.HRSoft.Framework.Common.Entities
                 return;
             }
             _documents.RemoveAt(index);
+            HasChanged = true;
         }
 
 		/// <summary>
@@ -851,6 +852,7 @@ namespace Pridanex.HRSoft.Framework.Common.Entities
 				return;
 			}
 			_timeZones.RemoveAt(index);
+			HasChanged = true;
 		}
 
 		/// <summary>
