@@ -3,6 +3,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
@@ -116,7 +117,7 @@ namespace Pridanex.Voidless.UsbDevice
         private double _delayTime;
         private int _durations;
         private int _numberOfErrors;
-        private ProtocollSingeleParameter _protocoll;
+        private ProtocollSingeleParameter _protocoll = new ProtocollSingeleParameter();
         private int _sweepCyclesActive;
         private int _sweepCyclesRecipe;
         private double _sweepTime;
@@ -335,11 +336,13 @@ namespace Pridanex.Voidless.UsbDevice
 
         /// <summary>
         /// Writes the same command twelve times in a row on the calling thread, outside the send
-        /// queue. Errors go into the protocol entry of the command the send dispatcher took last.
+        /// queue. Errors go into the protocol entry of the command the send dispatcher took last,
+        /// or into an initial entry before it took any.
         /// </summary>
         public void WriteAsnc(string command)
         {
             _numberOfErrors = 0;
+            _sendDequeueMutex.WaitOne();
             //Usb
             try
             {
@@ -393,6 +396,7 @@ namespace Pridanex.Voidless.UsbDevice
                             SendMessage("|Error |Read Failed.");
                             _protocoll._error = true;
                             _protocoll._errorCode = writeResult.ToString();
+                            break;
                         }
 
 
@@ -467,6 +471,7 @@ namespace Pridanex.Voidless.UsbDevice
                     // Free usb resources
                     LibUsbDotNet.UsbDevice.Exit();
                 }
+                _sendDequeueMutex.ReleaseMutex();
             }
         }
 
@@ -478,6 +483,10 @@ namespace Pridanex.Voidless.UsbDevice
             // to its fourth colon-separated field. Fields are compared ordinally, so case must
             // match.
             string[] allCommand = command.Split(':');
+            if (allCommand.Length <= 3)
+            {
+                return false;
+            }
 
             if (string.CompareOrdinal(allCommand[1], COMMAND_TYPE) == 0)
             {
@@ -497,9 +506,9 @@ namespace Pridanex.Voidless.UsbDevice
                 string[] breakTm = allCommand[3].Split(' ');
                 if (string.CompareOrdinal(breakTm[0], BREAKTIME_COMMAND) == 0)
                 {
-                    // Dots become commas before double.Parse, which uses the current culture.
-                    // Where comma is the decimal separator, "0.5" reads as 0.5.
-                    _breakTime = double.Parse(breakTm[1].Replace(".", ","));
+                    // Commas become dots and double.Parse uses the invariant culture, so "0.5"
+                    // reads as 0.5 in every culture.
+                    _breakTime = double.Parse(breakTm[1].Replace(",", "."), CultureInfo.InvariantCulture);
                     SendMessage("Internal command " + command);
                     return true;
                 }
@@ -511,7 +520,7 @@ namespace Pridanex.Voidless.UsbDevice
                 string[] delay = allCommand[3].Split(' ');
                 if (string.CompareOrdinal(delay[0], DELAY_COMMAND) == 0)
                 {
-                    _delayTime = double.Parse(delay[1].Replace(".", ","));
+                    _delayTime = double.Parse(delay[1].Replace(",", "."), CultureInfo.InvariantCulture);
                     SendMessage("Internal command " + command);
                     return true;
                 }
@@ -555,7 +564,10 @@ namespace Pridanex.Voidless.UsbDevice
                     if (_rcvEntryAcknowledgeQueue.Count > 0)
                     {
                         _rcvDequeueMutex.WaitOne();
-                        MessageHandling.OnCallMessageHandler((string)_rcvEntryAcknowledgeQueue.Dequeue());
+                        _rcvEnqueueMutex.WaitOne();
+                        string message = (string)_rcvEntryAcknowledgeQueue.Dequeue();
+                        _rcvEnqueueMutex.ReleaseMutex();
+                        MessageHandling.OnCallMessageHandler(message);
                         _rcvDequeueMutex.ReleaseMutex();
                     }
                 }
@@ -597,7 +609,9 @@ namespace Pridanex.Voidless.UsbDevice
                     if (_sendEntryCommandQueue.Count > 0)
                     {
                         _sendDequeueMutex.WaitOne();
+                        _sendEnqueueMutex.WaitOne();
                         object command = _sendEntryCommandQueue.Dequeue();
+                        _sendEnqueueMutex.ReleaseMutex();
                         // A fresh protocol record for each dequeued command. Errors below are
                         // written into it, and it joins the protocol list after processing.
                         _protocoll = new ProtocollSingeleParameter
@@ -673,6 +687,7 @@ namespace Pridanex.Voidless.UsbDevice
                                             SendMessage("|Error |Write Failed.");
                                             _protocoll._error = true;
                                             _protocoll._errorCode = writeResult.ToString();
+                                            break;
                                         }
 
                                         WaitHandle.WaitAll(new[]
@@ -806,7 +821,7 @@ namespace Pridanex.Voidless.UsbDevice
         }
 
         /// <summary>
-        /// If field 1 is CHAN, or there are fewer than three fields, nothing changes. Otherwise
+        /// If field 1 is CHAN, or there are fewer than four fields, nothing changes. Otherwise
         /// field 3 is read. Exactly "TRIGGER 1" arms the sweep with the recipe cycle count. With
         /// field 2 equal to SWEEP, "SWEEPTIME value" sets the sweep time in seconds.
         /// </summary>
@@ -814,7 +829,7 @@ namespace Pridanex.Voidless.UsbDevice
         {
             string[] allCommand = command.Split(':');
 
-            if (string.CompareOrdinal(allCommand[1], CHAN_COMMAND) == 0)
+            if (allCommand.Length <= 3 || string.CompareOrdinal(allCommand[1], CHAN_COMMAND) == 0)
             {
                 return;
             }
@@ -834,7 +849,7 @@ namespace Pridanex.Voidless.UsbDevice
                 string[] sweepCommand = allCommand[3].Split(' ');
                 if (string.Compare(sweepCommand[0], SWEEP_TIME, StringComparison.Ordinal) == 0)
                 {
-                    _sweepTime = double.Parse(sweepCommand[1].Replace(".", ","));
+                    _sweepTime = double.Parse(sweepCommand[1].Replace(",", "."), CultureInfo.InvariantCulture);
                 }
             }
         }
