@@ -162,12 +162,13 @@ namespace Pridanex.HRSoft.Framework.Device.MotionControl
                 Connected = false;
             }
 
-            // The monitor is started whatever the outcome and is not awaited; its faults are only
-            // logged. Each call starts another loop, and every running loop keeps polling while
-            // Connected stays true.
+            // The monitor is started whatever the outcome and is not awaited; a fault ends it with
+            // Connected false and is logged. Each call starts another loop, and every running loop
+            // keeps polling while Connected stays true.
             Task.Run(CheckConnectionStateAsync).ContinueWith(
                 t =>
                     {
+                        Connected = false;
                         if (Logger.IsErrorEnabled)
                         {
                             Logger.Error("Error during check motion control connection state", t.Exception);

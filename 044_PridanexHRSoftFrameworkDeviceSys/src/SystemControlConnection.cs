@@ -531,6 +531,7 @@ namespace Pridanex.HRSoft.Framework.Device.SystemControl
             }
             finally
             {
+                Connected = false;
                 ConnectMutex.Release();
             }
         }
