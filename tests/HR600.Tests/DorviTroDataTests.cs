@@ -199,7 +199,7 @@ namespace HR600.Tests
                 var box = new Overlay("box", Color.Red, Marker.MarkerShape.Rectangle, new Size(20, 20), 1, true) { Location = new Point(10, 10) };
                 view.Overlays = new[] { box };
 
-                view.SelectOverlay(new Point(15, 15), false);
+                Assert.True(view.SelectOverlay(new Point(15, 15), false));
                 Assert.True(box.Selected);
                 view.UpdateOverlay(new Point(0, 0), new Point(5, 0), Overlay.EActiveHandle.Center);
                 Assert.Equal(new Point(15, 10), box.Location);

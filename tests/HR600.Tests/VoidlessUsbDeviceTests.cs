@@ -172,10 +172,11 @@ namespace HR600.Tests
             device.ActivateDelayTime = true;
             var watch = Stopwatch.StartNew();
 
-            device.SendData(new List<string> { "Si152:PRIDANEX:SET:DELAY 1", "Si152:OUTP:HEAT:TEMP 5" });
+            device.SendData(new List<string> { "Si152:PRIDANEX:SET:DELAY 1.5", "Si152:OUTP:HEAT:TEMP 5" });
             WaitFor(m => m == "|Finished");
 
-            Assert.True(watch.ElapsedMilliseconds >= 950, watch.ElapsedMilliseconds + " ms");
+            // The recipe writes the delay with a decimal point, whatever the culture.
+            Assert.InRange(watch.ElapsedMilliseconds, 1450, 5000);
             Assert.False(device.ActivateDelayTime);
         }
 

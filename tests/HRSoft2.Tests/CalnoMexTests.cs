@@ -359,6 +359,11 @@ namespace HRSoft2.Tests
             focus.InputRedImage = null;
             focus.Execute();
             Assert.Equal(blurred, focus.FocusValue);
+
+            // A frame with no bright region at all scores 0.
+            focus.InputRedImage = new Bitmap(1700, 1300, PixelFormat.Format24bppRgb);
+            focus.Execute();
+            Assert.Equal(0, focus.FocusValue);
         }
 
         private static Bitmap Circle(int cx, int cy)
@@ -545,6 +550,11 @@ namespace HRSoft2.Tests
             // The top-left corner of the matched template, which starts 26 px before the centre.
             Assert.InRange(match.TranslationX, 110 - 27, 110 - 25);
             Assert.InRange(match.TranslationY, 105 - 27, 105 - 25);
+
+            // With a squared difference the lowest score is the best match.
+            match.MatchMethod = MatchMethodType.SqDiff;
+            match.Execute();
+            Assert.InRange(match.RotationAngle, 3.5, 4.5);
         }
     }
 

@@ -110,8 +110,11 @@ namespace HRSoft2.Tests
             Assert.False(config.InsertTimeZone(Guid.Empty));
             Assert.Equal(new[] { zone.ID }, config.TimeZones);
 
+            // A saved config marks the removal as a change, so the repository saves it.
+            config.HasChanged = false;
             config.RemoveTimeZone(zone.ID);
             Assert.Empty(config.TimeZones);
+            Assert.True(config.HasChanged);
         }
 
         [Fact]

@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
@@ -311,6 +312,28 @@ namespace HRSoft2.Tests
                 Assert.Equal(FunctionCode.ErrorWrite, ((ISystemControlDataMessage)error.ResultMessage).FunctionCode);
                 peer.Next();
                 Assert.Equal(BoardFrame.Header(0x00, 0x01, 9, request.TicketNumber), peer.Next().Bytes);
+            }
+        }
+
+        [Fact]
+        public async Task Protocol_CorruptDoneFrameEndsTheWaitWithItsError()
+        {
+            using (var peer = new SystemBoardPeer())
+            using (var tcp = peer.CreateConnection())
+            {
+                peer.Respond = f =>
+                {
+                    var done = f.Done();
+                    done[done.Length - 1] ^= 0xFF;
+                    return new[] { f.Confirm(), done };
+                };
+                Assert.True(await tcp.ConnectAsync());
+                var send = new SystemControlProtocol(tcp).SendMessageAsync(new SetMotorEnabledMessage(1, true));
+
+                Assert.Same(send, await Task.WhenAny(send, Task.Delay(5000)));
+                // The reply is built through reflection, which wraps the checksum error.
+                var error = await Assert.ThrowsAsync<TargetInvocationException>(() => send);
+                Assert.IsType<InvalidDataException>(error.InnerException);
             }
         }
 

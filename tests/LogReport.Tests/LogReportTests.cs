@@ -192,6 +192,27 @@ namespace LogReport.Tests
             }
         }
 
+        /// <summary>A save that fails, here for a missing destination, leaves no file names behind for the next one.</summary>
+        [Fact]
+        public void Report_AfterAFailedSave_ZipsEachFileOnce()
+        {
+            WriteFile(WinDir(@"C:\LR\Logs"), "a.log", "log line");
+            WriteFile(WinDir(@"C:\LR\Params"), "p.ini", "speed=3");
+            WinDir(@"C:\HRTemp\HRLogsTemp");
+            WriteConfig(Device("HR600", @"C:\LR\Logs", @"C:\LR\Params"));
+            var vm = StartProgram();
+            vm.SelectedDevice.IsAllChecked = true;
+            Fill(vm.NecessaryInfo);
+            vm.ZipFileDestinationLocation = Path.Combine(Root, "missing");
+            Assert.Throws<TargetInvocationException>(() =>
+                typeof(ShellWindowViewModel).GetMethod("InitInformationManagers", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(vm, null));
+
+            using (var zip = ReportAll(vm))
+            {
+                Assert.Single(zip.Entries, e => e.FileName == "LogFiles/a.log");
+            }
+        }
+
         [Fact]
         public void ReportCommand_CanExecuteOnlyWhenEveryDetailIsFilled()
         {
