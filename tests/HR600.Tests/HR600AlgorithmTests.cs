@@ -958,6 +958,8 @@ namespace HR600.Tests
             };
             validation.Execute();
             double agreeing = validation.OutputResult;
+            // Symmetry, end positions, numbers and correlation are all 1, each with weight 1.
+            Assert.Equal(1.0, agreeing, 3);
 
             validation.InputPadNumbers = new[] { 5, 3, 5, 5 };
             validation.InputPadEndPositions = end.Select(p => new CvPoint2D32f(p.X + 10, p.Y)).ToArray();
@@ -969,23 +971,6 @@ namespace HR600.Tests
             validation.InputPadNumbers = new[] { 5, 5, 5 };
             validation.Execute();
             Assert.Equal(0.0, validation.OutputResult);
-        }
-
-        [Fact]
-        public void MatchingValidationGivesOneForFullyAgreeingPads()
-        {
-            var start = new[] { new CvPoint2D32f(71, 54), new CvPoint2D32f(145, 71), new CvPoint2D32f(127, 145), new CvPoint2D32f(54, 127) };
-            var end = new[] { new CvPoint2D32f(127, 54), new CvPoint2D32f(145, 127), new CvPoint2D32f(71, 145), new CvPoint2D32f(54, 71) };
-            var validation = new MatchingValidationAlgorithm
-            {
-                InputPinStartPositions = start, InputPinEndPositions = end, InputPinNumbers = new[] { 5, 5, 5, 5 }, InputPinDistances = new[] { 14.0, 14, 14, 14 },
-                InputPadStartPositions = start, InputPadEndPositions = end, InputPadNumbers = new[] { 5, 5, 5, 5 }, InputPadDistances = new[] { 14.0, 14, 14, 14 },
-                InputCorrelation = 1.0
-            };
-            validation.Execute();
-
-            // Symmetry, end positions, numbers and correlation are all 1, each with weight 1.
-            Assert.Equal(1.0, validation.OutputResult, 3);
         }
 
         [Fact]
