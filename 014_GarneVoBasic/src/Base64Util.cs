@@ -7,9 +7,7 @@ namespace GarneVo.Basic {
   public static class Base64Util {
     public static string FileToBase64(string filepath) {
       var imageArray = File.ReadAllBytes(filepath);
-      string base64ImageRepresentation = Convert.ToBase64String(imageArray);
-
-      return base64ImageRepresentation;
+      return Convert.ToBase64String(imageArray);
     }
 
     public static bool Base64ToFile(string base64String, string outfile) {

@@ -14,8 +14,7 @@ namespace GarneVo.Basic {
       CryptoStream cs = new CryptoStream(ms, alg.CreateEncryptor(), CryptoStreamMode.Write);
       cs.Write(clearText, 0, clearText.Length);
       cs.Close();
-      byte[] encryptedData = ms.ToArray();
-      return encryptedData;
+      return ms.ToArray();
     }
     
     public static string EncryptString(string clearText, string password) {
@@ -37,8 +36,7 @@ namespace GarneVo.Basic {
       CryptoStream cs = new CryptoStream(ms, alg.CreateDecryptor(), CryptoStreamMode.Write);
       cs.Write(cipherData, 0, cipherData.Length);
       cs.Close();
-      byte[] decryptedData = ms.ToArray();
-      return decryptedData;
+      return ms.ToArray();
     }
     
     public static string DecryptString(string cipherText, string password) {

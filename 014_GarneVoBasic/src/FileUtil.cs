@@ -36,16 +36,16 @@ namespace GarneVo.Basic {
     /// <param name="sFileExtension">Die Extension der gesuchten Datein</param>
     /// <returns>Liste mit gefundenen Dateien</returns>
     public static List<String> GetFolderFileList(String sFolder, String sFileExtension) {
-      var dummy = new List<String>();
+      var fileNames = new List<String>();
       try {
         var dirinfo = new DirectoryInfo(sFolder);
         var files = dirinfo.GetFiles("*." + sFileExtension);
-        dummy.AddRange(from fi in files select Path.Combine(sFolder, fi.Name));
+        fileNames.AddRange(from fi in files select Path.Combine(sFolder, fi.Name));
       }
       catch (Exception) {
       }
 
-      return dummy;
+      return fileNames;
     }
 
     /// <summary>
@@ -56,11 +56,11 @@ namespace GarneVo.Basic {
     /// <param name="dateStart">Startdatum</param>
     /// <returns>Liste mit gefundenen Dateien</returns>
     public static List<String> GetFolderFileListFromDateStart(String sFolder, String sFileExtension, DateTime dateStart) {
-      var dummy = new List<String>();
+      var fileNames = new List<String>();
       try {
         var dirinfo = new DirectoryInfo(sFolder);
         var files = dirinfo.GetFiles("*." + sFileExtension);
-        dummy.AddRange(from fi in files
+        fileNames.AddRange(from fi in files
                        where
                        DateTime.Compare(dateStart, fi.CreationTime) < 0 ||
                        DateTime.Compare(dateStart, fi.LastWriteTime) < 0
@@ -69,7 +69,7 @@ namespace GarneVo.Basic {
       catch (Exception) {
       }
 
-      return dummy;
+      return fileNames;
     }
 
     /// <summary>
@@ -80,11 +80,11 @@ namespace GarneVo.Basic {
     /// <param name="dateEnd">Endedatum</param>
     /// <returns>Liste mit gefundenen Dateien</returns>
     public static List<String> GetFolderFileListUntilDateEnd(String sFolder, String sFileExtension, DateTime dateEnd) {
-      var dummy = new List<String>();
+      var fileNames = new List<String>();
       try {
         var dirinfo = new DirectoryInfo(sFolder);
         var files = dirinfo.GetFiles("*." + sFileExtension);
-        dummy.AddRange(from fi in files
+        fileNames.AddRange(from fi in files
                        where
                        DateTime.Compare(dateEnd, fi.CreationTime) >= 0 ||
                        DateTime.Compare(dateEnd, fi.LastWriteTime) >= 0
@@ -93,7 +93,7 @@ namespace GarneVo.Basic {
       catch (Exception) {
       }
 
-      return dummy;
+      return fileNames;
     }
 
     #endregion
@@ -142,7 +142,7 @@ namespace GarneVo.Basic {
     /// <see cref="bCleanSourceFolders"/> entscheidet, ob im alten Verzeichnis aufger√§umt werden soll.
     /// </summary>
     /// <remarks>
-    /// 20141021 FKN-24: Ab PowerChar workflow 3.7.3 werden alle Unterordner mit kopiert. Datei <see cref="CopyFolderAndSubfolder"/> hinzugef√ºgt.
+    /// Ab PowerChar workflow 3.7.3 werden alle Unterordner mit kopiert. Datei <see cref="CopyFolderAndSubfolder"/> hinzugef√ºgt.
     /// </remarks>
     /// <param name="sourceFolder"></param>
     /// <param name="targetFolder"></param>
@@ -160,7 +160,7 @@ namespace GarneVo.Basic {
     /// <see cref="bCleanSourceFolder"/> entscheidet, ob im alten Verzeichnis aufger√§umt werden soll.
     /// </summary>
     /// <remarks>
-    /// 20141021 FKN-24: Bei Aufrufen der Methode, sollte noch <see cref="CopyFolderAndSubfolder"/> ùberlegt werden.
+    /// Bei Aufrufen der Methode, sollte noch <see cref="CopyFolderAndSubfolder"/> ùberlegt werden.
     /// </remarks>
     /// <param name="sourceFolder"></param>
     /// <param name="targetFolder"></param>
@@ -216,8 +216,7 @@ namespace GarneVo.Basic {
     /// <param name="files"></param>
     /// <returns></returns>
     public static bool CleanUpFiles(List<String> files) {
-      var current = true;
-      return files.Aggregate(current, (current1, sFileName) => current1 & DeleteFile(sFileName));
+      return files.Aggregate(true, (current, sFileName) => current & DeleteFile(sFileName));
     }
 
     /// <summary>
@@ -227,8 +226,7 @@ namespace GarneVo.Basic {
     /// <returns></returns>
     public static bool DeleteAllFilesFromFolder(String directoryPath) {
       string[] files = Directory.GetFiles(directoryPath);
-      bool bOk = files.Aggregate(true, (current, sFileName) => current & DeleteFile(sFileName));
-      return bOk;
+      return files.Aggregate(true, (current, sFileName) => current & DeleteFile(sFileName));
     }
 
     /// <summary>

@@ -51,8 +51,7 @@ namespace GarneVo.Basic
 			{
 				// An empty string unpacks to a list with one empty entry; null throws.
 				var arrStrings = arrayParams.Split(WrapperDelimiter);
-				var lstParams = arrStrings.ToList();
-				return lstParams;
+				return arrStrings.ToList();
 			}
 		}
 }
