@@ -313,7 +313,7 @@ namespace Pridanex.Database.Client.Base
 
             // Reset writes the fixed value 100000 through the same host call as
             // UpdateCalibrationValue.
-            return MyHost.UpdateCalibrationValue(nTransActionId, nId, 100000);
+            return MyHost.UpdateCalibrationValue(nTransActionId, nId, PridanexConstants.DefaultCalibrationValue);
         }
 
         public Boolean UpdateProfilImageId(Int32 nTransActionId, UInt32 nId, UInt32 nImageId)

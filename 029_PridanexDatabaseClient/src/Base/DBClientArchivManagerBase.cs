@@ -37,7 +37,7 @@ namespace Pridanex.Database.Client.Base
         /// <returns>Index of new archive entry, zero otherwise</returns>
         public uint InsertNewArchivEntry(int nTransActionId, ArchiveObj data)
         {
-            return IsHostAvailable() ? ((IArchivManagerBase)MyHost).InsertNewArchivEntry(nTransActionId, data) : (uint)0;
+            return IsHostAvailable() ? MyHost.InsertNewArchivEntry(nTransActionId, data) : (uint)0;
         }
 
         /// <summary>
@@ -50,7 +50,7 @@ namespace Pridanex.Database.Client.Base
             {
                 // Assigned even when the host returns null, so later row reads return an empty
                 // string instead of stale rows.
-                _trackingTable = ((IArchivManagerBase)MyHost).GetUserTrackingResult(sWhereStatement);
+                _trackingTable = MyHost.GetUserTrackingResult(sWhereStatement);
                 if (_trackingTable != null)
                     return _trackingTable.Rows.Count;
             }
@@ -67,7 +67,7 @@ namespace Pridanex.Database.Client.Base
             {
                 // Assigned even when the host returns null, so later row reads return an empty
                 // string instead of stale rows.
-                _archivTable = ((IArchivManagerBase)MyHost).GetArchivQueryResult(sWhereStatement);
+                _archivTable = MyHost.GetArchivQueryResult(sWhereStatement);
                 if (_archivTable != null)
                     return _archivTable.Rows.Count;
             }
@@ -83,7 +83,7 @@ namespace Pridanex.Database.Client.Base
             {
                 // A failed lookup stores null and clears the cache, so the next getter fetches
                 // again rather than using an old entry.
-                _archiveObj = ((IArchivManagerBase)MyHost).GetArchivEntry(nTransActionId, nId);
+                _archiveObj = MyHost.GetArchivEntry(nTransActionId, nId);
                 if (_archiveObj != null)
                     return true;
             }

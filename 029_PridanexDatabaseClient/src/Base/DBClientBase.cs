@@ -128,7 +128,7 @@ namespace Pridanex.Database.Client.Base
                 // StartService returns the status it reached within these 4 seconds, and that
                 // status is checked below.
                 var objTimeout = new TimeSpan(0, 0, 4); //Timeout für Update-Service ist 2 sec  => mit 4 sec versuchen    
-                objStatus = objClass.StartService(MyService, (string[])null, objTimeout);
+                objStatus = objClass.StartService(MyService, null, objTimeout);
             }
             catch (Exception)
             {
