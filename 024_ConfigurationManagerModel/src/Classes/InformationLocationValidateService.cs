@@ -14,9 +14,9 @@ namespace ConfigurationManagerModel.Classes
         {
             if (path == null || path.Length < 3)
                 return false;
-            var regyeah = new Regex(@"^[a-zA-Z]:\\$"); //this works for "C:\\"
+            var driveRootRegex = new Regex(@"^[a-zA-Z]:\\$"); //this works for "C:\\"
             // The first three characters must be a letter, a colon and a backslash.
-            if (!regyeah.IsMatch(path.Substring(0, 3)))
+            if (!driveRootRegex.IsMatch(path.Substring(0, 3)))
                 return false; //the drive (eg C:\\) isn't valid.
 
             var invalidPathChars = new string(Path.GetInvalidPathChars());

@@ -258,8 +258,8 @@ namespace ConfigurationManagerModel.Classes
         private string EventViewerInformation()
         {
             var eventInformation = new StringBuilder(string.Empty);
-            const string ss = "Application";
-            var log = new EventLog(ss);
+            const string logName = "Application";
+            var log = new EventLog(logName);
             EventLogEntryCollection eventLogEntryCollection = log.Entries;
 
             eventInformation.AppendLine();
