@@ -185,10 +185,10 @@ namespace LogReport
                 var action = new Action(() =>
                 {
 
-                    var zipFileManager = _container.Resolve<IsDirectoryWritsbleService>();
+                    var writableService = _container.Resolve<IsDirectoryWritsbleService>();
                     // The archive is built only when the destination is writable and a device is
                     // selected.
-                    if (zipFileManager.IsDirectoryWritable(ZipFileDestinationLocation) && SelectedDevice != null)
+                    if (writableService.IsDirectoryWritable(ZipFileDestinationLocation) && SelectedDevice != null)
                     {
                         InitInformationManagers();
 
