@@ -38,8 +38,7 @@ namespace Pridanex.Usb.Protocol.Modbus.Basic
         public static float ConvertByteToFloat(byte data1, byte data2, byte data3, byte data4)
         {
             var tmpByteArrayToBeConverted = new[] { data1, data2, data3, data4 };
-            var value = BitConverter.ToSingle(tmpByteArrayToBeConverted, 0);
-            return value;
+            return BitConverter.ToSingle(tmpByteArrayToBeConverted, 0);
         }
 
         /// <summary>
@@ -91,8 +90,7 @@ namespace Pridanex.Usb.Protocol.Modbus.Basic
             // 0.
             var uiModulo = uiChecksum % 256;
             var bTmp = (byte)~((byte)uiModulo);
-            var bRet = (byte)(bTmp + 0x01);
-            return bRet;
+            return (byte)(bTmp + 0x01);
         }
 
         /// <summary>
@@ -104,8 +102,7 @@ namespace Pridanex.Usb.Protocol.Modbus.Basic
         public static char GetStringIndex(string sString, int nIndex)
         {
             // Throws ArgumentOutOfRangeException when nIndex is outside the string.
-            var cChar = Convert.ToChar(sString.Substring(nIndex, 1));
-            return cChar;
+            return Convert.ToChar(sString.Substring(nIndex, 1));
         }
     }
 }

@@ -183,7 +183,7 @@ namespace Pridanex.Usb.Protocol.Modbus.MotBus
 
             // CRC berechnen
             // Wert 2 da zwei Stellen fuer CRC
-           short checksum = Crc16Sum(cOrderCode, (int)(cTelegramLength - 2));
+           short checksum = Crc16Sum(cOrderCode, cTelegramLength - 2);
            byte[] arrayChecksum = BitConverter.GetBytes(checksum);
             cOrderCode[i] = arrayChecksum[0];
             cOrderCode[i + 1] = arrayChecksum[1];
@@ -313,7 +313,7 @@ namespace Pridanex.Usb.Protocol.Modbus.MotBus
 
              // CRC berechnen
              // Wert 2 da zwei Stellen fuer CRC
-             short checksum = Crc16Sum(cOrderCode, (int)(cTelegramLength - 2));
+             short checksum = Crc16Sum(cOrderCode, cTelegramLength - 2);
              byte[] arrayChecksum = BitConverter.GetBytes(checksum);
              cOrderCode[i] = arrayChecksum[0];
              cOrderCode[i + 1] = arrayChecksum[1];

@@ -254,8 +254,7 @@ namespace Pridanex.Usb.Protocol.Modbus.Wrapper.Impl
             // Uses machine byte order, so on a little-endian host DataBuffer[uiByteNr] is the low
             // byte. Example: 0x34, 0x12 -> 0x1234 (4660).
             var bytes = new[] { DataBuffer[uiByteNr], DataBuffer[uiByteNr + 1] };
-            var uiTmp = BitConverter.ToUInt16(bytes, 0);
-            return uiTmp;
+            return BitConverter.ToUInt16(bytes, 0);
         }
 
         /// <summary>
@@ -267,8 +266,7 @@ namespace Pridanex.Usb.Protocol.Modbus.Wrapper.Impl
         {
             // Same byte order as RetWord; uiByteNr + 3 must stay below 5000.
             var bytes = new[] { DataBuffer[uiByteNr], DataBuffer[uiByteNr + 1], DataBuffer[uiByteNr + 2], DataBuffer[uiByteNr + 3] };
-            var fTmp = BitConverter.ToSingle(bytes, 0);
-            return fTmp;
+            return BitConverter.ToSingle(bytes, 0);
         }
 
         /// <summary>
