@@ -862,7 +862,7 @@ namespace Pridanex.Modbus.Devices
         /// <returns></returns>
         public bool BeepBuzzer()
         {
-            return WriteDirect(1.0f, (byte)Hr600Constants.WriteBuzzerRegister);
+            return WriteDirect(1.0f, Hr600Constants.WriteBuzzerRegister);
         }
 
         /// <summary>
@@ -971,7 +971,7 @@ namespace Pridanex.Modbus.Devices
             bool bResult = false;
 
             // set data to readable
-            bResult = WriteDirect(0, (byte)Hr600Constants.WriteBufferCodeRegister);
+            bResult = WriteDirect(0, Hr600Constants.WriteBufferCodeRegister);
 
             if (bResult == false) return bResult;
 
@@ -1000,7 +1000,7 @@ namespace Pridanex.Modbus.Devices
             bool bResult = false;
 
             // set data to readable
-            bResult = WriteDirect(0, (byte)Hr600Constants.WriteBufferCodeRegister);
+            bResult = WriteDirect(0, Hr600Constants.WriteBufferCodeRegister);
 
             if (bResult == false) return bResult;
 
@@ -1038,7 +1038,7 @@ namespace Pridanex.Modbus.Devices
             bool bResult = false;
 
             // set data to readable
-            bResult = WriteDirect(0x02, (byte)Hr600Constants.WriteBufferCodeRegister);
+            bResult = WriteDirect(0x02, Hr600Constants.WriteBufferCodeRegister);
 
             if (bResult == false) return bResult;
 
@@ -1067,7 +1067,7 @@ namespace Pridanex.Modbus.Devices
             bool bResult = false;
 
             // set data to readable
-            bResult = WriteDirect(0x02, (byte)Hr600Constants.WriteBufferCodeRegister);
+            bResult = WriteDirect(0x02, Hr600Constants.WriteBufferCodeRegister);
 
             if (bResult == false) return bResult;
 
@@ -1089,7 +1089,7 @@ namespace Pridanex.Modbus.Devices
             bool bResult = false;
 
             // set data to readable
-            bResult = WriteDirect(0x01, (byte)Hr600Constants.WriteBufferCodeRegister);
+            bResult = WriteDirect(0x01, Hr600Constants.WriteBufferCodeRegister);
 
             if (bResult == false) return bResult;
 
@@ -1332,9 +1332,9 @@ namespace Pridanex.Modbus.Devices
         {
             // The length is capped at Hr600Constants.BufferLengthNum. Callers still copy their full count
             // out of BufferUpload, which has 80 entries.
-            if (cDataLength > (byte)Hr600Constants.BufferLengthNum)
+            if (cDataLength > Hr600Constants.BufferLengthNum)
             {
-                cDataLength = (byte)Hr600Constants.BufferLengthNum;
+                cDataLength = Hr600Constants.BufferLengthNum;
             }
 
             bool bResult = base.ReadBuffer(BufferUpload, _cReceiver, uiStartAddress, cDataLength);
@@ -1347,9 +1347,9 @@ namespace Pridanex.Modbus.Devices
         private bool DownloadBuffer(float[] fValues, uint uiStartAddress, byte cDataLength)
         {
             // Same cap for writes: entries of fValues past the capped length are not sent.
-            if (cDataLength > (byte)Hr600Constants.BufferLengthNum)
+            if (cDataLength > Hr600Constants.BufferLengthNum)
             {
-                cDataLength = (byte)Hr600Constants.BufferLengthNum;
+                cDataLength = Hr600Constants.BufferLengthNum;
             }
 
             bool bResult = base.WriteBuffer(fValues, _cReceiver, uiStartAddress, cDataLength);
@@ -1370,35 +1370,35 @@ namespace Pridanex.Modbus.Devices
             // Event flags arrive as float bits, like the status word. The read result is not
             // checked before decoding; if fEvents is left untouched, the value is 0 and no event
             // fires.
-            bResult = ReadDirect(fEvents, (byte)Hr600Constants.ReadEventRegister);
+            bResult = ReadDirect(fEvents, Hr600Constants.ReadEventRegister);
 
             byte[] bytes = BitConverter.GetBytes(fEvents[0]);
             uint value = BitConverter.ToUInt32(bytes, 0);
 
             // Several flags can be set in one read, and each raises its own event. The order is
             // fixed: head, pipette, soldering vacuum, placer vacuum.
-            if ((value & (uint)BitCoded.HeadUpEvent) > 0)
+            if ((value & BitCoded.HeadUpEvent) > 0)
                 RaiseHeadPositionTopEvent();
 
-            if ((value & (uint)BitCoded.HeadDownEvent) > 0)
+            if ((value & BitCoded.HeadDownEvent) > 0)
                 RaiseHeadPositionBottomEvent();
 
-            if ((value & (uint)BitCoded.PipUpEvent) > 0)
+            if ((value & BitCoded.PipUpEvent) > 0)
                 RaisePipettePositionTopEvent();
 
-            if ((value & (uint)BitCoded.PipDownEvent) > 0)
+            if ((value & BitCoded.PipDownEvent) > 0)
                 RaisePipettePositionBottomEvent();
 
-            if ((value & (uint)BitCoded.VacSlonEvent) > 0)
+            if ((value & BitCoded.VacSlonEvent) > 0)
                 RaiseSolderVacOnEvent();
 
-            if ((value & (uint)BitCoded.VacSloffEvent) > 0)
+            if ((value & BitCoded.VacSloffEvent) > 0)
                 RaiseSolderVacOffEvent();
             
-            if ((value & (uint)BitCoded.VacPlonEvent) > 0)
+            if ((value & BitCoded.VacPlonEvent) > 0)
                 RaisePlacerVacOnEvent();
 
-            if ((value & (uint)BitCoded.VacPloffEvent) > 0)
+            if ((value & BitCoded.VacPloffEvent) > 0)
                 RaisePlacerVacOffEvent();
 
             return bResult;
