@@ -67,7 +67,7 @@ namespace Pridanex.WCF.Lib.Impl.Table
 				
 				var retVal = sqlcmd.ExecuteScalar();
 
-                queryResult = retVal != DBNull.Value ? (uint)Convert.ToUInt32(retVal) : 0;
+                queryResult = retVal != DBNull.Value ? Convert.ToUInt32(retVal) : 0;
 			}
 
 			catch (Exception e)
