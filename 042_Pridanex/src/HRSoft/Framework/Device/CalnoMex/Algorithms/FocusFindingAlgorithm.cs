@@ -426,8 +426,7 @@ namespace Pridanex.HRSoft.Framework.Device.CalnoMex.Algorithms
                 // Only the top-level contours linked through HNext are visited.
                 for (CvSeq<CvPoint> actualContour = testContours; actualContour != null; actualContour = actualContour.HNext)
                 {
-                    CvSeq<CvPoint> ptr = actualContour;
-                    CvBox2D box = ptr.MinAreaRect2();
+                    CvBox2D box = actualContour.MinAreaRect2();
                     float val = box.Size.Width + box.Size.Height;
                     // Keeps the four largest boxes by width plus height. A new box replaces the
                     // smallest kept one when it is larger. Slots start at -1 so the first

@@ -665,8 +665,7 @@ namespace Pridanex.HRSoft.Framework.Device.CalnoMex.Algorithms
         private void PrepareTargetROI()
         {
             double dGrow = 0.2;
-            var segmentationType = TargetSegmentation;
-            switch (segmentationType)
+            switch (TargetSegmentation)
             {
                 // Small components use a grow of 1, which doubles each side of the search area.
                 case TargetSegmentationType.SmallComponentsSeg01005:

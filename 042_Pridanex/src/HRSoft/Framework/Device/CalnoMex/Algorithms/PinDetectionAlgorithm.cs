@@ -96,9 +96,8 @@ namespace Pridanex.HRSoft.Framework.Device.CalnoMex.Algorithms
                             // each detected center, whatever the measured radius was.
                             imgWork.SetZero();
 
-                            foreach (CvCircleSegment item in circles)
+                            foreach (CvCircleSegment segment in circles)
                             {
-                                CvCircleSegment segment = item;
                                 imgWork.Circle(segment.Center, 8, CvColor.White, -1); //Draw a small circle with the Radius of 8
                             }
                         }

@@ -257,8 +257,7 @@ namespace Pridanex.HRSoft.Framework.Device.CalnoMex.Algorithms
 
         private static Bitmap CloneBitmap(Bitmap bitmap)
         {
-            var clone = bitmap.Clone(new Rectangle(0, 0, bitmap.Width, bitmap.Height), bitmap.PixelFormat);
-            return clone;
+            return bitmap.Clone(new Rectangle(0, 0, bitmap.Width, bitmap.Height), bitmap.PixelFormat);
         }
 
         /// <summary>
