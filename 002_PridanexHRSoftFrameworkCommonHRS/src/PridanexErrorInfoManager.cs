@@ -474,30 +474,30 @@ namespace Pridanex.HRSoft.Framework.Common.HRSoftControl
                 {
                     ErrorsToShow.Add(error);
                 }
-                var errors2 = _errorLogRepository?.TakeErrorLogsOfDevice(_deviceGuid, DEFAULT_SHOW_ERROR_NUMBER - errorCount);
+                var storedErrors = _errorLogRepository?.TakeErrorLogsOfDevice(_deviceGuid, DEFAULT_SHOW_ERROR_NUMBER - errorCount);
                 // Returning here skips clearing the buffer, publishing and saving. The buffered
                 // history is then processed again on the next report.
-                if (errors2 == null) return;
-                for (var i = 0; i < errors2.Count; i++)
+                if (storedErrors == null) return;
+                for (var i = 0; i < storedErrors.Count; i++)
                 {
-                    var error2 = errors2[i];
+                    var storedError = storedErrors[i];
                     // Stored logs go through Assign, so for the errors it rates, severity follows
                     // the current workflow status and control sensor. A stored log is skipped only
                     // if it is active and an active entry with the same error and source is
                     // already shown; inactive ones are always added.
-                    if (IsNotError(error2.Error, error2.ErrorSource, error2.IsActive))
+                    if (IsNotError(storedError.Error, storedError.ErrorSource, storedError.IsActive))
                     {
                         continue;
                     }
-                    error2 = Assign(error2);
-                    error2.ErrorMessage = _localizationService?.GetStringByKey(
-                        $"{error2.Error}Message");
+                    storedError = Assign(storedError);
+                    storedError.ErrorMessage = _localizationService?.GetStringByKey(
+                        $"{storedError.Error}Message");
                     //  check duplicaton.
                     if (ErrorsToShow.Count(err =>
-                            err.IsActive && error2.IsActive &&
-                            err.Error == error2.Error && err.ErrorSource == error2.ErrorSource) <= 0)
+                            err.IsActive && storedError.IsActive &&
+                            err.Error == storedError.Error && err.ErrorSource == storedError.ErrorSource) <= 0)
                     {
-                        ErrorsToShow.Add(error2);
+                        ErrorsToShow.Add(storedError);
                     }
                 }
             }

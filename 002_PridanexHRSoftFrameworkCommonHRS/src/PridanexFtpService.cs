@@ -67,13 +67,13 @@ namespace Pridanex.HRSoft.Framework.Common.HRSoftControl
                 {
                     cancellationToken.ThrowIfCancellationRequested();
 
-                    var tempTD = Path.Combine(targetUri.OriginalString, file);
+                    var targetFilePath = Path.Combine(targetUri.OriginalString, file);
 
-                    if (overwriteExistingFile || !File.Exists(tempTD))
+                    if (overwriteExistingFile || !File.Exists(targetFilePath))
                     {
                         try
                         {
-                            await webClient.DownloadFileTaskAsync(new Uri(Path.Combine(serverPath, file)), tempTD).ConfigureAwait(false);
+                            await webClient.DownloadFileTaskAsync(new Uri(Path.Combine(serverPath, file)), targetFilePath).ConfigureAwait(false);
                         }
                         catch (WebException tempEx)
                         {

@@ -279,8 +279,7 @@ namespace Pridanex.HRSoft.Framework.Common.HRSoftControl
             {
                 return null;
             }
-            var profile = await _profileRepository.GetProfileAsync(id).ConfigureAwait(false);
-            return profile;
+            return await _profileRepository.GetProfileAsync(id).ConfigureAwait(false);
         }
 
         /// <summary>

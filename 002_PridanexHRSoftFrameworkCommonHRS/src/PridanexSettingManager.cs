@@ -29,7 +29,7 @@ namespace Pridanex.HRSoft.Framework.Common.HRSoftControl
     {
         private readonly IDialogService _dialogService;
         private readonly IEventAggregator _eventAggregator;
-        private readonly string tempfilePath;
+        private readonly string _settingFilePath;
         private Settings _settings;
         /// <summary>
         /// One static logger for the class, named after its declaring type.
@@ -45,7 +45,7 @@ namespace Pridanex.HRSoft.Framework.Common.HRSoftControl
         {
             _dialogService = dialogService;
             _eventAggregator = eventAggregator;
-            tempfilePath = GetSettingPath();
+            _settingFilePath = GetSettingPath();
             InitSetting();
             CheckSettings();
         }
@@ -84,7 +84,7 @@ namespace Pridanex.HRSoft.Framework.Common.HRSoftControl
             {
                 _settings.SystemBoard = null;
             }
-            Write2File(tempfilePath);
+            Write2File(_settingFilePath);
         }
         /// <summary>
         /// Returns the setting object of the given key. If key is not found <value>null</value> is returned
@@ -201,7 +201,7 @@ namespace Pridanex.HRSoft.Framework.Common.HRSoftControl
                 _settings.MotionControl = motionControl;
             }
 
-            Write2File(tempfilePath);
+            Write2File(_settingFilePath);
             return true;
         }
 
@@ -248,7 +248,7 @@ namespace Pridanex.HRSoft.Framework.Common.HRSoftControl
             {
                 AddNewSetting(newKey);
             }
-            Write2File(tempfilePath);
+            Write2File(_settingFilePath);
         }
         /// <summary>
         /// This fills one value from the defaults, but only when the file holds the type's default
@@ -1062,24 +1062,23 @@ namespace Pridanex.HRSoft.Framework.Common.HRSoftControl
         private string GetSettingPath()
         {
             var applicationFolderInfo = new DirectoryInfo(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData));
-            var temporarninPath = applicationFolderInfo.FullName + @"/Pridanex GmbH/HRSoft 2/";
-            var temporaryningFolder = new DirectoryInfo(temporarninPath);
-            if (!temporaryningFolder.Exists)
+            var settingFolderPath = applicationFolderInfo.FullName + @"/Pridanex GmbH/HRSoft 2/";
+            var settingFolder = new DirectoryInfo(settingFolderPath);
+            if (!settingFolder.Exists)
             {
                 try
                 {
                     // Create also makes any missing parent folders. Only IOException is caught,
                     // and the path is returned either way, so a folder that couldn't be made shows
                     // up at the first file access.
-                    temporaryningFolder.Create();
+                    settingFolder.Create();
                 }
                 catch (IOException e)
                 {
                     if (Logger.IsWarnEnabled) Logger.Warn("IOException occurs in GetSettingPath method", e);
                 }
             }
-            var getPath = temporaryningFolder.FullName + "/PridanexSetting.xml";
-            return getPath;
+            return settingFolder.FullName + "/PridanexSetting.xml";
         }
         /// <summary>
         /// The file is loaded into an XmlDocument first, so malformed XML fails here with
@@ -1093,7 +1092,7 @@ namespace Pridanex.HRSoft.Framework.Common.HRSoftControl
             // being fetched.
             var file = new XmlDocument { XmlResolver = null };
             file.Load(filePath);
-            Settings s;
+            Settings settings;
             using (var stringReader = new StringReader(file.OuterXml))
             {
                 // FromTypes returns one serializer per type passed, so index 0 is the one for
@@ -1101,12 +1100,12 @@ namespace Pridanex.HRSoft.Framework.Common.HRSoftControl
                 var serializer = XmlSerializer.FromTypes(new[] { typeof(Settings) })[0];
                 using (XmlReader reader = new XmlTextReader(stringReader) { XmlResolver = null })
                 {
-                    s = (Settings)serializer.Deserialize(reader);
+                    settings = (Settings)serializer.Deserialize(reader);
                     reader.Close();
                 }
                 stringReader.Close();
             }
-            return s;
+            return settings;
         }
         /// <summary>
         /// Either creates the file from defaults, or loads it and merges in defaults for what it
@@ -1114,24 +1113,24 @@ namespace Pridanex.HRSoft.Framework.Common.HRSoftControl
         /// </summary>
         private void InitSetting()
         {
-            if (!File.Exists(tempfilePath))
+            if (!File.Exists(_settingFilePath))
             {
                 // The handle from File.Create is closed at once so that Write2File can open the
                 // same file for writing.
-                using (File.Create(tempfilePath)) { }
+                using (File.Create(_settingFilePath)) { }
                 _settings = CreateDefaultSettingFile();
-                Write2File(tempfilePath);
+                Write2File(_settingFilePath);
             }
             else
             {
                 try
                 {
-                    _settings = GetSettings(tempfilePath);
+                    _settings = GetSettings(_settingFilePath);
                     var defaultSettings = CreateDefaultSettingFile();
                     // The defaults are the source and the loaded settings are the target, which is
                     // changed in place.
                     CopyValues(defaultSettings, _settings);
-                    Write2File(tempfilePath);
+                    Write2File(_settingFilePath);
                 }
                 catch (Exception e) when (e is XmlException || e is InvalidOperationException)
                 {
@@ -1147,7 +1146,7 @@ namespace Pridanex.HRSoft.Framework.Common.HRSoftControl
                             "SettingsFileIsNotvalidMessageKey", "Yes", "Cancel"))
                         {
                             _settings = CreateDefaultSettingFile();
-                            Write2File(tempfilePath);
+                            Write2File(_settingFilePath);
                         }
                         else
                         {

@@ -48,11 +48,11 @@ namespace Pridanex.HRSoft.Framework.Common.HRSoftControl.StateMachine
 
             // The foreach casts each entry to DesolderCondition, so the list must hold only that
             // type or an InvalidCastException is thrown.
-            foreach (DesolderCondition workFlow in AllConditions)
+            foreach (DesolderCondition workflowCondition in AllConditions)
             {
-                if (workFlow != null && workFlow.Name.Equals(conditionType))
+                if (workflowCondition != null && workflowCondition.Name.Equals(conditionType))
                 {
-                    return workFlow;
+                    return workflowCondition;
                 }
             }
 

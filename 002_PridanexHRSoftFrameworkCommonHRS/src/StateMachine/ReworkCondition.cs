@@ -49,11 +49,11 @@ namespace Pridanex.HRSoft.Framework.Common.HRSoftControl.StateMachine
 
             // The foreach casts each entry to ReworkCondition, so the list must hold only that
             // type or an InvalidCastException is thrown.
-            foreach (ReworkCondition workFlow in AllConditions)
+            foreach (ReworkCondition workflowCondition in AllConditions)
             {
-                if (workFlow != null && workFlow.Name.Equals(conditionType))
+                if (workflowCondition != null && workflowCondition.Name.Equals(conditionType))
                 {
-                    return workFlow;
+                    return workflowCondition;
                 }
             }
 
