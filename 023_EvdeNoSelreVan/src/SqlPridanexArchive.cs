@@ -114,11 +114,11 @@ namespace EvdeNo.SelreVan
                 // Erst versuchen wir den Stream als aktuellen Type zu deserialisieren
                 try
                 {
-                    var memoryStream1 = new MemoryStream(docSettingByteStream) { Position = 0 };
-                    memoryStream1.Flush();
-                    var binaryFormatter1 = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
-                    binaryFormatter1.Binder = new DocSettingsBinder();
-                    docSettings = (PridanexDocumentSettings)binaryFormatter1.Deserialize(memoryStream1);
+                    var memoryStream = new MemoryStream(docSettingByteStream) { Position = 0 };
+                    memoryStream.Flush();
+                    var binaryFormatter = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
+                    binaryFormatter.Binder = new DocSettingsBinder();
+                    docSettings = (PridanexDocumentSettings)binaryFormatter.Deserialize(memoryStream);
                 }
                 catch (Exception ex)
                 {
@@ -133,12 +133,12 @@ namespace EvdeNo.SelreVan
                     _logger.Warn("Try to deserialize with LanreRia.DataObjects.DocSettings.");
                     try
                     {
-                        var memoryStream1 = new MemoryStream(docSettingByteStream) { Position = 0 };
-                        memoryStream1.Flush();
-                        var binaryFormatter1 = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
-                        binaryFormatter1.Binder = new DocSettingsBinder();
+                        var memoryStream = new MemoryStream(docSettingByteStream) { Position = 0 };
+                        memoryStream.Flush();
+                        var binaryFormatter = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
+                        binaryFormatter.Binder = new DocSettingsBinder();
                         // ReSharper disable BCE0013
-                        var old = (DocSettings)binaryFormatter1.Deserialize(memoryStream1);
+                        var old = (DocSettings)binaryFormatter.Deserialize(memoryStream);
                         // ReSharper restore BCE0013
                         docSettings = new PridanexDocumentSettings
                         {
@@ -180,13 +180,13 @@ namespace EvdeNo.SelreVan
                         con.Open();
                         using (IDbCommand commandSelect = SqlDataManager.DbFactory.GetNewCommand(SELECT_STATEMENT, con))
                         {
-                            IDataReader readUser = commandSelect.ExecuteReader();
-                            while (readUser.Read())
+                            IDataReader reader = commandSelect.ExecuteReader();
+                            while (reader.Read())
                             {
-                                var obj = new SqlPridanexArchive(readUser);
+                                var obj = new SqlPridanexArchive(reader);
                                 archives.Add(obj);
                             }
-                            readUser.Close();
+                            reader.Close();
                         }
                         con.Close();
                     }
@@ -230,7 +230,7 @@ namespace EvdeNo.SelreVan
                 Value = ArchivDate
             });
 
-            byte[] tmp;
+            byte[] docSettingByteStream;
 
             if (DocSetting != null)
             {
@@ -239,16 +239,16 @@ namespace EvdeNo.SelreVan
                 binaryFormatter.Serialize(memoryStream, DocSetting);
                 memoryStream.Position = 0;
                 memoryStream.Flush();
-                tmp = memoryStream.ToArray();
+                docSettingByteStream = memoryStream.ToArray();
             }
             else
             {
-                tmp = new byte[0];
+                docSettingByteStream = new byte[0];
             }
 
             command.Parameters.Add(new SqlParameter("DocSettingByteStream", SqlDbType.Binary)
             {
-                Value = tmp
+                Value = docSettingByteStream
             });
         }
 

@@ -46,7 +46,7 @@ namespace EvdeNo.SelreVan
             var typeId = (long)reader["TypeId"];
             // TypeId arrives boxed as long. It must be unboxed as long before narrowing to int,
             // because unboxing straight to int throws.
-            var profileTreeNodeType = (PridanexProfileTreeNodeType)((int)typeId);
+            var profileTreeNodeType = (PridanexProfileTreeNodeType)typeId;
             _objectId = (long)reader["ObjectId"];
             // DataId takes the object id so that the Data getter can load the referenced folder,
             // user or profile lazily.
