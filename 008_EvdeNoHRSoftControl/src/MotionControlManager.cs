@@ -386,8 +386,7 @@ namespace EvdeNo.HRSoftControl
         {
             // The long literal makes the multiplication 64-bit, so large distances do not overflow
             // int. A negative distance gives a negative absolute target.
-            var requestedPos = 51200L*position;
-            return requestedPos;
+            return 51200L*position;
         }
         #endregion
 

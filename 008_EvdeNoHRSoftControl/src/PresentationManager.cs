@@ -448,8 +448,7 @@ namespace EvdeNo.HRSoftControl
         public static string GetString(PridanexComponentFilterType componentFilter)
         {
             var key = componentFilter.GetType() + "." + componentFilter;
-            var value = GetString(key, componentFilter.ToString());
-            return value;
+            return GetString(key, componentFilter.ToString());
         }
 
         public static string GetProfileTreeNodeText(IPridanexProfile profile)

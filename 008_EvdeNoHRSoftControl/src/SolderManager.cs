@@ -697,7 +697,7 @@ namespace EvdeNo.HRSoftControl
 			var actionTheadData = new MotionControlThreadData
 									  {
 										  Action = MotionControlActionType.MovePipetteDown,
-										  PipettePosition = 50
+										  PipettePosition = EvdeNo.HRSoftControl.MotionControlManager.PIPETTE_POSITION_PICK_OLD_ELEMENT
 									  };
 			actionTheadData.Finished += MotionControlThreadDataFinished;
 			var moveThread = new Thread(WaitForPositionReached);
@@ -709,7 +709,7 @@ namespace EvdeNo.HRSoftControl
 			var actionTheadData = new MotionControlThreadData
 									  {
 										  Action = MotionControlActionType.MovePipetteUp,
-										  PipettePosition = 20
+										  PipettePosition = EvdeNo.HRSoftControl.MotionControlManager.PIPETTE_POSITION_UP_WITH_OLD_ELEMENT
 									  };
 			actionTheadData.Finished += MotionControlThreadDataFinished;
 			var moveThread = new Thread(WaitForPositionReached);
@@ -721,7 +721,7 @@ namespace EvdeNo.HRSoftControl
 			var actionTheadData = new MotionControlThreadData
 									  {
 										  Action = MotionControlActionType.MovePipetteToParkposition,
-										  PipettePosition = 10
+										  PipettePosition = EvdeNo.HRSoftControl.MotionControlManager.PIPETTE_PARK_POSITION
 									  };
 			actionTheadData.Finished += MotionControlThreadDataFinished;
 			var moveThread = new Thread(WaitForPositionReached);

@@ -358,43 +358,43 @@ namespace EvdeNo.HRSoftControl.Container
             if (heaterConfig == null) return;
             for (var i = 0; i < 4; i++)
             {
-                IPridanexHeaterConfig heaterConfig1 = null;
+                IPridanexHeaterConfig targetHeaterConfig = null;
                 switch (i)
                 {
                     case 0:
-                        heaterConfig1 = Profile.HeatertConfig1;
+                        targetHeaterConfig = Profile.HeatertConfig1;
                         break;
                     case 1:
-                        heaterConfig1 = Profile.HeatertConfig2;
+                        targetHeaterConfig = Profile.HeatertConfig2;
                         break;
                     case 2:
-                        heaterConfig1 = Profile.HeatertConfig3;
+                        targetHeaterConfig = Profile.HeatertConfig3;
                         break;
                     case 3:
-                        heaterConfig1 = Profile.HeatertConfig4;
+                        targetHeaterConfig = Profile.HeatertConfig4;
                         break;
                 }
-                if (heaterConfig1 != null)
+                if (targetHeaterConfig != null)
                 {
 
-                    heaterConfig1.Balance = heaterConfig.Balance;
-                    heaterConfig1.BoostBotHeater1 = heaterConfig.BoostBotHeater1;
-                    heaterConfig1.BoostBotHeater2 = heaterConfig.BoostBotHeater2;
-                    heaterConfig1.BoostBotHeater3 = heaterConfig.BoostBotHeater3;
-                    heaterConfig1.BotHeater1Enable = heaterConfig.BotHeater1Enable;
-                    heaterConfig1.BotHeater2Enable = heaterConfig.BotHeater2Enable;
-                    heaterConfig1.BotHeater3Enable = heaterConfig.BotHeater3Enable;
-                    heaterConfig1.ControlMode = heaterConfig.ControlMode;
-                    heaterConfig1.FanSpeed = heaterConfig.FanSpeed;
-                    heaterConfig1.BotHeater1Fixed = heaterConfig.BotHeater1Fixed;
-                    heaterConfig1.BotHeater2Fixed = heaterConfig.BotHeater2Fixed;
-                    heaterConfig1.BotHeater3Fixed = heaterConfig.BotHeater3Fixed;
-                    heaterConfig1.ContactOffset = heaterConfig.ContactOffset;
-                    heaterConfig1.HotAirEnable = heaterConfig.HotAirEnable;
-                    heaterConfig1.IR2FanBalance = heaterConfig.IR2FanBalance;
-                    heaterConfig1.PipetteEnable = heaterConfig.PipetteEnable;
-                    heaterConfig1.TopHeater1Enable = heaterConfig.TopHeater1Enable;
-                    heaterConfig1.TopHeater2Enable = heaterConfig.TopHeater2Enable;
+                    targetHeaterConfig.Balance = heaterConfig.Balance;
+                    targetHeaterConfig.BoostBotHeater1 = heaterConfig.BoostBotHeater1;
+                    targetHeaterConfig.BoostBotHeater2 = heaterConfig.BoostBotHeater2;
+                    targetHeaterConfig.BoostBotHeater3 = heaterConfig.BoostBotHeater3;
+                    targetHeaterConfig.BotHeater1Enable = heaterConfig.BotHeater1Enable;
+                    targetHeaterConfig.BotHeater2Enable = heaterConfig.BotHeater2Enable;
+                    targetHeaterConfig.BotHeater3Enable = heaterConfig.BotHeater3Enable;
+                    targetHeaterConfig.ControlMode = heaterConfig.ControlMode;
+                    targetHeaterConfig.FanSpeed = heaterConfig.FanSpeed;
+                    targetHeaterConfig.BotHeater1Fixed = heaterConfig.BotHeater1Fixed;
+                    targetHeaterConfig.BotHeater2Fixed = heaterConfig.BotHeater2Fixed;
+                    targetHeaterConfig.BotHeater3Fixed = heaterConfig.BotHeater3Fixed;
+                    targetHeaterConfig.ContactOffset = heaterConfig.ContactOffset;
+                    targetHeaterConfig.HotAirEnable = heaterConfig.HotAirEnable;
+                    targetHeaterConfig.IR2FanBalance = heaterConfig.IR2FanBalance;
+                    targetHeaterConfig.PipetteEnable = heaterConfig.PipetteEnable;
+                    targetHeaterConfig.TopHeater1Enable = heaterConfig.TopHeater1Enable;
+                    targetHeaterConfig.TopHeater2Enable = heaterConfig.TopHeater2Enable;
                 }
             }
         }

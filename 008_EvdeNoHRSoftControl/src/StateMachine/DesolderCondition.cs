@@ -42,11 +42,11 @@ namespace EvdeNo.HRSoftControl.StateMachine
                 return null;
             }
 
-            foreach (var conditionType1 in _allConditions)
+            foreach (var workflowCondition in _allConditions)
             {
                 // The direct cast throws if anything other than a DesolderCondition has been added
                 // through the public AllConditions list.
-                var condition = (DesolderCondition)conditionType1;
+                var condition = (DesolderCondition)workflowCondition;
                 if (condition != null && condition.Name.Equals(conditionType))
                 {
                     return condition;

@@ -30,9 +30,9 @@ namespace EvdeNo.HRSoftControl.StateMachine
                 return null;
             }
 
-            foreach (var loop in _allConditions)
+            foreach (var workflowCondition in _allConditions)
             {
-                var condition = loop as ReworkCondition;
+                var condition = workflowCondition as ReworkCondition;
                 if (condition != null && condition.Name.Equals(conditionType))
                 {
                     return condition;

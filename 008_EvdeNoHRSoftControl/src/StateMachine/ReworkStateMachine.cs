@@ -60,8 +60,7 @@ namespace EvdeNo.HRSoftControl.StateMachine
 
         protected override IWorkflowState GetNextWorkflowState(IWorkflowAction workflowAction)
         {
-            var returnValue = ReworkState.GetWorkflowState(workflowAction.NextState);
-            return returnValue;
+            return ReworkState.GetWorkflowState(workflowAction.NextState);
         }
 
         protected override IWorkflowState CreateWorkflowState(XmlNode stateNode)
