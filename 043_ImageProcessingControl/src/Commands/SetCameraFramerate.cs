@@ -23,8 +23,7 @@ namespace ImageProcessingControl.Commands
             WaitForDone = true;
             // Parameters always holds exactly one element, which the CameraFramerate setter
             // overwrites. Until then it holds a boxed 0.0.
-            var nextParameters = new List<object> { _cameraFramerate };
-            Parameters = nextParameters;
+            Parameters = new List<object> { _cameraFramerate };
         }
 
         public double CameraFramerate

@@ -23,8 +23,7 @@ namespace ImageProcessingControl.Commands
             // Parameters always holds exactly one element, which the CameraPort setter overwrites,
             // so the list must exist before that setter runs. Until then it holds the int default
             // 0.
-            var nextParameters = new List<object> { _cameraPort };
-            Parameters = nextParameters;
+            Parameters = new List<object> { _cameraPort };
         }
 
         public int CameraPort

@@ -22,8 +22,7 @@ namespace ImageProcessingControl.Commands
             WaitForDone = true;
             // Parameters always holds exactly one element, which the SettingsFileName setter
             // overwrites. Until the property is set, that element and Result are null.
-            var nextParameters = new List<object> { _settingsFileName };
-            Parameters = nextParameters;
+            Parameters = new List<object> { _settingsFileName };
         }
 
         public string SettingsFileName

@@ -36,9 +36,9 @@ namespace ImageProcessingControl.Events
         /// The reference is stored as given, with no copy and no null check. It is exposed as
         /// ComparatorParameter.
         /// </summary>
-        public ComparatorParameterEventArgs(IComparatorParameter algorithmParameter)
+        public ComparatorParameterEventArgs(IComparatorParameter comparatorParameter)
         {
-            _comparatorParameter = algorithmParameter;
+            _comparatorParameter = comparatorParameter;
         }
 
         public IComparatorParameter ComparatorParameter
