@@ -526,12 +526,12 @@ namespace COM
                 {
                     if (string.Compare(MotorXUserProgramVersion, "50", StringComparison.Ordinal) != 0)
                     {
-                        ExceptionHandling.OnCallError((int)ControlError.WrongJavaVersion, 1, true);
+                        ExceptionHandling.OnCallError(ControlError.WrongJavaVersion, 1, true);
                     }
                 }
                 else if (string.Compare(MotorXUserProgramVersion, "14", StringComparison.Ordinal) != 0)
                 {
-                    ExceptionHandling.OnCallError((int)ControlError.WrongJavaVersion, 1, true);
+                    ExceptionHandling.OnCallError(ControlError.WrongJavaVersion, 1, true);
                 }
             }
             // The version is reported with a "1." prefix, so 14 becomes "1.14".
@@ -547,12 +547,12 @@ namespace COM
                 {
                     if (string.Compare(MotorYUserProgramVersion, "50", StringComparison.Ordinal) != 0)
                     {
-                        ExceptionHandling.OnCallError((int)ControlError.WrongJavaVersion, 1, true);
+                        ExceptionHandling.OnCallError(ControlError.WrongJavaVersion, 1, true);
                     }
                 }
                 else if (string.Compare(MotorYUserProgramVersion, "14", StringComparison.Ordinal) != 0)
                 {
-                    ExceptionHandling.OnCallError((int)ControlError.WrongJavaVersion, 1, true);
+                    ExceptionHandling.OnCallError(ControlError.WrongJavaVersion, 1, true);
                 }
             }
             return "1." + MotorYUserProgramVersion;
@@ -567,12 +567,12 @@ namespace COM
                 {
                     if (string.Compare(MotorZUserProgramVersion, "50", StringComparison.Ordinal) != 0)
                     {
-                        ExceptionHandling.OnCallError((int)ControlError.WrongJavaVersion, 1, true);
+                        ExceptionHandling.OnCallError(ControlError.WrongJavaVersion, 1, true);
                     }
                 }
                 else if (string.Compare(MotorZUserProgramVersion, "16", StringComparison.Ordinal) != 0)
                 {
-                    ExceptionHandling.OnCallError((int)ControlError.WrongJavaVersion, 1, true);
+                    ExceptionHandling.OnCallError(ControlError.WrongJavaVersion, 1, true);
                 }
             }
             return "1." + MotorZUserProgramVersion;
@@ -591,7 +591,7 @@ namespace COM
                     return MotorPhi;
                 default:
                     // An unknown id raises the error and returns null.
-                    ExceptionHandling.OnCallError((int)ControlError.MotorDoesNotExist, 1, true);
+                    ExceptionHandling.OnCallError(ControlError.MotorDoesNotExist, 1, true);
                     return null;
             }
         }
@@ -681,7 +681,7 @@ namespace COM
 
             State = EnState.EnDriveAbsolut;
 
-            ExceptionHandling.OnCallError((int)ProcessingError.ResetError, (int)ErrorState.ErrorQuitt, false);
+            ExceptionHandling.OnCallError(ProcessingError.ResetError, ErrorState.ErrorQuitt, false);
 
             // The Z direction chosen below sets the order of the partial moves. Z is never moved
             // in the same step as X/Y unless the last full move does it.
@@ -726,7 +726,7 @@ namespace COM
                             {
                                 // The target also moves X or Y, so Z goes alone (mask 4 = Z only)
                                 // to the transport height before X/Y travel.
-                                correctedPos = new Position(ActualPosition.X, ActualPosition.Y, PositionManager.GetPosition(EnPositions.PickerTransportPieceZ).Z, ActualPosition.Phi, 4);
+                                correctedPos = new Position(ActualPosition.X, ActualPosition.Y, PositionManager.GetPosition(EnPositions.PickerTransportPieceZ).Z, ActualPosition.Phi, Position.Z_DIRECTION);
 
                                 _gotoPositioningResults = GoToPosition(correctedPos, 0, timeout);
                                 if (!ErrorHandling.Positioning(_gotoPositioningResults))
@@ -805,7 +805,7 @@ namespace COM
                     {
                         {
                             // Start case: Z alone goes straight to the target Z before X/Y move.
-                            var fullPos = new Position(0, 0, posActualCorrectedSoll.Z, 0, 4);
+                            var fullPos = new Position(0, 0, posActualCorrectedSoll.Z, 0, Position.Z_DIRECTION);
                             _gotoPositioningResults = GoToPosition(fullPos, mode, timeout);
                             if (ErrorHandling.Positioning(_gotoPositioningResults))
                             {
@@ -836,7 +836,7 @@ namespace COM
             _gotoPositioningResults = (EnGoToPosition)EnCallResults.EnError;                   
 
             State = EnState.EnDriveAbsolut;            
-            ExceptionHandling.OnCallError((int)ProcessingError.ResetError, (int)ErrorState.ErrorQuitt, false);
+            ExceptionHandling.OnCallError(ProcessingError.ResetError, ErrorState.ErrorQuitt, false);
             
             // The slow-Z segment runs with speed 0 and positioning mode on MotorZ. Speed 1 and
             // idle mode are restored after it, whether or not the segment succeeded.
@@ -1210,7 +1210,7 @@ namespace COM
             {
                 // Any failure during init is reported as a position read failure at level Stop.
                 Trace.Write(TraceTypes.Info, string.Format("Reading position failed: " + ex));
-                ExceptionHandling.OnCallError((int)ControlError.ReadingPositionFailed, (int)ErrorState.Error,
+                ExceptionHandling.OnCallError(ControlError.ReadingPositionFailed, ErrorState.Error,
                     true);
             }
         }
@@ -1255,8 +1255,7 @@ namespace COM
         public IPosition GetActualPosition()
         {
             //new position with actual values
-            var act = new Position(0, 0, 0, 0, 0) { X = ActualPosition.X, Y = ActualPosition.Y, Z = ActualPosition.Z, Phi = ActualPosition.Phi, ValidDirections = ActualPosition.ValidDirections };
-            return act;
+            return new Position(0, 0, 0, 0, 0) { X = ActualPosition.X, Y = ActualPosition.Y, Z = ActualPosition.Z, Phi = ActualPosition.Phi, ValidDirections = ActualPosition.ValidDirections };
         }
 
         public void HeatingToLaser()
@@ -1544,7 +1543,7 @@ namespace COM
         {
             var executionOk = false;
             State = EnState.EnReference;
-            ExceptionHandling.OnCallError((int)ProcessingError.ResetError, (int)ErrorState.ErrorQuitt, false);
+            ExceptionHandling.OnCallError(ProcessingError.ResetError, ErrorState.ErrorQuitt, false);
             SystemBlocked = true;
             // Clearing the state bits lets the wait below see bit 0 set freshly by this
             // referencing run only.
@@ -1631,7 +1630,7 @@ namespace COM
         public bool GoToLimitSwitch(int motoraddress, int direction)
         {
             State = EnState.EnDriveAbsolut;
-            ExceptionHandling.OnCallError((int)ProcessingError.ResetError, (int)ErrorState.ErrorQuitt, false);
+            ExceptionHandling.OnCallError(ProcessingError.ResetError, ErrorState.ErrorQuitt, false);
             SystemBlocked = true;
             switch (motoraddress)
             {
@@ -2131,7 +2130,7 @@ namespace COM
                         if (State != EnState.Idle)
                         {
                             Trace.Write(TraceTypes.Info, string.Format("JavaError: " + error));
-                            ExceptionHandling.OnCallError((int)ControlError.CommonJavaError, (int)ErrorState.Error, true);
+                            ExceptionHandling.OnCallError(ControlError.CommonJavaError, ErrorState.Error, true);
                             
                         }
                         break;
@@ -2189,7 +2188,7 @@ namespace COM
             if ((ports.Length == 0) && (!SimulationMode))
             {
                 Trace.Write(TraceTypes.Info, string.Format("NoComportsAvailable"));
-                ExceptionHandling.OnCallError((int)ControlError.NoComportsAvailable, (int)ErrorState.Error,
+                ExceptionHandling.OnCallError(ControlError.NoComportsAvailable, ErrorState.Error,
                     true);
             }
             for (var i = 0; i < ports.Length; i++)
@@ -2788,7 +2787,7 @@ namespace COM
         public void OnCallReference()
         {
             State = EnState.EnReference;
-            ExceptionHandling.OnCallError((int)ProcessingError.ResetError, (int)ErrorState.ErrorQuitt, false);
+            ExceptionHandling.OnCallError(ProcessingError.ResetError, ErrorState.ErrorQuitt, false);
             SystemBlocked = true;
 
             // New firmware first initialises the Z board and lifts Z alone by 1600 (mask 4) before
@@ -2796,7 +2795,7 @@ namespace COM
             if (NewFW)
             {
                 InitMotorControlBoard(MotorZ.Parameter.Address);
-                var fullPos = new Position(0, 0, 1600, 0, 4);
+                var fullPos = new Position(0, 0, 1600, 0, Position.Z_DIRECTION);
                 GoToPosition(fullPos, 0, /*Pickuptimeout*/Waitfornextsearch);
                 InitMotorControlBoard(MotorPhi.Parameter.Address);
                 InitMotorControlBoard(MotorX.Parameter.Address);
@@ -2823,7 +2822,7 @@ namespace COM
             if (NewFW)
             {
                 // New firmware moves Z back down by the same 1600 after referencing.
-                var fullPos = new Position(0, 0, -1600, 0, 4);
+                var fullPos = new Position(0, 0, -1600, 0, Position.Z_DIRECTION);
                 GoToPosition(fullPos, 0, /*Pickuptimeout*/Waitfornextsearch);
                 // State is reset here because the positioning call before it changes it.
                 State = EnState.EnReference;

@@ -26,7 +26,7 @@ namespace COM
             if (direction > 1)
             {
                 Trace.Write(TraceTypes.Error, string.Format("DirectionNotValid"));
-                ExceptionHandling.OnCallError(10001, 1, true);
+                ExceptionHandling.OnCallError(ControlError.DirectionNotValid, ErrorState.Error, true);
             }
         }
 
@@ -46,7 +46,7 @@ namespace COM
             if (direction > 1)
             {
                 Trace.Write(TraceTypes.Error, string.Format("DirectionNotValid"));
-                ExceptionHandling.OnCallError(10001, 1, true);
+                ExceptionHandling.OnCallError(ControlError.DirectionNotValid, ErrorState.Error, true);
             }
         }
 
@@ -62,7 +62,7 @@ namespace COM
             IPosition position = base.GetNextPosition();
             if (Direction > 1)
             {
-                ExceptionHandling.OnCallError(10001, 1, true);
+                ExceptionHandling.OnCallError(ControlError.DirectionNotValid, ErrorState.Error, true);
                 Trace.Write(TraceTypes.Error, string.Format("DirectionNotValid"));
 
             }

@@ -346,7 +346,7 @@ namespace COM
             }
 
             // Aktuellen Referenzierungsmodus hier setzen!
-            Execute(EnMotorCommand.MotorModus, (int)MotorModus.DriveExternalReference);
+            Execute(EnMotorCommand.MotorModus, MotorModus.DriveExternalReference);
             
             Execute(EnMotorCommand.MaxFrequency, Parameter.GetValue(EnMotorParameter.FrequencyToLimitSwitch));
   
@@ -373,7 +373,7 @@ namespace COM
                 Mode.CurrentMode = States.EnManualDriving;
             }
 
-            Execute(EnMotorCommand.MotorModus, (int)MotorModus.Drive);
+            Execute(EnMotorCommand.MotorModus, MotorModus.Drive);
             Execute(EnMotorCommand.Start);
         }      
 
@@ -391,7 +391,7 @@ namespace COM
         /// <param name="setup">The setup.</param>
         public void Setup(int setup)
         {
-            Execute(EnMotorCommand.MotorModus, (int)MotorModus.DriveRelative);            
+            Execute(EnMotorCommand.MotorModus, MotorModus.DriveRelative);            
 
             Execute(EnMotorCommand.SetOutput, setup);
 
@@ -428,13 +428,13 @@ namespace COM
             Execute(EnMotorCommand.MaxFrequency, posRight != 0 ? Math.Abs(posRight) : Maxfrequencymax);
             Execute(EnMotorCommand.WriteDrivingSet, 32);
 
-            Execute(EnMotorCommand.MotorModus, (int)MotorModus.DriveRelative);
+            Execute(EnMotorCommand.MotorModus, MotorModus.DriveRelative);
 
             SetupLimits(262368);
             SetupLimits(0);
 
             // The method ends in absolute positioning, whatever mode was active before.
-            Execute(EnMotorCommand.MotorModus, (int)MotorModus.DriveAbsolute);
+            Execute(EnMotorCommand.MotorModus, MotorModus.DriveAbsolute);
         }
 
         /// <summary>
@@ -444,7 +444,7 @@ namespace COM
         /// <param name="initJava">if set to <c>true</c> [init java].</param>
         public void Init(bool newFW, bool initJava)
         {
-            Execute(EnMotorCommand.MotorModus, (int)MotorModus.DriveAbsolute);
+            Execute(EnMotorCommand.MotorModus, MotorModus.DriveAbsolute);
             Execute(EnMotorCommand.Current, Parameter.GetValue(EnMotorParameter.Current));
             Execute(EnMotorCommand.HoldUpCurrent, Parameter.GetValue(EnMotorParameter.HoldUpCurrent));
 
@@ -483,7 +483,7 @@ namespace COM
             Execute(EnMotorCommand.Sequence, 0);
             Execute(EnMotorCommand.Interrupt, 0);
             Execute(EnMotorCommand.WriteDrivingSet, 1);
-            Execute(EnMotorCommand.MotorModus, (int)MotorModus.DriveRelative);
+            Execute(EnMotorCommand.MotorModus, MotorModus.DriveRelative);
             Execute(EnMotorCommand.SetPosition, Parameter.GetValue(EnMotorParameter.SingleStep));
             Execute(EnMotorCommand.Repetition, Parameter.GetValue(EnMotorParameter.Repetition));
             Execute(EnMotorCommand.Interrupt, Parameter.GetValue(EnMotorParameter.Interrupt));
@@ -583,7 +583,7 @@ namespace COM
                 Mode.CurrentMode = States.EnPositioningMode;
             }
 
-            Execute(EnMotorCommand.MotorModus, (int)MotorModus.DriveAbsolute);
+            Execute(EnMotorCommand.MotorModus, MotorModus.DriveAbsolute);
             Execute(EnMotorCommand.SetPosition, value);
             Execute(EnMotorCommand.Start);
 
@@ -613,7 +613,7 @@ namespace COM
             // A value of 0 counts as Left.
             Execute(EnMotorCommand.Direction, value > 0 ? (int)EnMoveDirection.Right : (int)EnMoveDirection.Left);         
 
-            Execute(EnMotorCommand.MotorModus, (int)MotorModus.DriveRelative);
+            Execute(EnMotorCommand.MotorModus, MotorModus.DriveRelative);
             // The direction was already sent, so only the magnitude goes here. Math.Abs throws
             // OverflowException for int.MinValue, and nothing after the direction command is sent
             // in that case.
@@ -628,8 +628,8 @@ namespace COM
         /// </summary>
         public void ReleaseLimits()
         {
-            (MotorProperties.LimitStopAxis).Right = (int) LimitStopState.Enabled;
-            (MotorProperties.LimitStopAxis).Left = (int) LimitStopState.Enabled;
+            (MotorProperties.LimitStopAxis).Right = LimitStopState.Enabled;
+            (MotorProperties.LimitStopAxis).Left = LimitStopState.Enabled;
         }
 
         /// <summary>
@@ -708,7 +708,7 @@ namespace COM
             MotorProperties.MotorState.InProgress = true;
             // InProgress is set even when the jog is blocked. Jogging needs that side's limit to
             // equal PositionReached, and ReleaseLimits sets both sides to it.
-            if (MotorProperties.LimitStopAxis.Right == (int)LimitStopState.Enabled)
+            if (MotorProperties.LimitStopAxis.Right == LimitStopState.Enabled)
             {
                 if (Mode.CurrentMode != States.EnManualDriving)
                 {
@@ -720,7 +720,7 @@ namespace COM
 
                 // 1 drives right and 0 drives left, matching ManualDriveLeft.
                 Execute(EnMotorCommand.Direction, 1);                
-                Execute(EnMotorCommand.MotorModus, (int)MotorModus.Drive);
+                Execute(EnMotorCommand.MotorModus, MotorModus.Drive);
                 Execute(EnMotorCommand.Start);
 
             } else
@@ -735,7 +735,7 @@ namespace COM
         public void ManualDriveLeft()
         {
             MotorProperties.MotorState.InProgress = true;
-            if (MotorProperties.LimitStopAxis.Left == (int)LimitStopState.Enabled)
+            if (MotorProperties.LimitStopAxis.Left == LimitStopState.Enabled)
             {
                 if (Mode.CurrentMode != States.EnManualDriving)
                 {
@@ -745,7 +745,7 @@ namespace COM
                 }
                 
                 Execute(EnMotorCommand.Direction, 0);
-                Execute(EnMotorCommand.MotorModus, (int)MotorModus.Drive);
+                Execute(EnMotorCommand.MotorModus, MotorModus.Drive);
                 Execute(EnMotorCommand.Start);
             }
             else
@@ -952,8 +952,7 @@ namespace COM
         /// <param name="cmd">The CMD.</param>
         private void Execute(EnMotorCommand cmd)
         {
-            var c = CreateCommand(cmd);
-            Write(c);
+            Write(CreateCommand(cmd));
         }
 
         /// <summary>
@@ -1031,7 +1030,7 @@ namespace COM
                         // tick.
                         if (_pollingNumber > 30)
                         {
-                            ExceptionHandling.OnCallError(10021, (int) ErrorState.Error, false);
+                            ExceptionHandling.OnCallError(ControlError.PollingTimeout, ErrorState.Error, false);
                             return;
                         }
                         GetStatus();

@@ -184,8 +184,7 @@ namespace COM
         /// </summary>
         public static EnMotorCommand GetMotorCommandFromChar(string c)
         {
-            var d = MotorCommandChar;
-            foreach (var e in d)
+            foreach (var e in MotorCommandChar)
             {
                 if (CharArrayEquals(e.Value, c))
                 {

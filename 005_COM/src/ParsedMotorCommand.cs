@@ -131,7 +131,7 @@ namespace COM {
 				// A bare '#' leaves nothing to parse and is reported as error 10005.
 				if (command.Length == 0) {
 					Trace.Write(TraceTypes.Error, string.Format("Command is not parseable: [{0}]", command));
-					ExceptionHandling.OnCallError(10005, 1, false);
+					ExceptionHandling.OnCallError(ControlError.CommandNotParseable, ErrorState.Error, false);
 				}
 
 				// These prefix checks run only on lines longer than four characters.

@@ -101,7 +101,7 @@ namespace COM
                 Trace.Write(TraceTypes.Error, string.Format("ErrorWhileReadingXml"));
                 // This same error call is used for every read and write failure in this class.
                 // Only the traced text tells the cases apart.
-                ExceptionHandling.OnCallError(10002, 1, true);
+                ExceptionHandling.OnCallError(ControlError.ErrorWhileReadingXml, ErrorState.Error, true);
             }
         }
 
@@ -133,7 +133,7 @@ namespace COM
                 // If one SetValue throws, the keys written before it keep their new values. The
                 // section can then hold a mix of old and new values.
                 Trace.Write(TraceTypes.Error, string.Format("ErrorWhileReadingXml"));
-                ExceptionHandling.OnCallError(10002, 1, true);
+                ExceptionHandling.OnCallError(ControlError.ErrorWhileReadingXml, ErrorState.Error, true);
             }
         }
 
@@ -153,7 +153,7 @@ namespace COM
             catch (Exception)
             {
                 Trace.Write(TraceTypes.Error, string.Format("ErrorWhileReadingXml"));
-                ExceptionHandling.OnCallError(10002, 1, true);
+                ExceptionHandling.OnCallError(ControlError.ErrorWhileReadingXml, ErrorState.Error, true);
             }
         }
 
@@ -183,7 +183,7 @@ namespace COM
                 Trace.Write(TraceTypes.Error,
                             "ErrorWhileReadingXml: No value for X,Y,Z,Phi or ValidDirections found in section '" + section +
                             "'");
-                ExceptionHandling.OnCallError(10002, 1, true);
+                ExceptionHandling.OnCallError(ControlError.ErrorWhileReadingXml, ErrorState.Error, true);
                 // Returning here leaves X, Y, Z, Phi and ValidDirections exactly as they were, so
                 // a failed read never changes part of a position.
                 return;
@@ -208,7 +208,7 @@ namespace COM
                             "ErrorWhileReadingXml: One or more of the values for X,Y,Z,Phi or ValidDirections can't parese: '" +
                             xString + "', '" + yString + "', '" + zString + "', '" + phiString + "', '" +
                             validDirectionString + "'");
-                ExceptionHandling.OnCallError(10002, 1, true);
+                ExceptionHandling.OnCallError(ControlError.ErrorWhileReadingXml, ErrorState.Error, true);
                 return;
             }
 

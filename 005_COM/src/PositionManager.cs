@@ -31,7 +31,7 @@ namespace COM
          catch (System.IO.FileLoadException)
          {
             Trace.Write(TraceTypes.Error, string.Format("Reading position failed"));
-            ExceptionHandling.OnCallError(10009, 1, true);
+            ExceptionHandling.OnCallError(ControlError.ReadingPositionFailed, ErrorState.Error, true);
          }
       }
 

@@ -217,7 +217,7 @@ namespace COM
             catch (Exception e)
             {
                 Trace.Write(TraceTypes.Error, string.Format(e.ToString()));
-                ExceptionHandling.OnCallError(10011, (int)ErrorState.Error, true);
+                ExceptionHandling.OnCallError(ControlError.CommonControlError, ErrorState.Error, true);
             }
             finally
             {
@@ -235,7 +235,7 @@ namespace COM
             catch (Exception e)
             {
                 Trace.Write(TraceTypes.Error, string.Format(e.ToString()));
-                ExceptionHandling.OnCallError(10011, (int)ErrorState.Error, true);
+                ExceptionHandling.OnCallError(ControlError.CommonControlError, ErrorState.Error, true);
             }
             finally
             {
@@ -388,7 +388,7 @@ namespace COM
                                                         ErrorHandling.OnCallMessageToGui(GenFunc.GetGlobalText(1700));
                                                     else
                                                     {
-                                                        ExceptionHandling.OnCallError(10018, (int)ErrorState.Error, false);
+                                                        ExceptionHandling.OnCallError(ControlError.CriticalAction, ErrorState.Error, false);
                                                         _com.MotorX.Mode.CurrentMode = States.EnIdle;
                                                     }
                                                     break;
@@ -430,7 +430,7 @@ namespace COM
                                                         }
                                                         else
                                                         {
-                                                            ExceptionHandling.OnCallError(10018, (int)ErrorState.Error, false);
+                                                            ExceptionHandling.OnCallError(ControlError.CriticalAction, ErrorState.Error, false);
                                                             _com.MotorY.Mode.CurrentMode = States.EnIdle;
                                                         }
                                                         break;
@@ -465,7 +465,7 @@ namespace COM
                                                         ErrorHandling.OnCallMessageToGui(GenFunc.GetGlobalText(1700));
                                                     else
                                                     {
-                                                        ExceptionHandling.OnCallError(10018, (int)ErrorState.Error, false);
+                                                        ExceptionHandling.OnCallError(ControlError.CriticalAction, ErrorState.Error, false);
                                                         _com.MotorZ.Mode.CurrentMode = States.EnIdle;
                                                     }
                                                     break;
@@ -808,7 +808,7 @@ namespace COM
                                     if (count > Maxrepetitions)
                                     {
                                         Trace.Write(TraceTypes.Error, string.Format("RS232 Doesn't respond [{0}]", new string(command)));
-                                        ExceptionHandling.OnCallError(10015, (int)ErrorState.Error, true);
+                                        ExceptionHandling.OnCallError(ControlError.RS232DoesNotRespond, ErrorState.Error, true);
                                     }
 
                                     if (timeToWaitForCommand.ElapsedMilliseconds > Waitforresponse)
@@ -835,7 +835,7 @@ namespace COM
             catch (Exception e)
             {
                 Trace.Write(TraceTypes.Error, string.Format(e.ToString()));
-                ExceptionHandling.OnCallError(10020, (int)ErrorState.Error, true);
+                ExceptionHandling.OnCallError(ControlError.SendError, ErrorState.Error, true);
             }
         }
 
@@ -936,7 +936,7 @@ namespace COM
             catch (Exception e)
             {
                 Trace.Write(TraceTypes.Error, string.Format(e.ToString()) + "Command: " + command);
-                ExceptionHandling.OnCallError(10011, (int)ErrorState.Error, true);
+                ExceptionHandling.OnCallError(ControlError.CommonControlError, ErrorState.Error, true);
             }
         }
 
@@ -958,7 +958,7 @@ namespace COM
             catch (Exception e)
             {
                 Trace.Write(TraceTypes.Error, string.Format(e.ToString()));
-                ExceptionHandling.OnCallError(10011, (int)ErrorState.Error, true);
+                ExceptionHandling.OnCallError(ControlError.CommonControlError, ErrorState.Error, true);
             }
             return true;
         }
@@ -981,7 +981,7 @@ namespace COM
             catch (Exception e)
             {
                 Trace.Write(TraceTypes.Error, string.Format(e.ToString()));
-                ExceptionHandling.OnCallError(10011, (int)ErrorState.Error, true);
+                ExceptionHandling.OnCallError(ControlError.CommonControlError, ErrorState.Error, true);
             }
         }
 
@@ -1085,7 +1085,7 @@ namespace COM
             catch (System.IO.IOException e)
             {
                 Trace.Write(TraceTypes.Error, string.Format("USBControlDeviceNotAvailable"));
-                ExceptionHandling.OnCallError(10006, (int)ErrorState.Error, true);
+                ExceptionHandling.OnCallError(ControlError.USBControlDeviceNotAvailable, ErrorState.Error, true);
             }
         }
 

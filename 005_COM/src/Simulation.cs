@@ -263,7 +263,7 @@ namespace COM
                 // Any parse or lookup failure is traced and reported as error 10010 instead of
                 // being thrown to the caller.
                 Trace.Write(TraceTypes.Error, string.Format(ex.ToString()));
-                ExceptionHandling.OnCallError(10010, 1, false);
+                ExceptionHandling.OnCallError(ControlError.SimulationError, ErrorState.Error, false);
             }
         }
 
