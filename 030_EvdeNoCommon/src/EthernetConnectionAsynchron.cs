@@ -279,9 +279,9 @@ namespace EvdeNo.Common
             if (_logger.IsDebugEnabled)
                 _logger.Debug("After seperation: messageBytes=" + Helper.GetByteArrayToString(messageBytes));
             var confirmedBytes = new List<byte>();
-            foreach (var hl7Bytes in _listOfAllConfirmedBytes)
+            foreach (var confirmSequence in _listOfAllConfirmedBytes)
             {
-                confirmedBytes.AddRange(hl7Bytes);
+                confirmedBytes.AddRange(confirmSequence);
             }
             if (confirmedBytes.Count > 0)
             {
@@ -363,13 +363,13 @@ namespace EvdeNo.Common
                 var cancelRead = false;
                 // Each pass rebuilds the buffer without the sequence it found, so the next awaited
                 // sequence is searched in what is left.
-                foreach (var hl7Bytes in _waitForConfirmBytes)
+                foreach (var confirmSequence in _waitForConfirmBytes)
                 {
                     var count = 0;
                     //find every confirm byte in the _inputMessageBuffer
                     for (var i = 0; i < _inputMessageBuffer.Count; i++)
                     {
-                        if (hl7Bytes.Length > count && _inputMessageBuffer[i] == hl7Bytes[count])
+                        if (confirmSequence.Length > count && _inputMessageBuffer[i] == confirmSequence[count])
                         {
                             count++;
                         }
@@ -387,10 +387,10 @@ namespace EvdeNo.Common
 
                         // Only the first occurrence is removed; a second copy in the same buffer
                         // stays in the message bytes.
-                        if (count >= hl7Bytes.Length)
+                        if (count >= confirmSequence.Length)
                         {
                             //confim bytes in buffer found copy to _listOfAllConfirmedBytes
-                            _listOfAllConfirmedBytes.Add(hl7Bytes);
+                            _listOfAllConfirmedBytes.Add(confirmSequence);
                             //bytes left ==> add to returnValue
                             for (var j = i + 1; j < _inputMessageBuffer.Count; j++)
                             {
@@ -401,7 +401,7 @@ namespace EvdeNo.Common
                     }
                     // The buffer ends with an unfinished confirm sequence: nothing is delivered,
                     // and the whole buffer is kept and rescanned when more bytes arrive.
-                    if (count > 0 && count < hl7Bytes.Length)
+                    if (count > 0 && count < confirmSequence.Length)
                     {
                         cancelRead = true;
                     }

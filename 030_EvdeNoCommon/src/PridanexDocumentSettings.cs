@@ -113,8 +113,7 @@ namespace EvdeNo.Common
             get
             {
                 // Only DocName decides validity; every other value may be empty.
-                var retVal = !string.IsNullOrEmpty(this.DocName);
-                return retVal;
+                return !string.IsNullOrEmpty(this.DocName);
             }
         }
 
