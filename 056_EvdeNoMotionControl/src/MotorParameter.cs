@@ -168,9 +168,7 @@ namespace EvdeNo.MotionControl
         {
             // A parameter never loaded or set throws KeyNotFoundException here. It is logged and
             // skipped, and the rest are still written.
-            var tmp = Enum.GetValues(typeof (EnMotorParameter));
-
-            foreach (EnMotorParameter mp in tmp)
+            foreach (EnMotorParameter mp in Enum.GetValues(typeof (EnMotorParameter)))
             {
                 try
                 {

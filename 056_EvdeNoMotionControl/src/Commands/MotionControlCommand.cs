@@ -1,16 +1,14 @@
 using EvdeNo.Common.Commands;
-using EvdeNo.Common.Interfaces;
 
 namespace EvdeNo.MotionControl.Commands
 {
     public abstract class MotionControlCommand : PridanexCommand
     {
         /// <summary>
-        /// Starts without connection or protocol; the casts select the base constructor overload by
-        /// type.
+        /// Starts without connection or protocol.
         /// </summary>
         protected MotionControlCommand()
-            : base((IPridanexComponentConnection)null, (IProtocol)null)
+            : base(null, null)
         {
         }
     }
