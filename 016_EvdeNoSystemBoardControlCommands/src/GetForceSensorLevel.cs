@@ -15,8 +15,7 @@ namespace EvdeNo.SystemBoardControl.Commands
 
         public override IPridanexCommand Clone()
         {
-            var cmd = new GetForceSensorLevel { Value = Value, Level = Level };
-            return cmd;
+            return new GetForceSensorLevel { Value = Value, Level = Level };
         }
     }
 }

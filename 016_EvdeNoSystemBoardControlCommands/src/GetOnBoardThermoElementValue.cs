@@ -20,8 +20,7 @@ namespace EvdeNo.SystemBoardControl.Commands
         {
             // Clone copies both the raw Value and the Temperature; outside this assembly both can
             // only be read.
-            var cmd = new GetOnBoardThermoElementValue { Value = Value, Temperature = Temperature };
-            return cmd;
+            return new GetOnBoardThermoElementValue { Value = Value, Temperature = Temperature };
         }
 
         #endregion

@@ -31,7 +31,7 @@ namespace EvdeNo.SystemBoardControl.Commands
             {
                 // Each getter tests the count first, so a short or empty States list reads as not
                 // pressed instead of throwing.
-                return _states.Count > 0 && _states[NEXT_BUTTON];
+                return _states.Count > NEXT_BUTTON && _states[NEXT_BUTTON];
             }
         }
 
@@ -39,7 +39,7 @@ namespace EvdeNo.SystemBoardControl.Commands
         {
             get
             {
-                return _states.Count > 1 && _states[PAUSE_BUTTON];
+                return _states.Count > PAUSE_BUTTON && _states[PAUSE_BUTTON];
             }
         }
 
@@ -47,7 +47,7 @@ namespace EvdeNo.SystemBoardControl.Commands
         {
             get
             {
-                return _states.Count > 2 && _states[MAGNET_BUTTON];
+                return _states.Count > MAGNET_BUTTON && _states[MAGNET_BUTTON];
             }
         }
 

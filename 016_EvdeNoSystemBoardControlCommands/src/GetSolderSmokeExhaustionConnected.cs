@@ -18,8 +18,7 @@ namespace EvdeNo.SystemBoardControl.Commands
         {
             // Clone copies the single Connected flag, which can only be set from within this
             // assembly.
-            var cmd = new GetSolderSmokeExhaustionConnected { Connected = Connected };
-            return cmd;
+            return new GetSolderSmokeExhaustionConnected { Connected = Connected };
         }
 
         #endregion

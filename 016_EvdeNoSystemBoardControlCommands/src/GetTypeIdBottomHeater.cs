@@ -16,8 +16,7 @@ namespace EvdeNo.SystemBoardControl.Commands
         public override IPridanexCommand Clone()
         {
             // Clone copies the TypeId byte, which can only be set from within this assembly.
-            var cmd = new GetTypeIdBottomHeater { TypeId = TypeId };
-            return cmd;
+            return new GetTypeIdBottomHeater { TypeId = TypeId };
         }
 
         #endregion

@@ -17,8 +17,7 @@ namespace EvdeNo.SystemBoardControl.Commands
         public override IPridanexCommand Clone()
         {
             // Clone copies the TypeId byte, which can only be set from within this assembly.
-            var cmd = new GetTypeIdHeaterHead {TypeId = TypeId};
-            return cmd;
+            return new GetTypeIdHeaterHead {TypeId = TypeId};
         }
 
         #endregion

@@ -21,8 +21,7 @@ namespace EvdeNo.SystemBoardControl.Commands
         public override IPridanexCommand Clone()
         {
             // Clone builds a new command through the constructor and copies PowerOn.
-            var cmd = new SetCoolerPower { PowerOn = PowerOn };
-            return cmd;
+            return new SetCoolerPower { PowerOn = PowerOn };
         }
         #endregion
     }

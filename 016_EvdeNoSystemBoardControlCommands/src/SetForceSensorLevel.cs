@@ -36,8 +36,7 @@ namespace EvdeNo.SystemBoardControl.Commands
         public override IPridanexCommand Clone()
         {
             // Clone creates a new instance through the constructor and copies only Level.
-            var cmd = new SetForceSensorLevel { Level = Level };
-            return cmd;
+            return new SetForceSensorLevel { Level = Level };
         }
         #endregion
     }

@@ -32,8 +32,7 @@ namespace EvdeNo.SystemBoardControl.Commands {
         public override IPridanexCommand Clone() {
             // Profile must not be null here. The copy gets the result of Profile.Clone() instead
             // of the same profile object.
-            SetProfileData clone = new SetProfileData(this.Profile.Clone(), this.UseForDesolder);
-            return clone;
+            return new SetProfileData(this.Profile.Clone(), this.UseForDesolder);
         }
 
         #endregion Methods

@@ -17,8 +17,7 @@ namespace EvdeNo.SystemBoardControl.Commands
 		public override EvdeNo.Common.Interfaces.IPridanexCommand Clone()
 		{
 			// Carries no parameters or state, so a clone is a fresh instance with nothing to copy.
-			var retValue = new StartSolder();
-			return retValue;
+			return new StartSolder();
 		}
 	}
 }

@@ -714,8 +714,7 @@ namespace EvdeNo.SystemBoardControl
                 var bytes = BitConverter.GetBytes(cmd.Power);
                 // Register 0x0300 takes a leading byte and then a 16-bit value, low byte first.
                 // The fan always uses 0x04, while lamps use their Number.
-                var data = new byte[] { 0x04, bytes[0], bytes[1] };
-                protocol.Data = data;
+                protocol.Data = new byte[] { 0x04, bytes[0], bytes[1] };
             }
             else if (command is SetHeaterValues)
             {
@@ -734,8 +733,7 @@ namespace EvdeNo.SystemBoardControl
             {
                 var cmd = command as SetHoldingMagnetPower;
                 var bytes = BitConverter.GetBytes(cmd.PowerOn);
-                var data = new byte[] { 0x07, bytes[0] };
-                protocol.Data = data;
+                protocol.Data = new byte[] { 0x07, bytes[0] };
             }
             else if (command is SetLampBrightness)
             {
@@ -743,15 +741,13 @@ namespace EvdeNo.SystemBoardControl
                 var bytes = BitConverter.GetBytes(cmd.Brightness);
                 // The first byte is the lamp Number, followed by the brightness low byte, then
                 // high byte.
-                var data = new byte[] { cmd.Number, bytes[0], bytes[1] };
-                protocol.Data = data;
+                protocol.Data = new byte[] { cmd.Number, bytes[0], bytes[1] };
             }
             else if (command is SetMotorEnable)
             {
                 var cmd = command as SetMotorEnable;
                 var bytes = BitConverter.GetBytes(cmd.Enabled);
-                var data = new byte[] { cmd.Number, bytes[0] };
-                protocol.Data = data;
+                protocol.Data = new byte[] { cmd.Number, bytes[0] };
             }
             else if (command is SetProfileData)
             {
@@ -798,15 +794,13 @@ namespace EvdeNo.SystemBoardControl
             {
                 var cmd = command as SetPumpPower;
                 var bytes = BitConverter.GetBytes(cmd.PowerOn);
-                var data = new byte[] { 0x06, bytes[0] };
-                protocol.Data = data;
+                protocol.Data = new byte[] { 0x06, bytes[0] };
             }
             else if (command is SetTwoWayValvePower)
             {
                 var cmd = command as SetTwoWayValvePower;
                 var bytes = BitConverter.GetBytes(cmd.PowerOn);
-                var data = new byte[] { 0x05, bytes[0] };
-                protocol.Data = data;
+                protocol.Data = new byte[] { 0x05, bytes[0] };
             }
             else if (command is StartSolder)
             {
