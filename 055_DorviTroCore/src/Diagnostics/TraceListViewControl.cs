@@ -299,19 +299,19 @@ namespace DorviTro.Core.Diagnostics
 				listViewTrace.BeginUpdate();
 				try
 				{
-					string[] lineBreaks;
+					string[] lines;
 					if (this.displayLineBreaks)
 					{
 						// Only '\n' splits, so a preceding '\r' stays at the end of the line.
-						lineBreaks = traceRecord.Message.Split('\n');
+						lines = traceRecord.Message.Split('\n');
 					}
 					else
 					{
-						lineBreaks = new string[] { traceRecord.Message };
+						lines = new string[] { traceRecord.Message };
 					}
 
 					bool firstLine = true;
-					foreach (string message in lineBreaks)
+					foreach (string message in lines)
 					{
 						ListViewItem item;
 						if (firstLine)
@@ -392,27 +392,27 @@ namespace DorviTro.Core.Diagnostics
 		/// </summary>
 		private void chkTraceFilter_CheckedChanged(object sender, EventArgs e)
 		{
-			TraceTypes t = TraceTypes.None;
+			TraceTypes filter = TraceTypes.None;
 
 			if (chkTraceFilterInfo.Checked)
-				t |= TraceTypes.Info;
+				filter |= TraceTypes.Info;
 
 			if (chkTraceFilterError.Checked)
-				t |= TraceTypes.Error;
+				filter |= TraceTypes.Error;
 
 			if (chkTraceFilterTrace0.Checked)
-				t |= TraceTypes.Trace0;
+				filter |= TraceTypes.Trace0;
 
 			if (chkTraceFilterTrace1.Checked)
-				t |= TraceTypes.Trace1;
+				filter |= TraceTypes.Trace1;
 
 			if (chkTraceFilterTrace2.Checked)
-				t |= TraceTypes.Trace2;
+				filter |= TraceTypes.Trace2;
 
 			if (chkTraceFilterTrace3.Checked)
-				t |= TraceTypes.Trace3;
+				filter |= TraceTypes.Trace3;
 
-			this.traceTypeFilter = t;
+			this.traceTypeFilter = filter;
 		}
 
 		/// <summary>
@@ -421,8 +421,8 @@ namespace DorviTro.Core.Diagnostics
 		/// </summary>
 		private void TraceListViewControl_SizeChanged(object sender, EventArgs e)
 		{
-			int w = this.listViewTrace.Columns[0].Width + this.listViewTrace.Columns[1].Width;
-			this.listViewTrace.Columns[2].Width = Width - w - 10;
+			int fixedColumnsWidth = this.listViewTrace.Columns[0].Width + this.listViewTrace.Columns[1].Width;
+			this.listViewTrace.Columns[2].Width = Width - fixedColumnsWidth - 10;
 		}
 
 		/// <summary>
@@ -463,9 +463,9 @@ namespace DorviTro.Core.Diagnostics
 						{
 							break;
 						}
-						string d = nextItem.SubItems[0].Text;
-						string a = nextItem.SubItems[1].Text;
-						if (d != string.Empty || a != string.Empty)
+						string nextDatetime = nextItem.SubItems[0].Text;
+						string nextApplication = nextItem.SubItems[1].Text;
+						if (nextDatetime != string.Empty || nextApplication != string.Empty)
 						{
 							break; ;
 						}

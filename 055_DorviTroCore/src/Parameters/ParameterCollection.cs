@@ -116,8 +116,7 @@ namespace DorviTro.Core.Parameters
         {
             foreach (KeyValuePair<string, object> p in parameters)
             {
-                bool r = p.Value.GetType().IsClass;
-                if (r)
+                if (p.Value.GetType().IsClass)
                 {
                     string v = p.Value as string;
                     if ((v != null) && String.Compare(v, name, true) == 0)
@@ -389,9 +388,9 @@ namespace DorviTro.Core.Parameters
         {
             if (node != null)
             {
-                foreach (var key in parameters)
+                foreach (var parameter in parameters)
                 {
-                    node.SetValue(key.Key, key.Value);
+                    node.SetValue(parameter.Key, parameter.Value);
                 }
             }
         }

@@ -111,8 +111,7 @@ namespace DorviTro.Core.Processing
 			lock (threadLock)
 			{
 				NotifyTask<T> taskNotify = new NotifyTask<T>(task);
-				MarkedTask markedTask = new MarkedTask(taskNotify);
-				taskList.Add(markedTask);
+				taskList.Add(new MarkedTask(taskNotify));
 				return taskNotify;
 			}
 		}
@@ -143,7 +142,7 @@ namespace DorviTro.Core.Processing
 				// The 25 second limit applies to each thread in turn, so the total wait can reach
 				// 25 s times the thread count. A thread still alive after its limit is left
 				// running.
-				Stopwatch w = Stopwatch.StartNew();
+				Stopwatch watch = Stopwatch.StartNew();
 				do
 				{
 					if (firstLoop)
@@ -157,7 +156,7 @@ namespace DorviTro.Core.Processing
 						// are not blocking the application
 						Application.DoEvents();
 
-						if (w.ElapsedMilliseconds >  25000) //25 seconds
+						if (watch.ElapsedMilliseconds >  25000) //25 seconds
 							// too much time elapsed, break the loop so we 
 							// do not block the calling thread infinitely
 							break;

@@ -201,25 +201,25 @@ namespace DorviTro.Core.Processing
         {
             add
             {
-                EventHandler stateChanged;
-                EventHandler newStateChanged;
+                EventHandler subStateChanged;
+                EventHandler newSubStateChanged;
                 do
                 {
-                    stateChanged = this.subStateChanged;
-                    newStateChanged = (EventHandler)Delegate.Combine(stateChanged, value);
-                } while (Interlocked.CompareExchange(ref this.subStateChanged, newStateChanged, stateChanged) != stateChanged);
+                    subStateChanged = this.subStateChanged;
+                    newSubStateChanged = (EventHandler)Delegate.Combine(subStateChanged, value);
+                } while (Interlocked.CompareExchange(ref this.subStateChanged, newSubStateChanged, subStateChanged) != subStateChanged);
             }
 
             // Same retry pattern as StateChanged, on the separate SubStateChanged delegate.
             remove
             {
-                EventHandler stateChanged;
-                EventHandler newStateChanged;
+                EventHandler subStateChanged;
+                EventHandler newSubStateChanged;
                 do
                 {
-                    stateChanged = this.subStateChanged;
-                    newStateChanged = (EventHandler)Delegate.Remove(stateChanged, value);
-                } while (Interlocked.CompareExchange(ref this.subStateChanged, newStateChanged, stateChanged) != stateChanged);
+                    subStateChanged = this.subStateChanged;
+                    newSubStateChanged = (EventHandler)Delegate.Remove(subStateChanged, value);
+                } while (Interlocked.CompareExchange(ref this.subStateChanged, newSubStateChanged, subStateChanged) != subStateChanged);
             }
         }
 
@@ -475,7 +475,7 @@ namespace DorviTro.Core.Processing
             /// <summary>
             /// This default is overwritten with running at the start of every pass.
             /// </summary>
-            private SequencerThreadStates isRunning = SequencerThreadStates.wait;
+            private SequencerThreadStates running = SequencerThreadStates.wait;
 
             /// <summary>
             /// Passing null explicitly leaves Parameters null rather than empty.
@@ -492,8 +492,8 @@ namespace DorviTro.Core.Processing
             /// <value>The state to set this thread sequencer.</value>
             public SequencerThreadStates Running
             {
-                get { return isRunning; }
-                set { isRunning = value; }
+                get { return running; }
+                set { running = value; }
             }
 
             /// <summary>

@@ -26,16 +26,16 @@ namespace DorviTro.Core.Utils
         {
             this.node = node;
 
-            XmlElement n = this.node as XmlElement;
-            XmlAttribute a = n.Attributes[baseTypeAttr];
+            XmlElement element = this.node as XmlElement;
+            XmlAttribute attribute = element.Attributes[baseTypeAttr];
             // The baseType attribute is required; without it this throws NullReferenceException.
             // Type.GetType returns null for a name it cannot resolve.
-            this.baseType = Type.GetType(a.Value);
+            this.baseType = Type.GetType(attribute.Value);
 
-            a = n.Attributes[typeAttr];
-            if (a != null)
+            attribute = element.Attributes[typeAttr];
+            if (attribute != null)
             {
-                this.instanceType = Type.GetType(a.Value);
+                this.instanceType = Type.GetType(attribute.Value);
             }
             else
             {

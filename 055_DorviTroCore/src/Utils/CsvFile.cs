@@ -50,8 +50,8 @@ namespace DorviTro.Core.Utils
 			else
 			{
 				//test file format
-				char lesDelim = this.DefaultDelimiter;
-				int leastLen = 0;
+				char bestDelimiter = this.DefaultDelimiter;
+				int maxFieldCount = 0;
 
 				foreach (char testingDelimiter in this.PossibleDelimiters)
 				{
@@ -78,10 +78,10 @@ namespace DorviTro.Core.Utils
 							continue;
 						}
 
-						if (line0.Length > leastLen)
+						if (line0.Length > maxFieldCount)
 						{
-							lesDelim = testingDelimiter;
-							leastLen = line0.Length;
+							bestDelimiter = testingDelimiter;
+							maxFieldCount = line0.Length;
 						}
 					}
 					catch (CsvParsingException)
@@ -94,7 +94,7 @@ namespace DorviTro.Core.Utils
 					}
 				}
 
-				this.delimiter = lesDelim;
+				this.delimiter = bestDelimiter;
 			}
 		}
 

@@ -390,8 +390,7 @@ namespace DorviTro.Core.Utils
 
         protected override void SetItem(int index, Feature item)
         {
-            Feature oldf = this[index];
-            RemoveEvents(oldf);
+            RemoveEvents(this[index]);
 
             base.SetItem(index, item);
             AddEvents(item);

@@ -42,11 +42,11 @@ namespace DorviTro.Core.Utils
 		{
 			get
 			{
-				var enumerator = this.measurements.Where(x => x != -1);
+				var validMeasurements = this.measurements.Where(x => x != -1);
 
-				if (enumerator.Count() > 0)
+				if (validMeasurements.Count() > 0)
 				{
-					return enumerator.Average();
+					return validMeasurements.Average();
 				}
 
 				return -1;

@@ -66,8 +66,7 @@ namespace DorviTro.Core.Utils
 			if (doc == null)
 			{
 				// Load document using default filename
-				string fileName = System.IO.Path.Combine(FullPath, key);
-				doc = new CfgDocument(fileName);
+				doc = new CfgDocument(System.IO.Path.Combine(FullPath, key));
 			}
 
 			Diagnostics.Trace.WriteInfo("Loading CfgDocument {0}".FormatInvariant(doc.DefaultFileName));

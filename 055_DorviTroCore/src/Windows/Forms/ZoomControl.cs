@@ -176,10 +176,10 @@ namespace DorviTro.Core.Windows.Forms
         /// </summary>
         private void UpdateScroll()
         {
-            bool scrollVisible = Scrollable && this.ViewBounds.Height > this.DoubleBuffer.ClientSize.Height;
+            bool vertScrollVisible = Scrollable && this.ViewBounds.Height > this.DoubleBuffer.ClientSize.Height;
             bool horzScrollVisible = Scrollable && this.ViewBounds.Width > this.DoubleBuffer.ClientSize.Width;
 
-            if (scrollVisible || horzScrollVisible)
+            if (vertScrollVisible || horzScrollVisible)
             {
                 switch (zoomType)
                 {
@@ -211,7 +211,7 @@ namespace DorviTro.Core.Windows.Forms
 
                         if (viewBounds.Bottom < this.DoubleBuffer.ClientSize.Height)
                         {
-                            if (scrollVisible)
+                            if (vertScrollVisible)
                             {
                                 viewBounds.Y += this.DoubleBuffer.ClientSize.Height - viewBounds.Bottom;
                             }
@@ -234,7 +234,7 @@ namespace DorviTro.Core.Windows.Forms
                 this.viewBounds.X = 0;
             }
 
-            this.VerticalScroll.Visible = scrollVisible;
+            this.VerticalScroll.Visible = vertScrollVisible;
             this.HorizontalScroll.Visible = horzScrollVisible;
         }
 
@@ -362,8 +362,7 @@ namespace DorviTro.Core.Windows.Forms
                     newValue = vert - e.Delta;
                     oldValue = vert;
                 }
-                ScrollEventArgs scrollEventArgs = new ScrollEventArgs(ScrollEventType.ThumbPosition, oldValue, newValue, scroll);
-                this.UpdateScroll(scrollEventArgs);
+                this.UpdateScroll(new ScrollEventArgs(ScrollEventType.ThumbPosition, oldValue, newValue, scroll));
                 if (e is HandledMouseEventArgs)
                 {
                     ((HandledMouseEventArgs)e).Handled = true;

@@ -10,8 +10,7 @@ namespace DorviTro.Util.Serialization
         public static string Serialize(Color value)
         {
             // Color.Red gives: Name = "Red", ARGB = (255, 255, 0, 0).
-            string result = string.Format("Name = \"{0}\", ARGB = ({1}, {2}, {3}, {4})", value.Name, value.A, value.R, value.G, value.B);
-            return result;
+            return string.Format("Name = \"{0}\", ARGB = ({1}, {2}, {3}, {4})", value.Name, value.A, value.R, value.G, value.B);
         }
 
         public static Color Deserialize(string value)

@@ -10,15 +10,13 @@ namespace DorviTro.Util.Serialization
             TypeConverter fc = TypeDescriptor.GetConverter(typeof(Font));
             // Invariant culture keeps the text independent of the machine's number format, e.g. a
             // size of 8.25.
-            string v = fc.ConvertToInvariantString(value);
-            return v;
+            return fc.ConvertToInvariantString(value);
         }
 
         public static Font Deserialize(string value)
         {
             TypeConverter fc = TypeDescriptor.GetConverter(typeof(Font));
-            Font v = (Font)fc.ConvertFromInvariantString(value);
-            return v;
+            return (Font)fc.ConvertFromInvariantString(value);
         }
     }
 }
