@@ -433,8 +433,7 @@ namespace DorviTro.Data.Imaging
 
 		public static implicit operator Image(IplImage img)
 		{
-			var svImg = new Image(img);
-			return svImg;
+			return new Image(img);
 		}
 
 		public Bitmap ToBitmap()
@@ -667,8 +666,7 @@ namespace DorviTro.Data.Imaging
 		{
 			// The IplImage is wrapped through the implicit conversion, so ImageType of the result
 			// is null.
-			var image = new IplImage(filepath);
-			return image;
+			return new IplImage(filepath);
 		}
 
 		unsafe public Image Resize8Bits(Rectangle srcRoi, Size dstSize)

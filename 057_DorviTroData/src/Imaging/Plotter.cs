@@ -468,7 +468,7 @@ namespace DorviTro.Data.Imaging
 
                             pointsRow[j] =
                                 new PointF(
-                                    (float)x, (float)y);
+                                    x, y);
                         }
                         pointsProjection.SetValue(pointsRow, i);
                     }

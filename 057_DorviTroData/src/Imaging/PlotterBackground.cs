@@ -109,7 +109,7 @@ namespace DorviTro.Data.Imaging
             // Example: viewRect 0,0,500,400 with A=20, Ω=10, a=30, ω=15 gives X 50, Y 30, width
             // 440, height 310.
             plotterRect.Inflate(-yNeedForAlpha - yNeedForOmega, -xNeedForAlpha - xNeedForOmega);
-            plotterRect.Offset((float) (yNeedForAlpha), -xNeedForAlpha + xNeedForOmega);
+            plotterRect.Offset(yNeedForAlpha, -xNeedForAlpha + xNeedForOmega);
 
             return plotterRect;
         }
@@ -385,8 +385,7 @@ namespace DorviTro.Data.Imaging
 
 		/// <summary>
 		/// Draws an L-shaped axis: a vertical line at the left and a horizontal line at the origin
-		/// side (top with OriginOnTop, bottom otherwise). Here r holds the left x and b the right
-		/// x. The pen is 1 px, not BorderWidth.
+		/// side (top with OriginOnTop, bottom otherwise). The pen is 1 px, not BorderWidth.
 		/// </summary>
 		private void DrawAxes(Graphics g, Matrix transform)
 		{
@@ -394,13 +393,13 @@ namespace DorviTro.Data.Imaging
 			{
 				using (Pen pen = new Pen(Color.FromArgb(options.Alpha,options.ColorAxis)))
 				{
-					float l = options.OriginOnTop ? plotterRect.Bottom : plotterRect.Top;
-					float t = options.OriginOnTop ? plotterRect.Top : plotterRect.Bottom;
-					float r = plotterRect.Left;
-					float b = plotterRect.Right;
+					float farY = options.OriginOnTop ? plotterRect.Bottom : plotterRect.Top;
+					float originY = options.OriginOnTop ? plotterRect.Top : plotterRect.Bottom;
+					float leftX = plotterRect.Left;
+					float rightX = plotterRect.Right;
 
-					path.AddLine(r, l, r, t);
-					path.AddLine(r, t, b, t);
+					path.AddLine(leftX, farY, leftX, originY);
+					path.AddLine(leftX, originY, rightX, originY);
 
 					g.DrawPath(pen, path);
 				}
@@ -413,7 +412,7 @@ namespace DorviTro.Data.Imaging
 		private void drawGrid(Graphics g, Matrix transform)
 		{
 			RectangleF rect = viewBounds; 
-			float step = (float) options.GridStep;
+			float step = options.GridStep;
 			if (step <= 0) return;
 
 			// Snaps to the next multiple at or above the edge. Example: Left 13 with step 10 gives

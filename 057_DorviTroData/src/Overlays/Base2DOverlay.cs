@@ -97,8 +97,8 @@ namespace DorviTro.Data.Overlays {
         /// <returns></returns>
         internal Cursor GetCursor(Point pf) {
             // GetCenter returns Y and passes X out.
-            var h = GetCenter(out double x);
-            var angle = GetAngle(new PointF((float)x, (float)h), pf);
+            var y = GetCenter(out double x);
+            var angle = GetAngle(new PointF((float)x, (float)y), pf);
             // The shift by 22.5° and the fold modulo π make opposite directions share a cursor.
             // For example, 0° gives SizeWE, 45° gives SizeNESW, 90° gives SizeNS and 135° gives
             // SizeNWSE.
@@ -131,18 +131,16 @@ namespace DorviTro.Data.Overlays {
         public double GetSizeDelta(Point pt1, Point pt2, out double dx) {
             var wp = new[] { new PointF(pt1.X, pt1.Y), new PointF(pt2.X, pt2.Y) };
 
-            var d = GetSmallestRectangle(out double x, out double h, out double m, out double p);
+            var y = GetSmallestRectangle(out double x, out double angle, out double length1, out double length2);
             Matrix matrix = new Matrix();
             // With Append, the translation to the centre applies before the rotation by -angle, so
             // rotation is about the centre.
-            matrix.Translate((float)-x, (float)-d);
-            matrix.Rotate((float)-(h * radToDeg), MatrixOrder.Append);
+            matrix.Translate((float)-x, (float)-y);
+            matrix.Rotate((float)-(angle * radToDeg), MatrixOrder.Append);
             matrix.TransformPoints(wp);
 
             dx = Math.Abs(wp[0].X) - Math.Abs(wp[1].X);
-            var dy = Math.Abs(wp[0].Y) - Math.Abs(wp[1].Y);
-
-            return dy;
+            return Math.Abs(wp[0].Y) - Math.Abs(wp[1].Y);
         }
 
         /// <summary>
@@ -156,11 +154,11 @@ namespace DorviTro.Data.Overlays {
         internal PointF GetSizeAndCenterDelta(UpdateOverlayTypes changeSizeType, Point pt1, Point pt2, out PointF centerDelta) {
 
             PointF[] wp = new[] { new PointF(pt1.X, pt1.Y), new PointF(pt2.X, pt2.Y) };
-            double x, h, m, p;
-            double d = GetSmallestRectangle(out x, out h, out m, out p);
+            double x, angle, length1, length2;
+            double y = GetSmallestRectangle(out x, out angle, out length1, out length2);
             Matrix matrix = new Matrix(); // in current GDI, otherwise angle can be regarded ok but it wil be tilted around a top-left axis
-            matrix.Translate((float)-x, (float)-d);
-            matrix.Rotate((float)-(h * radToDeg), MatrixOrder.Append);
+            matrix.Translate((float)-x, (float)-y);
+            matrix.Rotate((float)-(angle * radToDeg), MatrixOrder.Append);
             matrix.TransformPoints(wp);
 
             // The lengths are half-lengths, so half the drag goes to size and half to the centre.
@@ -186,7 +184,7 @@ namespace DorviTro.Data.Overlays {
             // The centre shift is a displacement, so it is only rotated back by +angle, with no
             // translation, to bring it into document orientation.
             matrix.Reset();
-            matrix.Rotate((float)(h * radToDeg));
+            matrix.Rotate((float)(angle * radToDeg));
             matrix.TransformPoints(origPoint);
             centerDelta = origPoint[0];
 
