@@ -116,8 +116,8 @@ namespace DorviTro.Devices.Cameras
                 do
                 {
                     comparand = original;
-                    ImageReady value2 = (ImageReady)Delegate.Combine(comparand, value);
-                    original = System.Threading.Interlocked.CompareExchange<ImageReady>(ref this.eventImageReadyHandler, value2, comparand);
+                    ImageReady newHandler = (ImageReady)Delegate.Combine(comparand, value);
+                    original = System.Threading.Interlocked.CompareExchange<ImageReady>(ref this.eventImageReadyHandler, newHandler, comparand);
                 }
                 while (original != comparand);
                  
@@ -129,8 +129,8 @@ namespace DorviTro.Devices.Cameras
                 do
                 {
                     comparand = original;
-                    ImageReady value2 = (ImageReady)Delegate.Remove(comparand, value);
-                    original = System.Threading.Interlocked.CompareExchange<ImageReady>(ref this.eventImageReadyHandler, value2, comparand);
+                    ImageReady newHandler = (ImageReady)Delegate.Remove(comparand, value);
+                    original = System.Threading.Interlocked.CompareExchange<ImageReady>(ref this.eventImageReadyHandler, newHandler, comparand);
                 }
                 while (original != comparand);
             }
@@ -626,9 +626,9 @@ namespace DorviTro.Devices.Cameras
                 {
                     bool isLive = Live;
 
-                    System.Diagnostics.Stopwatch w = System.Diagnostics.Stopwatch.StartNew();
+                    System.Diagnostics.Stopwatch grabWatch = System.Diagnostics.Stopwatch.StartNew();
                     this.lastImage = OnGrab(isLive);
-                    w.Stop();
+                    grabWatch.Stop();
 
                     OnImageReady(this.lastImage, this.target);
 

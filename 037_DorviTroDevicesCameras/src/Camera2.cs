@@ -25,8 +25,8 @@ namespace DorviTro.Devices.Cameras
                 do
                 {
                     comparand = original;
-                    ImageReady value2 = (ImageReady)Delegate.Combine(comparand, value);
-                    original = System.Threading.Interlocked.CompareExchange<ImageReady>(ref this.eventImageReadyHandler, value2, comparand);
+                    ImageReady newHandler = (ImageReady)Delegate.Combine(comparand, value);
+                    original = System.Threading.Interlocked.CompareExchange<ImageReady>(ref this.eventImageReadyHandler, newHandler, comparand);
                 }
                 while (original != comparand);
 
@@ -38,8 +38,8 @@ namespace DorviTro.Devices.Cameras
                 do
                 {
                     comparand = original;
-                    ImageReady value2 = (ImageReady)Delegate.Remove(comparand, value);
-                    original = System.Threading.Interlocked.CompareExchange<ImageReady>(ref this.eventImageReadyHandler, value2, comparand);
+                    ImageReady newHandler = (ImageReady)Delegate.Remove(comparand, value);
+                    original = System.Threading.Interlocked.CompareExchange<ImageReady>(ref this.eventImageReadyHandler, newHandler, comparand);
                 }
                 while (original != comparand);
             }
@@ -260,8 +260,8 @@ namespace DorviTro.Devices.Cameras
 				do
 				{
 					comparand = original;
-					Action value2 = (Action)Delegate.Combine(comparand, value);
-					original = System.Threading.Interlocked.CompareExchange<Action>(ref this.eventLiveStopErrorHandler, value2, comparand);
+					Action newHandler = (Action)Delegate.Combine(comparand, value);
+					original = System.Threading.Interlocked.CompareExchange<Action>(ref this.eventLiveStopErrorHandler, newHandler, comparand);
 				}
 				while ( original != comparand );
 			}
@@ -272,8 +272,8 @@ namespace DorviTro.Devices.Cameras
 				do
 				{
 					comparand = original;
-					Action value2 = (Action)Delegate.Remove(comparand, value);
-					original = System.Threading.Interlocked.CompareExchange<Action>(ref this.eventLiveStopErrorHandler, value2, comparand);
+					Action newHandler = (Action)Delegate.Remove(comparand, value);
+					original = System.Threading.Interlocked.CompareExchange<Action>(ref this.eventLiveStopErrorHandler, newHandler, comparand);
 				}
 				while ( original != comparand );
 			}
@@ -305,8 +305,8 @@ namespace DorviTro.Devices.Cameras
 				do
 				{
 					comparand = original;
-					Action value2 = (Action)Delegate.Combine(comparand, value);
-					original = System.Threading.Interlocked.CompareExchange<Action>(ref this.eventLiveStartErrorHandler, value2, comparand);
+					Action newHandler = (Action)Delegate.Combine(comparand, value);
+					original = System.Threading.Interlocked.CompareExchange<Action>(ref this.eventLiveStartErrorHandler, newHandler, comparand);
 				}
 				while ( original != comparand );
 			}
@@ -317,8 +317,8 @@ namespace DorviTro.Devices.Cameras
 				do
 				{
 					comparand = original;
-					Action value2 = (Action)Delegate.Remove(comparand, value);
-					original = System.Threading.Interlocked.CompareExchange<Action>(ref this.eventLiveStartErrorHandler, value2, comparand);
+					Action newHandler = (Action)Delegate.Remove(comparand, value);
+					original = System.Threading.Interlocked.CompareExchange<Action>(ref this.eventLiveStartErrorHandler, newHandler, comparand);
 				}
 				while ( original != comparand );
 			}
@@ -348,8 +348,8 @@ namespace DorviTro.Devices.Cameras
 				do
 				{
 					comparand = original;
-					Action<int> value2 = (Action<int>)Delegate.Combine(comparand, value);
-					original = System.Threading.Interlocked.CompareExchange<Action<int>>(ref this.eventLiveAcquisitionErrorHandler, value2, comparand);
+					Action<int> newHandler = (Action<int>)Delegate.Combine(comparand, value);
+					original = System.Threading.Interlocked.CompareExchange<Action<int>>(ref this.eventLiveAcquisitionErrorHandler, newHandler, comparand);
 				}
 				while( original != comparand );
 			}
@@ -360,8 +360,8 @@ namespace DorviTro.Devices.Cameras
 				do
 				{
 					comparand = original;
-					Action<int> value2 = (Action<int>)Delegate.Remove(comparand, value);
-					original = System.Threading.Interlocked.CompareExchange<Action<int>>(ref this.eventLiveAcquisitionErrorHandler, value2, comparand);
+					Action<int> newHandler = (Action<int>)Delegate.Remove(comparand, value);
+					original = System.Threading.Interlocked.CompareExchange<Action<int>>(ref this.eventLiveAcquisitionErrorHandler, newHandler, comparand);
 				}
 				while ( original != comparand );
 			}
@@ -391,8 +391,8 @@ namespace DorviTro.Devices.Cameras
 				do
 				{
 					comparand = original;
-					Action value2 = (Action)Delegate.Combine(comparand, value);
-					original = System.Threading.Interlocked.CompareExchange<Action>(ref this.eventSingleAcquisitionTimeOutHandler, value2, comparand);
+					Action newHandler = (Action)Delegate.Combine(comparand, value);
+					original = System.Threading.Interlocked.CompareExchange<Action>(ref this.eventSingleAcquisitionTimeOutHandler, newHandler, comparand);
 				}
 				while ( original != comparand );
 			}
@@ -403,8 +403,8 @@ namespace DorviTro.Devices.Cameras
 				do
 				{
 					comparand = original;
-					Action value2 = (Action)Delegate.Remove(comparand, value);
-					original = System.Threading.Interlocked.CompareExchange<Action>(ref this.eventSingleAcquisitionTimeOutHandler, value2, comparand);
+					Action newHandler = (Action)Delegate.Remove(comparand, value);
+					original = System.Threading.Interlocked.CompareExchange<Action>(ref this.eventSingleAcquisitionTimeOutHandler, newHandler, comparand);
 				}
 				while ( original != comparand );
 			}
@@ -773,7 +773,7 @@ namespace DorviTro.Devices.Cameras
         /// </summary>
         protected virtual void Action()
         {
-			bool isLiveSuccess;
+			bool isLive;
 			uint frames;
 			System.Diagnostics.Stopwatch watch;
             try
@@ -808,8 +808,8 @@ namespace DorviTro.Devices.Cameras
 							// Live is read under the same lock as the capture, so the mode matches
 							// the frame taken. GetImageFromCamera blocks this thread until the
 							// camera answers.
-							isLiveSuccess = Live;
-							lastImage = GetImageFromCamera(isLiveSuccess);
+							isLive = Live;
+							lastImage = GetImageFromCamera(isLive);
 						}
 
 						// This is out of lock to prevent lock during other time consuming operations.

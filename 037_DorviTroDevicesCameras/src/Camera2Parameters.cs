@@ -78,8 +78,7 @@ namespace DorviTro.Devices.Cameras
             if (!object.Equals(oldValue, newValue))
             {
                 this.Parameters[parameterName] = newValue;
-                EventParameterArg eve = new EventParameterArg(parameterName, newValue);
-                OnParameterChanged(eve);
+                OnParameterChanged(new EventParameterArg(parameterName, newValue));
             }
 
             return newValue;
