@@ -387,8 +387,7 @@ namespace DorviTro.Devices.Cameras
 
             // The name records the sequence number and local time, which ties a frame to its
             // buffer in traces.
-            DateTime grabDateTime = DateTime.Now;
-            img.ImageName = String.Format("Image {0} grabbed by uEye-Camera on {1}", imageId0, grabDateTime);
+            img.ImageName = String.Format("Image {0} grabbed by uEye-Camera on {1}", imageId0, DateTime.Now);
             this.framerateMeasurement.IncreaseFrameCount();
 
             return img;
@@ -549,7 +548,6 @@ namespace DorviTro.Devices.Cameras
         {
             int actPixelClock, newPixelClock;
             double currentMBytePerSecond;
-            Exception ex = null;
 
             // Before the camera is initialised, a change is accepted without touching hardware, so
             // values set before Open are only stored.
@@ -582,9 +580,9 @@ namespace DorviTro.Devices.Cameras
                     // already counts in the sum, so its own clock is removed. Example: 65/1.16 =
                     // 56.03; another live camera at 36 leaves int(20.03) = 20. The result is never
                     // below 5.
-                    double maxMBytePerSecond = (double)(MaxMBytePerSecond / 1.16);
-                    currentMBytePerSecond = (double)(CurrentMBytePerSecond / 1.16);
-                    if (this.Live) currentMBytePerSecond -= (double)this.parameters.PixelClock;
+                    double maxMBytePerSecond = MaxMBytePerSecond / 1.16;
+                    currentMBytePerSecond = CurrentMBytePerSecond / 1.16;
+                    if (this.Live) currentMBytePerSecond -= this.parameters.PixelClock;
                     
                     actPixelClock = (int)(maxMBytePerSecond - currentMBytePerSecond);
                     if (actPixelClock < 5) actPixelClock = 5;
@@ -658,9 +656,8 @@ namespace DorviTro.Devices.Cameras
                     this.uEyeWrapper.LiveStart(true);
 
             }
-            catch (Exception exx)
+            catch (Exception ex)
             {
-                ex = exx;
                 Trace.Write( ex );
                 e.Accepted = false;
             }
@@ -703,8 +700,7 @@ namespace DorviTro.Devices.Cameras
                 this.State == DeviceState.Live)
             {
                 this.uEyeWrapper.LiveStop();
-                object[] objArray0 = new object[0];
-                Trace.WriteInfo(string.Format("AllocateMemory live STOPPED", objArray0));
+                Trace.WriteInfo(string.Format("AllocateMemory live STOPPED", new object[0]));
 
                 // release buffer
                 if (releaseOldData)

@@ -24,28 +24,23 @@ namespace DorviTro.Devices.Cameras
 		/// <summary>
 		/// Creates the parameter set for the specified camera and camera wrapper.
 		/// </summary>        
-		public UEye2Parameters(Camera2 cam, Object pcamera, RequestAllocation reqAlloc)
+		public UEye2Parameters(Camera2 cam, Object wrapper, RequestAllocation reqAlloc)
 		{
 			// Defaults. The AOI starts equal to the 640x480 resolution. Size has no setter here
 			// and no branch in SetParameterInCamera.
 			Parameters.Add(UEye2Parameters.Params.CameraPort, 0);
 			Parameters.Add(UEye2Parameters.Params.PixelClock, 36);
 			Parameters.Add(UEye2Parameters.Params.Brightness, 100);
-			Size binning = new Size(1, 1);
-			Parameters.Add(UEye2Parameters.Params.Binning, binning);
-			Size subsampling = new Size(1, 1);
-			Parameters.Add(UEye2Parameters.Params.Subsampling, subsampling);
-			Size resolution = new Size(640, 480);
-			Parameters.Add(UEye2Parameters.Params.Resolution, resolution);
+			Parameters.Add(UEye2Parameters.Params.Binning, new Size(1, 1));
+			Parameters.Add(UEye2Parameters.Params.Subsampling, new Size(1, 1));
+			Parameters.Add(UEye2Parameters.Params.Resolution, new Size(640, 480));
 			Parameters.Add(UEye2Parameters.Params.ColorMode, UEyeColorMode.Monochrom);
 			Parameters.Add(UEye2Parameters.Params.MirrorUpDown, false);
 			Parameters.Add(UEye2Parameters.Params.MirrorLeftRight, false);
 			Parameters.Add(UEye2Parameters.Params.FlashMode, UEyeFlashMode.Off);
 			Parameters.Add(UEye2Parameters.Params.TriggerMode, UEyeTriggerMode.Off);
-			Rectangle aoi = new Rectangle(0, 0, 640, 480);
-			Parameters.Add(UEye2Parameters.Params.Aoi, aoi);
-			Rectangle size = new Rectangle(100, 100, 200, 300);
-			Parameters.Add(UEye2Parameters.Params.Size, size); ;
+			Parameters.Add(UEye2Parameters.Params.Aoi, new Rectangle(0, 0, 640, 480));
+			Parameters.Add(UEye2Parameters.Params.Size, new Rectangle(100, 100, 200, 300)); ;
 			Parameters.Add(UEye2Parameters.Params.Framerate, (double)10);
 			Parameters.Add(UEye2Parameters.Params.Exposure, (double)100);
 			Parameters.Add(UEye2Parameters.Params.HardwareGamma, false);
@@ -66,8 +61,8 @@ namespace DorviTro.Devices.Cameras
 			// A snapshot taken after InitParameter. Keys added to Parameters later do not appear
 			// in ParameterNames.
 			this.parameterNames = new List<string>(Parameters.Keys);
-			// Throws InvalidCastException if pcamera is not a UEyeWrapper. A null passes the cast.
-			this.uEyeWrapper = (UEyeWrapper)pcamera;
+			// Throws InvalidCastException if wrapper is not a UEyeWrapper. A null passes the cast.
+			this.uEyeWrapper = (UEyeWrapper)wrapper;
 		}
 		#endregion		
 		#region Interface
@@ -658,7 +653,7 @@ namespace DorviTro.Devices.Cameras
 			set
 			{
 				// Only stored. No RefreshCameraParameter follows, unlike most setters.
-				if (MirrorUpDown != (bool)value)
+				if (MirrorUpDown != value)
 				{
 					UpdateParameter(Params.MirrorUpDown, value);					
 				}
@@ -676,7 +671,7 @@ namespace DorviTro.Devices.Cameras
 			}
 			set
 			{
-				if (MirrorLeftRight != (bool)value)
+				if (MirrorLeftRight != value)
 				{
 					UpdateParameter(Params.MirrorLeftRight, value);					
 				}
@@ -692,7 +687,6 @@ namespace DorviTro.Devices.Cameras
 		protected override Boolean SetParameterInCamera(String parameterName, Object value)
 		{
 			bool updated = false;
-			Exception error = null;
 			bool wasLive = false;
 
 			// The camera port has no device setting and is always reported as applied.
@@ -750,8 +744,7 @@ namespace DorviTro.Devices.Cameras
 				else if (String.Compare(parameterName, Params.Binning) == 0)
 				{
 					Size size = (Size)value;
-					UEyeBinningSettings settings = new UEyeBinningSettings(size.Width, size.Height);
-					uEyeWrapper.Binning = settings;
+					uEyeWrapper.Binning = new UEyeBinningSettings(size.Width, size.Height);
 					// Binning, subsampling, resolution, AOI and color mode change the image
 					// layout, so a successful change requests new image memory.
 					this.requestAllocation.Needed = this.uEyeWrapper.LastMessage == 0;
@@ -760,8 +753,7 @@ namespace DorviTro.Devices.Cameras
 				else if (String.Compare(parameterName, Params.Subsampling) == 0)
 				{
 					Size size = (Size)value;
-					UEyeSubsamplingSettings settings = new UEyeSubsamplingSettings(size.Width, size.Height);
-					uEyeWrapper.Subsampling = settings;
+					uEyeWrapper.Subsampling = new UEyeSubsamplingSettings(size.Width, size.Height);
 					this.requestAllocation.Needed = this.uEyeWrapper.LastMessage == 0;
 					updated = this.uEyeWrapper.LastMessage == 0;
 				}
@@ -858,8 +850,7 @@ namespace DorviTro.Devices.Cameras
 				// An exception returns false before the parameters are re-read and before any
 				// memory is allocated. A reallocation request already set stays pending until a
 				// later call gets past this point.
-				error = e;
-				Trace.Write(error);
+				Trace.Write(e);
 				updated = false;
 				return false;
 			}
@@ -965,8 +956,7 @@ namespace DorviTro.Devices.Cameras
 			get
 			{
 				// A new UEyeColor is built from the current color mode on every read.
-				UEyeColor col = new UEyeColor(this.ColorMode);
-				return col;
+				return new UEyeColor(this.ColorMode);
 			}
 		}
 		#endregion

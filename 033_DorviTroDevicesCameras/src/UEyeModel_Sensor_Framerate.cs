@@ -163,7 +163,7 @@ namespace DorviTro.Devices.Cameras
                 // Average frames per second from millisecond intervals. With 10 slots of 40 ms
                 // each, 10 × 1000 / 400 = 25. Slots not yet written still count in the length as
                 // zero intervals.
-                return framesMeasured.Length * 1000 / (double)counter;
+                return framesMeasured.Length * 1000 / counter;
             }
         }
         public double FramerateUEye

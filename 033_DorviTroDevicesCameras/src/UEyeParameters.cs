@@ -294,8 +294,7 @@ namespace DorviTro.Devices.Cameras
             {
                 // A new UEyeColor is built from ColorMode on every read, so it always follows the
                 // current mode.
-                UEyeColor aColor = new UEyeColor(this.ColorMode);
-                return aColor;
+                return new UEyeColor(this.ColorMode);
             }
         }
 

@@ -182,7 +182,7 @@ namespace DorviTro.Devices.Cameras
         /// <param name="imageData">aktuálne dáta</param>
         public unsafe void AddToSequence(UEyeImageData imageData)
         {
-            lastMessage = (int)uEyeWrapper.is_AddToSequence(camera, imageData.Data, imageData.MemoryId);
+            lastMessage = uEyeWrapper.is_AddToSequence(camera, imageData.Data, imageData.MemoryId);
         }
 
         /// <summary>
@@ -303,8 +303,8 @@ namespace DorviTro.Devices.Cameras
                 if (result != uEyeWrapper.IS_SET_TRIGGER_OFF)
                 {
                     // Any non-off result other than 4104 becomes the value -1.
-                    return (UEyeTriggerMode)((result == 4104) ? 
-                        4104 : -1);
+                    return (result == (int)UEyeTriggerMode.Software) ? 
+                        UEyeTriggerMode.Software : UEyeTriggerMode.Unknown;
                 }
                 return UEyeTriggerMode.Off;
             }
@@ -469,8 +469,8 @@ namespace DorviTro.Devices.Cameras
         {
             get
             {
-                int binning = uEyeWrapper.is_SetSubSampling(camera, uEyeWrapper.IS_GET_SUBSAMPLING);
-                return new UEyeSubsamplingSettings(binning);
+                int subsampling = uEyeWrapper.is_SetSubSampling(camera, uEyeWrapper.IS_GET_SUBSAMPLING);
+                return new UEyeSubsamplingSettings(subsampling);
             }
             set
             {
