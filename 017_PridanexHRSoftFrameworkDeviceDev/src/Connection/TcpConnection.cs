@@ -218,18 +218,17 @@ namespace Pridanex.HRSoft.Framework.Device.DeviceControl.Connection
             {
                 _tcpClient.Client.BeginSend(buffer, offset, size, socketFlags, asyncResult =>
                 {
-                    var t = (TaskCompletionSource<int>) asyncResult.AsyncState;
-                    var s = (Socket) t.Task.AsyncState;
+                    var taskSource = (TaskCompletionSource<int>) asyncResult.AsyncState;
+                    var socket = (Socket) taskSource.Task.AsyncState;
                     try
                     {
-                        var numBytes = s.EndSend(asyncResult);
-                        t.SetResult(numBytes);
+                        taskSource.SetResult(socket.EndSend(asyncResult));
                     }
                     catch (Exception ex)
                     {
                         // The failure goes to the awaiting loop, which returns false only for the
                         // exception types in its filter.
-                        t.SetException(ex);
+                        taskSource.SetException(ex);
 
                         if (Logger.IsErrorEnabled) Logger.Error("Error during asynchronous sending process of TCP-Connection!", ex);
                     }

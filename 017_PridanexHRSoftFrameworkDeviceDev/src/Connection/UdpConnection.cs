@@ -154,13 +154,13 @@ namespace Pridanex.HRSoft.Framework.Device.DeviceControl.Connection
         {
             // Counts the bytes sent. A UDP send goes out as one datagram, so the loop normally
             // runs once.
-            var bufferSize = 0;
+            var bytesSent = 0;
 
             try
             {
-                while (buffer.Length > bufferSize)
+                while (buffer.Length > bytesSent)
                 {
-                    bufferSize += await SendAsync(buffer, bufferSize, buffer.Length, SocketFlags.None).ConfigureAwait(false);
+                    bytesSent += await SendAsync(buffer, bytesSent, buffer.Length, SocketFlags.None).ConfigureAwait(false);
                 }
 
                 if (Logger.IsDebugEnabled)
@@ -209,8 +209,7 @@ namespace Pridanex.HRSoft.Framework.Device.DeviceControl.Connection
 
                     try
                     {
-                        var bytesTransferred = socket.EndSend(asyncResult);
-                        tcs.SetResult(bytesTransferred);
+                        tcs.SetResult(socket.EndSend(asyncResult));
                     }
                     catch (Exception exc)
                     {
@@ -291,18 +290,18 @@ namespace Pridanex.HRSoft.Framework.Device.DeviceControl.Connection
                 }
 
                 var receiveBuffer = (byte[])ar.AsyncState;
-                var receivedBuffer = _udpClient.Client.EndReceive(ar);
+                var bytesReceived = _udpClient.Client.EndReceive(ar);
 
                 // An empty datagram is skipped, but the receive is still rearmed.
-                if (receivedBuffer == 0 || receiveBuffer == null || receiveBuffer.Length == 0)
+                if (bytesReceived == 0 || receiveBuffer == null || receiveBuffer.Length == 0)
                 {
                     return;
                 }
 
                 // Copies exactly the received count, so listeners get neither stale bytes nor the
                 // live buffer.
-                var receivedData = new byte[receivedBuffer];
-                Array.Copy(receiveBuffer, receivedData, receivedBuffer);
+                var receivedData = new byte[bytesReceived];
+                Array.Copy(receiveBuffer, receivedData, bytesReceived);
 
                 if (Logger.IsDebugEnabled)
                 {
