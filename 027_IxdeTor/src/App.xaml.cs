@@ -21,7 +21,7 @@ namespace IxdeTor
       base.OnStartup(e);
 
       // Without an argument the viewer connects to the server's default address.
-      var args = (e.Args.Length > 0 ? e.Args[0] : WcfConstants.BlServerWcfAddress).Split(new[] { AppConstants.SlashSeparator }, StringSplitOptions.None);
+      var args = (e.Args.Length > 0 ? e.Args[0] : WcfConstants.BlServerWcfAddress).Split(new[] { AppConstants.SemicolonSeparator }, StringSplitOptions.None);
       if (args.Length > 1)
         CultureInfo.DefaultThreadCurrentUICulture = Thread.CurrentThread.CurrentUICulture = new CultureInfo(args[1]);
 

@@ -7,7 +7,7 @@ namespace LannoLix.Constants
         public const string Address = "address";
         public const string Lang = "mode";
 
-        public const string SlashSeparator = ";";
+        public const string SemicolonSeparator = ";";
 
         public const string ApplicationDirectory = @"Pridanex GmbH\HRControl";
         public const string FileName = "ViewerSettings.xml";

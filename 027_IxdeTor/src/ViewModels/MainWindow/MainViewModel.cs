@@ -190,8 +190,7 @@ namespace IxdeTor.ViewModels.MainWindow
         // The event fires after Imgsource is set, so handlers see the new picture.
         if (NewReceivedImageEvent != null)
         {
-          var e = new NewReceivedImageEventArgs(bm);
-          NewReceivedImageEvent(this, e);
+          NewReceivedImageEvent(this, new NewReceivedImageEventArgs(bm));
         }
       }
       catch (Exception ex)
