@@ -345,12 +345,11 @@ namespace HR600Algorithm
 
                     // Only channel number channel of the target is replaced, taking the first
                     // channel of drawImg. Positions past the image borders are skipped.
-                    CvScalar temp = image.Get2D(pos.Y + height, pos.X + width);
-                    CvScalar temp2 = drawImg.Get2D(height, width);
+                    CvScalar pixel = image.Get2D(pos.Y + height, pos.X + width);
 
-                    temp[channel] = temp2.Val0;
+                    pixel[channel] = drawImg.Get2D(height, width).Val0;
 
-                    image.Set2D(pos.Y + height, pos.X + width, temp);
+                    image.Set2D(pos.Y + height, pos.X + width, pixel);
                 }
             }
 
@@ -571,9 +570,7 @@ namespace HR600Algorithm
             // The result lies in 0..π and carries no sign. A zero-length vector makes divider 0/0,
             // i.e. NaN, which passes both clamps, so Math.Acos returns NaN.
             double divider = dotProdukt / (len1_ * len2_);
-            double result = AcosWithClamp(divider);
-
-            return result;
+            return AcosWithClamp(divider);
         }
 
         /// <summary>
@@ -612,9 +609,7 @@ namespace HR600Algorithm
 
             CvMat res = new CvMat(2, 1, MatrixType.F32C1);
             Cv.MatMul(rot, b, res);
-            CvPoint2D32f result = new CvPoint2D32f(res.GetReal2D(0, 0), res.GetReal2D(1, 0));
-
-            return result;
+            return new CvPoint2D32f(res.GetReal2D(0, 0), res.GetReal2D(1, 0));
         }
 
         /// <summary>
@@ -635,9 +630,7 @@ namespace HR600Algorithm
 
             CvMat res = new CvMat(2, 1, MatrixType.F32C1);
             Cv.MatMul(rot, b, res);
-            CvPoint2D32f result = new CvPoint2D32f(res.GetReal2D(0, 0), res.GetReal2D(1, 0));
-
-            return result;
+            return new CvPoint2D32f(res.GetReal2D(0, 0), res.GetReal2D(1, 0));
         }
 
         /// <summary>
@@ -656,9 +649,7 @@ namespace HR600Algorithm
             // rotationMatrix must be 2x3 for the product to fit this 2x1 result.
             CvMat res = new CvMat(2, 1, MatrixType.F32C1);
             Cv.MatMul(rotationMatrix, b, res);
-            CvPoint2D32f result = new CvPoint2D32f(res.GetReal2D(0, 0), res.GetReal2D(1, 0));
-
-            return result;
+            return new CvPoint2D32f(res.GetReal2D(0, 0), res.GetReal2D(1, 0));
         }
 
         /// <summary>
@@ -676,8 +667,7 @@ namespace HR600Algorithm
             // Only the first two rows of the product are read, so a 3x3 matrix acts as an affine
             // transform without division by w.
             CvMat res = transformationMatrix * b;
-            CvPoint2D32f result = new CvPoint2D32f(res.GetReal2D(0, 0), res.GetReal2D(1, 0));
-            return result;
+            return new CvPoint2D32f(res.GetReal2D(0, 0), res.GetReal2D(1, 0));
         }
 
         public static CvPoint2D32f TransformPoint(CvPoint2D64f point, CvMat transformationMatrix)
@@ -705,8 +695,7 @@ namespace HR600Algorithm
 
             // Dividing by the third component gives the projective result. A point mapped to w = 0
             // yields infinite or NaN coordinates.
-            CvPoint2D32f result = new CvPoint2D32f(res.GetReal2D(0, 0) / res.GetReal2D(2, 0), res.GetReal2D(1, 0) / res.GetReal2D(2, 0));
-            return result;
+            return new CvPoint2D32f(res.GetReal2D(0, 0) / res.GetReal2D(2, 0), res.GetReal2D(1, 0) / res.GetReal2D(2, 0));
         }
 
         public static CvPoint2D64f PerspectiveTransformPoint(CvPoint2D64f point, CvMat transformationMatrix)
@@ -718,8 +707,7 @@ namespace HR600Algorithm
 
             CvMat res = transformationMatrix * b;
 
-            CvPoint2D64f result = new CvPoint2D64f(res.GetReal2D(0, 0) / res.GetReal2D(2, 0), res.GetReal2D(1, 0) / res.GetReal2D(2, 0));
-            return result;
+            return new CvPoint2D64f(res.GetReal2D(0, 0) / res.GetReal2D(2, 0), res.GetReal2D(1, 0) / res.GetReal2D(2, 0));
         }
 
         #endregion
@@ -1017,8 +1005,7 @@ namespace HR600Algorithm
         public static int Sum(int[] a)
         {
             // Enumerable.Sum on int is checked and throws OverflowException on overflow.
-            int sum = a.Sum();
-            return sum;
+            return a.Sum();
         }
 
         public static void Abs(ref int[] a)
@@ -1405,8 +1392,7 @@ namespace HR600Algorithm
             double angleToZero = CalcSegmentAngle(p);
             // Rounds down to a multiple of approxfactor, so 47° with 5 gives 45. approxfactor must
             // be positive.
-            int approx = (int)(Math.Floor(angleToZero / approxfactor) * approxfactor);
-            return approx;
+            return (int)(Math.Floor(angleToZero / approxfactor) * approxfactor);
         }
 
         public static CvPoint CalcMiddleOfLineSegment(CvLineSegmentPoint p)

@@ -393,14 +393,14 @@ namespace HR600Algorithm
             // Width and height are clamped so the ROI ends at or before the last pixel column and
             // row.
             int maxRoiLeft = InputImage1.Width - 1 - roiLeft;
-            int macRoitop = InputImage1.Height - 1 - roiTop;
+            int maxRoiTop = InputImage1.Height - 1 - roiTop;
 
             return new CvRect
                         {
                             X = Math.Max(0, roiLeft),
                             Y = Math.Max(0, roiTop),
                             Width = Math.Min(maxRoiLeft, roiSideLength),
-                            Height = Math.Min(macRoitop, roiSideLength)
+                            Height = Math.Min(maxRoiTop, roiSideLength)
                         };
         }
 
@@ -446,8 +446,7 @@ namespace HR600Algorithm
             // calc effective target length
             for (int i = 0; i < templateProfile.Length; i++)
             {
-                double tmp = templateProfile[i] * templateProfile[i];
-                targetSum += tmp;
+                targetSum += templateProfile[i] * templateProfile[i];
             }
 
             double[] tmpTargProfile = new double[targetProfile.Length];

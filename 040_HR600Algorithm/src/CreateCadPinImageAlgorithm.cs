@@ -184,8 +184,7 @@ namespace HR600Algorithm
                 case StatisticalPinDetectionAlgorithm.ChipCarrierType.BGA:
                 case StatisticalPinDetectionAlgorithm.ChipCarrierType.CSP:
                     // we already have the correct pin positions
-                    IplImage cadImage = DrawCadImageWithUnifiedPinShape(InputPinPositions);
-                    return cadImage;
+                    return DrawCadImageWithUnifiedPinShape(InputPinPositions);
                 default:
                     // Leaded packages need four entries each in InputStartPoints, InputEndPoints,
                     // InputNrOfPins and InputDistances.

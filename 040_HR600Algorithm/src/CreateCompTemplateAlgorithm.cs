@@ -185,10 +185,10 @@ namespace HR600Algorithm
         private CvRect CreateTargetRoi()
         {
             // compute the diagonal of the source component
-            double width = Math.Ceiling((double)InputBox.Size.Width);
+            double width = Math.Ceiling(InputBox.Size.Width);
             // Fractional box sizes are rounded up, so 99.2 x 60.1 becomes 100 x 61 and the
             // diagonal is not underestimated.
-            double height = Math.Ceiling((double)InputBox.Size.Height);
+            double height = Math.Ceiling(InputBox.Size.Height);
             double diagonalBefore = Math.Sqrt(
                 width * width +
                 height * height);

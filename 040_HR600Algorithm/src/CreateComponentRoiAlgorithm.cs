@@ -940,8 +940,7 @@ namespace HR600Algorithm
             }
             int roiTopLeftX = Convert.ToInt32(_imageWidth * 0.5 - width * 0.5);
             int roiTopLeftY = Convert.ToInt32(_imageHeight * 0.5 - height * 0.5);
-            CvRect roi = new CvRect(roiTopLeftX, roiTopLeftY, width, height);
-            return roi;
+            return new CvRect(roiTopLeftX, roiTopLeftY, width, height);
         }
 
         public IplImage CreatePrintRectangleMask()

@@ -1082,8 +1082,8 @@ namespace HR600Algorithm
                 CvPoint2D32f posImg = (CvPoint2D32f)center;
 
                 CvPoint posImgInt = new CvPoint(
-                  (int)Math.Round((decimal)(float)posImg.X),
-                  (int)Math.Round((decimal)(float)posImg.Y));
+                  (int)Math.Round((decimal)posImg.X),
+                  (int)Math.Round((decimal)posImg.Y));
                 CvSize sizeIm = new CvSize(5, 5);
 
                 imgToDisplay.DrawCircle(posImgInt, 0, colors.FoundCenter, 2);

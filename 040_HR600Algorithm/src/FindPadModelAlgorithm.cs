@@ -704,10 +704,7 @@ namespace HR600Algorithm
 
             // The score is the mean of profile times mask, so it grows when the predicted pads
             // fall on bright samples; with no pads it is 0.
-            double[] temp = BaseFunctions.Mult(profile, compareProfile);
-            double sum = BaseFunctions.Mean(temp);
-
-            return sum;
+            return BaseFunctions.Mean(BaseFunctions.Mult(profile, compareProfile));
         }
         private void CalculateNumberOfPadsAndMeanDistance(double median, double length, int numberOffset, out int numberOfPads, out double meanDistance)
         {

@@ -375,8 +375,7 @@ namespace HR600Algorithm
 
 			// Positions are in profile order, so these are neighbour gaps. At least one exists
 			// because OnExecute needs two peaks.
-			double mean = this.CalculateBestMean(distances);
-			return mean;
+			return this.CalculateBestMean(distances);
 		}
 
 		/// <summary>
@@ -718,8 +717,7 @@ namespace HR600Algorithm
 					counter++;
 				}
 				int windowSize = (2 * num + 1);
-				double mean = sum / windowSize;
-				return mean;
+				return sum / windowSize;
 			}
 			else
 			{
@@ -828,8 +826,7 @@ namespace HR600Algorithm
 				mods.Add(mod);
 			}
 
-			double offset = this.CalculateBestMean(mods);
-			return offset;
+			return this.CalculateBestMean(mods);
 		}
 
 		/// <summary>
@@ -984,8 +981,7 @@ namespace HR600Algorithm
 			{
 				pinPositions[i] = RecalculatePinPositions(startPoint[i], endPoint[i], distance[i], numberOfPins[i]);
 			}
-			IplImage image = CreatePadModelTestImage(pinPositions, targetImage);
-			return image;
+			return CreatePadModelTestImage(pinPositions, targetImage);
 		}
 	}
 

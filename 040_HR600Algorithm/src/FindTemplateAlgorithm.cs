@@ -206,8 +206,7 @@ namespace HR600Algorithm
 				d = this.InputSearchImage.Width;
 
 			int s = d / 2;
-			CvRect roi = new CvRect((this.InputSearchImage.Width / 2) - s, (this.InputSearchImage.Height / 2) - s, d, d);
-			return roi;
+			return new CvRect((this.InputSearchImage.Width / 2) - s, (this.InputSearchImage.Height / 2) - s, d, d);
 		}
 
 		/// <summary>

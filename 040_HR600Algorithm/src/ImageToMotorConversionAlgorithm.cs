@@ -335,9 +335,9 @@ namespace HR600Algorithm
             {
                 for (int j = 0; j < parameters.NumberOfGridPositionsY; j++)
                 {
-                    motorPositionsWriter.Write(motorPositionsGrid[i, j].X.ToString((IFormatProvider)CultureInfo.InvariantCulture));
+                    motorPositionsWriter.Write(motorPositionsGrid[i, j].X.ToString(CultureInfo.InvariantCulture));
                     motorPositionsWriter.Write(",");
-                    motorPositionsWriter.WriteLine(motorPositionsGrid[i, j].Y.ToString((IFormatProvider)CultureInfo.InvariantCulture));
+                    motorPositionsWriter.WriteLine(motorPositionsGrid[i, j].Y.ToString(CultureInfo.InvariantCulture));
                 }
             }
 
@@ -346,8 +346,8 @@ namespace HR600Algorithm
             //define TextWriter
             TextWriter imagePositionsWriter = new StreamWriter(savePath + imagePositionsTextFileName);
 
-            imagePositionsWriter.WriteLine(parameters.NumberOfGridPositionsX.ToString((IFormatProvider)CultureInfo.InvariantCulture));
-            imagePositionsWriter.WriteLine(parameters.NumberOfGridPositionsY.ToString((IFormatProvider)CultureInfo.InvariantCulture));
+            imagePositionsWriter.WriteLine(parameters.NumberOfGridPositionsX.ToString(CultureInfo.InvariantCulture));
+            imagePositionsWriter.WriteLine(parameters.NumberOfGridPositionsY.ToString(CultureInfo.InvariantCulture));
 
             for (int i = 0; i < parameters.NumberOfGridPositionsX; i++)
             {
@@ -355,9 +355,9 @@ namespace HR600Algorithm
                 {
                     // The invariant culture keeps '.' as the decimal mark. Otherwise it could
                     // clash with the ',' between X and Y that the loaders split on.
-                    imagePositionsWriter.Write(((double)imagePositionsGrid[i, j].X).ToString((IFormatProvider)CultureInfo.InvariantCulture));
+                    imagePositionsWriter.Write(((double)imagePositionsGrid[i, j].X).ToString(CultureInfo.InvariantCulture));
                     imagePositionsWriter.Write(",");
-                    imagePositionsWriter.WriteLine(((double)imagePositionsGrid[i, j].Y).ToString((IFormatProvider)CultureInfo.InvariantCulture));
+                    imagePositionsWriter.WriteLine(((double)imagePositionsGrid[i, j].Y).ToString(CultureInfo.InvariantCulture));
                 }
             }
 
@@ -474,8 +474,8 @@ namespace HR600Algorithm
 
                     string lineImagePos = imagePositionsReader.ReadLine();
                     string[] valueImagePos = lineImagePos.Split(',');
-                    this.imagePositionsGrid[i, j].X = (float)Convert.ToDouble(valueImagePos[0], (IFormatProvider)CultureInfo.InvariantCulture);
-                    this.imagePositionsGrid[i, j].Y = (float)Convert.ToDouble(valueImagePos[1], (IFormatProvider)CultureInfo.InvariantCulture);
+                    this.imagePositionsGrid[i, j].X = (float)Convert.ToDouble(valueImagePos[0], CultureInfo.InvariantCulture);
+                    this.imagePositionsGrid[i, j].Y = (float)Convert.ToDouble(valueImagePos[1], CultureInfo.InvariantCulture);
                 }
             }
 
@@ -1024,9 +1024,9 @@ namespace HR600Algorithm
             {
                 for (int j = 0; j < dimY; j++)
                 {
-                    writer.Write(((double)pointArray[i, j].X).ToString((IFormatProvider)CultureInfo.InvariantCulture));
+                    writer.Write(((double)pointArray[i, j].X).ToString(CultureInfo.InvariantCulture));
                     writer.Write(",");
-                    writer.WriteLine(((double)pointArray[i, j].Y).ToString((IFormatProvider)CultureInfo.InvariantCulture));
+                    writer.WriteLine(((double)pointArray[i, j].Y).ToString(CultureInfo.InvariantCulture));
                 }
             }
 
@@ -1083,8 +1083,8 @@ namespace HR600Algorithm
                     // here.
                     string[] value = line.Split(',');
 
-                    pointArray[i, j].X = (float)Convert.ToDouble(value[0], (IFormatProvider)CultureInfo.InvariantCulture);
-                    pointArray[i, j].Y = (float)Convert.ToDouble(value[1], (IFormatProvider)CultureInfo.InvariantCulture);
+                    pointArray[i, j].X = (float)Convert.ToDouble(value[0], CultureInfo.InvariantCulture);
+                    pointArray[i, j].Y = (float)Convert.ToDouble(value[1], CultureInfo.InvariantCulture);
                 }
             }
 

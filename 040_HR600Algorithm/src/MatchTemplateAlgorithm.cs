@@ -922,9 +922,7 @@ namespace HR600Algorithm
             }
 
             CvRect rect = new CvRect(x, y, roiWidth, roiHeight);
-            IplImage subImage = src.GetSubImage(rect);
-
-            return subImage;
+            return src.GetSubImage(rect);
         }
 
         static IplImage GetRectSubImage(IplImage src, CvRect rect, float subRegionGrowValue)
@@ -942,9 +940,7 @@ namespace HR600Algorithm
             rect.Top = Math.Max(rect.Top, 0);
             rect.Bottom = Math.Min(rect.Bottom, src.Height - 1);
 
-            IplImage subImage = src.GetSubImage(rect);
-
-            return subImage;
+            return src.GetSubImage(rect);
         }
 
         IplImage CreateOutputImageWithScaledOverlay()

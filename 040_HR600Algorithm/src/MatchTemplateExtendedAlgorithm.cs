@@ -577,8 +577,7 @@ namespace HR600Algorithm
                                                       InputComponentOBB.Size.Height * scale);
             CvPoint2D32f resizedCenter = new CvPoint2D32f(InputComponentOBB.Center.X * scale,
                                                           InputComponentOBB.Center.Y * scale);
-            CvBox2D resizedBox = new CvBox2D(resizedCenter, resizedSize, InputComponentOBB.Angle);
-            return resizedBox;
+            return new CvBox2D(resizedCenter, resizedSize, InputComponentOBB.Angle);
         }
 
         private CvRect ResizeTargetRoi()

@@ -856,9 +856,7 @@ namespace HR600Algorithm
             }
 
             var numberOfPixel = image.CountNonZero();
-            var correlation = numberOfPixel * 255.0 * 255.0 * template.NChannels;
-
-            return correlation;
+            return numberOfPixel * 255.0 * 255.0 * template.NChannels;
         }
 
 

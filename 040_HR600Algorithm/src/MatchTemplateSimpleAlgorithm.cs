@@ -1214,9 +1214,7 @@ namespace HR600Algorithm
                 float subRegionGrowValue)
             {
                 // create template image
-                IplImage mat = BaseFunctions.RotateImage(componentImage, additionalRotation);
-
-                return mat;
+                return BaseFunctions.RotateImage(componentImage, additionalRotation);
             }
 
             /// <summary>
@@ -1314,8 +1312,7 @@ namespace HR600Algorithm
                 }
 
                 CvRect roi = new CvRect(newX, newY, width, height);
-                IplImage mat = src.GetSubImage(roi);
-                return mat;
+                return src.GetSubImage(roi);
             }
 
             /// <summary>
@@ -1337,8 +1334,7 @@ namespace HR600Algorithm
                 rect.Top = Math.Max(rect.Top, 0);
                 rect.Bottom = Math.Min(rect.Bottom, src.Height - 1); // index between 0 and width
 
-                IplImage mat = src.GetSubImage(rect);
-                return mat;
+                return src.GetSubImage(rect);
             }
 
             private IplImage CreateOutputImageWithScaledOverlay()

@@ -64,13 +64,13 @@ namespace HR600Algorithm
                 this.Parameters.Add(ParameterNames.ComponentMatchingMethod, (int)MatchTemplateMethod.CCorrNormed);
                 this.Parameters.Add(ParameterNames.ComponentRotationTolerance, (double)30);
                 this.Parameters.Add(ParameterNames.ComponentRotationToleranceStep, (double)0.5f);
-                this.Parameters.Add(ParameterNames.ComponentRoiGrowFactor, (double)1.3);
+                this.Parameters.Add(ParameterNames.ComponentRoiGrowFactor, 1.3);
                 this.Parameters.Add(ParameterNames.BoardMatchingMethod, (int)MatchTemplateMethod.CCoeffNormed);
                 this.Parameters.Add(ParameterNames.BoardRotationTolerance, (double)30);
                 this.Parameters.Add(ParameterNames.BoardRotationToleranceStep, (double)0.5f);
-                this.Parameters.Add(ParameterNames.BoardRoiGrowFactor, (double)1.3);
-                this.Parameters.Add(ParameterNames.UseMultiThreading, (bool)true);
-                this.Parameters.Add(ParameterNames.NumberOfThreadsLeftForOtherOperations, (int)1);
+                this.Parameters.Add(ParameterNames.BoardRoiGrowFactor, 1.3);
+                this.Parameters.Add(ParameterNames.UseMultiThreading, true);
+                this.Parameters.Add(ParameterNames.NumberOfThreadsLeftForOtherOperations, 1);
             }
 
             public int ComponentMatchingMethod
@@ -402,7 +402,7 @@ namespace HR600Algorithm
             // Asin only returns values from -90° to 90°, so a turn beyond that folds back; for
             // example, a sine of 0.5 gives 30° whether the true turn was 30° or 150°.
             rad = Math.Asin(mat.GetReal2D(1, 0));
-            deg = (float)(rad * (180 / Math.PI));
+            deg = (float)(rad * BaseFunctions.RAD2DEG);
             
             // The sign is flipped, so a matrix sine of 0.5 is reported as -30 degrees.
             return (-deg);

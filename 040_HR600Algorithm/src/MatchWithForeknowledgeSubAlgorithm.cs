@@ -539,9 +539,9 @@ namespace HR600Algorithm
 
             /// Write results to output
             #region write output
-            OutputTranslationX = (float)(-compMatch.OutputTranslationX) + (float)offset.TranslationX + boardMatch.OutputTranslationX;
-            OutputTranslationY = (float)(-compMatch.OutputTranslationY) + (float)offset.TranslationY + boardMatch.OutputTranslationY;
-            OutputRotation = (float)(-compMatch.OutputRotation) + (float)offset.RotationAngle + boardMatch.OutputRotation;
+            OutputTranslationX = -compMatch.OutputTranslationX + (float)offset.TranslationX + boardMatch.OutputTranslationX;
+            OutputTranslationY = -compMatch.OutputTranslationY + (float)offset.TranslationY + boardMatch.OutputTranslationY;
+            OutputRotation = -compMatch.OutputRotation + (float)offset.RotationAngle + boardMatch.OutputRotation;
             // The box is passed on as found in the component search image, not mapped to the
             // target.
             OutputComponentBox = compMatch.OutputBox;
@@ -572,7 +572,7 @@ namespace HR600Algorithm
         {
             // Only the sine term is used, so only angles between -90 and 90 degrees come back. For
             // a10 = 0.5, asin gives 30 degrees and the method returns -30.
-            float rotAngle = (float)(Math.Asin(mat.GetReal2D(1, 0)) * (180 / Math.PI));
+            float rotAngle = (float)(Math.Asin(mat.GetReal2D(1, 0)) * BaseFunctions.RAD2DEG);
             return (-rotAngle);
         }
 

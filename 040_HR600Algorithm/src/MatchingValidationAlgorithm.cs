@@ -302,8 +302,7 @@ namespace HR600Algorithm
                 return 0;
             }
             
-            double compares = 1 - averageOverallDeviation / meanDistance;
-            return compares;
+            return 1 - averageOverallDeviation / meanDistance;
         }
 
         /// <summary>
@@ -328,8 +327,7 @@ namespace HR600Algorithm
                 return 0;
             }
 
-            double meanDistance = sumOfDistances / effectiveDistances;
-            return meanDistance;
+            return sumOfDistances / effectiveDistances;
         }
 
         private double ComparePadWithPinNumbers()

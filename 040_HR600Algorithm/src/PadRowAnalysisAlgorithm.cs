@@ -1092,9 +1092,7 @@ namespace HR600Algorithm
                     double val1 = image.Get2D(iy, ix).Val2;
                     double val2 = image.Get2D(iy + 1, ix).Val2;
 
-                    double red = val1 * (1.0 - distanceY) + distanceY * val2;
-
-                    return red;
+                    return val1 * (1.0 - distanceY) + distanceY * val2;
                 }
 
             }
@@ -1108,9 +1106,7 @@ namespace HR600Algorithm
                 double val1 = image.Get2D(ix, iy).Val2;
                 double val2 = image.Get2D(ix, iy + 1).Val2;
 
-                double red = val1 * (1.0 - distanceX) + distanceX * val2;
-
-                return red;
+                return val1 * (1.0 - distanceX) + distanceX * val2;
             }
 
             // calculate the distances to the corners

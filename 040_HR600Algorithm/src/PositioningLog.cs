@@ -139,8 +139,7 @@ namespace HR600Algorithm
             get
             {
                 Position pos = (Position)Parameters[ParameterNames.PickerAboveComponentCenter];
-                Position cpoy = new Position(pos.X, pos.Y, pos.Z, pos.Phi, pos.ValidDirections);
-                return cpoy;
+                return new Position(pos.X, pos.Y, pos.Z, pos.Phi, pos.ValidDirections);
             }
             set
             {
@@ -245,8 +244,7 @@ namespace HR600Algorithm
             get
             {
                 Position pos = (Position)Parameters[ParameterNames.AdjustmentPosition];
-                Position cpoy = new Position(pos.X, pos.Y, pos.Z, pos.Phi, pos.ValidDirections);
-                return cpoy;
+                return new Position(pos.X, pos.Y, pos.Z, pos.Phi, pos.ValidDirections);
             }
             set
             {
@@ -263,8 +261,7 @@ namespace HR600Algorithm
             get
             {
                 Position pos = (Position)Parameters[ParameterNames.Target];
-                Position cpoy = new Position(pos.X, pos.Y, pos.Z, pos.Phi, pos.ValidDirections);
-                return cpoy;
+                return new Position(pos.X, pos.Y, pos.Z, pos.Phi, pos.ValidDirections);
             }
             set
             {
@@ -548,7 +545,7 @@ namespace HR600Algorithm
         {
             val = 0;
             Dictionary<string, object> tmpNameDic = new Dictionary<string, object>();
-            tmpNameDic.Add(nodeName, (double)Double.NaN);
+            tmpNameDic.Add(nodeName, Double.NaN);
             tmpNameDic[nodeName] = node.GetValue(nodeName, tmpNameDic[nodeName]);
             double? tmpVal = (double)tmpNameDic[nodeName];
             if (tmpVal.HasValue && !Double.IsNaN(tmpVal.Value))

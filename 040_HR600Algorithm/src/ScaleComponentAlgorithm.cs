@@ -359,9 +359,7 @@ namespace HR600Algorithm
         return component;
       }
 
-      IplImage newImage = BaseFunctions.ScaleImage(component, scale);
-
-      return newImage;
+      return BaseFunctions.ScaleImage(component, scale);
     }
 
     /// <summary>
@@ -495,7 +493,7 @@ namespace HR600Algorithm
         this.Parameters.Add(ParameterNames.MinMatchingCorrelation, 0.5);
         this.Parameters.Add(ParameterNames.MinScaleFactor, 0.9);
         this.Parameters.Add(ParameterNames.MaxScaleFactor, 8.0);
-        this.Parameters.Add(ParameterNames.MotorShift, (int)7000);
+        this.Parameters.Add(ParameterNames.MotorShift, 7000);
         this.Parameters.Add(ParameterNames.UseConstantScaleFactor, true);
       }
 

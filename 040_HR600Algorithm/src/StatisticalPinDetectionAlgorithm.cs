@@ -1506,7 +1506,7 @@ namespace HR600Algorithm
                             double val2 = 0;
                             double val3 = 0;
                             double val4 = 0;
-                            var temp = new double[listFeatureNames.Count];
+                            var featureValues = new double[listFeatureNames.Count];
 
                             for (var featureNumber = 0; featureNumber < listFeatureNames.Count; featureNumber++)
                             {
@@ -1593,8 +1593,7 @@ namespace HR600Algorithm
                                         val1 = currContour.ContoursMoments().GetSpatialMoment(0, 0);
                                         if (Math.Abs(val1) > 0.0001)
                                         {
-                                            var invPost = val2 / val1;
-                                            val1 = Math.Abs(invPost);
+                                            val1 = Math.Abs(val2 / val1);
                                         }
                                         else
                                             val1 = double.NaN;
@@ -1605,8 +1604,7 @@ namespace HR600Algorithm
                                         val1 = currContour.ContoursMoments().GetSpatialMoment(0, 0);
                                         if (Math.Abs(val1) > 0.0001)
                                         {
-                                            var invPost = val2 / val1;
-                                            val1 = Math.Abs(invPost);
+                                            val1 = Math.Abs(val2 / val1);
                                         }
                                         else
                                             val1 = double.NaN;
@@ -1621,9 +1619,9 @@ namespace HR600Algorithm
                                         break;
                                 }
 
-                                temp[featureNumber] = val1;
+                                featureValues[featureNumber] = val1;
                             }
-                            listFeatures.Add(temp);
+                            listFeatures.Add(featureValues);
                             listContours.Add(currContour.ToArray());
 
                             if (currContour.HNext == null)
@@ -1927,8 +1925,7 @@ namespace HR600Algorithm
             contour.ConvexHull2(out cHull, ConvexHullOrientation.Clockwise);
             var currHullPoly = new CvSeq<CvPoint>(SeqType.Polygon, memStorage);
             currHullPoly.PushMulti(cHull, 0);
-            var area = Math.Abs(currHullPoly.ContourArea());
-            return area;
+            return Math.Abs(currHullPoly.ContourArea());
         }
 
         /// <summary>

@@ -52,7 +52,7 @@ namespace HR600Algorithm
             public UndistortionAlgorithmParameters()
             {
                 Parameters.Add(ParameterNames.DistortionModel, DistortionModelType.Kappa);
-                Parameters.Add(ParameterNames.Kappa, (double)0.0);
+                Parameters.Add(ParameterNames.Kappa, 0.0);
                 // These defaults are the centre of the default 1280x1024 image.
                 Parameters.Add(ParameterNames.DistortionCenterX, 640.0);
                 Parameters.Add(ParameterNames.DistortionCenterY, 512.0);

@@ -747,8 +747,7 @@ namespace HR600Algorithm
 
         private static IplImage CreatePrototyp(IplImage prototyp)
         {
-            IplImage targetImage = CreatePrototyp(prototyp, prototyp.NChannels);
-            return targetImage;
+            return CreatePrototyp(prototyp, prototyp.NChannels);
         }
 
         private static IplImage CreatePrototyp(IplImage prototyp, int numberChannels)
@@ -757,8 +756,7 @@ namespace HR600Algorithm
             {
                 throw new ArgumentException("Cannot create image, wrong number of channels: " + numberChannels, "numberChannels");
             }
-            IplImage targetImage = new IplImage(prototyp.Size, prototyp.Depth, numberChannels);
-            return targetImage;
+            return new IplImage(prototyp.Size, prototyp.Depth, numberChannels);
         }
 
         private static void CreatePrototypIfNull(IplImage prototyp, ref IplImage target)

@@ -392,48 +392,40 @@ namespace HR600Algorithm
         /// </summary>
         public void ReCalculateWindowDimensions()
         {
-            double rewidthRatio;
+            double realWidthRatio;
             double realHeightRatio;
 
             if ((rotation == RotationType.NoRotation) ||
                 (rotation == RotationType.Rotate180))
             {
-                rewidthRatio = (double)realWindowWidth / (double)imageWidth;
+                realWidthRatio = (double)realWindowWidth / (double)imageWidth;
                 realHeightRatio = (double)realWindowHeight / (double)imageHeight;
 
-                if (realHeightRatio < rewidthRatio)
+                if (realHeightRatio < realWidthRatio)
                 {
-                    double temp = Math.Floor(realHeightRatio * imageWidth);
-
-                    windowWidth = Convert.ToInt32(temp);
+                    windowWidth = Convert.ToInt32(Math.Floor(realHeightRatio * imageWidth));
                     windowHeight = realWindowHeight;
                 }
                 else
                 {
-                    double temp = Math.Floor(rewidthRatio * imageHeight);
-
                     windowWidth = realWindowWidth;
-                    windowHeight = Convert.ToInt32(temp);
+                    windowHeight = Convert.ToInt32(Math.Floor(realWidthRatio * imageHeight));
                 }
             }
             else
             {
-                rewidthRatio = (double)realWindowWidth / (double)imageHeight;
+                realWidthRatio = (double)realWindowWidth / (double)imageHeight;
                 realHeightRatio = (double)realWindowHeight / (double)imageWidth;
 
-                if (realHeightRatio < rewidthRatio)
+                if (realHeightRatio < realWidthRatio)
                 {
-                    double temp = Math.Floor(realHeightRatio * imageHeight);
-
-                    windowWidth = Convert.ToInt32(temp);
+                    windowWidth = Convert.ToInt32(Math.Floor(realHeightRatio * imageHeight));
                     windowHeight = realWindowHeight;
                 }
                 else
                 {
-                    double temp = Math.Floor(rewidthRatio * imageWidth);
-
                     windowWidth = realWindowWidth;
-                    windowHeight = Convert.ToInt32(temp);
+                    windowHeight = Convert.ToInt32(Math.Floor(realWidthRatio * imageWidth));
                 }
             }
 
@@ -658,16 +650,16 @@ namespace HR600Algorithm
 
             int minHalfImageDimenion = Math.Min(halfImageWidth, halfImageHeight);
 
-            int temp1 = Convert.ToInt32(minHalfImageDimenion * parameters.CrosshairsScale);
+            int armLength = Convert.ToInt32(minHalfImageDimenion * parameters.CrosshairsScale);
 
-            int x1 = halfImageWidth - temp1;
+            int x1 = halfImageWidth - armLength;
 
             if (x1 < 0)
             {
                 x1 = 0;
             }
 
-            int x2 = halfImageWidth + temp1;
+            int x2 = halfImageWidth + armLength;
 
             // With scale 1 and an even width, x2 equals imageWidth, which is one past the last
             // pixel.
@@ -676,14 +668,14 @@ namespace HR600Algorithm
                 x2 = imageWidth - 1;
             }
 
-            int y1 = halfImageHeight - temp1;
+            int y1 = halfImageHeight - armLength;
 
             if (y1 < 0)
             {
                 y1 = 0;
             }
 
-            int y2 = halfImageHeight + temp1;
+            int y2 = halfImageHeight + armLength;
 
             if (y2 >= imageHeight)
             {
@@ -877,9 +869,7 @@ namespace HR600Algorithm
             float scaledX = (point.X / windowWidth) * (quarterTurn ? imageHeight : imageWidth);
             float scaledY = (point.Y / windowHeight) * (quarterTurn ? imageWidth : imageHeight);
 
-            CvPoint2D32f scaledPoint = new CvPoint2D32f(scaledX, scaledY);
-
-            return scaledPoint;
+            return new CvPoint2D32f(scaledX, scaledY);
         }
 
         private CvPoint2D32f ReverseRotatePoint(CvPoint2D32f point)
