@@ -14,7 +14,7 @@ namespace PRIDANEX.Profile
             // At most 3000 lines fit. A longer file runs past the last slot and is reported like a
             // read failure. Unfilled slots stay null; on a read failure the standard value is
             // returned instead.
-            string[] temp = new string[3000];
+            string[] lines = new string[3000];
 
             try
             {
@@ -23,7 +23,7 @@ namespace PRIDANEX.Profile
                 StreamReader file = new StreamReader(ini);
                 while ((line = file.ReadLine()) != null)
                 {
-                    temp[i] = line;
+                    lines[i] = line;
                     i++;
                 }
                 file.Close();
@@ -37,7 +37,7 @@ namespace PRIDANEX.Profile
                 return standardValue;
             }
 
-            return temp;
+            return lines;
         }
     }
 }

@@ -68,8 +68,7 @@ namespace PRIDANEX.Profile
         #region internal functions
         private static void WriteParameterErrorMessage(string section, string entry)
         {
-            string msg = ("Failed to load parameter: " + section + " -> " + entry + ". Parameter will be set to standard value");
-            Trace.WriteInfo(msg);
+            Trace.WriteInfo("Failed to load parameter: " + section + " -> " + entry + ". Parameter will be set to standard value");
         }
         #endregion
         #region implementation
