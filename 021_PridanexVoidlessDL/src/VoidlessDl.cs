@@ -144,8 +144,7 @@ namespace Pridanex.Voidless.DL
                 XMLUtils.CreateXml(crossLinkTableName);
             }
 
-            var filename = CrossTableCommandsFileName + crossLinkTableName;
-            PridanexXmlCrossTableParameter = new PridanexXmlParameter(filename) {RootName = crossLinkTableName};
+            PridanexXmlCrossTableParameter = new PridanexXmlParameter(CrossTableCommandsFileName + crossLinkTableName) {RootName = crossLinkTableName};
 
             CrossLinks crossLinkTableCommands = fileData;
             if (crossLinkTableCommands != null)
@@ -153,8 +152,8 @@ namespace Pridanex.Voidless.DL
                 returnValue = true;
                 crossLinkTableCommands._listOfCrossLinks.Clear();
 
-                string[] tmp = PridanexXmlCrossTableParameter.Name.Split('\\');
-                crossLinkTableCommands._name = tmp[tmp.Length - 1];
+                string[] pathParts = PridanexXmlCrossTableParameter.Name.Split('\\');
+                crossLinkTableCommands._name = pathParts[pathParts.Length - 1];
 
                 foreach (KeyValuePair<string, string> section in XmlCrossTableCommands)
                 {
@@ -194,8 +193,8 @@ namespace Pridanex.Voidless.DL
             {
                 initCommands._listOfCommands.Clear();
 
-                string[] tmp = PridanexXmlInitParameter.Name.Split('\\');
-                initCommands._name = tmp[tmp.Length - 1];
+                string[] pathParts = PridanexXmlInitParameter.Name.Split('\\');
+                initCommands._name = pathParts[pathParts.Length - 1];
 
                 Dictionary<string, string> allSectionsAndNames = XmlInitCommands;
 
@@ -243,8 +242,8 @@ namespace Pridanex.Voidless.DL
             {
                 pridanexCommands._listOfCommands.Clear();
 
-                string[] tmp = PridanexXmlRecipeParameter.Name.Split('\\');
-                pridanexCommands._name = tmp[tmp.Length - 1];
+                string[] pathParts = PridanexXmlRecipeParameter.Name.Split('\\');
+                pridanexCommands._name = pathParts[pathParts.Length - 1];
 
                 Dictionary<string, string> allSectionsAndNames = XmlRecipeCommands;
 
@@ -291,8 +290,8 @@ namespace Pridanex.Voidless.DL
             {
                 startCommands._listOfCommands.Clear();
 
-                string[] tmp = PridanexXmlStartParameter.Name.Split('\\');
-                startCommands._name = tmp[tmp.Length - 1];
+                string[] pathParts = PridanexXmlStartParameter.Name.Split('\\');
+                startCommands._name = pathParts[pathParts.Length - 1];
 
                 Dictionary<string, string> allSectionsAndNames = XmlStartCommands;
                 foreach (KeyValuePair<string, string> section in allSectionsAndNames)
@@ -407,7 +406,7 @@ namespace Pridanex.Voidless.DL
 
         public bool AddDefaultRecipeParameter(ref Commands recipeCommands)
         {
-            var tmp = new SingleParameter
+            var defaultParameter = new SingleParameter
                 {
                     _name = "Command",
                     _explanation = "Explanation",
@@ -421,13 +420,13 @@ namespace Pridanex.Voidless.DL
                 };
 
 
-            recipeCommands?._listOfCommands?.Add(tmp);
+            recipeCommands?._listOfCommands?.Add(defaultParameter);
             return true;
         }
 
         public int AddDefaultCrossLinkTableParameter(ref CrossLinks crossLinkParameter)
         {
-            var tmp = new SingleCrossLink
+            var defaultCrossLink = new SingleCrossLink
                 {
                     _guid = "",
                     _profileBoard = "",
@@ -436,7 +435,7 @@ namespace Pridanex.Voidless.DL
                     _name = ""
                 };
 
-            crossLinkParameter?._listOfCrossLinks?.Add(tmp);
+            crossLinkParameter?._listOfCrossLinks?.Add(defaultCrossLink);
             return crossLinkParameter._listOfCrossLinks.Count - 1;
         }
 
