@@ -259,8 +259,7 @@ namespace Pridanex.Voidless.UsbDevice
             {
                 try
                 {
-                    string command = sp._command + " " + sp._value;
-                    _dlgSendEntry(command);
+                    _dlgSendEntry(sp._command + " " + sp._value);
                 }
                 catch (Exception e)
                 {
@@ -491,10 +490,10 @@ namespace Pridanex.Voidless.UsbDevice
             if (string.CompareOrdinal(allCommand[1], COMMAND_TYPE) == 0)
             {
                 //Si152:PRIDANEX:DELAY 0
-                string[] delay = allCommand[3].Split(' ');
-                if (string.CompareOrdinal(delay[0], CYCLES_COMMAND) == 0)
+                string[] cycles = allCommand[3].Split(' ');
+                if (string.CompareOrdinal(cycles[0], CYCLES_COMMAND) == 0)
                 {
-                    _sweepCyclesRecipe = int.Parse(delay[1]);
+                    _sweepCyclesRecipe = int.Parse(cycles[1]);
                     SendMessage("Internal command " + command);
                     return true;
                 }
