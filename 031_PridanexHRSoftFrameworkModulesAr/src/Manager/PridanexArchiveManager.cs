@@ -51,8 +51,7 @@ namespace Pridanex.HRSoft.Framework.Modules.Archive.BL.Manager
 		    var allEntries = await _archiveRepository.GetAllArchivesAsync().ConfigureAwait(false);
 		    var userList = await _userManager.GetAllUsersAsync().ConfigureAwait(false);
 
-		    var preparedList = GetPreparedDbResult(allEntries, userList);
-		    return preparedList;
+		    return GetPreparedDbResult(allEntries, userList);
 		}
 
 		public async Task<IEnumerable<IPridanexArchiveEntity>> GetArchiveByTimeSpanAsync(DateTime @from, DateTime to)
@@ -61,9 +60,7 @@ namespace Pridanex.HRSoft.Framework.Modules.Archive.BL.Manager
 			// e.g. 00:00 becomes 23:59.
 			var timeSpanEntries = await _archiveRepository.GetArchiveByTimeSpanAsync(from, to.AddHours(23).AddMinutes(59)).ConfigureAwait(false);
 			var userList = await _userManager.GetAllUsersAsync().ConfigureAwait(false);
-			var preparedList = GetPreparedDbResult(timeSpanEntries, userList);
-
-			return preparedList;
+			return GetPreparedDbResult(timeSpanEntries, userList);
 		}
 
 		public Task<int> GetCountAsync(DateTime @from, DateTime to)
