@@ -32,7 +32,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
             var solderCondition = ReworkCondition.GetWorkflowCondition(ReworkConditionType.ToSolderElement);
             var placingCondition = ReworkCondition.GetWorkflowCondition(ReworkConditionType.Placing);
             var inspectCondition = ReworkCondition.GetWorkflowCondition(ReworkConditionType.ToInspectElement);
-            var preScorCondition = ReworkCondition.GetWorkflowCondition(ReworkConditionType.PreSolderingInspect);
+            var preSolderingInspectCondition = ReworkCondition.GetWorkflowCondition(ReworkConditionType.PreSolderingInspect);
             var releaseElementSelectedCondition = ReworkCondition.GetWorkflowCondition(ReworkConditionType.ReleaseElementSelected);
             var supplyElementSelectedCondition = ReworkCondition.GetWorkflowCondition(ReworkConditionType.SupplyElement);
             var inSpectSelectedCondition = ReworkCondition.GetWorkflowCondition(ReworkConditionType.InspectionSelected);
@@ -45,7 +45,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
             desolderCondition.CheckCondition -= DesolderSelectedConditionCheckCondition;
             placingCondition.CheckCondition -= PlacingSelectedConditionCheckCondition;
             inspectCondition.CheckCondition -= InspectionSelectedConditionCheckCondition;
-            preScorCondition.CheckCondition -= PreSolderingInspectSelectedConditionOnCheckCondition;
+            preSolderingInspectCondition.CheckCondition -= PreSolderingInspectSelectedConditionOnCheckCondition;
             solderCondition.CheckCondition -= SolderSelectedConditionCheckCondition;
             supplyElementSelectedCondition.CheckCondition -= SolderElementPrevNotSelectedConditionCheckCondition;
             releaseElementSelectedCondition.CheckCondition -= SupplyElementPrevNotSelectedConditionCheckCondition;
