@@ -770,9 +770,9 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
             // Together with the * −1 below, this gives (head position − head null).
             var currentMicrostepsHeatingHeadFromNull = _heatingHeadNullPosition + currentSteps.Item2 * -1;
 
-            var milimererVomNullPunktPipette = currentMicrostepsPipetteFromNull / MicroStepsPipetteForOneMillimeter * 1000;
+            var micrometersFromNullPipette = currentMicrostepsPipetteFromNull / MicroStepsPipetteForOneMillimeter * 1000;
 
-            var milimeterVomNullPunktHeatingHead =
+            var micrometersFromNullHeatingHead =
                 currentMicrostepsHeatingHeadFromNull * -1 /
                 MicroStepsHeatingHeadForOneMillimeter *
                 1000;
@@ -784,12 +784,12 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
             // Worked: the head is 1,303,794 steps from null, which is 100,000 µm. The pipette is
             // 512,000 steps from null, which is 20,000 µm. A delta of 25,600 steps is 1000 µm. The
             // result is 100,000 − 20,000 − 1000 = 79,000 µm.
-            var mikrometerVomNullPunktHeatingHead =
-                 milimeterVomNullPunktHeatingHead -
-                milimererVomNullPunktPipette - Math.Abs(deltamikrometer);
+            var micrometersAllowedToDrive =
+                 micrometersFromNullHeatingHead -
+                micrometersFromNullPipette - Math.Abs(deltamikrometer);
                
 
-            return Math.Round(mikrometerVomNullPunktHeatingHead, 2);
+            return Math.Round(micrometersAllowedToDrive, 2);
         }
 
         public async Task<bool> MoveComponentAboveVisionBoxAsync()
@@ -971,15 +971,15 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
             // The remaining steps to the tray position stop short by the contact drive distance.
             // Worked: tray 1,000,000, current 500,000, contact 256,000 gives a 244,000-step
             // relative move.
-            var number = _pipetteTrayPosition - currentPositionPipette - _globalContactDrivePipetteInMicrostep;
+            var relativeMicrosteps = _pipetteTrayPosition - currentPositionPipette - _globalContactDrivePipetteInMicrostep;
 
             // A negative result means the pipette is already within the contact distance. No move
             // is made and true is returned.
-            if (number >= 0)
+            if (relativeMicrosteps >= 0)
             {
                 try
                 {
-                    await MovePipetteRelativeInMicrostepsAsync(number).ConfigureAwait(false);
+                    await MovePipetteRelativeInMicrostepsAsync(relativeMicrosteps).ConfigureAwait(false);
                 }
                 catch (MotionControlException exception)
                 {
@@ -1053,11 +1053,11 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
             }
 
             // Worked: 2000 µm gives 25.6 * 2000 − 25600 = 25600 steps after the pre-move.
-            var number = (float)(MicroStepsPipetteForOneMillimeter / 1000) * movementInMicrometer - 25600;
+            var relativeMicrosteps = (float)(MicroStepsPipetteForOneMillimeter / 1000) * movementInMicrometer - _pipetteDownwardsSteps;
 
             return
                 await
-                    MoveMotorSecureAsync(PipetteMotorNumber, PositioningMode.Relative, (int) number)
+                    MoveMotorSecureAsync(PipetteMotorNumber, PositioningMode.Relative, (int) relativeMicrosteps)
                         .ConfigureAwait(false);
         }
 
@@ -1480,7 +1480,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
                   await _loadingService.ShowLoadingScreenAsync("ReferencePipetteInitializationMessage",
                         PridanexActionType.DeviceAction).ConfigureAwait(false);
 
-                    bool taskPipette = await ReferenceRunPipetteAsync().ConfigureAwait(false);
+                    bool pipetteReferenced = await ReferenceRunPipetteAsync().ConfigureAwait(false);
 
                     if (_systemBoardControlManager.SystemBoardState.TrayPosition != PridanexTrayPositionType.Center)
                     {
@@ -1504,9 +1504,9 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
                     await _loadingService.ShowLoadingScreenAsync("ReferenceHeatingHeadInitializationMessage",
                         PridanexActionType.DeviceAction).ConfigureAwait(false);
 
-                    bool taskHeatingHead = await ReferenceRunHeatingHeadAsync().ConfigureAwait(false);
+                    bool heatingHeadReferenced = await ReferenceRunHeatingHeadAsync().ConfigureAwait(false);
 
-                    result = taskPipette && taskHeatingHead;
+                    result = pipetteReferenced && heatingHeadReferenced;
                 }
             }
             finally
@@ -1827,7 +1827,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
         {
             // Motor 1 is HeatingHeadMotorNumber. The pipette and incremental moves always send the
             // command sequence.
-            if (motorNumber == 1 && positioningType == PositioningMode.Absolute)
+            if (motorNumber == HeatingHeadMotorNumber && positioningType == PositioningMode.Absolute)
             {
                 var currentPositions = await GetMotorPositionsAsync().ConfigureAwait(false);
                 var currentPositionHeadingHead = currentPositions.Item2;
@@ -1963,8 +1963,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
                     }
                 }
 
-                var result = await _motionControl.SendCommandMessageAsync(message).ConfigureAwait(false);
-                return result;
+                return await _motionControl.SendCommandMessageAsync(message).ConfigureAwait(false);
             }
             finally
             {

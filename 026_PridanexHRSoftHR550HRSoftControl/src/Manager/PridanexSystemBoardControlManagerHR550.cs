@@ -747,7 +747,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
         /// <returns>A Task for the async server call</returns>
         public async Task<bool> SetDeviceModeAsync(HR550BoardTypes board, byte mode)
         {
-            return await this._systemControl.SendCommandMessageAsync(new SetBoardModeMessage((byte)mode, (short)board)).ConfigureAwait(false);
+            return await this._systemControl.SendCommandMessageAsync(new SetBoardModeMessage(mode, (short)board)).ConfigureAwait(false);
         }
 
         public async Task<bool> SetForceSensorAsync(bool on)
@@ -1808,14 +1808,12 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
 
         public async Task SetSensorTemperatureOffsetAsync(double tc1Offset, double tc2Offset, double tc3Offset, double irsOffset)
         {
-            var offsetMessage = new TemperatureOffsetMessage(tc1Offset, tc2Offset, tc3Offset, irsOffset);
-            await this._systemControl.SendCommandMessageAsync(offsetMessage).ConfigureAwait(false);
+            await this._systemControl.SendCommandMessageAsync(new TemperatureOffsetMessage(tc1Offset, tc2Offset, tc3Offset, irsOffset)).ConfigureAwait(false);
         }
 
         public async Task<Tuple<double, double, double, double>> GetSensorTemperatureOffsetAsync()
         {
-            var offsetMessage = new TemperatureOffsetMessage();
-            var result = await this._systemControl.SendMessageAsync<TemperatureOffsetMessage>(offsetMessage).ConfigureAwait(false);
+            var result = await this._systemControl.SendMessageAsync<TemperatureOffsetMessage>(new TemperatureOffsetMessage()).ConfigureAwait(false);
 
             // A missing reply yields zeros, which cannot be told apart from real zero offsets.
             if (result == null)
@@ -1856,10 +1854,10 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
         {
             var message = baseStateEventMessage as TemperatureStateEvent;
 
-            this._systemBoardStateHr550.Tc1SensorTemperature = this._filterTc1.Filter((float)message.Tc1);
-            this._systemBoardStateHr550.Tc2SensorTemperature = this._filterTc2.Filter((float)message.Tc2);
-            this._systemBoardStateHr550.Tc3SensorTemperature = this._filterTc3.Filter((float)message.Tc3);
-            this._systemBoardStateHr550.IrSensorTemperature = this._filterIrs.Filter((float)message.Irs);
+            this._systemBoardStateHr550.Tc1SensorTemperature = this._filterTc1.Filter(message.Tc1);
+            this._systemBoardStateHr550.Tc2SensorTemperature = this._filterTc2.Filter(message.Tc2);
+            this._systemBoardStateHr550.Tc3SensorTemperature = this._filterTc3.Filter(message.Tc3);
+            this._systemBoardStateHr550.IrSensorTemperature = this._filterIrs.Filter(message.Irs);
 
             this._eventAggregator.Publish(new TemperatureControlSensorChangedEvent(TemperatureSensorChangedType.Tc, this._systemBoardStateHr550.Tc1SensorTemperature, this._systemBoardStateHr550.Tc2SensorTemperature, this._systemBoardStateHr550.IrSensorTemperature, this._systemBoardStateHr550.Tc3SensorTemperature));
             this._eventAggregator.Publish(new TemperatureControlSensorChangedEvent(TemperatureSensorChangedType.Ir, this._systemBoardStateHr550.Tc1SensorTemperature, this._systemBoardStateHr550.Tc2SensorTemperature, this._systemBoardStateHr550.IrSensorTemperature, this._systemBoardStateHr550.Tc3SensorTemperature));

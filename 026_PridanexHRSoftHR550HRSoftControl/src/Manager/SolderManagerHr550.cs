@@ -322,8 +322,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
             // The head move is started before the second cancellation check.
             var moveTask = _motionControlManager.MoveHeatingHeadToParkPositionAsync().ConfigureAwait(false);
             _solderingCancellationTokenSource?.Token.ThrowIfCancellationRequested();
-            var result = await moveTask;
-            return result;
+            return await moveTask;
         }
 
         private async Task<bool> DesolderingMovePipetteUpAsync()
@@ -333,8 +332,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
                 new WorkflowProcessInformationEvent(
                     _localizationService.GetStringByKey("DesolderStartCollerHintText"),
                     PridanexWorkFlowStepNotificationType.Information), PublicationThread.UIThread);
-            var result = await _motionControlManager.MovePipetteToAboveTrayPositionAsync().ConfigureAwait(false);
-            return result;
+            return await _motionControlManager.MovePipetteToAboveTrayPositionAsync().ConfigureAwait(false);
         }     
 
         /// <summary>
@@ -661,14 +659,14 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
 
         private void InitContactMovementDistance()
         {
-            Framework.Common.Common.Others.Settings.SystemBoard.SystemBoard algorithmSettings = 
+            Framework.Common.Common.Others.Settings.SystemBoard.SystemBoard systemBoardSettings = 
                 this._settingManager?.GetSetting(SettingsKeys.SystemBoard) as Framework.Common.Common.Others.Settings.SystemBoard.SystemBoard;
             // Without a ReduceZVelocity section, the default of 15 mm stays in effect.
-            if (algorithmSettings?.Common?.ReduceZVelocity == null)
+            if (systemBoardSettings?.Common?.ReduceZVelocity == null)
             {
                 return;
             }
-            _contactMovementDistance = algorithmSettings.Common.ReduceZVelocity.DistanceToReduceVelocityInMillimeter;
+            _contactMovementDistance = systemBoardSettings.Common.ReduceZVelocity.DistanceToReduceVelocityInMillimeter;
             if (Logger.IsDebugEnabled)
             {
                 Logger.Debug($"Distance to reduce velocity from settings file is '{_contactMovementDistance}'mm");

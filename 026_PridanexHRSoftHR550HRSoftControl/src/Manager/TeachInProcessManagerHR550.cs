@@ -314,11 +314,9 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
             }
 
             // Calculate and persist the positions.
-            double pipetteVisionPos = motorFocusPosition.Item1;
-
             // The heating head vision position is taken unchanged from the same reading, while the
             // pipette value passes through TakePositionWithDeltaComponent first.
-            _pipetteVisionBoxPosition = MotionControlManager.TakePositionWithDeltaComponent((int)pipetteVisionPos);
+            _pipetteVisionBoxPosition = MotionControlManager.TakePositionWithDeltaComponent(motorFocusPosition.Item1);
             _heatingHeadVisionBoxPosition = motorFocusPosition.Item2;
 
             await MotionControlManager.MovePipetteToPositionByMotorStepsAsync(_pipetteVisionBoxPosition);
@@ -975,8 +973,8 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
             {
                 // Both park moves start before either is awaited, so they run concurrently.
                 var moveHeadTask = MotionControlManager.MoveHeatingHeadToParkPositionAsync();
-                var msMovePipette = MotionControlManager.MovePipetteToParkPositionAsync();
-                await Task.WhenAll(new List<Task>() { moveHeadTask, msMovePipette }).ConfigureAwait(true);
+                var movePipetteTask = MotionControlManager.MovePipetteToParkPositionAsync();
+                await Task.WhenAll(new List<Task>() { moveHeadTask, movePipetteTask }).ConfigureAwait(true);
 
                 // Check Cancel
                 CancellationTokenSource.Token.ThrowIfCancellationRequested();
