@@ -189,11 +189,11 @@ namespace Pridanex.HRSoft.Framework.UI.Utils.Attached
             if (button.IsDefault)
             {
                 // Captured before the button takes focus so that focus can be handed back to it.
-                var f = Keyboard.FocusedElement;
+                var focusedElement = Keyboard.FocusedElement;
                 button.Focus();
-                if (f != null)
+                if (focusedElement != null)
                 {
-                    f.Focus();
+                    focusedElement.Focus();
                 }
             }
             else

@@ -416,13 +416,13 @@ namespace Pridanex.HRSoft.Framework.UI.Utils.Attached
             }
 
             // Only a binding on Text is pushed; a box with no such binding ignores the key.
-            var b = tb.GetBindingExpression(TextBox.TextProperty);
-            if (b != null)
+            var bindingExpression = tb.GetBindingExpression(TextBox.TextProperty);
+            if (bindingExpression != null)
             {
                 // This pushes the current text to the source now, whatever the binding's
                 // UpdateSourceTrigger is. The key event is not marked handled, so the TextBox
                 // still processes the key itself.
-                b.UpdateSource();
+                bindingExpression.UpdateSource();
             }
         }
 

@@ -70,8 +70,7 @@ namespace Pridanex.HRSoft.Framework.UI.Utils.Behaviors
             }
 
             textBox.Text = textBoxValueInt32.ToString();
-            var dp = TextBox.TextProperty;
-            var binding = BindingOperations.GetBindingExpression(textBox, dp);
+            var binding = BindingOperations.GetBindingExpression(textBox, TextBox.TextProperty);
             if (binding != null)
             {
                 binding.UpdateSource();

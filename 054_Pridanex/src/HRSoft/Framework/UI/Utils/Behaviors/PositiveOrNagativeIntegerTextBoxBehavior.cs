@@ -62,8 +62,7 @@ namespace Pridanex.HRSoft.Framework.UI.Utils.Behaviors
             // updating value
             textBox.Text = textBoxValueDouble.ToString(CultureInfo.CurrentCulture);
 
-            var dp = TextBox.TextProperty;
-            var binding = BindingOperations.GetBindingExpression(textBox, dp);
+            var binding = BindingOperations.GetBindingExpression(textBox, TextBox.TextProperty);
             if (binding != null)
             {
                 binding.UpdateSource();

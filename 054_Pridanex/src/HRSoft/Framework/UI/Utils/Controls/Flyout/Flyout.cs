@@ -753,7 +753,7 @@ namespace Pridanex.HRSoft.Framework.UI.Utils.Controls.Flyout
 			// The placement runs later at Render priority, so it runs after Show has already set
 			// isOpenInternal and IsOpen. The presenter is hidden while positions are computed and
 			// shown again at the end, so the item is never seen at a half-computed spot.
-			Action a = () =>
+			Action calculatePlacement = () =>
 				{
 					if( currentFlyoutAdorner == null || currentFlyoutItem == null || currentPlacementTarget == null || currentHostElement == null )
 						return;
@@ -826,12 +826,12 @@ namespace Pridanex.HRSoft.Framework.UI.Utils.Controls.Flyout
 						if( itemPlacement.X == 0 && itemPlacement.Y == 0 )
 						{
 							// Use first placement mode if settings are some dirty...
-							FlyoutPlacementMode tmpPlacementMode = placementModes[0];
+							FlyoutPlacementMode firstPlacementMode = placementModes[0];
 
 							IPlacementAlgorithm placementAlgorithm = null;
 							FrameworkElement indicator = null;
 
-							AssignPlacementModeObjects( tmpPlacementMode, ref placementAlgorithm, ref indicator, false );
+							AssignPlacementModeObjects( firstPlacementMode, ref placementAlgorithm, ref indicator, false );
 
 							if( placementAlgorithm != null )
 							{
@@ -855,7 +855,7 @@ namespace Pridanex.HRSoft.Framework.UI.Utils.Controls.Flyout
 				};
 
 			// begin with the async method - the UI has to be rendered before we can calculate the placement...
-			Dispatcher.BeginInvoke( DispatcherPriority.Render, a );
+			Dispatcher.BeginInvoke( DispatcherPriority.Render, calculatePlacement );
 		}
 
 		/// <summary>
@@ -894,18 +894,18 @@ namespace Pridanex.HRSoft.Framework.UI.Utils.Controls.Flyout
 
 			// The item gets 100 ms after IsOpenForAnimation goes false before it is detached. The
 			// timer is stopped and unhooked in its own tick, so it fires only once.
-			var t = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds( 100 ) };
-			t.Tick += DelayCloseTimerTick;
-			t.Start();
+			var delayCloseTimer = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds( 100 ) };
+			delayCloseTimer.Tick += DelayCloseTimerTick;
+			delayCloseTimer.Start();
 		}
 
 		private void ClosePreviouslyOpenedContextMenuFlyouts()
 		{
 			for( int i = 0; i < OpenedFlyoutsAsContextMenu.Count; i++ )
 			{
-				var tmpFlyout = OpenedFlyoutsAsContextMenu[i];
-				if( tmpFlyout != this )
-					tmpFlyout.Close();
+				var openedFlyout = OpenedFlyoutsAsContextMenu[i];
+				if( openedFlyout != this )
+					openedFlyout.Close();
 			}
 		}
 
@@ -1080,17 +1080,17 @@ namespace Pridanex.HRSoft.Framework.UI.Utils.Controls.Flyout
 		/// <summary>
 		/// Calling SetValue on a property with a non-two-way binding replaces that binding. This
 		/// restores the same binding object afterwards so the property stays bound. A two-way
-		/// binding survives SetValue, so tmp equals tmp2 and nothing is re-applied.
+		/// binding survives SetValue, so bindingBefore equals bindingAfter and nothing is re-applied.
 		/// </summary>
 		private void InternalDepencencyPropertyUpdate( DependencyProperty dp, object value )
 		{
-			BindingBase tmp = BindingOperations.GetBindingBase( this, dp );
+			BindingBase bindingBefore = BindingOperations.GetBindingBase( this, dp );
 
 			SetValue( dp, value );
 
-			BindingBase tmp2 = BindingOperations.GetBindingBase( this, dp );
-			if( tmp != null && tmp != tmp2 )
-				BindingOperations.SetBinding( this, dp, tmp );
+			BindingBase bindingAfter = BindingOperations.GetBindingBase( this, dp );
+			if( bindingBefore != null && bindingBefore != bindingAfter )
+				BindingOperations.SetBinding( this, dp, bindingBefore );
 		}
 
 		private void OnIsOpenChangedAction( DependencyObject source, DependencyPropertyChangedEventArgs e )

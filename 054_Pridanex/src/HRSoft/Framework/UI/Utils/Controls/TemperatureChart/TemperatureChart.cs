@@ -536,9 +536,9 @@ namespace Pridanex.HRSoft.Framework.UI.Utils.Controls.TemperatureChart
             if (this.GraphSelection == TemperatureGraphSelection.Both)
             {
                 pathFigure.StartPoint = new Point(0, 0);
-                foreach (var i in this.partSolderLine.Points)
+                foreach (var point in this.partSolderLine.Points)
                 {
-                    pathFigure.Segments.Add(new LineSegment { Point = new Point(i.X, i.Y + this.Padding.Top) });
+                    pathFigure.Segments.Add(new LineSegment { Point = new Point(point.X, point.Y + this.Padding.Top) });
                 }
                 pathFigure.Segments.Add(new LineSegment { Point = new Point(this.partSolderBordersCanvas.ActualWidth, 0) });
             }
@@ -917,9 +917,9 @@ namespace Pridanex.HRSoft.Framework.UI.Utils.Controls.TemperatureChart
                               { Source = item, Converter = new ColorToSolidColorBrushConverter() };
                 polyline.SetBinding(Shape.StrokeProperty, binding);
 
-                var binding2 = new Binding("Show")
+                var visibilityBinding = new Binding("Show")
                                {Source = item, Converter = new BooleanToVisibilityConverter()};
-                polyline.SetBinding(Shape.VisibilityProperty, binding2);
+                polyline.SetBinding(Shape.VisibilityProperty, visibilityBinding);
 
                 this.partActualGraphsCanvas.Children.Add(polyline);
                 foreach (Point actualPoint in item.ActualPoints)
@@ -958,8 +958,8 @@ namespace Pridanex.HRSoft.Framework.UI.Utils.Controls.TemperatureChart
                 bool showEver = true;
                 if (this.SolderGraph != null && this.SolderGraph.TargetItems.Count > 0)
                 {
-                    int num = this.DesolderGraph.TargetItems.IndexOf(item);
-                    if (num >= this.SolderGraph.TargetItems.Count)
+                    int index = this.DesolderGraph.TargetItems.IndexOf(item);
+                    if (index >= this.SolderGraph.TargetItems.Count)
                     {
                         showEver = false;
                     }
@@ -969,27 +969,27 @@ namespace Pridanex.HRSoft.Framework.UI.Utils.Controls.TemperatureChart
                         // temperature from the solder point at the same index. It is false where
                         // they coincide and false past the end of the solder list. With no solder
                         // graph or no solder points it stays true.
-                        showEver = item.Temperature != this.SolderGraph.TargetItems[num].Temperature ||
-                                   item.Time != this.SolderGraph.TargetItems[num].Time;
+                        showEver = item.Temperature != this.SolderGraph.TargetItems[index].Temperature ||
+                                   item.Time != this.SolderGraph.TargetItems[index].Time;
                     }
                 }
 
-                TemperaturePointItem item2 = this.CreateTemperaturePointItem(item, this.DesolderPointItemStyle, showEver,
+                TemperaturePointItem pointItem = this.CreateTemperaturePointItem(item, this.DesolderPointItemStyle, showEver,
                     false, false);
                 // listen for position change
                 DependencyPropertyDescriptor
                         .FromProperty(Canvas.LeftProperty, typeof(TemperaturePointItem))
-                        .AddValueChanged(item2, OnDesolderPointItemPositionChanged);
+                        .AddValueChanged(pointItem, OnDesolderPointItemPositionChanged);
                 DependencyPropertyDescriptor
                         .FromProperty(Canvas.BottomProperty, typeof(TemperaturePointItem))
-                        .AddValueChanged(item2, OnDesolderPointItemPositionChanged);
+                        .AddValueChanged(pointItem, OnDesolderPointItemPositionChanged);
 
-                this.partDesolderPointsCanvas.Children.Add(item2);
+                this.partDesolderPointsCanvas.Children.Add(pointItem);
                 // Same conversion and index pairing as in InitSolderGraph. Height 200 and Bottom
                 // 50 give y 150.
                 this.partDesolderLine.Points.Add(
-                    new Point(Canvas.GetLeft(item2), 
-                    this.partDesolderPointsCanvas.ActualHeight - Canvas.GetBottom(item2)));
+                    new Point(Canvas.GetLeft(pointItem), 
+                    this.partDesolderPointsCanvas.ActualHeight - Canvas.GetBottom(pointItem)));
 
                 // The first target item gets no border item. The border for target item i
                 // therefore sits at Children index i - 1 and stands for the segment ending at item
@@ -1058,25 +1058,25 @@ namespace Pridanex.HRSoft.Framework.UI.Utils.Controls.TemperatureChart
                     }
                 }
 
-                TemperaturePointItem item2 = this.CreateTemperaturePointItem(item, this.SolderPointItemStyle,
+                TemperaturePointItem pointItem = this.CreateTemperaturePointItem(item, this.SolderPointItemStyle,
                     showEver, false, true);
                 // listen for position change
                 DependencyPropertyDescriptor
                         .FromProperty(Canvas.LeftProperty, typeof(TemperaturePointItem))
-                        .AddValueChanged(item2, OnSolderPointItemPositionChanged);
+                        .AddValueChanged(pointItem, OnSolderPointItemPositionChanged);
                 DependencyPropertyDescriptor
                         .FromProperty(Canvas.BottomProperty, typeof(TemperaturePointItem))
-                        .AddValueChanged(item2, OnSolderPointItemPositionChanged);
+                        .AddValueChanged(pointItem, OnSolderPointItemPositionChanged);
 
-                this.partSolderPointsCanvas.Children.Add(item2);
+                this.partSolderPointsCanvas.Children.Add(pointItem);
                 // Polyline points use top-left coordinates while the item is placed by
                 // Canvas.Bottom, so y is ActualHeight minus Bottom: height 200 and Bottom 50 give
                 // y 150. GetLeft and GetBottom return NaN while the attached property is unset.
                 // The listeners above replace this point once it is set. The point goes in at the
                 // same index as the item in Children.
                 this.partSolderLine.Points.Add(
-                        new Point(Canvas.GetLeft(item2),
-                                  this.partSolderPointsCanvas.ActualHeight - Canvas.GetBottom(item2)));
+                        new Point(Canvas.GetLeft(pointItem),
+                                  this.partSolderPointsCanvas.ActualHeight - Canvas.GetBottom(pointItem)));
 
                 if (this.SolderGraph.TargetItems.IndexOf(item) == 0)
                     continue;

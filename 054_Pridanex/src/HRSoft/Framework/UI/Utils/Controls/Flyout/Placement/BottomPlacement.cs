@@ -55,16 +55,16 @@ namespace Pridanex.HRSoft.Framework.UI.Utils.Controls.Flyout.Placement
             // gives -110.
             if (this.flyoutItem.NorthIndicator != null)
             {
-                var placementTargetHalfWidth = this.pointOfTarget.X + placementTargetHalfWitdh;
-                var flyoutItemHalfWidth = flyoutX + flyoutHalfWidth;
+                var placementTargetCenterX = this.pointOfTarget.X + placementTargetHalfWitdh;
+                var flyoutItemCenterX = flyoutX + flyoutHalfWidth;
                 var indicatorX = 0d;
-                if (flyoutItemHalfWidth < this.pointOfTarget.X)
+                if (flyoutItemCenterX < this.pointOfTarget.X)
                 {
-                    indicatorX += placementTargetHalfWidth - flyoutItemHalfWidth;
+                    indicatorX += placementTargetCenterX - flyoutItemCenterX;
                 }
                 else
                 {
-                    indicatorX -= flyoutItemHalfWidth - placementTargetHalfWidth;
+                    indicatorX -= flyoutItemCenterX - placementTargetCenterX;
                 }
 
                 result.IndicatorOffset = new Point(indicatorX, 0);

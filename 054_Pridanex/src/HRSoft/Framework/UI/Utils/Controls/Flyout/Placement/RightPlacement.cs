@@ -52,16 +52,16 @@ namespace Pridanex.HRSoft.Framework.UI.Utils.Controls.Flyout.Placement
             // the template has PART_EastIndicator.
             if (this.flyoutItem.EastIndicator != null)
             {
-                var placementTargetHalfHeight2 = this.pointOfTarget.Y + placementTargetHalfHeight;
-                var flyoutItemHalfHeight = flyoutY + flyoutHalfHeight;
+                var placementTargetCenterY = this.pointOfTarget.Y + placementTargetHalfHeight;
+                var flyoutItemCenterY = flyoutY + flyoutHalfHeight;
                 var indicatorY = 0d;
-                if (flyoutItemHalfHeight < this.pointOfTarget.Y)
+                if (flyoutItemCenterY < this.pointOfTarget.Y)
                 {
-                    indicatorY += placementTargetHalfHeight2 - flyoutItemHalfHeight;
+                    indicatorY += placementTargetCenterY - flyoutItemCenterY;
                 }
                 else
                 {
-                    indicatorY -= flyoutItemHalfHeight - placementTargetHalfHeight2;
+                    indicatorY -= flyoutItemCenterY - placementTargetCenterY;
                 }
 
                 result.IndicatorOffset = new Point(0, indicatorY);

@@ -37,16 +37,16 @@ namespace Pridanex.HRSoft.Framework.UI.Utils.Controls.Flyout.Placement
             // targetCentre - flyoutCentre points the south arrow at the target's centre.
             if (this.flyoutItem.SouthIndicator != null)
             {
-                var placementTargetHalfWidth = this.pointOfTarget.X + placementTargetHalfWitdh;
-                var flyoutItemHalfWidth = flyoutX + flyoutHalfWidth;
+                var placementTargetCenterX = this.pointOfTarget.X + placementTargetHalfWitdh;
+                var flyoutItemCenterX = flyoutX + flyoutHalfWidth;
                 var indicatorX = 0d;
-                if (flyoutItemHalfWidth < this.pointOfTarget.X)
+                if (flyoutItemCenterX < this.pointOfTarget.X)
                 {
-                    indicatorX += placementTargetHalfWidth - flyoutItemHalfWidth;
+                    indicatorX += placementTargetCenterX - flyoutItemCenterX;
                 }
                 else
                 {
-                    indicatorX -= flyoutItemHalfWidth - placementTargetHalfWidth;
+                    indicatorX -= flyoutItemCenterX - placementTargetCenterX;
                 }
 
                 result.IndicatorOffset = new Point(indicatorX, 0);
