@@ -53,8 +53,7 @@ namespace Pridanex.HRSoft.Framework.Modules.ProfileManagement.UI
             }
             // Without a localization service the texts of this module, the module name included,
             // stay unregistered.
-            var localizationservice = _container.TryResolve<ILocalizationService>();
-            localizationservice?.RegisterLocalizationManager(Properties.Resources.ResourceManager);
+            _container.TryResolve<ILocalizationService>()?.RegisterLocalizationManager(Properties.Resources.ResourceManager);
 
             // The dialogs of the screen show the loading overlay by this name.
             _container.RegisterType(typeof(object), typeof(LoadingView), nameof(LoadingView), new TransientLifetimeManager());

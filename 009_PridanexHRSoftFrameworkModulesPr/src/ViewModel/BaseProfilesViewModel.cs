@@ -64,14 +64,14 @@ namespace Pridanex.HRSoft.Framework.Modules.ProfileManagement.UI.ViewModel
         /// <param name="solderManager"></param>
         /// <param name="eventAggregator">The event aggregator.</param>
         /// <param name="localizationService">The localization service.</param>
-        /// <param name="dialogDialogService">The notification service.</param>
+        /// <param name="dialogService">The notification service.</param>
         /// <param name="settingManager">The setting manager.</param>
         /// <param name="systemBoardControlManager"></param>
         protected BaseProfilesViewModel( IPridanexProfileManager profileManager,
                                          ISolderManager solderManager,
                                          IEventAggregator eventAggregator,
                                          ILocalizationService localizationService,
-                                         IDialogService dialogDialogService,
+                                         IDialogService dialogService,
                                          IPridanexSettingManager settingManager,
                                          IPridanexSystemBoardControlManager systemBoardControlManager )
         {
@@ -80,7 +80,7 @@ namespace Pridanex.HRSoft.Framework.Modules.ProfileManagement.UI.ViewModel
             SolderManager = solderManager;
             LocalizationService = localizationService;
             EventAggregator = eventAggregator;
-            DialogService = dialogDialogService;
+            DialogService = dialogService;
             SystemBoardControlManager = systemBoardControlManager;
 
             _detailViewModel = new ProfileDetailsViewModel( LocalizationService, EventAggregator );
@@ -1139,10 +1139,10 @@ namespace Pridanex.HRSoft.Framework.Modules.ProfileManagement.UI.ViewModel
         private void SetSelectedTimeZones( ITargetTemperatureChartItem changedTimeZone )
         {
             var timeZoneVM = changedTimeZone as ProfileTimeZoneViewModel;
-            // flag holds the highlight state before the toggle. In shared mode, a true flag
-            // deselects the zone and un-highlights every zone, and a false flag highlights all of
+            // wasHighlighted holds the highlight state before the toggle. In shared mode, a true
+            // value deselects the zone and un-highlights every zone, and a false one highlights all of
             // them.
-            var flag = changedTimeZone.IsZoneHighlighted;
+            var wasHighlighted = changedTimeZone.IsZoneHighlighted;
             // The changed item stays detached for the whole method, so writes to its
             // IsZoneHighlighted here do not re-enter TimeZoneItemChangedEventHandler.
             changedTimeZone.PropertyChanged -= TimeZoneItemChangedEventHandler;
@@ -1151,8 +1151,8 @@ namespace Pridanex.HRSoft.Framework.Modules.ProfileManagement.UI.ViewModel
             // to show that all of them will be changed
             if (ChangeAllHeaterConfigurations)
             {
-                // if flag is true then the changedTimeZone.IsZoneHighlighted is false (lost focus) so no TimeZone is selected
-                if (flag)
+                // if wasHighlighted is true then the changedTimeZone.IsZoneHighlighted is false (lost focus) so no TimeZone is selected
+                if (wasHighlighted)
                 {
                     SelectedTimeZone = null;
                 }
@@ -1163,7 +1163,7 @@ namespace Pridanex.HRSoft.Framework.Modules.ProfileManagement.UI.ViewModel
                 }
 
                 // change state of all Highlight states to the selected timeZone
-                HeatingZoneList.ForEach( item => { item.IsZoneHighlighted = !flag; } );
+                HeatingZoneList.ForEach( item => { item.IsZoneHighlighted = !wasHighlighted; } );
             }
             else
             {

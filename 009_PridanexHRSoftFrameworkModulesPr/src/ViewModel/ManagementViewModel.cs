@@ -50,8 +50,8 @@ namespace Pridanex.HRSoft.Framework.Modules.ProfileManagement.UI.ViewModel
 
         public ManagementViewModel(IPridanexProfileManager profileManager, IPridanexUserManager userManager, ISolderManager solderManager,
             IPridanexSettingManager settingManager, IEventAggregator eventAggregator, ILocalizationService localizationService,
-            IDialogService dialogDialogService, IPridanexSystemBoardControlManager systemBoardControlManager, IUnityContainer unityContainer) :
-            base(profileManager, solderManager, eventAggregator, localizationService, dialogDialogService, settingManager, systemBoardControlManager)
+            IDialogService dialogService, IPridanexSystemBoardControlManager systemBoardControlManager, IUnityContainer unityContainer) :
+            base(profileManager, solderManager, eventAggregator, localizationService, dialogService, settingManager, systemBoardControlManager)
         {
             _userManager = userManager;
             _localizationService = localizationService;
@@ -458,10 +458,10 @@ namespace Pridanex.HRSoft.Framework.Modules.ProfileManagement.UI.ViewModel
             // Reload profile to refresh the internal database id
             var profileFromDb = ProfileManager.GetProfile(profile.ID);
 
-            var p = ProfileEntities.FirstOrDefault(p1 => p1.ID == profile.ID);
+            var listedProfile = ProfileEntities.FirstOrDefault(p => p.ID == profile.ID);
 
             // -1 when the profile is not in the list; the database copy is then added instead.
-            int index = ProfileEntities.IndexOf(p);
+            int index = ProfileEntities.IndexOf(listedProfile);
 
             try
             {

@@ -190,8 +190,7 @@ namespace Pridanex.HRSoft.Framework.Modules.ProfileManagement.UI.ViewModel
 
             // ConfigureAwait(true) resumes on the captured context, so NewProfile and CloseWindow
             // are set back on the UI thread.
-            var newProfile = await CloneEntityHelper.CloneProfileWithNewIDAsync(deserializedProfile).ConfigureAwait(true);
-            NewProfile = newProfile;
+            NewProfile = await CloneEntityHelper.CloneProfileWithNewIDAsync(deserializedProfile).ConfigureAwait(true);
 
             // Closing comes after NewProfile is set, so whoever reacts to the close already sees
             // the new profile.
