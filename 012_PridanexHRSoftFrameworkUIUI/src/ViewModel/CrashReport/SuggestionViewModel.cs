@@ -162,8 +162,7 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel.CrashReport
 
 		private async Task CheckCloudConnectionAsync()
 		{
-			var connectionEstablished = await _cloudService.CheckServerConnectionAsync().ConfigureAwait(true);
-			_hasConnectionToFtpServer = connectionEstablished;
+			_hasConnectionToFtpServer = await _cloudService.CheckServerConnectionAsync().ConfigureAwait(true);
 			((DelegateCommand)SendCommand).RaiseCanExecuteChanged();
 		}
 

@@ -261,8 +261,7 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel.ProfileViewModel
 					// gives 275; the constructor's 300 gives 330. Convert.ToInt32 rounds half to
 					// even, so 245 gives 269.5, which becomes 270. The getter returns the scaled
 					// value, so assigning it back scales it again.
-					var myMax = Convert.ToInt32(Convert.ToDouble(value) / 100 * 110);
-					SetProperty(ref _maxTemperature, myMax);
+					SetProperty(ref _maxTemperature, Convert.ToInt32(Convert.ToDouble(value) / 100 * 110));
 				}
 				catch (OverflowException overflowException)
 				{
@@ -1036,8 +1035,7 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel.ProfileViewModel
 			try
 			{
 				// The time axis gets the same 10 % margin, so an EntireTime of 200 s gives 220.
-				var myMax = Convert.ToInt32(_profileViewModel.EntireTime / 100d * 110d);
-				return myMax;
+				return Convert.ToInt32(_profileViewModel.EntireTime / 100d * 110d);
 			}
 			catch (OverflowException overflowException)
 			{
@@ -1279,11 +1277,11 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel.ProfileViewModel
 				PridanexChartType.FanRotation, false);
 		}
 
-		private void InitChartSetting(System.Collections.Generic.List<PridanexChart> clist, Color defaultColor, 
+		private void InitChartSetting(System.Collections.Generic.List<PridanexChart> chartList, Color defaultColor, 
 			string label, PridanexChartType chartType, bool show = true)
 		{
 			var tempCtrlSensorChart = 
-				clist.FirstOrDefault(c => c.ChartType == chartType);
+				chartList.FirstOrDefault(c => c.ChartType == chartType);
 			
 			if (tempCtrlSensorChart != null)
 			{
@@ -1312,14 +1310,14 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel.ProfileViewModel
 
 		private void ProcessMeasurementData(object temperatureChangedEventArgs)
 		{
-			var tcsc = (TemperatureControlSensorChangedEvent) temperatureChangedEventArgs;
+			var controlSensorChanged = (TemperatureControlSensorChangedEvent) temperatureChangedEventArgs;
 			// Without a profile there is no sensor to read, so the reading is ignored.
 			if (Profile?.Profile?.Sensor == null)
 			{
 				return;
 			}
 
-			var temperature = tcsc.GetSensorTemperature(Profile.Profile.Sensor);
+			var temperature = controlSensorChanged.GetSensorTemperature(Profile.Profile.Sensor);
 
 			if (!float.IsNaN(temperature))
 			{
@@ -1343,8 +1341,7 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel.ProfileViewModel
 					return;
 				}
 
-				var tempToConvert = _solderTimeStamp;
-				SetCurrentStateIndicatorValues(convertedTemperature, tempToConvert);
+				SetCurrentStateIndicatorValues(convertedTemperature, _solderTimeStamp);
 				// The indicator colour is taken once per live activation. A colour change later in
 				// the run reaches the graph but not the indicator until live mode is activated
 				// again.
@@ -1385,7 +1382,7 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel.ProfileViewModel
 				{
 					solderTimeStamp = _profileViewModel.EntireTime;
 				}
-				AddControlSensorsToGraphs(solderTimeStamp, tcsc);
+				AddControlSensorsToGraphs(solderTimeStamp, controlSensorChanged);
 			}
 		}
 

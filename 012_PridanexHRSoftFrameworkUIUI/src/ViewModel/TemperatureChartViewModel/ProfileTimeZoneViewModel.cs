@@ -355,8 +355,8 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel.TemperatureChartViewModel
 
                 if (TimeZone.TimeValue != 0)
                 {
-                    Gain = Convert.ToDouble((Convert.ToDouble(Temperature - temp)
-                                             / TimeZone.TimeValue));
+                    Gain = Convert.ToDouble(Temperature - temp)
+                           / TimeZone.TimeValue;
                 }
                 else
                 {
@@ -364,7 +364,7 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel.TemperatureChartViewModel
                     // from 0/0.
                     Gain = Temperature - temp == 0
                         ? 0
-                        : Convert.ToDouble((Convert.ToDouble(Temperature - temp) / TimeZone.TimeValue));
+                        : Convert.ToDouble(Temperature - temp) / TimeZone.TimeValue;
                 }
 
                 // This updates this zone's own Time, as previous time plus duration, or duration
@@ -402,14 +402,14 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel.TemperatureChartViewModel
 
             if (TimeDuration != 0)
             {
-                var gain = Convert.ToDouble(Convert.ToDouble(Temperature - temp) / TimeDuration);
+                var gain = Convert.ToDouble(Temperature - temp) / TimeDuration;
                 Gain = double.IsInfinity(gain) ? MAX_GAIN : gain;
             }
             else
             {
                 var gain = Temperature - temp == 0
                     ? 0
-                    : Convert.ToDouble((Convert.ToDouble(Temperature - temp) / TimeDuration));
+                    : Convert.ToDouble(Temperature - temp) / TimeDuration;
                 Gain = double.IsInfinity(gain) ? MAX_GAIN : gain;
             }
         }

@@ -316,12 +316,10 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel.TemperatureChartViewModel
                 return;
             }
 
-            var tmpHolderList = timeZones;
-
             // Only the first base zone is used. A missing one is created from
             // Profile.InitialTemperature at time 0 and inserted into the profile, so building this
             // view model can change the stored profile.
-            var tz0 = tmpHolderList.FirstOrDefault(tz => tz.TimeZoneType == PridanexTimeZoneType.InitialTemperature);
+            var tz0 = timeZones.FirstOrDefault(tz => tz.TimeZoneType == PridanexTimeZoneType.InitialTemperature);
             if (tz0 == null)
             {
                 tz0 = new PridanexTimeZoneEntity
@@ -343,29 +341,28 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel.TemperatureChartViewModel
             // Preheat zones keep their number order, and this same wrapper list is added to the
             // desolder curve below.
             var tz1List =
-                tmpHolderList.Where(tz => tz.TimeZoneType == PridanexTimeZoneType.HeatingPhase)
+                timeZones.Where(tz => tz.TimeZoneType == PridanexTimeZoneType.HeatingPhase)
                     .OrderBy(tz => tz.TimeZoneNumber)
                     .ToList()
                     .ConvertAll(CreateTimeZoneWrapper);
             wrappedTimeZonesSolder.AddRange(tz1List);
 
             wrappedTimeZonesSolder.AddRange(
-                tmpHolderList.Where(tz => tz.TimeZoneType == PridanexTimeZoneType.HeatingPhasePreSoldering)
+                timeZones.Where(tz => tz.TimeZoneType == PridanexTimeZoneType.HeatingPhasePreSoldering)
                     .OrderBy(tz => tz.TimeZoneNumber)
                     .ToList()
                     .ConvertAll(CreateTimeZoneWrapper));
             wrappedTimeZonesSolder.AddRange(
-                tmpHolderList.Where(tz => tz.TimeZoneType == PridanexTimeZoneType.Soldering)
+                timeZones.Where(tz => tz.TimeZoneType == PridanexTimeZoneType.Soldering)
                     .OrderBy(tz => tz.TimeZoneNumber)
                     .ToList()
                     .ConvertAll(CreateTimeZoneWrapper));
 
             // Only the first wetting zone is added to the solder curve.
-            var tz49 = tmpHolderList.FirstOrDefault(tz => tz.TimeZoneType == PridanexTimeZoneType.CoolDownPhaseSoldering);
+            var tz49 = timeZones.FirstOrDefault(tz => tz.TimeZoneType == PridanexTimeZoneType.CoolDownPhaseSoldering);
             if (tz49 != null)
             {
-                var tz49Wrapper = CreateTimeZoneWrapper(tz49);
-                wrappedTimeZonesSolder.Add(tz49Wrapper);
+                wrappedTimeZonesSolder.Add(CreateTimeZoneWrapper(tz49));
             }
 
             // The base and preheat wrappers are the same instances in both lists. An edit to them
@@ -375,22 +372,21 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel.TemperatureChartViewModel
             wrappedTimeZonesDesolder.AddRange(tz1List);
 
             wrappedTimeZonesDesolder.AddRange(
-                tmpHolderList.Where(tz => tz.TimeZoneType == PridanexTimeZoneType.HeatingPhasePreDesoldering)
+                timeZones.Where(tz => tz.TimeZoneType == PridanexTimeZoneType.HeatingPhasePreDesoldering)
                     .OrderBy(tz => tz.TimeZoneNumber)
                     .ToList()
                     .ConvertAll(CreateTimeZoneWrapper));
             wrappedTimeZonesDesolder.AddRange(
-                tmpHolderList.Where(tz => tz.TimeZoneType == PridanexTimeZoneType.Desoldering)
+                timeZones.Where(tz => tz.TimeZoneType == PridanexTimeZoneType.Desoldering)
                     .OrderBy(tz => tz.TimeZoneNumber)
                     .ToList()
                     .ConvertAll(CreateTimeZoneWrapper));
 
             // Only the first dewetting zone is added to the desolder curve.
-            var tz50 = tmpHolderList.FirstOrDefault(tz => tz.TimeZoneType == PridanexTimeZoneType.CoolDownPhaseDesoldering);
+            var tz50 = timeZones.FirstOrDefault(tz => tz.TimeZoneType == PridanexTimeZoneType.CoolDownPhaseDesoldering);
             if (tz50 != null)
             {
-                var tz50Wrapper = CreateTimeZoneWrapper(tz50);
-                wrappedTimeZonesDesolder.Add(tz50Wrapper);
+                wrappedTimeZonesDesolder.Add(CreateTimeZoneWrapper(tz50));
             }
 
             if (!IsSynchronized)
