@@ -82,7 +82,7 @@ namespace Pridanex.HRSoft.Framework.Modules.Archive.UI.ViewModel
             ISolderManager solderManager, IUnityContainer unityContainer, IRegionManager regionManager,
             IPridanexProfileManager profileManager, ILocalizationService localizationService,
             IPridanexSystemBoardControlManager systemBoardControlManager, IDialogService dialogService,
-            IPridanexArchiveManager _archiveManager)
+            IPridanexArchiveManager archiveManager)
             : base(
                 profileManager, solderManager, eventAggregator, localizationService, dialogService, settingManager,
                 systemBoardControlManager)
@@ -97,7 +97,7 @@ namespace Pridanex.HRSoft.Framework.Modules.Archive.UI.ViewModel
             // ExecuteCloseChartCommand, so closing the chart returns to this same list instance.
             _listView = new ArchiveListView();
             _listViewModel = new ArchiveListViewModel(
-                _archiveManager, _regionManager, _eventAggregator, 
+                archiveManager, _regionManager, _eventAggregator, 
                 _settingManager, _solderManager, _unityContainer, 
                 localizationService, systemBoardControlManager, dialogService, profileManager);
             _listView.DataContext = _listViewModel;
@@ -371,8 +371,7 @@ namespace Pridanex.HRSoft.Framework.Modules.Archive.UI.ViewModel
                 {
                     try
                     {
-                        var val = System.Math.Round(graphes[j].ActualPoints[i].Y);
-                        row += val + ";";
+                        row += System.Math.Round(graphes[j].ActualPoints[i].Y) + ";";
                     }
                     catch (ArgumentOutOfRangeException)
                     {

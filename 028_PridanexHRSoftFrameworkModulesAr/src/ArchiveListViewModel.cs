@@ -334,16 +334,16 @@ namespace Pridanex.HRSoft.Framework.Modules.Archive.UI.ViewModel
             // Blank or whitespace search text shows every entry.
             if (!string.IsNullOrWhiteSpace(ArchiveSearchText))
             {
-                var x = (IPridanexArchiveEntity)item;
+                var archiveEntry = (IPridanexArchiveEntity)item;
 
                 // Names match as case-insensitive substrings using current-culture upper-casing.
                 // The tracking number must match exactly and case-sensitively.
-                if (x != null)
-                    return x.ProfileName.ToUpper().Contains(ArchiveSearchText.ToUpper()) || 
-                           x.TrackingID == ArchiveSearchText || 
-                           x.UserName.ToUpper().Contains(ArchiveSearchText.ToUpper()) || 
-                           x.ComponentName.ToUpper().Contains(ArchiveSearchText.ToUpper()) || 
-                           x.BoardName.ToUpper().Contains(ArchiveSearchText.ToUpper());
+                if (archiveEntry != null)
+                    return archiveEntry.ProfileName.ToUpper().Contains(ArchiveSearchText.ToUpper()) || 
+                           archiveEntry.TrackingID == ArchiveSearchText || 
+                           archiveEntry.UserName.ToUpper().Contains(ArchiveSearchText.ToUpper()) || 
+                           archiveEntry.ComponentName.ToUpper().Contains(ArchiveSearchText.ToUpper()) || 
+                           archiveEntry.BoardName.ToUpper().Contains(ArchiveSearchText.ToUpper());
                 return true;
             }
             return true;
