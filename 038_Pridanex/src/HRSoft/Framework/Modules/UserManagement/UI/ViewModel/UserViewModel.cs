@@ -738,9 +738,9 @@ namespace Pridanex.HRSoft.Framework.Modules.UserManagement.UI.ViewModel
 
 					return true;
 				}
-				var entity1 = Users.FirstOrDefault(u => u.ID == _originalUser.ID);
+				var originalEntity = Users.FirstOrDefault(u => u.ID == _originalUser.ID);
 
-				var index = Users.IndexOf(entity1);
+				var index = Users.IndexOf(originalEntity);
 				_user = _originalUser.Clone() as IPridanexUserEntity;
 				if (index >= 0)
 				{
