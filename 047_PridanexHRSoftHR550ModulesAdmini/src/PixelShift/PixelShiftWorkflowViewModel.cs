@@ -768,14 +768,14 @@ namespace Pridanex.HRSoft.HR550.Modules.Administration.ViewModel.PixelShift
         {
             // The next states of every action the manager currently allows, plus the current
             // step's own state, form the set of states whose steps get enabled.
-            var allowedActions = _pixelShiftManager?.AllowedActions
-                                                   ?.Select(action => action.NextState)
-                                                   .ToList();
+            var allowedNextStates = _pixelShiftManager?.AllowedActions
+                                                      ?.Select(action => action.NextState)
+                                                      .ToList();
 
             // Before any navigation this is the default view's first group, and its current step
             // is used.
             var currentState = (WorkflowGroupSteps?.CurrentItem as WorkflowGroupStep)?.GetCurrentStep()?.WorkflowStateType;
-            allowedActions?.Add(currentState);
+            allowedNextStates?.Add(currentState);
 
             if (WorkflowGroupSteps == null)
             {
@@ -796,7 +796,7 @@ namespace Pridanex.HRSoft.HR550.Modules.Administration.ViewModel.PixelShift
                     // it was an allowed target or the current state, for the life of this
                     // instance, including after a restart. Nothing is enabled while there is no
                     // current step.
-                    if (allowedActions != null && (currentState != null && allowedActions.Contains(step.WorkflowStateType)))
+                    if (allowedNextStates != null && (currentState != null && allowedNextStates.Contains(step.WorkflowStateType)))
                     {
                         step.IsEnabled = true;
                     }
