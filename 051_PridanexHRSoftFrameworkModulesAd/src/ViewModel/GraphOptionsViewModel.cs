@@ -144,8 +144,7 @@ namespace Pridanex.HRSoft.Framework.Modules.Administration.UI.ViewModel
         /// </summary>
         private void InitGraphModel(List<PridanexChart> chartlist, PridanexChartType chartType, string displayName)
         {
-            var findChart = chartlist.FirstOrDefault(cc => cc.ChartType == chartType);
-            var tempGraph = AssignGraphSetting2GraphModel(findChart);
+            var tempGraph = AssignGraphSetting2GraphModel(chartlist.FirstOrDefault(cc => cc.ChartType == chartType));
             if (tempGraph == null) return;
             tempGraph.DisplayName = displayName;
             GraphModelList.Add(tempGraph);

@@ -647,10 +647,9 @@ namespace Pridanex.HRSoft.Framework.Modules.Administration.UI.ViewModel.Base
         private string GetUpdatePath()
         {
             var fileDialog = new OpenFileDialog { Filter = "Binary (*.bin)|*.bin" };
-            var result = fileDialog.ShowDialog();
             // Returns null on cancel. Callers treat null or blank as "keep the previous
             // selection".
-            if (result != DialogResult.OK)
+            if (fileDialog.ShowDialog() != DialogResult.OK)
             {
                 return null;
             }
