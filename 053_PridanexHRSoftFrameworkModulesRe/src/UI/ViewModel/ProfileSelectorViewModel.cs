@@ -338,11 +338,9 @@ namespace Pridanex.HRSoft.Framework.Modules.Rework.UI.ViewModel
                 LoadProfilesOfActiveUserAsync();
                 if (tempProfileId != null)
                 {
-                    IPridanexProfileEntity newSelectedProfile =
+                    SelectedProfile =
                         ProfileEntities.FirstOrDefault(x => x.ID == tempProfileId) ??
                         ProfileEntities.FirstOrDefault();
-
-                    SelectedProfile = newSelectedProfile;
                 }
             }
 

@@ -375,9 +375,7 @@ namespace Pridanex.HRSoft.Framework.Modules.Rework.ViewModel.Workflow
             {
                 try
                 {
-                    // The target is passed to the manager unchanged; Convert.ToInt32 of an int
-                    // literal yields the same value.
-                    await _motionControlManager.ManualModeMovePipetteToPositionAsync(Convert.ToInt32(59)).ConfigureAwait(false);
+                    await _motionControlManager.ManualModeMovePipetteToPositionAsync(59).ConfigureAwait(false);
                 }
                 finally
                 {

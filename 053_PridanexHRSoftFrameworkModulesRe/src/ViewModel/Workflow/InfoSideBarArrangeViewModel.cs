@@ -439,7 +439,7 @@ namespace Pridanex.HRSoft.Framework.Modules.Rework.ViewModel.Workflow
             // The vacuum request is started but not awaited here, so when switching off the valve
             // pulse runs while that request is still in flight. Any exception from SetVacuumAsync
             // surfaces only at the final await, after the pulse has finished.
-            var sOK = _systemBoardControlManager.SetVacuumAsync(setVacuum).ConfigureAwait(false);
+            var setVacuumRequest = _systemBoardControlManager.SetVacuumAsync(setVacuum).ConfigureAwait(false);
             if (!setVacuum)
             {
                 // Only when switching vacuum off, the valve is opened for 2000 ms and then closed
@@ -448,7 +448,7 @@ namespace Pridanex.HRSoft.Framework.Modules.Rework.ViewModel.Workflow
                 await Task.Delay(2000).ConfigureAwait(false);
                 await _systemBoardControlManager.SetValveAsync(false).ConfigureAwait(false);                
             }
-            await sOK;
+            await setVacuumRequest;
         }
 
         #endregion

@@ -252,10 +252,9 @@ namespace Pridanex.HRSoft.Framework.Modules.Rework.ViewModel.Workflow.SensorsInf
                 // 401.2 shows "---", and -0.5 becomes 0 and shows "0".
                 if ((int) value > 400 || (int) value < 0)
                 {
-                    var type = chartType;
-                    if (type == PridanexChartType.TC1 || type == PridanexChartType.TC2 ||
-                        type == PridanexChartType.TC3 ||
-                        type == PridanexChartType.IRS)
+                    if (chartType == PridanexChartType.TC1 || chartType == PridanexChartType.TC2 ||
+                        chartType == PridanexChartType.TC3 ||
+                        chartType == PridanexChartType.IRS)
                     {
                         sensorModel.Temperaturevalue = "---";
                         return;
