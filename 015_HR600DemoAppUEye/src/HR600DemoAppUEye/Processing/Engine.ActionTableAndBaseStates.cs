@@ -631,7 +631,7 @@ namespace HR600DemoAppUEye.Processing
 
         /// <summary>
         /// Picks the next step of an automated run from a key, TensOfActualState *
-        /// MinNumberOfFiducialsForCalculation + OnesOfActualState. A check fires only when three
+        /// 10 + OnesOfActualState. A check fires only when three
         /// things hold: the key equals its value, the matching Processing cell is 1, and
         /// ProcessState is not 2. With a multiplier of 10, Tens = 1 and Ones = 2 give 12 and select
         /// the Processing[1, 2] step. Every selected step increments ProcessNumbers and returns
@@ -640,7 +640,7 @@ namespace HR600DemoAppUEye.Processing
         /// </summary>
         bool StateMachineSelector()
         {
-            if ((TensOfActualState * MinNumberOfFiducialsForCalculation + OnesOfActualState == 0) && Processing[0, 0] == 1 && ProcessState != 2)
+            if ((TensOfActualState * 10 + OnesOfActualState == 0) && Processing[0, 0] == 1 && ProcessState != 2)
             {
                 // SolderMode is 1 for desoldering and 0 for soldering, and it is set before the
                 // state changes.
@@ -649,38 +649,38 @@ namespace HR600DemoAppUEye.Processing
                 ProcessNumbers = ProcessNumbers + 1;
                 return true;
             }
-            if ((TensOfActualState * MinNumberOfFiducialsForCalculation + OnesOfActualState == MinNumberOfFiducialsForCalculation) && Processing[1, 0] == 1 && ProcessState != 2)
+            if ((TensOfActualState * 10 + OnesOfActualState == 10) && Processing[1, 0] == 1 && ProcessState != 2)
             {
                 CurrentState = States.FindingTargets;
                 ProcessNumbers = ProcessNumbers + 1;
                 return true;
             }
-            if ((TensOfActualState * MinNumberOfFiducialsForCalculation + OnesOfActualState == 11) && Processing[1, 1] == 1 && ProcessState != 2)
+            if ((TensOfActualState * 10 + OnesOfActualState == 11) && Processing[1, 1] == 1 && ProcessState != 2)
             {
                 CurrentState = placerData.AutoPrint ? States.PrintPositioning : States.DetectingPins;
                 ProcessNumbers = ProcessNumbers + 1;
                 return true;
             }
-            if ((TensOfActualState * MinNumberOfFiducialsForCalculation + OnesOfActualState == 12) && Processing[1, 2] == 1 && ProcessState != 2)
+            if ((TensOfActualState * 10 + OnesOfActualState == 12) && Processing[1, 2] == 1 && ProcessState != 2)
             {
                 CurrentState = placerData.AutoDip ? States.DipPositioning : States.Positioning;
                 ProcessNumbers = ProcessNumbers + 1;
                 return true;
             }
-            if ((TensOfActualState * MinNumberOfFiducialsForCalculation + OnesOfActualState == 20) && Processing[2, 0] == 1 && ProcessState != 2)
+            if ((TensOfActualState * 10 + OnesOfActualState == 20) && Processing[2, 0] == 1 && ProcessState != 2)
             {
                 CurrentState = States.Inspect;
                 ProcessNumbers = ProcessNumbers + 1;
                 return true;
             }
-            if ((TensOfActualState * MinNumberOfFiducialsForCalculation + OnesOfActualState == 30) && Processing[3, 0] == 1 && ProcessState != 2)
+            if ((TensOfActualState * 10 + OnesOfActualState == 30) && Processing[3, 0] == 1 && ProcessState != 2)
             {
                 SolderMode = 0;
                 CurrentState = States.Soldering;
                 ProcessNumbers = ProcessNumbers + 1;
                 return true;
             }
-            if ((TensOfActualState * MinNumberOfFiducialsForCalculation + OnesOfActualState == 40) && Processing[4, 0] == 1 && ProcessState != 2)
+            if ((TensOfActualState * 10 + OnesOfActualState == 40) && Processing[4, 0] == 1 && ProcessState != 2)
             {
                 CurrentState = States.DurabilityTests;
                 ProcessNumbers = ProcessNumbers + 1;
@@ -690,10 +690,10 @@ namespace HR600DemoAppUEye.Processing
             {
                 ProcessState = 0;
                 ProcessNumbers = 0;
-                if (numberDurabilityRepetitions > 0 && valueCallback4 != null)
+                if (numberDurabilityRepetitions > 0 && actualDurabilityTest != null)
                 {
                     numberDurabilityRepetitions--;
-                    valueCallback4.BeginInvoke(numberDurabilityRepetitions, null, null);
+                    actualDurabilityTest.BeginInvoke(numberDurabilityRepetitions, null, null);
                 }
                 CurrentState = States.Idle;
                 return false;
@@ -760,16 +760,16 @@ namespace HR600DemoAppUEye.Processing
 
                     case States.DurabilityTests:
                         // Each repetition restarts at FindingTargets. It decrements first, then
-                        // calls valueCallback5 and valueCallback4 synchronously with the remaining count. At zero the run
+                        // calls actualMFUTest and actualDurabilityTest synchronously with the remaining count. At zero the run
                         // goes to Idle and shows a message box.
                         if (numberDurabilityRepetitions > 0)
                         {
                             CurrentState = States.FindingTargets;
                             numberDurabilityRepetitions--;
-                            if (valueCallback5 != null)
-                                valueCallback5(numberDurabilityRepetitions);
-                            if (valueCallback4 != null)
-                                valueCallback4(numberDurabilityRepetitions);
+                            if (actualMFUTest != null)
+                                actualMFUTest(numberDurabilityRepetitions);
+                            if (actualDurabilityTest != null)
+                                actualDurabilityTest(numberDurabilityRepetitions);
                         }
                         else
                         {
@@ -899,7 +899,7 @@ namespace HR600DemoAppUEye.Processing
                 while (LightsTop.Value != LightsTop.Handshake)
                 {
                     LightsTop.Timeout++;
-                    ThreadUtil.WaitParallel(MinNumberOfFiducialsForCalculation);
+                    ThreadUtil.WaitParallel(10);
                     if (LightsTop.Timeout > 500)
                     {
                         Trace.Write(TraceTypes.Warning, string.Format("Change Top Light Timout"));
@@ -920,7 +920,7 @@ namespace HR600DemoAppUEye.Processing
                 while (LightsBottom.Value != LightsBottom.Handshake)
                 {
                     LightsBottom.Timeout++;
-                    ThreadUtil.WaitParallel(MinNumberOfFiducialsForCalculation);
+                    ThreadUtil.WaitParallel(10);
                     if (LightsBottom.Timeout > 500)
                     {
                         Trace.Write(TraceTypes.Warning, string.Format("Change Bottom Light Timout"));
@@ -941,7 +941,7 @@ namespace HR600DemoAppUEye.Processing
                 while (LightsRPC.Value != LightsRPC.Handshake)
                 {
                     LightsRPC.Timeout++;
-                    ThreadUtil.WaitParallel(MinNumberOfFiducialsForCalculation);
+                    ThreadUtil.WaitParallel(10);
                     if (LightsRPC.Timeout > 500)
                     {
                         Trace.Write(TraceTypes.Warning, string.Format("Change RPC Light Timout"));
@@ -966,7 +966,7 @@ namespace HR600DemoAppUEye.Processing
                 while (LightsTop.Value != LightsTop.Handshake)
                 {
                     LightsTop.Timeout++;
-                    ThreadUtil.WaitParallel(MinNumberOfFiducialsForCalculation);
+                    ThreadUtil.WaitParallel(10);
                     if (LightsTop.Timeout > 500)
                     {
                         Trace.Write(TraceTypes.Warning, string.Format("Change Top Light Timout"));

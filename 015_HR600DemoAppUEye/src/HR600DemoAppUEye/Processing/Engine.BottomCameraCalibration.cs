@@ -52,7 +52,7 @@ namespace HR600DemoAppUEye.Processing
                             SwitchOffTopLight();
 
                             MovePipette(1);
-                            MoveHeatingHead(MinNumberOfFiducialsForCalculation);
+                            MoveHeatingHead(10);
                             WritePosition(EnPositions.PickerDevicePosition, State, (Engine.PositioningSubStates)SubState, 0, StandardTimeout);
                             if (!PRIDANEX.Profile.ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.PickerDevicePosition, 0, StandardTimeout)))
                             {

@@ -51,7 +51,7 @@ namespace HR600DemoAppUEye.Processing
                     ResetAutoMode();
                     SwitchOffBottomLight();
                     MovePipette(1);
-                    MoveHeatingHead(MinNumberOfFiducialsForCalculation);
+                    MoveHeatingHead(10);
                     CurrentSubState = (int)DeSolderingSubStates.WaitToStartSoldering;
                     break;
                 #endregion
@@ -143,9 +143,9 @@ namespace HR600DemoAppUEye.Processing
                         // reset autofocus position and get actual position
                         iCOM.ReadPosition();
                         // The pause sits between ReadPosition and GetActualPosition, so
-                        // _newTargetPos is read only after TargetScaleEstimationXOffset
+                        // _newTargetPos is read only after 300
                         // milliseconds.
-                        ThreadUtil.WaitParallel(TargetScaleEstimationXOffset);
+                        ThreadUtil.WaitParallel(300);
                         _newTargetPos = iCOM.GetActualPosition();
 
                         // saving actual positioning as new touchdown
@@ -189,20 +189,20 @@ namespace HR600DemoAppUEye.Processing
                 case DeSolderingSubStates.SolderStart:
                     switch (SolderMode)
                     {
-                        // Only SolderMode 0 and 1 invoke valueCallback1. Any other value starts no callback
+                        // Only SolderMode 0 and 1 invoke solderingStart. Any other value starts no callback
                         // but still moves on to InitSoldering. BeginInvoke returns at once, so
                         // this step does not wait for the callback.
                         case 0: //static mode selected
-                            valueCallback1.BeginInvoke(0, null, null);  //call handle, SolderMode Callback
+                            solderingStart.BeginInvoke(0, null, null);  //call handle, SolderMode Callback
                             break;
                         case 1: //dynamic mode selected
-                            valueCallback1.BeginInvoke(1, null, null);
+                            solderingStart.BeginInvoke(1, null, null);
                             break;
                     }
                     CurrentView = 0;
                     if (camRPCIsOpen)
                     {
-                        liveViewer1.BeginInvoke(null, null);
+                        liveViewer.BeginInvoke(null, null);
                     }
                     CurrentSubState = (int)DeSolderingSubStates.InitSoldering;
                     break;
@@ -276,7 +276,7 @@ namespace HR600DemoAppUEye.Processing
                     {
                         SolderingInProgress = false;
                         this.MotorHead.Value = -1;
-                        MoveHeatingHead(MinNumberOfFiducialsForCalculation);
+                        MoveHeatingHead(10);
                     }
 
                     // Move away from the iris. This is a fix position.
@@ -295,7 +295,7 @@ namespace HR600DemoAppUEye.Processing
                     {
                         SolderingInProgress = false;
                         this.MotorHead.Value = -1;   // Value = -1 -> field invalid; 
-                        MoveHeatingHead(MinNumberOfFiducialsForCalculation);
+                        MoveHeatingHead(10);
                     }
                     
                     // Move away from the iris. This is a fix position.
@@ -330,11 +330,11 @@ namespace HR600DemoAppUEye.Processing
                 #endregion
                 #region Finish
                 case DeSolderingSubStates.Finish:
-                    // liveViewer2 is invoked only when camRPCIsOpen, the same condition under which
-                    // SolderStart invoked liveViewer1.
+                    // liveViewerClosed is invoked only when camRPCIsOpen, the same condition under which
+                    // SolderStart invoked liveViewer.
                     if (camRPCIsOpen)
                     {
-                        liveViewer2.BeginInvoke(null, null);
+                        liveViewerClosed.BeginInvoke(null, null);
                     } 
                     AutoMode = false;
                     if (Automated)
@@ -522,7 +522,7 @@ namespace HR600DemoAppUEye.Processing
                     ChangeBottomLight(lightValueBottomFindPicker);
                     SwitchOffTopLight();
                     MovePipette(1);
-                    MoveHeatingHead(MinNumberOfFiducialsForCalculation);
+                    MoveHeatingHead(10);
                     WritePosition(EnPositions.TargetDSL, State, (PositioningSubStates)SubState, 0, StandardTimeout);
                     if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.TargetDSL, 0, StandardTimeout)))
                     {
@@ -635,7 +635,7 @@ namespace HR600DemoAppUEye.Processing
                 case InspectSubStates.Init:
                     ResetAutoMode();
                     MovePipette(1);
-                    MoveHeatingHead(MinNumberOfFiducialsForCalculation);
+                    MoveHeatingHead(10);
                     CurrentSubState = (int)InspectSubStates.GotoTargetPosition;
                     break;
 

@@ -44,7 +44,7 @@ namespace HR600DemoAppUEye.Processing
                     // Pauses between checks. After more than 500 checks it logs an error and stops
                     // waiting, but the new value stays set.
                     LightsBottom.Timeout++;
-                    ThreadUtil.WaitParallel(MinNumberOfFiducialsForCalculation);
+                    ThreadUtil.WaitParallel(10);
 
                     if (LightsBottom.Timeout > 500)
                     {
@@ -88,7 +88,7 @@ namespace HR600DemoAppUEye.Processing
                 while (LightsRPC.Value != LightsRPC.Handshake)
                 {
                     LightsRPC.Timeout++;
-                    ThreadUtil.WaitParallel(MinNumberOfFiducialsForCalculation);
+                    ThreadUtil.WaitParallel(10);
                     if (LightsRPC.Timeout > 500)
                     {
                         Trace.Write(TraceTypes.Error, string.Format("Change RPC Light Timout"));
@@ -111,7 +111,7 @@ namespace HR600DemoAppUEye.Processing
                 while (MotorHead.Value != MotorHead.Handshake)
                 {
                     MotorHead.Timeout++;
-                    ThreadUtil.WaitParallel(MinNumberOfFiducialsForCalculation);
+                    ThreadUtil.WaitParallel(10);
                     if (MotorHead.Timeout > 500)
                     {
                         Trace.Write(TraceTypes.Error, string.Format("Change Position Heating Head Timout"));
@@ -133,7 +133,7 @@ namespace HR600DemoAppUEye.Processing
                 while (MotorPipette.Value != MotorPipette.Handshake)
                 {
                     MotorPipette.Timeout++;
-                    ThreadUtil.WaitParallel(MinNumberOfFiducialsForCalculation);
+                    ThreadUtil.WaitParallel(10);
                     if (MotorPipette.Timeout > 500)
                     {
                         Trace.Write(TraceTypes.Error, string.Format("Change Position Pipette Timout"));
@@ -161,7 +161,7 @@ namespace HR600DemoAppUEye.Processing
                 while (vacPicker.Value != vacPicker.Handshake)
                 {
                     vacPicker.Timeout++;
-                    ThreadUtil.WaitParallel(MinNumberOfFiducialsForCalculation);
+                    ThreadUtil.WaitParallel(10);
                     if (vacPicker.Timeout > 500)
                     {
                         Trace.Write(TraceTypes.Error, string.Format("Picker Vacuum Off Timout"));
@@ -188,7 +188,7 @@ namespace HR600DemoAppUEye.Processing
                 while (vacPicker.Value != vacPicker.Handshake)
                 {
                     vacPicker.Timeout++;
-                    ThreadUtil.WaitParallel(MinNumberOfFiducialsForCalculation);
+                    ThreadUtil.WaitParallel(10);
                     if (vacPicker.Timeout > 500)
                     {
                         Trace.Write(TraceTypes.Error, string.Format("Picker Vacuum On Timout"));
@@ -210,7 +210,7 @@ namespace HR600DemoAppUEye.Processing
                 while (vacPipette.Value != vacPipette.Handshake)
                 {
                     vacPipette.Timeout++;
-                    ThreadUtil.WaitParallel(MinNumberOfFiducialsForCalculation);
+                    ThreadUtil.WaitParallel(10);
                     if (vacPipette.Timeout > 500)
                     {
                         Trace.Write(TraceTypes.Error, string.Format("Pipette Vacuum Off Timout"));
@@ -229,7 +229,7 @@ namespace HR600DemoAppUEye.Processing
                 while (vacPipette.Value != vacPipette.Handshake)
                 {
                     vacPipette.Timeout++;
-                    ThreadUtil.WaitParallel(MinNumberOfFiducialsForCalculation);
+                    ThreadUtil.WaitParallel(10);
                     if (vacPipette.Timeout > 500)
                     {
                         Trace.Write(TraceTypes.Error, string.Format("Pipette Vacuum On Timout"));
@@ -286,9 +286,9 @@ namespace HR600DemoAppUEye.Processing
                         );
                 }
 
-                // Every call blocks for STATE_BUFFER_LENGTH, so a caller polling in a loop is
+                // Every call blocks for 50 ms, so a caller polling in a loop is
                 // paced by this even while the result is false.
-                ThreadUtil.WaitParallel(STATE_BUFFER_LENGTH);
+                ThreadUtil.WaitParallel(50);
                 
                 // Returns true from the first call after the wait has elapsed. It stays true until
                 // the state key changes or ResetAutoMode runs.
@@ -299,7 +299,7 @@ namespace HR600DemoAppUEye.Processing
                 return _autoModeResults;
             }
             // Outside auto mode no timer is started, and the flag is only reported as it stands.
-            ThreadUtil.WaitParallel(STATE_BUFFER_LENGTH);
+            ThreadUtil.WaitParallel(50);
             return _autoModeResults;
         }
 
@@ -391,7 +391,7 @@ namespace HR600DemoAppUEye.Processing
         {
             // The delegate is copied to a local before the null check, so a subscriber leaving
             // between check and call cannot cause a null reference.
-            Action<int, int> handler = this.pairValueCallback;
+            Action<int, int> handler = this.currentStateChanged;
             if (handler != null)
             {
                 handler((int)State, SubState);
@@ -400,7 +400,7 @@ namespace HR600DemoAppUEye.Processing
 
         private void OnViewChanged()
         {
-            Action<int> handler = this.valueCallback2;
+            Action<int> handler = this.changeView;
             if (handler != null)
             {
                 handler(_currentView);
@@ -409,7 +409,7 @@ namespace HR600DemoAppUEye.Processing
 
         private void OnGoOnWithProcess()
         {
-            Action<int> handler = this.valueCallback3;
+            Action<int> handler = this.goOnWithProcess;
             if (handler != null)
             {
                 handler(_currentSubStateWhileWaiting);

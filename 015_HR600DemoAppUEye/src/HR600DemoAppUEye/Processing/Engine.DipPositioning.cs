@@ -45,9 +45,9 @@ namespace HR600DemoAppUEye.Processing
                     bool MFUMode = false;
                     InspectionManager.LoadParameter(_inspectionManager.GeneralParametersXml, "diagnosis", "MFUUseMode", ref MFUMode);
 
-                    // The MFU matrices are loaded when valueCallback5 is set or when MFUUseMode in the
+                    // The MFU matrices are loaded when actualMFUTest is set or when MFUUseMode in the
                     // diagnosis section is true.
-                    if (valueCallback5 != null || MFUMode)
+                    if (actualMFUTest != null || MFUMode)
                         LoadMFUOptimizationMatrices();
 
                     ResetAutoMode();
@@ -427,7 +427,7 @@ namespace HR600DemoAppUEye.Processing
                     //correct the offsets from the target position
                     bool MFUModeForTarget = false;
                     // MFUUseMode is read again here, so the correction depends only on this flag.
-                    // Init also loads the matrices when valueCallback5 is set, but that does not enable this
+                    // Init also loads the matrices when actualMFUTest is set, but that does not enable this
                     // correction.
                     InspectionManager.LoadParameter(_inspectionManager.GeneralParametersXml, "diagnosis", "MFUUseMode", ref MFUModeForTarget);
 

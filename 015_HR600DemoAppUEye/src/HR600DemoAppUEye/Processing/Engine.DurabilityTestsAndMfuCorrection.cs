@@ -104,9 +104,9 @@ namespace HR600DemoAppUEye.Processing
                         return;
                     }
 
-                    // The branch depends on whether valueCallback5 is set: with it the picker goes to the
+                    // The branch depends on whether actualMFUTest is set: with it the picker goes to the
                     // discharge Z, without it onto the glass plate.
-                    if (valueCallback5 != null)
+                    if (actualMFUTest != null)
                         CurrentSubState = (int)DurabilitySubStates.PickerDownOnZDischargePosition;
                     else
                         CurrentSubState = (int)DurabilitySubStates.PickerDownOnGlasPlate;

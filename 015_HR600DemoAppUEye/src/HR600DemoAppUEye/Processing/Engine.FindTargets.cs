@@ -493,7 +493,7 @@ namespace HR600DemoAppUEye.Processing
             // Starts at x = TargetScaleEstimationXOffset and y = 100, 600 px narrower and 200 px
             // lower than the image. The image must be more than 600 px wide and 200 px high for a
             // positive size. This corner is the reference point in CalculateImagePixelDistance.
-            var roi = new CvRect(TargetScaleEstimationXOffset, 100, img.Width - 600, img.Height - 200);
+            var roi = new CvRect(TargetScaleEstimationXOffset, TargetScaleEstimationYOffset, img.Width - 600, img.Height - 200);
             IplImage subImage = img.GetSubImage(roi);
 
             return subImage;
@@ -809,7 +809,7 @@ namespace HR600DemoAppUEye.Processing
             // the second image, so the distance is how far that region moved between the two
             // shots. The 100 must stay equal to the y offset used there. With an x offset of 300
             // and a best location of (300, 500) the distance is 400 px.
-            var point = new CvPoint(Engine.TargetScaleEstimationXOffset, 100);
+            var point = new CvPoint(Engine.TargetScaleEstimationXOffset, Engine.TargetScaleEstimationYOffset);
             return BaseFunctions.Distance(point, shift);
         }
 

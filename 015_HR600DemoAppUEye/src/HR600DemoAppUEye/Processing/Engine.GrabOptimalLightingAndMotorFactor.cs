@@ -182,9 +182,9 @@ namespace HR600DemoAppUEye.Processing
             h = RoundYToValidRpcAoiParameter(h);
                         
             // ensure dimensions have minimal size and fit into the image
-            w = Math.Max(w, 448);
+            w = Math.Max(w, MinRpcAoiWidth);
             w = Math.Min(w, imageWidthRPC);
-            h = Math.Max(h, 448);
+            h = Math.Max(h, MinRpcAoiHeight);
             h = Math.Min(h, imageHeightRPC);
 
             x = Math.Max(x, 0);
@@ -241,7 +241,7 @@ namespace HR600DemoAppUEye.Processing
         /// </summary>
         private int RoundXToValidRpcAoiParameter(int x)
         {
-            return x - x % 4;
+            return x - x % RPCAoiHorizontalStep;
         }
 
         /// <summary>
@@ -249,7 +249,7 @@ namespace HR600DemoAppUEye.Processing
         /// </summary>
         private int RoundYToValidRpcAoiParameter(int y)
         {
-            return y - y % 2;
+            return y - y % RPCAoiVerticalStep;
         }
 
         /// <summary>
@@ -294,7 +294,7 @@ namespace HR600DemoAppUEye.Processing
 
         private void DetermineOptimalLighting(ActionArgs args)
         {
-            Cmds cmd = (Cmds)args.Cmd;
+            Cmds cmd = args.Cmd;
 
             // Stop aborts the run whatever the substate.
             switch (cmd)
@@ -310,7 +310,7 @@ namespace HR600DemoAppUEye.Processing
 
                     SwitchOffLiveModeOfAllCameras();
                     SwitchOffTopLight();
-                    MoveHeatingHead(MinNumberOfFiducialsForCalculation);
+                    MoveHeatingHead(10);
                     MovePipette(1);
 
                     WritePosition(EnPositions.Transfer, State, (PositioningSubStates)SubState, 1, StandardTimeout);
@@ -574,7 +574,7 @@ namespace HR600DemoAppUEye.Processing
 
         private void DetermineTopImageToMotorFactor(ActionArgs args)
         {
-            Cmds cmd = (Cmds)args.Cmd;
+            Cmds cmd = args.Cmd;
 
             switch (cmd)
             {
@@ -847,7 +847,7 @@ namespace HR600DemoAppUEye.Processing
         /// </summary>
         private void ExampleAction(ActionArgs args)
         {
-            Cmds cmd = (Cmds)args.Cmd;
+            Cmds cmd = args.Cmd;
 
             switch (cmd)
             {

@@ -264,20 +264,20 @@ namespace HR600DemoAppUEye.Processing
 
         public event Action<int> GoOnWithProcess
         {
-            add { valueCallback3 += value; }
-            remove { valueCallback3 -= value; }
+            add { goOnWithProcess += value; }
+            remove { goOnWithProcess -= value; }
         }
 
         public event Action<int> ActualDurabilityTest
         {
-            add { valueCallback4 += value; }
-            remove { valueCallback4 -= value; }
+            add { actualDurabilityTest += value; }
+            remove { actualDurabilityTest -= value; }
         }
 
         public event Action<int> ActualMFUTest
         {
-            add { valueCallback5 += value; }
-            remove { valueCallback5 -= value; }
+            add { actualMFUTest += value; }
+            remove { actualMFUTest -= value; }
         }
 
         public event IsHeadUp OnIsHeadUp
@@ -294,14 +294,14 @@ namespace HR600DemoAppUEye.Processing
 
         public event Action<int> OnSwitchAirOff
         {
-            add { valueCallback6 += value; }
-            remove { valueCallback6 -= value; }
+            add { switchAirOff += value; }
+            remove { switchAirOff -= value; }
         }
 
         public event Action<int> OnProcessState
         {
-            add { valueCallback7 += value; }
-            remove { valueCallback7 -= value; }
+            add { processStateCallback += value; }
+            remove { processStateCallback -= value; }
         }
 
         public event ProcessingStateChanged OnProcessingStateChanged
@@ -318,14 +318,14 @@ namespace HR600DemoAppUEye.Processing
 
         public event LiveViewer OnLiveViewer
         {
-            add { liveViewer1 += value; }
-            remove { liveViewer1 -= value; }
+            add { liveViewer += value; }
+            remove { liveViewer -= value; }
         }
 
         public event LiveViewer OnLiveViewerClosed
         {
-            add { liveViewer2 += value; }
-            remove { liveViewer2 -= value; }
+            add { liveViewerClosed += value; }
+            remove { liveViewerClosed -= value; }
         }
 
         #endregion events
@@ -357,9 +357,9 @@ namespace HR600DemoAppUEye.Processing
             set
             {
                 _processState = value;
-                if (valueCallback7 != null)
+                if (processStateCallback != null)
                 {
-                    valueCallback7(_processState);
+                    processStateCallback(_processState);
                 }
             }
         }

@@ -98,8 +98,7 @@ namespace HR600DemoAppUEye.Processing
             // Convert.ToInt32 rounds to the nearest integer, with ties to even: 2.5 becomes 2 and
             // 3.5 becomes 4. It throws OverflowException outside the int range. With factor 4, a
             // rotation of 0.6 gives 2.4 and then 2 steps.
-            var motorRot = Convert.ToInt32(motorPhiDouble);
-            return motorRot;
+            return Convert.ToInt32(motorPhiDouble);
         }
 
         #endregion

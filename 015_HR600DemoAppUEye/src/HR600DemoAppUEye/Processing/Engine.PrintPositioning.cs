@@ -52,7 +52,7 @@ namespace HR600DemoAppUEye.Processing
                         InspectionManager.LoadParameter(_inspectionManager.GeneralParametersXml, "diagnosis", "MFUUseMode", ref mfuUseMode);
                         // The matrices load when either condition holds. MoveToTarget reads the
                         // mode again before applying them.
-                        if (valueCallback5 != null || mfuUseMode)
+                        if (actualMFUTest != null || mfuUseMode)
                             LoadMFUOptimizationMatrices();
 
                         ResetAutoMode();
@@ -60,12 +60,12 @@ namespace HR600DemoAppUEye.Processing
                         SwitchOffLiveModeOfAllCameras();
 
                         //park heating head
-                        MoveHeatingHead(MinNumberOfFiducialsForCalculation);
+                        MoveHeatingHead(10);
                         //park pipette
                         MovePipette(1);
 
                         //park heating head
-                        MoveHeatingHead(MinNumberOfFiducialsForCalculation);
+                        MoveHeatingHead(10);
 
                         CurrentSubState = (int)PrintPositioningSubStates.MoveToComponentInPrintPosition;
 

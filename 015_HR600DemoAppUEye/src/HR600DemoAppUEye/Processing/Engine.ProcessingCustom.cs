@@ -52,14 +52,14 @@ namespace HR600DemoAppUEye.Processing
             {
                 case PositioningSubStates.Init:
 
-                    // Starts false, so the matrices load only when valueCallback5 is set or the diagnosis
+                    // Starts false, so the matrices load only when actualMFUTest is set or the diagnosis
                     // parameter turns MFUUseMode on. The Finish automated branch and the default
                     // case unload them again.
                     var MFUUsageMode = false;
                     InspectionManager.LoadParameter(_inspectionManager.GeneralParametersXml, "diagnosis",
                                                     "MFUUseMode", ref MFUUsageMode);
 
-                    if ((valueCallback5 != null) || (MFUUsageMode == true))
+                    if ((actualMFUTest != null) || (MFUUsageMode == true))
                         LoadMFUOptimizationMatrices();
 
                     // Clears auto mode, the timer flag and the matching mode so nothing from the
@@ -487,9 +487,9 @@ namespace HR600DemoAppUEye.Processing
                     InspectionManager.LoadParameter(_inspectionManager.GeneralParametersXml, "diagnosis",
                                                     "MFUUseMode", ref mfuUsageModeForTarget);
 
-                    // With valueCallback5 set, the target is written to a file and MFU error correction is
-                    // skipped. Without valueCallback5, correction runs only when MFUUseMode is on.
-                    if (valueCallback5 != null)
+                    // With actualMFUTest set, the target is written to a file and MFU error correction is
+                    // skipped. Without actualMFUTest, correction runs only when MFUUseMode is on.
+                    if (actualMFUTest != null)
                     {
                         try
                         {
@@ -547,8 +547,8 @@ namespace HR600DemoAppUEye.Processing
                         AbortPositioning();
                     }
 
-                    // With valueCallback5 set, WaitForMfu pauses 10 s before the picker goes down.
-                    if (valueCallback5 != null)
+                    // With actualMFUTest set, WaitForMfu pauses 10 s before the picker goes down.
+                    if (actualMFUTest != null)
                         CurrentSubState = (int)PositioningSubStates.WaitForMfu;
                     else
                         CurrentSubState = (int)PositioningSubStates.MovePickerDownToTarget;

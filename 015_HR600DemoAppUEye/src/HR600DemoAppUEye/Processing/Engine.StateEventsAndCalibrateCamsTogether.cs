@@ -40,20 +40,20 @@ namespace HR600DemoAppUEye.Processing
         /// </summary>
         public event Action<int, int> CurrentStateChanged
         {
-            add { CombineHandler(ref pairValueCallback, value); }
-            remove { RemoveHandler(ref pairValueCallback, value); }
+            add { CombineHandler(ref currentStateChanged, value); }
+            remove { RemoveHandler(ref currentStateChanged, value); }
         }
 
         public event Action<int> SolderingStart
         {
-            add { CombineHandler(ref valueCallback1, value); }
-            remove { RemoveHandler(ref valueCallback1, value); }
+            add { CombineHandler(ref solderingStart, value); }
+            remove { RemoveHandler(ref solderingStart, value); }
         }
 
         public event Action<int> ChangeView
         {
-            add { CombineHandler(ref valueCallback2, value); }
-            remove { RemoveHandler(ref valueCallback2, value); }
+            add { CombineHandler(ref changeView, value); }
+            remove { RemoveHandler(ref changeView, value); }
         }
 
         /// <summary>
@@ -554,7 +554,7 @@ namespace HR600DemoAppUEye.Processing
                         int zPos = iCOM.GetPosition(EnPositions.ReferenceCompPre).Z;
 
                         //Change last Z-Value in Mask (Solder, Substrat, Tip, Picker)
-                        var currPos = new PositionHR600(0, 0, zPos, 0, (byte)4);
+                        var currPos = new PositionHR600(0, 0, zPos, 0, EvdeNo.MotionControl.Position.Z_DIRECTION);
 
                         WritePosition(currPos, State, (PositioningSubStates)SubState, 0, StandardTimeout);
 

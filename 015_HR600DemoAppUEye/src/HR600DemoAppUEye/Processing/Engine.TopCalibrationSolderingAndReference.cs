@@ -54,7 +54,7 @@ namespace HR600DemoAppUEye.Processing
                     ChangeBottomLight(lightValueBottomFindFiducialsTop);
                     SwitchOffTopLight();
 
-                    MovePipette(MinNumberOfFiducialsForCalculation);
+                    MovePipette(10);
 
                     // The fiducial display follows the visualization setting for this run only.
                     // Finish sets it back to true.
@@ -438,7 +438,7 @@ namespace HR600DemoAppUEye.Processing
 
                 // ProcessNumbers 0 and 1 are tested first, so the Processing[2, 0] test is reached
                 // only for values other than 0 and 1. Values above 1 always go to SolderStart.
-                // Negative values go to SolderStart only when Processing[2, 0] is Slow,
+                // Negative values go to SolderStart only when Processing[2, 0] is ActivateProcess,
                 // otherwise to GoToTarget. Processing needs at least three rows here.
                 case SolderingSubStates.SelectProcessingMode:
                     //Single-Shot
@@ -448,7 +448,7 @@ namespace HR600DemoAppUEye.Processing
                     else if (ProcessNumbers == 1)
                         CurrentSubState = (int)SolderingSubStates.SolderStart;
                     //Cont.Single- / Cont. 1-Pin-Place
-                    else if (ProcessNumbers > 1 || Processing[2, 0] == (int)ScalingMode.Slow)
+                    else if (ProcessNumbers > 1 || Processing[2, 0] == (int)Process.ActivateProcess)
                         CurrentSubState = (int)SolderingSubStates.SolderStart;
                     //Cont.Fastmode
                     else
@@ -531,7 +531,7 @@ namespace HR600DemoAppUEye.Processing
                         // GetActualPosition is taken only after this wait. The result is saved as
                         // SUBSTRATE_OFFSET, which GoToTarget and GoToHeatingPosition read later.
                         iCOM.ReadPosition();
-                        ThreadUtil.WaitParallel(TargetScaleEstimationXOffset);
+                        ThreadUtil.WaitParallel(300);
                         _newTargetPos = iCOM.GetActualPosition();
                     
                         iCOM.SaveActualPositionAs(EnPositions.SUBSTRATE_OFFSET);
@@ -573,18 +573,18 @@ namespace HR600DemoAppUEye.Processing
                     switch (SolderMode)
                     {
                         case (int)Types.EnSolderMode.Soldering:
-                            valueCallback1.BeginInvoke((int)Types.EnSolderMode.Soldering, null, null);
+                            solderingStart.BeginInvoke((int)Types.EnSolderMode.Soldering, null, null);
                             break;
 
                         case (int)Types.EnSolderMode.DeSoldering:
-                            valueCallback1.BeginInvoke((int)Types.EnSolderMode.DeSoldering, null, null);
+                            solderingStart.BeginInvoke((int)Types.EnSolderMode.DeSoldering, null, null);
                             break;
                     }
 
                     CurrentView = 0;
 
                     // The camera notification is sent only while the RPC channel is open.
-                    if (camRPCIsOpen) liveViewer1.BeginInvoke(null, null);
+                    if (camRPCIsOpen) liveViewer.BeginInvoke(null, null);
 
                     CurrentSubState = (int)SolderingSubStates.InitSoldering;
                     break;
@@ -721,7 +721,7 @@ namespace HR600DemoAppUEye.Processing
                     break;
 
                 case SolderingSubStates.Finish:
-                    if (camRPCIsOpen) liveViewer2.BeginInvoke(null, null);
+                    if (camRPCIsOpen) liveViewerClosed.BeginInvoke(null, null);
 
                     // In automated mode the processing matrix is reloaded before the next sequence
                     // is selected. Only Processing[4, 0] differs from 6: its 4 searches the step

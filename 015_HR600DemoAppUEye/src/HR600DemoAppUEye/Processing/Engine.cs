@@ -275,22 +275,22 @@ namespace HR600DemoAppUEye.Processing
 
         #region Action Delegates
 
-        private Action<int, int> pairValueCallback;
+        private Action<int, int> currentStateChanged;
 
 
-        private Action<int> valueCallback1;
+        private Action<int> solderingStart;
 
 
-        private Action<int> valueCallback2;
+        private Action<int> changeView;
 
 
-        private Action<int> valueCallback3;
+        private Action<int> goOnWithProcess;
 
 
-        private Action<int> valueCallback4;
+        private Action<int> actualDurabilityTest;
 
 
-        private Action<int> valueCallback5;
+        private Action<int> actualMFUTest;
 
 
         private IsHeadUp isHeadUp;
@@ -299,10 +299,10 @@ namespace HR600DemoAppUEye.Processing
         private WriteHeadDown writeHeadDown;
 
 
-        private Action<int> valueCallback6;
+        private Action<int> switchAirOff;
 
 
-        private Action<int> valueCallback7;
+        private Action<int> processStateCallback;
 
 
         private ProcessingStateChanged processingStateChanged;
@@ -317,9 +317,9 @@ namespace HR600DemoAppUEye.Processing
 
         #region Delegates
 
-        private LiveViewer liveViewer1;
+        private LiveViewer liveViewer;
 
-        private LiveViewer liveViewer2;
+        private LiveViewer liveViewerClosed;
 		#endregion Delegates
         
         #region Cameras

@@ -22,14 +22,12 @@ namespace HR600DemoAppUEye.Processing
         /// </summary>
         public static ProfileMatchingData CreateFromProfile(Engine.ProfilDataObj profil)
         {
-            var result = new ProfileMatchingData(profil.ProfilName, profil.ProfilID);
-            return result;
+            return new ProfileMatchingData(profil.ProfilName, profil.ProfilID);
         }
 
         public ProfileMatchingData Clone()
         {
-            var result = new ProfileMatchingData(ProfileName, ProfileId);
-            return result;
+            return new ProfileMatchingData(ProfileName, ProfileId);
         }
 
         /// <summary>

@@ -117,8 +117,7 @@ namespace HR600DemoAppUEye.Processing.Helper
             }
 
             // Always succeeds here, because the candidate was taken from the stored keys.
-            bool result = SetBestLight(candidate);
-            return result;
+            return SetBestLight(candidate);
         }
 
         #endregion

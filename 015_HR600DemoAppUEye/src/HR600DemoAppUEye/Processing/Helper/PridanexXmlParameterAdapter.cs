@@ -78,8 +78,7 @@ namespace HR600DemoAppUEye.Processing.Helper
 
         public T Get<T>(string name, T defaultValue)
         {
-            var result = PridanexXmlHelper.LoadParameter(Parameter.PridanexParameter, Section, name, defaultValue);
-            return result;
+            return PridanexXmlHelper.LoadParameter(Parameter.PridanexParameter, Section, name, defaultValue);
         }
 
         public void GetRef<T>(string name, ref T value)
@@ -92,8 +91,7 @@ namespace HR600DemoAppUEye.Processing.Helper
         /// </summary>
         public T GetSafe<T>(string name, T defaultValue)
         {
-            var result = PridanexXmlHelper.LoadParameterNoException(Parameter.PridanexParameter, Section, name, defaultValue);
-            return result;
+            return PridanexXmlHelper.LoadParameterNoException(Parameter.PridanexParameter, Section, name, defaultValue);
         }
     }
 }

@@ -267,9 +267,9 @@ namespace Pridanex.HR600.BusinessLayer
             }
             _archiv.DocSetting = new DocSettings();
 
-            const int i = 13;
+            const int expectedParameterCount = 13;
             var iCount = parameterList.Count;
-            if (iCount != i)
+            if (iCount != expectedParameterCount)
             {
                 return false;
             }

@@ -1300,7 +1300,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
         private string GetPossibleUserProfilIdFilter()
         {
             // ist der Admin aktiv muss ein evtl. UserProfil als Filter geladen werden
-            // Ticket # 3321: Softwaretest: standard userprofile see only his own profiles
+            // Softwaretest: standard userprofile see only his own profiles
             uint userId = 0;
             if (!SettingsManger.Instance.IsUserAdminEnabled())
             {

@@ -271,8 +271,7 @@ namespace Pridanex.HR600.BusinessLayer.User {
                 _logger.Error("No PridanexUser found!");
                 return false;
             }
-            var result = _userManager.SaveUser(pridanexUser);
-            return result;
+            return _userManager.SaveUser(pridanexUser);
         }
         private bool DeleteUserById(int nTransActionId, uint nId) {
             _logger.Debug("nTransActionId=" + nTransActionId + ", nId=" + nId);
