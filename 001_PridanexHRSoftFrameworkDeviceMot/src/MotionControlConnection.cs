@@ -152,9 +152,7 @@ namespace Pridanex.HRSoft.Framework.Device.MotionControl
                 // unit gates and the lost-done retry.
                 if (connected)
                 {
-                    var referenced = await _protocol.SendCommandMessageAsync(new CheckReferencedMessage(Enums.MotorType.Nozzle)).ConfigureAwait(false);
-
-                    Connected = referenced;
+                    Connected = await _protocol.SendCommandMessageAsync(new CheckReferencedMessage(Enums.MotorType.Nozzle)).ConfigureAwait(false);
                 }
             }
             catch (TimeoutException)
@@ -286,7 +284,7 @@ namespace Pridanex.HRSoft.Framework.Device.MotionControl
 
             // Address 2 is routed to the pipette gates. Every other address uses the heating head
             // gates.
-            if (motionControlMessage.Address == 2)
+            if (motionControlMessage.Address == (int)Enums.MotorType.Nozzle)
             {
                 if (motionControlMessage is StopMotorMessage || motionControlMessage is CheckReferencedMessage)
                 {
@@ -419,9 +417,7 @@ namespace Pridanex.HRSoft.Framework.Device.MotionControl
                     // The check passes through the special gate for its address, so it does not
                     // wait behind a normal command. If that gate stays busy for 1000 ms, the check
                     // returns false and monitoring stops.
-                    var referenced = await this.SendCommandMessageAsync(new CheckReferencedMessage(Enums.MotorType.Nozzle)).ConfigureAwait(false);
-
-                    Connected = referenced;
+                    Connected = await this.SendCommandMessageAsync(new CheckReferencedMessage(Enums.MotorType.Nozzle)).ConfigureAwait(false);
                 }
                 catch (TimeoutException timeout)
                 {

@@ -50,7 +50,7 @@ namespace Pridanex.HRSoft.Framework.Device.MotionControl.Protocol
             {
                 Task.Factory.StartNew(() =>
                     {
-                        this.ProcessConfirmMessage(data.ToList());
+                        this.ProcessMessage(data.ToList());
                     }, TaskCreationOptions.LongRunning).ContinueWith(
                         t =>
                             {
@@ -68,7 +68,7 @@ namespace Pridanex.HRSoft.Framework.Device.MotionControl.Protocol
         /// <param name="data">
         /// The data which received from the machine.
         /// </param>
-        private void ProcessConfirmMessage(System.Collections.Generic.List<byte> data)
+        private void ProcessMessage(System.Collections.Generic.List<byte> data)
         {
             var stringMessage = data.ToAscii();
             // The '!' test comes first, so a frame holding both '!' and '$' is treated as an

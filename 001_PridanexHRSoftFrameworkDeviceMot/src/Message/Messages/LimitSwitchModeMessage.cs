@@ -31,10 +31,10 @@ namespace Pridanex.HRSoft.Framework.Device.MotionControl.Message.Messages
             CommandType = Command;
             // The relieve mode goes in the low byte and the ignore switch in the high byte, sent
             // as four hex digits. Values 1 and 2 give ":limit_sw_mode=0x0201".
-            Int16 P = 0;
-            P += (byte)relieveMode;
-            P += (Int16)((byte)ignoreSwitch << 8);
-            Content = String.Format("{0}=0x{1:X4}", CommandType, P);
+            Int16 limitSwitchMode = 0;
+            limitSwitchMode += (byte)relieveMode;
+            limitSwitchMode += (Int16)((byte)ignoreSwitch << 8);
+            Content = String.Format("{0}=0x{1:X4}", CommandType, limitSwitchMode);
         }
 
         public LimitSwitchModeMessage(byte[] data)
@@ -56,9 +56,9 @@ namespace Pridanex.HRSoft.Framework.Device.MotionControl.Message.Messages
             }
             // The reply is read as a decimal 16-bit number and split the same way, so 513 gives
             // relieve mode 1 and ignore switch 2.
-            Int16 Content2 = Convert.ToInt16(Content);
-            RelieveMode = (LimitSwitchModeType)((byte)Content2);
-            IgnoreSwitch = (LimitSwitchReferenceIgnoreType)((byte)(Content2 >> 8));
+            Int16 limitSwitchMode = Convert.ToInt16(Content);
+            RelieveMode = (LimitSwitchModeType)((byte)limitSwitchMode);
+            IgnoreSwitch = (LimitSwitchReferenceIgnoreType)((byte)(limitSwitchMode >> 8));
         }
     }
 }
