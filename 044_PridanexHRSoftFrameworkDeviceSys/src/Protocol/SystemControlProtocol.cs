@@ -259,7 +259,7 @@ namespace Pridanex.HRSoft.Framework.Device.SystemControl.Protocol
 		{
 			// Length alone separates a confirm (exactly 9 bytes, header only) from done and state
 			// frames.
-			if (messageBytes.Count == 9)
+			if (messageBytes.Count == ConfirmMessage.MessageLength)
 			{
 				ProcessConfirmMessage(messageBytes);
 			}

@@ -20,7 +20,7 @@ namespace Pridanex.HRSoft.Framework.Device.SystemControl.Message.Messages {
         /// Only the low byte of the short is kept, so 0x0111 becomes 0x11 (PowerBoard).
         /// </summary>
         public GetBoardIdMessage(short destinationBoard) :
-            base((CommunicationComponent)(byte)destinationBoard, FunctionCode.Read) {
+            base((CommunicationComponent)destinationBoard, FunctionCode.Read) {
             RegisterAddress = (ushort)MessageType.BoardId;
             ReadDataCount = 20;
         }

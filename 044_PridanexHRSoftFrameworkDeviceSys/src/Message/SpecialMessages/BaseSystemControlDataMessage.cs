@@ -114,8 +114,8 @@ namespace Pridanex.HRSoft.Framework.Device.SystemControl.Message.SpecialMessages
 			}
 
 			// The last two body bytes are the CRC over everything before them.
-			CheckSumBody = BitConverter.ToInt16(Body.ToArray(), BodyLength - 2);
-			if (Crc16.CreateCrc16(Body.ToArray(), BodyLength - 2) != CheckSumBody)
+			CheckSumBody = BitConverter.ToInt16(Body.ToArray(), BodyLength - CheckSumLength);
+			if (Crc16.CreateCrc16(Body.ToArray(), BodyLength - CheckSumLength) != CheckSumBody)
 			{
 				throw new InvalidDataException("Data are corrupted, the Crc16 checksums aren't equal!");
 			}
@@ -173,7 +173,7 @@ namespace Pridanex.HRSoft.Framework.Device.SystemControl.Message.SpecialMessages
 
 			// The length counts the 2 CRC bytes not yet appended, so a 6-byte read body is stored
 			// as 8.
-			body[0x02] = (byte)((uint)body.Count + 2);
+			body[0x02] = (byte)((uint)body.Count + CheckSumLength);
 			CheckSumBody = Crc16.CreateCrc16(body);
 			body.AddRange(BitConverter.GetBytes(CheckSumBody));
 			Body = body;
@@ -192,7 +192,7 @@ namespace Pridanex.HRSoft.Framework.Device.SystemControl.Message.SpecialMessages
 			// The header length becomes the whole frame, e.g. 9 + 8 = 17. The header CRC is then
 			// recomputed because that byte changed.
 			Header[0x02] = (byte)(Header.Length + Body.Count);
-			CheckSumHeader = Crc16.CreateCrc16(Header, HeaderLength - 2);
+			CheckSumHeader = Crc16.CreateCrc16(Header, HeaderLength - CheckSumLength);
 			var checkSumBytes = BitConverter.GetBytes(CheckSumHeader);
 			Header[7] = checkSumBytes[0];
 			Header[8] = checkSumBytes[1];

@@ -121,7 +121,7 @@ namespace Pridanex.HRSoft.Framework.Device.SystemControl.Message.SpecialMessages
 			}
 
 			// Rejects anything shorter than the 9-byte header.
-			if (data.Length < 0x09)
+			if (data.Length < MessageLength)
 			{
 				throw new InvalidDataException($"The length of {Name} message has to be more than {Length}, current length is {data.Length}!");
 			}
@@ -153,7 +153,7 @@ namespace Pridanex.HRSoft.Framework.Device.SystemControl.Message.SpecialMessages
 			{
 				(byte)SourceAddress,
 				(byte)DestinationAddress,
-				0x09
+				MessageLength
 			};
 			data.AddRange(BitConverter.GetBytes(TicketNumber));
 			// CRC over the 7 bytes so far, appended in machine byte order.
