@@ -199,7 +199,7 @@ namespace Pridanex.HRSoft.Framework.Modules.DataAccess.DataAccessLayer.Repositor
             {
                 // FindAsync checks the entities the context already tracks before it queries. An
                 // entry inserted but not yet saved is therefore updated, not added twice.
-                var database = await _dbContext.ErrorLogs.FindAsync(errorLog.ID).ConfigureAwait(false);
+                var errorLogInDb = await _dbContext.ErrorLogs.FindAsync(errorLog.ID).ConfigureAwait(false);
                 var dbData = Mapper.Map<DbEntity>(errorLog);
 
                 // Mapper is the static AutoMapper instance, and a null result is turned into the
@@ -209,10 +209,10 @@ namespace Pridanex.HRSoft.Framework.Modules.DataAccess.DataAccessLayer.Repositor
 
                 // The entry is only tracked in the context here. The row is written when SaveAsync
                 // runs, so HasChanged is already false before anything reaches the database.
-                if (database == null)
+                if (errorLogInDb == null)
                     _dbContext.ErrorLogs.Add(dbData);
                 else
-                    _dbContext.Entry(database).CurrentValues.SetValues(errorLog);
+                    _dbContext.Entry(errorLogInDb).CurrentValues.SetValues(errorLog);
 
                 errorLog.HasChanged = false;
             }
