@@ -1842,8 +1842,7 @@ namespace Pridanex.HRSoft.Framework.Modules.DataAccess.EntityFramework
 
         private ICollection<Permission> CreateWorkerPermissions(Role worker)
         {
-            var list = new List<Permission>();
-            return list;
+            return new List<Permission>();
         }
 
         private User CreateWorkerUser(Database context)

@@ -193,7 +193,7 @@ namespace Pridanex.HRSoft.Framework.Modules.DataAccess.EntityFramework.Migration
             foreach (var profile in profilesAll)
             {
                 // get the header config of the first timezone to get one heaterconfig for all timezones
-                var lastHeaderConfig = profile.TimeZones.First().HeaterConfig;
+                var sharedHeaterConfig = profile.TimeZones.First().HeaterConfig;
                 // The Tinit zone is added only to a template holding exactly 8 zones, as number 0
                 // with 60 and 20, sharing the heater config of the first zone.
                 if (profile.TimeZones.Count == 8)
@@ -207,7 +207,7 @@ namespace Pridanex.HRSoft.Framework.Modules.DataAccess.EntityFramework.Migration
                         TimeZoneType = (byte)PridanexTimeZoneType.InitialTemperature,
                         TimeZoneNumber = 0,
                         TimeZoneName = "Tinit",
-                        HeaterConfig = lastHeaderConfig
+                        HeaterConfig = sharedHeaterConfig
                     });
 
                 }
@@ -217,7 +217,7 @@ namespace Pridanex.HRSoft.Framework.Modules.DataAccess.EntityFramework.Migration
                 // config.
                 foreach (var zone in profile.TimeZones)
                 {
-                    zone.HeaterConfig = lastHeaderConfig;
+                    zone.HeaterConfig = sharedHeaterConfig;
                 }
             }
 
