@@ -108,7 +108,7 @@ namespace Pridanex.HRSoft.Framework.Modules.LogReport.BL.Entities
 
             // Every call records a list for the member, even an empty one; names other than
             // DirInformation always get an empty list.
-            SetErrors(memberName, (ICollection<string>)errors);
+            SetErrors(memberName, errors);
             RaiseErrorsChanged(memberName);
         }
     }

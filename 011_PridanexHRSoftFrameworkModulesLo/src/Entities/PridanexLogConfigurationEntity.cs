@@ -181,7 +181,7 @@ namespace Pridanex.HRSoft.Framework.Modules.LogReport.BL.Entities
                 }
             }
 
-            SetErrors(memberName, (ICollection<string>)errors);
+            SetErrors(memberName, errors);
             RaiseErrorsChanged(memberName);
         }
     }

@@ -155,7 +155,7 @@ namespace Pridanex.HRSoft.Framework.Modules.LogReport.BL.Entities
         ///<inheritdoc />
         public override string Serialize()
         {
-            return SerializationHelper.Serialize(this as PridanexLogInfoEntity);
+            return SerializationHelper.Serialize(this);
         }
 
         ///<inheritdoc />
@@ -209,7 +209,7 @@ namespace Pridanex.HRSoft.Framework.Modules.LogReport.BL.Entities
             }
 
             // Names that match no case also record an empty list.
-            SetErrors(memberName, (ICollection<string>)errors);
+            SetErrors(memberName, errors);
             RaiseErrorsChanged(memberName);
         }
 

@@ -83,15 +83,13 @@ namespace Pridanex.HRSoft.Framework.Modules.LogReport.BL.Manager
         public async Task<Stream> CollectAndZipFilesAsync(IProgress<IPridanexProgressIndicator> uploadProgress = null, CancellationToken cancellationToken = default)
         {
             var files2Zip = await CollectAllInformationsToZipAsync(uploadProgress, cancellationToken).ConfigureAwait(false);
-            var zipStream = await ZipFilesAsync(files2Zip, uploadProgress, cancellationToken).ConfigureAwait(false);
-            return zipStream;
+            return await ZipFilesAsync(files2Zip, uploadProgress, cancellationToken).ConfigureAwait(false);
         }
 
         public async Task<bool> CollectAndUploadLogFilesAsync(IProgress<IPridanexProgressIndicator> uploadProgress = null, CancellationToken cancellationToken = default)
         {
             var zipStream = await CollectAndZipFilesAsync(uploadProgress, cancellationToken).ConfigureAwait(false);
-            var result = await UploadLogFilesAsync(zipStream, uploadProgress, cancellationToken).ConfigureAwait(false);
-            return result;
+            return await UploadLogFilesAsync(zipStream, uploadProgress, cancellationToken).ConfigureAwait(false);
         }
 
         /// <summary>
@@ -137,8 +135,7 @@ namespace Pridanex.HRSoft.Framework.Modules.LogReport.BL.Manager
         }
         public async Task<bool> CheckFtpServerConnectionAsync()
         {
-            var result = await _cloudService.CheckServerConnectionAsync().ConfigureAwait(false);
-            return result;
+            return await _cloudService.CheckServerConnectionAsync().ConfigureAwait(false);
         }
         /// <summary>
         /// Takes ownership of storeStream: it is disposed on every exit, including failure and
@@ -508,8 +505,7 @@ namespace Pridanex.HRSoft.Framework.Modules.LogReport.BL.Manager
 
             progress?.Report(new PridanexProgressIndicator { ActionName = string.Empty });
 
-            var result = await ZipFilesAsync(filesToZip, progress, cancellationToken).ConfigureAwait(false);
-            return result;
+            return await ZipFilesAsync(filesToZip, progress, cancellationToken).ConfigureAwait(false);
         }
 
         /// <summary>
