@@ -215,7 +215,7 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel
                 errors.Add(_localizationService.GetStringByKey("UserNameMustNotBeEmptyErrorMessage"));
             }
 
-            SetErrors(memberName, (ICollection<string>)errors);
+            SetErrors(memberName, errors);
             RaiseErrorsChanged(memberName);
         }
 
