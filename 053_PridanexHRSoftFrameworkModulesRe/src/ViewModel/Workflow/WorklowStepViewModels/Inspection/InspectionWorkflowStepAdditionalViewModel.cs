@@ -438,13 +438,12 @@ namespace Pridanex.HRSoft.Framework.Modules.Rework.ViewModel.Workflow.WorklowSte
 
         private void OnRpcCameraImageAvailable(object source, ImageAvailableEventArgs e)
         {
-            var image = e.Bitmap;
-            var runAction = image.CreateBitmapSourceFromBitmap();
+            var bitmapSource = e.Bitmap.CreateBitmapSourceFromBitmap();
 
             // The bitmap is converted on the camera's event thread. Only the property assignment
             // is queued to the UI thread, and BeginInvoke does not block the camera.
             Application.Current.Dispatcher.BeginInvoke(
-                new Action(() => { RPCCameraImageSource = runAction; }));
+                new Action(() => { RPCCameraImageSource = bitmapSource; }));
         }
 
 

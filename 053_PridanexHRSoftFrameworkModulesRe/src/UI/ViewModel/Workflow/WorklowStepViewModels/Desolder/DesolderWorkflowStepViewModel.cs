@@ -268,7 +268,7 @@ namespace Pridanex.HRSoft.Framework.Modules.Rework.UI.ViewModel.Workflow.Worklow
             {
                 // Skip when nothing differs from the last successful write. The finally block
                 // still releases the semaphore.
-                if (_lastWrittenProfile != null && ((IBaseEntity)_activeProfile).IsEqual((IBaseEntity)_lastWrittenProfile))
+                if (_lastWrittenProfile != null && _activeProfile.IsEqual(_lastWrittenProfile))
                 {
                     return;
                 }
@@ -280,7 +280,7 @@ namespace Pridanex.HRSoft.Framework.Modules.Rework.UI.ViewModel.Workflow.Worklow
                     {
                         // Keep a clone, not the live instance. The live profile keeps changing,
                         // and comparing it with itself would always look equal.
-                        _lastWrittenProfile = ((IBaseEntity)_activeProfile).Clone() as IPridanexProfileEntity;
+                        _lastWrittenProfile = _activeProfile.Clone() as IPridanexProfileEntity;
                     }
 
 
