@@ -265,7 +265,7 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel.CrashReport
             // percentages are still stored.
             this.IsIndeterminate = true;
             this.Progress = 0;
-            collectProgress.ProgressChanged += (sender, i) => { this.Progress = i.Percentage; };
+            collectProgress.ProgressChanged += (sender, progressIndicator) => { this.Progress = progressIndicator.Percentage; };
             this._isActionInProgress = true;
 
             try
@@ -321,7 +321,7 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel.CrashReport
             Progress<IPridanexProgressIndicator> uploadProgress = new Progress<IPridanexProgressIndicator>();
             this.IsIndeterminate = false;
             this.Progress = 0;
-            uploadProgress.ProgressChanged += (sender, i) => { this.Progress = i.Percentage; };
+            uploadProgress.ProgressChanged += (sender, progressIndicator) => { this.Progress = progressIndicator.Percentage; };
             this._isActionInProgress = true;
             this.RaiseCanExecuteChange();
             // With ConfigureAwait(true), the code after the await resumes on the caller's context.

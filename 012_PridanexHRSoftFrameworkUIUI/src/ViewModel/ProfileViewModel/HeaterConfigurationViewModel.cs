@@ -35,11 +35,11 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel.ProfileViewModel
                     else if (value < 0)
                         value = 0;
 
-                    var tmpValue = Convert.ToByte(value);
-                    if (tmpValue > 100)
+                    var byteValue = Convert.ToByte(value);
+                    if (byteValue > 100)
                         _heaterConfig.Fan = 100;
                     else
-                        _heaterConfig.Fan = tmpValue;
+                        _heaterConfig.Fan = byteValue;
                 }
                 catch (OverflowException)
                 {
@@ -179,11 +179,11 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel.ProfileViewModel
                 // example, -5 stores 0, 150 stores 100 and 300 stores 0.
                 try
                 {
-                    var tmpValue = Convert.ToByte(value);
-                    if (tmpValue > 100)
+                    var byteValue = Convert.ToByte(value);
+                    if (byteValue > 100)
                         _heaterConfig.IR2FanBalance = 100;
                     else
-                        _heaterConfig.IR2FanBalance = tmpValue;
+                        _heaterConfig.IR2FanBalance = byteValue;
                 }
                 catch (OverflowException)
                 {
@@ -209,11 +209,11 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel.ProfileViewModel
                     return;
                 try
                 {
-                    var tmpValue = Convert.ToByte(value);
-                    if (tmpValue > 100)
+                    var byteValue = Convert.ToByte(value);
+                    if (byteValue > 100)
                         _heaterConfig.HeaterBalance = 100;
                     else
-                        _heaterConfig.HeaterBalance = tmpValue;
+                        _heaterConfig.HeaterBalance = byteValue;
                 }
                 catch (OverflowException)
                 {
