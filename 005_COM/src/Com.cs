@@ -774,7 +774,7 @@ namespace COM
                             // are 0 here but excluded by mask 4.
                             var fullPos = new Position(0, 0,
                                 PositionManager.GetPosition(EnPositions.PickerTransportPieceZ).Z, 0,
-                                4);
+                                Position.Z_DIRECTION);
                             _gotoPositioningResults = GoToPosition(fullPos, 0, timeout);
                             // Z-AchseWirdallein gefahren
                             if (ErrorHandling.Positioning(_gotoPositioningResults))
@@ -951,7 +951,7 @@ namespace COM
                     _correctPos.ValidDirections = pos.ValidDirections;
                     // ValidDirections is a bit mask: 0x01 X, 0x02 Y, 0x04 Z, 0x08 Phi. 15 selects
                     // all four axes and 4 selects Z only.
-                    if ((pos.ValidDirections & 0x01) == 0x01)
+                    if ((pos.ValidDirections & Position.X_DIRECTION) == Position.X_DIRECTION)
                     {
                         // A positive offset means the axis moves toward smaller values. Only then,
                         // and only in area-corrected mode, is the target shifted by the motor's
@@ -971,7 +971,7 @@ namespace COM
                         }
                     }
 
-                    if ((pos.ValidDirections & 0x02) == 0x02)
+                    if ((pos.ValidDirections & Position.Y_DIRECTION) == Position.Y_DIRECTION)
                     {
                         _offsetY = ActualPosition.Y - pos.Y;
                         if ((_offsetY > 0) && (mode == (int)EnPositionMode.EnCorrectionDrive))
@@ -984,7 +984,7 @@ namespace COM
                         }
                     }
 
-                    if ((pos.ValidDirections & 0x04) == 0x04)
+                    if ((pos.ValidDirections & Position.Z_DIRECTION) == Position.Z_DIRECTION)
                     {
                         _offsetZ = ActualPosition.Z - pos.Z;
                         if ((_offsetZ > 0) && (mode == (int)EnPositionMode.EnCorrectionDrive))
@@ -997,7 +997,7 @@ namespace COM
                         }
                     }
 
-                    if ((pos.ValidDirections & 0x08) == 0x08)
+                    if ((pos.ValidDirections & Position.PHI_DIRECTION) == Position.PHI_DIRECTION)
                     {
                         _offsetPhi = ActualPosition.Phi - pos.Phi;
                         if ((_offsetPhi > 0) && (mode == (int)EnPositionMode.EnCorrectionDrive))
@@ -2525,7 +2525,7 @@ namespace COM
                 else
                 {
                     _phiPosChanges = 1;
-                    if ((nextPosition.ValidDirections & 0x08) == 0x08)
+                    if ((nextPosition.ValidDirections & Position.PHI_DIRECTION) == Position.PHI_DIRECTION)
                     {
                         SystemBlocked = false;
                     }
@@ -2948,28 +2948,28 @@ namespace COM
 
         public void LoadJavaParameter()
         {
-            var motorx1 = MotorX.MotorJavaPrg;
-            var motory1 = MotorY.MotorJavaPrg;
-            var motorz1 = MotorZ.MotorJavaPrg;
+            var motorXProgram = MotorX.MotorJavaPrg;
+            var motorYProgram = MotorY.MotorJavaPrg;
+            var motorZProgram = MotorZ.MotorJavaPrg;
 
             // The file name is the settings name with a suffix and no separator. For example,
             // "cfg\java_" becomes "cfg\java_JavaMotor1NewFW.txt". Phi gets no program.
             if (NewFW)
             {
-                Inspector.ReadFile(_javaSettings.Name + "JavaMotor1NewFW.txt", ref motorx1);
-                Inspector.ReadFile(_javaSettings.Name + "JavaMotor2NewFW.txt", ref motory1);
-                Inspector.ReadFile(_javaSettings.Name + "JavaMotor3NewFW.txt", ref motorz1);
+                Inspector.ReadFile(_javaSettings.Name + "JavaMotor1NewFW.txt", ref motorXProgram);
+                Inspector.ReadFile(_javaSettings.Name + "JavaMotor2NewFW.txt", ref motorYProgram);
+                Inspector.ReadFile(_javaSettings.Name + "JavaMotor3NewFW.txt", ref motorZProgram);
             }
             else
             {
-                Inspector.ReadFile(_javaSettings.Name + "JavaMotor1.txt", ref motorx1);
-                Inspector.ReadFile(_javaSettings.Name + "JavaMotor2.txt", ref motory1);
-                Inspector.ReadFile(_javaSettings.Name + "JavaMotor3.txt", ref motorz1);
+                Inspector.ReadFile(_javaSettings.Name + "JavaMotor1.txt", ref motorXProgram);
+                Inspector.ReadFile(_javaSettings.Name + "JavaMotor2.txt", ref motorYProgram);
+                Inspector.ReadFile(_javaSettings.Name + "JavaMotor3.txt", ref motorZProgram);
             }
 
-            MotorX.MotorJavaPrg = motorx1;
-            MotorY.MotorJavaPrg = motory1;
-            MotorZ.MotorJavaPrg = motorz1;
+            MotorX.MotorJavaPrg = motorXProgram;
+            MotorY.MotorJavaPrg = motorYProgram;
+            MotorZ.MotorJavaPrg = motorZProgram;
         }
         #endregion
     }

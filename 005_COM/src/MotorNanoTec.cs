@@ -719,7 +719,7 @@ namespace COM
                 }
 
                 // 1 drives right and 0 drives left, matching ManualDriveLeft.
-                Execute(EnMotorCommand.Direction, 1);                
+                Execute(EnMotorCommand.Direction, Direction.Right);                
                 Execute(EnMotorCommand.MotorModus, MotorModus.Drive);
                 Execute(EnMotorCommand.Start);
 
@@ -744,7 +744,7 @@ namespace COM
                     Mode.CurrentMode = States.EnManualDriving;
                 }
                 
-                Execute(EnMotorCommand.Direction, 0);
+                Execute(EnMotorCommand.Direction, Direction.Left);
                 Execute(EnMotorCommand.MotorModus, MotorModus.Drive);
                 Execute(EnMotorCommand.Start);
             }
@@ -913,11 +913,10 @@ namespace COM
         /// <param name="value">The value.</param>
         private void Execute(EnMotorCommand cmd, int value)
         {
-            var c = CreateCommand(cmd, value);
             // Write always returns true, so every valued command is recorded as the actual
             // parameter value, even when no handler is attached. Commands without a value are
             // never recorded.
-            if (Write(c))
+            if (Write(CreateCommand(cmd, value)))
             {
               Parameter.SetActualValue(cmd, "" + value);
             }
@@ -938,9 +937,7 @@ namespace COM
                         // Raw program lines are addressed with _motorAddress, not Parameter.Id. A
                         // null array or null entries send nothing, and nothing is recorded as an
                         // actual value.
-                        var serial = "#" + _motorAddress + mCmd + '\r';
-                        var buff = serial.ToCharArray();
-                        Write(buff);
+                        Write(("#" + _motorAddress + mCmd + '\r').ToCharArray());
                     }
                 }
             }

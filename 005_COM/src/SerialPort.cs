@@ -1022,7 +1022,7 @@ namespace COM
             // resend, near 256 s, returns false instead of reporting an error. Checks are spaced
             // 10 ms apart.
             var timeout = 1000;
-            var count2 = 0;
+            var repetitions = 0;
             while (!FindAndRemoveFromQueue(ParsedMotorCommand.ParseMotorCommand(new string(buff))))
             {
                 if (timeToWaitForCommand.ElapsedMilliseconds > timeout)
@@ -1030,7 +1030,7 @@ namespace COM
                     timeout += timeout;
                     SerialPortDataReceived(this, null);
 
-                    if (count2 > Maxrepetitions)
+                    if (repetitions > Maxrepetitions)
                     {
                         Trace.Write(TraceTypes.Error, string.Format("RS232 Doesn't respond [{0}]", new string(buff)));
                         return false;
@@ -1038,9 +1038,9 @@ namespace COM
 
                     if (timeToWaitForCommand.ElapsedMilliseconds > Waitforresponse)
                     {
-                        Trace.Write(TraceTypes.Error, string.Format("RS232 Repeat[{0}] [{1}]", count2, new string(buff)));
+                        Trace.Write(TraceTypes.Error, string.Format("RS232 Repeat[{0}] [{1}]", repetitions, new string(buff)));
                         Write(buff, offset, count);
-                        count2++;
+                        repetitions++;
                     }
                 }
                 Thread.Sleep(10);

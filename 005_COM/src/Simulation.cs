@@ -62,10 +62,10 @@ namespace COM
                 if (_command != null) _value = (string) _command.Clone();
 
                 int k;
-                // i marks the first character that is not a letter or underscore. Starting at
-                // Length means an all-letter command leaves _value empty. Example: "s250" gives i
-                // = 1, key "s" and value "250".
-                int i = _value.Length;
+                // valueStart marks the first character that is not a letter or underscore. Starting at
+                // Length means an all-letter command leaves _value empty. Example: "s250" gives
+                // valueStart = 1, key "s" and value "250".
+                int valueStart = _value.Length;
                 for (k = 0; k < _value.Length; k++)
                 {
                     if ((_value[k] >= 'A' && _value[k] <= 'Z') ||
@@ -73,25 +73,25 @@ namespace COM
                         (_value[k] >= 'a' && _value[k] <= 'z')
                         )
                         continue;
-                    // Only the first such position is kept; later digits or signs do not move i.
-                    if (i == _value.Length)
-                        i = k;
+                    // Only the first such position is kept; later digits or signs do not move valueStart.
+                    if (valueStart == _value.Length)
+                        valueStart = k;
                 }
 
-                string s;
+                string commandKey;
                 // Commands containing '$' or '*' are looked up by their whole text, those with '>'
                 // or '|' by their first character only, and all others by their leading letters.
                 if (_value.Contains("$") || _value.Contains("*"))
-                    s = _command;
+                    commandKey = _command;
                 else if (_value.Contains(">") || _value.Contains("|"))
-                    s = _value.Remove(1);
+                    commandKey = _value.Remove(1);
                 else
-                    s = _value.Substring(0, i);
+                    commandKey = _value.Substring(0, valueStart);
 
-                _motorCommand = MotorParameterNanoTec.GetMotorCommandFromChar(s).ToString();
+                _motorCommand = MotorParameterNanoTec.GetMotorCommandFromChar(commandKey).ToString();
                 // _value now holds the argument after the command letters, which most replies
                 // echo.
-                _value = _value.Substring(i);
+                _value = _value.Substring(valueStart);
 
                 switch (_motorCommand)
                 {
