@@ -492,20 +492,20 @@ namespace EvdeNo.Common
 
                         _logger.Debug("Wait for data to read.");
 
-                        var i = 0;
+                        var bytesRead = 0;
                         var readBuffer = new List<byte>();
 
                         // Read returns 0 when the client closes its side. The inner loop then ends
                         // and the outer loop goes back to accepting the next client, so only one
                         // client is served at a time.
-                        while ((i = listenerData.Stream.Read(buffer, 0, buffer.Length)) != 0)
+                        while ((bytesRead = listenerData.Stream.Read(buffer, 0, buffer.Length)) != 0)
                         {
-                            _logger.Debug("count=" + i);
+                            _logger.Debug("count=" + bytesRead);
 
-                            // Copies only the i bytes of this read; beyond index i the buffer
+                            // Copies only the bytesRead bytes of this read; beyond index bytesRead the buffer
                             // still holds bytes from earlier reads.
-                            var msg = new byte[i];
-                            for (var j = 0; j < i; j++)
+                            var msg = new byte[bytesRead];
+                            for (var j = 0; j < bytesRead; j++)
                             {
                                 msg[j] = buffer[j];
                             }

@@ -315,12 +315,10 @@ namespace EvdeNo.Common
 				if (headerCheckSum != testCheckSum)
 				{
 					_logger.Debug("headerCheckSum != testCheckSum");
-					result = new PridanexProtocolDataPackage(byteStream, byteStream.Length) { IsValid = false };
-					return result;
+					return new PridanexProtocolDataPackage(byteStream, byteStream.Length) { IsValid = false };
 				}
 
-				result = new PridanexProtocolDataPackage(byteStream, completeLength) { IsValid = true };
-				return result;
+				return new PridanexProtocolDataPackage(byteStream, completeLength) { IsValid = true };
 			}
 
 			// Without a header, byte 2 is the telegram length minus three, so a frame has 3 +
@@ -367,7 +365,7 @@ namespace EvdeNo.Common
 			// with the right header layout. ReceiveBytes comes before the other fields because
 			// parsing overwrites them, and the explicit copies then win. Data and ReceiveBytes
 			// arrays are shared with the original.
-			PridanexProtocol protocol = new PridanexProtocol
+			return new PridanexProtocol
 			{
 				Version = this.Version,
 				ReceiveBytes = this.ReceiveBytes,
@@ -381,8 +379,6 @@ namespace EvdeNo.Common
 				TicketNumber = this.TicketNumber,
 				UseTicketNumber = this.UseTicketNumber
 			};
-
-			return protocol;
 		}
 
 		/// <summary>
@@ -647,15 +643,15 @@ namespace EvdeNo.Common
 
 				int headerLength = headerInfo.Length;
 
-				byte[] tmpCommandBytes = CreateTelegrammDataBytes();
-				int tmpCommandBytesLength = headerLength + tmpCommandBytes.Length;
+				byte[] telegramBytes = CreateTelegrammDataBytes();
+				int headerAndTelegramLength = headerLength + telegramBytes.Length;
 
 				// CRC over all Data, of this cs protocol type
-				byte[] baseTicketCheckSum = BitConverter.GetBytes(Crc16(tmpCommandBytes));
+				byte[] baseTicketCheckSum = BitConverter.GetBytes(Crc16(telegramBytes));
 				// The trailing CRC covers only the bytes from DeviceId on, never the header.
 				// Example: 4 data bytes give 10 telegram bytes, 2 CRC bytes and 9 header bytes, so
 				// 21 in total.
-				int commandbytesLength = tmpCommandBytesLength + baseTicketCheckSum.Length;
+				int commandbytesLength = headerAndTelegramLength + baseTicketCheckSum.Length;
 
 				// Byte 2 can only be filled now, because the total length depends on the telegram
 				// and its CRC. It must be written before the header CRC, which covers byte 2. The
@@ -674,8 +670,8 @@ namespace EvdeNo.Common
 				_commandBytes = new byte[commandbytesLength];
 
 				headerInfo.CopyTo(_commandBytes, 0);
-				tmpCommandBytes.CopyTo(_commandBytes, headerLength);
-				baseTicketCheckSum.CopyTo(_commandBytes, tmpCommandBytesLength);
+				telegramBytes.CopyTo(_commandBytes, headerLength);
+				baseTicketCheckSum.CopyTo(_commandBytes, headerAndTelegramLength);
 
 				return _commandBytes;
 			}
@@ -1012,7 +1008,7 @@ namespace EvdeNo.Common
 				}
 				else
 				{
-					this.TicketNumber = -1;
+					this.TicketNumber = DEFAULT_TICKET_NUMBER;
 				}
 				short headerTicketCheckSum = BitConverter.ToInt16(byteStream, 7);
 				short headerTestCheckSum = Crc16(byteStream, 7);
@@ -1200,9 +1196,9 @@ namespace EvdeNo.Common
 			// MSB-first CRC-16 with polynomial 0x1021, start value 0 and no final XOR. ASCII
 			// "123456789" gives 0x31C3, and empty input gives 0.
 			short testCrc = 0;
-			foreach (byte faultByte in data)
+			foreach (byte dataByte in data)
 			{
-				testCrc = (short)(testCrc ^ (faultByte << 8));
+				testCrc = (short)(testCrc ^ (dataByte << 8));
 				for (int index = 0; index < 8; index++)
 				{
 					// Bit 15 is tested with & 0x8000 after the short is widened to int, which

@@ -259,9 +259,9 @@ namespace EvdeNo.Common.Commands
         {
             if (Protocol != null && Protocol.UseTicketNumber)
             {
-                var i = NextTicketNumber;
-                NextTicketNumber = i + 1;
-                TicketNumber = i;
+                var ticketNumber = NextTicketNumber;
+                NextTicketNumber = ticketNumber + 1;
+                TicketNumber = ticketNumber;
                 Protocol.TicketNumber = TicketNumber;
             }
         }
