@@ -23,8 +23,8 @@ namespace EvdeNo.MotionControl
         private float _deltaX;
         private float _deltaY;
 
-        private float _tmpX;
-        private float _tmpY;
+        private float _currentX;
+        private float _currentY;
 
         /// <summary>
         /// Only X and Y of start and stop are used.
@@ -70,7 +70,7 @@ namespace EvdeNo.MotionControl
             _logger.Debug("Start");
             _logger.Debug("_direction=" + _direction);
 
-            IPosition position, position2, position3, position4, position5, position6;
+            IPosition position;
             
             if (_direction == 0)
             {
@@ -85,14 +85,14 @@ namespace EvdeNo.MotionControl
                     // Running sums stay in float and are truncated toward zero only on output, so
                     // fractional steps do not accumulate rounding: a step of 2.5 yields 0, 2, 5,
                     // 7, 10.
-                    _tmpX = _startX;
-                    _tmpY = _startY;
+                    _currentX = _startX;
+                    _currentY = _startY;
 
-                    position = new Position((int)_tmpX, (int)_tmpY);
+                    position = new Position((int)_currentX, (int)_currentY);
 
                     _ctrY++;
 
-                    _logger.Debug("p=" + _tmpX + ", " + _tmpY);
+                    _logger.Debug("p=" + _currentX + ", " + _currentY);
 
                     return position;
                 }
@@ -110,13 +110,12 @@ namespace EvdeNo.MotionControl
                     _ctrY = 0;
                     _ctrX++;
 
-                    _tmpX += _deltaX;
+                    _currentX += _deltaX;
                     // Flipping the sign makes the next line run back the other way, which gives
                     // the zig-zag.
                     _deltaY *= -1;
 
-                    position2 = new Position((int)_tmpX, (int)_tmpY);
-                    return position2;
+                    return new Position((int)_currentX, (int)_currentY);
                 }
 
 
@@ -124,10 +123,9 @@ namespace EvdeNo.MotionControl
 
                 _ctrY++;
 
-                _tmpY += _deltaY;
+                _currentY += _deltaY;
 
-                position3 = new Position((int)_tmpX, (int)_tmpY);
-                return position3;
+                return new Position((int)_currentX, (int)_currentY);
 
             }
             else if (_direction == 1)
@@ -138,13 +136,13 @@ namespace EvdeNo.MotionControl
                 {
                     _logger.Debug("_ctrX == 0 && _ctrY == 0");
 
-                    _tmpX = _startX;
-                    _tmpY = _startY;
+                    _currentX = _startX;
+                    _currentY = _startY;
 
-                    position4 = new Position((int)_tmpX, (int)_tmpY);
+                    position = new Position((int)_currentX, (int)_currentY);
 
                     _ctrX++;
-                    return position4;
+                    return position;
                 }
                 if (_ctrY > _numLines && _ctrX > _numPoints)
                 {
@@ -158,21 +156,19 @@ namespace EvdeNo.MotionControl
                     _ctrX = 0;
                     _ctrY++;
 
-                    _tmpY += _deltaY;
+                    _currentY += _deltaY;
                     _deltaX *= -1;
 
-                    position5 = new Position((int)_tmpX, (int)_tmpY);
-                    return position5;
+                    return new Position((int)_currentX, (int)_currentY);
                 }
 
 				_logger.Debug ("else --> otherwise move on line");
 
                 _ctrX++;
 
-                _tmpX += _deltaX;
+                _currentX += _deltaX;
 
-                position6 = new Position((int)_tmpX, (int)_tmpY);
-                return position6;
+                return new Position((int)_currentX, (int)_currentY);
 
             }
             else

@@ -34,8 +34,7 @@ namespace EvdeNo.MotionControl
 
             // Every command starts with an empty string, so reading any defined command never
             // misses a key.
-            var actualCmds = Enum.GetValues(typeof (EnMotorCommand));
-            foreach (EnMotorCommand actualCmd in actualCmds)
+            foreach (EnMotorCommand actualCmd in Enum.GetValues(typeof (EnMotorCommand)))
             {
                 _motorActualParameter.Add(actualCmd, string.Empty);
             }
