@@ -445,16 +445,16 @@ namespace Pridanex.HRSoft.Framework.Device.CalnoMex.Algorithms
             }
         }
 
-        private void ClearImageMotorCoordinatesPair(List<CvPoint2D32f> _imagePts, List<CvPoint2D32f> _motorPts)
+        private void ClearImageMotorCoordinatesPair(List<CvPoint2D32f> imagePts, List<CvPoint2D32f> motorPts)
         {
-            while (_imagePts.Count > 0)
+            while (imagePts.Count > 0)
             {
-                _imagePts.RemoveAt(_imagePts.Count - 1);
+                imagePts.RemoveAt(imagePts.Count - 1);
             }
 
-            while (_motorPts.Count > 0)
+            while (motorPts.Count > 0)
             {
-                _motorPts.RemoveAt(_motorPts.Count - 1);
+                motorPts.RemoveAt(motorPts.Count - 1);
             }
         }
 
@@ -471,7 +471,7 @@ namespace Pridanex.HRSoft.Framework.Device.CalnoMex.Algorithms
             // start.Y, from the start corner up to but not including the end.X column.
             for (var i = 0; i < NumberofFiducialsinRow - 1; i++)
             {
-                var roiRectTop = new CvRect(fiducialsStartPoint.X - _roiWidth / 2 + (int)(i * horSpacing),
+                var roiRectTop = new CvRect(fiducialsStartPoint.X - _roiWidth / 2 + i * horSpacing,
                     fiducialsStartPoint.Y - _roiHeight / 2, _roiWidth, _roiHeight);
                 fiducialROIs.Add(roiRectTop);
             }
@@ -479,25 +479,25 @@ namespace Pridanex.HRSoft.Framework.Device.CalnoMex.Algorithms
             // corner at end.Y.
             for (var i = 1; i < NumberofFiducialsinColumn; i++)
             {
-                var roiRectRight = new CvRect(fiducialsStartPoint.X - _roiWidth / 2,
-                    fiducialsStartPoint.Y - _roiHeight / 2 + (int)(i * verSpacing), _roiWidth, _roiHeight);
-                fiducialROIs.Add(roiRectRight);
+                var roiRectLeft = new CvRect(fiducialsStartPoint.X - _roiWidth / 2,
+                    fiducialsStartPoint.Y - _roiHeight / 2 + i * verSpacing, _roiWidth, _roiHeight);
+                fiducialROIs.Add(roiRectLeft);
             }
             // This edge is the end.Y row, from the second mark to the far corner. It stops at
             // start.X + (Row-1)*spacing, which can fall short of end.X by the dropped remainder.
             for (var i = 1; i < NumberofFiducialsinRow; i++)
             {
                 var roiRectBottom = new CvRect(
-                    fiducialsStartPoint.X - _roiWidth / 2 + (int)(i * horSpacing),
+                    fiducialsStartPoint.X - _roiWidth / 2 + i * horSpacing,
                     fiducialsEndPoint.Y - _roiHeight / 2, _roiWidth, _roiHeight);
                 fiducialROIs.Add(roiRectBottom);
             }
             // This edge is the end.X column, from start.Y down to but excluding the end.Y corner.
             for (var i = 0; i < NumberofFiducialsinColumn - 1; i++)
             {
-                var roiRectLeft = new CvRect(fiducialsEndPoint.X - _roiWidth / 2,
-                    fiducialsStartPoint.Y - _roiHeight / 2 + (int)(i * verSpacing), _roiWidth, _roiHeight);
-                fiducialROIs.Add(roiRectLeft);
+                var roiRectRight = new CvRect(fiducialsEndPoint.X - _roiWidth / 2,
+                    fiducialsStartPoint.Y - _roiHeight / 2 + i * verSpacing, _roiWidth, _roiHeight);
+                fiducialROIs.Add(roiRectRight);
             }
         }
 
@@ -679,9 +679,8 @@ namespace Pridanex.HRSoft.Framework.Device.CalnoMex.Algorithms
                 }
                 // Contours come back relative to the ROI. A centre of (20,20) in an ROI at (80,80)
                 // gives image point (100,100).
-                var tempPt = new CvPoint2D32f(ellipse.Center.X + fiducialROIs[i].X,
-                    ellipse.Center.Y + fiducialROIs[i].Y);
-                imagePoints.Add(tempPt);
+                imagePoints.Add(new CvPoint2D32f(ellipse.Center.X + fiducialROIs[i].X,
+                    ellipse.Center.Y + fiducialROIs[i].Y));
 
                 // outputImage still has the ROI set, so ROI-relative coordinates land in the right
                 // place.
@@ -732,21 +731,21 @@ namespace Pridanex.HRSoft.Framework.Device.CalnoMex.Algorithms
 
         private void RemoveUnmatchedPointsFromTopBottom()
         {
-            var upwardIntList = new List<int>();
+            var unmatchedIndices = new List<int>();
             for (var i = 0; i < _imagePointsBottomDetected.Count - 1; i++)
             {
                 if (_imagePointsBottomDetected[i] && _imagePointsTopDetected[i])
                 {
                     continue;
                 }
-                upwardIntList.Add(i);
+                unmatchedIndices.Add(i);
             }
             // Indices were collected in ascending order. Removing them from last to first keeps
             // the earlier indices valid.
-            for (int i = upwardIntList.Count - 1; i >= 0; i--)
+            for (int i = unmatchedIndices.Count - 1; i >= 0; i--)
             {
-                _imagePointsTopDetectedCommon.RemoveAt(upwardIntList[i]);
-                _imagePointsBottomDetectedCommon.RemoveAt(upwardIntList[i]);
+                _imagePointsTopDetectedCommon.RemoveAt(unmatchedIndices[i]);
+                _imagePointsBottomDetectedCommon.RemoveAt(unmatchedIndices[i]);
             }
         }
 
@@ -759,9 +758,8 @@ namespace Pridanex.HRSoft.Framework.Device.CalnoMex.Algorithms
             transformedPts = new List<CvPoint2D32f>();
             for (var i = 0; i < imagePoints.Count; i++)
             {
-                var tempPt = new CvPoint2D32f(imagePoints[i].X, imagePoints[i].Y);
                 CvPoint2D32f tPt;
-                MapPoint(hMat, tempPt, out tPt);
+                MapPoint(hMat, imagePoints[i], out tPt);
                 transformedPts.Add(tPt);
             }
         }

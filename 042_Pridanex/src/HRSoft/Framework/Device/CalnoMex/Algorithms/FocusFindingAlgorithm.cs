@@ -133,13 +133,13 @@ namespace Pridanex.HRSoft.Framework.Device.CalnoMex.Algorithms
                 // of 250 and above become white.
                 _inputRedImageReduced.EqualizeHist(_inputRedImageReduced);
                 Cv.Threshold(_inputRedImageReduced, _inputRedImageReduced, 250, 255, ThresholdType.Binary);
-                CvBox2D good;
+                CvBox2D componentBox;
                 CvPoint2D32f[] box = new CvPoint2D32f[4];
-                // This modifies the mask in place. If no contour qualifies, good stays the zero
-                // box at the origin and roiRect2 ends up empty at (0, 0).
-                FindPrintBigContour(_inputRedImageReduced, out good);
-                CvPoint2D32f[] boxVertices = good.BoxPoints();
-                double angle = good.Angle;
+                // This modifies the mask in place. If no contour qualifies, componentBox stays the zero
+                // box at the origin and componentRect ends up empty at (0, 0).
+                FindPrintBigContour(_inputRedImageReduced, out componentBox);
+                CvPoint2D32f[] boxVertices = componentBox.BoxPoints();
+                double angle = componentBox.Angle;
                 // MinAreaRect2 gives angles in [-90, 0). Shifting to [-45, 45) and rotating the
                 // corners by that angle about the centre makes them axis-aligned, so the side
                 // lengths can be read from coordinate differences.
@@ -147,38 +147,38 @@ namespace Pridanex.HRSoft.Framework.Device.CalnoMex.Algorithms
                     angle += 90;
                 box[0] = RotatePoint(new CvPoint2D32f(boxVertices[0].X,
                     boxVertices[0].Y),
-                    good.Center,angle);
+                    componentBox.Center,angle);
                 box[1] = RotatePoint(new CvPoint2D32f(boxVertices[1].X,
-                    boxVertices[1].Y), good.Center, angle);
+                    boxVertices[1].Y), componentBox.Center, angle);
                 box[2] = RotatePoint(new CvPoint2D32f(boxVertices[2].X,
-                    boxVertices[2].Y), good.Center, angle);
+                    boxVertices[2].Y), componentBox.Center, angle);
                 box[3] = RotatePoint(new CvPoint2D32f(boxVertices[3].X,
-                    boxVertices[3].Y), good.Center, angle);
-                CvRect roiRect2 = new CvRect();
+                    boxVertices[3].Y), componentBox.Center, angle);
+                CvRect componentRect = new CvRect();
 
                 // When corners 0 and 1 share a Y value, that pair gives no extent, so the
                 // neighbouring corners are used instead.
                 if (Math.Abs(Convert.ToInt32(box[1].Y - box[0].Y)) != 0)
                 {
-                    roiRect2.Height = Math.Abs(Convert.ToInt32(box[1].Y) - Convert.ToInt32(box[0].Y));
-                    roiRect2.Width = Math.Abs(Convert.ToInt32(box[3].X) - Convert.ToInt32(box[0].X));
+                    componentRect.Height = Math.Abs(Convert.ToInt32(box[1].Y) - Convert.ToInt32(box[0].Y));
+                    componentRect.Width = Math.Abs(Convert.ToInt32(box[3].X) - Convert.ToInt32(box[0].X));
                 }
                 else
                 {
-                    roiRect2.Height = Math.Abs(Convert.ToInt32(box[2].Y) - Convert.ToInt32(box[1].Y));
-                    roiRect2.Width = Math.Abs(Convert.ToInt32(box[0].X) - Convert.ToInt32(box[1].X));
+                    componentRect.Height = Math.Abs(Convert.ToInt32(box[2].Y) - Convert.ToInt32(box[1].Y));
+                    componentRect.Width = Math.Abs(Convert.ToInt32(box[0].X) - Convert.ToInt32(box[1].X));
                 }
                 // The rectangle is centred on the box. Integer halving means a centre X of 400
                 // with width 201 gives X = 300.
-                roiRect2.X = Convert.ToInt32(good.Center.X - roiRect2.Width / 2);
-                roiRect2.Y = Convert.ToInt32(good.Center.Y - roiRect2.Height / 2);
+                componentRect.X = Convert.ToInt32(componentBox.Center.X - componentRect.Width / 2);
+                componentRect.Y = Convert.ToInt32(componentBox.Center.Y - componentRect.Height / 2);
                 _imageReducedComponentROI = new IplImage(_inputRedImageReduced.Size, _inputRedImageReduced.Depth, 1);
                 // The red channel is split again from the unmodified window because the mask above
                 // has overwritten the first copy.
                 _inputImageReduced.Split(null, null, _imageReducedComponentROI, null);
-                if (roiRect2.Width > 0 && roiRect2.Height > 0)
+                if (componentRect.Width > 0 && componentRect.Height > 0)
                 {
-                    _imageReducedComponentROI.SetROI(roiRect2);
+                    _imageReducedComponentROI.SetROI(componentRect);
                     FocusValue = CalculateFocusValue(_imageReducedComponentROI);
                     _imageReducedComponentROI.ResetROI();
                 }
@@ -186,7 +186,7 @@ namespace Pridanex.HRSoft.Framework.Device.CalnoMex.Algorithms
                 {
                     FocusValue = 0;
                 }
-                _inputRedImageReduced.DrawRect(roiRect2, new CvScalar(255, 255, 255));
+                _inputRedImageReduced.DrawRect(componentRect, new CvScalar(255, 255, 255));
                 _inputRedImageReduced.Resize(_redImageReducedComponentROIResized);
 
 

@@ -164,10 +164,10 @@ namespace Pridanex.HRSoft.Framework.Device.CalnoMex.Algorithms
         /// is wider than 15 px. If nothing qualifies, the ellipse becomes the ROI's centre and
         /// size, so every mark still gets a position.
         /// </summary>
-        private bool DrawContourImage(IplImage _segmentedImage, out CvPoint2D32f center, out float iRadius, out CvRect rect, out CvBox2D ellipse)
+        private bool DrawContourImage(IplImage segmentedImage, out CvPoint2D32f center, out float iRadius, out CvRect rect, out CvBox2D ellipse)
         {
             bool detetected = false;
-            bool usedHandleFile = false;
+            bool ellipseFitted = false;
             int threshold = 15;
             CvMemStorage storage = new CvMemStorage();
             center.X = 0;
@@ -179,7 +179,7 @@ namespace Pridanex.HRSoft.Framework.Device.CalnoMex.Algorithms
             rect.Height = 0;
             ellipse = new CvBox2D(new CvPoint2D32f(0, 0), new CvSize2D32f(0, 0), 0);
             CvSeq<CvPoint> contour;
-            if (Cv.FindContours(_segmentedImage, storage, out contour, CvContour.SizeOf, ContourRetrieval.Tree, ContourChain.ApproxSimple, new CvPoint(0, 0)) > 0)
+            if (Cv.FindContours(segmentedImage, storage, out contour, CvContour.SizeOf, ContourRetrieval.Tree, ContourChain.ApproxSimple, new CvPoint(0, 0)) > 0)
             {
                 if (contour != null)
                 {
@@ -205,7 +205,7 @@ namespace Pridanex.HRSoft.Framework.Device.CalnoMex.Algorithms
                                 if (ellipse.Size.Width > threshold)
                                 {
                                     detetected = true;
-                                    usedHandleFile = true;
+                                    ellipseFitted = true;
                                     break;
                                 }
                             }
@@ -216,11 +216,11 @@ namespace Pridanex.HRSoft.Framework.Device.CalnoMex.Algorithms
                     }
                 }
             }
-            if (!usedHandleFile)
+            if (!ellipseFitted)
             {
-                ellipse.Size = _segmentedImage.Size;
-                ellipse.Center.X = _segmentedImage.Width / 2;
-                ellipse.Center.Y = _segmentedImage.Height / 2;
+                ellipse.Size = segmentedImage.Size;
+                ellipse.Center.X = segmentedImage.Width / 2;
+                ellipse.Center.Y = segmentedImage.Height / 2;
                 ellipse.Angle = 0;
                 detetected = true;
             }

@@ -196,7 +196,7 @@ namespace Pridanex.HRSoft.Framework.Device.CalnoMex.Algorithms
                 targetGray.SetROI(TargetROI);
 
                 //Identify starting rotation from component search rotations
-                var iStartRotation = -Convert.ToInt32(ComponentSearchRotations / 2);
+                var iStartRotation = -(ComponentSearchRotations / 2);
                 var iFactor = 1;
                 //Perform rough estimation of the rotation from the component image and the target image.
                 EstimateTargetComponentTransformation(ComponentImage, targetGray, ComponentBoundingBox,
@@ -342,9 +342,7 @@ namespace Pridanex.HRSoft.Framework.Device.CalnoMex.Algorithms
                 height = src.Height - leftTopY;
             }
 
-            var rect = new CvRect(leftTopX, leftTopY, width, height);
-
-            return src.GetSubImage(rect);
+            return src.GetSubImage(new CvRect(leftTopX, leftTopY, width, height));
         }
 
         /// <summary>
@@ -416,9 +414,9 @@ namespace Pridanex.HRSoft.Framework.Device.CalnoMex.Algorithms
         private float CalculateTemplateDiagonal(CvSize2D32f componentROISize, float subRegionGrowValue)
         {
             // This is the box diagonal plus the grow value in pixels, e.g. a 30x40 box gives 50.
-            var a = componentROISize.Width * componentROISize.Width;
-            var b = componentROISize.Height * componentROISize.Height;
-            return (float)Math.Sqrt(a + b) + subRegionGrowValue;
+            var widthSquared = componentROISize.Width * componentROISize.Width;
+            var heightSquared = componentROISize.Height * componentROISize.Height;
+            return (float)Math.Sqrt(widthSquared + heightSquared) + subRegionGrowValue;
         }
 
         /// <summary>
@@ -447,10 +445,9 @@ namespace Pridanex.HRSoft.Framework.Device.CalnoMex.Algorithms
             int targetHeight, float additionalRotation, float subRegionGrowValue)
         {
             //Rotate the rectangle to consider the angle
-            var rotation = additionalRotation;
             // Rotates the whole component image about the bounding box center onto a canvas of the
             // same size; uncovered pixels become 0.
-            var rotationMatrix = Cv.GetRotationMatrix2D(componentBoundingBox.Center, rotation, 1);
+            var rotationMatrix = Cv.GetRotationMatrix2D(componentBoundingBox.Center, additionalRotation, 1);
             var rotatedImage = new IplImage(componentImage.Size, componentImage.Depth, componentImage.NChannels);
             Cv.WarpAffine(componentImage, rotatedImage, rotationMatrix, Interpolation.Linear, CvScalar.ScalarAll(0));
 

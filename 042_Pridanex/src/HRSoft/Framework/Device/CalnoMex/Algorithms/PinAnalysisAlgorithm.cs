@@ -121,9 +121,9 @@ namespace Pridanex.HRSoft.Framework.Device.CalnoMex.Algorithms
                     CvContour.SizeOf, ContourRetrieval.Tree, ContourChain.ApproxSimple,
                     new CvPoint(0, 0));
                 DetectedContours = pointer;
-                var point = processImage.Clone();
+                var outlineImage = processImage.Clone();
 
-                point.SetZero();
+                outlineImage.SetZero();
                 var closePoints = new CvPoint[ContourFound];
 
                 //Iterator variables
@@ -158,8 +158,8 @@ namespace Pridanex.HRSoft.Framework.Device.CalnoMex.Algorithms
                     i++;
                 }
 
-                var avgWidth = (float)sumWidth / ContourFound;
-                var avgHeight = (float)sumHeight / ContourFound;
+                var avgWidth = sumWidth / ContourFound;
+                var avgHeight = sumHeight / ContourFound;
 
                 // The test counts the points kept below. The hull of the centroids is drawn as a
                 // closed outline on a blank image. With three points or fewer, the image itself is
@@ -182,13 +182,13 @@ namespace Pridanex.HRSoft.Framework.Device.CalnoMex.Algorithms
                     var prev = convexHull.Last();
                     foreach (var convPointer in convexHull)
                     {
-                        Cv.Line(point, prev, convPointer, CvColor.White);
+                        Cv.Line(outlineImage, prev, convPointer, CvColor.White);
                         prev = convPointer;
                     }
                 }
                 else
                 {
-                    processImage.Copy(point);
+                    processImage.Copy(outlineImage);
                 }
 
                 using (var maxContourStorage = new CvMemStorage())
@@ -199,7 +199,7 @@ namespace Pridanex.HRSoft.Framework.Device.CalnoMex.Algorithms
                     float height = 0;
                     // Only the first top-level contour of the outline, pointerRef, sets the ROI or
                     // the box.
-                    if (Cv.FindContours(point, maxContourStorage, out var pointerRef, CvContour.SizeOf,
+                    if (Cv.FindContours(outlineImage, maxContourStorage, out var pointerRef, CvContour.SizeOf,
                         ContourRetrieval.Tree, ContourChain.ApproxSimple, new CvPoint(0, 0)) > 0 &&
                        pointerRef != null)
                     {
@@ -229,10 +229,9 @@ namespace Pridanex.HRSoft.Framework.Device.CalnoMex.Algorithms
                             ComponentROI = new CvRect((int)x, (int)y, (int)width, (int)height);
 
                             //Create new image from the selected region
-                            var componentROI = ComponentROI;
                             // The ComponentROI part is copied into a new image of the same depth
                             // and channels, and InputImage's ROI is reset right after.
-                            InputImage.SetROI(componentROI);
+                            InputImage.SetROI(ComponentROI);
                             ComponentROI = InputImage.GetROI();
                             ComponentSearchROIImage = new IplImage(ComponentROI.Size, InputImage.Depth, InputImage.NChannels);
                             Cv.Copy(InputImage, ComponentSearchROIImage);
@@ -257,7 +256,7 @@ namespace Pridanex.HRSoft.Framework.Device.CalnoMex.Algorithms
                 }
 
                 gray?.Dispose();
-                point?.Dispose();
+                outlineImage?.Dispose();
             }
         }
     }

@@ -151,8 +151,8 @@ namespace Pridanex.HRSoft.Framework.Device.CalnoMex.Algorithms
                         InputImage.ResetROI();
 
                         // Integer division, so a 1280x960 input on a 2x2 grid gives 640x480 tiles.
-                        int newWidth = Convert.ToInt32(InputImage.Width / Columns);
-                        int newHeight = Convert.ToInt32(InputImage.Height / Rows);
+                        int newWidth = InputImage.Width / Columns;
+                        int newHeight = InputImage.Height / Rows;
                         IplImage resizedImage = new IplImage(new CvSize(newWidth, newHeight), InputImage.Depth, InputImage.NChannels);
 
                         try

@@ -108,11 +108,11 @@ namespace Pridanex.HRSoft.Framework.Device.CalnoMex.ImageAcquisition
             // Set_Flip_Horizontal_Enable_Switch. All three copies must stay identical, or the
             // getter, the check and the setter address different properties. It differs from the
             // vertical identifier only in its last character.
-            const string VCDid_InvertV = "{E33B9C58-0BF8-442D-8035-B4ABD7AF44AA}";
+            const string VCDid_FlipH = "{E33B9C58-0BF8-442D-8035-B4ABD7AF44AA}";
 
             if (ic.DeviceValid)
             {
-                VCDSwitchProperty prop = (VCDSwitchProperty)ic.VCDPropertyItems.FindInterface(VCDid_InvertV, VCDIDs.VCDElement_Value, VCDIDs.VCDInterface_Switch);
+                VCDSwitchProperty prop = (VCDSwitchProperty)ic.VCDPropertyItems.FindInterface(VCDid_FlipH, VCDIDs.VCDElement_Value, VCDIDs.VCDInterface_Switch);
                 if (prop != null)
                 {
                     return prop.Switch;
@@ -725,11 +725,11 @@ namespace Pridanex.HRSoft.Framework.Device.CalnoMex.ImageAcquisition
         /// <returns>True, if property is available.</returns>
         public bool Is_Flip_Horizontal_Enable_Available(ICImagingControl ic)
         {
-            const string VCDid_InvertV = "{E33B9C58-0BF8-442D-8035-B4ABD7AF44AA}";
+            const string VCDid_FlipH = "{E33B9C58-0BF8-442D-8035-B4ABD7AF44AA}";
 
             if (ic.DeviceValid)
             {
-                VCDSwitchProperty switchProp = (VCDSwitchProperty)ic.VCDPropertyItems.FindInterface(VCDid_InvertV, VCDIDs.VCDElement_Value, VCDIDs.VCDInterface_Switch);
+                VCDSwitchProperty switchProp = (VCDSwitchProperty)ic.VCDPropertyItems.FindInterface(VCDid_FlipH, VCDIDs.VCDElement_Value, VCDIDs.VCDInterface_Switch);
                 if (switchProp != null)
                 {
                     // Availability of the camera's own horizontal flip switch does not affect the
@@ -1020,11 +1020,11 @@ namespace Pridanex.HRSoft.Framework.Device.CalnoMex.ImageAcquisition
         /// <param name="onOff">Set VCDID_Flip_Horizontal_Enable_Switch to true or false.</param>
         public void Set_Flip_Horizontal_Enable_Switch(ICImagingControl ic, bool onOff)
         {
-            const string VCDid_InvertV = "{E33B9C58-0BF8-442D-8035-B4ABD7AF44AA}";
+            const string VCDid_FlipH = "{E33B9C58-0BF8-442D-8035-B4ABD7AF44AA}";
 
             if (ic.DeviceValid)
             {
-                VCDSwitchProperty prop = (VCDSwitchProperty)ic.VCDPropertyItems.FindInterface(VCDid_InvertV, VCDIDs.VCDElement_Value, VCDIDs.VCDInterface_Switch);
+                VCDSwitchProperty prop = (VCDSwitchProperty)ic.VCDPropertyItems.FindInterface(VCDid_FlipH, VCDIDs.VCDElement_Value, VCDIDs.VCDInterface_Switch);
                 if (prop != null)
                 {
                     // This writes the camera's own flip switch, which is independent of the
