@@ -893,8 +893,7 @@ namespace EvdeNo.SelreVan
                 _logger.Debug("Look for all child nodes. count=" + profileTreeNode.ChildNodes.Count);
                 foreach (var childNode in profileTreeNode.ChildNodes)
                 {
-                    var tempResult = Delete(childNode);
-                    if (!tempResult)
+                    if (!Delete(childNode))
                     {
                         _logger.Error("Rekursion stopped.");
                         return false;
@@ -1025,18 +1024,18 @@ namespace EvdeNo.SelreVan
                 _logger.Error("Parameter pridanexHeaterConfig has no valid data.");
                 return false;
             }
-            var sqlSettings = pridanexHeaterConfig as ISqlPridanexHeaterConfig;
-            if (sqlSettings != null)
+            var sqlHeaterConfig = pridanexHeaterConfig as ISqlPridanexHeaterConfig;
+            if (sqlHeaterConfig != null)
             {
-                if (sqlSettings.Id <= 0)
+                if (sqlHeaterConfig.Id <= 0)
                 {
-                    _logger.Debug("Try to create new object dataset for " + sqlSettings);
-                    CreateNewDataSet(sqlSettings);
+                    _logger.Debug("Try to create new object dataset for " + sqlHeaterConfig);
+                    CreateNewDataSet(sqlHeaterConfig);
                 }
                 else
                 {
-                    _logger.Debug("Try to save existing object dataset for " + sqlSettings);
-                    SaveExistingDataSet(sqlSettings);
+                    _logger.Debug("Try to save existing object dataset for " + sqlHeaterConfig);
+                    SaveExistingDataSet(sqlHeaterConfig);
                 }
                 saveResult = true;
             }
@@ -1062,13 +1061,13 @@ namespace EvdeNo.SelreVan
                 return false;
             }
 
-            var sqlSettings = pridanexArchiveHeaterConfig as ISqlPridanexArchiveHeaterConfig;
-            if (sqlSettings != null)
+            var sqlArchiveHeaterConfig = pridanexArchiveHeaterConfig as ISqlPridanexArchiveHeaterConfig;
+            if (sqlArchiveHeaterConfig != null)
             {
-                if (sqlSettings.Id <= 0)
+                if (sqlArchiveHeaterConfig.Id <= 0)
                 {
-                    _logger.Debug("Try to create new object dataset for " + sqlSettings);
-                    CreateNewDataSet(sqlSettings);
+                    _logger.Debug("Try to create new object dataset for " + sqlArchiveHeaterConfig);
+                    CreateNewDataSet(sqlArchiveHeaterConfig);
                 }
                 else
                 {
@@ -1101,18 +1100,18 @@ namespace EvdeNo.SelreVan
                 return false;
             }
 
-            var sqlSettings = pridanexPlacerData as ISqlPridanexPlacerData;
-            if (sqlSettings != null)
+            var sqlPlacerData = pridanexPlacerData as ISqlPridanexPlacerData;
+            if (sqlPlacerData != null)
             {
-                if (sqlSettings.Id <= 0)
+                if (sqlPlacerData.Id <= 0)
                 {
-                    _logger.Debug("Try to create new object dataset for " + sqlSettings);
-                    CreateNewDataSet(sqlSettings);
+                    _logger.Debug("Try to create new object dataset for " + sqlPlacerData);
+                    CreateNewDataSet(sqlPlacerData);
                 }
                 else
                 {
-                    _logger.Debug("Try to save existing object dataset for " + sqlSettings);
-                    SaveExistingDataSet(sqlSettings);
+                    _logger.Debug("Try to save existing object dataset for " + sqlPlacerData);
+                    SaveExistingDataSet(sqlPlacerData);
                 }
                 saveResult = true;
             }
@@ -1394,8 +1393,7 @@ namespace EvdeNo.SelreVan
             if (_logger.IsDebugEnabled)
             {
                 var userConfig = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.PerUserRoamingAndLocal);
-                string fileName = userConfig.FilePath;
-                _logger.Debug("Saved in '" + fileName + "'");
+                _logger.Debug("Saved in '" + userConfig.FilePath + "'");
             }
             return true;
         }
