@@ -232,16 +232,16 @@ namespace Pridanex.HRSoft.Framework.Common.HRSoftControl
                 return null;
             }
 
-            var reports = Directory.EnumerateFiles(UpdatePathFirmware, "*.bin", SearchOption.AllDirectories).ToList();
+            var updateFiles = Directory.EnumerateFiles(UpdatePathFirmware, "*.bin", SearchOption.AllDirectories).ToList();
 
-            if (!reports.Any())
+            if (!updateFiles.Any())
             {
                 return null;
             }
 
             var updates = new List<PridanexReworkFirmwareUpdate>();
 
-            foreach (string file in reports)
+            foreach (string file in updateFiles)
             {
                 var update = new PridanexReworkFirmwareUpdate();
                 try
@@ -287,9 +287,7 @@ namespace Pridanex.HRSoft.Framework.Common.HRSoftControl
             await Task.Delay(5000).ConfigureAwait(false);
 
             // check it
-            bool ok = await CheckBootLoaderModeAsync(updateTarget).ConfigureAwait(false);
-
-            if (!ok)
+            if (!await CheckBootLoaderModeAsync(updateTarget).ConfigureAwait(false))
             {
                 await ChangeToBootloaderModeAsync(updateTarget).ConfigureAwait(false);
             }
@@ -544,7 +542,7 @@ namespace Pridanex.HRSoft.Framework.Common.HRSoftControl
                 Logger.Debug(string.Format("Writing Firmware to the target board '{0}'",updateTarget));
             }
 
-            bool result = await Task.Run(async () =>
+            return await Task.Run(async () =>
             {
                 ushort ret = 0;
                 var size = 512;
@@ -569,7 +567,7 @@ namespace Pridanex.HRSoft.Framework.Common.HRSoftControl
                     if (ret != 0xFFFF)
                     {
                         size = 512 + ret*16;
-                        percentage = Convert.ToInt32(size*100/buffer.Length);
+                        percentage = size*100/buffer.Length;
                     }
                     else
                     {
@@ -586,8 +584,6 @@ namespace Pridanex.HRSoft.Framework.Common.HRSoftControl
 
                 return true;
             }).ConfigureAwait(false);
-
-            return result;
         }
 
         #endregion
