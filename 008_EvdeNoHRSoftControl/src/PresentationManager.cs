@@ -377,9 +377,9 @@ namespace EvdeNo.HRSoftControl
         /// </summary>
         public bool MakeReferenzRunOfMotionControl()
         {
-            var isInitialized = _motionControlManager.ReferenzRunHeatingHead();
-            isInitialized = isInitialized && _motionControlManager.ReferenzRunPipette();
-            return isInitialized;
+            var referenceRunDone = _motionControlManager.ReferenzRunHeatingHead();
+            referenceRunDone = referenceRunDone && _motionControlManager.ReferenzRunPipette();
+            return referenceRunDone;
         }
 
         /// <summary>

@@ -489,10 +489,10 @@ namespace EvdeNo.HRSoftControl
             {
                 var inputImage = new Bitmap(imagePath);
                 // Every image is stored at 640×480 regardless of its original size or proportions.
-                var croppedImageScaled = ScaleBitmap(inputImage, 640, 480, InterpolationMode.HighQualityBicubic);
+                var scaledImage = ScaleBitmap(inputImage, 640, 480, InterpolationMode.HighQualityBicubic);
 
                 data = new MemoryStream();
-                croppedImageScaled.Save(data, ImageFormat.Jpeg);
+                scaledImage.Save(data, ImageFormat.Jpeg);
                 data.Position = 0;
             }
             catch (Exception exception)

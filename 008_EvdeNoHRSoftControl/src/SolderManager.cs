@@ -506,8 +506,7 @@ namespace EvdeNo.HRSoftControl
 			}
 
 			OnInfoMessageReached(InfoMessageType.SolderManagerTryToStopSolderProcess, "Try to stop solder process.");
-			var res = _componentManager.SystemBoardController.Execute(new StopSolder());
-			if (res)
+			if (_componentManager.SystemBoardController.Execute(new StopSolder()))
 			{
 				OnInfoMessageReached(InfoMessageType.SolderManagerStopSolderProcessDone, "Stop solder done.");
 				if (_desolderStateMachine.ConfirmWorkflowAction(DesolderActionType.Done))
