@@ -87,10 +87,10 @@ namespace HR600DemoAppUEye.Processing
                     }
 
                     // get real position
-                    var posTemp = iCOM.GetPosition(EnPositions.DSL);
+                    var dslPosition = iCOM.GetPosition(EnPositions.DSL);
                     // The manual override applies only when both TargetPosX and TargetPosY are
                     // non-zero. A zero in either keeps the DSL position just read.
-                    _newTargetPos = new PositionHR600(posTemp.X, posTemp.Y, 0, 0, 3);
+                    _newTargetPos = new PositionHR600(dslPosition.X, dslPosition.Y, 0, 0, 3);
                     // if coordinates are manually overwritten in search dialog, move head there
                     if (placerData != null && (placerData.TargetPosX.CompareTo(0) != 0 && placerData.TargetPosY.CompareTo(0) != 0))
                     {
@@ -110,12 +110,12 @@ namespace HR600DemoAppUEye.Processing
                     }
 
                     // z - offset
-                    PositionHR600 t = new PositionHR600(0, 0, iCOM.GetPosition(default(EnPositions)).Z, 0, 4);
+                    PositionHR600 zOnlyPosition = new PositionHR600(0, 0, iCOM.GetPosition(default(EnPositions)).Z, 0, 4);
                     // The last constructor argument is 4 for Z-only moves and 3 for X/Y moves
                     // throughout this file. X and Y are 0 here, so only the Z of the default
                     // EnPositions entry is sent.
-                    WritePosition(t, State, (PositioningSubStates)SubState, 0, 15000);
-                    if (!ErrorHandling.Positioning(iCOM.GoToPosition(t, 0, 15000)))
+                    WritePosition(zOnlyPosition, State, (PositioningSubStates)SubState, 0, 15000);
+                    if (!ErrorHandling.Positioning(iCOM.GoToPosition(zOnlyPosition, 0, 15000)))
                     {
                         AbortPositioning();
                     }

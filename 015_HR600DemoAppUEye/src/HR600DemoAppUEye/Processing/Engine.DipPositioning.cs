@@ -439,8 +439,8 @@ namespace HR600DemoAppUEye.Processing
                         // of a step are dropped.
                         float rotationTarget = (float)targetPosition.Phi;
                         float factor = iCOM.GetSteps(1, 1);
-                        float xTarget = (float)((float)targetPosition.X / factor);
-                        float yTarget = (float)((float)targetPosition.Y / factor);
+                        float xTarget = (float)targetPosition.X / factor;
+                        float yTarget = (float)targetPosition.Y / factor;
 
                         CorrectTargetPositionBasedonErrors(ref rotationTarget, ref xTarget, ref yTarget);
 

@@ -494,9 +494,7 @@ namespace HR600DemoAppUEye.Processing
             // lower than the image. The image must be more than 600 px wide and 200 px high for a
             // positive size. This corner is the reference point in CalculateImagePixelDistance.
             var roi = new CvRect(TargetScaleEstimationXOffset, TargetScaleEstimationYOffset, img.Width - 600, img.Height - 200);
-            IplImage subImage = img.GetSubImage(roi);
-
-            return subImage;
+            return img.GetSubImage(roi);
         }
 
         /// <summary>

@@ -577,7 +577,7 @@ namespace HR600DemoAppUEye.Processing
                 {
 
                     _actualMarkedProcess = ((TensOfActualState * 10) + OnesOfActualState);
-                    int temp = _actualMarkedProcess;
+                    int walkStart = _actualMarkedProcess;
 
                     while (_actualMarkedProcess < STATE_BUFFER_LENGTH)
                     {
@@ -599,7 +599,7 @@ namespace HR600DemoAppUEye.Processing
                             {
                                 _actualMarkedProcess = 0;
                             }
-                            if (_actualMarkedProcess == temp)
+                            if (_actualMarkedProcess == walkStart)
                             {
                                 break;
                             }
@@ -619,7 +619,7 @@ namespace HR600DemoAppUEye.Processing
                 {
 
                     _actualMarkedProcess = ((TensOfActualState * 10) + OnesOfActualState);
-                    int temp2 = _actualMarkedProcess;
+                    int walkStart = _actualMarkedProcess;
 
                     bool finish = false;
 
@@ -649,7 +649,7 @@ namespace HR600DemoAppUEye.Processing
                             finish = true;
                             _actualMarkedProcess = 0;
                         }
-                        if (_actualMarkedProcess == temp2)
+                        if (_actualMarkedProcess == walkStart)
                         {
                             break;
                         }
@@ -676,7 +676,7 @@ namespace HR600DemoAppUEye.Processing
                 for (j = 0; j < value.GetLength(1); j++)
                 {
                     _actualMarkedProcess = ((TensOfActualState * 10) + OnesOfActualState);
-                    int temp = _actualMarkedProcess;
+                    int walkStart = _actualMarkedProcess;
 
                     bool finish = false;
 
@@ -716,7 +716,7 @@ namespace HR600DemoAppUEye.Processing
                             finish = true;
                             _actualMarkedProcess = 0;
                         }
-                        if (_actualMarkedProcess == temp)
+                        if (_actualMarkedProcess == walkStart)
                         {
                             break;
                         }

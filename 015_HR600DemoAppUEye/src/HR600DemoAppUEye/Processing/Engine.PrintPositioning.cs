@@ -142,8 +142,8 @@ namespace HR600DemoAppUEye.Processing
                         }
 
                         //go above glass to position
-                        var tmpMp3 = iCOM.GetPosition(EnPositions.GLASSBOTTOMTOP);
-                        PositionHR600 mp3 = new PositionHR600(tmpMp3.X, tmpMp3.Y, 0, 0, 3);
+                        var glassBottomTop = iCOM.GetPosition(EnPositions.GLASSBOTTOMTOP);
+                        PositionHR600 mp3 = new PositionHR600(glassBottomTop.X, glassBottomTop.Y, 0, 0, 3);
 
                         WritePosition(mp3, State, (PositioningSubStates)SubState, 1, StandardTimeout);
                         // X,Y are set over GLASSBOTTOMTOP first. Only afterwards does Z go down to

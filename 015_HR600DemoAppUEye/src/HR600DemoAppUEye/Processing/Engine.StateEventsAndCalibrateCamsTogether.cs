@@ -863,8 +863,7 @@ namespace HR600DemoAppUEye.Processing
             // Positive when the fiducial lies farther from the center than its reference: 11 px
             // against 10 px gives +1. A positive average therefore means the pattern appears
             // larger than the reference.
-            double diff = HR600Algorithm.BaseFunctions.Distance(fiducial, fiducialCenter) - HR600Algorithm.BaseFunctions.Distance(referenceFiducial, fiducialCenter);
-            return diff;
+            return HR600Algorithm.BaseFunctions.Distance(fiducial, fiducialCenter) - HR600Algorithm.BaseFunctions.Distance(referenceFiducial, fiducialCenter);
         }
 
         /// <summary>

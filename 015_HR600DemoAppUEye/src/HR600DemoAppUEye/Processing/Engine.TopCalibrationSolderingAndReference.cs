@@ -448,7 +448,7 @@ namespace HR600DemoAppUEye.Processing
                     else if (ProcessNumbers == 1)
                         CurrentSubState = (int)SolderingSubStates.SolderStart;
                     //Cont.Single- / Cont. 1-Pin-Place
-                    else if (ProcessNumbers > 1 || Processing[2, 0] == (int)Process.ActivateProcess)
+                    else if (ProcessNumbers > 1 || Processing[2, 0] == (int)ScalingMode.Slow)
                         CurrentSubState = (int)SolderingSubStates.SolderStart;
                     //Cont.Fastmode
                     else
@@ -484,9 +484,9 @@ namespace HR600DemoAppUEye.Processing
                     if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.ParkingPosition, (int)ScalingMode.Normal, 15000)))
                         AbortPositioning();
 
-                    IPosition tmpPosition = iCOM.GetPosition(EnPositions.SUBSTRATE_OFFSET);
+                    IPosition substrateOffset = iCOM.GetPosition(EnPositions.SUBSTRATE_OFFSET);
 
-                    _newTargetPos = new PositionHR600(tmpPosition.X, tmpPosition.Y, 0, 0, 3);
+                    _newTargetPos = new PositionHR600(substrateOffset.X, substrateOffset.Y, 0, 0, 3);
 
                     // The placer target replaces the stored substrate offset only when both
                     // coordinates are nonzero. If either is zero, the SUBSTRATE_OFFSET position is

@@ -84,8 +84,7 @@ namespace HR600DemoAppUEye.Processing
                     return null;
                 }
 
-                string path = string.Format(@"{0}/{1}/", MatchingTemplatesBasePath, name);
-                return path;
+                return string.Format(@"{0}/{1}/", MatchingTemplatesBasePath, name);
             }
         }
 

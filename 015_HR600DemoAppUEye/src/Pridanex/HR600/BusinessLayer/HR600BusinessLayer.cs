@@ -1089,10 +1089,7 @@ namespace Pridanex.HR600.BusinessLayer
             _logger.Debug("Parameter: ");
             _logger.Info("Wurde bisher noch nicht auf neuen Data-Layer umgestellt! Ggf. prüfen ob Umstellung überhaupt notwendig ist!");
             var path = SqlServerManager.Instance.GetBackupDir();
-            var result = Path.Combine(path, $"PridanexHrData_{DateTime.Now:yyyyMMdd_HHmm}.bak");
-
-
-            return result;
+            return Path.Combine(path, $"PridanexHrData_{DateTime.Now:yyyyMMdd_HHmm}.bak");
         }
 
         public bool DoDatabaseBackup(nint hwndParent, string database, string filename)
@@ -1156,19 +1153,19 @@ namespace Pridanex.HR600.BusinessLayer
         public void RunUniversalTimer(nint sender, int seconds)
         {
             _logger.Debug($"Parameter: sender={sender}, seconds={seconds}");
-            var t = new Timer
+            var timer = new Timer
             {
                 Interval = seconds * 1000,
                 AutoReset = false
             };
             // Elapsed runs on a thread-pool thread, not the caller's thread. AutoReset is false,
             // and disabling again here keeps the notification to a single call.
-            t.Elapsed += delegate
+            timer.Elapsed += delegate
             {
-                t.Enabled = false;
+                timer.Enabled = false;
                 GuiEventEngine.UniversalTimerReady(sender);
             };
-            t.Enabled = true;
+            timer.Enabled = true;
         }
 
         public void RunWaitableTimer(int milliseconds)

@@ -435,7 +435,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
                 {
                     if (setup)
                     {
-                        Com.Service(1);
+                        Com.Service((int)EnService.EnServiceOn);
                         OnCallSetNewButtonState(GuiCommands.DisableSingleStepButton);
                         OnCallSetNewButtonState(GuiCommands.ShowStartDisabled);
                         OnCallSetNewButtonState(GuiCommands.DisableSoldering);
@@ -444,7 +444,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
                     {
                         // Com.Service receives 0 here and 1 on entry, the same numbers as
                         // EnService.
-                        Com.Service(0);
+                        Com.Service((int)EnService.EnServiceOff);
                         OnCallSetNewButtonState(GuiCommands.EnableSoldering);
                     }
 
@@ -1917,7 +1917,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
             position.X = pos;
             // ValidDirections uses 1 for X, 2 for Y, 4 for Z and 8 for Phi, matching the four
             // MoveAbsolute methods.
-            position.ValidDirections = 1;
+            position.ValidDirections = Position.X_DIRECTION;
             if (TheSerialComport != null)
             {
                 if (!TheSerialComport.isPortOpen)
@@ -1957,7 +1957,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
         {
             IPosition position = Com.GetActualPosition();
             position.Y = pos;
-            position.ValidDirections = 2;
+            position.ValidDirections = Position.Y_DIRECTION;
             if (TheSerialComport != null)
             {
                 if (!TheSerialComport.isPortOpen)
@@ -1998,7 +1998,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
         {
             IPosition position = Com.GetActualPosition();
             position.Z = pos;
-            position.ValidDirections = 4;
+            position.ValidDirections = Position.Z_DIRECTION;
             if (TheSerialComport != null)
             {
                 if (!TheSerialComport.isPortOpen)
@@ -2029,7 +2029,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
         {
             IPosition position = Com.GetActualPosition();
             position.Phi = pos;
-            position.ValidDirections = 8;
+            position.ValidDirections = Position.PHI_DIRECTION;
             if (TheSerialComport != null)
             {
                 if (!TheSerialComport.isPortOpen)
@@ -2256,8 +2256,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
                                               Convert.ToString(EnPositions.PositionCount)
                                           };
             // The joined string goes to the caller unchanged.
-            string list = InterfaceFunctions.GetParameterArray(positions);
-            return list;
+            return InterfaceFunctions.GetParameterArray(positions);
         }
 
         public string GetMotorXUserProgrammVersionNo()
@@ -2625,7 +2624,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
         {
             if (MotionControlInitEvent != null)
             {
-                StateChangeEventArgs state = new StateChangeEventArgs((uint)1);
+                StateChangeEventArgs state = new StateChangeEventArgs(1);
                 MotionControlInitEvent(this, state);
             }
         }

@@ -797,10 +797,9 @@ namespace Pridanex.HR600.BusinessLayer.Base
             nArr1[0] = (byte)obj.nBoostBotHeater1;
             nArr1[1] = (byte)obj.nBoostBotHeater2;
             nArr1[2] = (byte)obj.nBoostBotHeater3;
-            byte[] nArr = nArr1;
             // BitConverter.ToSingle reinterprets the four bytes as a float without converting
             // them. The result is usually a tiny denormal value and must be passed on untouched.
-            fValues[nIndex++] = BitConverter.ToSingle(nArr, 0);
+            fValues[nIndex++] = BitConverter.ToSingle(nArr1, 0);
 
             var nArr2 = new byte[4];
             // Convert.ToByte maps true to 1 and false to 0, which the reader turns back into a
@@ -808,21 +807,18 @@ namespace Pridanex.HR600.BusinessLayer.Base
             nArr2[0] = Convert.ToByte(obj.bBotHeater1Enable);
             nArr2[1] = Convert.ToByte(obj.bBotHeater2Enable);
             nArr2[2] = Convert.ToByte(obj.bBotHeater3Enable);
-            byte[] nArr21 = nArr2;
-            fValues[nIndex++] = BitConverter.ToSingle(nArr21, 0);
+            fValues[nIndex++] = BitConverter.ToSingle(nArr2, 0);
 
             var nArr3 = new byte[4];
             nArr3[0] = Convert.ToByte(obj.bTopHeater2Enable);
             nArr3[1] = Convert.ToByte(obj.bTopHeater1Enable);
-            byte[] nArr31 = nArr3;
-            fValues[nIndex++] = BitConverter.ToSingle(nArr31, 0);
+            fValues[nIndex++] = BitConverter.ToSingle(nArr3, 0);
 
             var nArr4 = new byte[4];
             nArr4[0] = (byte)obj.nControlMode;
             nArr4[1] = (byte)obj.nFanSpeed;
             nArr4[2] = (byte)obj.nBalance;
-            byte[] nArr41 = nArr4;
-            fValues[nIndex++] = BitConverter.ToSingle(nArr41, 0);
+            fValues[nIndex++] = BitConverter.ToSingle(nArr4, 0);
         }
 
         private void TransformPositionValues(PlacerDataObj obj, ref int nIndex, float[] fValues)
@@ -1142,9 +1138,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
             _logger.Debug("Parameter: nTransActionId=" + nTransActionId + ", nId=" + nId);
 
             var pridanexProfile = _dataWrapper.GetProfileById(nId);
-            var profilDataObject = _dataWrapper.CreateCommonDataObjectByEvdeNoObject(pridanexProfile);
-
-            return profilDataObject;
+            return _dataWrapper.CreateCommonDataObjectByEvdeNoObject(pridanexProfile);
         }
 
 
@@ -1191,8 +1185,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
             _logger.Debug("Parameter: nTransActionId=" + nTransActionId + ", nId=" + nId);
             // nId is a heater configuration id, not a profile id.
             var erasPlattformConfig = _dataWrapper.GetHeaterConfigById(nId);
-            var heaterConfig = _dataWrapper.CreateCommonDataObjectByEvdeNoObject(erasPlattformConfig);
-            return heaterConfig;
+            return _dataWrapper.CreateCommonDataObjectByEvdeNoObject(erasPlattformConfig);
         }
 
 

@@ -398,9 +398,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
                 list.Add(sLocation);
             }
 
-            string parameterString = InterfaceFunctions.GetParameterArray(list);
-
-            return parameterString;
+            return InterfaceFunctions.GetParameterArray(list);
         }
 
         public bool ReadFWVersion(nint hwndSendTo)
@@ -616,7 +614,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
                 {
                     
                     // Light ids: 1 is top, 2 is bottom, 3 is RPC.
-                    LightChangeEventArgs args = new LightChangeEventArgs(1, state);
+                    LightChangeEventArgs args = new LightChangeEventArgs((uint)LightChangeEventArgs.LightNr.Top, state);
                     LightChangedEvent(this, args);
                 }
                 _oldlighttop = state;
@@ -630,7 +628,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
                 if (LightChangedEvent != null)
                 {
                    
-                    LightChangeEventArgs args = new LightChangeEventArgs(2, state);
+                    LightChangeEventArgs args = new LightChangeEventArgs((uint)LightChangeEventArgs.LightNr.Bot, state);
                     LightChangedEvent(this, args);
                 }
                 _oldlightbot = state;
@@ -645,7 +643,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
                 if (LightChangedEvent != null)
                 {
                    
-                    LightChangeEventArgs args = new LightChangeEventArgs(3, state);
+                    LightChangeEventArgs args = new LightChangeEventArgs((uint)LightChangeEventArgs.LightNr.Rpc, state);
                     LightChangedEvent(this, args);
                 }
                 _oldlightrpc = state;

@@ -650,7 +650,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
                 _cnt = 0;
                 _logger.Debug("Wait until command End is finished");
 
-                while ((int)_actState != 0 && Timeout(1000))
+                while (_actState != Engine.States.None && Timeout(1000))
                 {
                     ThreadUtil.WaitParallel(1000);
                 }
@@ -3655,13 +3655,13 @@ namespace Pridanex.HR600.BusinessLayer.Base
             var vac = e.Vac;
             var stat = e.State;
 
-            if (vac == 1)
+            if (vac == (uint)VavuumChangeEventArgs.VacNr.Solder)
             {
                 Engine.VacPipette.Handshake = stat;
                 Engine.VacPipette.UpdateFromFW = true;
                 Engine.VacPipette.Value = stat;
             }
-            if (vac == 2)
+            if (vac == (uint)VavuumChangeEventArgs.VacNr.Placer)
             {
                 Engine.VacPicker.Handshake = stat;
                 Engine.VacPicker.UpdateFromFW = true;
@@ -3675,13 +3675,13 @@ namespace Pridanex.HR600.BusinessLayer.Base
             // clears it. Other states change nothing.
             switch (e.State)
             {
-                case 0: // this is 'save'
+                case (uint)HeadChangeEventArgs.HeadState.Top: // this is 'save'
                     Engine.MotorHead.Handshake = 10;
                     Engine.MotorHead.UpdateFromFW = true;
                     Engine.MotorHead.Value = 10;
                     HeadIsSave = true;
                     break;
-                case 1: // this is 'freeArm', no the head is free, Arm (Pipette) is down!
+                case (uint)HeadChangeEventArgs.HeadState.Bot: // this is 'freeArm', no the head is free, Arm (Pipette) is down!
                     Engine.MotorHead.Handshake = 0;
                     Engine.MotorHead.UpdateFromFW = true;
                     Engine.MotorHead.Value = 0;
@@ -3696,13 +3696,13 @@ namespace Pridanex.HR600.BusinessLayer.Base
             // states change nothing.
             switch (e.State)
             {
-                case 0: // this is 'save'
+                case (uint)HeadChangeEventArgs.HeadState.Top: // this is 'save'
                     Engine.MotorPipette.Handshake = 1;
                     Engine.MotorPipette.UpdateFromFW = true;
                     Engine.MotorPipette.Value = 1;
                     PipetteIsSave = true;
                     break;
-                case 1: // this is 'freeArm', no the head is free, pipette is down!
+                case (uint)HeadChangeEventArgs.HeadState.Bot: // this is 'freeArm', no the head is free, pipette is down!
                     Engine.MotorPipette.Handshake = 2;
                     Engine.MotorPipette.UpdateFromFW = true;
                     Engine.MotorPipette.Value = 2;
@@ -3731,14 +3731,14 @@ namespace Pridanex.HR600.BusinessLayer.Base
 
             // Light 1 is top, 2 is bottom and 3 is RPC. UpdateFromFW is set before Value, as in
             // the vacuum handler.
-            if (light == 1)
+            if (light == (uint)LightChangeEventArgs.LightNr.Top)
             {
                 Engine.LightsTop.Handshake = (int) mode;
                 Engine.LightsTop.UpdateFromFW = true;
                 Engine.LightsTop.Value = (int) mode;
                 Trace.Write(TraceTypes.Info, string.Format("state: [{0}] light: [{1}]", mode, light));
             }
-            if (light == 2)
+            if (light == (uint)LightChangeEventArgs.LightNr.Bot)
             {
                 Engine.LightsBottom.Handshake = (int) mode;
                 Engine.LightsBottom.UpdateFromFW = true;
@@ -3746,7 +3746,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
                 Trace.Write(TraceTypes.Info, string.Format("state: [{0}] light: [{1}]", mode, light));
             }
 
-			if (light == 3)
+			if (light == (uint)LightChangeEventArgs.LightNr.Rpc)
             {
                 Engine.LightsRPC.Handshake = (int) mode;
                 Engine.LightsRPC.UpdateFromFW = true;
@@ -4082,12 +4082,12 @@ namespace Pridanex.HR600.BusinessLayer.Base
             // Trace files go under the common application data folder, which all users of the
             // machine share.
             var fileDestination   = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
-            var testClassLogPath = fileDestination + @"\PRIDANEX GmbH\HRControl\Logs";
+            var logPath = fileDestination + @"\PRIDANEX GmbH\HRControl\Logs";
 
 
             var fileWriter = new TraceFileWriter(
                 TraceTypes.All,
-                testClassLogPath,
+                logPath,
                 "log",
                 1024,
                 5,
@@ -4856,10 +4856,10 @@ namespace Pridanex.HR600.BusinessLayer.Base
                                 OnCallSetNewButtonState(GuiCommands.EnableSwitchCameraButton);
                                 OnCallSetNewButtonState(GuiCommands.EnableSingleStepButton);
                                 // After the cameras are calibrated together, the firmware mode is
-                                // read back and Com.Service(0) is called before the finished text
+                                // read back and service mode is switched off before the finished text
                                 // is shown.
                                 Engine.NewFW = Com.GetFWMode();
-                                Com.Service(0);
+                                Com.Service((int)EnService.EnServiceOff);
                                 _msgState = GenFunc.GetGlobalText(1415);
                                 break;
                         }
@@ -5268,7 +5268,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
             // is rebound. Otherwise default parameters are added and the entry selected below
             // takes the recipe. The table is saved either way. Errors are shown in a message box,
             // and true is returned regardless.
-            bool novoidlessfile = false;
+            bool crossLinkFound = false;
             try
             {
                 
@@ -5287,12 +5287,12 @@ namespace Pridanex.HR600.BusinessLayer.Base
                     element._profileBoard = probj.sBoardName;
                     element._profileComponent = probj.sComponent;
                     Engine._dal.LoadRecipeCommands(ref Engine._recipeCommands, recipe);
-                    novoidlessfile = true;
+                    crossLinkFound = true;
                     // Only the first match is changed.
                     break;
                 }
 
-                if (!novoidlessfile)
+                if (!crossLinkFound)
                 {
                     Engine._dal.AddDefaultCrossLinkTableParameter(ref Engine._crossLinkTableCommands);
                     foreach (var element in Engine._crossLinkTableCommands._listOfCrossLinks.Where(element => string.CompareOrdinal(element._name, "") == 0))
@@ -5428,8 +5428,8 @@ namespace Pridanex.HR600.BusinessLayer.Base
                         Engine._dal.LoadCrossLinkTableCommands(ref Engine._crossLinkTableCommands, "HR600");
                         // The null-conditional operators tolerate a null table or list, and
                         // List.Remove returns false when the item is not in the list.
-                        var index = Engine._crossLinkTableCommands?._listOfCrossLinks?.FirstOrDefault(x => x._name == recipeToDelete);
-                        Engine._crossLinkTableCommands?._listOfCrossLinks?.Remove(index);
+                        var linkToDelete = Engine._crossLinkTableCommands?._listOfCrossLinks?.FirstOrDefault(x => x._name == recipeToDelete);
+                        Engine._crossLinkTableCommands?._listOfCrossLinks?.Remove(linkToDelete);
                         Engine._dal.SaveCrossLinkTable(ref Engine._crossLinkTableCommands, "HR600");
                     }
                 }

@@ -429,8 +429,7 @@ namespace Pridanex.HR600.BusinessLayer.MFU
             _icLength = double.Parse(_initMfu.GetValue("General", "ICLength").ToString());
             _icWidth = double.Parse(_initMfu.GetValue("General", "ICWidth").ToString());
             var tanAlpha = (s1 - s2) / YD;
-            var alpha = Math.Atan(tanAlpha) * 180 / Math.PI;
-            return alpha;
+            return Math.Atan(tanAlpha) * 180 / Math.PI;
         }
 
         /// <summary>
@@ -485,7 +484,7 @@ namespace Pridanex.HR600.BusinessLayer.MFU
             // WPF Matrix takes (M11, M12, M21, M22, offsetX, offsetY) and multiplies row vectors.
             // A Vector times this matrix is turned by alpharef, and the translation is ignored for
             // vectors.
-            var x = new Matrix(Math.Cos(alpharef), Math.Sin(alpharef), -Math.Sin(alpharef), Math.Cos(alpharef), 0, 0);
+            var rotation = new Matrix(Math.Cos(alpharef), Math.Sin(alpharef), -Math.Sin(alpharef), Math.Cos(alpharef), 0, 0);
 
             var dir1 = new Vector(0, 1);
             // The two sensor points lie 15000 apart in X (22500 and 7500), matching YD. Their Y is
@@ -495,7 +494,7 @@ namespace Pridanex.HR600.BusinessLayer.MFU
             var p1 = new Vector(xu, -YD);
 
             var diff2 = c2 - c1;
-            var dir1Rot = Vector.Multiply(dir1, x);
+            var dir1Rot = Vector.Multiply(dir1, rotation);
             var det = c2 - c1;
 
             // The determinant works out to YD / cos(alpharef). It is therefore never zero, because
@@ -512,7 +511,7 @@ namespace Pridanex.HR600.BusinessLayer.MFU
             var p1Sol1 = c1 + p1Sol.X * det;
             
             var dirAbstand = new Vector(YD, -YD);
-            var laser2 = p1Sol1 + Vector.Multiply(dirAbstand, x);
+            var laser2 = p1Sol1 + Vector.Multiply(dirAbstand, rotation);
             // The result is the shift of the rotated reference point from its nominal position
             // (YD, -YD).
             var vector3 = (laser2 - laser);
@@ -1020,24 +1019,24 @@ namespace Pridanex.HR600.BusinessLayer.MFU
                 this.Statuslbl.Text = "Start Measuring";
 
                 //Get the Voltage of Channel 0 and save all value to csv File
-                var double0 = this.ReadVoltageFromChannel(0);
-                this._summeCh0 += double0;
+                var channel0Volts = this.ReadVoltageFromChannel(0);
+                this._summeCh0 += channel0Volts;
                 // Raw channel volts times GAIN_S give sensor units, for example 0.4 V → 50. With
                 // the ±5 V range this spans ±625.
-                var voltage0 = double0 * GAIN_S;
+                var voltage0 = channel0Volts * GAIN_S;
                 this._summe1 += voltage0;
                 
                 this.XtextBox.Text = voltage0.ToString(CultureInfo.InvariantCulture);
 
-                var double1 = this.ReadVoltageFromChannel(1);
-                this._summeCh1 += double1;
-                var voltage1 = double1*GAIN_S;
+                var channel1Volts = this.ReadVoltageFromChannel(1);
+                this._summeCh1 += channel1Volts;
+                var voltage1 = channel1Volts*GAIN_S;
                 this._summe2 += (voltage1);
                 this.YtextBox.Text = voltage1.ToString(CultureInfo.InvariantCulture);
 
-                var double2 = this.ReadVoltageFromChannel(2);
-                this._summeCh2 += double2;
-                var voltage2 = double2 * GAIN_S;
+                var channel2Volts = this.ReadVoltageFromChannel(2);
+                this._summeCh2 += channel2Volts;
+                var voltage2 = channel2Volts * GAIN_S;
                 this._summe3 += voltage2;
                 this.PhitextBox.Text = voltage2.ToString(CultureInfo.InvariantCulture);
 
@@ -1050,7 +1049,7 @@ namespace Pridanex.HR600.BusinessLayer.MFU
                     this._ty = 0;
                     // The Error column holds the flag as the previous tick left it, because the
                     // flag is cleared or set only at the end of each tick.
-                    file.WriteLine(this._loopCounter + ";" + double0 + ";" + double1 + ";" + double2 + ";" + voltage0 + ";" + voltage1 + ";"
+                    file.WriteLine(this._loopCounter + ";" + channel0Volts + ";" + channel1Volts + ";" + channel2Volts + ";" + voltage0 + ";" + voltage1 + ";"
                                    + voltage2 + ";" + this._alpha + ";" + this._tx + ";" + this._ty + ";" + this._erroMeasurement + ";");
                     file.Close();
                 }

@@ -1450,9 +1450,7 @@ namespace Pridanex.HR600.BusinessLayer.Wrapper
                 parentId = (uint)parent.Id;
             }
 
-            var treeNode = new LanreRia.DataObjects.TreeNode((uint)sqlPridanexProfileTreeNode.Id, (uint)pridanexProfileTreeNode.NodeType, (uint)sqlPridanexProfileTreeNode.DataId, parentId, pridanexProfileTreeNode.Data as string);
-            
-            return treeNode;
+            return new LanreRia.DataObjects.TreeNode((uint)sqlPridanexProfileTreeNode.Id, (uint)pridanexProfileTreeNode.NodeType, (uint)sqlPridanexProfileTreeNode.DataId, parentId, pridanexProfileTreeNode.Data as string);
         }
 
         /// <summary>
