@@ -375,17 +375,17 @@ namespace DorviTro.Data.Imaging
         private AxisDataBound documentBounds = new AxisDataBound(0, 0);
         #endregion
         #region События
-        private event EventHandler<FeaturesCollection.EventFeaturesCollectionChanged> s;
+        private event EventHandler<FeaturesCollection.EventFeaturesCollectionChanged> featureChanged;
         public event EventHandler<FeaturesCollection.EventFeaturesCollectionChanged>
             FeatureChangedEvent
         {
-            add { s += value; }
-            remove { s -= value; }
+            add { featureChanged += value; }
+            remove { featureChanged -= value; }
         }
         private void OnChanged(FeaturesCollection.EventFeaturesCollectionChanged e)
         {
-            if (s != null)
-                s(this, e);
+            if (featureChanged != null)
+                featureChanged(this, e);
         }
         #endregion
         #region Свойства

@@ -238,7 +238,7 @@ namespace DorviTro.Data.Imaging
 			CheckDisposed();
 			// Channels are interleaved, so the offset is BytesPerChannel*channel bytes from Data.
 			// Channel 0 returns Data itself, and channel 2 starts 2 bytes further on.
-			return new IntPtr((void*) ((IntPtr) Data + BytesPerChannel*channel));
+			return new IntPtr((void*) (Data + BytesPerChannel*channel));
 		}
 
 		/// <summary>
@@ -547,7 +547,7 @@ namespace DorviTro.Data.Imaging
 							{
 								// Format24bppRgb stores bytes in B, G, R order, so offset x*3
 								// takes the blue byte.
-								dstPtr2[x] = *(((byte*) srcPtr2) + x*3);
+								dstPtr2[x] = *(srcPtr2 + x*3);
 							}
 							dstPtr2 += dstStep2;
 							srcPtr2 += srcStep2;
@@ -674,12 +674,12 @@ namespace DorviTro.Data.Imaging
 			// The output is clipped to the smaller of the ROI and the requested size. A 200x100
 			// ROI with dstSize 150x150 gives 150x100.
 			var dstImgSize = new Size(Math.Min(srcRoi.Width, dstSize.Width), Math.Min(srcRoi.Height, dstSize.Height));
-			var tmpImage = new Image(dstImgSize, 8, 1);
+			var dstImage = new Image(dstImgSize, 8, 1);
 			// Pre-fills with 0x7F so that pixels the resize does not write are mid-gray. For types
 			// other than byte, this gray image is what is returned.
-			for (var i = 0; i < tmpImage.Length; i++)
+			for (var i = 0; i < dstImage.Length; i++)
 			{
-				((byte*) tmpImage.Data.ToPointer())[i] = 0x7F;
+				((byte*) dstImage.Data.ToPointer())[i] = 0x7F;
 			}
 			switch (PixelTypeName())
 			{
@@ -692,13 +692,13 @@ namespace DorviTro.Data.Imaging
 					var xDstRoi = new ipp.IppiRect((int) (-srcRoi.X/hScale), (int) (-srcRoi.Y/vScale), (int) (srcRoi.Width/hScale), (int) (srcRoi.Height/vScale));
 					ipp.ip.ippiResize_8u_C1R(
 						(byte*) Data.ToPointer(), srcImgSize, WidthStep, xDstRoi,
-						(byte*) tmpImage.Data.ToPointer(), tmpImage.WidthStep, new ipp.IppiSize(tmpImage.Width, tmpImage.Height),
+						(byte*) dstImage.Data.ToPointer(), dstImage.WidthStep, new ipp.IppiSize(dstImage.Width, dstImage.Height),
 						hScale, vScale,
 						(int) ipp.IppInterType.ippLinear);
 					break;
 			}
 
-			return tmpImage;
+			return dstImage;
 		}
 
 		unsafe public Image Transform(Rectangle srcRoi, Size dstSize)
@@ -789,55 +789,55 @@ namespace DorviTro.Data.Imaging
 		{
 			CheckDisposed();
 			var dest = new Image(Width, Height, 8, 1);
-			// outlev holds input levels and intlev the output values, and the two lists always
+			// levels holds input levels and values the output values, and the two lists always
 			// grow in pairs. For min 20 and max 200 they become levels [0,20,200,255] and values
 			// [0,0,255,255]. Inputs at or below 20 go to 0, at or above 200 go to 255, and 110
 			// maps to about 127. With min at or below 0 and max at or above 255, the mapping is
 			// the identity.
-			var outlev = new List<int>();
-			var intlev = new List<int>();
-			outlev.Add(0);
-			intlev.Add(0);
+			var levels = new List<int>();
+			var values = new List<int>();
+			levels.Add(0);
+			values.Add(0);
 			if (0 < min)
 			{
-				outlev.Add(min);
-				intlev.Add(0);
+				levels.Add(min);
+				values.Add(0);
 			}
-			intlev.Add(255);
+			values.Add(255);
 			switch (PixelTypeName())
 			{
 				case ImageTypes.ByteImage:
 					if (max < 255)
 					{
-						outlev.Add(max);
-						intlev.Add(255);
+						levels.Add(max);
+						values.Add(255);
 					}
-					outlev.Add(255);
-					var outLevA = outlev.ToArray();
-					var intLevA = intlev.ToArray();
-					fixed (int* outMap = &outLevA[0], intMap = &intLevA[0])
+					levels.Add(255);
+					var levelsA = levels.ToArray();
+					var valuesA = values.ToArray();
+					fixed (int* pLevels = &levelsA[0], pValues = &valuesA[0])
 					{
-						ipp.ip.ippiLUT_Linear_8u_C1R((byte*) Data.ToPointer(), WidthStep, (byte*) dest.Data.ToPointer(), dest.WidthStep, new ipp.IppiSize(dest.Width, dest.Height), intMap, outMap, intLevA.Length);
+						ipp.ip.ippiLUT_Linear_8u_C1R((byte*) Data.ToPointer(), WidthStep, (byte*) dest.Data.ToPointer(), dest.WidthStep, new ipp.IppiSize(dest.Width, dest.Height), pValues, pLevels, valuesA.Length);
 					}
 					break;
 				case ImageTypes.UInt16Image:
 					if (max < UInt16.MaxValue)
 					{
-						outlev.Add(max);
-						intlev.Add(UInt16.MaxValue);
+						levels.Add(max);
+						values.Add(UInt16.MaxValue);
 					}
-					outlev.Add(UInt16.MaxValue);
-					var outLevB = outlev.ToArray();
-					var intLevB = intlev.ToArray();
+					levels.Add(UInt16.MaxValue);
+					var levelsB = levels.ToArray();
+					var valuesB = values.ToArray();
 					var stepW = WidthStep;
 					var imgSize = new ipp.IppiSize(dest.Width, dest.Height);
 					// tmp receives the stretched 16-bit result, which is then converted down into
 					// dest.
 					using (var tmp = new Image(this, false))
 					{
-						fixed (int* outMap = &outLevB[0], intMap = &intLevB[0])
+						fixed (int* pLevels = &levelsB[0], pValues = &valuesB[0])
 						{
-							ipp.ip.ippiLUT_Linear_16u_C1R((UInt16*) Data.ToPointer(), stepW, (UInt16*) tmp.Data.ToPointer(), stepW, imgSize, intMap, outMap, intLevB.Length);
+							ipp.ip.ippiLUT_Linear_16u_C1R((UInt16*) Data.ToPointer(), stepW, (UInt16*) tmp.Data.ToPointer(), stepW, imgSize, pValues, pLevels, valuesB.Length);
 							ipp.ip.ippiConvert_16u8u_C1R((UInt16*) tmp.Data.ToPointer(), stepW, (byte*) dest.Data.ToPointer(), dest.WidthStep, imgSize);
 						}
 
@@ -870,7 +870,6 @@ namespace DorviTro.Data.Imaging
 
 		private Type CheckImageType(Type imageType)
 		{
-			var result = imageType;
 			// Only byte and UInt16 value types pass. Anything else throws ArgumentException.
 			if (!imageType.IsValueType)
 			{
@@ -884,7 +883,7 @@ namespace DorviTro.Data.Imaging
 				default:
 					throw new ArgumentException(string.Format("Image Type:{0} is not supported", imageType.ToString()));
 			}
-			return result;
+			return imageType;
 		}
 
 		private Type BitsPerChannelToType(int bitsPerChannel)

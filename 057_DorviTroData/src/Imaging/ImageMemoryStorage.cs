@@ -162,16 +162,16 @@ namespace DorviTro.Data.Imaging
 
 			// The new header keeps height, width, bit depth and channel count; only interleaving
 			// and order differ. Its DataLength is expected to equal this buffer's length.
-			ImageMemoryStorageHeader dataHeader2 = new ImageMemoryStorageHeader(dataHeader.Height,dataHeader.Width,dataHeader.BitsPerChannelAndPixel,dataHeader.ChannelsNumber,interleaved,schema);
+			ImageMemoryStorageHeader newDataHeader = new ImageMemoryStorageHeader(dataHeader.Height,dataHeader.Width,dataHeader.BitsPerChannelAndPixel,dataHeader.ChannelsNumber,interleaved,schema);
 			
-			ImageMemoryStorage imageMemoryStorage = new ImageMemoryStorage(dataHeader2);
+			ImageMemoryStorage imageMemoryStorage = new ImageMemoryStorage(newDataHeader);
 
-			Api.CopyMemory(imageMemoryStorage.DataPtr,dataPtr,dataHeader2.DataLength);
+			Api.CopyMemory(imageMemoryStorage.DataPtr,dataPtr,newDataHeader.DataLength);
 
 			unsafe
 			{
-				byte* pButPixel2 = (byte*)imageMemoryStorage.DataPtr;
-				byte* pButPixel = (byte*)DataPtr;
+				byte* pSourcePixel = (byte*)imageMemoryStorage.DataPtr;
+				byte* pTargetPixel = (byte*)DataPtr;
 
 				int s1pixel = dataHeader.NumberOfPixel;
 				int s1numC = dataHeader.ChannelsNumber;
@@ -179,9 +179,9 @@ namespace DorviTro.Data.Imaging
 				int s1stepP = dataHeader.StepPixel;
 				int[] s1mapC = dataHeader.ChannelsMapToStandardOrder;
 
-				int s2stepC = dataHeader2.StepChannel;
-				int s2stepP = dataHeader2.StepPixel;
-				int[] s2mapC = dataHeader2.ChannelsMapToStandardOrder;
+				int s2stepC = newDataHeader.StepChannel;
+				int s2stepP = newDataHeader.StepPixel;
+				int[] s2mapC = newDataHeader.ChannelsMapToStandardOrder;
 					
 				//now copy the data
 				switch(s1numC) 
@@ -189,7 +189,7 @@ namespace DorviTro.Data.Imaging
 					case 1:
 						for (int pix = 0; pix < s1pixel; pix++) 
 						{
-							*(pButPixel + (pix * s2stepP)) = *(pButPixel2 + (pix * s1stepP));
+							*(pTargetPixel + (pix * s2stepP)) = *(pSourcePixel + (pix * s1stepP));
 						}
 						break;
 					case 3:
@@ -197,24 +197,24 @@ namespace DorviTro.Data.Imaging
 				System.Diagnostics.Stopwatch stopWatch = System.Diagnostics.Stopwatch.StartNew();
 						// These are the offsets of channels 1 and 2 relative to channel 0. For
 						// example, map {2,1,0} with channel step 1 gives {0,-1,-2}.
-						int[] mapTarget2 = new int[]{0, (s2mapC[1]*s2stepC)-(s2mapC[0]*s2stepC), (s2mapC[2]*s2stepC)-(s2mapC[0]*s2stepC)};
-				int[] mapSource2 = new int[]{0, (s1mapC[1]*s1stepC)-(s1mapC[0]*s1stepC), (s1mapC[2]*s1stepC)-(s1mapC[0]*s1stepC)};
+						int[] mapTarget = new int[]{0, (s2mapC[1]*s2stepC)-(s2mapC[0]*s2stepC), (s2mapC[2]*s2stepC)-(s2mapC[0]*s2stepC)};
+				int[] mapSource = new int[]{0, (s1mapC[1]*s1stepC)-(s1mapC[0]*s1stepC), (s1mapC[2]*s1stepC)-(s1mapC[0]*s1stepC)};
 
 				// Both pointers start at channel 0 of pixel 0. Each loop pass then advances them
 				// by one whole pixel step.
-				pButPixel = pButPixel + (s2mapC[0] * s2stepC);
-				pButPixel2 = pButPixel2 + (s1mapC[0] * s1stepC);
+				pTargetPixel = pTargetPixel + (s2mapC[0] * s2stepC);
+				pSourcePixel = pSourcePixel + (s1mapC[0] * s1stepC);
 						// Loop while there are more pixels to copy.
 						for (int pix = 0; pix < s1pixel; pix++) 
 						{
 							// This code uses the map of the channel ordering,
 							// as well as individual channel step values, to
 							//  copy each channel independently.
-							*(pButPixel + mapTarget2[0]) = *(pButPixel2 + mapSource2[0]);
-							*(pButPixel + mapTarget2[1]) = *(pButPixel2 + mapSource2[1]);
-							*(pButPixel + mapTarget2[2]) = *(pButPixel2 + mapSource2[2]);
-							pButPixel = pButPixel + s2stepP;
-							pButPixel2 = pButPixel2 + s1stepP;
+							*(pTargetPixel + mapTarget[0]) = *(pSourcePixel + mapSource[0]);
+							*(pTargetPixel + mapTarget[1]) = *(pSourcePixel + mapSource[1]);
+							*(pTargetPixel + mapTarget[2]) = *(pSourcePixel + mapSource[2]);
+							pTargetPixel = pTargetPixel + s2stepP;
+							pSourcePixel = pSourcePixel + s1stepP;
 						}
 						stopWatch.Stop();
 						break;
@@ -226,7 +226,7 @@ namespace DorviTro.Data.Imaging
 							// map entry times the channel step.
 							for (int chan = 0; chan < s1numC; chan++) 
 							{
-								*(pButPixel + ((pix * s2stepP) + (s2mapC[chan] * s2stepC))) = *(pButPixel2 + ((pix * s1stepP) + (s1mapC[chan] * s1stepC)));
+								*(pTargetPixel + ((pix * s2stepP) + (s2mapC[chan] * s2stepC))) = *(pSourcePixel + ((pix * s1stepP) + (s1mapC[chan] * s1stepC)));
 							}
 						}
 						break;
@@ -240,7 +240,7 @@ namespace DorviTro.Data.Imaging
 
 			// The header is replaced only after the pixel bytes have been rewritten for the new
 			// layout.
-			dataHeader = dataHeader2;
+			dataHeader = newDataHeader;
 			// This keeps this instance reachable while dataPtr was used through raw pointers
 			// above.
 			GC.KeepAlive(this);

@@ -221,14 +221,13 @@ namespace DorviTro.Data.Imaging
                     // Only the data is cleared. The layer stays in place and keeps its position in
                     // the layer list. A null value leaves the current image shown.
                     DeleteData(ImageVisualizerName, false);
-                    Image im = value;
 
                     // Full value range of the channel depth: 8 bits gives 256, 12 bits 4096, 16
                     // bits 65536. This holds for depths up to 30 bits, since the result is an int.
-                    int maxValue = (1 << im.BitsPerChannel);
+                    int maxValue = (1 << value.BitsPerChannel);
                     scaleImage = new ScaleImage(scaleImage, maxValue);
 
-                    AddData(ImageVisualizerName, new Feature("NoName", im));
+                    AddData(ImageVisualizerName, new Feature("NoName", value));
                 }
 
                 Invalidate(true);
@@ -285,10 +284,9 @@ namespace DorviTro.Data.Imaging
             if (img != null)
             {
                 Bitmap bmpImage;
-                Rectangle _documentRectangle = DocumentRectangle;
                 // The document is resized to the painted image before drawing, so it always
                 // matches that image's size.
-                if (_documentRectangle.Size != img.Size)
+                if (DocumentRectangle.Size != img.Size)
                 {
                     DocumentRectangle = new Rectangle(0, 0, img.Width, img.Height);
                 }
@@ -488,8 +486,7 @@ namespace DorviTro.Data.Imaging
             {
                 if (v is OverlaysVisualizer)
                 {
-                    OverlaysVisualizer overlay = v as OverlaysVisualizer;
-                    overlay.UpdateOverlay(pt1, pt2, overlayAction);
+                    (v as OverlaysVisualizer).UpdateOverlay(pt1, pt2, overlayAction);
                     // Only the first overlays layer receives the edit. The view is invalidated but
                     // not recomputed.
                     break;

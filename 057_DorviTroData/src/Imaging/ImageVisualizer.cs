@@ -125,28 +125,28 @@ namespace DorviTro.Data.Imaging
 
         public override void Render(Graphics g)
         {
-            PointF[] addedPointsF = { documentRectangle.Location, new PointF(documentRectangle.Right, documentRectangle.Bottom) };
+            PointF[] corners = { documentRectangle.Location, new PointF(documentRectangle.Right, documentRectangle.Bottom) };
             Matrix m = scaleMatrix;
             if (options.KeepAspectRatio)
             {
-                float x2 = 1F;
-                float y2 = 1F;
+                float scaleX = 1F;
+                float scaleY = 1F;
 
                 float dpiX = g.DpiX;
                 float dpiY = g.DpiY;
                 // Scales the DPI ratio so that neither axis exceeds 1: 96x96 gives 1 and 1, while
                 // 120x96 gives 1 and 0.8.
-                float scale = Math.Min(x2 / dpiX, y2 / dpiY);
-                x2 = dpiX * scale;
-                y2 = dpiY * scale;
-                m.Scale(x2, y2);
+                float scale = Math.Min(scaleX / dpiX, scaleY / dpiY);
+                scaleX = dpiX * scale;
+                scaleY = dpiY * scale;
+                m.Scale(scaleX, scaleY);
             }
 
-            m.TransformPoints(addedPointsF);
+            m.TransformPoints(corners);
             // Only the two corners are mapped, so the target follows scale and offset but not
             // rotation. Every feature is drawn into the same rectangle, later ones over earlier
             // ones.
-            RectangleF r = RectangleF.FromLTRB(addedPointsF[0].X, addedPointsF[0].Y, addedPointsF[1].X, addedPointsF[1].Y);
+            RectangleF r = RectangleF.FromLTRB(corners[0].X, corners[0].Y, corners[1].X, corners[1].Y);
 
             data.ForEach(delegate(Feature f)
             {

@@ -168,10 +168,10 @@ namespace DorviTro.Data.Imaging
 										path.CloseFigure();
 										break;
 									case MarkerShape.Rhomb:
-										PointF[] pts = {	new PointF(0, centerY), new PointF(centerX, height), 
+										PointF[] rhombPoints = {	new PointF(0, centerY), new PointF(centerX, height), 
 														   new PointF(width, centerY), new PointF(centerX, 0)
 													   };
-										path.AddPolygon(pts);
+										path.AddPolygon(rhombPoints);
 										path.CloseFigure();
 										break;
 									case MarkerShape.Rectangle:
@@ -185,19 +185,19 @@ namespace DorviTro.Data.Imaging
 										path.CloseFigure();
 										break;
 									case MarkerShape.Triangle:
-										PointF[] pts2 = {	new PointF(0, height), new PointF(centerX, 0), 
+										PointF[] trianglePoints = {	new PointF(0, height), new PointF(centerX, 0), 
 														    new PointF(width, height)
 													   };
-										path.AddPolygon(pts2);
+										path.AddPolygon(trianglePoints);
 										path.CloseFigure();
 										break;
 									case MarkerShape.Cross:
-										PointF[] pts3 = {	new PointF(0, 0), new PointF(width, height), 
+										PointF[] crossPoints = {	new PointF(0, 0), new PointF(width, height), 
 														    new PointF(width, 0), new PointF(0, height)
 														 };
-										path.AddLine(pts3[0],pts3[1]);
+										path.AddLine(crossPoints[0],crossPoints[1]);
 										path.CloseFigure();
-										path.AddLine(pts3[2],pts3[3]);
+										path.AddLine(crossPoints[2],crossPoints[3]);
 										path.CloseFigure();
 										break;
 								}
@@ -230,10 +230,10 @@ namespace DorviTro.Data.Imaging
 										path.CloseFigure();
 										break;
 									case MarkerShape.Rhomb:
-										PointF[] pts = {	new PointF(0, centerY), new PointF(centerX, height), 
+										PointF[] rhombPoints = {	new PointF(0, centerY), new PointF(centerX, height), 
 															   new PointF(width, centerY), new PointF(centerX, 0)
 														   };
-										path.AddPolygon(pts);
+										path.AddPolygon(rhombPoints);
 										path.CloseFigure();
 										break;
 									case MarkerShape.Rectangle:
@@ -247,19 +247,19 @@ namespace DorviTro.Data.Imaging
 										path.CloseFigure();
 										break;
 									case MarkerShape.Triangle:
-										PointF[] pts2 = {	new PointF(0, height), new PointF(centerX, 0), 
+										PointF[] trianglePoints = {	new PointF(0, height), new PointF(centerX, 0), 
 															   new PointF(width, height)
 														   };
-										path.AddPolygon(pts2);
+										path.AddPolygon(trianglePoints);
 										path.CloseFigure();
 										break;
 									case MarkerShape.Cross:
-										PointF[] pts3 = {	new PointF(0, 0), new PointF(width, height), 
+										PointF[] crossPoints = {	new PointF(0, 0), new PointF(width, height), 
 															    new PointF(width, 0), new PointF(0, height)
 														 };
-										path.AddLine(pts3[0],pts3[1]);
+										path.AddLine(crossPoints[0],crossPoints[1]);
 										path.CloseFigure();
-										path.AddLine(pts3[2],pts3[3]);
+										path.AddLine(crossPoints[2],crossPoints[3]);
 										path.CloseFigure();
 										break;
 								}
@@ -284,11 +284,11 @@ namespace DorviTro.Data.Imaging
 				// the raw path encloses no area, so only the widened stroke adds pixels.
 				if (fillUp) {
 					shapePath.AddPath(pathCroped, true);
-					Region tmpregion = rg.Clone();
-					tmpregion.Union(pathShape);
-					g.SetClip(tmpregion, CombineMode.Replace);
-					g.FillRegion (brush, tmpregion);
-					shapeRegion = tmpregion.Clone();
+					Region filledRegion = rg.Clone();
+					filledRegion.Union(pathShape);
+					g.SetClip(filledRegion, CombineMode.Replace);
+					g.FillRegion (brush, filledRegion);
+					shapeRegion = filledRegion.Clone();
 				} else {
 					g.SetClip(rg, CombineMode.Replace);
 					g.FillRegion (brush, rg);
@@ -413,13 +413,13 @@ namespace DorviTro.Data.Imaging
 				case MarkerShape.Line:
 					// For a line, the end handles move only horizontally and sit at mid-height:
 					// (-5,20) and (95,20) for the example above.
-					PointF center3 = PointF.Add(r.Location, new SizeF(r.Width / 2 - 5, r.Height / 2 - 5));
-					RectangleF rot3 = new RectangleF(center3, new SizeF(10, 10));
-					overlay.Center = rot3;
-					rot3.Offset(-r.Width / 2, 0);
-					overlay.LeftTop = rot3;
-					rot3.Offset(r.Width, 0);
-					overlay.RightBottom = rot3;
+					PointF lineCenter = PointF.Add(r.Location, new SizeF(r.Width / 2 - 5, r.Height / 2 - 5));
+					RectangleF lineHandle = new RectangleF(lineCenter, new SizeF(10, 10));
+					overlay.Center = lineHandle;
+					lineHandle.Offset(-r.Width / 2, 0);
+					overlay.LeftTop = lineHandle;
+					lineHandle.Offset(r.Width, 0);
+					overlay.RightBottom = lineHandle;
 					overlay.RectBounds  = r;
 					break;
 				case MarkerShape.Rhomb:
@@ -428,12 +428,12 @@ namespace DorviTro.Data.Imaging
 				case MarkerShape.Triangle:
 				case MarkerShape.Cross:
 					PointF center = PointF.Add(r.Location, new SizeF(r.Width / 2 - 5, r.Height / 2 - 5));
-					RectangleF rot = new RectangleF(center, new SizeF(10, 10));
-					overlay.Center = rot;
-					rot.Offset(-r.Width / 2, -r.Height / 2);
-					overlay.LeftTop = rot;
-					rot.Offset(r.Width,	r.Height);
-					overlay.RightBottom = rot;
+					RectangleF handle = new RectangleF(center, new SizeF(10, 10));
+					overlay.Center = handle;
+					handle.Offset(-r.Width / 2, -r.Height / 2);
+					overlay.LeftTop = handle;
+					handle.Offset(r.Width,	r.Height);
+					overlay.RightBottom = handle;
 					overlay.RectBounds  = r;					
 					break;
 			}
@@ -446,20 +446,20 @@ namespace DorviTro.Data.Imaging
 		public void UpdateOverlay(Point pt1, Point pt2, EActiveHandle overlayAction) {
 			// The drag delta runs from pt1 to pt2. Handles not listed below leave the overlay
 			// unchanged.
-			Size p = new Size(pt2.X - pt1.X, pt2.Y - pt1.Y);
+			Size delta = new Size(pt2.X - pt1.X, pt2.Y - pt1.Y);
 			switch (overlayAction) {
 				case EActiveHandle.Center:
-					Location = Point.Add(Location, p);
+					Location = Point.Add(Location, delta);
 					break;
 				case EActiveHandle.LeftTop:
 					Location = Point.Add(Location, new Size(pt2.X - pt1.X, pt2.Y - pt1.Y));
 					// Moving the top-left corner and shrinking by the same delta keeps the
 					// bottom-right corner fixed. Location (10,10) with Size (40,40) dragged by
 					// (5,5) gives (15,15) and (35,35), unless the Size clamp intervenes.
-					Size = Size.Subtract(Size, p);
+					Size = Size.Subtract(Size, delta);
 					break;
 				case EActiveHandle.RightBottom:
-					Size = Size.Add(Size, p);
+					Size = Size.Add(Size, delta);
 					break;
 			}
 		}

@@ -375,10 +375,8 @@ namespace DorviTro.Data.Imaging
         /// </summary>
         public Overlay GetSelectedOverlayUnderTheMouse(Point point, bool onlySelected)
         {
-            Overlay result = OverlaysHittest(
+            return OverlaysHittest(
                 point, false, onlySelected, true);
-
-            return result;
         }
 
         /// <summary>

@@ -304,11 +304,7 @@ namespace DorviTro.Data.Imaging
 
         public override bool ContainsValue(string dataName)
         {
-            bool res = false;
-
-            res = dataAxisValues.Contains(dataName);
-
-            return res;
+            return dataAxisValues.Contains(dataName);
         }
 
         public override void SetValue(string name, object data)

@@ -123,16 +123,16 @@ namespace DorviTro.Data.Imaging
 			Matrix scaleMx = ScaleMatrix;
 			if (options.KeepAspectRatio)
 			{
-				float dpiX = 1;
-				float dpiY = 1;
-				float Dpixx = g.DpiX;
-				float Dpiyy = g.DpiY;
+				float scaleX = 1;
+				float scaleY = 1;
+				float deviceDpiX = g.DpiX;
+				float deviceDpiY = g.DpiY;
 				// Scales the axis with the higher DPI to 1 and the other in proportion. Example:
 				// DpiX 96, DpiY 120 gives factor 1/120, so the scale is 0.8 by 1.
-				float factor = Math.Min(dpiX / Dpixx, dpiY / Dpiyy);
-				dpiX = Dpixx * factor;
-				dpiY = Dpiyy * factor;
-				scaleMx.Scale(dpiX, dpiY);
+				float factor = Math.Min(scaleX / deviceDpiX, scaleY / deviceDpiY);
+				scaleX = deviceDpiX * factor;
+				scaleY = deviceDpiY * factor;
+				scaleMx.Scale(scaleX, scaleY);
 			}
 			// Fills the whole current clip, not only plotterRect, so the label margins get the
 			// background colour too.
@@ -252,7 +252,7 @@ namespace DorviTro.Data.Imaging
                         if (dbScale5XInterval > 0)
                         {
                             double dbMaxX = plotterRect.Right;
-                            double dbMinX = plotterRect.Left;
+                            double dbTickX = plotterRect.Left;
                             // Half a document unit in pixels. For Histogram, ticks move this far
                             // right to sit under bar centres. Example: 400 px over 10 units gives
                             // 20 px.
@@ -261,14 +261,14 @@ namespace DorviTro.Data.Imaging
                             // accumulated steps reach it exactly.
                             for (double i = plotterRect.Left; i <= dbMaxX; i += dbScale5XInterval)
                             {
-                                dbMinX = this.typeGraph == EGraphType.Histogram ? i + dbLeft : i;
+                                dbTickX = this.typeGraph == EGraphType.Histogram ? i + dbLeft : i;
                                 if (options.OriginOnTop)
                                 {
-                                    path.AddLine((float)dbMinX, plotterRect.Top - 5, (float)dbMinX, plotterRect.Top);
+                                    path.AddLine((float)dbTickX, plotterRect.Top - 5, (float)dbTickX, plotterRect.Top);
                                 }
                                 else
                                 {
-                                    path.AddLine((float)dbMinX, plotterRect.Bottom, (float)dbMinX, plotterRect.Bottom + 5);
+                                    path.AddLine((float)dbTickX, plotterRect.Bottom, (float)dbTickX, plotterRect.Bottom + 5);
                                 }
                                
                                 path.CloseFigure();
@@ -288,12 +288,12 @@ namespace DorviTro.Data.Imaging
                                     RectangleF r = RectangleF.Empty;
                                     if (options.OriginOnTop)
                                     {
-                                        r = new RectangleF((float)dbMinX - szMaxScaleXSize.Width / 2.0F,
+                                        r = new RectangleF((float)dbTickX - szMaxScaleXSize.Width / 2.0F,
                                                              plotterRect.Top - 6 - szMaxScaleYSize.Width / 2.0F, szMaxScaleXSize.Width, szMaxScaleXSize.Height);
                                     }
                                     else
                                     {
-                                        r = new RectangleF((float)dbMinX - szMaxScaleXSize.Width / 2.0F,
+                                        r = new RectangleF((float)dbTickX - szMaxScaleXSize.Width / 2.0F,
                                                             plotterRect.Bottom + 6 + szMaxScaleYSize.Width / 2.0F, szMaxScaleXSize.Width, szMaxScaleXSize.Height);
                                     }
                                     g.DrawString(strMaxValueX, this.options.FontAxis, Brushes.Black, r, sfMax);
@@ -326,19 +326,19 @@ namespace DorviTro.Data.Imaging
                         RectangleF rf = RectangleF.Empty;
                         if (step > 0)
                         {
-                            float dbMaxY = options.OriginOnTop ? plotterRect.Bottom : plotterRect.Top;
+                            float tickY = options.OriginOnTop ? plotterRect.Bottom : plotterRect.Top;
                             // The half-step allowance keeps the far-end tick when float
                             // accumulation lands slightly past the edge.
-                            while ((this.options.OriginOnTop && dbMaxY > plotterRect.Top - step / 2.0)
-                                 || (!this.options.OriginOnTop && dbMaxY < plotterRect.Bottom + step / 2.0))
+                            while ((this.options.OriginOnTop && tickY > plotterRect.Top - step / 2.0)
+                                 || (!this.options.OriginOnTop && tickY < plotterRect.Bottom + step / 2.0))
                             {
-                                path.AddLine(plotterRect.Left - 5, dbMaxY, plotterRect.Left, dbMaxY);
+                                path.AddLine(plotterRect.Left - 5, tickY, plotterRect.Left, tickY);
                                 path.CloseFigure();
 
                                 // (Height - y + Top) equals Bottom - y, so without OriginOnTop the
                                 // value grows upward from the bottom edge. Example: Bottom 320, y
                                 // 260 gives 60 px times dbValidator, plus the document Top.
-                                strMaxValueY = this.options.OriginOnTop ? GetFormatedValueString((dbMaxY - this.plotterRect.Top) * dbValidator + documentRectangle.Top) : GetFormatedValueString((this.plotterRect.Height - dbMaxY + this.plotterRect.Top) * dbValidator + documentRectangle.Top);
+                                strMaxValueY = this.options.OriginOnTop ? GetFormatedValueString((tickY - this.plotterRect.Top) * dbValidator + documentRectangle.Top) : GetFormatedValueString((this.plotterRect.Height - tickY + this.plotterRect.Top) * dbValidator + documentRectangle.Top);
                                 if (string.Empty != strMaxValueY)
                                 {
                                     // Measured without a size limit, unlike the measurement before
@@ -352,13 +352,13 @@ namespace DorviTro.Data.Imaging
                                             // vertically. The box is centred on the tick and ends
                                             // 6 px left of the axis.
                                             rf = new RectangleF(plotterRect.Left - 6 - szMaxScaleYSize.Height - szMaxScaleXSize.Width / 2.0F,
-                                                            dbMaxY - szMaxScaleYSize.Width / 2.0F,
+                                                            tickY - szMaxScaleYSize.Width / 2.0F,
                                                             szMaxScaleYSize.Height, szMaxScaleYSize.Width);
                                     }
                                     else
                                     {
                                         rf = new RectangleF(plotterRect.Left - 6 - szMaxScaleYSize.Height - szMaxScaleXSize.Width / 2.0F,
-                                                               dbMaxY - szMaxScaleYSize.Width / 2.0F,
+                                                               tickY - szMaxScaleYSize.Width / 2.0F,
                                                                szMaxScaleYSize.Height, szMaxScaleYSize.Width);
 
                                     }
@@ -368,11 +368,11 @@ namespace DorviTro.Data.Imaging
                                 }
                                 if (options.OriginOnTop)
                                 {
-                                    dbMaxY -= step;
+                                    tickY -= step;
                                 }
                                 else
                                 {
-                                    dbMaxY += step;
+                                    tickY += step;
                                 }
                             }
                         }
@@ -594,8 +594,7 @@ namespace DorviTro.Data.Imaging
             {
                 get 
                 {
-                    string str = DorviTro.Util.Serialization.XmlFont.Serialize(FontAxis);
-                    return str;
+                    return DorviTro.Util.Serialization.XmlFont.Serialize(FontAxis);
                 }
                 set { FontAxis = DorviTro.Util.Serialization.XmlFont.Deserialize(value); }
             }

@@ -144,24 +144,24 @@ namespace DorviTro.Data.Imaging
                 // Slot width in document units between neighbouring x positions. 5% of each slot
                 // is left at either side, and 90% is shared by the series. Example: width 10 with
                 // 11 points and 2 series gives slot 1, bar 0.45, offsets 0.05 and 0.5.
-                float diffx = cntx > 1 ? this.DocumentRectangle.Width / (cntx - 1) : 1f;
-                float dlt = (diffx * 0.9f) / cnt;
+                float slotWidth = cntx > 1 ? this.DocumentRectangle.Width / (cntx - 1) : 1f;
+                float barWidth = (slotWidth * 0.9f) / cnt;
                 foreach (KeyValuePair<string, Array> pair in pointsToPlot)
                 {
                     Array ar = pair.Value;
-                    float add = diffx * 0.05f + dlt * i;
+                    float barOffset = slotWidth * 0.05f + barWidth * i;
                     if (ar is PointF[])
                     {
                         PointF[] points = ar as PointF[];
                         foreach (PointF p in points)
                         {
 
-                            float x =  p.X + add;
+                            float x =  p.X + barOffset;
                             // Bars grow from zero: a positive y gives a bar from 0 up to y, and a
                             // negative y a bar from y up to 0.
                             float y = p.Y > 0 ? 0 : p.Y;
                             float height = Math.Abs(p.Y);
-                            float width = dlt;
+                            float width = barWidth;
 
                             listRect.Add(new RectangleF(x, y, width, height));
                         }
@@ -170,19 +170,19 @@ namespace DorviTro.Data.Imaging
                     {
                         // A jagged series splits its own share among its inner arrays. Example:
                         // 0.45 across 3 arrays gives 0.15 each.
-                        float added = dlt / ar.GetLongLength(0);
+                        float subBarWidth = barWidth / ar.GetLongLength(0);
 
                         for (long j = 0; j < ar.GetLongLength(0); j++)
                         {
-                            float addeddes = add ;
+                            float subBarOffset = barOffset ;
                             PointF[] subar = (ar as PointF[][])[j];
-                            addeddes += added * j;
+                            subBarOffset += subBarWidth * j;
                             for (int m = 0; m < subar.LongLength; m++)
                             {
-                                float x =  subar[m].X + addeddes;
+                                float x =  subar[m].X + subBarOffset;
                                 float y = subar[m].Y > 0 ? 0 : subar[m].Y;
                                 float height = Math.Abs(subar[m].Y);
-                                float width = added;
+                                float width = subBarWidth;
                                 listRect.Add(new RectangleF(x, y, width, height));
                             }
                         }

@@ -22,8 +22,7 @@ namespace DorviTro.Data.Overlays {
                     return LastHandleType = HandleTypes.None + (i + 1);
                 }
             }
-            int h = 0;
-            return LastHandleType = HandleTypes.None + h;
+            return LastHandleType = HandleTypes.None;
         }
 
         protected virtual void DrawHandles(GraphicsDrawArgs args) {

@@ -64,8 +64,8 @@ namespace DorviTro.Data.Imaging.Renderer
 						// applies both a size and a location change.
 						if (Control.ModifierKeys == Keys.Control)
 						{
-							double deltaH, deltaW = editOverlay.GetSizeDelta(pt,previous, out deltaH);
-							editOverlay.PerformSizeChange(deltaH,deltaW);
+							double deltaW, deltaH = editOverlay.GetSizeDelta(pt,previous, out deltaW);
+							editOverlay.PerformSizeChange(deltaW,deltaH);
 						}
 						else
 						{
@@ -101,10 +101,10 @@ namespace DorviTro.Data.Imaging.Renderer
 			} 
 			else if(IsOverlayEdit) 
 			{// Test overlay for handle
-				// GetHandleSize returns delta and passes the handle size through the out
+				// GetHandleSize returns handleHeight and passes handleWidth through the out
 				// parameter.
-				double handleSize,delta = this.GetHandleSize(out handleSize);
-				switch(editOverlay.HandleType(pt, delta, handleSize)) 
+				double handleWidth,handleHeight = this.GetHandleSize(out handleWidth);
+				switch(editOverlay.HandleType(pt, handleHeight, handleWidth)) 
 				{
 					case VO.HandleTypes.None:
 						break;
@@ -201,10 +201,10 @@ namespace DorviTro.Data.Imaging.Renderer
 
 				if(IsOverlayEdit) 
 				{
-					double handleSize;
-					double delta = this.GetHandleSize(out handleSize);
+					double handleWidth;
+					double handleHeight = this.GetHandleSize(out handleWidth);
 					// A handle hit keeps the selection and leaves the mouse drag to MouseMove.
-					if(editOverlay.HasHandlePoint(pt, delta, handleSize)) 	
+					if(editOverlay.HasHandlePoint(pt, handleHeight, handleWidth)) 	
 					{
 						return;
 					}
@@ -347,7 +347,6 @@ namespace DorviTro.Data.Imaging.Renderer
 					view.Invoke(new EventHandler<OverlayControlEventArgs>(((IOverlayControl)this).Perform),new object[] {sender, e});
 					return;
 				}
-				VO.Base2DOverlay<TOverlay,TDrawArgs> overlay = editOverlay;
 				if(editOverlay != null) 
 				{
 					switch(e.EditMode) 
@@ -361,7 +360,7 @@ namespace DorviTro.Data.Imaging.Renderer
 							editOverlay.PerformRotationChange(e.Dx);
 							break;
 						case (EditModes.Resize):
-							overlay.PerformSizeChange((int)e.Dx,(int)e.Dy);
+							editOverlay.PerformSizeChange((int)e.Dx,(int)e.Dy);
 							break;
 					}
 				}

@@ -52,8 +52,8 @@ namespace DorviTro.Data.Imaging.Renderer {
             return pointF;
         }
 
-        protected void FillArray(PointF e) {
-            this.pointF.Add(e);
+        protected void FillArray(PointF point) {
+            this.pointF.Add(point);
         }
 
         protected void addFirstPoint(float x, float y) {

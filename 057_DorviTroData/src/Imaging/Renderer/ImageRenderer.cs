@@ -82,7 +82,7 @@ namespace DorviTro.Data.Imaging.Renderer {
             string info = string.Empty;
             Image img = Image;
             if (img != null && img.Width > pt.X && img.Height > pt.Y) {
-                object[] array = img.GetPixel((int)pt.X, (int)pt.Y);
+                object[] array = img.GetPixel(pt.X, pt.Y);
                 System.Text.StringBuilder strBuilder = new System.Text.StringBuilder(info, info.Length + 256);
                 strBuilder.Append(" {");
                 int length = array.Length;
@@ -111,7 +111,7 @@ namespace DorviTro.Data.Imaging.Renderer {
             var returnPoint = new Point(-1, -1);
             Image img = Image;
             if(img != null && img.Width > pt.X && img.Height > pt.Y) {
-                var arrayOfObjects = img.GetPixel((int)pt.X, (int)pt.Y);
+                var arrayOfObjects = img.GetPixel(pt.X, pt.Y);
                 // Should return an Int-point
                 if(arrayOfObjects.Length == 2) {
                     returnPoint.X = (int)arrayOfObjects[0];
