@@ -110,16 +110,16 @@ namespace DorviTro.Core.Parameters
         /// <summary>
         /// Gets the name by value with the specified name.
         /// </summary>
-        /// <param name="name">The name.</param>
+        /// <param name="value">The value.</param>
         /// <returns>Value name if exist or null.</returns>
-        public string GetNameByValue(string name)
+        public string GetNameByValue(string value)
         {
             foreach (KeyValuePair<string, object> p in parameters)
             {
                 if (p.Value.GetType().IsClass)
                 {
                     string v = p.Value as string;
-                    if ((v != null) && String.Compare(v, name, true) == 0)
+                    if ((v != null) && String.Compare(v, value, true) == 0)
                     {
                         return p.Key;
                     }

@@ -237,12 +237,12 @@ namespace DorviTro.Core.Processing
 			{
 				// Tasks are taken in the order they were added. InUse is never reset, so each task
 				// runs at most once.
-				MarkedTask task = taskList.FirstOrDefault(x => x.InUse == false);
-				if (task == null)
+				MarkedTask markedTask = taskList.FirstOrDefault(x => x.InUse == false);
+				if (markedTask == null)
 					return null;
 
-				task.InUse = true;
-				return task.Task;
+				markedTask.InUse = true;
+				return markedTask.Task;
 			}
 		}
 		#endregion thread calls

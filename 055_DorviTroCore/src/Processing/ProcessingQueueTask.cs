@@ -116,17 +116,16 @@ namespace DorviTro.Core.Processing
                 }
 
                 // Execute the task outside the lock
-                var taskToExecute = task;
                 // The queue owns each dequeued task and disposes it after Execute, even when
                 // Execute throws; a null task is allowed by using.
-                using (taskToExecute)
+                using (task)
                 {
-                    if (taskToExecute != null)
+                    if (task != null)
                     {
                         try
                         {
                             //execute task.
-                            taskToExecute.Execute();
+                            task.Execute();
 
                         }
                         catch (Exception ex)

@@ -165,10 +165,10 @@ namespace DorviTro.Core.Windows.Forms
       Rectangle rect = ClientRectangle;
 
       float width = 0F, height = 0F;
-      float w = 0F;
+      float stepX = 0F;
       float h = 0F;
-      float oy = 0F;
-      float oh = 0F;
+      float originY = 0F;
+      float stepY = 0F;
 
       Color[] clFg = null;
       Color[] clBg = null;
@@ -193,14 +193,14 @@ namespace DorviTro.Core.Windows.Forms
         case Directions.Vertical:
           width = rect.Width;
           height = (float)rect.Height / (float)clFg.Length;
-          oh = height;
-          oy = rect.Height - oh;
+          stepY = height;
+          originY = rect.Height - stepY;
           break;
 
         case Directions.Horizontal:
           width = (float)rect.Width / (float)clFg.Length;
           height = rect.Height;
-          w = width;
+          stepX = width;
           break;
       }
 
@@ -208,8 +208,8 @@ namespace DorviTro.Core.Windows.Forms
       {
         using (var br = new SolidBrush((i > intAmplitude) ? clBg[i] : clFg[i]))
         {
-          float x = (i * w);
-          float y = (oy - i * oh);
+          float x = (i * stepX);
+          float y = (originY - i * stepY);
           RectangleF local = new RectangleF(x, y, width, height);
           // Shrinking each cell by 1 px per side leaves a gap between bars.
           local.Inflate(-1F, -1F);

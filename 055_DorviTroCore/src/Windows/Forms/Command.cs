@@ -336,12 +336,12 @@ namespace DorviTro.Core.Windows.Forms
 
 			lock (Command.commands)
 			{
-				Command previousBinding;
+				Command previousCommand;
 				// An object bound to another command is moved. That command's handler is removed
 				// first, so only one command reacts to the object.
-				if (Command.commands.TryGetValue(obj, out previousBinding) && previousBinding != this)
+				if (Command.commands.TryGetValue(obj, out previousCommand) && previousCommand != this)
 				{
-					previousBinding.Unbind(obj);
+					previousCommand.Unbind(obj);
 				}
 
 				CommandBinding associatedBinding = CommandBinding.GetCommandBinding(obj);

@@ -65,13 +65,13 @@ namespace DorviTro.Core.Windows.Forms
           throw new Win32Exception(Marshal.GetLastWin32Error());
         }
 
-        int n = Api.ChoosePixelFormat(m_hDC, ref pfd); // Choose a valid pixal format
-        if (n == 0)
+        int pixelFormat = Api.ChoosePixelFormat(m_hDC, ref pfd); // Choose a valid pixal format
+        if (pixelFormat == 0)
         {
           throw new Win32Exception(Marshal.GetLastWin32Error());
         }
 
-        if (Api.SetPixelFormat(m_hDC, n, ref pfd) == 0) // Set the pixal format
+        if (Api.SetPixelFormat(m_hDC, pixelFormat, ref pfd) == 0) // Set the pixal format
         {
           throw new Win32Exception(Marshal.GetLastWin32Error());
         }
@@ -473,10 +473,10 @@ namespace DorviTro.Core.Windows.Forms
       }
       else
       {
-        double a = Math.Abs(AngleX);
+        double absAngleX = Math.Abs(AngleX);
         // Between 90 and 270 degrees about X the scene is upside down, so horizontal drag is
         // inverted to follow the cursor.
-        if (90 < a && a < 270)
+        if (90 < absAngleX && absAngleX < 270)
         {
           dShiftDY = -dShiftDY;
         }
