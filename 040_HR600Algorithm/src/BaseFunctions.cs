@@ -62,8 +62,8 @@ namespace HR600Algorithm
             CvSize size = image.Size;
 
             // The side length is the diagonal rounded up, so 300x400 gives 500.
-            double widthX2 = Math.Sqrt(size.Height * size.Height + size.Width * size.Width);
-            int intOfWidth = (int)Math.Ceiling(widthX2);
+            double diagonal = Math.Sqrt(size.Height * size.Height + size.Width * size.Width);
+            int intOfWidth = (int)Math.Ceiling(diagonal);
 
             IplImage dst = new IplImage(new CvSize(intOfWidth,intOfWidth), image.Depth, image.NChannels);
 
@@ -1161,8 +1161,7 @@ namespace HR600Algorithm
 
                     for (int k = 0; k < lineCandidates.Count; k++)
                     {
-                        CvScalar s = new CvScalar(lineCandidates[k].X, lineCandidates[k].Y);
-                        points.Set2D(0, k, s);
+                        points.Set2D(0, k, new CvScalar(lineCandidates[k].X, lineCandidates[k].Y));
                     }
 
                     // do the line fitting
@@ -1245,9 +1244,8 @@ namespace HR600Algorithm
 
                 for (int j = 0; j < i; j++)
                 {
-                    CvPoint2D32f n = points[j];
                     // Duplicate points give a distance of 0 and pull the mean down.
-                    float d = SquareDistance(pin, n);
+                    float d = SquareDistance(pin, points[j]);
 
                     if (d < dist1)
                     {
@@ -1262,8 +1260,7 @@ namespace HR600Algorithm
 
                 for (int j = i + 1; j < points.Count; j++)
                 {
-                    CvPoint2D32f n = points[j];
-                    float d = SquareDistance(pin, n);
+                    float d = SquareDistance(pin, points[j]);
 
                     if (d < dist1)
                     {
@@ -1403,20 +1400,20 @@ namespace HR600Algorithm
 
         public static float Median(List<float> xs)
         {
-            var s = xs.OrderBy(x => x).ToList();
-            double i = (s.Count - 1) / 2.0;
+            var sorted = xs.OrderBy(x => x).ToList();
+            double i = (sorted.Count - 1) / 2.0;
             // For an even count the two middle values are averaged, so [1,2,3,4] gives 2.5; for an
             // odd count both indices hit the same value. An empty list throws.
-            return (s[(int)i] + s[(int)(i + 0.5)]) / 2.0f;
+            return (sorted[(int)i] + sorted[(int)(i + 0.5)]) / 2.0f;
         }
 
         public static double Median(List<double> xs)
         {
-            var s = xs.OrderBy(x => x).ToList();
-            double i = (s.Count - 1) / 2.0;
+            var sorted = xs.OrderBy(x => x).ToList();
+            double i = (sorted.Count - 1) / 2.0;
             // For an even count the two middle values are averaged; for an odd count both indices
             // hit the same value. An empty list throws.
-            return (s[(int)i] + s[(int)(i + 0.5)]) / 2.0;
+            return (sorted[(int)i] + sorted[(int)(i + 0.5)]) / 2.0;
         }
 
         #region OpenCV Debug
@@ -1443,12 +1440,12 @@ namespace HR600Algorithm
 
             // The channels come out in the order blue, green, red.
             IplImage[] splitImages = image.Clone().Split(); //Blue, Green, Red
-            IplImage temp = CreateBlackImage(image.Size);
+            IplImage weightedDifference = CreateBlackImage(image.Size);
             // Computes 2·red − green into an 8-bit single-channel image, saturated to 0..255. For
             // example, R 100 with G 150 gives 50, and R 50 with G 200 gives 0. The input must be
             // 8-bit so AddWeighted sees matching types.
-            Cv.AddWeighted(splitImages[2], 2, splitImages[1], -1, 0, temp);
-            return ConvertToColorImage(temp);
+            Cv.AddWeighted(splitImages[2], 2, splitImages[1], -1, 0, weightedDifference);
+            return ConvertToColorImage(weightedDifference);
         }
 
 

@@ -633,11 +633,11 @@ namespace HR600Algorithm
 
                         // A negative ROI origin is taken as 0 when the centre is shifted back into
                         // full image coordinates.
-                        Int32 center_x = roiBounds.X < 0 ? 0 : roiBounds.X;
-                        Int32 center_y = roiBounds.Y < 0 ? 0 : roiBounds.Y;
+                        Int32 roiOriginX = roiBounds.X < 0 ? 0 : roiBounds.X;
+                        Int32 roiOriginY = roiBounds.Y < 0 ? 0 : roiBounds.Y;
 
 
-                        if (centerRoi != null) centerRoi = centerRoi + new CvPoint2D32f(center_x, center_y);
+                        if (centerRoi != null) centerRoi = centerRoi + new CvPoint2D32f(roiOriginX, roiOriginY);
                         centers.Add(centerRoi);
 
                         if (parameters.CreateOutputDisplay)
@@ -852,12 +852,12 @@ namespace HR600Algorithm
                         List<CvPoint> left = new List<CvPoint>();
                         List<CvPoint> back = new List<CvPoint>();
 
-                        CvPoint[] convMa = c.ToArray();
-                        List<CvPoint> ConvLi = new List<CvPoint>();
+                        CvPoint[] contourPoints = c.ToArray();
+                        List<CvPoint> centeredPoints = new List<CvPoint>();
 
-                        for (int ii = 0; ii < convMa.Length; ii++)
+                        for (int ii = 0; ii < contourPoints.Length; ii++)
                         {
-                            ConvLi.Add(convMa[ii] - new CvPoint(cx, cy));
+                            centeredPoints.Add(contourPoints[ii] - new CvPoint(cx, cy));
                         }
 
 
@@ -865,21 +865,21 @@ namespace HR600Algorithm
                         // slope within each quadrant. This orders the polygon around the centroid
                         // before area, circularity and ellipse fitting. Points on an axis fall
                         // into left, back or right according to the > 0 tests.
-                        for (int i = 0; i < ConvLi.Count; i++)
+                        for (int i = 0; i < centeredPoints.Count; i++)
                         {
-                            if (ConvLi[i].X > 0)
+                            if (centeredPoints[i].X > 0)
                             {
-                                if (ConvLi[i].Y > 0)
-                                    front.Add(ConvLi[i]);
+                                if (centeredPoints[i].Y > 0)
+                                    front.Add(centeredPoints[i]);
                                 else
-                                    right.Add(ConvLi[i]);
+                                    right.Add(centeredPoints[i]);
                             }
                             else
                             {
-                                if (ConvLi[i].Y > 0)
-                                    left.Add(ConvLi[i]);
+                                if (centeredPoints[i].Y > 0)
+                                    left.Add(centeredPoints[i]);
                                 else
-                                    back.Add(ConvLi[i]);
+                                    back.Add(centeredPoints[i]);
                             }
                         }
 
@@ -940,11 +940,11 @@ namespace HR600Algorithm
                             convSeq.PushFront(front[i] + new CvPoint(cx, cy));
                         }
 
-                        convMa = convSeq.ToArray();
+                        contourPoints = convSeq.ToArray();
 
                         // FitEllipse2 needs at least five points. Polygons with fewer than six are
                         // skipped before any of the area checks.
-                        if (convMa.Length >= 6)
+                        if (contourPoints.Length >= 6)
                         {
                             double area = Math.Abs(convSeq.ContourArea());
                             // Area limits are given in unscaled pixels and grow with the square of

@@ -225,12 +225,11 @@ namespace HR600Algorithm
 
             foreach (var ellipse in foundEllipses)
             {
-                CvBox2D e = ellipse;
-                double circularity = CalculateEllipseCircularity(e.Size.Width, e.Size.Height);
+                double circularity = CalculateEllipseCircularity(ellipse.Size.Width, ellipse.Size.Height);
                 if (circularity < minCircularity)
                 {
                     minCircularity = circularity;
-                    picker = e;
+                    picker = ellipse;
                 }
             }
 

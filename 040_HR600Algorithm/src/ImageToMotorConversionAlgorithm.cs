@@ -605,7 +605,7 @@ namespace HR600Algorithm
         private void CalculateMeanDistancesXYWithOutlierElimination()
         {
             List<double> listDistanceX = new List<double>();
-            double squareSum = 0.0;
+            double distanceSumX = 0.0;
             int numberOfValidDistancesX = 0;
             for (int i = 0; i < parameters.NumberOfGridPositionsX; i++)
             {
@@ -628,18 +628,18 @@ namespace HR600Algorithm
             int boundValuesX = listDistanceX.Count / 10;
             for (int k = boundValuesX; k < listDistanceX.Count - boundValuesX; k++)
             {
-                squareSum += listDistanceX[k];
+                distanceSumX += listDistanceX[k];
                 numberOfValidDistancesX++;
             }
 
             // Despite the field name, this holds a mean of plain Euclidean distances, which is
             // what CheckDistance compares against. With no valid pairs it is 0/0 = NaN, and
             // CheckDistance then fails every pair that uses this mean.
-            this.meanSquareDistanceX = squareSum / numberOfValidDistancesX;
+            this.meanSquareDistanceX = distanceSumX / numberOfValidDistancesX;
 
             //-------------------------------------------------------------------------------
             List<double> listDistanceY = new List<double>();
-            double squareSumCopyY = 0.0;
+            double distanceSumY = 0.0;
             int numberOfValidDistancesY = 0;
             for (int j = 0; j < parameters.NumberOfGridPositionsY; j++)
             {
@@ -662,11 +662,11 @@ namespace HR600Algorithm
             int boundValuesY = listDistanceY.Count / 10;
             for (int k = boundValuesY; k < listDistanceY.Count - boundValuesY; k++)
             {
-                squareSumCopyY += listDistanceY[k];
+                distanceSumY += listDistanceY[k];
                 numberOfValidDistancesY++;
             }
 
-            this.meanSquareDistanceY = squareSumCopyY / numberOfValidDistancesY;
+            this.meanSquareDistanceY = distanceSumY / numberOfValidDistancesY;
         }
 
         /// <summary>
@@ -966,14 +966,14 @@ namespace HR600Algorithm
             // Cool way of calculating distance in image coordinates: averaging two different distances between points
             CvPoint2D32f left = this.triangles[0, 1];
             CvPoint2D32f right = this.triangles[0, 2];
-            double squareDist = BaseFunctions.Distance(left, right);
+            double leftRightDistance = BaseFunctions.Distance(left, right);
 
             CvPoint2D32f lower = this.triangles[1, 0];
             CvPoint2D32f upper = this.triangles[1, 1];
-            double squareDist2 = BaseFunctions.Distance(lower, upper);
+            double lowerUpperDistance = BaseFunctions.Distance(lower, upper);
 
-            // squareDist and squareDist2 hold plain distances, so this is their plain average.
-            double distanceImageY = (squareDist + squareDist2) * 0.5;
+            // This is the plain average of the two distances.
+            double distanceImageY = (leftRightDistance + lowerUpperDistance) * 0.5;
 
             // The result is in motor units per image unit. Example: a motor Y difference of 2000
             // over image distances of 20 and 22 gives 2000 / 21 ≈ 95.2. Coinciding image points
@@ -1126,13 +1126,13 @@ namespace HR600Algorithm
                     return i;
                 }
 
-                interpolationResult x;
-                x.triangleIndex = i;
-                x.lambda1 = l1;
-                x.lambda2 = l2;
-                x.lambda3 = l3;
+                interpolationResult candidate;
+                candidate.triangleIndex = i;
+                candidate.lambda1 = l1;
+                candidate.lambda2 = l2;
+                candidate.lambda3 = l3;
 
-                data.Add(x);
+                data.Add(candidate);
             }
 
             // The lambdas seem to be too large, so try to find a triangle that minimizes the error measure

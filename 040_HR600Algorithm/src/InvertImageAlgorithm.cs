@@ -80,11 +80,11 @@ namespace HR600Algorithm
         {
             // Each pixel becomes 255 minus its value, e.g. 200 becomes 55, so the full range is
             // inverted only for 8-bit images.
-            IplImage C = new IplImage(image.Size, image.Depth, image.NChannels);
-            C.Set(new CvScalar(255, 255, 255));
+            IplImage whiteImage = new IplImage(image.Size, image.Depth, image.NChannels);
+            whiteImage.Set(new CvScalar(255, 255, 255));
 
             IplImage out_image = new IplImage(image.Size, image.Depth, image.NChannels);
-            C.Sub(image, out_image);
+            whiteImage.Sub(image, out_image);
             return out_image;
         }
 

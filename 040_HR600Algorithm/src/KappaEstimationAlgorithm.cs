@@ -265,8 +265,7 @@ namespace HR600Algorithm
                 mat_points32f = new CvMat(1, numberOfPointsInLine, MatrixType.F32C2);
                 for (int j = 0; j < numberOfPointsInLine; j++)
                 {
-                    CvScalar point = new CvScalar(lines[i][j].X, lines[i][j].Y);
-                    mat_points32f.Set2D(0, j, point);
+                    mat_points32f.Set2D(0, j, new CvScalar(lines[i][j].X, lines[i][j].Y));
                 }
                 // FitLine is called on a one-row, two-channel 32-bit float matrix, so the points
                 // are narrowed to float. DistanceType.Fair weights distant points less than least
@@ -931,7 +930,7 @@ namespace HR600Algorithm
             int numberOfGradedLines = 3;
             byte colorChange = 255;
             colorChange *= Convert.ToByte(numberOfGradedLines / numberOfLines);
-            bool color = true;
+            bool currentColorIsBlue = true;
             CvColor currentColor = colorBlue;
 
             // Draws only every third line (0, 3, 6, ...) together with its fit.
@@ -979,17 +978,17 @@ namespace HR600Algorithm
 
                 img.Line(startX, startY, endX, endY, currentColor);
 
-                if (color == true) // If the color is currently blue
+                if (currentColorIsBlue == true) // If the color is currently blue
                 {
                     colorBlue.B += colorChange;
                     currentColor = colorPurple;
-                    color = false;
+                    currentColorIsBlue = false;
                 }
                 else
                 {
                     colorPurple.G += colorChange;
                     currentColor = colorBlue;
-                    color = true;
+                    currentColorIsBlue = true;
                 }
             } // end for every line
         }

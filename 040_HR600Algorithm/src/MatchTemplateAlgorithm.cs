@@ -339,10 +339,10 @@ namespace HR600Algorithm
         /// </summary>
         private void PaintBorderAroundRoiBlack()
         {
-            IplImage blackImage = new IplImage(_targetImage.Size, BitDepth.U8, 1);
-            blackImage.Set(new CvScalar(255));
-            blackImage.Rectangle(BlackRoi, new CvScalar(0), -1);
-            _targetImage.Set(new CvScalar(0, 0, 0), blackImage);
+            IplImage mask = new IplImage(_targetImage.Size, BitDepth.U8, 1);
+            mask.Set(new CvScalar(255));
+            mask.Rectangle(BlackRoi, new CvScalar(0), -1);
+            _targetImage.Set(new CvScalar(0, 0, 0), mask);
         }
 
         private void SetTargetRoi()
@@ -360,10 +360,10 @@ namespace HR600Algorithm
             }
 
             // black everything outside ROI
-            IplImage blackImage = new IplImage(_targetImage.Size, BitDepth.U8, 1);
-            blackImage.Set(new CvScalar(255));
-            blackImage.Rectangle(TargetRoi, new CvScalar(0), -1);
-            _targetImage.Set(new CvScalar(0), blackImage);
+            IplImage mask = new IplImage(_targetImage.Size, BitDepth.U8, 1);
+            mask.Set(new CvScalar(255));
+            mask.Rectangle(TargetRoi, new CvScalar(0), -1);
+            _targetImage.Set(new CvScalar(0), mask);
 
             // The ROI is widened by the shortfall on each side and clipped to the image. For
             // example, a 40x40 ROI at (100,100) with a diameter of 54 has a shortfall of 14,
@@ -401,16 +401,16 @@ namespace HR600Algorithm
 
             int halfWidth = roiWidth / 2;
 
-            int templateCenterX = _targetImage.Width / 2 - halfWidth;
-            int templateCenterY = _targetImage.Height / 2 - halfWidth;
+            int roiLeft = _targetImage.Width / 2 - halfWidth;
+            int roiTop = _targetImage.Height / 2 - halfWidth;
 
-            int roiMaxX = _targetImage.Width - 1 - templateCenterX;
-            int roiMaxY = _targetImage.Height - 1 - templateCenterY;
+            int roiMaxX = _targetImage.Width - 1 - roiLeft;
+            int roiMaxY = _targetImage.Height - 1 - roiTop;
 
             var roi = new CvRect
                           {
-                              X = Math.Max(0, templateCenterX),
-                              Y = Math.Max(0, templateCenterY),
+                              X = Math.Max(0, roiLeft),
+                              Y = Math.Max(0, roiTop),
                               Width = Math.Min(roiMaxX, roiWidth),
                               Height = Math.Min(roiMaxY, roiWidth)
                           };
@@ -832,8 +832,8 @@ namespace HR600Algorithm
             {
                 // Only the sweep rotation is added, because the component image was rotated by the
                 // same total angle.
-                CvBox2D boxTmp = new CvBox2D(componentBox.Center, componentBox.Size, componentBox.Angle + additionalRotation);
-                CvRect rect = BaseFunctions.AABBfromOBB(boxTmp);
+                CvBox2D rotatedBox = new CvBox2D(componentBox.Center, componentBox.Size, componentBox.Angle + additionalRotation);
+                CvRect rect = BaseFunctions.AABBfromOBB(rotatedBox);
                 rotatedSubComponent = GetRectSubImage(rotatedComponent, rect, subRegionGrowValue);
             }
 
@@ -866,13 +866,13 @@ namespace HR600Algorithm
         {
             float templateCenterInWidth = template.Width * 0.5f;
             float templateCenterInHeight = template.Height * 0.5f;
-            CvPoint2D32f ptCenterCorrectionCamera2;
+            CvPoint2D32f center;
             // Converts the top-left match position to the template center. For example, (120,80)
             // with a 60x40 template gives (150,100).
-            ptCenterCorrectionCamera2.X = resultLocation.X + templateCenterInWidth;
-            ptCenterCorrectionCamera2.Y = resultLocation.Y + templateCenterInHeight;
+            center.X = resultLocation.X + templateCenterInWidth;
+            center.Y = resultLocation.Y + templateCenterInHeight;
 
-            return ptCenterCorrectionCamera2;
+            return center;
         }
 
 

@@ -352,7 +352,7 @@ namespace HR600Algorithm
                 }
                 set
                 {
-                    Data.Inputs[DataNames.InputComponentOBB].Item = (object)value;
+                    Data.Inputs[DataNames.InputComponentOBB].Item = value;
                 }
             }
 
@@ -367,7 +367,7 @@ namespace HR600Algorithm
                 }
                 private set
                 {
-                    Data.Outputs[DataNames.OutputTranslationX].Item = (object)value;
+                    Data.Outputs[DataNames.OutputTranslationX].Item = value;
                 }
             }
 
@@ -379,7 +379,7 @@ namespace HR600Algorithm
                 }
                 private set
                 {
-                    Data.Outputs[DataNames.OutputTranslationY].Item = (object)value;
+                    Data.Outputs[DataNames.OutputTranslationY].Item = value;
                 }
             }
 
@@ -391,7 +391,7 @@ namespace HR600Algorithm
                 }
                 private set
                 {
-                    Data.Outputs[DataNames.OutputRotation].Item = (object)value;
+                    Data.Outputs[DataNames.OutputRotation].Item = value;
                 }
             }
 
@@ -403,7 +403,7 @@ namespace HR600Algorithm
                 }
                 private set
                 {
-                    Data.Outputs[DataNames.OutputMatchingSucceeded].Item = (object)value;
+                    Data.Outputs[DataNames.OutputMatchingSucceeded].Item = value;
                 }
             }
 
@@ -415,7 +415,7 @@ namespace HR600Algorithm
                 }
                 private set
                 {
-                    Data.Outputs[DataNames.OutputComponentImage].Item = (object)value;
+                    Data.Outputs[DataNames.OutputComponentImage].Item = value;
                 }
             }
 
@@ -607,18 +607,18 @@ namespace HR600Algorithm
                     targetImage.Set(new CvScalar(0x00), mask);
 
                     // calculate the difference
-                    int heightDifference = Math.Max(diagonal - targetRoi.Width, 0);
-                    int widthDifference = Math.Max(diagonal - targetRoi.Height, 0);
+                    int widthDifference = Math.Max(diagonal - targetRoi.Width, 0);
+                    int heightDifference = Math.Max(diagonal - targetRoi.Height, 0);
 
                     // calculate the new x and y - take care of the image boundaries
-                    int newX = Math.Max(targetRoi.X - heightDifference, 0);
-                    int newY = Math.Max(targetRoi.Y - heightDifference, 0);
+                    int newX = Math.Max(targetRoi.X - widthDifference, 0);
+                    int newY = Math.Max(targetRoi.Y - widthDifference, 0);
 
                     // calculate the new height and width
-                    int newHeight = Math.Min(diagonal + heightDifference, targetImage.Width - 1);
-                    int newWidth = Math.Min(diagonal + widthDifference, targetImage.Height - 1);
+                    int newWidth = Math.Min(diagonal + widthDifference, targetImage.Width - 1);
+                    int newHeight = Math.Min(diagonal + heightDifference, targetImage.Height - 1);
 
-                    targetRoi = new CvRect(newX, newY, newHeight, newWidth);
+                    targetRoi = new CvRect(newX, newY, newWidth, newHeight);
                     targetImage.SetROI(targetRoi);
                 }
             }
@@ -1146,30 +1146,30 @@ namespace HR600Algorithm
                 // match the template against the target
                 target.MatchTemplate(template, resultImage, matchingMethod);
 
-                double dummy1;
-                CvPoint dummy2;
+                double minValue;
+                CvPoint minLocation;
 
                 // The out arguments are, in order, the min value, max value, min location and max
                 // location.
-                resultImage.MinMaxLoc(out dummy1, out maxValue, out dummy2, out maxLocation);
+                resultImage.MinMaxLoc(out minValue, out maxValue, out minLocation, out maxLocation);
 
-                if (dummy1 < 0 || maxValue < 0)
+                if (minValue < 0 || maxValue < 0)
                 {
                     // Shifts the whole result so its minimum becomes 0: min -0.4 and max 0.9
                     // become 0 and 1.3. Locations do not move, and the values reported are
                     // taken back to the unshifted scale so angles stay comparable.
-                    double absoluteMinus = -Math.Min(dummy1, maxValue);
+                    double absoluteMinus = -Math.Min(minValue, maxValue);
                     resultImage.AddS(new CvScalar(absoluteMinus), resultImage);
-                    resultImage.MinMaxLoc(out dummy1, out maxValue, out dummy2, out maxLocation);
-                    dummy1 -= absoluteMinus;
+                    resultImage.MinMaxLoc(out minValue, out maxValue, out minLocation, out maxLocation);
+                    minValue -= absoluteMinus;
                     maxValue -= absoluteMinus;
                 }
 
                 if (matchingMethod == MatchTemplateMethod.SqDiffNormed || matchingMethod == MatchTemplateMethod.SqDiff)
                 {
                     // SqDiff and SqDiffNormed select the best result at the minimum position
-                    maxValue = dummy1;
-                    maxLocation = dummy2;
+                    maxValue = minValue;
+                    maxLocation = minLocation;
                 }
 
                 // convert from the matching roi coordinate system to the target image coordinate system
@@ -1236,9 +1236,9 @@ namespace HR600Algorithm
                 // calculate the roi to clip from template image
                 int trX = x0 - targetRoi.Width / 2 - 2;
                 int trY = y0 - targetRoi.Height / 2 - 2;
-                int trH = targetRoi.Width - 4;
-                int trW = targetRoi.Height - 4;
-                CvRect myTargetRoi = new CvRect(trX, trY, trH, trW);
+                int trW = targetRoi.Width - 4;
+                int trH = targetRoi.Height - 4;
+                CvRect myTargetRoi = new CvRect(trX, trY, trW, trH);
 
                 return img.GetSubImage(myTargetRoi);
             }

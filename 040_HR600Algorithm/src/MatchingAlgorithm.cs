@@ -120,13 +120,13 @@ namespace HR600Algorithm
             var pindetectorinput = new DetectPinsByShapeAlgorithm();
             var pindetectortarget = new DetectPinsByShapeAlgorithm();
 
-            var tempmatching = new MatchTemplateAlgorithm();
+            var templatematching = new MatchTemplateAlgorithm();
             var pinmodelmatching = new MatchingPinmodelAlgorithm();
 
             pindetectortarget.SaveResultImages = this.SaveResultImages;
             pindetectorinput.SaveResultImages = this.SaveResultImages;
 
-            tempmatching.SaveTestImages = this.SaveResultImages;
+            templatematching.SaveTestImages = this.SaveResultImages;
 
             pinmodelmatching.SaveResultImages = this.SaveResultImages;
 
@@ -156,28 +156,28 @@ namespace HR600Algorithm
                 var compMaskContour = this.GetBoundingBox(filledCompMask);
 
                 // set component obb
-                tempmatching.InputComponentOBB = compMaskContour;
+                templatematching.InputComponentOBB = compMaskContour;
 
                 // setup images
-                tempmatching.InputComponentImage = pindetectorinput.OutputSegmentedCirclesImage;
-                tempmatching.InputTargetImage = pindetectortarget.OutputSegmentedCirclesImage;
+                templatematching.InputComponentImage = pindetectorinput.OutputSegmentedCirclesImage;
+                templatematching.InputTargetImage = pindetectortarget.OutputSegmentedCirclesImage;
 
                 // These debug images are written whatever SaveResultImages holds.
-                BaseFunctions.WriteIplImagetoTmp(tempmatching.InputComponentImage, "inputcomponent");
-                BaseFunctions.WriteIplImagetoTmp(tempmatching.InputTargetImage, "inputtarget");
+                BaseFunctions.WriteIplImagetoTmp(templatematching.InputComponentImage, "inputcomponent");
+                BaseFunctions.WriteIplImagetoTmp(templatematching.InputTargetImage, "inputtarget");
                 BaseFunctions.WriteIplImagetoTmp(compMask, "inputoob");
 
                 // set roi
-                tempmatching.TargetRoi = this.InputTargetRoi;
+                templatematching.TargetRoi = this.InputTargetRoi;
 
 
                 // dont set multithreading true
-                tempmatching.Parameters.UseMultiThreading = false;
-                tempmatching.Execute();
+                templatematching.Parameters.UseMultiThreading = false;
+                templatematching.Execute();
 
                 // In this branch no translation, rotation or scaling is produced here; the overlay
                 // image is the only output.
-                this.OutputOverlayImage = tempmatching.PositioningImage;
+                this.OutputOverlayImage = templatematching.PositioningImage;
 
                 return;
             }

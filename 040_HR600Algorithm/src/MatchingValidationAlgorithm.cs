@@ -335,11 +335,11 @@ namespace HR600Algorithm
             Int32[] differences = BaseFunctions.Subtract(InputPinNumbers, InputPadNumbers);
             BaseFunctions.Abs(ref differences);
 
-            int stussesInFront = BaseFunctions.Sum(differences);
+            int summedNumberDifference = BaseFunctions.Sum(differences);
             // The int sum is promoted to double, so there is no integer truncation. A summed
             // absolute difference of 2 with the default 4 gives 0.5, and sums above the maximum
             // clamp to 0.
-            double numberOrdering = 1 - stussesInFront / parameters.MaxNumberDeviation;
+            double numberOrdering = 1 - summedNumberDifference / parameters.MaxNumberDeviation;
 
             if (numberOrdering < 0)
             {

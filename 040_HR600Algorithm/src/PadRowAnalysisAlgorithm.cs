@@ -364,12 +364,12 @@ namespace HR600Algorithm
                         // calculate distance of points to line u - v
                         // use only points that have a small distance
 
-                        float lambda0, ny, l2;
+                        float lambda0, lambda1, lambda2;
 
                         ImageToMotorConversionAlgorithm.CalculateBarycentricCoordinates(pointsForLines[i],
-                            corners[u], corners[v], initialBox.Center, out lambda0, out ny, out l2);
+                            corners[u], corners[v], initialBox.Center, out lambda0, out lambda1, out lambda2);
 
-                        if (ImageToMotorConversionAlgorithm.CheckBarycentricCoordinates(lambda0, ny, l2))
+                        if (ImageToMotorConversionAlgorithm.CheckBarycentricCoordinates(lambda0, lambda1, lambda2))
                         {
                             pointsToCheck.Add(pointsForLines[i]);
                             usedPoints[i] = true;
@@ -385,9 +385,7 @@ namespace HR600Algorithm
 
                     for (int i = 0; i < pointsToCheck.Count; i++)
                     {
-                        CvScalar point = new CvScalar(pointsToCheck[i].X, pointsToCheck[i].Y);
-
-                        points.Set2D(0, i, point);
+                        points.Set2D(0, i, new CvScalar(pointsToCheck[i].X, pointsToCheck[i].Y));
                     }
 
                     float[] line = new float[4];
@@ -868,19 +866,19 @@ namespace HR600Algorithm
             // score exceeds 0, or maxShift is 0 or less, the result is 0. Example: template {1, 2}
             // against target {0, 1, 2, 0} gives maxShift 2; shift 0 scores 2 and shift 1 scores 5,
             // so 1 is returned.
-            for (int tempShift = 0; tempShift < maxShift; tempShift++)
+            for (int shift = 0; shift < maxShift; shift++)
             {
                 double match = 0;
 
                 for (int i = 0; i < templateProfile.Length; i++)
                 {
-                    match += templateProfile[i] * targetProfile[i + tempShift];
+                    match += templateProfile[i] * targetProfile[i + shift];
                 }
 
                 if (match > maxMatch)
                 {
                     maxMatch = match;
-                    resultShift = tempShift;
+                    resultShift = shift;
                 }
             }
 
@@ -1098,13 +1096,12 @@ namespace HR600Algorithm
             }
             else if (distanceY == 0)
             {
-                // Here ix holds the row (taken from y) and iy the column (taken from x), so the
-                // two reads are horizontal neighbours in the same row.
-                int ix = System.Convert.ToInt32(y);
-                int iy = System.Convert.ToInt32(intX);
+                // The two reads are horizontal neighbours in the same row.
+                int iy = System.Convert.ToInt32(y);
+                int ix = System.Convert.ToInt32(intX);
 
-                double val1 = image.Get2D(ix, iy).Val2;
-                double val2 = image.Get2D(ix, iy + 1).Val2;
+                double val1 = image.Get2D(iy, ix).Val2;
+                double val2 = image.Get2D(iy, ix + 1).Val2;
 
                 return val1 * (1.0 - distanceX) + distanceX * val2;
             }

@@ -885,8 +885,7 @@ namespace HR600Algorithm
             // Paint all contours (without merging or filtering) into one binary image
             foreach (var contourPointArray in listFilteredContours)
             {
-                var cta = new[] { contourPointArray };
-                imgBin.FillPoly(cta, new CvScalar(255));
+                imgBin.FillPoly(new[] { contourPointArray }, new CvScalar(255));
             }
 
             // Determine all polys from this binary image and safe them in a list
@@ -953,13 +952,12 @@ namespace HR600Algorithm
                 abs_grad_x.Copy(gradientImage, mask);
             }
 
-            foreach (var ii in listThreshold)
+            foreach (var thresholdValue in listThreshold)
             {
-                var firstThreshold = ii;
                 if (strMethod == "threshold")
-                    image.Threshold(threshold, firstThreshold, 255, ThresholdType.Binary);
+                    image.Threshold(threshold, thresholdValue, 255, ThresholdType.Binary);
                 if (strMethod == "sobel")
-                    gradientImage.Threshold(threshold, firstThreshold, 255, ThresholdType.Binary);
+                    gradientImage.Threshold(threshold, thresholdValue, 255, ThresholdType.Binary);
                 if (strMethod == "adaptive")
                     image.AdaptiveThreshold(threshold, 255, AdaptiveThresholdType.MeanC, ThresholdType.BinaryInv, 3);
 
@@ -1525,8 +1523,8 @@ namespace HR600Algorithm
                                         break;
 
                                     case ContourFeature.Extent:
-                                        var R = currContour.BoundingRect();
-                                        var rectangleArea = R.Width * R.Height;
+                                        var enclosingRect = currContour.BoundingRect();
+                                        var rectangleArea = enclosingRect.Width * enclosingRect.Height;
                                         var contourArea = currContour.ContourArea();
                                         if (rectangleArea > 0)
                                             val1 = 1.0 * contourArea / rectangleArea;

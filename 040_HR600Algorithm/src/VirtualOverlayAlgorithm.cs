@@ -641,8 +641,7 @@ namespace HR600Algorithm
         public IplImage Transform(IplImage  img)
         {
             IplImage transformed = new IplImage(img.Size, img.Depth, img.NChannels);
-            CvMat affine = GetCompleteTransformationMatrix();
-            img.WarpPerspective(transformed, affine);
+            img.WarpPerspective(transformed, GetCompleteTransformationMatrix());
             return transformed;
         }
 
