@@ -338,10 +338,10 @@ namespace Pridanex.HRSoft.Framework.UI.Utils.Attached
                 {
                     // The window's first visual child is taken as the content root. If there is none
                     // or it is not a FrameworkElement, the window is left as set above.
-                    var grid = VisualTreeHelper.GetChildrenCount(self) > 0
+                    var contentRoot = VisualTreeHelper.GetChildrenCount(self) > 0
                         ? VisualTreeHelper.GetChild(self, 0) as FrameworkElement
                         : null;
-                    if (grid == null)
+                    if (contentRoot == null)
                     {
                         return;
                     }
@@ -353,12 +353,12 @@ namespace Pridanex.HRSoft.Framework.UI.Utils.Attached
                     {
                         // Example: with mode Height and a root ActualHeight of 420, Height becomes
                         // 420 and Width is left unchanged.
-                        self.Height = grid.ActualHeight;
+                        self.Height = contentRoot.ActualHeight;
                     }
 
                     if (sizeToContent == SizeToContent.Width || sizeToContent == SizeToContent.WidthAndHeight)
                     {
-                        self.Width = grid.ActualWidth;
+                        self.Width = contentRoot.ActualWidth;
                     }
 
                     // Applies the mode captured when this change was queued, not the property's

@@ -278,9 +278,7 @@ namespace Pridanex.HRSoft.Framework.UI.Utils.Controls.HeaterConfigurationControl
 
             // Expects a non-null CommandParameter. A name that matches no case falls through the
             // switch and changes nothing.
-            var parameterValue = e.Parameter.ToString();
-
-            switch (parameterValue)
+            switch (e.Parameter.ToString())
             {
                 case "FanRotation":
                     heaterConfigControl.FanRotation--;
@@ -313,9 +311,7 @@ namespace Pridanex.HRSoft.Framework.UI.Utils.Controls.HeaterConfigurationControl
                 return;
             }
 
-            var parameterValue = e.Parameter.ToString();
-
-            switch (parameterValue)
+            switch (e.Parameter.ToString())
             {
                 case "FanRotation":
                     heaterConfigControl.FanRotation++;
@@ -341,9 +337,7 @@ namespace Pridanex.HRSoft.Framework.UI.Utils.Controls.HeaterConfigurationControl
         /// </summary>
         private void CanExcuteDecreaseValueCommand(object sender, CanExecuteRoutedEventArgs e)
         {
-            var parameterValue = e.Parameter.ToString();
-
-            switch (parameterValue)
+            switch (e.Parameter.ToString())
             {
                 case "FanRotation":
                     e.CanExecute = FanRotation > 0;
@@ -375,9 +369,7 @@ namespace Pridanex.HRSoft.Framework.UI.Utils.Controls.HeaterConfigurationControl
         /// </summary>
         private void CanExcuteIncreaseValueCommand(object sender, CanExecuteRoutedEventArgs e)
         {
-            var parameterValue = e.Parameter.ToString();
-
-            switch (parameterValue)
+            switch (e.Parameter.ToString())
             {
                 case "FanRotation":
                     e.CanExecute = FanRotation < 100;

@@ -258,7 +258,7 @@ namespace Pridanex.HRSoft.Framework.UI.Utils.Controls.HighlightableTextBlock {
 
             // An empty highlight is not passed to Split. A separator list with no non-empty
             // strings makes Split break on white space instead.
-            string[] textBlocks = textHighlight.Length == 0
+            string[] textPieces = textHighlight.Length == 0
                 ? new string[] { textSource }
                 : textSource.Split(new string[] { textHighlight }, StringSplitOptions.None);
             // i is the offset in textValue where the current piece starts. For example, "abcXbcY"
@@ -267,7 +267,7 @@ namespace Pridanex.HRSoft.Framework.UI.Utils.Controls.HighlightableTextBlock {
             var i = 0;
 
             // Generate highlight texblocks
-            foreach(var text in textBlocks) {
+            foreach(var text in textPieces) {
                 if(!string.IsNullOrEmpty(text)) {
                     // Empty pieces come from adjacent matches or a match at either end. They add
                     // no plain run but still advance i.

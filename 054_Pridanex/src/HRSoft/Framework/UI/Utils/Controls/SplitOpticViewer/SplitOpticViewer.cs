@@ -109,7 +109,7 @@ namespace Pridanex.HRSoft.Framework.UI.Utils.Controls.SplitOpticViewer
             });
 
         private readonly CenterResizeHelper resizeHelper;
-        private readonly List<Rect> tmpRectList;
+        private readonly List<Rect> selectedRects;
 
         /// <summary>
         /// Centres of the placed rectangles in image coordinates, in placement order. Index 0 is
@@ -187,7 +187,7 @@ namespace Pridanex.HRSoft.Framework.UI.Utils.Controls.SplitOpticViewer
         public SplitOpticViewer()
         {
             this.resizeHelper = new CenterResizeHelper(this.OnRectSizeChanged, 10, true);
-            this.tmpRectList = new List<Rect>();
+            this.selectedRects = new List<Rect>();
             this.Loaded += this.OnLoaded;
             this.Unloaded += this.OnUnloaded;
         }
@@ -462,34 +462,34 @@ namespace Pridanex.HRSoft.Framework.UI.Utils.Controls.SplitOpticViewer
             point.X = point.X - RectSize.Width / 2;
             point.Y = point.Y - RectSize.Height / 2;
             // A fifth placement starts a new set of four.
-            if (this.tmpRectList.Count == 4)
+            if (this.selectedRects.Count == 4)
             {
-                this.tmpRectList.Clear();
+                this.selectedRects.Clear();
             }
 
-            this.tmpRectList.Add(new Rect(point, RectSize));
+            this.selectedRects.Add(new Rect(point, RectSize));
 
-            if (this.tmpRectList.Count > 1)
+            if (this.selectedRects.Count > 1)
             {
                 // The first rectangle could be resized before the second was placed. If its stored
                 // size differs from the second's by more than 0.1, it is rebuilt around its own
                 // centre with the second's size. This keeps all four rectangles equal in size.
-                if (Math.Abs(this.tmpRectList[0].Width - this.tmpRectList[1].Width) > 0.1 || Math.Abs(this.tmpRectList[0].Height - this.tmpRectList[1].Height) > 0.1)
+                if (Math.Abs(this.selectedRects[0].Width - this.selectedRects[1].Width) > 0.1 || Math.Abs(this.selectedRects[0].Height - this.selectedRects[1].Height) > 0.1)
                 {
-                    var newPointCordinates = Center(this.tmpRectList[0]);
-                    newPointCordinates.X -= this.tmpRectList[1].Width / 2;
-                    newPointCordinates.Y -= this.tmpRectList[1].Height / 2;
-                    this.tmpRectList[0] = new Rect(newPointCordinates.X, newPointCordinates.Y, this.tmpRectList[1].Width, this.tmpRectList[1].Height);
+                    var newPointCordinates = Center(this.selectedRects[0]);
+                    newPointCordinates.X -= this.selectedRects[1].Width / 2;
+                    newPointCordinates.Y -= this.selectedRects[1].Height / 2;
+                    this.selectedRects[0] = new Rect(newPointCordinates.X, newPointCordinates.Y, this.selectedRects[1].Width, this.selectedRects[1].Height);
                 }
             }
 
             // The list passed to SelectionCompleted is this same instance, holding top-left-based
             // Rects in image coordinates.
-            if (this.tmpRectList.Count == 4)
+            if (this.selectedRects.Count == 4)
             {
                 if (this.SelectionCompleted != null)
                 {
-                    this.SelectionCompleted.Execute(this.tmpRectList);
+                    this.SelectionCompleted.Execute(this.selectedRects);
                 }
 
                 // Writing the dependency property pushes the current size to a two-way bound
@@ -820,7 +820,7 @@ namespace Pridanex.HRSoft.Framework.UI.Utils.Controls.SplitOpticViewer
             this.placementHelper.Reset();
             this.resizeHelper.Detach();
             this.rectCenterImagePoints.Clear();
-            this.tmpRectList.Clear();
+            this.selectedRects.Clear();
             // A slider value of 1 means the image exactly fits the control. The reset then clears
             // the pan as well.
             this.slider.Value = 1;
