@@ -13,7 +13,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl
 
         /// <summary>
         /// Every field starts at its type's default (false, 0, null, enum value 0) except the lens,
-        /// which starts as SmallLens. Bindings show these values until the first update arrives.
+        /// which starts as Lens25X33. Bindings show these values until the first update arrives.
         /// </summary>
         private ObjectLensType _activeCameraLens = ObjectLensType.Lens25X33;
         private bool _bottomHeaterBoardOperatingMode;

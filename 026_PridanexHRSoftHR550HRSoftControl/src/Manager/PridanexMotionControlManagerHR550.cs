@@ -38,10 +38,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
 
         /// <summary>
         /// 25600 microsteps is the short pre-move made before downward pipette moves. With the
-        /// default fields this equals MicroStepsPipetteForOneMillimeter, i.e. 1 mm. GetPositions
-        /// and MicrometersAllowedToDriveWithComponent also use it as microsteps per millimetre.
-        /// That stays equal to the computed value only while the settings keep 256 microsteps, 200
-        /// pole pairs and a gradient of 2.
+        /// default fields this equals MicroStepsPipetteForOneMillimeter, i.e. 1 mm.
         /// </summary>
         private const int _pipetteDownwardsSteps = 25600;
         #endregion
@@ -779,7 +776,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
 
             // The component delta in steps is converted to micrometres at 25600 steps per
             // millimetre.
-            var deltamikrometer = _pipetteDeltaComponent / (double)_pipetteDownwardsSteps * 1000;
+            var deltamikrometer = _pipetteDeltaComponent / 25600d * 1000;
 
             // Worked: the head is 1,303,794 steps from null, which is 100,000 µm. The pipette is
             // 512,000 steps from null, which is 20,000 µm. A delta of 25,600 steps is 1000 µm. The
@@ -1100,9 +1097,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
             }
             catch (MotionControlException exception)
             {
-                var errorType = (PironexErrorType)exception.ErrorType;
-
-                switch (errorType)
+                switch ((PironexErrorType)exception.ErrorType)
                 {
                     // The far target below is not meant to be reached. The board stops the slow
                     // move on contact and reports it as MotorSettingsNotReady, which is treated as
@@ -1177,9 +1172,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
             }
             catch (MotionControlException exception)
             {
-                var errorType = (PironexErrorType)exception.ErrorType;
-
-                switch (errorType)
+                switch ((PironexErrorType)exception.ErrorType)
                 {
                     // Same contact handling as MovePipetteToContactAsync. Normal max speed is
                     // restored, then the sensor goes off, is set hard, and comes back on.
@@ -1247,17 +1240,17 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
 
             // This is the pipette's distance from its null position in millimetres. The next value
             // is the head–pipette gap in millimetres.
-            var milimererVomNullPunktPipette = currentMicrostepsPipetteFromNull / MicroStepsPipetteForOneMillimeter;
+            var millimetersFromNullPipette = currentMicrostepsPipetteFromNull / MicroStepsPipetteForOneMillimeter;
 
-            var milimeterVomNullPunktHeatingHead =
+            var millimetersFromHeatingHeadToPipette =
                 currentMicrostepsHeatingHeadFromNull * -1 /
                 MicroStepsHeatingHeadForOneMillimeter -
-                milimererVomNullPunktPipette;
+                millimetersFromNullPipette;
 
             var millimeterDropHight = dropHight/1000.0;
             // Positive values move the pipette down. Worked: a 30 mm gap and a 2000 µm drop height
             // give (30 − 2) * 25600 = 716,800 steps.
-            var stepsForMillimeterDropHight = (int) ((milimeterVomNullPunktHeatingHead - millimeterDropHight) *
+            var stepsForMillimeterDropHight = (int) ((millimetersFromHeatingHeadToPipette - millimeterDropHight) *
                                                      MicroStepsPipetteForOneMillimeter);
 
             return
@@ -1731,7 +1724,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
             _globalContactDriveDistanceInMillimeter = GetGlobalContactDriveDistanceInMillimeter();
 
             // Worked: the default 10 mm gives 10 * 25600 = 256,000 microsteps.
-            _globalContactDrivePipetteInMicrostep = _globalContactDriveDistanceInMillimeter * _pipetteDownwardsSteps;
+            _globalContactDrivePipetteInMicrostep = _globalContactDriveDistanceInMillimeter * 25600;
         }
 
         private void InitSettingsInfo()
@@ -1956,8 +1949,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
                 // heating head messages are sent without the check.
                 if (message is StartMotorMessage)
                 {
-                    var checkHeadPermission = await CheckHeatingHeadPermissionAsync().ConfigureAwait(false);
-                    if (!checkHeadPermission)
+                    if (!await CheckHeatingHeadPermissionAsync().ConfigureAwait(false))
                     {
                         return false;
                     }
@@ -2114,8 +2106,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
             }
             catch (MotionControlException exception)
             {
-                var errorType = (PironexErrorType)exception.ErrorType;
-                switch (errorType)
+                switch ((PironexErrorType)exception.ErrorType)
                 {
                     // Both error types let the operator retry the start. Each confirmation starts
                     // the motor again with no limit.

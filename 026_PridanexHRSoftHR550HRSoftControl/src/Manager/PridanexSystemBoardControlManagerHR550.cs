@@ -366,26 +366,26 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
 
             // The flag true selects the pipette values and false the heating head values. The
             // tuple lists the heating head first, then the pipette.
-            var getNozzlePos =
+            var pipettePositions =
                 await this._systemControl.SendMessageAsync<DeviceSetupValueMessage>(
                     new DeviceSetupValueMessage(new Guid(heatingHeadGuid), true)).ConfigureAwait(false);
 
-            var position =
+            var heatingHeadPositions =
                 await this._systemControl.SendMessageAsync<DeviceSetupValueMessage>(
                     new DeviceSetupValueMessage(new Guid(heatingHeadGuid), false)).ConfigureAwait(false);
 
-            if (position == null || getNozzlePos == null)
+            if (heatingHeadPositions == null || pipettePositions == null)
             {
                 return null;
             }
 
             return new Tuple<int, int, int, int, int, int>(
-                position.NullPosition,
-                position.TrayPosition,
-                position.VisionBoxPosition,
-                getNozzlePos.NullPosition,
-                getNozzlePos.TrayPosition,
-                getNozzlePos.VisionBoxPosition);
+                heatingHeadPositions.NullPosition,
+                heatingHeadPositions.TrayPosition,
+                heatingHeadPositions.VisionBoxPosition,
+                pipettePositions.NullPosition,
+                pipettePositions.TrayPosition,
+                pipettePositions.VisionBoxPosition);
         }
         #endregion
 
@@ -756,7 +756,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
             {
                 // The force sensor is tared by reading its current value and sending it back as
                 // the offset before it is switched on. Turning it on leaves ForceSensorLevel in
-                // the state unchanged. Turning it off sets it to Off.
+                // the state unchanged. Turning it off sets it to Inactive.
                 var forceSensorValueMessage =
                     await this._systemControl.SendMessageAsync<GetForceSensorValueMessage>(new GetForceSensorValueMessage()).ConfigureAwait(false);
 
@@ -991,8 +991,8 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
         public async Task WaitForObjectLensChangedAsync(CancellationToken cancellationToken = default(CancellationToken))
         {
             // If the lens is known, this waits for the other one: Tele goes to Wide, and any other
-            // known value waits for Tele. If it is Invalid, it waits for any change away from
-            // Invalid.
+            // known value waits for Tele. If it is Undefined, it waits for any change away from
+            // Undefined.
             var oldState = this._systemBoardStateHr550.CameraLens;
             if (oldState != ObjectLensType.Undefined)
             {
@@ -1864,10 +1864,6 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
 
             // Satellite readings are published unfiltered. The output values come from the most
             // recent HeatersOutput event.
-            var irTop = message.IrTop;
-            var tcHotAir = message.TcHotair;
-            var tcPreChamber = message.TcPreChamber;
-            var tcBottomHeater = message.TcBottomHeater;
             this._eventAggregator.Publish(
                 new TemperatureSatelliteChangedEvent(
                     this._systemBoardStateHr550.BottomHeaterCenterOutputValue,
@@ -1876,10 +1872,10 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
                     this._systemBoardStateHr550.HotAirOutputValue,
                     this._systemBoardStateHr550.IrEmitterOutputValue,
                     this._systemBoardStateHr550.FanRotation,
-                    irTop,
-                    tcPreChamber,
-                    tcHotAir,
-                    tcBottomHeater));
+                    message.IrTop,
+                    message.TcPreChamber,
+                    message.TcHotair,
+                    message.TcBottomHeater));
 
             this._systemBoardStateHr550.OnBoardBottomHeaterTemperature = message.TcBottomHeaterBoard;
             this._systemBoardStateHr550.OnBoardHeaterHeadTemperature = message.TcTopHeaterBoard;

@@ -135,14 +135,14 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
             // This is read while the heating head is still in contact after
             // MoveHeatingHeadOverBoardAndPersistAsync. Item2 is the heating head position. The
             // pipette moves only after this reading.
-            var heatingHeadPosPipette =
+            var motorPositionsAtContact =
                     await
                         MotionControlManager
                             .GetMotorPositionsAsync()
                             .ConfigureAwait(
                                 true);
 
-            if (heatingHeadPosPipette == null)
+            if (motorPositionsAtContact == null)
             {
                 throw new InvalidDataException();
             }
@@ -154,7 +154,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
             // 150000 gives 130000. The int cast below truncates any fraction.
             double dist = MotionControlManager.MicroStepsHeatingHeadForOneMillimeter * 50;
             double heatingHeadPosNull =
-                 heatingHeadPosPipette.Item2 - dist;
+                 motorPositionsAtContact.Item2 - dist;
 
             // The pipette null is the reference taught in ZeroPoint_PipetteContactDrive, so that
             // state has to run earlier in the same teach-in. Otherwise _pipetteReferncePosition

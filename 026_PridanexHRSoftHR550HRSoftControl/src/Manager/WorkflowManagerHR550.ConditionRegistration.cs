@@ -48,9 +48,9 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
             _prepareReleaseElementFinishedCondition = ReworkCondition.GetWorkflowCondition(ReworkConditionType.PrepareReleaseElementFinished);
             _useVisionBoxIsPreparedCondition = ReworkCondition.GetWorkflowCondition(ReworkConditionType.UseVisionBoxIsPrepared);
             _useVisionBoxForDesolderFinishedCondition = ReworkCondition.GetWorkflowCondition(ReworkConditionType.UseVisionBoxForDesolderFinished);
-            var _solderElementPrevNotSelectedCondition = ReworkCondition.GetWorkflowCondition(ReworkConditionType.SolderElementPrevNotSelected);
-            var _supplyElementPrevNotSelectedCondition = ReworkCondition.GetWorkflowCondition(ReworkConditionType.SupplyElementPrevNotSelected);
-            var _inspectElementPrevNotSelectedCondition = ReworkCondition.GetWorkflowCondition(ReworkConditionType.InspectElementPrevNotSelected);
+            var solderElementPrevNotSelectedCondition = ReworkCondition.GetWorkflowCondition(ReworkConditionType.SolderElementPrevNotSelected);
+            var supplyElementPrevNotSelectedCondition = ReworkCondition.GetWorkflowCondition(ReworkConditionType.SupplyElementPrevNotSelected);
+            var inspectElementPrevNotSelectedCondition = ReworkCondition.GetWorkflowCondition(ReworkConditionType.InspectElementPrevNotSelected);
             var PreSolderingInspectPrevNotSelectedCondition = ReworkCondition.GetWorkflowCondition(ReworkConditionType.PreSolderingInspectPrevNotSelected);
             var PlacingFinishedCondition = ReworkCondition.GetWorkflowCondition(ReworkConditionType.PlacingFinished);
             var DipSelectedCondition = ReworkCondition.GetWorkflowCondition(ReworkConditionType.DipSelected);
@@ -124,9 +124,9 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
             _prepareReleaseElementFinishedCondition.CheckCondition += PrepareReleaseElementFinishedConditionOnCheckCondition;
             _useVisionBoxIsPreparedCondition.CheckCondition += UseVisionBoxIsPreparedConditionOnCheckCondition;
             _useVisionBoxForDesolderFinishedCondition.CheckCondition += UseVisionBoxForDesolderFinishedConditionOnCheckCondition;
-            _solderElementPrevNotSelectedCondition.CheckCondition += SolderElementPrevNotSelectedConditionCheckCondition;
-            _supplyElementPrevNotSelectedCondition.CheckCondition += SupplyElementPrevNotSelectedConditionCheckCondition;
-            _inspectElementPrevNotSelectedCondition.CheckCondition += InspectElementPrevNotSelectedConditionCheckCondition;
+            solderElementPrevNotSelectedCondition.CheckCondition += SolderElementPrevNotSelectedConditionCheckCondition;
+            supplyElementPrevNotSelectedCondition.CheckCondition += SupplyElementPrevNotSelectedConditionCheckCondition;
+            inspectElementPrevNotSelectedCondition.CheckCondition += InspectElementPrevNotSelectedConditionCheckCondition;
             // The handler name reads "PreNotSelected", while the condition type is
             // "PrevNotSelected".
             PreSolderingInspectPrevNotSelectedCondition.CheckCondition += PreSolderingInspectPreNotSelectedConditionOnCheckCondition;

@@ -112,11 +112,11 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
                 // Parking the motors and switching off the laser run at the same time. The archive
                 // event is published only after both finish. If either throws, the archive save is
                 // skipped and the exception is logged instead.
-                await Task.WhenAll((new List<Task>()
+                await Task.WhenAll(new List<Task>()
                 {
                     MotionControlManager.MoveMotorsToParkPositionAsync(), 
                     SystemBoardControlManager.SetLaserAsync(false)
-                }).ToList()).ConfigureAwait(true);
+                }).ConfigureAwait(true);
 
                 _eventAggregator.Publish(new ArchiveDataSaveEvent(string.Empty));
             }

@@ -156,7 +156,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
 
             // The laser and the LED calls run concurrently. A fault in either one surfaces here,
             // before any vision box condition is touched.
-            await Task.WhenAll(tasks.ToList()).ConfigureAwait(false);
+            await Task.WhenAll(tasks).ConfigureAwait(false);
 
             // set workflow condition for allowing to move to vision box
             _useVisionBoxIsPrepared = false;
@@ -214,7 +214,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
                 SystemBoardControlManager.ChangeButtonLedStateAsync(PridanexButtonLedType.NextButtonLed, true)
             };
 
-            await Task.WhenAll(tasks.ToList()).ConfigureAwait(false);
+            await Task.WhenAll(tasks).ConfigureAwait(false);
 
             if (Logger.IsDebugEnabled)
             {
@@ -239,7 +239,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
             SystemBoardControlManager.ChangeButtonLedStateAsync(PridanexButtonLedType.CancelButtonLed, true)
             };
 
-            await Task.WhenAll(tasks.ToList()).ConfigureAwait(false);
+            await Task.WhenAll(tasks).ConfigureAwait(false);
         }
 
         /// <summary>
@@ -532,13 +532,13 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
                 // Each stage runs only if the previous one succeeded, and the last result is
                 // returned. For example, if the pipette move returns true and the heating head
                 // move returns false, StartSolderAsync is never called and the step returns false.
-                var isMovedPipette = await MotionControlManager.MovePipetteToPositionAsync(0).ConfigureAwait(false);
+                var success = await MotionControlManager.MovePipetteToPositionAsync(0).ConfigureAwait(false);
 
                 _cancelWorkflowTokenSource.Token.ThrowIfCancellationRequested();
                 if (_solderStepStoped)
                     return false;
-                if (isMovedPipette)
-                    isMovedPipette = await MotionControlManager.MoveHeatingHeadSecureToPositionAsync(_profileManager.ActiveProfile.HeaterHeadPosition)
+                if (success)
+                    success = await MotionControlManager.MoveHeatingHeadSecureToPositionAsync(_profileManager.ActiveProfile.HeaterHeadPosition)
                         .ConfigureAwait(false);
 
                 if (_solderStepStoped)
@@ -561,11 +561,11 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
                 if (_solderStepStoped)
                     return false;
 
-                if (isMovedPipette)
-                    isMovedPipette = await _solderManager.StartSolderAsync().ConfigureAwait(false);
+                if (success)
+                    success = await _solderManager.StartSolderAsync().ConfigureAwait(false);
 
 
-                return isMovedPipette;
+                return success;
             }
             finally
             {
