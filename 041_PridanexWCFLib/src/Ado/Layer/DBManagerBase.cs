@@ -331,8 +331,7 @@ namespace Pridanex.WCF.Lib.Ado.Layer
       {
         // ExecuteDatabaseStatement catches its own errors, so a failed statement arrives here as
         // false.
-        bool bRetval = ExecuteDatabaseStatement(sqlTrans, sIndexSqlStatement);
-        return bRetval;
+        return ExecuteDatabaseStatement(sqlTrans, sIndexSqlStatement);
       }
       catch (Exception ex)
       {
@@ -416,19 +415,19 @@ namespace Pridanex.WCF.Lib.Ado.Layer
     public int GetStdMaxIncrement(SqlTransaction sqlTrans, string sTableName, string sFieldName)
     {
       string sSqlText = "SELECT Max(" + sFieldName + ") From " + sTableName;
-      int nNextID;
+      int nMaxValue;
       try
       {
         SqlCommand sqlComm = new SqlCommand(sSqlText, sqlTrans.Connection, sqlTrans);
         object objRetval = sqlComm.ExecuteScalar();
-        nNextID = (objRetval != DBNull.Value) ? Convert.ToInt32(objRetval) : 0;
+        nMaxValue = (objRetval != DBNull.Value) ? Convert.ToInt32(objRetval) : 0;
       }
       catch (Exception ex)
       {
         LoggerService.Instance.LogException(MethodBase.GetCurrentMethod().DeclaringType, MethodBase.GetCurrentMethod().Name, ex);
         return 0;
       }
-      return nNextID;
+      return nMaxValue;
     }
   }
 }

@@ -1038,24 +1038,24 @@ namespace Pridanex.WCF.Lib.Ado.Layer
             LoggerService.Instance.LogMethodEnter(MethodBase.GetCurrentMethod().DeclaringType, MethodBase.GetCurrentMethod().Name);
 
             LoggerService.Instance.GetLogger().WriteMessage("Info", string.Format("Script name: {0}", script));
-            string folder = Path.Combine(SpecialFolder.GetProgramDataFolder(), @"PRIDANEX GmbH\HRControl\" + script);
-            if (!File.Exists(folder))
+            string scriptPath = Path.Combine(SpecialFolder.GetProgramDataFolder(), @"PRIDANEX GmbH\HRControl\" + script);
+            if (!File.Exists(scriptPath))
             {
-                LoggerService.Instance.GetLogger().WriteMessage("Info", string.Format("File: {0} not found, nothing to do", folder));
+                LoggerService.Instance.GetLogger().WriteMessage("Info", string.Format("File: {0} not found, nothing to do", scriptPath));
                 return;
             }
 
-            if (StartDataImport(folder))
+            if (StartDataImport(scriptPath))
             {
                 // The file is deleted only after the import committed.
                 if (deletefile)
-                    FileUtil.DeleteFile(folder);
+                    FileUtil.DeleteFile(scriptPath);
 
-                LoggerService.Instance.GetLogger().WriteMessage("Info", string.Format("Script: {0} import successful", folder));
+                LoggerService.Instance.GetLogger().WriteMessage("Info", string.Format("Script: {0} import successful", scriptPath));
             }
             else
             {
-                LoggerService.Instance.GetLogger().WriteMessage("Error", string.Format("Script: {0} import failed", folder));
+                LoggerService.Instance.GetLogger().WriteMessage("Error", string.Format("Script: {0} import failed", scriptPath));
             }
         }
 

@@ -90,8 +90,7 @@ namespace Pridanex.WCF.Lib.Ado.Layer
       // An unknown ID gives null, which callers treat as failure.
       if (_transActionList.ContainsKey(nIndex))
       {
-        SqlTransaction sqlTrans = _transActionList[nIndex];
-        return sqlTrans;
+        return _transActionList[nIndex];
       }
       return null;
     }

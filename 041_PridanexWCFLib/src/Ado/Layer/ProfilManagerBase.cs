@@ -312,28 +312,28 @@ namespace Pridanex.WCF.Lib.Ado.Layer
                     List<HeaterConfigDataObj> list = GetHeaterConfigBySolderProfilId(sqlTrans, nId);
                     if (list != null && list.Count > 0)
                     {
-                        foreach (HeaterConfigDataObj data2 in list)
+                        foreach (HeaterConfigDataObj heaterConfig in list)
                         {
-                            switch (data2.nZone)
+                            switch (heaterConfig.nZone)
                             {
                                 case 0:
                                     {
-                                        data.HeatertConfig1 = data2;
+                                        data.HeatertConfig1 = heaterConfig;
                                     }
                                     break;
                                 case 1:
                                     {
-                                        data.HeatertConfig2 = data2;
+                                        data.HeatertConfig2 = heaterConfig;
                                     }
                                     break;
                                 case 2:
                                     {
-                                        data.HeatertConfig3 = data2;
+                                        data.HeatertConfig3 = heaterConfig;
                                     }
                                     break;
                                 case 3:
                                     {
-                                        data.HeatertConfig4 = data2;
+                                        data.HeatertConfig4 = heaterConfig;
                                     }
                                     break;
                                 default:
@@ -1095,28 +1095,28 @@ namespace Pridanex.WCF.Lib.Ado.Layer
                     List<HeaterConfigDataObj> list = GetTemplateHeaterConfigBySolderProfilId(sqlTrans, nId);
                     if (list != null && list.Count > 0)
                     {
-                        foreach (HeaterConfigDataObj data2 in list)
+                        foreach (HeaterConfigDataObj heaterConfig in list)
                         {
-                            switch (data2.nZone)
+                            switch (heaterConfig.nZone)
                             {
                                 case 0:
                                     {
-                                        data.HeatertConfig1 = data2;
+                                        data.HeatertConfig1 = heaterConfig;
                                     }
                                     break;
                                 case 1:
                                     {
-                                        data.HeatertConfig2 = data2;
+                                        data.HeatertConfig2 = heaterConfig;
                                     }
                                     break;
                                 case 2:
                                     {
-                                        data.HeatertConfig3 = data2;
+                                        data.HeatertConfig3 = heaterConfig;
                                     }
                                     break;
                                 case 3:
                                     {
-                                        data.HeatertConfig4 = data2;
+                                        data.HeatertConfig4 = heaterConfig;
                                     }
                                     break;
                                 default:

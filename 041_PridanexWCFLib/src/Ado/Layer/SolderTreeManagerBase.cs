@@ -108,8 +108,7 @@ namespace Pridanex.WCF.Lib.Ado.Layer
 			// The clone is a new container row with the same name. The original row is not
 			// changed.
 			var name = GetContainerNameFromId(sqlTrans, id);
-			var cloneName = InsertNewContainerName(sqlTrans, name);
-			return cloneName;
+			return InsertNewContainerName(sqlTrans, name);
 		}
 
 		#endregion
@@ -1393,9 +1392,7 @@ namespace Pridanex.WCF.Lib.Ado.Layer
                 return "0";
             }
 
-            var filter = GetObjectIdFilterToken(list);
-
-            return filter;
+            return GetObjectIdFilterToken(list);
         }
 
         /// <summary>

@@ -18,8 +18,7 @@ namespace Pridanex.WCF.Lib.Ado.Layer
     {
       // If the start fails, null is stored and an ID is still returned. Commit or rollback on that
       // ID then returns false.
-      SqlTransaction sqlTrans = StartNewTransaction();
-      return AddTransactionToDictionary(sqlTrans);
+      return AddTransactionToDictionary(StartNewTransaction());
     }
 
     /// <summary>

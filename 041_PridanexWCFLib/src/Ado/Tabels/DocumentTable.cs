@@ -53,8 +53,7 @@ namespace Pridanex.WCF.Lib.Ado.Tabels
            {
                return string.Empty;
            }
-           string retValue = string.Format("ALTER table T_PRO_Documents add {0}", alterString);
-           return retValue;
+           return string.Format("ALTER table T_PRO_Documents add {0}", alterString);
         }
 
         public uint InsertNewDocument(SqlTransaction sqlTrans, string sDescription, string sDocPath)
@@ -248,7 +247,7 @@ namespace Pridanex.WCF.Lib.Ado.Tabels
             try
             {
                 SqlCommand cmd = new SqlCommand(sqlQuery, sqlTrans.Connection, sqlTrans);
-                cmd.Parameters.AddWithValue("@description", (object)sDescription ?? string.Empty);
+                cmd.Parameters.AddWithValue("@description", sDescription ?? string.Empty);
                 cmd.ExecuteNonQuery();
             }
             catch (Exception exc)
@@ -286,7 +285,7 @@ namespace Pridanex.WCF.Lib.Ado.Tabels
                 // modify table locally ...
 
                 DataRow rowIns = recordTable.NewRow();
-                var tmpIamge = (MemoryStream)stream;
+                var imageStream = (MemoryStream)stream;
                 rowIns["C000"] = nId;
                 rowIns["GUID"] = GetGuid();
                 rowIns["C001"] = DocTypeImage;
@@ -296,7 +295,7 @@ namespace Pridanex.WCF.Lib.Ado.Tabels
                     rowIns["C003"] = sDescription;
                 }
                 rowIns["C004"] = DateTime.Now;
-                rowIns["C005"] = tmpIamge.ToArray();
+                rowIns["C005"] = imageStream.ToArray();
                 recordTable.Rows.Add(rowIns);
                 // now post to db from the table .
                 da.Update(recordTable);
@@ -327,13 +326,13 @@ namespace Pridanex.WCF.Lib.Ado.Tabels
                 {
                     return false;
                 }
-                var tmpImage = (MemoryStream)stream;
+                var imageStream = (MemoryStream)stream;
                 // modify table locally ...
                 foreach (DataRow rw in recordTable.Rows)
                 {
                     rw.BeginEdit();
                     rw["C002"] = fileInfo.Name;
-                    rw["C005"] = tmpImage.ToArray();
+                    rw["C005"] = imageStream.ToArray();
                     rw.EndEdit();
                 }
                 // now post to db from the table .
@@ -428,7 +427,7 @@ namespace Pridanex.WCF.Lib.Ado.Tabels
                 // modify table locally ...
 
                 DataRow rowIns = recordTable.NewRow();
-                var tmpIamge = (MemoryStream)obj.Document;
+                var documentStream = (MemoryStream)obj.Document;
                 rowIns["C000"] = nId;
                 rowIns["GUID"] = GetGuid();
                 rowIns["C001"] = obj.DocType;
@@ -441,7 +440,7 @@ namespace Pridanex.WCF.Lib.Ado.Tabels
                     rowIns["C003"] = obj.Description;
                 }
                 rowIns["C004"] = DateTime.Now;
-                rowIns["C005"] = tmpIamge.ToArray();
+                rowIns["C005"] = documentStream.ToArray();
                 recordTable.Rows.Add(rowIns);
                 // now post to db from the table .
                 da.Update(recordTable);

@@ -68,8 +68,7 @@ namespace Pridanex.WCF.Lib.Ado.Tabels
                 return string.Empty;
             }
 
-            string sSql = string.Format("ALTER table T_PRO_PlacerPosition add {0}", sAlter);
-            return sSql;
+            return string.Format("ALTER table T_PRO_PlacerPosition add {0}", sAlter);
         }
 
         /// <summary>
@@ -95,8 +94,7 @@ namespace Pridanex.WCF.Lib.Ado.Tabels
                 return string.Empty;
             }
 
-            string sSql = string.Format("UPDATE T_PRO_PlacerPosition Set {0}", sUpdate);
-            return sSql;
+            return string.Format("UPDATE T_PRO_PlacerPosition Set {0}", sUpdate);
         }
 
         /// <summary>

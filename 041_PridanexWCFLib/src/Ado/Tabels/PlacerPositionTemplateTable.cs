@@ -29,8 +29,7 @@ namespace Pridanex.WCF.Lib.Ado.Tabels
                 return string.Empty;
             }
 
-            string sSql = string.Format("ALTER table T_PRO_PlacerPositionTemplate add {0}", sAlter);
-            return sSql;
+            return string.Format("ALTER table T_PRO_PlacerPositionTemplate add {0}", sAlter);
         }
 
         public static string GetTableUpdateString(int version)
@@ -48,8 +47,7 @@ namespace Pridanex.WCF.Lib.Ado.Tabels
                 return string.Empty;
             }
 
-            string sSql = string.Format("UPDATE T_PRO_PlacerPositionTemplate Set {0}", sUpdate);
-            return sSql;
+            return string.Format("UPDATE T_PRO_PlacerPositionTemplate Set {0}", sUpdate);
         }
     }
 }

@@ -35,14 +35,12 @@ namespace Pridanex.WCF.Lib.Ado.Tabels
 
         public string GetDefaultTableIndexName()
         {
-            var sIdx = @"IDX_" + TableName.ToUpper() + "_C000";
-            return sIdx;
+            return @"IDX_" + TableName.ToUpper() + "_C000";
         }
 
         public string GetDeafaultIndexString()
         {
-            var sIdx = @"CREATE INDEX " + GetDefaultTableIndexName() + " on " + TableName + @" (C000)";
-            return sIdx;
+            return @"CREATE INDEX " + GetDefaultTableIndexName() + " on " + TableName + @" (C000)";
         }
 
         public virtual string GetIndexNameByIndex(int nIndex)
@@ -152,17 +150,13 @@ namespace Pridanex.WCF.Lib.Ado.Tabels
         protected uint GetLastPrimaryId(SqlTransaction sqlTrans)
         {
             string sqlstr = "Select Max(C000) From " + TableName;
-            uint nLastId = GetUIntScalar(sqlTrans, sqlstr);
-
-            return nLastId;
+            return GetUIntScalar(sqlTrans, sqlstr);
         }
 
         // return last row id + 1
         protected uint GetNextPrimaryId(SqlTransaction sqlTrans)
         {
-            uint nNextId = GetLastPrimaryId(sqlTrans) + 1;
-
-            return nNextId;
+            return GetLastPrimaryId(sqlTrans) + 1;
         }
 
         protected uint GetUIntScalar(SqlTransaction sqlTrans, string sSqlStatement)

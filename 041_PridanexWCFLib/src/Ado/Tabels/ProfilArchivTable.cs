@@ -133,8 +133,7 @@ namespace Pridanex.WCF.Lib.Ado.Tabels
                     // bytes der Streams werden in Array kopiert
                     docStream.Position = 0;
                     docStream.Flush();
-                    byte[] docSetting = docStream.ToArray();
-                    rowIns["C009"] = docSetting;
+                    rowIns["C009"] = docStream.ToArray();
                 }
                 recordTable.Rows.Add(rowIns);
                 // now post to db from the table .
@@ -168,11 +167,11 @@ namespace Pridanex.WCF.Lib.Ado.Tabels
                 {
                     archiveObj.ArchivId = Convert.ToUInt32(rdr["C000"]);
                     
-                    archiveObj.UserId = rdr["C001"] != System.DBNull.Value ? (uint)Convert.ToUInt32(rdr["C001"]) : 0;
-                    archiveObj.ProfilId = rdr["C002"] != System.DBNull.Value ? (uint)Convert.ToUInt32(rdr["C002"]) : 0;
-                    archiveObj.CsvId = rdr["C003"] != System.DBNull.Value ? (uint)Convert.ToUInt32(rdr["C003"]) : 0;
-                    archiveObj.ImageId = rdr["C004"] != System.DBNull.Value ? (uint)Convert.ToUInt32(rdr["C004"]) : 0;
-                    archiveObj.TimeSpan = rdr["C005"] != System.DBNull.Value ? (uint)Convert.ToUInt32(rdr["C005"]) : 0;
+                    archiveObj.UserId = rdr["C001"] != System.DBNull.Value ? Convert.ToUInt32(rdr["C001"]) : 0;
+                    archiveObj.ProfilId = rdr["C002"] != System.DBNull.Value ? Convert.ToUInt32(rdr["C002"]) : 0;
+                    archiveObj.CsvId = rdr["C003"] != System.DBNull.Value ? Convert.ToUInt32(rdr["C003"]) : 0;
+                    archiveObj.ImageId = rdr["C004"] != System.DBNull.Value ? Convert.ToUInt32(rdr["C004"]) : 0;
+                    archiveObj.TimeSpan = rdr["C005"] != System.DBNull.Value ? Convert.ToUInt32(rdr["C005"]) : 0;
                     archiveObj.TrackingCode = rdr["C006"] != System.DBNull.Value ? rdr["C006"].ToString() : "";
                     archiveObj.Description = rdr["C007"] != System.DBNull.Value ? rdr["C007"].ToString() : "";
                     archiveObj.ArchivDate = Convert.ToDateTime(rdr["C008"]);
@@ -260,14 +259,12 @@ namespace Pridanex.WCF.Lib.Ado.Tabels
 
         public DataTable GetArchivQueryResult(SqlTransaction sqlTrans, string sWhereStatement)
         {
-            string sqlQuery = GetDefaultArchivQueryString() + sWhereStatement;
-            return GetDataTableFromSqlStatement(sqlTrans,sqlQuery);
+            return GetDataTableFromSqlStatement(sqlTrans,GetDefaultArchivQueryString() + sWhereStatement);
         }
 
         public System.Data.DataTable GetUserTrackingQueryResult(SqlTransaction sqlTrans, string sWhereStatement)
         {
-            string sqlQuery = GetTrackingQueryString(sWhereStatement);
-            return GetDataTableFromSqlStatement(sqlTrans, sqlQuery);
+            return GetDataTableFromSqlStatement(sqlTrans, GetTrackingQueryString(sWhereStatement));
         }
     }
 }

@@ -5,6 +5,7 @@ using System.Data.SqlClient;
 using System.Reflection; // Für das Logging
 
 using Pridanex.WCF.Lib.Services; // Für die Logging-Class
+using LanreRia;
 using LanreRia.DataObjects; // Für ProfilDataObj
 
 namespace Pridanex.WCF.Lib.Ado.Tabels
@@ -97,7 +98,7 @@ namespace Pridanex.WCF.Lib.Ado.Tabels
 				break;
 
 			case 4:
-				updateTableValues = string.Format(@"C004 = {0}", Convert.ToString(100000u));
+				updateTableValues = string.Format(@"C004 = {0}", Convert.ToString(PridanexConstants.DefaultCalibrationValue));
 				break;
 
 			default:
@@ -115,9 +116,7 @@ namespace Pridanex.WCF.Lib.Ado.Tabels
 		{
 			LoggerService.Instance.LogMethodEnter(MethodBase.GetCurrentMethod().DeclaringType, MethodBase.GetCurrentMethod().Name);
 
-			string statement = String.Format(@"UPDATE T_PRO_Profil Set C004 = {0} Where C004 < {1} or C004 > {2}", Convert.ToString(100000u), Convert.ToString(98000u), Convert.ToString(120000u));
-
-			return statement;
+			return String.Format(@"UPDATE T_PRO_Profil Set C004 = {0} Where C004 < {1} or C004 > {2}", Convert.ToString(PridanexConstants.DefaultCalibrationValue), Convert.ToString(PridanexConstants.MinCalibrationValue), Convert.ToString(PridanexConstants.MaxCalibrationValue));
 		}
 
 		public uint InsertNewProfil(SqlTransaction sqlTrans, ProfilDataObj data)
@@ -414,7 +413,7 @@ namespace Pridanex.WCF.Lib.Ado.Tabels
 
 					dr.BeginEdit();
 					if (nProfilType == 0)
-						dr["C029"] = 256u;
+						dr["C029"] = ProfilDataObj.SolderAutomationSolder;
 					else
 						dr["C029"] = nProfilType;
 

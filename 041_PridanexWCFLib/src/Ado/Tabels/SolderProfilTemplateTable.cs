@@ -4,6 +4,7 @@ using System.Data.SqlClient;
 using System.Reflection;
 
 using Pridanex.WCF.Lib.Services;
+using LanreRia;
 
 namespace Pridanex.WCF.Lib.Ado.Tabels
 {
@@ -87,9 +88,7 @@ namespace Pridanex.WCF.Lib.Ado.Tabels
 		{
 			LoggerService.Instance.LogMethodEnter(MethodBase.GetCurrentMethod().DeclaringType, MethodBase.GetCurrentMethod().Name);
 
-			string statement = String.Format(@"UPDATE T_PRO_ProfilTemplate Set C004 = {0} Where C004 < {1} or C004 > {2}", Convert.ToString(100000u), Convert.ToString(98000u), Convert.ToString(120000u));
-
-			return statement;
+			return String.Format(@"UPDATE T_PRO_ProfilTemplate Set C004 = {0} Where C004 < {1} or C004 > {2}", Convert.ToString(PridanexConstants.DefaultCalibrationValue), Convert.ToString(PridanexConstants.MinCalibrationValue), Convert.ToString(PridanexConstants.MaxCalibrationValue));
 		}
 
 		public DataTable GetProfilTemplates(SqlTransaction sqlTrans, string language)

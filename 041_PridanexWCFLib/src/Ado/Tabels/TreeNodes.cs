@@ -57,7 +57,7 @@ namespace Pridanex.WCF.Lib.Ado.Tabels
                 // fill the select command
                 SqlCommand sqlCmd = new SqlCommand(sqlStr, sqlTrans.Connection, sqlTrans);
                 var val = sqlCmd.ExecuteScalar();
-                nId = (uint)((val != DBNull.Value) ? Convert.ToUInt32(val) : 0);
+                nId = (val != DBNull.Value) ? Convert.ToUInt32(val) : 0;
             }
             catch (Exception ex)
             {
@@ -77,7 +77,7 @@ namespace Pridanex.WCF.Lib.Ado.Tabels
                 // fill the select command
                 SqlCommand sqlCmd = new SqlCommand(sqlStr, sqlTrans.Connection, sqlTrans);
                 var val = sqlCmd.ExecuteScalar();
-                nId = (uint)((val != DBNull.Value) ? Convert.ToUInt32(val) : 0);
+                nId = (val != DBNull.Value) ? Convert.ToUInt32(val) : 0;
             }
             catch (Exception ex)
             {

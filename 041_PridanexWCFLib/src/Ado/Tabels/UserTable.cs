@@ -52,9 +52,7 @@ namespace Pridanex.WCF.Lib.Ado.Tabels
             if (string.IsNullOrEmpty(columns))
                 return string.Empty;
 
-            var sqlstatement = string.Format("ALTER table T_PRO_User add {0}", columns);
-
-            return sqlstatement;
+            return string.Format("ALTER table T_PRO_User add {0}", columns);
         }
 
         public static string GetTableUpdateString(int version)
@@ -71,9 +69,7 @@ namespace Pridanex.WCF.Lib.Ado.Tabels
             if (string.IsNullOrEmpty(value))
                 return string.Empty;
 
-            var sqlstatement = string.Format("UPDATE T_PRO_User Set {0}", value);
-
-            return sqlstatement;
+            return string.Format("UPDATE T_PRO_User Set {0}", value);
         }
 
         #endregion
@@ -212,7 +208,7 @@ namespace Pridanex.WCF.Lib.Ado.Tabels
         }
         private AppUser GetUserFromReader(SqlDataReader dr)
         {
-            AppUser user = new AppUser
+            return new AppUser
                                 {
                                     nUserId = Convert.ToUInt32(dr["C000"]),
                                     sUserName = Convert.ToString(dr["C001"]),
@@ -229,7 +225,6 @@ namespace Pridanex.WCF.Lib.Ado.Tabels
                                     bUserDeprecated = Convert.ToBoolean(dr["C012"]),
                                     bAutoArchiv = Convert.ToBoolean(dr["C013"])
                                 };
-            return user;
         }
         public bool LoggInUser(SqlTransaction sqlTrans, uint id)
         {

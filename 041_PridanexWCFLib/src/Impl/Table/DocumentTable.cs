@@ -54,8 +54,7 @@ namespace Pridanex.WCF.Lib.Impl.Table
         // if there is no additional thing set return empty string
         return string.Empty;
 
-      var alterString = string.Format("ALTER table {0} add {1}", _tableName, alterScriptPart);
-      return alterString;
+      return string.Format("ALTER table {0} add {1}", _tableName, alterScriptPart);
     }
 
     public uint InsertNewDocument(SqlTransaction sqlTrans, string sDescription, string sDocPath)
@@ -64,17 +63,17 @@ namespace Pridanex.WCF.Lib.Impl.Table
       var docFile = new FileInfo(sDocPath);
       var subQuery = _helper.GetUniqueTempTableName();
 
-      uint uncid = 0;
+      uint newId = 0;
       FileStream reader = null;
       try
       {
         // make new index and use this for indexing DB
-        // does uncid = 0 indicates an error !!
-        _helper.GetStdMaxIncrement(sqlTrans, TableName, "C000", ref uncid);
-        uncid++;
+        // does newId = 0 indicates an error !!
+        _helper.GetStdMaxIncrement(sqlTrans, TableName, "C000", ref newId);
+        newId++;
 
         // prepare sql statement
-        var sqlText = "SELECT * From " + TableName + " Where C000 > " + Convert.ToString(uncid);
+        var sqlText = "SELECT * From " + TableName + " Where C000 > " + Convert.ToString(newId);
         var myCommand = new SqlCommand(sqlText, sqlTrans.Connection, sqlTrans);
         var myAdapter = new SqlDataAdapter(myCommand);
         var builder = new SqlCommandBuilder(myAdapter);
@@ -91,7 +90,7 @@ namespace Pridanex.WCF.Lib.Impl.Table
 
         // fill row with data
         var tr = td.Tables[subQuery].NewRow();
-        tr["C000"] = uncid;
+        tr["C000"] = newId;
         tr["GUID"] = GetGuid();
         tr["C001"] = DocumentTable.DocTypeDoc;
         tr["C002"] = docFile.Name;
@@ -115,7 +114,7 @@ namespace Pridanex.WCF.Lib.Impl.Table
         if (reader != null) 
           reader.Close();
       }
-      return uncid;
+      return newId;
     }
 
     public bool ReplaceDocument(SqlTransaction sqlTrans, uint nId, string sDocPath)
@@ -186,11 +185,11 @@ namespace Pridanex.WCF.Lib.Impl.Table
         var maxindex = byteArray.GetUpperBound(0);
         
         // open new file to hold image
-        var tmpFile = Path.Combine(sOutputPath, Path.GetFileName(filename));
-        fileWriter = new FileStream(tmpFile, FileMode.Create, FileAccess.Write);
+        var docFilePath = Path.Combine(sOutputPath, Path.GetFileName(filename));
+        fileWriter = new FileStream(docFilePath, FileMode.Create, FileAccess.Write);
         fileWriter.Write(byteArray, 0, maxindex + 1);
 
-        return tmpFile;
+        return docFilePath;
       }
       catch (Exception ex)
       {
@@ -248,16 +247,16 @@ namespace Pridanex.WCF.Lib.Impl.Table
       var imageFile = new FileInfo(sName);
       var subQuery = _helper.GetUniqueTempTableName();
 
-      uint uncid = 0;
+      uint newId = 0;
       try
       {
         // make new index and use this for indexing DB
-        // let uncid = 0 indicates an error 
-        _helper.GetStdMaxIncrement(sqlTrans, TableName, "C000", ref uncid);
-        uncid++;
+        // let newId = 0 indicates an error 
+        _helper.GetStdMaxIncrement(sqlTrans, TableName, "C000", ref newId);
+        newId++;
 
         // prepare sql statement
-        var sqlText = "SELECT * From " + TableName + " Where C000 > " + Convert.ToString(uncid);
+        var sqlText = "SELECT * From " + TableName + " Where C000 > " + Convert.ToString(newId);
         var myCommand = new SqlCommand(sqlText, sqlTrans.Connection, sqlTrans);
         var myAdapter = new SqlDataAdapter(myCommand);
         var builder = new SqlCommandBuilder(myAdapter);
@@ -272,7 +271,7 @@ namespace Pridanex.WCF.Lib.Impl.Table
 
         // fill row with data
         var tr = td.Tables[subQuery].NewRow();
-        tr["C000"] = uncid;
+        tr["C000"] = newId;
         tr["GUID"] = GetGuid();
         tr["C001"] = DocumentTable.DocTypeImage;
         tr["C002"] = imageFile.Name;
@@ -292,7 +291,7 @@ namespace Pridanex.WCF.Lib.Impl.Table
                                             MethodInfo.GetCurrentMethod().Name, ex);
         return 0;
       }
-      return uncid;
+      return newId;
     }
 
     public bool ReplaceImageByStream(SqlTransaction sqlTrans, uint nId, Stream stream)
@@ -403,16 +402,16 @@ namespace Pridanex.WCF.Lib.Impl.Table
     public uint InsertDocumetObj(SqlTransaction sqlTrans, DocumentObj obj)
     {
       var subQuery = _helper.GetUniqueTempTableName();
-      uint uncid = 0;
+      uint newId = 0;
       try
       {
         // make new index and use this for indexing DB
-        // does uncid = 0 indicates an error
-        _helper.GetStdMaxIncrement(sqlTrans, TableName, "C000", ref uncid);
-        uncid++;
+        // does newId = 0 indicates an error
+        _helper.GetStdMaxIncrement(sqlTrans, TableName, "C000", ref newId);
+        newId++;
 
         // prepare sql statement
-        var sqlText = "SELECT * From " + TableName + " Where C000 > " + Convert.ToString(uncid);
+        var sqlText = "SELECT * From " + TableName + " Where C000 > " + Convert.ToString(newId);
         var myCommand = new SqlCommand(sqlText, sqlTrans.Connection, sqlTrans);
         var myAdapter = new SqlDataAdapter(myCommand);
         var builder = new SqlCommandBuilder(myAdapter);
@@ -427,7 +426,7 @@ namespace Pridanex.WCF.Lib.Impl.Table
 
         // fill row with data
         var tr = td.Tables[subQuery].NewRow();
-        tr["C000"] = uncid;
+        tr["C000"] = newId;
         tr["GUID"] = GetGuid();
         tr["C001"] = obj.DocType;
         if (!string.IsNullOrEmpty(obj.DocName))
@@ -447,7 +446,7 @@ namespace Pridanex.WCF.Lib.Impl.Table
                                             MethodInfo.GetCurrentMethod().Name, ex);
         return 0;
       }
-      return uncid;
+      return newId;
     }
 
     public uint InsertNewImage(SqlTransaction sqlTrans, Bitmap image, string sName, string sDescription)
@@ -455,16 +454,16 @@ namespace Pridanex.WCF.Lib.Impl.Table
       var imageFile = new FileInfo(sName);
       var subQuery = _helper.GetUniqueTempTableName();
 
-      uint uncid = 0;
+      uint newId = 0;
       try
       {
         // make new index and use this for indexing DB
-        // does uncid = 0 indicate an error (default Access PK); 
-        _helper.GetStdMaxIncrement(sqlTrans, TableName, "C000", ref uncid);
-        uncid++;
+        // does newId = 0 indicate an error (default Access PK); 
+        _helper.GetStdMaxIncrement(sqlTrans, TableName, "C000", ref newId);
+        newId++;
 
         // prepare sql statement
-        var sqlText = "SELECT * From " + TableName + " Where C000 > " + Convert.ToString(uncid);
+        var sqlText = "SELECT * From " + TableName + " Where C000 > " + Convert.ToString(newId);
         var myCommand = new SqlCommand(sqlText, sqlTrans.Connection, sqlTrans);
         var myAdapter = new SqlDataAdapter(myCommand);
         var builder = new SqlCommandBuilder(myAdapter);
@@ -480,7 +479,7 @@ namespace Pridanex.WCF.Lib.Impl.Table
 
         // fill row with data
         var tr = td.Tables[subQuery].NewRow();
-        tr["C000"] = uncid;
+        tr["C000"] = newId;
         tr["GUID"] = GetGuid();
         tr["C001"] = DocTypeImage;
         tr["C002"] = imageFile.Name;
@@ -500,7 +499,7 @@ namespace Pridanex.WCF.Lib.Impl.Table
                                             MethodInfo.GetCurrentMethod().Name, ex);
         return 0;
       }
-      return uncid;
+      return newId;
     }
 
     public bool ReplaceImage(SqlTransaction sqlTrans, uint nId, Bitmap image)

@@ -52,8 +52,7 @@ namespace Pridanex.WCF.Lib.Impl.Table
         {
             string SQLStmt = "SELECT * From " + TableName + " Where C006 = " + Convert.ToString(nDeviceTyp);
             SqlCommand sqlCommand = new SqlCommand(SQLStmt, sqlTrans.Connection, sqlTrans);
-            DataTable tbl = _helper.GetStatementResultDataTableFromSql(sqlCommand);
-            return tbl;
+            return _helper.GetStatementResultDataTableFromSql(sqlCommand);
         }
         #endregion
     }

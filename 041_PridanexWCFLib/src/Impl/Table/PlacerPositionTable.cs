@@ -81,8 +81,7 @@ namespace Pridanex.WCF.Lib.Impl.Table
             {
                 return string.Empty;
             }
-            string retString = string.Format("ALTER table {0} add {1}", _tableName, statement);
-            return retString;
+            return string.Format("ALTER table {0} add {1}", _tableName, statement);
         }
 
         /// <summary>
@@ -108,8 +107,7 @@ namespace Pridanex.WCF.Lib.Impl.Table
             {
                 return string.Empty;
             }
-            string retString = string.Format("UPDATE {0} Set {1}", _tableName, statement);
-            return retString;
+            return string.Format("UPDATE {0} Set {1}", _tableName, statement);
         }
 
         /// <summary>

@@ -43,8 +43,7 @@ namespace Pridanex.WCF.Lib.Impl.Table
             {
                 return string.Empty;
             }
-            string retString = string.Format("ALTER table {0} add {1}", _tableName, statement);
-            return retString;
+            return string.Format("ALTER table {0} add {1}", _tableName, statement);
         }
 
         /// <summary>
@@ -66,8 +65,7 @@ namespace Pridanex.WCF.Lib.Impl.Table
             {
                 return string.Empty;
             }
-            string retString = string.Format("UPDATE {0} Set {1}", _tableName, statement);
-            return retString;
+            return string.Format("UPDATE {0} Set {1}", _tableName, statement);
         }
 
     }

@@ -88,17 +88,17 @@ namespace Pridanex.WCF.Lib.Impl.Table
     public uint InsertNewArchivEntry(SqlTransaction sqlTrans, ArchiveObj data)
     {
       // prepare sql statement
-      uint uncid = 0;
+      uint newId = 0;
       var subQuery = _helper.GetUniqueTempTableName();
       try
       {
         // make new index and use this for indexing DB
-        // does uncid = 0 indicates an error 
-        _helper.GetStdMaxIncrement(sqlTrans, TableName, "C000", ref uncid);
-        uncid++;
+        // does newId = 0 indicates an error 
+        _helper.GetStdMaxIncrement(sqlTrans, TableName, "C000", ref newId);
+        newId++;
 
-        // let uncid 0 indicates an error 
-        var sqlText = "SELECT * From " + TableName + " Where C000 > " + Convert.ToString(uncid);
+        // let newId 0 indicates an error 
+        var sqlText = "SELECT * From " + TableName + " Where C000 > " + Convert.ToString(newId);
         var myCommand = new SqlCommand(sqlText, sqlTrans.Connection, sqlTrans);
         var myAdapter = new SqlDataAdapter(myCommand);
         var builder = new SqlCommandBuilder(myAdapter);
@@ -109,7 +109,7 @@ namespace Pridanex.WCF.Lib.Impl.Table
         myAdapter.Fill(td, subQuery);
 
         var tr = td.Tables[subQuery].NewRow();
-        tr["C000"] = uncid;
+        tr["C000"] = newId;
         tr["C001"] = data.UserId;
         tr["C002"] = data.ProfilId;
         tr["C003"] = data.CsvId;
@@ -143,7 +143,7 @@ namespace Pridanex.WCF.Lib.Impl.Table
                                             MethodInfo.GetCurrentMethod().Name, ex);
         return 0;
       }
-      return uncid;
+      return newId;
     }
 
     public ArchiveObj GetArchivEntry(SqlTransaction sqlTrans, uint nId)
@@ -159,11 +159,11 @@ namespace Pridanex.WCF.Lib.Impl.Table
         if (sqlReader.Read())
         {
           archiv.ArchivId = Convert.ToUInt32(sqlReader["C000"]);
-          archiv.UserId = (uint)(sqlReader["C001"] != DBNull.Value ? Convert.ToUInt32(sqlReader["C001"]) : 0);
-          archiv.ProfilId = (uint)(sqlReader["C002"] != DBNull.Value ? Convert.ToUInt32(sqlReader["C002"]) : 0);
-          archiv.CsvId = (uint)(sqlReader["C003"] != DBNull.Value ? Convert.ToUInt32(sqlReader["C003"]) : 0);
-          archiv.ImageId = (uint)(sqlReader["C004"] != DBNull.Value ? Convert.ToUInt32(sqlReader["C004"]) : 0);
-          archiv.TimeSpan = (uint)(sqlReader["C005"] != DBNull.Value ? Convert.ToUInt32(sqlReader["C005"]) : 0);
+          archiv.UserId = sqlReader["C001"] != DBNull.Value ? Convert.ToUInt32(sqlReader["C001"]) : 0;
+          archiv.ProfilId = sqlReader["C002"] != DBNull.Value ? Convert.ToUInt32(sqlReader["C002"]) : 0;
+          archiv.CsvId = sqlReader["C003"] != DBNull.Value ? Convert.ToUInt32(sqlReader["C003"]) : 0;
+          archiv.ImageId = sqlReader["C004"] != DBNull.Value ? Convert.ToUInt32(sqlReader["C004"]) : 0;
+          archiv.TimeSpan = sqlReader["C005"] != DBNull.Value ? Convert.ToUInt32(sqlReader["C005"]) : 0;
           archiv.TrackingCode = sqlReader["C006"] != DBNull.Value ? sqlReader["C006"].ToString() : "";
           archiv.Description = sqlReader["C007"] != DBNull.Value ? sqlReader["C007"].ToString() : "";
           archiv.ArchivDate = Convert.ToDateTime(sqlReader["C008"]);
@@ -205,24 +205,21 @@ namespace Pridanex.WCF.Lib.Impl.Table
     private string GetTrackingQueryString(string wherestatement)
     {
       var where = "where " + wherestatement;
-      var query = "SELECT DATEPART(yy, C008) AS year, DATEPART(mm, C008) AS month, DATEPART(dd, C008) AS day, COUNT(*) AS count FROM T_PRO_TrackingArchiv " + where + " GROUP BY DATEPART(yy, C008), DATEPART(mm, C008), DATEPART(dd, C008)";
-      return query;
+      return "SELECT DATEPART(yy, C008) AS year, DATEPART(mm, C008) AS month, DATEPART(dd, C008) AS day, COUNT(*) AS count FROM T_PRO_TrackingArchiv " + where + " GROUP BY DATEPART(yy, C008), DATEPART(mm, C008), DATEPART(dd, C008)";
     }
 
     public DataTable GetArchivQueryResult(SqlTransaction sqlTrans, string sWhereStatement)
     {
       var query = GetDefaultArchivQueryString() + sWhereStatement;
       var myCommand = new SqlCommand(query, sqlTrans.Connection, sqlTrans);
-      var dt = _helper.GetStatementResultDataTableFromSql(myCommand);
-      return dt;
+      return _helper.GetStatementResultDataTableFromSql(myCommand);
     }
 
     public DataTable GetUserTrackingQueryResult(SqlTransaction sqlTrans, string sWhereStatement)
     {
       var query = GetTrackingQueryString(sWhereStatement);
       var myCommand = new SqlCommand(query, sqlTrans.Connection, sqlTrans);
-      var dt = _helper.GetStatementResultDataTableFromSql(myCommand);
-      return dt;
+      return _helper.GetStatementResultDataTableFromSql(myCommand);
     }  
   }
 }

@@ -5,6 +5,7 @@ using System.Reflection;
 using GarneVo.Basic;
 using Pridanex.WCF.Lib.Impl.Table.TableBase;
 using Pridanex.WCF.Lib.Services;
+using LanreRia;
 using LanreRia.DataObjects;
 
 namespace Pridanex.WCF.Lib.Impl.Table
@@ -111,7 +112,7 @@ namespace Pridanex.WCF.Lib.Impl.Table
                     updateString = "C017 = 0, C022 = 0, C023 = 0, C024 = '±0', C025 = '±0'"; // reserved
                     break;
                 case 4:
-                    updateString = string.Format("C004 = {0}", Convert.ToString(100000u)); // Calibration value
+                    updateString = string.Format("C004 = {0}", Convert.ToString(PridanexConstants.DefaultCalibrationValue)); // Calibration value
                     break;
             }
 
@@ -128,13 +129,11 @@ namespace Pridanex.WCF.Lib.Impl.Table
             LoggerService.Instance.LogMethodEnter(MethodBase.GetCurrentMethod().DeclaringType,
                 MethodBase.GetCurrentMethod().Name);
 
-            string updateStatement = string.Format("UPDATE {0} Set C004 = {1} Where C004 < {2} or C004 > {3}",
+            return string.Format("UPDATE {0} Set C004 = {1} Where C004 < {2} or C004 > {3}",
                                          _tableName,
-                                         Convert.ToString(100000u),
-                                         Convert.ToString(98000u),
-                                         Convert.ToString(120000u));
-
-            return updateStatement;
+                                         Convert.ToString(PridanexConstants.DefaultCalibrationValue),
+                                         Convert.ToString(PridanexConstants.MinCalibrationValue),
+                                         Convert.ToString(PridanexConstants.MaxCalibrationValue));
         }
 
         public uint InsertNewProfil(SqlTransaction sqlTrans, ProfilDataObj data)
@@ -437,9 +436,7 @@ namespace Pridanex.WCF.Lib.Impl.Table
             string sql = String.Format("Select * From {0} Where {1} order by C001, C002, C003", TableName,
                 sWhereStatement);
             SqlCommand sqlcmd = new SqlCommand(sql, sqlTrans.Connection, sqlTrans);
-            DataTable dataTable = _helper.GetStatementResultDataTableFromSql(sqlcmd);
-
-            return dataTable;
+            return _helper.GetStatementResultDataTableFromSql(sqlcmd);
         }
 
         public bool UpdateTableValuesForNewAutomation(SqlTransaction sqlTrans)

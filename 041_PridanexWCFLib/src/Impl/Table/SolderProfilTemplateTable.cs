@@ -4,6 +4,7 @@ using System.Data.SqlClient;
 using System.Reflection;
 using GarneVo.Basic;
 using Pridanex.WCF.Lib.Services;
+using LanreRia;
 
 namespace Pridanex.WCF.Lib.Impl.Table
 {
@@ -104,23 +105,19 @@ namespace Pridanex.WCF.Lib.Impl.Table
 			LoggerService.Instance.LogMethodEnter(MethodBase.GetCurrentMethod().DeclaringType,
 				MethodBase.GetCurrentMethod().Name);
 
-			string updateStatement = string.Format("UPDATE {0} Set C004 = {1} Where C004 < {2} or C004 > {3}",
+			return string.Format("UPDATE {0} Set C004 = {1} Where C004 < {2} or C004 > {3}",
 				_tableName,
-				Convert.ToString(100000u),
-				Convert.ToString(98000u),
-				Convert.ToString(120000u));
-
-			return updateStatement;
+				Convert.ToString(PridanexConstants.DefaultCalibrationValue),
+				Convert.ToString(PridanexConstants.MinCalibrationValue),
+				Convert.ToString(PridanexConstants.MaxCalibrationValue));
 		}
 
 		public DataTable GetProfilTemplates(SqlTransaction sqlTrans, string language)
 		{
 			string sql = string.Format("Select * From {0} where C100 = @language", TableName);
 			SqlCommand sqlcmd = new SqlCommand(sql, sqlTrans.Connection, sqlTrans);
-			sqlcmd.Parameters.AddWithValue("@language", (object)language ?? string.Empty);
-			DataTable dataTable = _helper.GetStatementResultDataTableFromSql(sqlcmd);
-
-			return dataTable;
+			sqlcmd.Parameters.AddWithValue("@language", language ?? string.Empty);
+			return _helper.GetStatementResultDataTableFromSql(sqlcmd);
 		}
 	}
 }

@@ -87,7 +87,7 @@ namespace Pridanex.WCF.Lib.Impl.Table
                 sSql += Convert.ToString(uiId) + ", @name)";
 
                 var request = new SqlCommand(sSql, sqlTrans.Connection, sqlTrans);
-                request.Parameters.AddWithValue("@name", (object)name ?? string.Empty);
+                request.Parameters.AddWithValue("@name", name ?? string.Empty);
                 request.ExecuteNonQuery();
             }
             catch (Exception ex)
@@ -106,7 +106,7 @@ namespace Pridanex.WCF.Lib.Impl.Table
             try
             {
                 var request = new SqlCommand(sSql, sqlTrans.Connection, sqlTrans);
-                request.Parameters.AddWithValue("@name", (object)newName ?? string.Empty);
+                request.Parameters.AddWithValue("@name", newName ?? string.Empty);
                 request.ExecuteNonQuery();
             }
             catch (Exception ex)

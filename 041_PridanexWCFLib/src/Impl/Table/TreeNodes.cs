@@ -80,7 +80,7 @@ namespace Pridanex.WCF.Lib.Impl.Table
                 var request = new SqlCommand(sSql, sqlTrans.Connection, sqlTrans);
                 
                 object currId = request.ExecuteScalar();
-                uiId = (uint) (currId != DBNull.Value ? Convert.ToUInt32(currId) : 0);
+                uiId = currId != DBNull.Value ? Convert.ToUInt32(currId) : 0;
             }
             catch (Exception ex)
             {
@@ -102,7 +102,7 @@ namespace Pridanex.WCF.Lib.Impl.Table
                 var request = new SqlCommand(sSql, sqlTrans.Connection, sqlTrans);
 
                 object currId = request.ExecuteScalar();
-                uiId = (uint)(currId != DBNull.Value ? Convert.ToUInt32(currId) : 0);
+                uiId = currId != DBNull.Value ? Convert.ToUInt32(currId) : 0;
             }
             catch (Exception ex)
             {

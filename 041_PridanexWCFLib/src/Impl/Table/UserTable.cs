@@ -72,9 +72,7 @@ namespace Pridanex.WCF.Lib.Impl.Table
                 return string.Empty;
             }
 
-            string tableAlterString = string.Format("ALTER table {0} add {1}", _tableName, columnInfo);
-
-            return tableAlterString;
+            return string.Format("ALTER table {0} add {1}", _tableName, columnInfo);
         }
 
         public static string GetTableUpdateString(int version)
@@ -93,9 +91,7 @@ namespace Pridanex.WCF.Lib.Impl.Table
                 return string.Empty;
             }
 
-            string tableUpdateString = string.Format("UPDATE {0} Set {1}", _tableName, columnInfo);
-
-            return tableUpdateString;
+            return string.Format("UPDATE {0} Set {1}", _tableName, columnInfo);
         }
 
         public uint AddNewUser(SqlTransaction sqlTrans, AppUser user)
@@ -178,8 +174,8 @@ namespace Pridanex.WCF.Lib.Impl.Table
             string sSql = "Select * From " + TableName + " Where C001 = @name and C002 = @password";
 
             return GetUserBySqlStatement(sqlTrans, sSql,
-                new SqlParameter("@name", (object)sName ?? string.Empty),
-                new SqlParameter("@password", (object)sPassword ?? string.Empty));
+                new SqlParameter("@name", sName ?? string.Empty),
+                new SqlParameter("@password", sPassword ?? string.Empty));
         }
 
         public AppUser GetUserById(SqlTransaction sqlTrans, uint nId)
@@ -191,7 +187,7 @@ namespace Pridanex.WCF.Lib.Impl.Table
         public AppUser GetUserByName(SqlTransaction sqlTrans, string sName)
         {
             string sSql = "Select * From " + TableName + " Where C001 = @name";
-            return GetUserBySqlStatement(sqlTrans, sSql, new SqlParameter("@name", (object)sName ?? string.Empty));
+            return GetUserBySqlStatement(sqlTrans, sSql, new SqlParameter("@name", sName ?? string.Empty));
         }
 
 
@@ -259,7 +255,7 @@ namespace Pridanex.WCF.Lib.Impl.Table
                 {
                     while (sqlReader.Read())
                     {
-                        var tmpUser = new AppUser()
+                        var user = new AppUser()
                         {
 							nUserId = Convert.ToUInt32	(sqlReader["C000"]),
 							sUserName = Convert.ToString (sqlReader["C001"]),
@@ -277,7 +273,7 @@ namespace Pridanex.WCF.Lib.Impl.Table
                             bAutoArchiv = Convert.ToBoolean(sqlReader["C013"])
                         };
 
-                        listUsers.Add(tmpUser);
+                        listUsers.Add(user);
                     }
                 }
             }

@@ -83,7 +83,7 @@ namespace Pridanex.WCF.Lib.Impl.Table
                 sSql += "GETDATE())";
 
                 var request = new SqlCommand(sSql, sqlTrans.Connection, sqlTrans);
-                request.Parameters.AddWithValue("@description", (object)sDescription ?? string.Empty);
+                request.Parameters.AddWithValue("@description", sDescription ?? string.Empty);
                 request.ExecuteNonQuery();
             }
             catch (Exception ex)

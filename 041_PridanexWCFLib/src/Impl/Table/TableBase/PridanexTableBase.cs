@@ -49,8 +49,7 @@ namespace Pridanex.WCF.Lib.Impl.Table.TableBase
         /// <returns>the name of the default index</returns>
         public string GetDefaultTableIndexName()
         {
-            var sResultName = "IDX_" + TableName.ToUpper() + "_C000";
-            return sResultName;
+            return "IDX_" + TableName.ToUpper() + "_C000";
         }
 
         /// <summary>
@@ -59,8 +58,7 @@ namespace Pridanex.WCF.Lib.Impl.Table.TableBase
         /// <returns>creation string for index</returns>
         public string GetDeafaultIndexString()
         {
-            var sResult = "CREATE INDEX " + GetDefaultTableIndexName() + " on " + TableName + " (C000)";
-            return sResult;
+            return "CREATE INDEX " + GetDefaultTableIndexName() + " on " + TableName + " (C000)";
         }
         /// <summary>
         /// get the index name by the given index base 0
