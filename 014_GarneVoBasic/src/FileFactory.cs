@@ -137,7 +137,7 @@ namespace GarneVo.Basic {
     /// <see cref="bCleanSourceFolder"/> entscheidet, ob im alten Verzeichnis aufger√§umt werden soll.
     /// </summary>
     /// <remarks>
-    /// 20141021 FKN-24: Ab PowerChar workflow 3.7.3 werden alle Unterordner mit kopiert. Datei <see cref="CopyFolderAndSubfolder"/> hinzugef√ºgt.
+    /// Ab PowerChar workflow 3.7.3 werden alle Unterordner mit kopiert. Datei <see cref="CopyFolderAndSubfolder"/> hinzugef√ºgt.
     /// </remarks>
     /// <param name="sourceFolder"></param>
     /// <param name="targetFolder"></param>
@@ -159,7 +159,7 @@ namespace GarneVo.Basic {
     /// <see cref="bCleanSourceFolder"/> entscheidet, ob im alten Verzeichnis aufger√§umt werden soll.
     /// </summary>
     /// <remarks>
-    /// 20141021 FKN-24: Bei Aufrufen der Methode, sollte noch <see cref="CopyFolderAndSubfolder"/> ùberlegt werden.
+    /// Bei Aufrufen der Methode, sollte noch <see cref="CopyFolderAndSubfolder"/> ùberlegt werden.
     /// </remarks>
     /// <param name="sourceFolder"></param>
     /// <param name="targetFolder"></param>
@@ -240,8 +240,7 @@ namespace GarneVo.Basic {
     public bool DeleteAllFilesFromFolder(string directoryPath) {
       _log.WriteMessage("Debug", "Enter DeleteAllFilesFromFolder");
       string[] files = Directory.GetFiles(directoryPath);
-      bool bOk = files.Aggregate(true, (current, sFileName) => current & DeleteFile(sFileName));
-      return bOk;
+      return files.Aggregate(true, (current, sFileName) => current & DeleteFile(sFileName));
     }
 
     /// <summary>
@@ -334,8 +333,7 @@ namespace GarneVo.Basic {
     /// <param name="sFileContent">Strings, der geschrieben werden soll</param>
     /// <returns>true =Alles hat geklappt</returns>
     public bool CreateAndFillFileANSI(string sFileName, string sFileContent) {
-      Encoding coding = Encoding.GetEncoding(1252);
-      return CreateAndFillFile(sFileName, sFileContent, coding);
+      return CreateAndFillFile(sFileName, sFileContent, Encoding.GetEncoding(1252));
     }
 
     /// <summary>

@@ -204,8 +204,7 @@ namespace GarneVo.Basic
 			{
 				return null;
 			}
-			var newBitmap = ScaleBitmap(origin, nWidth, nHeight, System.Drawing.Drawing2D.InterpolationMode.HighQualityBicubic);
-			return newBitmap;
+			return ScaleBitmap(origin, nWidth, nHeight, System.Drawing.Drawing2D.InterpolationMode.HighQualityBicubic);
 		}
 
 		/// <summary>
@@ -484,7 +483,7 @@ namespace GarneVo.Basic
 			int newWidth;
 			int newHeight;
 			// Sizes the canvas to the bounding box of the rotated image. For example, 100x50 at
-			// 90°: xPixels=50, yPixels=25, cos=0, sin=1, so a=25 and b=50, giving 50x100.
+			// 90°: xPixels=50, yPixels=25, cos=0, sin=1, so halfWidth=25 and halfHeight=50, giving 50x100.
 			if (resizeBitmap)
 			{
 				// get width/height
@@ -494,10 +493,10 @@ namespace GarneVo.Basic
 				var cos = System.Math.Cos(2*System.Math.PI*angle/360f);
 				var sin = System.Math.Sin(2*System.Math.PI*angle/360f);
 				// rotate the image's corner to calculate bitmap size
-				var a = System.Math.Max(System.Math.Abs(xPixels*cos + yPixels*sin), System.Math.Abs(xPixels*cos - yPixels*sin));
-				var b = System.Math.Max(System.Math.Abs(xPixels*sin - yPixels*cos), System.Math.Abs(xPixels*sin + yPixels*cos));
-				newWidth = (int) System.Math.Round(a + a);
-				newHeight = (int) System.Math.Round(b + b);
+				var halfWidth = System.Math.Max(System.Math.Abs(xPixels*cos + yPixels*sin), System.Math.Abs(xPixels*cos - yPixels*sin));
+				var halfHeight = System.Math.Max(System.Math.Abs(xPixels*sin - yPixels*cos), System.Math.Abs(xPixels*sin + yPixels*cos));
+				newWidth = (int) System.Math.Round(halfWidth + halfWidth);
+				newHeight = (int) System.Math.Round(halfHeight + halfHeight);
 			}
 			else
 			{
@@ -587,9 +586,9 @@ namespace GarneVo.Basic
 
 			var iScaleW = (int) System.Math.Ceiling(scaleW);
 			var iScaleH = (int) System.Math.Ceiling(scaleH);
-			var temp = new Bitmap(iScaleW, iScaleH);
+			var rotatedBitmap = new Bitmap(iScaleW, iScaleH);
 
-			using (var graphics = Graphics.FromImage(temp))
+			using (var graphics = Graphics.FromImage(rotatedBitmap))
 			{
 				Point[] points;
 				// DrawImage with three points maps the upper-left, upper-right and lower-left
@@ -632,7 +631,7 @@ namespace GarneVo.Basic
 				}
 				graphics.DrawImage(image, points);
 			}
-			return temp;
+			return rotatedBitmap;
 		}
 
 		/// <summary>

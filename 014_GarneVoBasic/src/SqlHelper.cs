@@ -119,9 +119,9 @@ namespace GarneVo.Basic
                 SqlCommand comm = new SqlCommand(SqlCmd, conn);
                 // A null name is sent as an empty string, so the parameter always carries a value
                 // and the count is simply 0.
-                comm.Parameters.AddWithValue("@name", (object)sDatabaseName ?? string.Empty);
+                comm.Parameters.AddWithValue("@name", sDatabaseName ?? string.Empty);
                 object o = comm.ExecuteScalar();
-                nNumber = (uint) (o != DBNull.Value ? Convert.ToUInt32(o) : 0);
+                nNumber = o != DBNull.Value ? Convert.ToUInt32(o) : 0;
             }
             catch (Exception e)
             {
@@ -207,8 +207,8 @@ namespace GarneVo.Basic
                 conn = new SqlConnection(sConnectionString);
                 conn.Open();
                 SqlCommand comm = new SqlCommand(SqlCmd, conn);
-                comm.Parameters.AddWithValue("@dbname", (object)sDatabaseName ?? string.Empty);
-                comm.Parameters.AddWithValue("@physname", (object)sDatabaseFile ?? string.Empty);
+                comm.Parameters.AddWithValue("@dbname", sDatabaseName ?? string.Empty);
+                comm.Parameters.AddWithValue("@physname", sDatabaseFile ?? string.Empty);
                 comm.ExecuteNonQuery();
             }
             catch (Exception e)
@@ -238,7 +238,7 @@ namespace GarneVo.Basic
                 conn = new SqlConnection(sConnectionString);
                 conn.Open();
                 SqlCommand comm = new SqlCommand(SqlCmd, conn);
-                comm.Parameters.AddWithValue("@dbname", (object)sDatabaseName ?? string.Empty);
+                comm.Parameters.AddWithValue("@dbname", sDatabaseName ?? string.Empty);
                 comm.ExecuteNonQuery();
             }
             catch (Exception e)
@@ -265,7 +265,7 @@ namespace GarneVo.Basic
                 SqlCommand comm = new SqlCommand(SqlCmd, sqlTrans.Connection, sqlTrans);
                 // sp_rename expects "table.column". For example, "T1" and "C005" give "T1.C005".
                 comm.Parameters.AddWithValue("@objname", string.Format("{0}.{1}", table, oldname));
-                comm.Parameters.AddWithValue("@newname", (object)newname ?? string.Empty);
+                comm.Parameters.AddWithValue("@newname", newname ?? string.Empty);
                 comm.ExecuteNonQuery();
             }
             catch (Exception e)
@@ -421,7 +421,7 @@ namespace GarneVo.Basic
             try
             {
                 SqlCommand comm = new SqlCommand(sqlCmd, sqlTrans.Connection, sqlTrans);
-                comm.Parameters.AddWithValue("@name", (object)sIndexName ?? string.Empty);
+                comm.Parameters.AddWithValue("@name", sIndexName ?? string.Empty);
                 object o = comm.ExecuteScalar();
                 // With no matching row, ExecuteScalar returns null. This passes the DBNull test,
                 // converts to an empty string and so reads as "not found". Any error also reads as
@@ -762,9 +762,7 @@ namespace GarneVo.Basic
 
             // The IN list always filters on C000, whatever column sFilterField named for reading
             // the values.
-            string sFindStatementDataSet = "Select * from " + sTableName + " Where C000 IN (" + sWhereClause + ")";
-
-            return sFindStatementDataSet;
+            return "Select * from " + sTableName + " Where C000 IN (" + sWhereClause + ")";
         }
 
         /// <summary>

@@ -33,8 +33,7 @@ namespace GarneVo.Basic
                 serverConnection.Login = login;
                 serverConnection.Password = password;
             }
-            var server = new Server(serverConnection);
-            return server;
+            return new Server(serverConnection);
         }
 
         public static void CreateDatabase(string servername, string database, string login, string password, bool trustedConnection)
@@ -386,17 +385,17 @@ namespace GarneVo.Basic
 
         private void DoWorkBackup(object sender, DoWorkEventArgs args)
         {
-            var l = args.Argument as List<object>;
+            var workerArgs = args.Argument as List<object>;
             var result = false;
 
-            if (l != null)
+            if (workerArgs != null)
             {
-                var database = l[0] as string;
-                var filename = l[1] as string;
-                var instance = l[2] as string;
-                var login = l[3] as string;
-                var password = l[4] as string;
-                var trusted = l[5] is bool && ((bool)l[5]);
+                var database = workerArgs[0] as string;
+                var filename = workerArgs[1] as string;
+                var instance = workerArgs[2] as string;
+                var login = workerArgs[3] as string;
+                var password = workerArgs[4] as string;
+                var trusted = workerArgs[5] is bool && ((bool)workerArgs[5]);
 
                 var server = GetServer(instance, login, password, trusted);
 
@@ -439,8 +438,7 @@ namespace GarneVo.Basic
 
             if (ProcessFinishedEvent != null)
             {
-                var e = new SuccessEventArgs(result);
-                ProcessFinishedEvent(this, e);
+                ProcessFinishedEvent(this, new SuccessEventArgs(result));
             }
         }
 
@@ -460,44 +458,44 @@ namespace GarneVo.Basic
                 _password,
                 _trustedConnection
             };
-            var backgroundWorkerBackup = new BackgroundWorker();
-            backgroundWorkerBackup.DoWork += DoWorkRestore;
-            backgroundWorkerBackup.RunWorkerCompleted += CompleteWorkerThread;
-            backgroundWorkerBackup.RunWorkerAsync(args);
+            var backgroundWorkerRestore = new BackgroundWorker();
+            backgroundWorkerRestore.DoWork += DoWorkRestore;
+            backgroundWorkerRestore.RunWorkerCompleted += CompleteWorkerThread;
+            backgroundWorkerRestore.RunWorkerAsync(args);
         }
 
         private void DoWorkRestore(object sender, DoWorkEventArgs args)
         {
-            var l = args.Argument as List<object>;
+            var workerArgs = args.Argument as List<object>;
             var result = false;
 
-            if (l != null)
+            if (workerArgs != null)
             {
-                var database = l[0] as string;
-                var filename = l[1] as string;
-                var instance = l[2] as string;
-                var login = l[3] as string;
-                var password = l[4] as string;
-                var trusted = l[5] is bool && ((bool)l[5]);
+                var database = workerArgs[0] as string;
+                var filename = workerArgs[1] as string;
+                var instance = workerArgs[2] as string;
+                var login = workerArgs[3] as string;
+                var password = workerArgs[4] as string;
+                var trusted = workerArgs[5] is bool && ((bool)workerArgs[5]);
 
                 var server = GetServer(instance, login, password, trusted);
 
                 if (server != null && !String.IsNullOrEmpty(database) && !String.IsNullOrEmpty(filename))
                 {
-                    var bkp = new Restore
+                    var restore = new Restore
                     {
                         Action = RestoreActionType.Database,
                         Database = database,
                                   ReplaceDatabase =  true
                     };
 
-                    bkp.Devices.AddDevice(filename, DeviceType.File);
-                    bkp.PercentCompleteNotification = 10;
-                    bkp.PercentComplete += ProgressEventHandler;
+                    restore.Devices.AddDevice(filename, DeviceType.File);
+                    restore.PercentCompleteNotification = 10;
+                    restore.PercentComplete += ProgressEventHandler;
                     try
                     {
                         server.KillAllProcesses(database);
-                        bkp.SqlRestore(server);
+                        restore.SqlRestore(server);
                         result = true;
                     }
                     catch (SmoException ex)
@@ -517,15 +515,15 @@ namespace GarneVo.Basic
 
         public bool DoDatabaseVerify(string database, string filename)
         {
-            var backup = new Restore
+            var restore = new Restore
             {
                 Action = RestoreActionType.Database,
                 Database = database
             };
             try
             {
-                backup.Devices.AddDevice(filename, DeviceType.File);
-                return backup.SqlVerify(_server);
+                restore.Devices.AddDevice(filename, DeviceType.File);
+                return restore.SqlVerify(_server);
             }
             catch (SmoException ex)
             {
