@@ -196,7 +196,7 @@ namespace Pridanex.Modbus.Devices
         {
             IsUstrStateBlocked = (nStatus & BitCoded.UstrBlock) != 0;
             // IsOstrBlocked returns this field, so a set OstrBlock bit reads back as blocked.
-            IsOstrEnabled = (nStatus & BitCoded.OstrBlock) != 0;
+            IsOstrStateBlocked = (nStatus & BitCoded.OstrBlock) != 0;
             IsFanStateBlocked = (nStatus & BitCoded.FanBlock) != 0;
             // The table-sensor bit sets IsBuzzer. IsTableSensor returns this same field, and
             // BeepBuzzer sets it.
@@ -401,12 +401,12 @@ namespace Pridanex.Modbus.Devices
         {
             // Returns the field that WriteStatusRegister sets from the OstrBlock bit and that
             // ToggleOstrBlocking flips.
-            return IsOstrEnabled;
+            return IsOstrStateBlocked;
         }
 
         public bool ToggleOstrBlocking()
         {
-            IsOstrEnabled = !IsOstrEnabled;
+            IsOstrStateBlocked = !IsOstrStateBlocked;
             return true;
         }
 

@@ -191,7 +191,7 @@ namespace Pridanex.Modbus.Devices.Simulation
 
         public bool IsUstrStateBlocked { get; set; }
 
-        public bool IsOstrEnabled { get; set; }
+        public bool IsOstrStateBlocked { get; set; }
 
         public bool IsFanStateBlocked { get; set; }
 
@@ -324,7 +324,7 @@ namespace Pridanex.Modbus.Devices.Simulation
 
         #region r/w
         private int _profilType = 0;
-        private int _errorCode = 10; //default
+        private int _errorCode = VirtualHr600Constants.MODE_NOERROR; //default
         /// <summary>
         /// The device starts in Standby.
         /// </summary>
@@ -403,26 +403,26 @@ namespace Pridanex.Modbus.Devices.Simulation
 
         protected void LoadStartValues()
         {
-            FirmwareVersion = 1.55f;
-            SerialNumber = 1001;
-            WorkHourCounter = 620;
-            HeaterHourCounter = 300;
+            FirmwareVersion = VirtualHr600Constants.FirmwareVersion;
+            SerialNumber = VirtualHr600Constants.SerialNumber;
+            WorkHourCounter = VirtualHr600Constants.WorkHourCounter;
+            HeaterHourCounter = VirtualHr600Constants.HeaterHourCounter;
             // The head starts at the top end switch. The first RunHeadUp therefore returns at
             // once, while RunHeadDown is accepted.
             IsTopEndSwitch = true;
             IsBuzzer = false;
             ProcessZone = 0;
-            CurrentTemp = 25;
-            CurrentCorrectFact = 1;
-            TempIrs = 25;
-            TempTe1 = 25;
-            TempTe2 = 25;
-            TempTostr = 45;
-            TempTintern = 23;
-            ParamFan = 0;
-            ParamLightTop = 0;
-            ParamLightBot = 0;
-            ParamLightRpc = 0;
+            CurrentTemp = VirtualHr600Constants.StartSensorTemp;
+            CurrentCorrectFact = VirtualHr600Constants.SensorCorrectFactor;
+            TempIrs = VirtualHr600Constants.StartSensorTemp;
+            TempTe1 = VirtualHr600Constants.StartSensorTemp;
+            TempTe2 = VirtualHr600Constants.StartSensorTemp;
+            TempTostr = VirtualHr600Constants.StartOstrTemp;
+            TempTintern = VirtualHr600Constants.StartInteriorTemp;
+            ParamFan = VirtualHr600Constants.StartFanSpeed;
+            ParamLightTop = VirtualHr600Constants.StartLightValue;
+            ParamLightBot = VirtualHr600Constants.StartLightValue;
+            ParamLightRpc = VirtualHr600Constants.StartLightValue;
 
             // The register arrays are null until this point. Their lengths (4 offset, 4 gain, 20
             // diagnose, 6 boost) fix the valid indices for callers.
@@ -440,16 +440,16 @@ namespace Pridanex.Modbus.Devices.Simulation
         public void ActivateDelayWorker(RunWorkerCompletedEventHandler completeHandler, int waitTime)
         {
             // activate the worker
-            BackgroundWorker w1 = new BackgroundWorker();
+            BackgroundWorker delayWorker = new BackgroundWorker();
             // The wait time is passed boxed in a list because RunWorkerAsync takes one object
             // argument.
             List<object> list = new List<object> {waitTime};
-            w1.DoWork += DoWaitWorker;
+            delayWorker.DoWork += DoWaitWorker;
             // The completion handler runs through the BackgroundWorker's captured
             // SynchronizationContext. When started from a UI thread, the state changes and events
             // it raises arrive on that thread; otherwise they arrive on a pool thread.
-            w1.RunWorkerCompleted += completeHandler;
-            w1.RunWorkerAsync(list);
+            delayWorker.RunWorkerCompleted += completeHandler;
+            delayWorker.RunWorkerAsync(list);
         }
 
         private void DoWaitWorker(object sender, DoWorkEventArgs args)
