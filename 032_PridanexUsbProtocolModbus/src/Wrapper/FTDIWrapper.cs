@@ -23,15 +23,15 @@ namespace Pridanex.Usb.Protocol.Modbus.Wrapper
         /// <summary>
         /// Baudrate. Tell how much data are sent per second
         /// </summary>
-        private uint _baudrate = 115200;
+        private uint _baudrate = DefBaudRate;
         /// <summary>
         /// Maximum time in milliseconds to read true data from the port
         /// </summary>
-        private uint _readTimeout = 200;
+        private uint _readTimeout = DefReadTimeOut;
         /// <summary>
         /// Maximum time in milliseconds to write data to the port
         /// </summary>
-        private uint _writeTimeout = 200;
+        private uint _writeTimeout = DefWriteTimeOut;
         /// <summary>
         /// Byte size
         /// </summary>
@@ -139,17 +139,17 @@ namespace Pridanex.Usb.Protocol.Modbus.Wrapper
             }
 
             // Allocate storage for device info list
-            var tmpList = new FTDI.FT_DEVICE_INFO_NODE[ftdiDeviceCount];
+            var deviceList = new FTDI.FT_DEVICE_INFO_NODE[ftdiDeviceCount];
 
             // Populate our device list
-            ftStatus = GetDeviceList(tmpList);
+            ftStatus = GetDeviceList(deviceList);
 
             // If the listing fails, the count is still returned while _theDeviceList keeps its
             // previous content, so count and list can differ. GetDeviceInfoByListIndex checks the
             // index against the list itself.
             if (ftStatus == FTDI.FT_STATUS.FT_OK)
             {
-                _theDeviceList = tmpList;
+                _theDeviceList = deviceList;
             }
 
             return ftdiDeviceCount;
@@ -179,11 +179,11 @@ namespace Pridanex.Usb.Protocol.Modbus.Wrapper
                 return;
             }
 
-            var tmpNode = _theDeviceList[nIndex];
-            sDescription = tmpNode.Description;
-            sSerialNumber = tmpNode.SerialNumber;
+            var deviceNode = _theDeviceList[nIndex];
+            sDescription = deviceNode.Description;
+            sSerialNumber = deviceNode.SerialNumber;
             // Type is the driver's device-type enum; ToString yields its member name.
-            sTyp = (tmpNode.Type).ToString();
+            sTyp = (deviceNode.Type).ToString();
         }
 
         /// <summary>
