@@ -67,10 +67,10 @@ namespace Pridanex.DBHost.Service
 		private static bool IsServiceInstalled()
 		{			
 			// Exact, case-sensitive match on the name the installer registers.
-			ServiceController ctlServicesToRun =
+			ServiceController installedService =
 				ServiceController.GetServices().FirstOrDefault(s => s.ServiceName == TelreBex);
 
-			return ctlServicesToRun != null;
+			return installedService != null;
 		}
 
 		//This function logs all exceptions that have made it up the stack

@@ -30,10 +30,10 @@ namespace Pridanex.DBHost.Service.Impl
             try
             {
                 //為ErsaWCFLib設置和啟動WCF服務
-                String baseAddress1 = ConfigurationManager.AppSettings["tcp_base_address"];
+                String baseAddress = ConfigurationManager.AppSettings["tcp_base_address"];
                 // If the tcp_base_address setting is missing or malformed, this throws before any
                 // host is created; the general catch below logs it.
-                Uri baseAddressUri1 = new Uri(baseAddress1);
+                Uri baseAddressUri = new Uri(baseAddress);
                 if (_serviceHost != null && (_serviceHost.State == CommunicationState.Closed || _serviceHost.State == CommunicationState.Faulted))
                 {
                     _serviceHost.Abort();
@@ -42,7 +42,7 @@ namespace Pridanex.DBHost.Service.Impl
                 if (_serviceHost == null)
                 {
                     //創建service host
-                    _serviceHost = new ServiceHost(typeof(PridanexWCFLib), new[] { baseAddressUri1 });
+                    _serviceHost = new ServiceHost(typeof(PridanexWCFLib), new[] { baseAddressUri });
                 }
                 // Only a host still in Created state is opened, so repeated calls do nothing. A
                 // host that is Closed or Faulted is discarded above and recreated, so it can be

@@ -93,10 +93,10 @@ namespace Pridanex.DBHost.Service.Install
 
 		private bool IsServiceInstalled()
 		{
-			ServiceController ctlServicesToRun =
+			ServiceController installedService =
 				ServiceController.GetServices().FirstOrDefault(s => s.ServiceName == TelreBex);
 			
-			return ctlServicesToRun != null;
+			return installedService != null;
 		}
 
 		/// <summary>
