@@ -134,6 +134,22 @@ namespace Pridanex.HRSoft.Framework.Common.HRSoftControl
                 return;
             }
 
+            // A post from another thread runs on the UI thread, so only the UI thread takes the lock
+            // and no thread holds it while it waits for the UI thread.
+            var dispatcher = Application.Current?.Dispatcher;
+            if (dispatcher != null && !dispatcher.CheckAccess())
+            {
+                try
+                {
+                    dispatcher.Invoke(new Action(() => PostNotification(notification)));
+                }
+                catch (System.Threading.Tasks.TaskCanceledException)
+                {
+                }
+
+                return;
+            }
+
             // Makes the key lookup and the add or replace one step, so two threads posting the
             // same key cannot both add it.
             lock (_postSyncRoot)
