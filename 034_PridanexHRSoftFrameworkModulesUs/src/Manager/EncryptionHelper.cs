@@ -5,7 +5,7 @@ namespace Pridanex.HRSoft.Framework.Modules.UserManagement.BL.Manager
 {
     /// <summary>
     /// Helper for the login of <see cref="PridanexUserManager"/>: creates the super password, with which
-    /// any user logs in (the first log-in of a new database, whose users have no password yet).
+    /// a user who has no password yet logs in (the first log-in of a new database, whose users have none).
     /// </summary>
     internal static class EncryptionHelper
     {

@@ -253,7 +253,8 @@ namespace Pridanex.HRSoft.Framework.Modules.UserManagement.BL.Manager
             }
 
             // super password is a special password.
-            // when using it as a password for a user, no matter what, a login succeeds.
+            // it logs in a user who has no password yet (a new database's Admin and StandardUser);
+            // a user with a password of his own logs in only with that.
             string hashedPassword = Converter.ByteArrayToString(_hash.ComputeHash(Converter.StringToByteArray(password)));
             string superPassword = EncryptionHelper.CreateSuperPassword();
 
@@ -263,7 +264,7 @@ namespace Pridanex.HRSoft.Framework.Modules.UserManagement.BL.Manager
                 return false;
             }
 
-            if (password != superPassword)
+            if (password != superPassword || !string.IsNullOrEmpty(user.Password))
             {
                 if (user.Password != hashedPassword)
                 {
