@@ -69,10 +69,17 @@ namespace Pridanex.WCF.Lib.Ado.Layer
       return true;
     }
 
-    public bool DefinePasswordLogin(string sConnectionString)
+    /// <summary>
+    /// Gives the sa login the password sPassword. ALTER LOGIN takes no parameter for it, so it goes
+    /// in as an N'' literal with its single quotes doubled. Without a password nothing is changed
+    /// and false is returned.
+    /// </summary>
+    public bool DefinePasswordLogin(string sConnectionString, string sPassword)
     {
+      if (string.IsNullOrEmpty(sPassword))
+        return false;
       SqlConnection sqlConnection = null;
-      string sSqlText = "ALTER LOGIN sa WITH PASSWORD='CHANGE_ME_PASSWORD'";
+      string sSqlText = "ALTER LOGIN sa WITH PASSWORD=N'" + sPassword.Replace("'", "''") + "'";
 
       try
       {

@@ -132,8 +132,9 @@ namespace Pridanex.Service.WCFLib
         {
             LoggerService.Instance.LogMethodEnter(MethodBase.GetCurrentMethod().DeclaringType, MethodBase.GetCurrentMethod().Name);
 
+            // sa gets the password of the configured login (sql_password or the one given to InitializeConnectionEx)
             var sqlcb = GetServerConnection();
-            return DefinePasswordLogin(sqlcb); 
+            return DefinePasswordLogin(sqlcb, this._password); 
         }
 
         public bool ChangeToPasswordLogin()
