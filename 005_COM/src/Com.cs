@@ -1754,7 +1754,7 @@ namespace COM
                     ThreadUtil.WaitParallel(10);
                     if (ParsedPos.Timeout > (timeout / 10))
                     {
-                        TimeoutGone = false;
+                        _gotoPositioningResults = EnGoToPosition.EnTimeoutGone;
                         break;
                     }
                 }

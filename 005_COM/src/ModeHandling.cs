@@ -33,7 +33,7 @@ namespace COM
 
         public States Reference
         {
-            set { currentMode = States.EnFineStepping; }
+            set { currentMode = States.EnReference; }
         }
     }
 }

@@ -154,13 +154,13 @@ namespace COM {
 						Trace.Write(TraceTypes.Error, string.Format("Java ERROR: [{0}]", command));
 						return rt;
 					}
+				}
 
-					if (String.CompareOrdinal(command, "J161") == 0) {
-						rt.JavaResponse = true;
-						rt.Command = EnMotorCommand.StartJavaScript;
-						Trace.Write(TraceTypes.Error, string.Format("Java ERROR: [{0}]", command));
-						return rt;
-					}
+				if (String.CompareOrdinal(command, "J161") == 0) {
+					rt.JavaResponse = true;
+					rt.Command = EnMotorCommand.StartJavaScript;
+					Trace.Write(TraceTypes.Error, string.Format("Java ERROR: [{0}]", command));
+					return rt;
 				}
 
 				// 3. * id
