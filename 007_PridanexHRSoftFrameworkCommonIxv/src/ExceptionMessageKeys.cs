@@ -25,17 +25,17 @@ namespace Pridanex.HRSoft.Framework.Common.IxveFen
         /// <summary>
         /// The host down exception message key
         /// </summary>
-        public const string HOST_DOWN_EXCEPTION = "ConnectionClosedByDeviceExceptionMessageKey";
+        public const string HOST_DOWN_EXCEPTION = "HostDownExceptionMessageKey";
 
         /// <summary>
         /// The host not found exception message key
         /// </summary>
-        public const string HOST_NOT_FOUND_EXCEPTION = "ConnectionClosedByDeviceExceptionMessageKey";
+        public const string HOST_NOT_FOUND_EXCEPTION = "HostNotFoundExceptionMessageKey";
 
         /// <summary>
         /// The network down exception message key
         /// </summary>
-        public const string NETWORK_DOWN_EXCEPTION = "ConnectionClosedByDeviceExceptionMessageKey";
+        public const string NETWORK_DOWN_EXCEPTION = "NetworkDownExceptionMessageKey";
 
         /// <summary>
         /// The port out of range exception message key
