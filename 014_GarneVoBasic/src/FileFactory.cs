@@ -171,6 +171,7 @@ namespace GarneVo.Basic {
       if (!Directory.Exists(targetFolder)) {
         Directory.CreateDirectory(targetFolder);
       }
+      bool bOk = true;
       string[] files = Directory.GetFiles(sourceFolder);
       _log.WriteMessage("Info", "Anzahl der zu kopierenden Dateien: " + Convert.ToString(files.Length));
       foreach (string file in files) {
@@ -178,13 +179,16 @@ namespace GarneVo.Basic {
         try {
           File.Delete(targetFile);
           File.Copy(file, targetFile, true);
-          File.Delete(file);
+          if (bCleanSourceFolder) {
+            File.Delete(file);
+          }
         } catch (Exception e) {
           _log.WriteMessage("Error", "Exception: CopyFolder");
           _log.WriteMessage("Error", "Report: " + e.Message);
+          bOk = false;
         }
       }
-      if (bCleanSourceFolder) {
+      if (bCleanSourceFolder && bOk) {
         DeleteAllFilesFromFolder(sourceFolder);
       }
     }

@@ -146,7 +146,7 @@ namespace GarneVo.Basic {
     /// </remarks>
     /// <param name="sourceFolder"></param>
     /// <param name="targetFolder"></param>
-    /// <param name="bCleanSourceFolders">If true, all files remaining in the source folder will be deleted afterwards</param>
+    /// <param name="bCleanSourceFolders">If true, each copied file is deleted from the source folder and, if every copy succeeded, all files remaining in it afterwards</param>
     public static void CopyFolderAndSubfolder(string sourceFolder, string targetFolder, bool bCleanSourceFolders) {
       CopyFolder(sourceFolder, targetFolder, bCleanSourceFolders);
       foreach (var subfolder in Directory.GetDirectories(sourceFolder)) {
@@ -164,23 +164,27 @@ namespace GarneVo.Basic {
     /// </remarks>
     /// <param name="sourceFolder"></param>
     /// <param name="targetFolder"></param>
-    /// <param name="bCleanSourceFolder">If true, all files remaining in the source folder will be deleted afterwards</param>
+    /// <param name="bCleanSourceFolder">If true, each copied file is deleted from the source folder and, if every copy succeeded, all files remaining in it afterwards</param>
     public static void CopyFolder(string sourceFolder, string targetFolder, bool bCleanSourceFolder) {
       if (!Directory.Exists(targetFolder)) {
         Directory.CreateDirectory(targetFolder);
       }
+      bool bOk = true;
       var files = Directory.GetFiles(sourceFolder);
       foreach (var sourceFile in files) {
         var targetFile = Path.Combine(targetFolder, Path.GetFileName(sourceFile));
         try {
           File.Delete(targetFile);
           File.Copy(sourceFile, targetFile, true);
-          File.Delete(sourceFile);
+          if (bCleanSourceFolder) {
+            File.Delete(sourceFile);
+          }
         }
         catch (Exception) {
+          bOk = false;
         }
       }
-      if (bCleanSourceFolder) {
+      if (bCleanSourceFolder && bOk) {
         DeleteAllFilesFromFolder(sourceFolder);
       }
     }
