@@ -117,7 +117,7 @@ namespace Pridanex.Voidless.DL
         public bool DeleteRecipeData(ref Commands recipeData)
         {
             string recipeDirName = RecipeCommandsFileName + @"\" + recipeData._name;
-            string sInitialPath = _commonAppPath + @"\PRIDANEX GmbH";
+            string sInitialPath = _commonAppPath + @"\PRIDANEX GmbH\Voidless\Recipes";
             var everyone = new SecurityIdentifier(WellKnownSidType.BuiltinUsersSid, null);
             var administrators = new SecurityIdentifier(WellKnownSidType.BuiltinPowerUsersSid, null);
 
