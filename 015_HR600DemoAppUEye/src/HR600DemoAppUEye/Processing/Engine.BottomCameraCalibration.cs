@@ -57,6 +57,7 @@ namespace HR600DemoAppUEye.Processing
                             if (!PRIDANEX.Profile.ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.PickerDevicePosition, 0, StandardTimeout)))
                             {
                                 AbortProcess();
+                                return;
                             }
 
                             CurrentSubState = (int)BottomCameraCalibrationSubStates.InitializationsForBottomCalibration;
@@ -108,6 +109,7 @@ namespace HR600DemoAppUEye.Processing
                             if (!PRIDANEX.Profile.ErrorHandling.Positioning(iCOM.GoToPosition(coordNew, 1, StandardTimeout)))
                             {
                                 AbortProcess();
+                                return;
                             }
                             CurrentSubState = (int)BottomCameraCalibrationSubStates.FindPicker;
                             break;
@@ -123,6 +125,7 @@ namespace HR600DemoAppUEye.Processing
                             if (!PRIDANEX.Profile.ErrorHandling.Positioning(iCOM.GoToPosition(positionCoordinate, 0, StandardTimeout)))
                             {
                                 AbortProcess();
+                                return;
                             }
                             CurrentSubState = (int)BottomCameraCalibrationSubStates.FindPicker;
                             break;

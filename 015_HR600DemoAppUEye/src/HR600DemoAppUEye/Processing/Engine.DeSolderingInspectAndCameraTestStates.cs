@@ -84,6 +84,7 @@ namespace HR600DemoAppUEye.Processing
                     if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.TargetDSL, 0, 15000)))
                     {
                         AbortPositioning();
+                        return;
                     }
 
                     // get real position
@@ -107,6 +108,7 @@ namespace HR600DemoAppUEye.Processing
                     if (!ErrorHandling.Positioning(iCOM.GoToPosition(_newTargetPos, 1, StandardTimeout)))
                     {
                         AbortPositioning();
+                        return;
                     }
 
                     // z - offset
@@ -118,6 +120,7 @@ namespace HR600DemoAppUEye.Processing
                     if (!ErrorHandling.Positioning(iCOM.GoToPosition(zOnlyPosition, 0, 15000)))
                     {
                         AbortPositioning();
+                        return;
                     }
 
                     InspectionManager.Instance.VisualizationAlgorithm.Parameters.DiagonalCrosshairs = false;
@@ -175,6 +178,7 @@ namespace HR600DemoAppUEye.Processing
                     if (!ErrorHandling.Positioning(iCOM.GoToPosition(touchDownPos, 1, StandardTimeout)))
                     {
                         AbortPositioning();
+                        return;
                     }
 
                     SwitchOffLiveModeOfAllCameras();
@@ -284,6 +288,7 @@ namespace HR600DemoAppUEye.Processing
                     if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.UpLiftReleaseCuringForce, 1, StandardTimeout)))
                     {
                         AbortPositioning();
+                        return;
                     }
 
 
@@ -527,6 +532,7 @@ namespace HR600DemoAppUEye.Processing
                     if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.TargetDSL, 0, StandardTimeout)))
                     {
                         AbortProcess();
+                        return;
                     }
                     SubState++;
                     break;
@@ -550,6 +556,7 @@ namespace HR600DemoAppUEye.Processing
                     if (!ErrorHandling.Positioning(iCOM.GoToPosition(newZPos, 1, StandardTimeout)))
                     {
                         AbortProcess();
+                        return;
                     }
                     SubState++;
                     break;
@@ -644,6 +651,7 @@ namespace HR600DemoAppUEye.Processing
                     if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.DSL, 0, StandardTimeout)))
                     {
                         AbortPositioning();
+                        return;
                     }
                     CurrentSubState = (int)InspectSubStates.SavePositioningPicture;
                     break;

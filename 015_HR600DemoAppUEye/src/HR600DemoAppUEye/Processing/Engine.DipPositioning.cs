@@ -124,6 +124,7 @@ namespace HR600DemoAppUEye.Processing
                     if (!Profile.ErrorHandling.Positioning(iCOM.GoToPosition(_pickerAboveComponentPosition, 1, StandardTimeout)))
                     {
                         AbortPositioning();
+                        return;
                     }
                     CurrentSubState = (int)DipPositioningSubStates.MovePickerDownToComponent;
                     break;
@@ -167,6 +168,7 @@ namespace HR600DemoAppUEye.Processing
                     if (!Profile.ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.DippAndPrintPosition, 0, 15000)))
                     {
                         AbortPositioning();
+                        return;
                     }
                     CurrentSubState = (int)DipPositioningSubStates.AlignComponentToPads;
                     break;
@@ -201,6 +203,7 @@ namespace HR600DemoAppUEye.Processing
                     if (!Profile.ErrorHandling.Positioning(iCOM.GoToPosition(target, 1, StandardTimeout)))
                     {
                         AbortPositioning();
+                        return;
                     }
                     CurrentSubState = (int)DipPositioningSubStates.MoveDownToDip;
                     break;
@@ -216,6 +219,7 @@ namespace HR600DemoAppUEye.Processing
                     if (!Profile.ErrorHandling.Positioning(iCOM.GoToZlimitPosition(zTarget, 1, iCOM.GetPosition(EnPositions.WaferZFix).Z, 45000)))
                     {
                         AbortPositioning();
+                        return;
                     }
                     CurrentSubState = (int)DipPositioningSubStates.MoveUpFromDip;
                     break;
@@ -231,6 +235,7 @@ namespace HR600DemoAppUEye.Processing
                     if (!Profile.ErrorHandling.Positioning(iCOM.GoToZlimitPosition(zMoveTarget, 0, iCOM.GetPosition(EnPositions.WaferZFix).Z, StandardTimeout)))
                     {
                         AbortPositioning();
+                        return;
                     }
 
                     CurrentSubState = (int)DipPositioningSubStates.MovBackToGlassPosition;
@@ -254,6 +259,7 @@ namespace HR600DemoAppUEye.Processing
                     if (!Profile.ErrorHandling.Positioning(iCOM.GoToPosition(targetGlassPositionZ, 1, StandardTimeout)))
                     {
                         AbortPositioning();
+                        return;
                     }
                     CurrentSubState = (int)DipPositioningSubStates.DetectPins;
 
@@ -280,6 +286,7 @@ namespace HR600DemoAppUEye.Processing
                     if (!matchingSuccessful)
                     {
                         AbortPositioning();
+                        return;
                     }
                     CurrentSubState = (int)DipPositioningSubStates.CreateOverlayImage;
                     break;
@@ -354,6 +361,7 @@ namespace HR600DemoAppUEye.Processing
                     if (!Profile.ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.DippAndPrintPosition, 0, 15000)))
                     {
                         AbortPositioning();
+                        return;
                     }
                     CurrentSubState = (int)DipPositioningSubStates.MoveToTarget;
                     break;
@@ -469,6 +477,7 @@ namespace HR600DemoAppUEye.Processing
                     if (!Profile.ErrorHandling.Positioning(iCOM.GoToPosition(targetPosition , 1, 35000)))
                     {
                         AbortPositioning();
+                        return;
                     }
                     CurrentSubState = (int)DipPositioningSubStates.MovePickerDownToTarget;
                     break;
@@ -497,6 +506,7 @@ namespace HR600DemoAppUEye.Processing
                         1, iCOM.GetPosition(EnPositions.WaferZFix).Z, 45000)))
                     {
                         AbortPositioning();
+                        return;
                     }
                     CurrentSubState = (int)DipPositioningSubStates.TurnOffVacuum; break;
 
@@ -514,6 +524,7 @@ namespace HR600DemoAppUEye.Processing
                     if (!Profile.ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.DippAndPrintPosition, 0, 15000)))
                     {
                         AbortPositioning();
+                        return;
                     }
                     CurrentSubState = (int)DipPositioningSubStates.Finish; break;
 

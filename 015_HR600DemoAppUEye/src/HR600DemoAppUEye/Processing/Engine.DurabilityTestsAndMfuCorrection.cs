@@ -116,7 +116,10 @@ namespace HR600DemoAppUEye.Processing
                     var desPos = iCOM.GetPosition(EnPositions.ComponentMove) as IPosition;
                     WritePosition(desPos, State, (PositioningSubStates)SubState, PickerCam, 45000);
                     if (ErrorHandling.Positioning(iCOM.GoToZlimitPosition(desPos, PickerCam, this.iCOM.GetPosition(EnPositions.ComponentMoveZLimit).Z, 45000)) == false)
+                    {
                         AbortProcess();
+                        return;
+                    }
                     CurrentSubState = (int)DurabilitySubStates.Finish;
                     break;
                 case DurabilitySubStates.PickerDownOnZDischargePosition:
@@ -136,7 +139,10 @@ namespace HR600DemoAppUEye.Processing
                     }
                     WritePosition(desPos1, State, (PositioningSubStates)SubState, PickerCam, 45000);
                     if (ErrorHandling.Positioning(iCOM.GoToZlimitPosition(desPos1, PickerCam, this.iCOM.GetPosition(EnPositions.ComponentMoveZLimit).Z, 45000)) == false)
+                    {
                         AbortPositioning();
+                        return;
+                    }
                     CurrentSubState = (int)DurabilitySubStates.Finish;
                     break;
                 case DurabilitySubStates.ReRun:
@@ -147,7 +153,10 @@ namespace HR600DemoAppUEye.Processing
                     _inspectionManager.NextPositioning();
                     WritePosition(EnPositions.PickerSensor, State, (PositioningSubStates)SubState, TrackCam, StandardTimeout);
                     if (ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.PickerSensor, TrackCam, StandardTimeout)) == false)
+                    {
                         AbortProcess();
+                        return;
+                    }
                     CurrentSubState = (int)DurabilitySubStates.PickUpComponent;
                     break;
                 case DurabilitySubStates.Finish:

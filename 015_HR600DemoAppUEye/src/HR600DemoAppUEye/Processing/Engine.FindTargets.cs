@@ -148,6 +148,7 @@ namespace HR600DemoAppUEye.Processing
                     if (ErrorHandling.Positioning(this.iCOM.GoToFixPosition(EnPositions.TargetPosition, 0, StandardTimeout)) == false)
                     {
                         AbortPositioning();
+                        return;
                     }
 
                     // read position -> Z hight
@@ -167,6 +168,7 @@ namespace HR600DemoAppUEye.Processing
                     if (ErrorHandling.Positioning(this.iCOM.GoToPosition(this._newTargetPos, 1, StandardTimeout)) == false)
                     {
                         AbortPositioning();
+                        return;
                     }
                     
                     // go to final Z- Height mm
@@ -175,6 +177,7 @@ namespace HR600DemoAppUEye.Processing
                     if (ErrorHandling.Positioning(this.iCOM.GoToPosition(zPosition, 0, StandardTimeout)) == false)
                     {
                         AbortPositioning();
+                        return;
                     }
 
                     // set up the crosshairs for finding the target
@@ -388,6 +391,7 @@ namespace HR600DemoAppUEye.Processing
                     if (ErrorHandling.Positioning(this.iCOM.GoToPosition(shotPos, 1, StandardTimeout)) == false)
                     {
                         AbortPositioning();
+                        return;
                     }
 
                     this.CurrentSubState = (int)FindTargetsSubStates.GrabImage;

@@ -317,6 +317,7 @@ namespace HR600DemoAppUEye.Processing
                     if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.Transfer, 1, StandardTimeout)))
                     {
                         AbortProcess();
+                        return;
                     }
 
                     // Each call runs one substate and then sets the next, so the sequence is
@@ -601,6 +602,7 @@ namespace HR600DemoAppUEye.Processing
                     if (!ErrorHandling.Positioning(iCOM.GoToPosition(calPosXAxisNegative, 1, StandardTimeout)))
                     {
                         AbortProcess();
+                        return;
                     }
                     CurrentSubState = (int)TopImageToMotorSubstates.GenerateFiducialOverlay1;
                     break;
@@ -686,6 +688,7 @@ namespace HR600DemoAppUEye.Processing
                     if (!ErrorHandling.Positioning(iCOM.GoToPosition(calPosXAxisPositive, 1, StandardTimeout)))
                     {
                         AbortProcess();
+                        return;
                     }
                     CurrentSubState = (int)TopImageToMotorSubstates.GenerateFiducialOverlay2;
                     break;

@@ -58,7 +58,7 @@ namespace HR600DemoAppUEye.Processing
                     _posNumber = 0;
                     WritePosition(EnPositions.FixPositionPickerToPickerPositionTransfer, State, (PositioningSubStates)SubState, 0, 15000);
                     if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.FixPositionPickerToPickerPositionTransfer, 0, 15000)))
-                    { AbortProcess(); }
+                    { AbortProcess(); return; }
                     // Advances by enum value, so every step reached with ++ depends on the order
                     // of the sub-state enum.
                     CurrentSubState++;
@@ -112,7 +112,7 @@ namespace HR600DemoAppUEye.Processing
                     }
                     WritePosition(_pos, State, (PositioningSubStates)SubState, 0, 25000);
                     if (!ErrorHandling.Positioning(iCOM.GoToPosition(_pos, 1, 25000)))
-                    { AbortProcess(); }
+                    { AbortProcess(); return; }
                     // Steps to the next enum value after the move. Reordering the enum changes the
                     // sequence.
                     CurrentSubState++;
@@ -124,7 +124,7 @@ namespace HR600DemoAppUEye.Processing
                     IPosition pos = new EvdeNo.MotionControl.Position(0, 0, pickerZPosInit, 0, 4);
                     WritePosition(pos, State, (PositioningSubStates)SubState, 1, StandardTimeout);
                     if (!ErrorHandling.Positioning(iCOM.GoToPosition(pos, 1, StandardTimeout,ref _pickerSwitchOff)))
-                    { AbortProcess(); }
+                    { AbortProcess(); return; }
                     CurrentSubState++;
                     break;
                 #endregion
@@ -232,7 +232,7 @@ namespace HR600DemoAppUEye.Processing
                     IPosition pos2 = new EvdeNo.MotionControl.Position(0, 0, pickerZPos, 0, 4);
                     WritePosition(pos2, State, (PositioningSubStates)SubState, 1, StandardTimeout);
                     if (!ErrorHandling.Positioning(iCOM.GoToPosition(pos2, 1, StandardTimeout)))
-                    { AbortProcess(); }
+                    { AbortProcess(); return; }
 
                     CurrentSubState = (int)ImageToMotorPositionsSubStates.FindPickerAboveGlass;
                     break;
@@ -290,7 +290,7 @@ namespace HR600DemoAppUEye.Processing
 
                     WritePosition(EnPositions.FixPositionPickerToPickerPositionTransfer, State, (PositioningSubStates)SubState, 1, StandardTimeout);
                     if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.FixPositionPickerToPickerPositionTransfer, 1, StandardTimeout)))
-                    { AbortProcess(); }
+                    { AbortProcess(); return; }
 
                     CurrentSubState = (int)ImageToMotorPositionsSubStates.GoToNextPosition;
                     break;
@@ -354,7 +354,7 @@ namespace HR600DemoAppUEye.Processing
                     IPosition pos3 = new EvdeNo.MotionControl.Position(currentPos.X, currentPos.Y, 0, 0, 3);
                     WritePosition(pos3, State, (PositioningSubStates)SubState, 1, StandardTimeout);
                     if (!ErrorHandling.Positioning(iCOM.GoToPosition(pos3, 1, StandardTimeout)))
-                    { AbortProcess(); }
+                    { AbortProcess(); return; }
 
                     CurrentSubState = (int)ImageToMotorPositionsSubStates.MovePickerDownToGlass2;
                     break;
@@ -365,7 +365,7 @@ namespace HR600DemoAppUEye.Processing
                     IPosition pos4 = new EvdeNo.MotionControl.Position(0, 0, pickerZPosInit2, 0, 4);
                     WritePosition(pos4, State, (PositioningSubStates)SubState, 1, StandardTimeout);
                     if (!ErrorHandling.Positioning(iCOM.GoToPosition(pos4, 1, StandardTimeout,ref _pickerSwitchOff)))
-                    { AbortProcess(); }
+                    { AbortProcess(); return; }
 
                     CurrentSubState = (int) ImageToMotorPositionsSubStates.GrabImageAndFindPicker;
                     break;
@@ -428,7 +428,7 @@ namespace HR600DemoAppUEye.Processing
 
                     WritePosition(EnPositions.FixPositionPickerToPickerPositionTransfer, State, (PositioningSubStates)SubState, 1, StandardTimeout);
                     if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.FixPositionPickerToPickerPositionTransfer, 1, StandardTimeout)))
-                    { AbortProcess(); }
+                    { AbortProcess(); return; }
 
 
 

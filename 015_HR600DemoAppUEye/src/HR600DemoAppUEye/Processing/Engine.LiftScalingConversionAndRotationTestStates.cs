@@ -74,6 +74,7 @@ namespace HR600DemoAppUEye.Processing
                     if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.Reference1, 0, timeout)))
                     {
                         AbortProcess();
+                        return;
                     }
                     SubState++;
                     break;
@@ -95,6 +96,7 @@ namespace HR600DemoAppUEye.Processing
                     if (!ErrorHandling.Positioning(iCOM.GoToPosition(positionNoLift, 1, timeout, ref _pickerSwitchOff)))
                     {
                         AbortProcess();
+                        return;
                     }
                   
 
@@ -137,6 +139,7 @@ namespace HR600DemoAppUEye.Processing
                     if (!ErrorHandling.Positioning(iCOM.GoToPosition(positionLift, 1, 15000, ref _pickerSwitchOff)))
                     {
                         AbortProcess();
+                        return;
                     }
                     
                     SubState++;
@@ -336,6 +339,7 @@ namespace HR600DemoAppUEye.Processing
                     if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.Reference1, 0, timeout)))
                     {
                         AbortProcess();
+                        return;
                     }
 
                     imtPositionIndex = 0;
@@ -363,6 +367,7 @@ namespace HR600DemoAppUEye.Processing
                     if (!ErrorHandling.Positioning(iCOM.GoToPosition(positionMoveDown, 0, timeout, ref _pickerSwitchOff)))
                     {
                         AbortProcess();
+                        return;
                     }
 
                     SubState++;
@@ -747,6 +752,7 @@ namespace HR600DemoAppUEye.Processing
                     if (!ErrorHandling.Positioning(iCOM.GoToPosition(positionPhi, 0, timeout)))
                     {
                         AbortProcess();
+                        return;
                     }
 
                     // Without vacuum the test ends after the rotation. With vacuum it continues to

@@ -98,6 +98,7 @@ namespace HR600DemoAppUEye.Processing
                         if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.FiducialCameraPos, 1, StandardTimeout)))
                         {
                             AbortPositioning();
+                            return;
                         }
                         CurrentSubState = (int)DetectPinsSubStates.TurnOnBottomAndTopLight;
                     }

@@ -242,6 +242,7 @@ namespace HR600DemoAppUEye.Processing
                         if (!ErrorHandling.Positioning(iCOM.GoToPosition(mp3, 1, StandardTimeout)))
                         {
                             AbortPositioning();
+                            return;
                         }
 
                         CurrentSubState = (int)PrintPositioningSubStates.DetectPins2;
@@ -257,6 +258,7 @@ namespace HR600DemoAppUEye.Processing
                         if (!ErrorHandling.Positioning(iCOM.GoToPosition(mp3, 1, StandardTimeout)))
                         {
                             AbortPositioning();
+                            return;
                         }
 
                         nextStateAfterDetectPins = States.PrintPositioning;
@@ -283,6 +285,7 @@ namespace HR600DemoAppUEye.Processing
                         if (!succeed)
                         {
                             AbortPositioning();
+                            return;
                         }
                         CurrentSubState = (int)PrintPositioningSubStates.CreateOverlayImage;
                         break;
@@ -359,6 +362,7 @@ namespace HR600DemoAppUEye.Processing
                         if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.PICKERPLACERSAFETY, 0, 15000)))
                         {
                             AbortPositioning();
+                            return;
                         }
 
                         CurrentSubState = (int)PrintPositioningSubStates.MoveToTarget;
@@ -482,6 +486,7 @@ namespace HR600DemoAppUEye.Processing
                         if (!ErrorHandling.Positioning(iCOM.GoToPosition(target, 1, 35000)))
                         {
                             AbortPositioning();
+                            return;
                         }
 
                         CurrentSubState = (int)PrintPositioningSubStates.MovePickerDownToTarget;
@@ -507,6 +512,7 @@ namespace HR600DemoAppUEye.Processing
                         if (!ErrorHandling.Positioning(iCOM.GoToZlimitPosition(mp, 1, iCOM.GetPosition(EnPositions.LIFTERMIN).Z, 45000)))
                         {
                             AbortPositioning();
+                            return;
                         }
 
                         CurrentSubState = (int)PrintPositioningSubStates.TurnOffVacuum;
@@ -538,6 +544,7 @@ namespace HR600DemoAppUEye.Processing
                         if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.PICKERPLACERSAFETY, 0, 15000)))
                         {
                             AbortPositioning();
+                            return;
                         }
 
                         CurrentSubState = (int)PrintPositioningSubStates.Finish;

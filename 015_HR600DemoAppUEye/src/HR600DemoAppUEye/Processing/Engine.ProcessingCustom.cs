@@ -140,6 +140,7 @@ namespace HR600DemoAppUEye.Processing
                     if (matchingSuccess == false)
                     {
                         AbortPositioning();
+                        return;
                     }
 
                     CurrentSubState = (int)PositioningSubStates.CreateOverlayImage;
@@ -259,6 +260,7 @@ namespace HR600DemoAppUEye.Processing
                     if (!ErrorHandling.Positioning(iCOM.GoToPosition(_pickerAboveComponentPosition, (int)COM.EnPositionMode.EnNormal, 15000)))
                     {
                         AbortPositioning();
+                        return;
                     }
 
                     CurrentSubState = (int)PositioningSubStates.MovePickerDownToComponent;
@@ -311,6 +313,7 @@ namespace HR600DemoAppUEye.Processing
                                                                      (int)COM.EnPositionMode.EnNormal, 45000)))
                     {
                         AbortPositioning();
+                        return;
                     }
 
                     CurrentSubState = (int)PositioningSubStates.AlignComponentToPads;
@@ -346,6 +349,7 @@ namespace HR600DemoAppUEye.Processing
                                                                      (int)COM.EnPositionMode.EnNormal, StandardTimeout)))
                     {
                         AbortPositioning();
+                        return;
                     }
 
                     // Lowers the component to the height computed after the first pick-down.
@@ -355,6 +359,7 @@ namespace HR600DemoAppUEye.Processing
                     if (!ErrorHandling.Positioning(iCOM.GoToPosition(position, (int)COM.EnPositionMode.EnNormal, 45000)))
                     {
                         AbortPositioning();
+                        return;
                     }
                     CurrentSubState = (int)PositioningSubStates.DetectPins;
 
@@ -378,6 +383,7 @@ namespace HR600DemoAppUEye.Processing
                                                                      (int)COM.EnPositionMode.EnNormal, StandardTimeout)))
                     {
                         AbortPositioning();
+                        return;
                     }
 
                     CurrentSubState = (int)PositioningSubStates.DetectPins;
@@ -402,6 +408,7 @@ namespace HR600DemoAppUEye.Processing
                         if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.HEATING_HEAD_DOWN, 0, 15000)))
                         {
                             AbortPositioning();
+                            return;
                         }
                         CurrentSubState = (int)PositioningSubStates.MoveToTarget;
                         break;
@@ -545,6 +552,7 @@ namespace HR600DemoAppUEye.Processing
                     if (!ErrorHandling.Positioning(iCOM.GoToPosition(relativeRotationPosition, (int)COM.EnPositionMode.EnNormal, 35000)))
                     {
                         AbortPositioning();
+                        return;
                     }
 
                     // With actualMFUTest set, WaitForMfu pauses 10 s before the picker goes down.
@@ -573,6 +581,7 @@ namespace HR600DemoAppUEye.Processing
                     if (!ErrorHandling.Positioning(iCOM.GoToZlimitPosition(maxZPos, (int)COM.EnPositionMode.EnNormal, iCOM.GetPosition(EnPositions.Table_Top_Z).Z, 45000) ))
                     {
                         AbortPositioning();
+                        return;
                     }
 
                     CurrentSubState = (int)PositioningSubStates.PickerDownOnZDischargePosition;
@@ -593,6 +602,7 @@ namespace HR600DemoAppUEye.Processing
                     if (!ErrorHandling.Positioning(iCOM.GoToZlimitPosition(tempMaxZPos, (int)COM.EnPositionMode.EnNormal, iCOM.GetPosition(EnPositions.Table_Top_Z).Z, 45000)))
                     {
                         AbortPositioning();
+                        return;
                     }
                     CurrentSubState = (int)PositioningSubStates.TurnOffVacuum;
                     break;
@@ -620,6 +630,7 @@ namespace HR600DemoAppUEye.Processing
                     if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.HEATING_HEAD_DOWN, 0, 15000)))
                     {
                         AbortPositioning();
+                        return;
                     }
                     CurrentSubState = (int)PositioningSubStates.Finish;
                 break;

@@ -543,6 +543,7 @@ namespace HR600DemoAppUEye.Processing
                         if (!ErrorHandling.Positioning(iCOM.GoToPosition(topPos, 1, StandardTimeout)))
                         {
                             AbortProcess();
+                            return;
                         }
 
                         CurrentSubState = (int)CalibrateCamsTogetherSubStates.MovePickerDownToGlas;
@@ -561,6 +562,7 @@ namespace HR600DemoAppUEye.Processing
                         if (!ErrorHandling.Positioning(iCOM.GoToPosition(currPos, 0, StandardTimeout)))
                         {
                             AbortProcess();
+                            return;
                         }
 
                         CurrentSubState = (int)CalibrateCamsTogetherSubStates.ChangeLightToFindPicker;
@@ -635,6 +637,7 @@ namespace HR600DemoAppUEye.Processing
                         if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.ResetPos_Picker, 0, StandardTimeout)))
                         {
                             AbortProcess();
+                            return;
                         }
 
                         CurrentSubState = (int)CalibrateCamsTogetherSubStates.LiveTop;

@@ -67,7 +67,10 @@ namespace HR600DemoAppUEye.Processing
                     WritePosition(gotoPosition, State, (PositioningSubStates)SubState, 1, StandardTimeout);
 
                     if (!ErrorHandling.Positioning(iCOM.GoToPosition(gotoPosition, 1, StandardTimeout)))
+                    {
                         AbortProcess();
+                        return;
+                    }
 
 
                     CurrentSubState = (int)TopCameraCalibrationSubStates.GetNextPosition;
@@ -152,7 +155,10 @@ namespace HR600DemoAppUEye.Processing
                     WritePosition(_meanderMovement.ControllerPosition, State, (PositioningSubStates)SubState, 0, StandardTimeout);
 
                     if (!ErrorHandling.Positioning(iCOM.GoToPosition(_meanderMovement.ControllerPosition, 0, StandardTimeout)))
+                    {
                         AbortProcess();
+                        return;
+                    }
 
                     CurrentSubState = (int)TopCameraCalibrationSubStates.GenerateOverlay;
                     break;
@@ -482,7 +488,10 @@ namespace HR600DemoAppUEye.Processing
                     WritePosition(EnPositions.ParkingPosition, State, (PositioningSubStates)SubState, (int)ScalingMode.Normal, 15000);
 
                     if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.ParkingPosition, (int)ScalingMode.Normal, 15000)))
+                    {
                         AbortPositioning();
+                        return;
+                    }
 
                     IPosition substrateOffset = iCOM.GetPosition(EnPositions.SUBSTRATE_OFFSET);
 
@@ -500,14 +509,20 @@ namespace HR600DemoAppUEye.Processing
                     WritePosition(_newTargetPos, State, (PositioningSubStates)SubState, (int)ScalingMode.Fast, StandardTimeout);
 
                     if (!ErrorHandling.Positioning(iCOM.GoToPosition(_newTargetPos, (int)ScalingMode.Fast, StandardTimeout)))
+                    {
                         AbortPositioning();
+                        return;
+                    }
 
                     PositionHR600 finalHeadPos = new PositionHR600(0, 0, iCOM.GetPosition(EnPositions.HEAD).Z, 0, 4);
 
                     WritePosition(finalHeadPos, State, (PositioningSubStates)SubState, (int)ScalingMode.Normal, 15000);
 
                     if (!ErrorHandling.Positioning(iCOM.GoToPosition(finalHeadPos, 0, 15000)))
+                    {
                         AbortPositioning();
+                        return;
+                    }
 
                     // The crosshairs and pin-one marker stay visible for the operator until OK or
                     // auto positioning confirms the target.
@@ -559,7 +574,10 @@ namespace HR600DemoAppUEye.Processing
                     WritePosition(tmpNewTargetPos, State, (PositioningSubStates)SubState, (int)ScalingMode.Fast, StandardTimeout);
 
                     if (!ErrorHandling.Positioning(iCOM.GoToPosition(tmpNewTargetPos, (int)ScalingMode.Fast, StandardTimeout)))
+                    {
                         AbortPositioning();
+                        return;
+                    }
 
                     SwitchOffLiveModeOfAllCameras();
 
@@ -670,7 +688,10 @@ namespace HR600DemoAppUEye.Processing
                     WritePosition(EnPositions.PARK_NEST, State, (PositioningSubStates)SubState, (int)ScalingMode.Normal, StandardTimeout);
 
                     if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.PARK_NEST, (int)ScalingMode.Normal, StandardTimeout)))
+                    {
                         AbortPositioning();
+                        return;
+                    }
 
                     CurrentSubState = (int)SolderingSubStates.Finish;
                     break;

@@ -637,6 +637,7 @@ namespace HR600DemoAppUEye.Processing
 					if (!ErrorHandling.Positioning(iCOM.GoToPosition(targetPosition, 1, StandardTimeout)))
 					{
 						AbortProcess();
+						return;
 					}
 
 					SubState++;
@@ -650,6 +651,7 @@ namespace HR600DemoAppUEye.Processing
 					if(!ErrorHandling.Positioning(iCOM.GoToPosition(downPos, 1, StandardTimeout))) 
 					{
 						AbortProcess();
+						return;
 					}
 					SubState++;
 					break;
@@ -687,6 +689,7 @@ namespace HR600DemoAppUEye.Processing
 					if (!ErrorHandling.Positioning(iCOM.GoToPosition(tapDistantPositions[tapDistantPositionIndex], 1, StandardTimeout)))
 					{
 						AbortProcess();
+						return;
 					}
 
 					// The distant index advances once per visit and wraps independently of the
