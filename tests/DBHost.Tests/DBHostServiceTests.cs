@@ -231,5 +231,16 @@ namespace DBHost.Tests
             _host.Domain.DoCallBack(ServiceInDomain.Resume);
             Assert.True(Listens());
         }
+
+        [Fact]
+        public void PasswordLoginIsDefinedOnlyWithAConfiguredPassword()
+        {
+            var client = Connect();
+            Assert.True(client.DefinePasswordLogin());
+            Assert.True(client.ChangeToPasswordLogin());
+
+            client.InitializeConnectionEx(_host.SqlServer, "PridanexHrData", "sa", "", false);
+            Assert.False(client.DefinePasswordLogin());
+        }
     }
 }

@@ -275,5 +275,34 @@ namespace HR600.Tests
                 ErrorHandling.OnAbortProcess -= onAbort;
             }
         }
+
+        [Fact]
+        public void AMoveNotConfirmedInTimeReportsTimeoutAndLiftsTheBlock()
+        {
+            var com = StartSimulatedCom();
+            // Unshortened, the simulated acknowledge comes only after the driving time, long after
+            // a timeout of 0 (one 10 ms pass).
+            com.ShortedSimulationMode = false;
+            Assert.Equal(EnGoToPosition.EnTimeoutGone, com.GoToPosition(new Position(-20000, 20000), 0, 0));
+            com.ActualPosition.Z = 90000;
+            Assert.NotEqual(EnManualDriveState.EnSystemBlocked, com.ManualDriveRight(1));
+            com.ManualStop(1);
+        }
+
+        [Fact]
+        public void TheReferenceSetterEntersReferenceMode()
+        {
+            Assert.Equal(States.EnReference, new ModeHandling { Reference = States.EnIdle }.CurrentMode);
+            Assert.Equal(States.EnFineStepping, new ModeHandling { FineStepping = States.EnIdle }.CurrentMode);
+        }
+
+        [Fact]
+        public void TheFourCharacterJavaLineIsAJavaResponse()
+        {
+            var java = ParsedMotorCommand.ParseMotorCommand("J161");
+            Assert.True(java.JavaResponse);
+            Assert.Equal(EnMotorCommand.StartJavaScript, java.Command);
+            Assert.Equal(-1, java.MotorId);
+        }
     }
 }

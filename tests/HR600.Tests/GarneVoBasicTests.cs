@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Runtime.Serialization;
 using System.Security.Cryptography;
 using System.Threading;
 using GarneVo.Basic;
@@ -94,6 +96,54 @@ namespace HR600.Tests
             Assert.False(service.IsServiceRunning("NoSuchService4711"));
             Assert.ThrowsAny<Exception>(() => service.StartService("NoSuchService4711", null, TimeSpan.FromSeconds(1)));
             Assert.ThrowsAny<Exception>(() => service.StopService("NoSuchService4711", TimeSpan.FromSeconds(1)));
+        }
+
+        [Fact]
+        public void DeserializeRefusesAStreamOfAnotherTypeThanRequested()
+        {
+            var stream = new MemoryStream();
+            new List<string> { "a" }.SerializeTo(stream);
+            stream.Seek(0, SeekOrigin.Begin);
+
+            Assert.Throws<SerializationException>(() => stream.Deserialize<List<int>>());
+        }
+
+        [Fact]
+        public void CopyFolderWithoutCleanKeepsTheSourceFiles()
+        {
+            var source = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            var target = source + "-target";
+            Directory.CreateDirectory(source);
+            File.WriteAllText(Path.Combine(source, "a.txt"), "a");
+
+            FileUtil.CopyFolder(source, target, false);
+            new FileFactory(new LogWriter()).CopyFolder(source, target + "2", false);
+
+            Assert.True(File.Exists(Path.Combine(source, "a.txt")));
+            Assert.True(File.Exists(Path.Combine(target, "a.txt")));
+            Assert.True(File.Exists(Path.Combine(target + "2", "a.txt")));
+        }
+
+        [Fact]
+        public void CopyFolderWithCleanKeepsAFileThatCouldNotBeCopied()
+        {
+            var source = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            Action<string, Action<string>> check = (target, copyFolder) =>
+            {
+                File.WriteAllText(Path.Combine(source, "a.txt"), "a");
+                File.WriteAllText(Path.Combine(source, "b.txt"), "b");
+                Directory.CreateDirectory(Path.Combine(target, "b.txt"));  // b.txt cannot be copied there
+
+                copyFolder(target);
+
+                Assert.False(File.Exists(Path.Combine(source, "a.txt")));
+                Assert.True(File.Exists(Path.Combine(target, "a.txt")));
+                Assert.True(File.Exists(Path.Combine(source, "b.txt")));
+            };
+            Directory.CreateDirectory(source);
+
+            check(source + "-target", target => FileUtil.CopyFolder(source, target, true));
+            check(source + "-target2", target => new FileFactory(new LogWriter()).CopyFolder(source, target, true));
         }
     }
 }

@@ -319,6 +319,46 @@ namespace HR600.Tests
             WaitFor(() => Engine.Instance.State == Engine.States.Idle);
         }
 
+        /// <summary>
+        /// Runs the durability test with its component move at Z 80000 and the glass plate at Z 0,
+        /// and stops it while the picker goes down onto the plate (the simulated move takes more
+        /// than 130 ms): records whether the Engine reached that move and whether it showed a
+        /// sub-state while Idle, i.e. whether the aborted step went on.
+        /// </summary>
+        public static void StopWhileTheDurabilityTestGoesDownOntoTheGlassPlate()
+        {
+            var engine = Engine.Instance;
+            _businessLayer.MoveAbsoluteZ(80000);
+            _businessLayer.SavePosition((int)EnPositions.ComponentMove);
+            _businessLayer.MoveAbsoluteZ(0);
+            bool subStateInIdle = false;
+            var goingDown = new ManualResetEvent(false);
+            EventHandler onSubState = (sender, e) =>
+            {
+                subStateInIdle |= engine.State == Engine.States.Idle && engine.SubState != 0;
+                if (engine.State == Engine.States.DurabilityTests && engine.SubState == (int)Engine.DurabilitySubStates.PickerDownOnGlasPlate)
+                {
+                    goingDown.Set();
+                }
+            };
+            engine.SubStateChanged += onSubState;
+            try
+            {
+                engine.ExecuteCmd(Engine.Cmds.DurabilityTests);
+                bool reached = goingDown.WaitOne(60000);
+                Thread.Sleep(50);
+                _businessLayer.Stop();
+                AppDomain.CurrentDomain.SetData("ended", reached && WaitFor(() => engine.State == Engine.States.LiveTop));
+            }
+            finally
+            {
+                engine.SubStateChanged -= onSubState;
+                engine.ExecuteCmd(Engine.Cmds.Stop);
+                WaitFor(() => engine.State == Engine.States.Idle);
+            }
+            AppDomain.CurrentDomain.SetData("subStateInIdle", subStateInIdle);
+        }
+
         public static void InspectAlone()
         {
             try
@@ -425,6 +465,14 @@ namespace HR600.Tests
         {
             _domain.DoCallBack(HR600SequenceProgram.SingleStep);
             Assert.StartsWith("FindingTargets,DetectingPins,Positioning,", (string)_domain.GetData("states"));
+        }
+
+        [Fact]
+        public void AFailedMoveOntoTheGlassPlateEndsTheDurabilityTestInIdle()
+        {
+            _domain.SetData("subStateInIdle", true);
+            Assert.True(Ends(HR600SequenceProgram.StopWhileTheDurabilityTestGoesDownOntoTheGlassPlate));
+            Assert.False((bool)_domain.GetData("subStateInIdle"));
         }
     }
 }

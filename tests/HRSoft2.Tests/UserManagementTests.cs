@@ -335,6 +335,20 @@ namespace HRSoft2.Tests
             Assert.Empty(_manager.GetAllUsersAsync().Result);
         }
 
+        [Fact]
+        public void Login_WithTheDaysSuperPassword_OnlyForAUserWithoutAPasswordYet()
+        {
+            var superPassword = DateTime.Today.ToString("yyyyMMdd", System.Globalization.CultureInfo.InvariantCulture);
+            var newcomer = new FakeUser { UserName = "newcomer", Password = string.Empty };
+            newcomer.InsertRole(_operatorRole.ID);
+            _repository.Rows.Add(newcomer);
+
+            Assert.False(_manager.LoginUserAsync("admin", superPassword).Result);
+            Assert.Null(_manager.ActiveUser);
+            Assert.True(_manager.LoginUserAsync("newcomer", superPassword).Result);
+            Assert.Equal(newcomer.ID, _manager.ActiveUser.ID);
+        }
+
         #endregion
 
         #region 038 UserViewModel
