@@ -36,22 +36,19 @@ namespace HR600DemoAppUEye.Processing.Helper
         private volatile object _sectionLock = new object();
 
         /// <summary>
-        /// The same name always yields the same section instance. The check is repeated inside the
-        /// lock so a section added between the first check and the lock is kept, not replaced.
+        /// The same name always yields the same section instance. Lookup and add both run inside
+        /// the lock, so no thread reads the dictionary while another adds to it.
         /// </summary>
         public PridanexXmlParameterAdapterSection GetSection(string sectionName)
         {
-            if (!_sections.ContainsKey(sectionName))
+            lock (_sectionLock)
             {
-                lock (_sectionLock)
+                if (!_sections.ContainsKey(sectionName))
                 {
-                    if (!_sections.ContainsKey(sectionName))
-                    {
-                        _sections[sectionName] = new PridanexXmlParameterAdapterSection(this, sectionName);
-                    }
+                    _sections[sectionName] = new PridanexXmlParameterAdapterSection(this, sectionName);
                 }
+                return _sections[sectionName];
             }
-            return _sections[sectionName];
         }
     }
 

@@ -1260,6 +1260,8 @@ namespace Pridanex.HR600.BusinessLayer.Base
                     _objLastSearch.sBoardName,
                     _objLastSearch.sComponent);
                 _logger.Debug("Found for sBoardName='" + _objLastSearch.sBoardName + "' and sComponent='" + _objLastSearch.sComponent + "' pridanexProfiles.Count=" + result.Count);
+                _listOfProfilesFromMethodeGetSolderProfilQueryFromProfilIdToken.Clear();
+                _listOfProfilesFromMethodeGetSolderProfilQueryFromProfilIdToken.AddRange(result);
                 return result.Count;
             }
 
@@ -1268,7 +1270,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
                         _objLastSearch.sBoardName,
                         _objLastSearch.sComponent);
 
-            // With a filter, only results whose id appears in the list are counted. Filter "3,7,9"
+            // With a filter, only results whose id appears in the list are kept. Filter "3,7,9"
             // against results with ids 7, 8 and 9 gives 2. long.Parse throws on an empty part, so
             // the filter must not hold ",," or a leading comma.
             if (!string.IsNullOrWhiteSpace(listOfProfileIds))
@@ -1276,12 +1278,12 @@ namespace Pridanex.HR600.BusinessLayer.Base
                 _logger.Debug("listOfProfileIds='" + listOfProfileIds + "', pridanexProfiles.Count=" + result.Count);
                 var ids = listOfProfileIds.Split(',');
                 var listOfIds = ids.Select(long.Parse).ToList();
-                var counter = result.Select(pridanexProfile => _dataWrapper.GetId(pridanexProfile)).Count(listOfIds.Contains);
-                _logger.Debug("counter=" + counter);
-
-                return counter;
+                result = result.Where(pridanexProfile => listOfIds.Contains(_dataWrapper.GetId(pridanexProfile))).ToList();
+                _logger.Debug("counter=" + result.Count);
             }
-            
+
+            _listOfProfilesFromMethodeGetSolderProfilQueryFromProfilIdToken.Clear();
+            _listOfProfilesFromMethodeGetSolderProfilQueryFromProfilIdToken.AddRange(result);
             return result.Count;
         }
 
@@ -1385,7 +1387,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
             _logger.Debug("Parameter: nIndex=" + nIndex + ", fValues.Count=" + fValues.Count());
             // nIndex is checked only against the upper bound, so a negative index throws instead
             // of returning an empty string. The list read here is filled by
-            // GetProfilesForParentNode, not by the search methods.
+            // GetProfilesForParentNode and by the search methods.
             if (_listOfProfilesFromMethodeGetSolderProfilQueryFromProfilIdToken.Count <= nIndex)
             {
                 _logger.Error("nIndex=" + nIndex + " was outside _listOfProfilesFromMethodeGetSolderProfilQueryFromProfilIdToken.Count=" + _listOfProfilesFromMethodeGetSolderProfilQueryFromProfilIdToken.Count);

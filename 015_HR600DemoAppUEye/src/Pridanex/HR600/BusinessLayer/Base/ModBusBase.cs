@@ -836,12 +836,12 @@ namespace Pridanex.HR600.BusinessLayer.Base
 
         public bool SwitchOnAirCoolSwitch(nint hwndSendTo)
         {
-            return AddComAction(hwndSendTo, (int)ModbusCommands.SWITCHOFF_AirCool, null, false);
+            return AddComAction(hwndSendTo, (int)ModbusCommands.SWITCHON_AirCool, null, false);
         }
 
         public bool SwitchOffAirCoolSwitch(nint hwndSendTo)
         {
-            return AddComAction(hwndSendTo, (int)ModbusCommands.SWITCHON_AirCool, null, false);
+            return AddComAction(hwndSendTo, (int)ModbusCommands.SWITCHOFF_AirCool, null, false);
         }
 
         
