@@ -152,19 +152,23 @@ namespace EvdeNo.SystemBoardControl
 
         public override bool Init()
         {
-            // Each call builds a fresh connection from the settings. The setter below moves the
-            // traffic-logging handlers from the old connection to this one.
-            Connection = new EthernetConnectionAsynchron
-                             {
-                                 ServerAddress = Properties.Settings.Default.EthernetConnectionTcpIpServerAddress,
-                                 ServerPort = Properties.Settings.Default.EthernetConnectionTcpIpServerPort,
-                                 ListenerAddress = Properties.Settings.Default.EthernetConnectionTcpIpListenerAddress,
-                                 ListenerPort = Properties.Settings.Default.EthernetConnectionTcpIpListenerPort,
-                             };
+            // A call that is not yet initialized builds a fresh connection from the settings; once
+            // initialized, the configured connection and protocol are kept. The setter below moves
+            // the traffic-logging handlers from the old connection to this one.
+            if (Initialized == false)
+            {
+                Connection = new EthernetConnectionAsynchron
+                                 {
+                                     ServerAddress = Properties.Settings.Default.EthernetConnectionTcpIpServerAddress,
+                                     ServerPort = Properties.Settings.Default.EthernetConnectionTcpIpServerPort,
+                                     ListenerAddress = Properties.Settings.Default.EthernetConnectionTcpIpListenerAddress,
+                                     ListenerPort = Properties.Settings.Default.EthernetConnectionTcpIpListenerPort,
+                                 };
 
-            #region Protocol auswählen
-            Protocol = new PridanexSystemBoardProtocol();
-            #endregion
+                #region Protocol auswählen
+                Protocol = new PridanexSystemBoardProtocol();
+                #endregion
+            }
             try
             {
                 if (Initialized == false)
@@ -172,6 +176,7 @@ namespace EvdeNo.SystemBoardControl
                     if (Connection != null && Protocol != null)
                     {
                         Connection.ErrorOccurred += ComponentConnectionErrorOccurred;
+                        Connection.AskForConfirmBytes += AskConnectionForConfirmBytes;
                         // After sending, the connection waits for an ack or nack.
                         // AskConnectionForConfirmBytes supplies the bytes it waits for.
                         Connection.WaitForConfirm = true;
@@ -187,7 +192,6 @@ namespace EvdeNo.SystemBoardControl
                 {
                     _logger.Info("Connection already inizialized.");
                 }
-                Connection.AskForConfirmBytes += AskConnectionForConfirmBytes;
             }
             catch (Exception ex)
             {
