@@ -1334,7 +1334,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
         {
             var isDownwardsMovement =
                 await
-                    IsPipetteDownwardsAbsoluteMovementAsync(positionInMotorSteps, PositioningMode.Relative).ConfigureAwait(false);
+                    IsPipetteDownwardsAbsoluteMovementAsync(positionInMotorSteps).ConfigureAwait(false);
 
             if (isDownwardsMovement)
             {
@@ -1344,7 +1344,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
                 return
                     await
                         MoveMotorSecureAsync(PipetteMotorNumber, PositioningMode.Absolute,
-                            positionInMotorSteps - _pipetteDownwardsSteps).ConfigureAwait(false);
+                            positionInMotorSteps).ConfigureAwait(false);
             }
 
             return

@@ -238,9 +238,9 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
             _useVisionBoxForDesolderFinished = false;
             _useVisionBoxForDesolderFinishedCondition.RecheckCondition();
 
-            // If the vision box is already at TileSensor, the step finishes without waiting for
-            // the standby position.
-            if (SystemBoardControlManager.SystemBoardState.VisionBoxPosition == PridanexVisionBoxPositionType.ActivePosition)
+            // If the vision box is already in the standby position, the step finishes without
+            // waiting.
+            if (SystemBoardControlManager.SystemBoardState.VisionBoxPosition == PridanexVisionBoxPositionType.InactivePosition)
             {
                 _useVisionBoxForDesolderFinished = true;
                 _useVisionBoxForDesolderFinishedCondition.RecheckCondition();

@@ -26,10 +26,10 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
             _spotElementFinished = false;
             _spotElementFinishedCondition.RecheckCondition();
 
-            // In calibration position the step is confirmed at once. Otherwise it waits until the
+            // In standby position the step is confirmed at once. Otherwise it waits until the
             // vision box reports standby, and that wait ends early if the workflow token is
             // cancelled.
-            if (SystemBoardControlManager.SystemBoardState.VisionBoxPosition == PridanexVisionBoxPositionType.ActivePosition)
+            if (SystemBoardControlManager.SystemBoardState.VisionBoxPosition == PridanexVisionBoxPositionType.InactivePosition)
             {
                 ReworkStateMachine.ConfirmWorkflowAction(ReworkActionType.CancelRework);
             }
