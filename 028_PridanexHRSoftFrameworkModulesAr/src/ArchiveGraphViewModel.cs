@@ -121,7 +121,7 @@ namespace Pridanex.HRSoft.Framework.Modules.Archive.UI.ViewModel
 
         /// <summary>
         /// Copy of Data.ActualDesolderGraphs, made only when that list has at least one curve.
-        /// Otherwise it keeps its previous value.
+        /// Otherwise it is empty.
         /// </summary>
         public ObservableCollection<IActualGraph> DesolderGraphes { get; set; }
 
@@ -468,6 +468,7 @@ namespace Pridanex.HRSoft.Framework.Modules.Archive.UI.ViewModel
             }
             else
             {
+                DesolderGraphes = new ObservableCollection<IActualGraph>();
                 IsDesolderVisible = false;
             }
 
@@ -478,6 +479,7 @@ namespace Pridanex.HRSoft.Framework.Modules.Archive.UI.ViewModel
             }
             else
             {
+                SolderGraphes = new ObservableCollection<IActualGraph>();
                 IsSolderVisible = false;
             }
 

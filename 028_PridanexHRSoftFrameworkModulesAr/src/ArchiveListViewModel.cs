@@ -53,10 +53,10 @@ namespace Pridanex.HRSoft.Framework.Modules.Archive.UI.ViewModel
 
 
         /// <summary>
-        /// The default window runs from midnight three days ago to the moment of construction.
+        /// The default window runs from midnight three days ago to 23:59 of the day of construction.
         /// </summary>
         private DateTime _dateFromPast = DateTime.Today.AddDays(-3);
-        private DateTime _dateToFutureOrToday = DateTime.Now;
+        private DateTime _dateToFutureOrToday = DateTime.Today.AddHours(23).AddMinutes(59);
 
         public ArchiveListViewModel(IPridanexArchiveManager archiveManager,
             IRegionManager regionManager,
