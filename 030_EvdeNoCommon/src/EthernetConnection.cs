@@ -204,7 +204,7 @@ namespace EvdeNo.Common
                     // Read may return fewer bytes than asked, so the loop keeps reading into the
                     // rest of the buffer. For example, with 4 confirm bytes and a first read of 3,
                     // offset becomes 3 and the next read asks for 1. A read of 0 means the peer
-                    // closed the connection and ends the loop.
+                    // closed the connection; it ends the loop and fails the send below.
                     while (totalByteBytesRead < numberOfBytes &&
                            (numberOfBytesReceived = _byteStream.Read(resuponseBytes, offset, numberOfBytes - offset)) != 0)
                     {
@@ -236,6 +236,13 @@ namespace EvdeNo.Common
                         {
                             offset = totalByteBytesRead;
                         }
+                    }
+                    if (totalByteBytesRead < numberOfBytes)
+                    {
+                        _logger.Error("Connection closed before all confirm bytes were received.");
+                        CloseClientConnection();
+                        OnErrorOccurred(ConnectionErrorType.CouldNotSendDataConnectionClosed);
+                        return false;
                     }
                 }
             }

@@ -297,8 +297,13 @@ namespace EvdeNo.Common
             try
             {
                 var count = _clientSocket.EndReceive(ar);
-                // Zero bytes means the peer closed its side, so receiving is not re-armed.
-                if (count == 0) return;
+                // Zero bytes means the peer closed its side, so receiving is not re-armed and the
+                // disconnect is reported as for a reset.
+                if (count == 0)
+                {
+                    OnClientDisconnected();
+                    return;
+                }
                 // Copies out of _byteData before the next BeginReceive reuses that buffer.
                 var messageBytes = new byte[count];
                 for (var i = 0; i < count; i++)
@@ -569,9 +574,13 @@ namespace EvdeNo.Common
             try
             {
                 var count = _clientSocketConnectedToListener.EndReceive(ar);
-                // A zero count means the peer closed its side; nothing is delivered and receiving
-                // is not re-armed.
-                if (count > 0)
+                // A zero count means the peer closed its side; nothing is delivered, receiving
+                // is not re-armed and the client is reported disconnected as for a reset.
+                if (count == 0)
+                {
+                    ListenerState = PridanexComponentConnectionListenerStateType.ClientDisconnected;
+                }
+                else
                 {
                     var messageBytes = new byte[count];
                     for (var i = 0; i < count; i++)

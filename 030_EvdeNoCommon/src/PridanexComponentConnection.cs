@@ -182,16 +182,14 @@ namespace EvdeNo.Common
         {
             var handler = this.ErrorOccurred;
 
-            // With no subscriber this returns before Error is set, so Error and HasError change
-            // only when something listens to ErrorOccurred.
+            // Error is set before the subscriber check, so Error and HasError report the failure
+            // even when nobody listens, and a handler that reads them sees this error.
+            this.Error = errorType;
             if (handler == null)
             {
                 return;
             }
 
-            // Error is set before the handlers run, so a handler that reads Error or HasError sees
-            // this error.
-            this.Error = errorType;
             handler(this, new PridanexErrorEventArgs(new ConnectionErrorDefinition(errorType)));
         }
 

@@ -939,8 +939,8 @@ namespace EvdeNo.Common
 			// less without one; GetValuesFromByteStream adds the 3 back. Example with 2 data
 			// bytes: 10 versioned, 7 unversioned, for 10 telegram bytes either way.
 			protocolByteArray[1] = this.FunctionCode;
-			// data + dataLength + lowbyte + highbyte + (version ? headerlength : 0)
-			protocolByteArray[2] = (byte)(3 + (this.Data != null ? this.Data.Length : 0) + 2 + (this.Version != PridanexProtocolVersionType.BasicVersion ? 3 : 0));
+			// lowbyte + highbyte + dataLength (only when sent) + data + crc + (version ? 3 : 0)
+			protocolByteArray[2] = (byte)(packageLength - 3 + 2 + (this.Version != PridanexProtocolVersionType.BasicVersion ? 3 : 0));
 			// Only the two low bytes of the int are sent, so addresses above 65535 lose their
 			// upper bits.
 			byte[] pridanexRegisterAddressBytes = BitConverter.GetBytes(this.PridanexRegisterAddress);
