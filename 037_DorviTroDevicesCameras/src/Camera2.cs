@@ -451,7 +451,8 @@ namespace DorviTro.Devices.Cameras
 					eventImageRequestDone.Reset();
                     break;
                 case DeviceState.Live:
-                    result = true;
+                    // Live is set just before eventImageRequestDone, so this waits for that Set.
+                    result = eventImageRequestDone.WaitOne(millisecondsTimeout, exitContext);
                     break;
             }
             return result;
@@ -781,8 +782,8 @@ namespace DorviTro.Devices.Cameras
 				frames = 0;
 				watch = System.Diagnostics.Stopwatch.StartNew();
 
-                // Live is set before the first request is allowed, so the first
-                // WaitForEventImageRequestDone returns true without waiting.
+                // Live is set before the first request is allowed; the first
+                // WaitForEventImageRequestDone returns once eventImageRequestDone is set below.
                 State = DeviceState.Live;
 
                 // Pins the work thread to the first processor (mask 1).
@@ -827,8 +828,8 @@ namespace DorviTro.Devices.Cameras
 						}
 						else
 						{
-							// Single mode returns to Live before eventImageRequestDone is set, so
-							// the next request's first wait succeeds at once.
+							// Single mode returns to Live before eventImageRequestDone is set; the
+							// next request's first wait still waits for that Set.
 							State = DeviceState.Live;
 						}
 
