@@ -195,16 +195,16 @@ namespace HR600Algorithm
                     
                     DorviTro.Core.Diagnostics.Trace.Write(e);
                 }
-
-                // Mark result data as computed.
-                lock (this)
-                {
-                    running = false;
-                }
-
-                // Notify that the algorithm completed its work.
-                OnAlgorithmStateChanged();
             }
+
+            // Mark result data as computed.
+            lock (this)
+            {
+                running = false;
+            }
+
+            // Notify that the algorithm completed its work.
+            OnAlgorithmStateChanged();
 
             //release the memory
             OnExecuteEnd();

@@ -170,6 +170,9 @@ namespace HR600Algorithm
     {
       // get scale factor
       double referenceScaleFactor;
+      // ScaleOBB scales about the centre of this size, in both modes.
+      this.imageWidth = this.InputComponentImage.Width;
+      this.imageHeight = this.InputComponentImage.Height;
       // Constant mode uses the input factor as the result and skips template matching entirely.
       if (this.parameters.UseConstantScaleFactor)
       {
@@ -186,10 +189,6 @@ namespace HR600Algorithm
           return;
         }
 
-        // ScaleOBB scales about the centre of this size. In constant mode these fields are not
-        // updated and keep the 1280x1024 defaults or the size from an earlier run.
-        this.imageWidth = this.InputComponentImage.Width;
-        this.imageHeight = this.InputComponentImage.Height;
         // create template image
         IplImage templateImage = this.CreateTemplateImageFromBoundingBox(this.InputTemplateImage, this.InputBoundingBox);
 
