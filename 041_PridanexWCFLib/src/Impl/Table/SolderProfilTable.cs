@@ -57,11 +57,11 @@ namespace Pridanex.WCF.Lib.Impl.Table
             tableCreationString += "C020 bigint,";     // Doc Id
 
             tableCreationString += "C021 bigint,";     // Tool Typ
-            tableCreationString += "C022 bigint,";     // Print X position of ID
-            tableCreationString += "C023 bigint,";     // Print Y posiiton of ID
+            tableCreationString += "C022 bigint,";     // Reserved
+            tableCreationString += "C023 bigint,";     // Reserved
 
-            tableCreationString += "C024 varchar(20),";     // Reserved 
-            tableCreationString += "C025 varchar(20),";     // Reserved 
+            tableCreationString += "C024 varchar(20),";     // Print X position of ID
+            tableCreationString += "C025 varchar(20),";     // Print Y position of ID
             tableCreationString += "C026 bigint,";          // column has origin T_PRO_ProfilTemplate; temp 3 desoldering 
             tableCreationString += "C027 bigint,";          // column has origin T_PRO_ProfilTemplate; temp pipette 
             tableCreationString += "C028 bigint,";          // column has origin T_PRO_ProfilTemplate; time 4 desoldering 
@@ -399,8 +399,8 @@ namespace Pridanex.WCF.Lib.Impl.Table
 
         public bool UpdatePrintPosition(SqlTransaction sqlTrans, uint nId, int nPosX, int nPosY)
         {
-            string sql = "Update " + TableName + " Set C022 = " + Convert.ToString(nPosX) +
-                         ", C023 = " + Convert.ToString(nPosY) + "  Where C000 = " + Convert.ToString(nId);
+            string sql = "Update " + TableName + " Set C024 = " + Convert.ToString(nPosX) +
+                         ", C025 = " + Convert.ToString(nPosY) + "  Where C000 = " + Convert.ToString(nId);
             try
             {
                 _helper.ExecuteDatabaseStatement(sqlTrans, sql);
