@@ -108,10 +108,11 @@ namespace ImageProcessingControl.Commands
 
         public IPridanexCommand Clone()
         {
-            // The copy carries over Image, and with it Result. Its CameraParameter starts null,
-            // and IsRunning and WaitForDone take the constructor defaults.
+            // The copy carries over Image, and with it Result, and CameraParameter. IsRunning and
+            // WaitForDone take the constructor defaults.
             GrabImage grabImage = new GrabImage();
             grabImage.Image = Image;
+            grabImage.CameraParameter = CameraParameter;
             return grabImage;
         }
 
