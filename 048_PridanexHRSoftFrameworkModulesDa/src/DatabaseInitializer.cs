@@ -384,7 +384,7 @@ namespace Pridanex.HRSoft.Framework.Modules.DataAccess.EntityFramework
                 ProfileID = profile.ProfileID,
                 TimeValue = 85,
                 TimeZoneType = 3,
-                TimeZoneNumber = 7,
+                TimeZoneNumber = 6,
                 TimeZoneName = "T3",
                 HeaterConfig = CreateHeaterConfig()
             });
