@@ -175,9 +175,11 @@ namespace Pridanex.HRSoft.Framework.Modules.Rework.ViewModel.Workflow
 
         public void HandleEvent(ViewerModeChangedEvent @event)
         {
-            // Output and Both show the general orientation hint, Input shows the split-optic hint,
-            // and any other mode leaves the hint unchanged.
-            if (@event.SplitOpticMode == SplitOpticViewerMode.SplitLive ||
+            // Live and SplitLive show the general orientation hint, SplitConfig shows the
+            // split-optic hint.
+            if (CurrentGroupStep?.SelectedStep == null)
+                return;
+            if (@event.SplitOpticMode == SplitOpticViewerMode.Live ||
                 @event.SplitOpticMode == SplitOpticViewerMode.SplitLive)
             {
                 CurrentGroupStep.SelectedStep.HintText =

@@ -307,11 +307,13 @@ namespace Pridanex.HRSoft.Framework.Modules.Rework.ViewModel.Workflow.WorklowSte
                 }
                 // After ConfigureAwait(false) this runs off the UI thread, hence the UIThread
                 // publication. Archiving and the start command run whether or not the write
-                // succeeded.
-                _eventAggregator.Publish(
-                    new ArchiveSaveGraphEvent(TemperatureProfile.ActualGraphs,
-                        TemperatureGraphSelection.SolderGraph),
-                    PublicationThread.UIThread);
+                // succeeded. The chart is read once: leaving the step sets it to null.
+                var actualGraphs = TemperatureProfile?.ActualGraphs;
+                if (actualGraphs != null)
+                    _eventAggregator.Publish(
+                        new ArchiveSaveGraphEvent(actualGraphs,
+                            TemperatureGraphSelection.SolderGraph),
+                        PublicationThread.UIThread);
                 _eventAggregator.Publish(new ArchiveDataSaveEvent(string.Empty), PublicationThread.UIThread);
 
                 await _systemBoardControlManager.StartSolderAsync().ConfigureAwait(false);

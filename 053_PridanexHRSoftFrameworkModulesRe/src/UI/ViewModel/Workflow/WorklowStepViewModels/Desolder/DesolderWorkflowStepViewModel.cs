@@ -284,7 +284,12 @@ namespace Pridanex.HRSoft.Framework.Modules.Rework.UI.ViewModel.Workflow.Worklow
                     }
 
 
-                    _eventAggregator.Publish(new ArchiveSaveGraphEvent(TemperatureProfile.ActualGraphs, TemperatureGraphSelection.DesolderGraph));
+                    // Read once: leaving the step sets the chart to null while this write awaits.
+                    var actualGraphs = TemperatureProfile?.ActualGraphs;
+                    if (actualGraphs != null)
+                    {
+                        _eventAggregator.Publish(new ArchiveSaveGraphEvent(actualGraphs, TemperatureGraphSelection.DesolderGraph));
+                    }
                     _eventAggregator.Publish(new ArchiveDataSaveEvent(string.Empty));
 
                     await _systemBoardControlManager.StartSolderAsync().ConfigureAwait(false);
