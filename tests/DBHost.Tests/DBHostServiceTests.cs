@@ -1,4 +1,5 @@
 using System;
+using System.Data.SqlClient;
 using System.IO;
 using System.Net.Sockets;
 using System.ServiceProcess;
@@ -241,6 +242,31 @@ namespace DBHost.Tests
 
             client.InitializeConnectionEx(_host.SqlServer, "PridanexHrData", "sa", "", false);
             Assert.False(client.DefinePasswordLogin());
+        }
+
+        [Fact]
+        public void ImplProfilTableUpdatedPrintPositionReadsBackWithTheProfil()
+        {
+            var client = Connect();
+            var userId = client.AddNewUser(0, new AppUser { sUserName = "carl-" + Guid.NewGuid().ToString("N").Substring(0, 8), sPassword = "geheim", nUserGroup = 1 });
+            Assert.Equal(1, client.GetRootUserNodesCount(userId, false));
+            var userNode = uint.Parse(client.GetUserNodeByIndex(0).Split('|')[0]);
+            var profilId = client.InsertNewProfil(0, new ProfilDataObj { Guid = Guid.NewGuid().ToString(), sProfilName = "QFN 64", nSynchronisation = 3 }, userNode);
+
+            var connection = new SqlConnectionStringBuilder { DataSource = _host.SqlServer, InitialCatalog = "PridanexHrData", UserID = "sa", Password = "pridanex" }.ToString();
+            using (var sql = new SqlConnection(connection))
+            {
+                sql.Open();
+                var trans = sql.BeginTransaction();
+                var table = new Pridanex.WCF.Lib.Impl.Table.SolderProfilTable();
+                Assert.True(table.UpdatePrintPosition(trans, profilId, 120, -35));
+                var profil = new ProfilDataObj();
+                Assert.True(table.GetProfilById(trans, profilId, ref profil));
+                trans.Commit();
+                Assert.Equal("120", profil.sPrintPosX);
+                Assert.Equal("-35", profil.sPrintPosY);
+            }
+            Assert.Equal(3u, client.GetProfilById(0, profilId).nSynchronisation);
         }
     }
 }

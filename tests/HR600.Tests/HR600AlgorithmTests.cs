@@ -1204,5 +1204,37 @@ namespace HR600.Tests
         }
 
         #endregion
+
+        [Fact]
+        public void ClearingActiveAfterTheStartNotificationStillEndsTheRun()
+        {
+            var invert = new InvertImageAlgorithm();
+            invert.Parameters.Activated = true;
+            invert.InputImage = Gray(8, 8, 200);
+            var running = new List<bool>();
+            invert.AlgorithmStateChanged += (s, e) => { running.Add(invert.Running); invert.Active = false; };
+
+            invert.Execute();
+
+            Assert.False(invert.Running);
+            Assert.Equal(new[] { true, false }, running);
+        }
+
+        [Fact]
+        public void ScaleComponentScalesTheBoxAboutTheCentreOfASmallerImage()
+        {
+            // A 640x480 image: image and box are scaled about (320, 240).
+            var image = Gray(640, 480, 0);
+            image.Rectangle(new CvRect(360, 245, 20, 10), new CvScalar(200), -1);
+            var scale = new ScaleComponentAlgorithm { SaveTestImages = false };
+            scale.InputComponentImage = image;
+            scale.InputBoundingBox = new CvBox2D(new CvPoint2D32f(370, 250), new CvSize2D32f(20, 10), 0);
+            scale.InputReferenceScaleFactor = 2.0;
+            scale.Execute();
+
+            Assert.Equal(200, Px(scale.OutputScaledComponentImage, 415, 260));   // the rectangle now spans x 400..440
+            Assert.Equal(420f, scale.OutputScaledBoundingBox.Center.X, 0);
+            Assert.Equal(260f, scale.OutputScaledBoundingBox.Center.Y, 0);
+        }
     }
 }

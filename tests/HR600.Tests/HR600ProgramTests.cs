@@ -415,5 +415,25 @@ namespace HR600.Tests
         }
 
         #endregion
+
+        [Fact]
+        public void ModBusThreadSwitchesTheSimulatedAirCoolingOnAndOff()
+        {
+            var modBus = new ModBusBase();
+            modBus.InitModBus("21052005", 1, true);
+            try
+            {
+                // Field 3 of the status register values is IsAirCoolSwitchOn ("" on a lock timeout).
+                Assert.True(modBus.SwitchOnAirCoolSwitch(IntPtr.Zero));
+                Assert.True(WaitFor(() => Fields(modBus.GetDeviceStatusRegisterValues()).ElementAtOrDefault(3) == "1"));
+
+                Assert.True(modBus.SwitchOffAirCoolSwitch(IntPtr.Zero));
+                Assert.True(WaitFor(() => Fields(modBus.GetDeviceStatusRegisterValues()).ElementAtOrDefault(3) == "0"));
+            }
+            finally
+            {
+                modBus.DispatchHRDevice();
+            }
+        }
     }
 }

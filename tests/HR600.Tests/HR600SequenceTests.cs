@@ -474,5 +474,29 @@ namespace HR600.Tests
             Assert.True(Ends(HR600SequenceProgram.StopWhileTheDurabilityTestGoesDownOntoTheGlassPlate));
             Assert.False((bool)_domain.GetData("subStateInIdle"));
         }
+
+        [Fact]
+        public void ProfileSearchResultsAreReadBackThroughTheQueryGetters()
+        {
+            _domain.DoCallBack(SearchAndReadBack);
+            Assert.Equal(1, (int)_domain.GetData("found"));
+            Assert.Equal(1, (int)_domain.GetData("count"));
+            Assert.StartsWith("H015Profil|H015Board|H015Comp", (string)_domain.GetData("first"));
+        }
+
+        private static void SearchAndReadBack()
+        {
+            var layer = (HR600BusinessLayer)typeof(HR600SequenceProgram)
+                .GetField("_businessLayer", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+            // A profile under the first root node of the profile tree.
+            Assert.True(layer.GetRootUser() > 0);
+            uint rootId = uint.Parse(layer.GetUserNodeByIndex(0).Split('|')[0]);
+            Assert.True(layer.InsertNewProfil(0, "H015Profil|H015Board|H015Comp|0|0|" + Guid.NewGuid(), new float[54], rootId) > 0);
+
+            // Search type 5: board and component, no per-user filter.
+            AppDomain.CurrentDomain.SetData("found", layer.GetSolderProfilQueryFromMultipleParam(0, "H015Profil|H015Board|H015Comp", new float[54], 5));
+            AppDomain.CurrentDomain.SetData("count", layer.GetQueryResultCount());
+            AppDomain.CurrentDomain.SetData("first", layer.GetProfilFromQuery(0, new float[54]));
+        }
     }
 }

@@ -114,6 +114,30 @@ namespace HR600.Tests
             }, errors);
         }
 #pragma warning restore 618
+
+        private class CameraSettings : ImageProcessingControl.Interfaces.ICameraParameter
+        {
+            public int Port { get; set; }
+            public string SettingsFileName { get; set; }
+            public double FrameRate { get; set; }
+            public double Exposure { get; set; }
+            public ImageProcessingControl.Interfaces.IImageFormat Format { get; set; }
+            public Color WhiteBalance { get; set; }
+            public IEnumerable<double> PossibleFramerates { get { return new double[0]; } }
+            public IEnumerable<ImageProcessingControl.Interfaces.IImageFormat> PossibleFormats { get { return new ImageProcessingControl.Interfaces.IImageFormat[0]; } }
+        }
+
+        [Fact]
+        public void GrabImageCloneKeepsTheCameraParameter()
+        {
+            var settings = new CameraSettings { Port = 2, Exposure = 12.5 };
+            var grab = new GrabImage { CameraParameter = settings };
+
+            var clone = (GrabImage)grab.Clone();
+
+            Assert.Same(settings, clone.CameraParameter);
+            Assert.Same(settings, clone.Parameters[0]);
+        }
     }
 
     public class ImageProcessingGeometryTests

@@ -499,5 +499,18 @@ namespace HR600.Tests
             Assert.Equal(PridanexSolderStateType.HoldTemperature, state(new[] { false, false, false, false, false, true }));
             Assert.Equal(PridanexSolderStateType.Undefined, state(new[] { false, false, false, false, false, false, true }));
         }
+
+        private sealed class OwnSystemBoardController : SystemBoardController
+        {
+        }
+
+        [Fact]
+        public void Init_SecondCallAfterSuccess_KeepsTheConfiguredConnection()
+        {
+            var controller = new OwnSystemBoardController();
+            Assert.True(controller.Init());
+            Assert.True(controller.Init());
+            Assert.True(controller.Connection.WaitForConfirm);
+        }
     }
 }

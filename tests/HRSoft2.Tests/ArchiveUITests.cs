@@ -179,5 +179,17 @@ namespace HRSoft2.Tests
             Assert.Null(list.SelectedArchiveEntry);
             Assert.False(list.ShowChartCommand.CanExecute());
         }
+
+        /// <summary>Coming back to the list reloads the same window its count covers: up to 23:59 of the end day.</summary>
+        [Fact]
+        public void NavigatedTo_ReloadsUpToTheEndOfTheDay_WhichTheCountCovers()
+        {
+            var archives = new Archives();
+            var list = List(archives, new RegionManager());
+
+            list.OnNavigatedTo(null);
+
+            Assert.Equal(list.DateToFutureOrToday.Date.AddHours(23).AddMinutes(59), archives.Spans.Single().Item2);
+        }
     }
 }

@@ -225,5 +225,15 @@ namespace HRSoft2.Tests
                     context.Archives.Single(a => a.ArchiveID == archiveId).SerializedProfile);
             }
         }
+
+        [Fact]
+        public void SeededDoubleBentProfileNumbersEachZoneOnce()
+        {
+            using (var context = new Database(_db.ConnectionString))
+            {
+                var profile = context.Profiles.Include(p => p.TimeZones).Single(p => p.ProfileName == "Basic LF - Double Bent");
+                Assert.Equal(Enumerable.Range(0, 9), profile.TimeZones.Select(t => t.TimeZoneNumber).OrderBy(n => n));
+            }
+        }
     }
 }

@@ -18,6 +18,7 @@ using Pridanex.HRSoft.Framework.Common.Interfaces.Events.TemperatureEvents;
 using Pridanex.HRSoft.Framework.Common.Interfaces.Manager;
 using Pridanex.HRSoft.Framework.Common.Interfaces.Others;
 using Pridanex.HRSoft.Framework.Common.Interfaces.Services;
+using Pridanex.HRSoft.Framework.Device.CalnoMex.Interfaces;
 using Pridanex.HRSoft.Framework.Device.SystemControl.Message.StateEvents;
 using Pridanex.HRSoft.Framework.UI.Localization;
 using Pridanex.HRSoft.HR550.HRSoftControl;
@@ -330,6 +331,34 @@ namespace HRSoft2.Tests
                 Assert.True(solder.StopDesolder());
                 Assert.False(solder.IsDesolderingInProgress);
                 Assert.Contains(board.Calls, c => c.Item1 == "StopSolderAsync");
+            }
+        }
+
+        /// <summary>With the vision box still in, the desolder step waits for it to reach standby.</summary>
+        [Fact]
+        public void UseVisionBoxForDesolder_BoxStillActive_WaitsForStandby()
+        {
+            var state = new Fake<IPridanexSystemBoardState>();
+            state.Values["get_VisionBoxPosition"] = PridanexVisionBoxPositionType.ActivePosition;
+            var board = new Fake<IPridanexSystemBoardControlManager>();
+            board.Values["get_SystemBoardState"] = state.Object;
+            var calnoMex = new Fake<ICalnoMexControlManager>();
+            calnoMex.Values["get_VisionBoxAdapter"] = new Fake<ICalnoMexAdapter>().Object;
+            var profiles = new Fake<IPridanexProfileManager>();
+            profiles.Values["get_ActiveProfile"] = new PridanexProfileEntity { ProcessSteps = PridanexProcessSteps.Desolder };
+            var regions = new Fake<IRegionManager>();
+            regions.Values["get_Regions"] = new Fake<IRegionCollection>().Object;
+            var type = typeof(HRSoftControl550Module).Assembly.GetType("Pridanex.HRSoft.HR550.HRSoftControl.Manager.WorkflowManagerHR550");
+            var manager = (IWorkflowManager)Activator.CreateInstance(type, new Fake<ISolderManager>().Object, new Fake<IPridanexMotionControlManager>().Object, board.Object,
+                calnoMex.Object, new Fake<IPridanexSettingManager>().Object, new Fake<IEventAggregator>().Object,
+                new Fake<ILocalizationService>().Object, regions.Object, new Fake<ILoadingService>().Object, profiles.Object,
+                new UnityContainer(), new Fake<IPridanexUserManager>().Object);
+            using (manager)
+            {
+                Assert.True(manager.ChangeWorkflowState(ReworkActionType.Idle));
+                Assert.True(manager.ChangeWorkflowState(ReworkActionType.StartReworkProcess));
+                // the board step goes on by itself to the vision box step for desolder
+                WaitUntil(() => { lock (board.Calls) return board.Calls.Any(c => c.Item1 == "WaitForVisionBoxInStandbyPositionAsync"); });
             }
         }
     }

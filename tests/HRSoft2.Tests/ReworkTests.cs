@@ -16,13 +16,16 @@ using Pridanex.HRSoft.Framework.Common.Interfaces.Manager;
 using Pridanex.HRSoft.Framework.Common.Interfaces.Others;
 using Pridanex.HRSoft.Framework.Common.Interfaces.Services;
 using Pridanex.HRSoft.Framework.Modules.Rework;
+using Pridanex.HRSoft.Framework.Modules.Rework.Events;
 using Pridanex.HRSoft.Framework.Modules.Rework.Factories;
 using Pridanex.HRSoft.Framework.Modules.Rework.UI.ViewModel;
 using Pridanex.HRSoft.Framework.Modules.Rework.UI.ViewModel.Workflow.WorklowStepViewModels.FinishWork;
 using Pridanex.HRSoft.Framework.Modules.Rework.ViewModel;
+using Pridanex.HRSoft.Framework.Modules.Rework.ViewModel.Workflow;
 using Pridanex.HRSoft.Framework.UI.Data.Prism.Helper;
 using Pridanex.HRSoft.Framework.UI.Data.Services.ToolbarService;
 using Pridanex.HRSoft.Framework.UI.Localization;
+using Pridanex.HRSoft.Framework.UI.Utils.Enums;
 using Xunit;
 
 namespace HRSoft2.Tests
@@ -215,6 +218,20 @@ namespace HRSoft2.Tests
                 .SelectMany(file => Regex.Matches(File.ReadAllText(file), "RegionManager.RegionName=\"(\\w+)\"").Cast<Match>().Select(m => new { m.Groups[1].Value, file }))
                 .GroupBy(region => region.Value).Where(region => region.Count() > 1).Select(region => region.Key + ": " + string.Join(", ", region.Select(r => r.file)));
             Assert.Empty(declared);
+        }
+
+        /// <summary>A viewer mode change before the first state change moved the view (CurrentGroupStep still null) is ignored, not thrown.</summary>
+        [Fact]
+        public void ViewerModeChange_BeforeAnyStepIsCurrent_IsIgnored()
+        {
+            var profiles = new ScreenStandIns.Fake<IPridanexProfileManager>();
+            profiles.Values["ActiveProfile"] = Profile(PridanexProcessSteps.Solder, SupplyType.FromTray);
+            var viewModel = new ReworkWorkflowViewModel(profiles.Object, null, new EventAggregator(), new RecordingWorkflowManager(),
+                null, null, null, null, null, null);
+
+            Assert.Null(viewModel.CurrentGroupStep);
+            viewModel.HandleEvent(new ViewerModeChangedEvent(SplitOpticViewerMode.SplitLive));
+            Assert.Null(viewModel.CurrentGroupStep);
         }
     }
 }
