@@ -228,24 +228,38 @@ namespace HRSoft2.Tests
             }
         }
 
-        /// <summary>Previous (053's PreviousStep) from the solder step stops the soldering and goes back to the board.</summary>
-        [Fact]
-        public void Previous_FromTheSolderStep_StopsSoldering_AndReturnsToTheBoard_WhereNextGoesOnAgain()
+        /// <summary>System board stand-in with the vision box in its active position.</summary>
+        private static Fake<IPridanexSystemBoardControlManager> BoardWithVisionBoxIn()
         {
             var state = new Fake<IPridanexSystemBoardState>();
             state.Values["get_VisionBoxPosition"] = PridanexVisionBoxPositionType.ActivePosition;
             var board = new Fake<IPridanexSystemBoardControlManager>();
             board.Values["get_SystemBoardState"] = state.Object;
-            var solder = new Fake<ISolderManager>();
+            return board;
+        }
+
+        /// <summary>WorkflowManagerHR550 (internal) on doubles, with an active profile of the given steps.</summary>
+        private static IWorkflowManager WorkflowManager(PridanexProcessSteps steps, Fake<IPridanexSystemBoardControlManager> board,
+            ISolderManager solder, ICalnoMexControlManager calnoMex)
+        {
             var profiles = new Fake<IPridanexProfileManager>();
-            profiles.Values["get_ActiveProfile"] = new PridanexProfileEntity { ProcessSteps = PridanexProcessSteps.Solder };
+            profiles.Values["get_ActiveProfile"] = new PridanexProfileEntity { ProcessSteps = steps };
             var regions = new Fake<IRegionManager>();
             regions.Values["get_Regions"] = new Fake<IRegionCollection>().Object;
             var type = typeof(HRSoftControl550Module).Assembly.GetType("Pridanex.HRSoft.HR550.HRSoftControl.Manager.WorkflowManagerHR550");
-            var manager = (IWorkflowManager)Activator.CreateInstance(type, solder.Object, new Fake<IPridanexMotionControlManager>().Object, board.Object,
-                new Fake<ICalnoMexControlManager>().Object, new Fake<IPridanexSettingManager>().Object, new Fake<IEventAggregator>().Object,
+            return (IWorkflowManager)Activator.CreateInstance(type, solder, new Fake<IPridanexMotionControlManager>().Object, board.Object,
+                calnoMex, new Fake<IPridanexSettingManager>().Object, new Fake<IEventAggregator>().Object,
                 new Fake<ILocalizationService>().Object, regions.Object, new Fake<ILoadingService>().Object, profiles.Object,
                 new UnityContainer(), new Fake<IPridanexUserManager>().Object);
+        }
+
+        /// <summary>Previous (053's PreviousStep) from the solder step stops the soldering and goes back to the board.</summary>
+        [Fact]
+        public void Previous_FromTheSolderStep_StopsSoldering_AndReturnsToTheBoard_WhereNextGoesOnAgain()
+        {
+            var board = BoardWithVisionBoxIn();
+            var solder = new Fake<ISolderManager>();
+            var manager = WorkflowManager(PridanexProcessSteps.Solder, board, solder.Object, new Fake<ICalnoMexControlManager>().Object);
             using (manager)
             {
                 Assert.True(manager.ChangeWorkflowState(ReworkActionType.Idle));
@@ -338,21 +352,10 @@ namespace HRSoft2.Tests
         [Fact]
         public void UseVisionBoxForDesolder_BoxStillActive_WaitsForStandby()
         {
-            var state = new Fake<IPridanexSystemBoardState>();
-            state.Values["get_VisionBoxPosition"] = PridanexVisionBoxPositionType.ActivePosition;
-            var board = new Fake<IPridanexSystemBoardControlManager>();
-            board.Values["get_SystemBoardState"] = state.Object;
+            var board = BoardWithVisionBoxIn();
             var calnoMex = new Fake<ICalnoMexControlManager>();
             calnoMex.Values["get_VisionBoxAdapter"] = new Fake<ICalnoMexAdapter>().Object;
-            var profiles = new Fake<IPridanexProfileManager>();
-            profiles.Values["get_ActiveProfile"] = new PridanexProfileEntity { ProcessSteps = PridanexProcessSteps.Desolder };
-            var regions = new Fake<IRegionManager>();
-            regions.Values["get_Regions"] = new Fake<IRegionCollection>().Object;
-            var type = typeof(HRSoftControl550Module).Assembly.GetType("Pridanex.HRSoft.HR550.HRSoftControl.Manager.WorkflowManagerHR550");
-            var manager = (IWorkflowManager)Activator.CreateInstance(type, new Fake<ISolderManager>().Object, new Fake<IPridanexMotionControlManager>().Object, board.Object,
-                calnoMex.Object, new Fake<IPridanexSettingManager>().Object, new Fake<IEventAggregator>().Object,
-                new Fake<ILocalizationService>().Object, regions.Object, new Fake<ILoadingService>().Object, profiles.Object,
-                new UnityContainer(), new Fake<IPridanexUserManager>().Object);
+            var manager = WorkflowManager(PridanexProcessSteps.Desolder, board, new Fake<ISolderManager>().Object, calnoMex.Object);
             using (manager)
             {
                 Assert.True(manager.ChangeWorkflowState(ReworkActionType.Idle));
