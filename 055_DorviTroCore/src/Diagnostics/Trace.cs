@@ -31,6 +31,14 @@ namespace DorviTro.Core.Diagnostics
             }
         }
 
+        public static void RemoveListener(ITraceListener listener)
+        {
+            lock (listeners)
+            {
+                listeners.Remove(listener);
+            }
+        }
+
         public static void Write(TraceTypes traceType, string message)
         {
             ITraceListener[] current;

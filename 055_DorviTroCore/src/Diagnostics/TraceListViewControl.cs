@@ -484,6 +484,7 @@ namespace DorviTro.Core.Diagnostics
 
 		protected override void Dispose(bool disposing)
 		{
+			Trace.RemoveListener(this);
 			if (disposing && (components != null))
 			{
 				components.Dispose();

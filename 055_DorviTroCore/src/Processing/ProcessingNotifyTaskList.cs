@@ -18,6 +18,8 @@ namespace DorviTro.Core.Processing
 		private Thread[] threads;
 		private uint threadAffinityMask;
 		private bool threadExitRequested;
+		// Set by whichever of the workers or Exit raises Finished first, so it is raised once.
+		private int finishedRaised;
 
 		private class MarkedTask
 		{
@@ -167,7 +169,7 @@ namespace DorviTro.Core.Processing
 			HasFinished = true;
 
 			// Raise event:
-			if (Finished != null)
+			if (Interlocked.Exchange(ref finishedRaised, 1) == 0 && Finished != null)
 				Finished(this, new EventArgs());
 		}
 		#endregion public methods
@@ -224,7 +226,7 @@ namespace DorviTro.Core.Processing
 				HasFinished = true;
 
 				// Raise event:
-				if (Finished != null)
+				if (Interlocked.Exchange(ref finishedRaised, 1) == 0 && Finished != null)
 					Finished(this, new EventArgs());
 			}
 		}

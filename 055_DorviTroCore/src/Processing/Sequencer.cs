@@ -67,9 +67,8 @@ namespace DorviTro.Core.Processing
             thread = new Thread(Action);
             thread.Name = "Sequencer (" + GetType().Name + ")";
             thread.IsBackground = true;
-            // The thread starts before the derived constructor finishes, so actions and
-            // OnNewCommand can run against a partly built object.
-            thread.Start();
+            // The thread is started by the first ExecuteCmd, after the derived constructor has
+            // finished, so actions and OnNewCommand never run against a partly built object.
         }
 
         /// <summary>
@@ -249,6 +248,10 @@ namespace DorviTro.Core.Processing
 
                     PrintOutput(string.Format("{0} Execute Cmd {3} [State: {1}] [SubState: {2}]", GetType().Name, State, SubState, cmd));
                     commandsQueue.Enqueue(new ActionArgs(cmd, args));
+                    if ((thread.ThreadState & ThreadState.Unstarted) != 0)
+                    {
+                        thread.Start();
+                    }
 
                     // Wakes the loop early if it is waiting in WaitOne.
                     asyncEventCommandAdded.Set();

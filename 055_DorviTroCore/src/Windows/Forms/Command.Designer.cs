@@ -6,6 +6,11 @@ namespace DorviTro.Core.Windows.Forms
 
 		protected override void Dispose(bool disposing)
 		{
+			if (disposing)
+			{
+				foreach (object boundObject in new System.Collections.Generic.List<object>(this.bindings.Keys))
+					this.Unbind(boundObject);
+			}
 			if (disposing && (components != null))
 			{
 				components.Dispose();
