@@ -88,7 +88,7 @@ namespace DorviTro.Data.Imaging
 		{
 			get
 			{
-				return currentPixel > numberPixels;
+				return currentPixel >= numberPixels;
 			}
 		}
 
@@ -141,9 +141,9 @@ namespace DorviTro.Data.Imaging
 		{
 			int* data = (int*)p.start;
 			
-			// Arithmetic on int* moves in 4-byte units, so an offset of 7 here lands 28 bytes past
-			// start.
-			data = data + p.stepPixel*p.currentPixel + p.stepChannel[p.currentChannel];
+			// The offset is in bytes, as for Index, so it is added to a byte pointer. For example,
+			// an offset of 8 lands 8 bytes past start.
+			data = (int*)((byte*)data + p.stepPixel*p.currentPixel + p.stepChannel[p.currentChannel]);
 				
 			return data;
 		}
