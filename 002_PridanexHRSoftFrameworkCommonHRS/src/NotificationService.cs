@@ -23,7 +23,8 @@ namespace Pridanex.HRSoft.Framework.Common.HRSoftControl
 
         /// <summary>
         /// Modified only inside Dispatcher.Invoke so the bound view changes on the UI thread;
-        /// lookups read it on the caller's thread.
+        /// lookups read it on the caller's thread. Both hold _postSyncRoot, so a lookup never
+        /// enumerates it while it changes.
         /// </summary>
         private readonly ObservableCollection<INotification> _notifications = new ObservableCollection<INotification>();
         private readonly object _postSyncRoot = new object();
@@ -86,7 +87,7 @@ namespace Pridanex.HRSoft.Framework.Common.HRSoftControl
                 // Invoke blocks until the UI thread has cleared the list. Without
                 // Application.Current nothing is cleared. TaskCanceledException is swallowed so a
                 // shutting-down dispatcher raises no error, and the clear is then lost.
-                Application.Current?.Dispatcher?.Invoke(new Action(() => { _notifications.Clear(); }));
+                Application.Current?.Dispatcher?.Invoke(new Action(() => { lock (_postSyncRoot) _notifications.Clear(); }));
             }
             catch (System.Threading.Tasks.TaskCanceledException)
             {
@@ -100,7 +101,10 @@ namespace Pridanex.HRSoft.Framework.Common.HRSoftControl
         public IList<INotification> GetAllNotifications()
         {
             // A copy in insertion order, not in the view's newest-first order.
-            return _notifications?.ToList();
+            lock (_postSyncRoot)
+            {
+                return _notifications?.ToList();
+            }
         }
 
         /// <summary>
@@ -110,7 +114,10 @@ namespace Pridanex.HRSoft.Framework.Common.HRSoftControl
         /// <returns></returns>
         public INotification GetNotificationById(Guid id)
         {
-            return _notifications?.FirstOrDefault(notificaiton => notificaiton.Id == id);
+            lock (_postSyncRoot)
+            {
+                return _notifications?.FirstOrDefault(notificaiton => notificaiton.Id == id);
+            }
         }
 
         /// <summary>
@@ -120,7 +127,10 @@ namespace Pridanex.HRSoft.Framework.Common.HRSoftControl
         /// <returns></returns>
         public INotification GetNotificationByKey(string key)
         {
-            return _notifications?.FirstOrDefault(notification => notification.Key == key);
+            lock (_postSyncRoot)
+            {
+                return _notifications?.FirstOrDefault(notification => notification.Key == key);
+            }
         }
 
         /// <summary>
@@ -204,15 +214,15 @@ namespace Pridanex.HRSoft.Framework.Common.HRSoftControl
         /// <param name="id">Notification Id.</param>
         public void RemoveNotification(Guid id)
         {
-            // Runs without _postSyncRoot, so a concurrent post for the same key can land between
-            // the lookup and the removal. Logs even when nothing matched.
-            var notificationToRemove = _notifications?.FirstOrDefault(item => item.Id == id);
+            // The lookup and the removal each hold _postSyncRoot, but not as one step, so a
+            // concurrent post for the same key can land between them. Logs even when nothing matched.
+            var notificationToRemove = GetNotificationById(id);
             if (notificationToRemove != null)
             {
                 //Have to use Dispatcher here for UI update, modification of the ObservableCollection is in another thread
                 try
                 {
-                    Application.Current?.Dispatcher?.Invoke(new Action(() => { _notifications.Remove(notificationToRemove); }));
+                    Application.Current?.Dispatcher?.Invoke(new Action(() => { lock (_postSyncRoot) _notifications.Remove(notificationToRemove); }));
                 }
                 catch (System.Threading.Tasks.TaskCanceledException)
                 {
@@ -238,13 +248,13 @@ namespace Pridanex.HRSoft.Framework.Common.HRSoftControl
                 return;
             }
 
-            var notificationToRemove = _notifications?.FirstOrDefault(n => n.Key == key);
+            var notificationToRemove = GetNotificationByKey(key);
             if (notificationToRemove != null)
             {
                 //Have to use Dispatcher here for UI update, modification of the ObservableCollection is in another thread
                 try
                 {
-                    Application.Current?.Dispatcher?.Invoke(new Action(() => { _notifications.Remove(notificationToRemove); }));
+                    Application.Current?.Dispatcher?.Invoke(new Action(() => { lock (_postSyncRoot) _notifications.Remove(notificationToRemove); }));
                 }
                 catch (System.Threading.Tasks.TaskCanceledException)
                 {

@@ -251,43 +251,32 @@ namespace Pridanex.HRSoft.Framework.Common.HRSoftControl
             Write2File(_settingFilePath);
         }
         /// <summary>
-        /// This fills one value from the defaults, but only when the file holds the type's default
-        /// value and the code default differs. For bool, false counts as unset, so a stored false
-        /// is replaced by a default of true on every load (VisionBox Flip.Horizontal defaults to
-        /// true). For int, 0 is replaced the same way: a stored motion board Port of 0 becomes
-        /// 4711.
+        /// Keeps the value read from the file. A value the file lacks was already read as its
+        /// default, because GetSettings adds the missing elements from the defaults; a stored false
+        /// or 0 is the user's value and is kept, even where the default is true or non-zero.
         /// </summary>
         private T CompareValues<T>(T @file, T code)
         {
-            if (@file.Equals(default(T)) && !@file.Equals(code))
-            {
-                @file = code;
-            }
             return @file;
         }
 
         /// <summary>
-        /// For double arguments this overload wins over the generic one. Any file value within
-        /// 0.0001 of zero counts as unset. Example: a file Exposure of 0.00005 with a code value of
-        /// 0.0333 returns 0.0333, while a file 0 with a code 0 stays 0 because the two don't differ
-        /// by more than 0.0001.
+        /// For double arguments this overload wins over the generic one. Like it, it keeps the
+        /// value read from the file, so a stored 0 (e.g. an RPC window Left of 0) is kept.
         /// </summary>
         private double CompareValues(double @file, double code)
         {
-            if (Math.Abs(@file - 0) < 0.0001 && Math.Abs(@file - code) > 0.0001)
-            {
-                @file = code;
-            }
             return @file;
         }
         /// <summary>
         /// Merges the defaults into the settings read from the file, in place, so fields added to
         /// the defaults reach older files. A missing section is taken whole from code. An existing
         /// section is walked field by field: reference fields are filled only where null, and value
-        /// fields go through CompareValues, so a stored zero or false is replaced by a non-zero or
-        /// true default. Parts of code are assigned by reference, which is why InitSetting passes a
-        /// freshly built default tree on each call. Fields not named here keep whatever the file
-        /// held.
+        /// fields go through CompareValues, which keeps a stored zero or false. Value fields the
+        /// file lacks were already read as their defaults by GetSettings. Parts of code are
+        /// assigned by reference, which is why InitSetting passes a freshly built default tree on
+        /// each call. Fields not named here keep whatever the file held, or their default where
+        /// the file lacks them.
         /// </summary>
         private void CopyValues(Settings code, Settings file)
         {
@@ -347,8 +336,8 @@ namespace Pridanex.HRSoft.Framework.Common.HRSoftControl
                 {
                     file.HRSoft2.Common.Language = code.HRSoft2.Common.Language;
                 }
-                // A stored 0 here is replaced by the default, e.g. PrintStationHeightInMilimeter 0
-                // becomes 5 and MotorContactDriveWayInMilimeter 0 becomes 10.
+                // A stored 0 here is kept; only a value the file lacks is read as the default, e.g.
+                // PrintStationHeightInMilimeter 5 and MotorContactDriveWayInMilimeter 10.
                 file.HRSoft2.Common.MotorContactDriveWayInMilimeter = CompareValues(file.HRSoft2.Common.MotorContactDriveWayInMilimeter, code.HRSoft2.Common.MotorContactDriveWayInMilimeter);
                 file.HRSoft2.Common.PrintStationHeightInMilimeter = CompareValues(file.HRSoft2.Common.PrintStationHeightInMilimeter, code.HRSoft2.Common.PrintStationHeightInMilimeter);
                 file.HRSoft2.Common.VisionBoxDriveResolutionInMicrometer = CompareValues(file.HRSoft2.Common.VisionBoxDriveResolutionInMicrometer, code.HRSoft2.Common.VisionBoxDriveResolutionInMicrometer);
@@ -462,7 +451,7 @@ namespace Pridanex.HRSoft.Framework.Common.HRSoftControl
             else
             {
 
-                // Simulation follows the bool rule of CompareValues.
+                // Simulation goes through CompareValues like the other values.
                 file.MotionControl.Common.Simulation = CompareValues(file.MotionControl.Common.Simulation, code.MotionControl.Common.Simulation);
                 if (file.MotionControl.Common.Connection == null)
                 {
@@ -831,7 +820,7 @@ namespace Pridanex.HRSoft.Framework.Common.HRSoftControl
         }
         /// <summary>
         /// Builds a complete default tree, used for new files, for resets and as the merge source
-        /// in CopyValues.
+        /// in GetSettings and CopyValues.
         /// </summary>
         private Settings CreateDefaultSettingFile()
         {
@@ -1092,6 +1081,16 @@ namespace Pridanex.HRSoft.Framework.Common.HRSoftControl
             // being fetched.
             var file = new XmlDocument { XmlResolver = null };
             file.Load(filePath);
+            // Elements the file lacks are taken from the defaults, so only an absent value is read
+            // as its default; a stored false or 0 stays as it is.
+            var defaults = new XmlDocument();
+            using (var memoryStream = new MemoryStream())
+            {
+                XmlSerializer.FromTypes(new[] { typeof(Settings) })[0].Serialize(memoryStream, CreateDefaultSettingFile());
+                memoryStream.Position = 0;
+                defaults.Load(memoryStream);
+            }
+            AddMissingElements(defaults.DocumentElement, file.DocumentElement);
             Settings settings;
             using (var stringReader = new StringReader(file.OuterXml))
             {
@@ -1106,6 +1105,27 @@ namespace Pridanex.HRSoft.Framework.Common.HRSoftControl
                 stringReader.Close();
             }
             return settings;
+        }
+        /// <summary>
+        /// Adds to the file element each child element of the defaults element that it lacks, and
+        /// walks on into the children both hold. Repeated elements, the chart list items, are left
+        /// to CopyValues, which matches them by ChartType.
+        /// </summary>
+        private static void AddMissingElements(XmlElement code, XmlElement file)
+        {
+            var codeChildren = code.ChildNodes.OfType<XmlElement>().ToList();
+            foreach (var codeChild in codeChildren.Where(c => codeChildren.Count(o => o.Name == c.Name) == 1))
+            {
+                var fileChild = file[codeChild.Name];
+                if (fileChild == null)
+                {
+                    file.AppendChild(file.OwnerDocument.ImportNode(codeChild, true));
+                }
+                else
+                {
+                    AddMissingElements(codeChild, fileChild);
+                }
+            }
         }
         /// <summary>
         /// Either creates the file from defaults, or loads it and merges in defaults for what it

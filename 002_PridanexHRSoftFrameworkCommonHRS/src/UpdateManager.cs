@@ -53,6 +53,8 @@ namespace Pridanex.HRSoft.Framework.Common.HRSoftControl
 
         private const string FirmWareNotificationKey = "FirmwareUpdateNotification";
 
+        private const int BootloaderModeAttempts = 3;
+
         private const string FtpUpdatPath = @"HRSoft 2\Firmware\";
 
         private const string FtpUpdatPathControlBoard = @"ControlBoard";
@@ -179,7 +181,10 @@ namespace Pridanex.HRSoft.Framework.Common.HRSoftControl
                 }
 
                 // write firmware
-                await ChangeToBootloaderModeAsync(targetBoard).ConfigureAwait(false);
+                if (!await ChangeToBootloaderModeAsync(targetBoard).ConfigureAwait(false))
+                {
+                    return false;
+                }
 
                 await _systemBoardControlManager.DeactivateDeviceErrorHandlingAsync().ConfigureAwait(false);
 
@@ -273,8 +278,9 @@ namespace Pridanex.HRSoft.Framework.Common.HRSoftControl
         /// Changes the firmware to boot loader mode asynchrounosly.
         /// </summary>
         /// <param name="updateTarget">The update target.</param>
-        /// <returns>a <see cref="Task"/> that represents an asynchronous operation.</returns>
-        private async Task ChangeToBootloaderModeAsync(HR550BoardTypes updateTarget)
+        /// <param name="attempt">The number of this attempt, at most <see cref="BootloaderModeAttempts"/>.</param>
+        /// <returns>a <see cref="Task"/> that returns a value indicating whether the board is in boot loader mode.</returns>
+        private async Task<bool> ChangeToBootloaderModeAsync(HR550BoardTypes updateTarget, int attempt = 1)
         {
             if (Logger.IsDebugEnabled)
             {
@@ -289,8 +295,10 @@ namespace Pridanex.HRSoft.Framework.Common.HRSoftControl
             // check it
             if (!await CheckBootLoaderModeAsync(updateTarget).ConfigureAwait(false))
             {
-                await ChangeToBootloaderModeAsync(updateTarget).ConfigureAwait(false);
+                return attempt < BootloaderModeAttempts &&
+                       await ChangeToBootloaderModeAsync(updateTarget, attempt + 1).ConfigureAwait(false);
             }
+            return true;
         }
 
         /// <summary>
