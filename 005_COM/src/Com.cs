@@ -1642,8 +1642,8 @@ namespace COM
                         Trace.Write(TraceTypes.Debug, string.Format("Motor Z in progress before: [{0}] ",
                             MotorZ.MotorProperties.MotorState.InProgress));
                         _cnt = 0;
-                        do { } while (((byte)MotorZ.MotorProperties.MotorState.State & 0x01) == 0 ||
-                                      ((byte)MotorZ.MotorProperties.MotorState.State & 0x04) != 0x04 && Timeout(5000));
+                        do { } while ((((byte)MotorZ.MotorProperties.MotorState.State & 0x01) == 0 ||
+                                      ((byte)MotorZ.MotorProperties.MotorState.State & 0x04) != 0x04) && Timeout(5000));
                         MotorZ.StopPolling();
                         // The position is zeroed only when the state equals exactly 0x04.
                         if (MotorZ.MotorProperties.MotorState.State == 0x04)
@@ -1661,8 +1661,8 @@ namespace COM
                         Trace.Write(TraceTypes.Debug, string.Format("Motor X in progress before: [{0}] ",
                             MotorX.MotorProperties.MotorState.InProgress));
                         _cnt = 0;
-                        do { } while (((byte)MotorX.MotorProperties.MotorState.State & 0x01) == 0 ||
-                                      (((byte)MotorX.MotorProperties.MotorState.State & 0x04) != 0x04) &&
+                        do { } while ((((byte)MotorX.MotorProperties.MotorState.State & 0x01) == 0 ||
+                                      (((byte)MotorX.MotorProperties.MotorState.State & 0x04) != 0x04)) &&
                                       Timeout(50000));
                         MotorX.StopPolling();
                         if (MotorX.MotorProperties.MotorState.State == 0x04)
@@ -1680,8 +1680,8 @@ namespace COM
                         Trace.Write(TraceTypes.Debug, string.Format("Motor Y in progress before: [{0}] ",
                             MotorY.MotorProperties.MotorState.InProgress));
                         _cnt = 0;
-                        do { } while (((byte)MotorY.MotorProperties.MotorState.State & 0x01) == 0 ||
-                                      ((byte)MotorY.MotorProperties.MotorState.State & 0x04) != 0x04 && Timeout(50000));
+                        do { } while ((((byte)MotorY.MotorProperties.MotorState.State & 0x01) == 0 ||
+                                      ((byte)MotorY.MotorProperties.MotorState.State & 0x04) != 0x04) && Timeout(50000));
                         MotorY.StopPolling();
                         if (MotorY.MotorProperties.MotorState.State == 0x04)
                         {

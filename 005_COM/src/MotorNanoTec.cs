@@ -820,6 +820,8 @@ namespace COM
         {
             try
             {
+                // MoveAbsolute and MoveRelative pass a signed distance; only its size counts.
+                value = Math.Abs(value);
                 // v_max - v_start
                 var vdifferenz = ActualSpeed - Parameter.GetValue(EnMotorParameter.DefaultMinFrequency);
                 // Z / Z^beta - eps_a = 3000 / (t_a^beta) - 11.7                                  
@@ -849,8 +851,7 @@ namespace COM
                 double tDistance = value - tPathSumm;                
                 // A move too short to reach full speed takes this branch. The constant-speed
                 // distance is clamped to 0 and both ramp times are scaled by value / tPathSumm and
-                // by the ratio of the ramp paths. A negative value always lands here, which is why
-                // both factors go through Math.Abs below.
+                // by the ratio of the ramp paths.
                 if (tDistance < 0)
                 {
                     tDistance = 0;

@@ -352,8 +352,8 @@ namespace COM {
 						}
 
 						// Any character other than a digit, '+' or '-' turns the command into
-						// UnknownCmd but leaves Value as it is.
-						for (i = 0; i < rt.Value.Length; i++) {
+						// UnknownCmd but leaves Value as it is. A version reply keeps its text.
+						for (i = 0; rt.Command != EnMotorCommand.GetVersion && i < rt.Value.Length; i++) {
 							if (rt.Value.ToCharArray()[i].CompareTo('-') != 0 &&
 							    rt.Value.ToCharArray()[i].CompareTo('+') != 0 &&
 							    !Char.IsDigit(rt.Value.ToCharArray()[i]))
