@@ -140,7 +140,7 @@ namespace HR600DemoAppUEye.Processing
                     WritePosition(desPos1, State, (PositioningSubStates)SubState, PickerCam, 45000);
                     if (ErrorHandling.Positioning(iCOM.GoToZlimitPosition(desPos1, PickerCam, this.iCOM.GetPosition(EnPositions.ComponentMoveZLimit).Z, 45000)) == false)
                     {
-                        AbortPositioning();
+                        AbortProcess();
                         return;
                     }
                     CurrentSubState = (int)DurabilitySubStates.Finish;

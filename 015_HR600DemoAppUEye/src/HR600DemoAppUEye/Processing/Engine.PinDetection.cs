@@ -311,7 +311,7 @@ namespace HR600DemoAppUEye.Processing
                         else
                         {
                             ExceptionHandling.OnCallError(13618, 1, true);
-                            break;
+                            return;
                         }
                         //Display
                         Trace.WriteInfo("Display imagesDifferentLight, LightValue: {0}", z);

@@ -711,7 +711,10 @@ namespace HR600DemoAppUEye.Processing
                     WritePosition(EnPositions.ParkingPosition, State, (PositioningSubStates)SubState, (int)ScalingMode.Fast, StandardTimeout);
 
                     if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.ParkingPosition, (int)ScalingMode.Fast, StandardTimeout)))
+                    {
                         AbortPositioning();
+                        return;
+                    }
 
                     MotorPipette.Value = -1;
                     MovePipette((int)ScalingMode.Fast);
@@ -894,7 +897,10 @@ namespace HR600DemoAppUEye.Processing
                     WritePosition(EnPositions.PARK_HEAD, State, (PositioningSubStates)SubState, 0, StandardTimeout);
 
                     if (!ErrorHandling.Positioning(iCOM.GoToFixPosition(EnPositions.PARK_HEAD, 0, StandardTimeout)))
-                        AbortPositioning();
+                    {
+                        AbortProcess();
+                        return;
+                    }
 
                     // The head is given 1 s after MoveHeatingHead(0). If the status is not
                     // ClosedHead by then, it is moved with 10, as in InitReferenceSystem.

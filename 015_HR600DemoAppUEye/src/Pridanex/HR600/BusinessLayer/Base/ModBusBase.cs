@@ -656,7 +656,7 @@ namespace Pridanex.HR600.BusinessLayer.Base
             float[] dStates = new float[10];
             if (!GetIoRegisterAt(dStates, (uint)EHDIoRegisterMappingV1.EDS_EX_COMMON_DEVICE_MODE, 10))
             {
-                return "Test";
+                return "";
             }
 
             long devicemode = 0;
