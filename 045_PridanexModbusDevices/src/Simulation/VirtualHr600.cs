@@ -477,10 +477,10 @@ namespace Pridanex.Modbus.Devices.Simulation
 
         private void CompleteHeadUp(object sender, RunWorkerCompletedEventArgs args)
         {
-            // Completing a head-up sets both end switches and clears both run flags. Clearing the
-            // run flags raises no event.
+            // Completing a head-up sets only the top end switch and clears both run flags.
+            // Clearing the run flags raises no event.
             IsTopEndSwitch = true;
-            IsBotEndSwitch = true;
+            IsBotEndSwitch = false;
             IsHeadRunUp = false;
             IsHeadRunDown = false;
         }
