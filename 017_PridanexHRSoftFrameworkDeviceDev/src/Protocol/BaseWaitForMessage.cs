@@ -15,8 +15,9 @@ namespace Pridanex.HRSoft.Framework.Device.DeviceControl.Protocol
         protected BaseWaitForMessage(IMessage message)
         {
             Message = message;
-            // AutoReset keeps the timer firing every interval until it is stopped.
-            Timer = new Timer {AutoReset = true};
+            // AutoReset is off: the timer fires once per start, and StartTimer/RestartTimer arm it
+            // again for the next wait.
+            Timer = new Timer {AutoReset = false};
 
             // Exceptions from the handler are stored in Exception instead of escaping on the timer
             // thread.
