@@ -402,56 +402,60 @@ namespace Pridanex.HRSoft.Framework.Modules.Archive.UI.ViewModel
 
             if (sfd.ShowDialog() != true) return;
 
-            var path = System.IO.Path.GetDirectoryName(sfd.FileName);
-
-            if (path != null)
+            // A folder that cannot be created or a file that is locked or write-protected is
+            // reported to the user; the exception would otherwise end the application from this
+            // async void handler.
+            try
             {
-                var di = new DirectoryInfo(path);
-                if (!di.Exists)
+                var path = System.IO.Path.GetDirectoryName(sfd.FileName);
+
+                if (path != null)
                 {
-                    try
+                    var di = new DirectoryInfo(path);
+                    if (!di.Exists)
                     {
                         di.Create();
                     }
-                    catch (IOException)
+                }
+
+                var file = sfd.FileName;
+
+                // The text below is appended, not overwritten, so an existing file is removed first.
+                // Otherwise the export would be added after its old content.
+                if (File.Exists(file) && file != null)
+                {
+                    File.Delete(file);
+                }
+
+                // The text is built on a pool thread. With ConfigureAwait(false), the append that
+                // follows does not return to the UI context.
+                var csvText = await Task.Run(() =>
+                {
+                    var stringBuilder = new StringBuilder();
+                    stringBuilder.AppendLine(CSV_HEADER);
+                    // Desolder rows come before solder rows under the single header. A phase whose
+                    // list is null adds no rows.
+                    if (Data?.ActualDesolderGraphs != null)
                     {
+                        stringBuilder = CreateCsvStringFromGraphes(ClonedGraphes(DesolderGraphes), stringBuilder,
+                            TemperatureGraphSelection.DesolderGraph);
                     }
-                }
+
+                    if (Data?.ActualSolderGraphs != null)
+                    {
+                        stringBuilder = CreateCsvStringFromGraphes(ClonedGraphes(SolderGraphes), stringBuilder,
+                            TemperatureGraphSelection.SolderGraph);
+                    }
+
+                    return stringBuilder;
+                }).ConfigureAwait(false);
+
+                if (file != null) File.AppendAllText(file, csvText.ToString());
             }
-
-            var file = sfd.FileName;
-
-            // The text below is appended, not overwritten, so an existing file is removed first.
-            // Otherwise the export would be added after its old content.
-            if (File.Exists(file) && file != null)
+            catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
             {
-                File.Delete(file);
+                DialogService.ShowErrorDialog(LocalizationService?.GetStringByKey("ErrorKey"), e.Message);
             }
-
-            // The text is built on a pool thread. With ConfigureAwait(false), the append that
-            // follows does not return to the UI context.
-            var csvText = await Task.Run(() =>
-            {
-                var stringBuilder = new StringBuilder();
-                stringBuilder.AppendLine(CSV_HEADER);
-                // Desolder rows come before solder rows under the single header. A phase whose
-                // list is null adds no rows.
-                if (Data?.ActualDesolderGraphs != null)
-                {
-                    stringBuilder = CreateCsvStringFromGraphes(ClonedGraphes(DesolderGraphes), stringBuilder,
-                        TemperatureGraphSelection.DesolderGraph);
-                }
-
-                if (Data?.ActualSolderGraphs != null)
-                {
-                    stringBuilder = CreateCsvStringFromGraphes(ClonedGraphes(SolderGraphes), stringBuilder,
-                        TemperatureGraphSelection.SolderGraph);
-                }
-
-                return stringBuilder;
-            }).ConfigureAwait(false);
-
-            if (file != null) File.AppendAllText(file, csvText.ToString());
         }
 
         private void InitializeChart(NavigationContext navigationContext)
