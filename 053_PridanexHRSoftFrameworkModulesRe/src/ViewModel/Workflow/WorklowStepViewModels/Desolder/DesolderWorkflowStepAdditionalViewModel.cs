@@ -58,7 +58,7 @@ namespace Pridanex.HRSoft.Framework.Modules.Rework.ViewModel.Workflow.WorklowSte
         /// <summary>
         /// One window instance serves the whole life of this view model. Closing it is cancelled
         /// and turned into hiding (see WinOnClosing), because a closed WPF window cannot be shown
-        /// again.
+        /// again; Dispose really closes it.
         /// </summary>
         private readonly System.Windows.Window _rpcCameraWindow = new RPCCameraWindow();
         private BitmapSource rpcbitmapImageSource;
@@ -206,6 +206,9 @@ namespace Pridanex.HRSoft.Framework.Modules.Rework.ViewModel.Workflow.WorklowSte
                 await _pridanexRpcImageProcessing.StopAcquisition().ConfigureAwait(false);
             }
             _disposed = true;
+            // With _disposed set, WinOnClosing lets this close through, so no hidden window is left.
+            if (disposing)
+                _rpcCameraWindow.Dispatcher.Invoke(() => _rpcCameraWindow.Close());
         }
 
         public override void Dispose()
@@ -467,7 +470,9 @@ namespace Pridanex.HRSoft.Framework.Modules.Rework.ViewModel.Workflow.WorklowSte
 
         private void WinOnClosing(object sender, CancelEventArgs cancelEventArgs)
         {
-            SaveWindowSizes();
+            // Only a shown window has bounds to save; a never shown one still has NaN position.
+            if (_rpcCameraWindow.IsVisible) SaveWindowSizes();
+            if (_disposed) return;
             // Cancelling keeps _rpcCameraWindow usable for the next magnify; the Close in
             // OnNavigatedFrom also lands here, so position is saved and the window only hides.
             cancelEventArgs.Cancel = true;

@@ -314,6 +314,9 @@ namespace Pridanex.HRSoft.Framework.Modules.Rework.ViewModel.Workflow.WorklowSte
             _calnoMexControlManager.VisionBoxAdapter.UseAlgorithms = true;
             _calnoMexControlManager.VisionBoxAdapter.UseSplitOptic = true;
             ViewerMode = SplitOpticViewerMode.SplitLive;
+            // The companion's selector takes the new mode too (its setter publishes it as well),
+            // so choosing the raw view again is a change that it publishes.
+            ((InspectionWorkflowStepAdditionalViewModel)AdditionalViewModel).SplitOpticviewerMode = ViewerMode;
             // Other listeners learn that split view is now active.
             _eventAggregator.Publish(new ViewerModeChangedEvent(ViewerMode));
         }

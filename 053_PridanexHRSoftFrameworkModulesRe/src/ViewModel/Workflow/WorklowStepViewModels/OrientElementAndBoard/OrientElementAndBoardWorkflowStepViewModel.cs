@@ -281,6 +281,12 @@ namespace Pridanex.HRSoft.Framework.Modules.Rework.ViewModel.Workflow.WorklowSte
             _calnoMexControlManager.VisionBoxAdapter.UseAlgorithms = true;
             _calnoMexControlManager.VisionBoxAdapter.UseSplitOptic = true;
             ViewerMode = SplitOpticViewerMode.SplitLive;
+            // The side panel's selector takes the new mode too (its setter publishes it as well),
+            // so choosing the raw view again is a change that it publishes.
+            if (AdditionalViewModel is OrientElementAndBoardParameterAdditionalViewModel parameterViewModel)
+                parameterViewModel.SplitOpticviewerMode = ViewerMode;
+            else
+                ((OrientBoardWithVisionBoxAdditionalViewModel)AdditionalViewModel).SplitOpticviewerMode = ViewerMode;
             // Other subscribers learn the new mode. This view model also receives it; HandleEvent
             // then leaves the adapter alone because the mode is not Disaled.
             _eventAggregator.Publish(new ViewerModeChangedEvent(ViewerMode));

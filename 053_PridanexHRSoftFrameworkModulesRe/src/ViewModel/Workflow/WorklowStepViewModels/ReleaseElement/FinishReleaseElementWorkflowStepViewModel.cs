@@ -41,8 +41,9 @@ namespace Pridanex.HRSoft.Framework.Modules.Rework.ViewModel.Workflow.WorklowSte
         }
 
         /// <summary>
-        /// This only sets the disposed flag. The debug line is written before the guard, so
-        /// repeated calls log each time but change nothing after the first.
+        /// This disposes the additional view model, which closes its magnify window, and sets the
+        /// disposed flag. The debug line is written before the guard, so repeated calls log each
+        /// time but change nothing after the first.
         /// </summary>
         protected virtual void Dispose(bool disposing)
         {
@@ -52,6 +53,8 @@ namespace Pridanex.HRSoft.Framework.Modules.Rework.ViewModel.Workflow.WorklowSte
             }
             if (!_disposed)
             {
+                if (disposing)
+                    AdditionalViewModel.Dispose();
                 _disposed = true;
             }
         }

@@ -40,8 +40,8 @@ namespace Pridanex.HRSoft.Framework.Modules.Rework.ViewModel.Workflow.WorklowSte
         }
 
         /// <summary>
-        /// The debug line is logged on every call. Only the first call changes state, by setting
-        /// _disposed.
+        /// The debug line is logged on every call. Only the first call changes state, by disposing
+        /// the additional view model, which closes its magnify window, and setting _disposed.
         /// </summary>
         protected virtual void Dispose(bool disposing)
         {
@@ -51,6 +51,8 @@ namespace Pridanex.HRSoft.Framework.Modules.Rework.ViewModel.Workflow.WorklowSte
             }
             if (!_disposed)
             {
+                if (disposing)
+                    AdditionalViewModel.Dispose();
                 _disposed = true;
             }
         }

@@ -22,18 +22,19 @@ namespace Pridanex.HRSoft.Framework.Modules.Rework.ViewModel.Workflow.WorklowSte
     /// separate topmost window. The window's last position and size are written back to the HRSoft2
     /// setting when it closes.
     /// </summary>
-    public class ReleaseElementWorkflowStepAdditionalViewModel : BindableBase
+    public class ReleaseElementWorkflowStepAdditionalViewModel : BindableBase, IDisposable
     {
         private static readonly ILog Logger = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
         /// <summary>
         /// One window per view model, reused for every magnify. A WPF window cannot be shown again
-        /// once it has closed, so WindowOnClosing hides it instead.
+        /// once it has closed, so WindowOnClosing hides it instead, until Dispose really closes it.
         /// </summary>
         private readonly System.Windows.Window _window = new System.Windows.Window();
         private readonly ICalnoMexControlManager _calnoMexControlManager;
         private readonly ILocalizationService _localizationService;
         private readonly IPridanexSettingManager _settingManager;
         private bool _controlVisibility;
+        private bool _disposed;
         private System.Windows.Media.Imaging.BitmapSource _rpcCameraImageSource;
         /// <summary>
         /// The setting object is loaded by GetWindowSizes and reused by SaveWindowSizes, so the
@@ -103,6 +104,17 @@ namespace Pridanex.HRSoft.Framework.Modules.Rework.ViewModel.Workflow.WorklowSte
         public string SensorType
         {
             get { return _localizationService.GetStringByKey(Enum.GetName(typeof(PridanexSensorType), ActiveProfile.Sensor)); }
+        }
+
+        /// <summary>
+        /// Closes the window for good (WindowOnClosing lets this close through), so an open window
+        /// does not outlive its step and no hidden window is left behind.
+        /// </summary>
+        public void Dispose()
+        {
+            if (_disposed) return;
+            _disposed = true;
+            _window.Dispatcher.Invoke(() => _window.Close());
         }
 
         /// <summary>
@@ -186,7 +198,9 @@ namespace Pridanex.HRSoft.Framework.Modules.Rework.ViewModel.Workflow.WorklowSte
 
         private void WindowOnClosing(object sender, CancelEventArgs cancelEventArgs)
         {
-            SaveWindowSizes();
+            // Only a shown window has bounds to save; a never shown one still has NaN position.
+            if (_window.IsVisible) SaveWindowSizes();
+            if (_disposed) return;
             // Cancelling and hiding keeps the window reusable for the next MagnifyImageExecute.
             // The saved size is taken before hiding, while the window still has its final bounds.
             cancelEventArgs.Cancel = true;

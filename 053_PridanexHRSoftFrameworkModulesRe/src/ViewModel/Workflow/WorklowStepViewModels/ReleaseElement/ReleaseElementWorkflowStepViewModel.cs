@@ -40,7 +40,8 @@ namespace Pridanex.HRSoft.Framework.Modules.Rework.ViewModel.Workflow.WorklowSte
         }
 
         /// <summary>
-        /// Only the first call sets _disposed. The debug line is logged on every call.
+        /// Only the first call disposes the additional view model, which closes its magnify window,
+        /// and sets _disposed. The debug line is logged on every call.
         /// </summary>
         protected virtual void Dispose(bool disposing)
         {
@@ -51,6 +52,8 @@ namespace Pridanex.HRSoft.Framework.Modules.Rework.ViewModel.Workflow.WorklowSte
 
             if (!_disposed)
             {
+                if (disposing)
+                    AdditionalViewModel.Dispose();
                 _disposed = true;
             }
         }

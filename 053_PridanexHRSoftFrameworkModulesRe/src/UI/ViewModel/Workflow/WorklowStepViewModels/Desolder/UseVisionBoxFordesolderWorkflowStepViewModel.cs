@@ -237,6 +237,10 @@ namespace Pridanex.HRSoft.Framework.Modules.Rework.UI.ViewModel.Workflow.Worklow
 
       ViewerMode = SplitOpticViewerMode.SplitLive;
 
+      // The companion's selector takes the new mode too (its setter publishes it as well), so
+      // choosing the raw view again is a change that it publishes.
+      ((UseVisionBoxFordesolderWorkflowStepAdditionalViewModel)AdditionalViewModel).SplitOpticviewerMode = ViewerMode;
+
       // Published so other subscribers follow. This model is subscribed as well, and its handler
       // sets the same mode again, which has no further effect outside raw mode.
       _eventAggregator.Publish(new ViewerModeChangedEvent(ViewerMode), publicationThread: PublicationThread.UIThread);
