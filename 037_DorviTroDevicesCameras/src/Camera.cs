@@ -398,7 +398,7 @@ namespace DorviTro.Devices.Cameras
 		/// </summary>
         public override void Close()
         {
-            this.State = DeviceState.OffLine;
+            lock ( this ) this.State = DeviceState.OffLine;
 
             if ( this.thread != null )
             {
@@ -634,9 +634,9 @@ namespace DorviTro.Devices.Cameras
 
                     // In live mode the thread signals itself and grabs again at once. In single
                     // mode it returns to Live, whose state case sets eventImageReady and releases
-                    // WaitForImage.
+                    // WaitForImage, unless Close has set OffLine during the grab.
                     if ( live ) eventAction.Set();
-                    else this.State = DeviceState.Live;
+                    else lock ( this ) if ( this.State == DeviceState.Busy ) this.State = DeviceState.Live;
 
                     frames += 1;
                     // Publishes the count once more than a second has passed. For example, 31

@@ -586,7 +586,7 @@ namespace DorviTro.Devices.Cameras
 		/// </summary>
         public override void Close()
         {
-            State = DeviceState.OffLine;
+            lock ( this ) State = DeviceState.OffLine;
 
 			// runAction is cleared before the wake-up, so the thread leaves its loop instead of
 			// capturing. The done event is reset, so pending waits time out instead of returning
@@ -829,8 +829,9 @@ namespace DorviTro.Devices.Cameras
 						else
 						{
 							// Single mode returns to Live before eventImageRequestDone is set; the
-							// next request's first wait still waits for that Set.
-							State = DeviceState.Live;
+							// next request's first wait still waits for that Set. An OffLine set by
+							// Close during the capture is kept.
+							lock ( this ) if ( State == DeviceState.Busy ) State = DeviceState.Live;
 						}
 
 						// Set on every pass, also when lastImage is null. In that case Grab
