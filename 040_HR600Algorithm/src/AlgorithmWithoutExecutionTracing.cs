@@ -253,9 +253,8 @@ namespace HR600Algorithm
         /// </summary>
         protected virtual void OnAbort()
         {
-            // This method implementation occurs here in order to 
-            // signal the algorithms is no more running.
-            running = false;
+            // running stays set until OnExecute has returned, so Execute cannot start a second
+            // run while the aborted one is still working.
         }
         #endregion
 

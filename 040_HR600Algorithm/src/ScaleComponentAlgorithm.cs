@@ -24,6 +24,9 @@ namespace HR600Algorithm
     // Assume it is like a DCECD camera.
     private int imageHeight = 1024;
 
+    // Factor the last run applied to the output image; 1 while the image is left unscaled.
+    private double appliedScaleFactor = 1.0;
+
     private string testImagePath = @"..\";
 
     private bool saveTestImages = true;
@@ -256,6 +259,7 @@ namespace HR600Algorithm
 
       this.OutputScaledComponentImage = resizedComponentTemplate;
       this.OutputScaledBoundingBox = scaledBoundingBox;
+      this.appliedScaleFactor = referenceScaleFactor;
     }
 
     /// <summary>
@@ -266,6 +270,7 @@ namespace HR600Algorithm
     {
       this.OutputScaledComponentImage = this.InputComponentImage;
       this.OutputScaledBoundingBox = this.InputBoundingBox;
+      this.appliedScaleFactor = 1.0;
     }
 
     private Boolean MatchTemplate(IplImage searchImage, IplImage template, out CvPoint bestLocation)
@@ -394,9 +399,9 @@ namespace HR600Algorithm
         Y = this.imageHeight * 0.5f
       };
 
-      // This uses InputReferenceScaleFactor directly, not a factor estimated in OnExecute, and
-      // centres on the image size stored by the last run.
-      var scale = (float)InputReferenceScaleFactor;
+      // This uses the factor the last run applied to the image (estimated or constant, 1 when it
+      // was left unscaled) and centres on the image size stored by that run.
+      var scale = (float)this.appliedScaleFactor;
 
       return points.Select(p => ScalePointPosition(p, scale, imageCenter)).ToList();
     }
