@@ -89,6 +89,8 @@ namespace Pridanex.HRSoft.Framework.Device.CalnoMex.Algorithms
             {
                 IplImage comparedImage = BitmapConverter.ToIplImage(distortedImage);
                 IplImage undistortedImage = BitmapConverter.ToIplImage(distortedImage);
+                // The calibration of the last Execute is put back below for StoreParametersOnCamera.
+                CvMat calibratedIntrinsicCamMat = _intrinsicCamMat, calibratedDistorsionCamMat = _distorsionCamMat;
                 _intrinsicCamMat = new CvMat(3, 3, MatrixType.F64C1);
                 // OpenCV reads four distortion coefficients as k1, k2, p1, p2.
                 _distorsionCamMat = new CvMat(1, 4, MatrixType.F64C1);
@@ -115,6 +117,8 @@ namespace Pridanex.HRSoft.Framework.Device.CalnoMex.Algorithms
 
                 _intrinsicCamMat.Dispose();
                 _distorsionCamMat.Dispose();
+                _intrinsicCamMat = calibratedIntrinsicCamMat;
+                _distorsionCamMat = calibratedDistorsionCamMat;
                 Bitmap result = undistortedImage.ToBitmap();
                 comparedImage.Dispose();
                 undistortedImage.Dispose();
@@ -277,15 +281,14 @@ namespace Pridanex.HRSoft.Framework.Device.CalnoMex.Algorithms
             Cv.CalibrateCamera2(objectPoints, imagePoints, pointCounts, _inputImage.Size, _intrinsicCamMat, _distorsionCamMat, _rotationMat, _translationMat, CalibrationFlag.Zero);
 
 
-            // The file is written before the matrices below are disposed.
+            // The calibration matrices stay alive until the next Execute, so a later
+            // StoreParametersOnCamera writes them again.
             StoreParametersOnCamera();
 
             imagePoints.Dispose();
             pointCounts.Dispose();
             objectPoints.Dispose();
 
-            _intrinsicCamMat.Dispose();
-            _distorsionCamMat.Dispose();
             _rotationMat.Dispose();
             _translationMat.Dispose();
         }
