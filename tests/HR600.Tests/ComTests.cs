@@ -304,5 +304,43 @@ namespace HR600.Tests
             Assert.Equal(EnMotorCommand.StartJavaScript, java.Command);
             Assert.Equal(-1, java.MotorId);
         }
+
+        [Fact]
+        public void GoingToTheLimitSwitchEndsWhenTheMotorNeverReportsReady()
+        {
+            var com = StartSimulatedCom();
+            // Nothing reports a status while the axis drives to its switch, so bit 0 stays clear.
+            com.MotorZ.MotorProperties.MotorState.State = 0;
+            var run = System.Threading.Tasks.Task.Run(() => com.GoToLimitSwitch(3, 0));
+            try
+            {
+                // Z's wait gives up after about 5 s.
+                Assert.True(run.Wait(20000));
+            }
+            finally
+            {
+                // Releases a wait that has no timeout, so no thread keeps spinning.
+                com.MotorZ.MotorProperties.MotorState.State = 0x05;
+                run.Wait(5000);
+            }
+        }
+
+        [Fact]
+        public void AnAbsoluteMoveToAGreaterTargetTakesAsLongAsTheSameRelativeMove()
+        {
+            var motor = Motor(new List<string>());
+            motor.ActualSpeed = 2000;
+            // From position 0, both drive 5000 steps.
+            var relative = motor.MoveRelative(5000);
+            Assert.Equal(relative, motor.MoveAbsolute(5000));
+        }
+
+        [Fact]
+        public void AVersionReplyIsRecognised()
+        {
+            var reply = ParsedMotorCommand.ParseMotorCommand("001v-SMCP33-RS485");
+            Assert.Equal(EnMotorCommand.GetVersion, reply.Command);
+            Assert.Equal(1, reply.MotorId);
+        }
     }
 }

@@ -3,6 +3,7 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Threading;
+using System.Threading.Tasks;
 using DorviTro.Devices;
 using DorviTro.Devices.Cameras;
 using Xunit;
@@ -234,6 +235,38 @@ namespace HR600.Tests
             {
                 camera.Close();
             }
+        }
+
+        /// <summary>A file camera whose grab waits until the test lets it go on.</summary>
+        private sealed class HeldCamera : CameraFile
+        {
+            public readonly ManualResetEvent Grabbing = new ManualResetEvent(false);
+            public readonly ManualResetEvent Release = new ManualResetEvent(false);
+
+            protected override Image OnGrab(bool live)
+            {
+                Grabbing.Set();
+                Release.WaitOne(5000);
+                return base.OnGrab(live);
+            }
+        }
+
+        [Fact]
+        public void CameraClosedDuringASingleGrabStaysOffLine()
+        {
+            var camera = new HeldCamera();
+            camera.Open();
+            Assert.True(camera.AsyncGrab(null));
+            Assert.True(camera.Grabbing.WaitOne(5000));
+
+            // Close waits for the work thread, so it runs beside the grab.
+            Task close = Task.Run(() => camera.Close());
+            Assert.True(SpinWait.SpinUntil(() => camera.State == DeviceState.OffLine, 5000));
+            camera.Release.Set();
+            Assert.True(close.Wait(10000));
+
+            Assert.Equal(DeviceState.OffLine, camera.State);
+            Assert.False(camera.WaitForImage(0));
         }
     }
 }

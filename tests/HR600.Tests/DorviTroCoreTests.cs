@@ -330,6 +330,83 @@ namespace HR600.Tests
             Assert.True(bad.Task.Disposed);
         }
 
+        private class CtorFieldSequencer : Sequencer<SeqStates, SeqCmds>
+        {
+            public readonly ManualResetEventSlim Ran = new ManualResetEventSlim();
+            public string SeenName;
+            private string name;
+            private volatile bool disposing;
+
+            public CtorFieldSequencer()
+                : base(SeqStates.Idle, SeqCmds.None)
+            {
+                // Gives a thread started by the base constructor the time to run its first action
+                // while this constructor is still running.
+                this.Ran.Wait(500);
+                this.name = "ready";
+            }
+
+            protected override Dictionary<SeqStates, Action<ActionArgs>> Actions
+            {
+                get
+                {
+                    return new Dictionary<SeqStates, Action<ActionArgs>>
+                    {
+                        { SeqStates.Idle, this.Look },
+                        { SeqStates.Busy, this.Look },
+                        { SeqStates.Failing, this.Look }
+                    };
+                }
+            }
+
+            private void Look(ActionArgs a)
+            {
+                if (!this.Ran.IsSet)
+                {
+                    this.SeenName = this.name;
+                    this.Ran.Set();
+                }
+
+                a.Running = this.disposing ? SequencerThreadStates.end : SequencerThreadStates.wait;
+            }
+
+            protected override void Dispose(bool disposing)
+            {
+                this.disposing = true;
+            }
+        }
+
+        [Fact]
+        public void SequencerRunsNoActionBeforeTheDerivedConstructorHasFinished()
+        {
+            using (var seq = new CtorFieldSequencer())
+            {
+                seq.ExecuteCmd(SeqCmds.Go);
+
+                Assert.True(seq.Ran.Wait(5000));
+                Assert.Equal("ready", seq.SeenName);
+            }
+        }
+
+        [Fact]
+        public void NotifyTaskListRaisesFinishedOnlyOnce()
+        {
+            var list = new ProcessingNotifyTaskList(2, true);
+            var done = new ManualResetEventSlim();
+            int finished = 0;
+            list.Finished += (s, e) => { Interlocked.Increment(ref finished); done.Set(); };
+            for (int i = 0; i < 4; i++)
+            {
+                list.AddTask(new RecordingTask(() => { }, null));
+            }
+
+            list.Start();
+            Assert.True(done.Wait(5000));
+            list.Exit();
+
+            Assert.Equal(1, Volatile.Read(ref finished));
+        }
+
         #endregion
 
         #region Windows Forms
@@ -537,6 +614,33 @@ namespace HR600.Tests
             Assert.Equal("v edited", editor.EditValue(context, context, "v"));
             Assert.Equal("v", editor.EditValue(null, context, "v"));
             Assert.Equal(UITypeEditorEditStyle.Modal, editor.GetEditStyle(context));
+        }
+
+        [Fact]
+        public void TraceSimpleControlStopsListingOnceDisposed()
+        {
+            var view = new TraceSimpleControl(TraceTypes.Error);
+            var list = view.Controls.OfType<ListBox>().Single();
+            view.CreateControl();
+            view.Dispose();
+            Trace.Write(TraceTypes.Error, "after dispose");
+
+            Assert.DoesNotContain(list.Items.Cast<string>(), s => s.EndsWith("after dispose"));
+        }
+
+        [Fact]
+        public void DisposedCommandReleasesItsBoundControls()
+        {
+            var command = new Command { Caption = "Open" };
+            int runs = 0;
+            command.Execute += (s, e) => runs++;
+            var item = new ToolStripButton();
+            command.Bind(item);
+            command.Dispose();
+            item.PerformClick();
+
+            Assert.Null(Command.GetActionFor(item));
+            Assert.Equal(0, runs);
         }
 
         #endregion

@@ -302,5 +302,20 @@ namespace HR600.Tests
                 Assert.Equal(Color.Brown.ToArgb(), bitmap.GetPixel(15, 20).ToArgb());
             }
         }
+
+        [Fact]
+        public void PixelIteratorVisitsEachPixelOnceAndNoneBeyondTheLast()
+        {
+            // 4 pixels (2x2), 3 interleaved 1-byte channels; no memory is touched, only offsets are read.
+            var it = new PixelIterator(4, 3, 1, 3, IntPtr.Zero);
+            var offsets = new List<int>();
+            while (!it.EndOfPixel && offsets.Count < 100)
+            {
+                offsets.Add(it.Index);
+                it.nextPixel();
+            }
+
+            Assert.Equal(new[] { 0, 3, 6, 9 }, offsets);
+        }
     }
 }

@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
 using DorviTro.Algorithms;
 using HR600Algorithm;
 using OpenCvSharp;
@@ -1235,6 +1237,66 @@ namespace HR600.Tests
             Assert.Equal(200, Px(scale.OutputScaledComponentImage, 415, 260));   // the rectangle now spans x 400..440
             Assert.Equal(420f, scale.OutputScaledBoundingBox.Center.X, 0);
             Assert.Equal(260f, scale.OutputScaledBoundingBox.Center.Y, 0);
+        }
+
+        /// <summary>The first run waits until the test lets it go on; later runs return at once.</summary>
+        private sealed class HeldAlgorithm : AlgorithmWithoutExecutionTracing
+        {
+            public readonly ManualResetEvent Started = new ManualResetEvent(false);
+            public readonly ManualResetEvent Release = new ManualResetEvent(false);
+            public int Runs;
+
+            protected override void OnInitInstance()
+            {
+            }
+
+            protected override void OnExecute()
+            {
+                if (Interlocked.Increment(ref Runs) == 1)
+                {
+                    Started.Set();
+                    Release.WaitOne(5000);
+                }
+            }
+        }
+
+        [Fact]
+        public void AnAbortedRunKeepsASecondExecuteOutUntilItHasEnded()
+        {
+            var algorithm = new HeldAlgorithm();
+            Task first = Task.Run(() => algorithm.Execute());
+            Assert.True(algorithm.Started.WaitOne(5000));
+
+            algorithm.Abort();
+            algorithm.Execute();
+
+            Assert.Equal(1, algorithm.Runs);
+            Assert.True(algorithm.Running);
+            algorithm.Release.Set();
+            Assert.True(first.Wait(5000));
+            Assert.False(algorithm.Running);
+            Assert.Equal(AlgorithmResults.Aborted, algorithm.Result);
+        }
+
+        [Fact]
+        public void ScaleComponentScalesPointsByTheFactorAppliedToTheImage()
+        {
+            var image = Gray(1280, 1024, 0);
+            var scale = new ScaleComponentAlgorithm { SaveTestImages = false };
+            scale.InputComponentImage = image;
+            scale.InputBoundingBox = new CvBox2D(new CvPoint2D32f(700, 500), new CvSize2D32f(20, 10), 0);
+            scale.InputReferenceScaleFactor = 2.0;
+            scale.Execute();
+            // Scaled by 2 about the image centre (640, 512).
+            Assert.Equal(840f, scale.ScaleAllPoints(new List<CvPoint2D32f> { new CvPoint2D32f(740, 512) })[0].X, 0);
+
+            // 0.5 is below MinScaleFactor: the image is left as it is, and so are the points.
+            scale.InputReferenceScaleFactor = 0.5;
+            scale.Execute();
+            Assert.Same(image, scale.OutputScaledComponentImage);
+            CvPoint2D32f point = scale.ScaleAllPoints(new List<CvPoint2D32f> { new CvPoint2D32f(740, 512) })[0];
+            Assert.Equal(740f, point.X, 0);
+            Assert.Equal(512f, point.Y, 0);
         }
     }
 }

@@ -226,6 +226,40 @@ namespace HR600.Tests
             Assert.Equal(0, modBus.GetWriterTimeoutCount());
         }
 
+        [Fact]
+        public void DeviceStateIsEmptyWhenTheReaderLockTimesOut()
+        {
+            var modBus = new ModBusBase();
+            modBus.InitModBus("21052005", 1, true);
+            var rwl = (ReaderWriterLock)typeof(ModBusBase).GetField("_rwl", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(modBus);
+            using (var held = new ManualResetEventSlim())
+            using (var release = new ManualResetEventSlim())
+            {
+                // Another thread holds the writer lock, as the communication thread does while it
+                // talks to the device; the 40 ms reader wait then times out.
+                var writer = new Thread(() =>
+                {
+                    rwl.AcquireWriterLock(Timeout.Infinite);
+                    held.Set();
+                    release.Wait();
+                    rwl.ReleaseWriterLock();
+                });
+                writer.Start();
+                try
+                {
+                    Assert.True(held.Wait(5000));
+                    // Like the other getters on a lock timeout: an empty result, not data.
+                    Assert.Equal("", modBus.GetDeviceStateValues());
+                }
+                finally
+                {
+                    release.Set();
+                    writer.Join();
+                    modBus.DispatchHRDevice();
+                }
+            }
+        }
+
         #endregion
 
         #region Engine

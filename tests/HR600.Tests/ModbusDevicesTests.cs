@@ -199,5 +199,22 @@ namespace HR600.Tests
             Assert.False(device.IsVacuum0On());
             Assert.False(device.IsVacuum1On());
         }
+
+        [Fact]
+        public void SimulatedHeadDrivesDownAgainAfterADriveDownAndUp()
+        {
+            var device = Simulation();
+            device.WriteHeadMotor(new[] { (float)VirtualHr600Constants.HEAD_RUN_DOWN });
+            WaitFor(() => !device.IsHeadRunningDown());
+            device.WriteHeadMotor(new[] { (float)VirtualHr600Constants.HEAD_RUN_GOUP });
+            Assert.True(device.IsHeadRunningUp());
+            WaitFor(() => !device.IsHeadRunningUp());
+
+            // Back at the top, the head has left the bottom end switch and can be driven down again.
+            Assert.True(device.IsHeadTopEndPos());
+            Assert.False(device.IsHeadBotEndPos());
+            device.WriteHeadMotor(new[] { (float)VirtualHr600Constants.HEAD_RUN_DOWN });
+            Assert.True(device.IsHeadRunningDown());
+        }
     }
 }

@@ -11,6 +11,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Pridanex.HRSoft.Framework.Common.Utils;
 using Pridanex.HRSoft.Framework.Device.DeviceControl.Connection;
+using Pridanex.HRSoft.Framework.Device.DeviceControl.Protocol;
 using Pridanex.HRSoft.Framework.Device.MotionControl.Enums;
 using Pridanex.HRSoft.Framework.Device.MotionControl.Message.Messages;
 using Pridanex.HRSoft.Framework.Device.MotionControl.Protocol;
@@ -422,6 +423,23 @@ namespace HRSoft2.Tests
                 {
                 }
             }
+        }
+
+        /// <summary>A started wait whose reply never comes times out once, not on every interval.</summary>
+        [Fact]
+        public void WaitForMessage_NoReply_TimeoutIsRaisedOncePerStart()
+        {
+            var wait = new WaitForConfirmMessage(null);
+            var expired = 0;
+            var first = new ManualResetEventSlim();
+            wait.TimeoutExpiredEvent += (sender, args) => { Interlocked.Increment(ref expired); first.Set(); };
+
+            wait.StartTimer();                 // 100 ms confirm interval
+            Assert.True(first.Wait(5000));
+            Thread.Sleep(350);                 // three more intervals
+            wait.StopTimer();
+
+            Assert.Equal(1, Volatile.Read(ref expired));
         }
     }
 }

@@ -794,5 +794,19 @@ namespace HRSoft2.Tests
             manager.DeleteGeneralData(Guid.NewGuid());
             Assert.Equal(new[] { "Insert", "Save", "Remove", "Save" }, repository.Calls);
         }
+
+        [Fact]
+        public async Task UpdateManager_FirmwareUpdate_FailsWhenTheBoardNeverEntersBootloaderMode()
+        {
+            _board.On("GetDeviceModeAsync", a => Task.FromResult((byte)1));
+            var manager = new UpdateManager(_board.Object, new Fake<ICloudService>().Object, new Fake<INotificationService>().Object,
+                new LocalizationService(), new Fake<IDialogService>().Object, new Fake<ILoadingService>().Object);
+
+            var update = manager.FirmwareUpdateHr550BoardAsync(HR550BoardTypes.PowerBoard, WriteTemp(UpdateFile("1.0.0.2", "HW1", new byte[32])), null);
+
+            Assert.Same(update, await Task.WhenAny(update, Task.Delay(TimeSpan.FromSeconds(40))));
+            Assert.False(await update);
+            lock (_board.Calls) Assert.DoesNotContain("WriteFirmwareAsync", _board.Calls);
+        }
     }
 }

@@ -15,10 +15,12 @@ using Pridanex.HRSoft.Framework.Common.Interfaces.Enums;
 using Pridanex.HRSoft.Framework.Common.Interfaces.Manager;
 using Pridanex.HRSoft.Framework.Common.Interfaces.Others;
 using Pridanex.HRSoft.Framework.Common.Interfaces.Services;
+using Pridanex.HRSoft.Framework.Device.CalnoMex.Interfaces;
 using Pridanex.HRSoft.Framework.Modules.Rework;
 using Pridanex.HRSoft.Framework.Modules.Rework.Events;
 using Pridanex.HRSoft.Framework.Modules.Rework.Factories;
 using Pridanex.HRSoft.Framework.Modules.Rework.UI.ViewModel;
+using Pridanex.HRSoft.Framework.Modules.Rework.UI.ViewModel.Workflow.WorklowStepViewModels.Desolder;
 using Pridanex.HRSoft.Framework.Modules.Rework.UI.ViewModel.Workflow.WorklowStepViewModels.FinishWork;
 using Pridanex.HRSoft.Framework.Modules.Rework.ViewModel;
 using Pridanex.HRSoft.Framework.Modules.Rework.ViewModel.Workflow;
@@ -232,6 +234,30 @@ namespace HRSoft2.Tests
             Assert.Null(viewModel.CurrentGroupStep);
             viewModel.HandleEvent(new ViewerModeChangedEvent(SplitOpticViewerMode.SplitLive));
             Assert.Null(viewModel.CurrentGroupStep);
+        }
+
+        /// <summary>Four areas switch the desolder vision box step to SplitLive: the companion's selector shows it too, so choosing Live again is published and switches the step back to the raw view.</summary>
+        [Fact]
+        public void DesolderVisionBox_FourAreasSelected_SelectorShowsSplitLive_AndLiveSwitchesBack()
+        {
+            var adapter = new ScreenStandIns.Fake<ICalnoMexAdapter>();
+            adapter.Values["SplitOpticAlgorithm"] = new ScreenStandIns.Fake<ISplitOpticAlgorithm>().Object;
+            var calnoMex = new ScreenStandIns.Fake<ICalnoMexControlManager>();
+            calnoMex.Values["VisionBoxAdapter"] = adapter.Object;
+            var step = new UseVisionBoxFordesolderWorkflowStepViewModel(null, calnoMex.Object, null, null, new EventAggregator(), null, null, null);
+            var selector = (UseVisionBoxFordesolderWorkflowStepAdditionalViewModel)step.AdditionalViewModel;
+            step.OnNavigatedTo(null);
+
+            step.SelectionCompletedCommand.Execute(new List<System.Windows.Rect>
+            {
+                new System.Windows.Rect(0, 0, 1, 1), new System.Windows.Rect(1, 0, 1, 1),
+                new System.Windows.Rect(0, 1, 1, 1), new System.Windows.Rect(1, 1, 1, 1),
+            });
+            Assert.Equal(SplitOpticViewerMode.SplitLive, step.ViewerMode);
+            Assert.Equal(SplitOpticViewerMode.SplitLive, selector.SplitOpticviewerMode);
+
+            selector.SplitOpticviewerMode = SplitOpticViewerMode.Live;
+            Assert.Equal(SplitOpticViewerMode.Live, step.ViewerMode);
         }
     }
 }
