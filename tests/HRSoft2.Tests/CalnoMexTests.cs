@@ -423,11 +423,18 @@ namespace HRSoft2.Tests
 
             lens.Execute();
 
-            Assert.Contains("intrinsic", File.ReadAllText("camera.xml"));
+            string calibration = File.ReadAllText("camera.xml");
+            Assert.Contains("intrinsic", calibration);
             Assert.Equal(grid.Size, lens.OutputImage.Size);
             Bitmap same = lens.UndistortImage(grid, 500, 500, 200, 200, 0, 0, 0, 0);
             Assert.Equal(Color.White.ToArgb(), same.GetPixel(40, 40).ToArgb());
             Assert.Equal(Color.Black.ToArgb(), same.GetPixel(80, 80).ToArgb());
+
+            // Checking the calibration on an image neither replaces nor releases it: a later store
+            // writes it again.
+            File.Delete("camera.xml");
+            lens.StoreParametersOnCamera();
+            Assert.Equal(calibration, File.ReadAllText("camera.xml"));
             Assert.Null(lens.UndistortImage(null, 1, 1, 0, 0, 0, 0, 0, 0));
             Assert.Throws<NotSupportedException>(() => lens.ReadParametersFromCamera());
             File.Delete("camera.xml");
@@ -555,44 +562,6 @@ namespace HRSoft2.Tests
             match.MatchMethod = MatchMethodType.SqDiff;
             match.Execute();
             Assert.InRange(match.RotationAngle, 3.5, 4.5);
-        }
-
-        [Fact]
-        public void Lens_undistorsion_stores_its_calibration_again_after_execute_and_undistort()
-        {
-            var grid = new Bitmap(400, 400, PixelFormat.Format24bppRgb);
-            using (Graphics g = Graphics.FromImage(grid))
-            {
-                g.Clear(Color.White);
-                for (int row = 0; row < 4; row++)
-                    for (int col = 0; col < 4; col++)
-                    {
-                        float x = col * 80, y = row * 80, w = 1 + 0.0003f * x + 0.0002f * y;
-                        g.FillEllipse(Brushes.Black, 80 + x / w - 12, 80 + (y + 0.05f * x) / w - 12, 24, 24);
-                    }
-            }
-            File.Delete("camera.xml");
-            var lens = new LensUndistorsionAlgorithm
-            {
-                InputImage = (Bitmap)grid.Clone(),
-                NumberOfFiducialsInCol = 4,
-                NumberOfFiducialsInRow = 4,
-                PatternStartPoint = new Point(80, 80),
-                PatternEndPoint = new Point(320, 320)
-            };
-            lens.Execute();
-            string calibration = File.ReadAllText("camera.xml");
-            File.Delete("camera.xml");
-
-            lens.StoreParametersOnCamera();
-            Assert.Equal(calibration, File.ReadAllText("camera.xml"));
-
-            // Checking the calibration on an image does not replace it.
-            lens.UndistortImage(grid, 500, 500, 200, 200, 0, 0, 0, 0);
-            File.Delete("camera.xml");
-            lens.StoreParametersOnCamera();
-            Assert.Equal(calibration, File.ReadAllText("camera.xml"));
-            File.Delete("camera.xml");
         }
     }
 
