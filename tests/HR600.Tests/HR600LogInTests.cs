@@ -13,6 +13,7 @@ namespace HR600.Tests
     /// UserAdministrationManager), on the data layer's users in the SQL Server stand-in
     /// (SelreVanFixture). A second business layer in the process would open the trace file twice.
     /// </summary>
+    [Collection("SQL Server stand-in")]
     public class HR600LogInTests : IClassFixture<SelreVanFixture>
     {
         [Fact]

@@ -54,6 +54,7 @@ namespace HR600.Tests
         }
     }
 
+    [Collection("SQL Server stand-in")]
     public class HR600ProgramTests : IClassFixture<HR600ProgramFixture>
     {
         private static string[] Fields(string token)

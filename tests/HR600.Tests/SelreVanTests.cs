@@ -16,7 +16,9 @@ namespace HR600.Tests
     /// not shadow-copy, so SQLite finds its native library). The database is made and the data
     /// layer pointed at it as the HR600 program's database set-up does it (CreateNewSqlDatabase,
     /// CreateConnectionString, TryToConnect, SaveConnectionString), then SqlDataManager.Init builds
-    /// the schema.
+    /// the schema. The connection string is process-wide, so the classes with a fixture of their own
+    /// on it run one after another (collection "SQL Server stand-in"): a class that ends stops its
+    /// server while another may still be pointed at it.
     /// </summary>
     public sealed class SelreVanFixture : IDisposable
     {
@@ -62,6 +64,7 @@ namespace HR600.Tests
         }
     }
 
+    [Collection("SQL Server stand-in")]
     public class SelreVanTests : IClassFixture<SelreVanFixture>
     {
         private readonly SelreVanFixture _fixture;
