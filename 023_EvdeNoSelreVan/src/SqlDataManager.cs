@@ -2621,7 +2621,7 @@ namespace EvdeNo.SelreVan
                 {
                     _logger.Debug("Try to open connection.");
                     conn.Open();
-                    using (var cmd = DbFactory.GetNewCommand("UPDATE T_PRO_Profil Set C004 = 100000 Where C004 < 120000 or C004 > 98000",
+                    using (var cmd = DbFactory.GetNewCommand(SqlPridanexProfile.UPDATE_PROFILE_CALIBRATION_RANGE,
                                                 conn))
                     {
                         _logger.Debug("Try to execute Sql-Command " + cmd.CommandText);
@@ -2634,7 +2634,7 @@ namespace EvdeNo.SelreVan
                 {
                     _logger.Debug("Try to open connection.");
                     conn.Open();
-                    using (var cmd = DbFactory.GetNewCommand("UPDATE T_PRO_Profil Set C004 = 100000 Where C004 < 120000 or C004 > 98000",
+                    using (var cmd = DbFactory.GetNewCommand(SqlPridanexProfile.UPDATE_PROFILE_TEMPLATE_CALIBRATION_RANGE,
                                                 conn))
                     {
                         _logger.Debug("Try to execute Sql-Command " + cmd.CommandText);
