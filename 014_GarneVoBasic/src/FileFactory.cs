@@ -142,15 +142,17 @@ namespace GarneVo.Basic {
     /// <param name="sourceFolder"></param>
     /// <param name="targetFolder"></param>
     /// <param name="bCleanSourceFolders"></param>
-    public void CopyFolderAndSubfolder(string sourceFolder, string targetFolder, bool bCleanSourceFolders) {
+    /// <returns>true =Alles hat geklappt</returns>
+    public bool CopyFolderAndSubfolder(string sourceFolder, string targetFolder, bool bCleanSourceFolders) {
       _log.WriteMessage("Debug", "Enter CopyFolderAndSubfolder");
       _log.WriteMessage("Info", "Kopiere Inhalt von " + sourceFolder + " nach " + targetFolder);
 
-      CopyFolder(sourceFolder, targetFolder, bCleanSourceFolders);
+      bool bOk = CopyFolder(sourceFolder, targetFolder, bCleanSourceFolders);
       foreach (var subfolder in Directory.GetDirectories(sourceFolder)) {
         string newTargetFolder = subfolder.Replace(sourceFolder, targetFolder);
-        CopyFolderAndSubfolder(subfolder, newTargetFolder, bCleanSourceFolders);
+        bOk &= CopyFolderAndSubfolder(subfolder, newTargetFolder, bCleanSourceFolders);
       }
+      return bOk;
     }
 
 
@@ -163,8 +165,8 @@ namespace GarneVo.Basic {
     /// </remarks>
     /// <param name="sourceFolder"></param>
     /// <param name="targetFolder"></param>
-    /// <returns></returns>
-    public void CopyFolder(string sourceFolder, string targetFolder, bool bCleanSourceFolder) {
+    /// <returns>true =Alles hat geklappt</returns>
+    public bool CopyFolder(string sourceFolder, string targetFolder, bool bCleanSourceFolder) {
       _log.WriteMessage("Debug", "Enter CopyFolder");
       _log.WriteMessage("Info", "Kopiere Inhalt von " + sourceFolder + " nach " + targetFolder);
 
@@ -191,6 +193,7 @@ namespace GarneVo.Basic {
       if (bCleanSourceFolder && bOk) {
         DeleteAllFilesFromFolder(sourceFolder);
       }
+      return bOk;
     }
 
     /// <summary>

@@ -147,12 +147,14 @@ namespace GarneVo.Basic {
     /// <param name="sourceFolder"></param>
     /// <param name="targetFolder"></param>
     /// <param name="bCleanSourceFolders">If true, each copied file is deleted from the source folder and, if every copy succeeded, all files remaining in it afterwards</param>
-    public static void CopyFolderAndSubfolder(string sourceFolder, string targetFolder, bool bCleanSourceFolders) {
-      CopyFolder(sourceFolder, targetFolder, bCleanSourceFolders);
+    /// <returns>Status der Aktion</returns>
+    public static bool CopyFolderAndSubfolder(string sourceFolder, string targetFolder, bool bCleanSourceFolders) {
+      bool bOk = CopyFolder(sourceFolder, targetFolder, bCleanSourceFolders);
       foreach (var subfolder in Directory.GetDirectories(sourceFolder)) {
         string newTargetFolder = subfolder.Replace(sourceFolder, targetFolder);
-        CopyFolderAndSubfolder(subfolder, newTargetFolder, bCleanSourceFolders);
+        bOk &= CopyFolderAndSubfolder(subfolder, newTargetFolder, bCleanSourceFolders);
       }
+      return bOk;
     }
 
     /// <summary>
@@ -165,7 +167,8 @@ namespace GarneVo.Basic {
     /// <param name="sourceFolder"></param>
     /// <param name="targetFolder"></param>
     /// <param name="bCleanSourceFolder">If true, each copied file is deleted from the source folder and, if every copy succeeded, all files remaining in it afterwards</param>
-    public static void CopyFolder(string sourceFolder, string targetFolder, bool bCleanSourceFolder) {
+    /// <returns>Status der Aktion</returns>
+    public static bool CopyFolder(string sourceFolder, string targetFolder, bool bCleanSourceFolder) {
       if (!Directory.Exists(targetFolder)) {
         Directory.CreateDirectory(targetFolder);
       }
@@ -187,6 +190,7 @@ namespace GarneVo.Basic {
       if (bCleanSourceFolder && bOk) {
         DeleteAllFilesFromFolder(sourceFolder);
       }
+      return bOk;
     }
 
     /// <summary>
