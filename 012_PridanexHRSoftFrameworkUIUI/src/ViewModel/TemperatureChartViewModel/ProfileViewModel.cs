@@ -131,6 +131,13 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel.TemperatureChartViewModel
                     return;
                 }
 
+                // As on the build path, synchronised curves are paired by position, so unequal
+                // zone counts are rejected, here before the profile is changed.
+                if (value && _timeZonesDesolder != null && _timeZonesSolder.Count != _timeZonesDesolder.Count)
+                {
+                    throw new InvalidDataException("To Synchronize Solder and Desolder the count of zones have to be equal!");
+                }
+
                 Profile.IsSynchronized = value;
                 OnPropertyChanged();
 
@@ -141,8 +148,8 @@ namespace Pridanex.HRSoft.Framework.UI.UI.ViewModel.TemperatureChartViewModel
 
                 if (IsSynchronized)
                 {
-                    // Solder values overwrite desolder values by position, so the solder list must
-                    // be at least as long as the desolder list.
+                    // Solder values overwrite desolder values by position; both lists hold the same
+                    // number of zones, checked above.
                     for (var i = 0; i < _timeZonesDesolder.Count; i++)
                     {
                         _timeZonesDesolder[i].Gain = _timeZonesSolder[i].Gain;
