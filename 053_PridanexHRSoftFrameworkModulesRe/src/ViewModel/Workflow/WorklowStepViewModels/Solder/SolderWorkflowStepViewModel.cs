@@ -97,10 +97,15 @@ namespace Pridanex.HRSoft.Framework.Modules.Rework.ViewModel.Workflow.WorklowSte
 
         public void HandleEvent(PridanexActiveProfileChangedEvent @event)
         {
-            // Change handlers are attached only in OnNavigatedTo. A profile replaced here is
-            // watched only after the next navigation to this step.
-            if (@event != null)
-                _activeProfile = @event.Profile;
+            // Change handlers are attached only in OnNavigatedTo, so the replaced profile and its
+            // zones lose them here. A profile replaced here is watched only after the next
+            // navigation to this step.
+            if (@event == null)
+                return;
+            if (_activeProfile != null)
+                _activeProfile.PropertyChanged -= ProfileChangedEventHandler;
+            _activeProfile?.TimeZones?.ForEach(tz => { tz.PropertyChanged -= ProfileChangedEventHandler; });
+            _activeProfile = @event.Profile;
         }
 
         public void HandleEvent(PridanexSensorInfoChangedEvent @event)

@@ -115,8 +115,15 @@ namespace Pridanex.HRSoft.Framework.Modules.Rework.UI.ViewModel.Workflow.Worklow
             {
                 return;
             }
-            // Only the reference is swapped. Change handlers stay on the profile wired in
-            // OnNavigatedTo. The chart is rebuilt for the new profile on the next navigation here.
+            // The change handlers wired in OnNavigatedTo come off the replaced profile and its
+            // zones. The new profile is watched, and the chart rebuilt for it, on the next
+            // navigation here.
+            if (_activeProfile != null)
+            {
+                _activeProfile.PropertyChanged -= ProfileChangedEventHandler;
+            }
+
+            _activeProfile?.TimeZones?.ForEach(tz => { tz.PropertyChanged -= ProfileChangedEventHandler; });
             _activeProfile = @event.Profile;
           
         }
