@@ -2817,7 +2817,7 @@ namespace COM
 
             MotorZ.ReferenceExternal();
             _cnt = 0;
-            do { } while (((byte)MotorZ.MotorProperties.MotorState.State & 0x01) == 0);
+            do { } while (((byte)MotorZ.MotorProperties.MotorState.State & 0x01) == 0 && Timeout(5000));
 
             if (NewFW)
             {
