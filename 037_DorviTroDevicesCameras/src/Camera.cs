@@ -215,11 +215,12 @@ namespace DorviTro.Devices.Cameras
                     this.live = value;
                     OnLiveChanged();
 
-                    // Leaving live mode returns the state to Live and calls UnlockWaitForNewFrame,
-                    // which does nothing here unless overridden.
+                    // Leaving live mode returns a grabbing camera to Live and calls
+                    // UnlockWaitForNewFrame, which does nothing here unless overridden. A closed,
+                    // opening or failed camera keeps its state.
                     if (!this.live)
                     {
-                        this.State = DeviceState.Live;
+                        lock ( this ) if ( this.State == DeviceState.Busy ) this.State = DeviceState.Live;
                         this.UnlockWaitForNewFrame();
                     }
                 }
