@@ -209,14 +209,10 @@ namespace Pridanex.HRSoft.Framework.Device.CalnoMex.Algorithms
 
       foreach(CvRect rect in ComponentROIs)
       {
-        // Width and height both come from the one rect that beats both current values. With 100x20
-        // then 50x80 the result stays 100x20. An empty list gives 0x0, and then nothing is
-        // filtered out.
-        if (rect.Width > maxRect.Width && rect.Height > maxRect.Height)
-        {
-          maxRect.Width = rect.Width;
-          maxRect.Height = rect.Height;
-        }
+        // Width and height are each the largest of any rect. With 100x20 then 50x80 the result
+        // is 100x80. An empty list gives 0x0, and then nothing is filtered out.
+        if (rect.Width > maxRect.Width) maxRect.Width = rect.Width;
+        if (rect.Height > maxRect.Height) maxRect.Height = rect.Height;
       }
 
       return maxRect;
