@@ -578,8 +578,8 @@ namespace HR600Algorithm
 
             if (SaveResultImages)
             {
-                inputImage.SaveImage(SaveImagePath);
-                overlayTestImage.SaveImage(SaveImagePath);
+                inputImage.SaveImage(SaveImagePath + "pinResult.png");
+                overlayTestImage.SaveImage(SaveImagePath + "pinOverlay.png");
             }
         }
 
