@@ -742,7 +742,8 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
             catch (MotionControlException exception)
             {
                 // A busy motor is retried after 1 s. A board that is not yet initialized is
-                // retried at once. Neither retry has a limit.
+                // retried at once. Neither retry has a limit. Any other board error leaves the
+                // board unconfigured and returns false.
                 if ((PironexErrorType)exception.ErrorType == PironexErrorType.ERR_MOTOR_BUSY)
                 {
                     await Task.Delay(1000).ConfigureAwait(false);
@@ -754,7 +755,7 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
                 }
             }
 
-            return true;
+            return false;
         }
 
         public double MicrometersAllowedToDriveWithComponent()
@@ -1031,12 +1032,12 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
                 await SetForcesensorValuesAsync().ConfigureAwait(false);
             }
 
-            // The pre-move steps are subtracted so the total travel stays as requested on a
-            // downward move. Worked: 5 mm gives 128,000 − 25,600 = 102,400 after the 25,600-step
+            // The pre-move steps are subtracted, on a downward move only, so the total travel stays
+            // as requested. Worked: 5 mm gives 128,000 − 25,600 = 102,400 after the 25,600-step
             // pre-move.
             return await MoveMotorSecureAsync(PipetteMotorNumber, PositioningMode.Relative,
                 ((int)MicroStepsPipetteForOneMillimeter * movementInMillimeter) -
-                _pipetteDownwardsSteps).ConfigureAwait(false);
+                (movementInMillimeter > 0 ? _pipetteDownwardsSteps : 0)).ConfigureAwait(false);
         }
 
         public async Task<bool> MovePipetteRelativeAsync(long movementInMicrometer)
@@ -1049,8 +1050,9 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
                 await SetForcesensorValuesAsync().ConfigureAwait(false);
             }
 
-            // Worked: 2000 µm gives 25.6 * 2000 − 25600 = 25600 steps after the pre-move.
-            var relativeMicrosteps = (float)(MicroStepsPipetteForOneMillimeter / 1000) * movementInMicrometer - _pipetteDownwardsSteps;
+            // Worked: 2000 µm gives 25.6 * 2000 − 25600 = 25600 steps after the pre-move. An upward
+            // move has no pre-move to subtract.
+            var relativeMicrosteps = (float)(MicroStepsPipetteForOneMillimeter / 1000) * movementInMicrometer - (movementInMicrometer > 0 ? _pipetteDownwardsSteps : 0);
 
             return
                 await

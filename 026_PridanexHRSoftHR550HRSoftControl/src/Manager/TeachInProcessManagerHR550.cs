@@ -570,19 +570,19 @@ namespace Pridanex.HRSoft.HR550.HRSoftControl.Manager
             }
 
             // Leaving a state is handled before entering the new one, so the laser is off before
-            // the next state's moves start. Only cancellation is caught here. On cancellation,
-            // unless the machine is already in DONE, the laser is switched off, the motors park
-            // and DONE is confirmed.
+            // the next state's moves start. Cancellation and positions that cannot be read are
+            // caught here. Then, unless the machine is already in DONE, the laser is switched
+            // off, the motors park and NextStep is confirmed, which leads a cancelled run to DONE.
             try
             {
                 await FromWorkflowStateChangeAsync(fromTeachInState, e).ConfigureAwait(true);
                 await ToWorkflowStateChangeAsync(toTeachInState, e).ConfigureAwait(true);
             }
-            catch (OperationCanceledException ex)
+            catch (Exception ex) when (ex is OperationCanceledException || ex is InvalidDataException)
             {
                 if (Logger.IsWarnEnabled)
                 {
-                    Logger.Warn("OperationCanceledException occurs in TeachInProcessManagerHR500WorkflowStateChanged.", ex);
+                    Logger.Warn($"{ex.GetType().Name} occurs in TeachInProcessManagerHR500WorkflowStateChanged.", ex);
                 }
 
                 if (!TeachInStateMachine.CurrentWorkflowState.Name.Equals(TeachInStateType.DONE))
