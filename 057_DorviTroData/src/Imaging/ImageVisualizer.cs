@@ -66,11 +66,11 @@ namespace DorviTro.Data.Imaging
                     data.ForEach(delegate(Feature f)
                     {
                         // Width and height maxima are taken separately, and the origin is always
-                        // 0,0: images of 100x300 and 200x50 give 0,0,200x300. Each value must be a
-                        // System.Drawing.Image or an Image.
+                        // 0,0: images of 100x300 and 200x50 give 0,0,200x300. A value that is neither
+                        // a System.Drawing.Image nor an Image, such as null, is skipped, as in Render.
                         if (f.Value is System.Drawing.Image)
                             maxWidth = Math.Max(maxWidth, (f.Value as System.Drawing.Image).Width);
-                        else
+                        else if (f.Value is DorviTro.Data.Imaging.Image)
                             maxWidth = Math.Max(maxWidth, (f.Value as DorviTro.Data.Imaging.Image).Width);
 
                     }
@@ -80,7 +80,7 @@ namespace DorviTro.Data.Imaging
                     {
                         if (f.Value is System.Drawing.Image)
                             maxHeigth = Math.Max(maxHeigth, (f.Value as System.Drawing.Image).Height);
-                        else
+                        else if (f.Value is DorviTro.Data.Imaging.Image)
                             maxHeigth = Math.Max(maxHeigth, (f.Value as DorviTro.Data.Imaging.Image).Height);
                     }
                         );

@@ -47,9 +47,9 @@ namespace DorviTro.Data.Imaging
 		{
 			this.numberPixels = numberPixels;
 			this.stepPixel = stepPixel;
-			// The caller's array is kept and scaled in place, so the caller sees it changed. For
-			// example, order {2,1,0} with step 4 becomes {8,4,0}.
-			this.stepChannel = orderChannels;
+			// A copy of the caller's array is scaled, so the caller's order stays as given. For
+			// example, order {2,1,0} with step 4 gives {8,4,0}.
+			this.stepChannel = (int[])orderChannels.Clone();
 			currentChannel = 0;
 			currentPixel = 0;
 
