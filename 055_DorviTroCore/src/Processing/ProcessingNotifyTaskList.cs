@@ -102,8 +102,8 @@ namespace DorviTro.Core.Processing
 		public bool HasStarted { get; private set; }
 		public bool HasFinished { get; private set; }
 		public int CountTasks { get { return taskList.Count; } }
-		public int CountTasksStarted { get { return taskList.Where(x => x.Task.HasStarted).Count(); } }
-		public int CountTasksFinished { get { return taskList.Where(x => x.Task.HasFinished).Count(); } }
+		public int CountTasksStarted { get { lock (threadLock) { return taskList.Where(x => x.Task.HasStarted).Count(); } } }
+		public int CountTasksFinished { get { lock (threadLock) { return taskList.Where(x => x.Task.HasFinished).Count(); } } }
 		#endregion
 
 		#region public methods
