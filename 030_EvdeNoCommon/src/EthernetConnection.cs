@@ -421,7 +421,9 @@ namespace EvdeNo.Common
         {
             try
             {
-                if (!_listenerStarted)
+                // A listener thread that ended on an error leaves _listenerStarted set, so it is
+                // started anew.
+                if (!_listenerStarted || !_listenerThread.IsAlive)
                 {
                     _logger.Debug("Try to start listener.");
 

@@ -144,8 +144,10 @@ namespace EvdeNo.Common
                 if (WaitForConfirm && confirmBytes != null && confirmBytes.Length > 0)
                 {
                     // The same array instance is later matched by reference in ConfirmDataObject,
-                    // so it must not be replaced by an equal copy.
-                    _waitForConfirmBytes.Add(confirmBytes);
+                    // so it must not be replaced by an equal copy. The receive callbacks read the
+                    // list under the same lock.
+                    lock (_inputMessageBuffer)
+                        _waitForConfirmBytes.Add(confirmBytes);
                     var commandObject = new ConfirmDataObject(this, commandBytes, confirmBytes, _listOfAllConfirmedBytes);
                     // The worker calls Send with null confirm bytes, which takes the plain path
                     // below instead of starting another wait.
@@ -157,9 +159,10 @@ namespace EvdeNo.Common
                     {
                         Thread.Sleep(50);
                     }
-                    // The worker normally ends right after sending; if it still runs, the
-                    // connection is stopped, it gets one more second, then it is aborted.
-                    if (sendThread.IsAlive)
+                    // The worker normally ends right after sending; if it still runs without a
+                    // confirm, the connection is stopped, it gets one more second, then it is
+                    // aborted.
+                    if (!commandObject.ConfirmBytesReached && sendThread.IsAlive)
                     {
                         commandObject.Connection.StopClient(false);
                         sendThread.Join(1000);
@@ -172,7 +175,8 @@ namespace EvdeNo.Common
                     {
                         OnErrorOccurred(ConnectionErrorType.TimeOutDuringWaitForConfirm);
                     }
-                    _waitForConfirmBytes.Remove(confirmBytes);
+                    lock (_inputMessageBuffer)
+                        _waitForConfirmBytes.Remove(confirmBytes);
 
                     // True only when the confirm arrived before the polling ran out.
                     return (retry > 0);
@@ -361,7 +365,7 @@ namespace EvdeNo.Common
         {
             var returnValue = new List<byte>();
             // The lock keeps the client and listener receive callbacks from interleaving on the
-            // shared buffer.
+            // shared buffer, and Send from changing the awaited sequences during the search.
             lock (_inputMessageBuffer)
             {
                 _inputMessageBuffer.AddRange(message);

@@ -412,7 +412,9 @@ namespace EvdeNo.Common
         {
             try
             {
-                if (this._listenerStarted == false)
+                // A listener thread that ended on an error leaves _listenerStarted set, so it is
+                // started anew.
+                if (this._listenerStarted == false || this._listenerThread.IsAlive == false)
                 {
                     _logger.Debug("Try to start listener.");
                     // The listener always binds on all local interfaces.
