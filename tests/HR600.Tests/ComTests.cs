@@ -326,6 +326,35 @@ namespace HR600.Tests
         }
 
         [Fact]
+        public void ReferencingEndsWhenTheZMotorNeverReportsReady()
+        {
+            var com = StartSimulatedCom();
+            // Nothing reports a status while Z references, so bit 0 of Z's state stays clear. The
+            // reference run is what ReferenceSystem starts in the background, called here directly.
+            var run = System.Threading.Tasks.Task.Run(() => com.GetType().GetMethod("OnCallReference").Invoke(com, null));
+            try
+            {
+                // X and Y report ready, once the start has cleared every state, so only Z's wait
+                // counts; it gives up after about 5 s.
+                var watch = System.Diagnostics.Stopwatch.StartNew();
+                while (!run.Wait(100) && watch.ElapsedMilliseconds < 20000)
+                {
+                    com.MotorX.MotorProperties.MotorState.State = 0x01;
+                    com.MotorY.MotorProperties.MotorState.State = 0x01;
+                }
+                Assert.True(run.IsCompleted);
+            }
+            finally
+            {
+                // Releases a wait that has no timeout, so no thread keeps spinning.
+                com.MotorZ.MotorProperties.MotorState.State = 0x05;
+                com.MotorX.MotorProperties.MotorState.State = 0x01;
+                com.MotorY.MotorProperties.MotorState.State = 0x01;
+                run.Wait(5000);
+            }
+        }
+
+        [Fact]
         public void AnAbsoluteMoveToAGreaterTargetTakesAsLongAsTheSameRelativeMove()
         {
             var motor = Motor(new List<string>());

@@ -62,6 +62,10 @@ namespace HR600.Tests
             var camera = new CameraFile();
             Image delivered = null;
             camera.EventImageReady += (c, image, target) => delivered = image;
+            // Leaving live mode while closed keeps the camera off line.
+            camera.Live = true;
+            camera.Live = false;
+            Assert.Equal(DeviceState.OffLine, camera.State);
             camera.Open();
             try
             {

@@ -317,5 +317,30 @@ namespace HR600.Tests
 
             Assert.Equal(new[] { 0, 3, 6, 9 }, offsets);
         }
+
+        [Fact]
+        public void PixelIteratorLeavesTheCallersChannelOrderAsGiven()
+        {
+            // BGR order, 2-byte channels, 6 bytes per pixel: the first channel visited is at byte 4.
+            int[] order = { 2, 1, 0 };
+            var first = new PixelIterator(4, 6, 2, order, IntPtr.Zero);
+            var second = new PixelIterator(4, 6, 2, order, IntPtr.Zero);
+
+            Assert.Equal(new[] { 2, 1, 0 }, order);
+            Assert.Equal(4, first.Index);
+            Assert.Equal(4, second.Index);
+        }
+
+        [Fact]
+        public void ImageVisualizerDocumentRectangleSkipsAFeatureWithoutValue()
+        {
+            var visualizer = new ImageVisualizer();
+            using (var bitmap = new Bitmap(30, 20))
+            {
+                visualizer.Data = new object[] { new[] { "image", "empty" }, new object[] { bitmap, null } };
+
+                Assert.Equal(new RectangleF(0, 0, 30, 20), visualizer.DocumentRectangle);
+            }
+        }
     }
 }

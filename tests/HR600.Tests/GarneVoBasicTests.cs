@@ -128,14 +128,13 @@ namespace HR600.Tests
         public void CopyFolderWithCleanKeepsAFileThatCouldNotBeCopied()
         {
             var source = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
-            Action<string, Action<string>> check = (target, copyFolder) =>
+            Action<string, Func<string, bool>> check = (target, copyFolder) =>
             {
                 File.WriteAllText(Path.Combine(source, "a.txt"), "a");
                 File.WriteAllText(Path.Combine(source, "b.txt"), "b");
                 Directory.CreateDirectory(Path.Combine(target, "b.txt"));  // b.txt cannot be copied there
 
-                copyFolder(target);
-
+                Assert.False(copyFolder(target));
                 Assert.False(File.Exists(Path.Combine(source, "a.txt")));
                 Assert.True(File.Exists(Path.Combine(target, "a.txt")));
                 Assert.True(File.Exists(Path.Combine(source, "b.txt")));
@@ -143,7 +142,7 @@ namespace HR600.Tests
             Directory.CreateDirectory(source);
 
             check(source + "-target", target => FileUtil.CopyFolder(source, target, true));
-            check(source + "-target2", target => new FileFactory(new LogWriter()).CopyFolder(source, target, true));
+            check(source + "-target2", target => new FileFactory(new LogWriter()).CopyFolderAndSubfolder(source, target, true));
         }
     }
 }

@@ -1002,12 +1002,14 @@ namespace HR600.Tests
                     balls.Circle(51 + x * 14, 51 + y * 14, 5, CvScalar.ScalarAll(230), -1);
                 }
             }
+            var dir = TempDir();
             var detection = new DetectPinsByShapeAlgorithm
             {
                 InputImage = balls,
                 InputOOB = new CvBox2D(new CvPoint2D32f(100, 100), new CvSize2D32f(110, 110), 0),
                 IsMatrixType = true,
-                SaveResultImages = false
+                SaveResultImages = true,
+                SaveImagePath = dir
             };
             detection.Execute();
 
@@ -1015,6 +1017,8 @@ namespace HR600.Tests
             Assert.InRange(detection.OutputPinPoints.Count, 49, 64);
             Assert.All(detection.OutputPinPoints, p => Assert.InRange(p.X, 40f, 160f));
             Assert.InRange(detection.OutputOOB.Center.X, 92f, 108f);
+            // The result and the overlay image are saved into the folder, each under its own name.
+            Assert.True(File.Exists(dir + "pinResult.png") && File.Exists(dir + "pinOverlay.png"));
 
             // No balls: the detection aborts.
             detection.InputImage = Color(200, 200, 30);

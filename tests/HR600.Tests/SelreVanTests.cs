@@ -225,6 +225,26 @@ namespace HR600.Tests
         }
 
         [Fact]
+        public void UpdateAllProfileCalibrationRanges_ResetsOnlyValuesOutOfRange_InProfilesAndTemplates()
+        {
+            var inRange = NewProfile("calibration-in-range");
+            inRange.CalibrationValue = 105000;
+            var tooHigh = NewProfile("calibration-too-high");
+            tooHigh.CalibrationValue = 130000;
+            Assert.True(_data.SaveData(inRange));
+            Assert.True(_data.SaveData(tooHigh));
+            Assert.True(_data.ExecuteSqlCommand(
+                "INSERT INTO T_PRO_ProfilTemplate (C000,GUID,C001,C002,C003,C004,C005,C006,C007,C008,C009,C010,C011,C012,C013,C014,C015,C016,C017,C018,C019,C020,C021,C022,C023,C024,C025,C026,C027,C028,C029,C100,MaxTemperature,HeaterHeadId,ObjectLensId,PipetteId) " +
+                "VALUES (910,'t-910','calibration-template','b','c',90000,0,0,0,0,0,0,0,0,0,0,0,0,0,0,0,0,0,0,0,'0','0',0,0,0,0,'de',0,0,0,0)", false));
+
+            SqlDataManager.UpdateAllProfileCalibrationRanges();
+
+            Assert.Equal(105000, _data.GetProfileByGuid(inRange.Guid).CalibrationValue);
+            Assert.Equal(100000, _data.GetProfileByGuid(tooHigh.Guid).CalibrationValue);
+            Assert.Equal(100000, _data.AllPridanexProfileTemplates.Single(t => t.Name == "calibration-template").CalibrationValue);
+        }
+
+        [Fact]
         public void Document_SavedWithItsBytes()
         {
             var document = _data.NewDocument;

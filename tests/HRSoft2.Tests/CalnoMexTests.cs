@@ -526,6 +526,24 @@ namespace HRSoft2.Tests
                 rois.ComponentROIs.OrderBy(r => r.X).Select(r => r.X + "," + r.Y + "," + r.Width + "," + r.Height).ToArray());
         }
 
+        [Fact]
+        public void Component_rois_drop_a_blob_under_the_widest_and_the_tallest_component()
+        {
+            // A wide short part, a narrow tall part and a 30x30 blob: the largest sides are 100
+            // wide and 80 high, so the blob is under 60% of both.
+            var image = new IplImage(200, 150, BitDepth.U8, 1);
+            image.Set(new CvScalar(220));
+            image.DrawRect(new CvRect(20, 20, 100, 20), new CvScalar(20), -1);
+            image.DrawRect(new CvRect(150, 20, 20, 80), new CvScalar(20), -1);
+            image.DrawRect(new CvRect(40, 80, 30, 30), new CvScalar(20), -1);
+            var rois = new CreateComponentRoiAlgorithm { InputImage = image, FiducialROI = new CvRect(10, 10, 180, 130) };
+
+            rois.Execute();
+
+            Assert.Equal(new[] { "20,20,100,20", "150,20,20,80" },
+                rois.ComponentROIs.OrderBy(r => r.X).Select(r => r.X + "," + r.Y + "," + r.Width + "," + r.Height).ToArray());
+        }
+
         /// <summary>An asymmetric L-shaped mark centred at (cx, cy), turned by angle degrees.</summary>
         private static IplImage Mark(int size, int cx, int cy, double angle)
         {

@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.Linq;
 using System.Runtime.Remoting.Messaging;
 using System.Runtime.Remoting.Proxies;
+using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.Practices.Prism.Regions;
 using Microsoft.Practices.Unity;
@@ -173,6 +174,46 @@ namespace HRSoft2.Tests
                 Assert.Equal(TeachInStateType.CancledTeachIn, manager.CurrentWorkflowState.Name);
                 Assert.Equal(false, board.LastArgs("SetLaserAsync")[0]);
             }
+        }
+
+        private sealed class RecordingContext : SynchronizationContext
+        {
+            public readonly List<Exception> Errors = new List<Exception>();
+
+            public override void Post(SendOrPostCallback d, object state)
+            {
+                try { d(state); }
+                catch (Exception e) { Errors.Add(e); }
+            }
+        }
+
+        [Fact]
+        public void TeachIn_PositionThatCannotBeRead_SwitchesTheLaserOffAndParks()
+        {
+            var board = Board();
+            var motion = new Fake<IPridanexMotionControlManager>();
+            motion.Values["GetMotorPositionsAsync"] = Task.FromResult<Tuple<int, int>>(null);
+            var context = new RecordingContext();
+            var previous = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(context);
+            try
+            {
+                using (var manager = new TeachInProcessManagerHR550(board.Object, motion.Object, new Fake<ICalnoMexControlManager>().Object,
+                           new Fake<IPridanexGeneralDataManager>().Object, new Fake<IEventAggregator>().Object))
+                {
+                    Assert.True(manager.ChangeWorkflowState(TeachInActionType.StartTeachInProzess));
+                    // the pipette contact drive reads no position back
+                    Assert.True(manager.ChangeWorkflowState(TeachInActionType.NextStep));
+                }
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(previous);
+            }
+
+            Assert.Empty(context.Errors);
+            Assert.Equal(false, board.LastArgs("SetLaserAsync")[0]);
+            Assert.Contains(motion.Calls, c => c.Item1 == "MoveMotorsToParkPositionAsync");
         }
 
         [Fact]

@@ -102,6 +102,14 @@ namespace HRSoft2.Tests
                 Assert.True(motion.IsMotionControlInitialized);
                 Assert.Equal(new Version(1, 0, 0), motion.VersionMainController);
 
+                // An upward relative pipette move travels what it asks: no pre-move is taken off.
+                var motionManager = container.Resolve<IPridanexMotionControlManager>();
+                Assert.True(await motionManager.MovePipetteRelativeAsync(-1));   // references the pipette at 0
+                Assert.True(await motionManager.MovePipetteRelativeAsync(-1));
+                Assert.Equal(-25600, (await motionManager.GetMotorPositionsAsync()).Item1);
+                Assert.True(await motionManager.MovePipetteRelativeAsync(-1000L));
+                Assert.Equal(-51200, (await motionManager.GetMotorPositionsAsync()).Item1);
+
                 // the board's state events: both motors enabled by the start, 25 °C on the sensors
                 for (var i = 0; i < 50 && !(board.PipetteMotorEnabled && board.HeatingHeadMotorEnabled && board.Tc1SensorTemperature == 25f); i++)
                     await Task.Delay(100);
